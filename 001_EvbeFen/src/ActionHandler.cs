@@ -1,0 +1,4 @@
+/// <summary>
+/// Parameterless callback for fire-and-forget notifications.
+/// </summary>
+internal delegate void ActionHandler();

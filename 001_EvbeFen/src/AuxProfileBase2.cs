@@ -1,0 +1,12 @@
+internal abstract class AuxProfileBase2 : EcuProfileBase2
+{
+	public override EvbeFen.EcuType EcuKind => EvbeFen.EcuType.Aux;
+
+	public override string Alias => StringTable.GetString(56959);
+
+	public override bool SupportsRead => false;
+
+	public override StyleSettings Detection => detection;
+
+	private readonly StyleSettings detection = new StyleSettings();
+}

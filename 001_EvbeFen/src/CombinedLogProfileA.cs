@@ -1,0 +1,51 @@
+using EvbeFen;
+using EvbeFen.Logging;
+
+/// <summary>
+/// Engine profile that takes everything from EcmProfileBase3 except its texts, block size and a
+/// merged pair of parameter sets.
+/// </summary>
+internal class CombinedLogProfileA : EcmProfileBase3
+{
+    public override string DisplayName
+    {
+        get
+        {
+            return StringTable.GetString(50017);
+        }
+    }
+
+    public override string Description
+    {
+        get
+        {
+            return StringTable.GetString(50050);
+        }
+    }
+
+    /// <summary>
+    /// Both files are loaded on every call and passed to Combine in this order before filtering by
+    /// EcuType and key. Changing the order can change which entries win if the sets overlap.
+    /// </summary>
+    public override LogParam[] GetLogParams(string key)
+    {
+        LogParamFactory first = LogParamFactory.Load(StringTable.GetString(50158));
+        LogParamFactory second = LogParamFactory.Load(StringTable.GetString(49672));
+        return LogParamFactory.Combine(new LogParamFactory[]
+        {
+            first,
+            second
+        }).GetParams(this.EcuType, key);
+    }
+
+    /// <summary>
+    /// 1572864 bytes is 1.5 MiB.
+    /// </summary>
+    public override int MaxBlockSize
+    {
+        get
+        {
+            return 1572864;
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+class DataReceivedEventArgs : EventArgs
+{
+	/// <summary>
+	/// Holds the array the sender passed in, so handlers share it with the sender rather than
+	/// getting a copy.
+	/// </summary>
+	public byte[] Payload { get; private set; }
+
+	public DataReceivedEventArgs(byte[] payload)
+	{
+		Payload = payload;
+	}
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Unknown is zero, the default before a source is assigned.
+/// </summary>
+internal enum DataSource : int
+{
+    Unknown = 0,
+    Live = 1,
+    Logged = 2,
+    Replayed = 3,
+}

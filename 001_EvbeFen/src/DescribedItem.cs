@@ -1,0 +1,19 @@
+/// <summary>
+/// Numbered item carrying two texts.
+/// </summary>
+class DescribedItem : NumberedItem
+{
+    private readonly string _first;
+
+    private readonly string _second;
+
+    public string First => _first;
+
+    public string Second => _second;
+
+    public DescribedItem(uint mask, int number, string first, string second) : base(mask, number)
+    {
+        _first = first;
+        _second = second;
+    }
+}

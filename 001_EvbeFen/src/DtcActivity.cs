@@ -1,0 +1,164 @@
+using System;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+using EvbeFen.Android;
+
+[Activity(Label = "DTCs")]
+class DtcActivity : PresenterActivity
+{
+	public static ResourceLoader.LoadResult Session { get; set; }
+
+	protected override Type PresenterType => typeof(DtcScreen);
+
+	private class DtcScreen : ActivityHostBase<DtcActivity>
+	{
+		private ResourceLoader Loader => (ResourceLoader)LoggingPreferencesManager.Instance.Device;
+
+		protected override void OnCreateWithState(Bundle savedState)
+		{
+			base.OnCreateWithState(savedState);
+			Activity.SetContentView(2131296292);
+			Activity.SetActionBar(Activity.FindViewById<Toolbar>(2131165417));
+			Activity.Title = DtcActivity.Session.Entry.FamilyName;
+			RefreshViews();
+		}
+
+		protected override void OnStart()
+		{
+			// Session is cleared on every start, so the views built from it in OnCreateWithState
+			// must be populated before this runs; a later read then needs Session set again.
+			DtcActivity.Session = null;
+			base.OnStart();
+		}
+
+		public override bool OnCreateOptionsMenu(IMenu menu)
+		{
+			Activity.MenuInflater.Inflate(2131361799, menu);
+			var result = base.OnCreateOptionsMenu(menu);
+			return result;
+		}
+
+		public override bool OnOptionsItemSelected(IMenuItem item)
+		{
+			if (item.ItemId == 2131165242)
+			{
+				StartLoading();
+				return true;
+			}
+			var result = base.OnOptionsItemSelected(item);
+			return result;
+		}
+
+		private void PopulateCodeList()
+		{
+			var loader = Loader;
+			var codes = DtcActivity.Session.Chunks;
+			// Null Chunks gives an empty list instead of failing.
+			var items = new QuickListItem[codes != null ? DtcActivity.Session.Chunks.Length : 0];
+			for (var index = 0; index < items.Length; index++)
+			{
+				var code = DtcActivity.Session.Chunks[index];
+				var name = code.ToString();
+				var description = loader.ResolveName(DtcActivity.Session.Entry, code);
+				items[index] = new QuickListNameValue(name, description, null);
+			}
+
+			var listView = Activity.FindViewById<ListView>(2131165303);
+			listView.Adapter = new QuickListAdapter(Activity, items);
+		}
+
+		private void UpdateStatusText()
+		{
+			string statusText = null;
+			var status = DtcActivity.Session.Status;
+			// The default status gets its own message and takes precedence; an empty Chunks array
+			// only matters once the status is not default.
+			if (status == default(ResourceLoader.LoadStatus))
+			{
+				statusText = ResourceText.GetString(844094);
+			}
+			else if (DtcActivity.Session.Chunks.Length == 0)
+			{
+				statusText = ResourceText.GetString(844054);
+			}
+
+			var statusView = Activity.FindViewById<TextView>(2131165410);
+			statusView.Text = (statusText ?? "");
+		}
+
+		private void RefreshViews()
+		{
+			PopulateCodeList();
+			UpdateStatusText();
+		}
+
+		public void StartLoading()
+		{
+			if (!IsInForeground)
+			{
+				TaskExtensions.Forget(ReadDtcsAsync());
+			}
+		}
+
+		private async Task ReadDtcsAsync()
+		{
+			IsInForeground = true;
+			try
+			{
+				Activity.ShowProgress(null, -1);
+				try
+				{
+					// IsInForeground doubles as a busy flag: it is set here and cleared in the
+					// finally, so StartLoading ignores the menu action while a read is running.
+					await Loader.ProcessEntryAsync(DtcActivity.Session.Entry);
+					// A non-default status after the read resets Chunks to an empty array, so the
+					// list shows nothing and the status line shows the no-codes text.
+					if (DtcActivity.Session.Status != default(ResourceLoader.LoadStatus))
+					{
+						DtcActivity.Session.Chunks = new DiagnosticTroubleCode[0];
+						RefreshViews();
+					}
+				}
+				catch (TimeoutException ex)
+				{
+					// A timeout only counts as "reading not supported" when a logger type is set;
+					// otherwise its message is shown like any other error.
+					if (LoggingPreferencesManager.Instance.Catalog.LoggerType != null)
+					{
+						ShowUnsupportedDialog();
+					}
+					else
+					{
+						Activity.ShowErrorMessage(ex.Message);
+						// Returning here skips HideProgress, so the progress display stays up
+						// behind the error message.
+						return;
+					}
+				}
+				catch (Exception ex)
+				{
+					Activity.ShowErrorMessage(ex.Message);
+					return;
+				}
+				Activity.HideProgress();
+			}
+			finally
+			{
+				IsInForeground = false;
+			}
+		}
+
+		private void ShowUnsupportedDialog()
+		{
+			var dialog = new AlertDialog.Builder(Activity).SetMessage(ResourceText.GetString(845561)).SetNeutralButton(ResourceText.GetString(845415), delegate
+			{
+			}).Create();
+			dialog.Show();
+		}
+	}
+}

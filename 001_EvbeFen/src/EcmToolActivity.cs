@@ -1,0 +1,70 @@
+using System;
+using Android.App;
+using Android.Content;
+using Android.Graphics;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+using Android.Content.PM;
+using EvbeFen.Android;
+using Android.Net.Wifi;
+
+[Activity(Label = "ECM Tool")]
+class EcmToolActivity : PresenterActivity
+{
+	ListView _listView;
+	TextView _instructionsTextView;
+
+	QuickListItem[] _quickListItems;
+
+	protected override void OnCreate(Bundle savedInstanceState)
+	{
+		base.OnCreate(savedInstanceState);
+
+		// When the launch is redirected, the layout is never inflated, so nothing below may run.
+		if (IsLaunchRedirected)
+			return;
+
+		SetContentView(2131296314);
+
+		_listView = FindViewById<ListView>(2131165303);
+		_listView.ItemClick += listView_ItemClick;
+
+		_instructionsTextView = FindViewById<TextView>(2131165276);
+
+		SetActionBar(FindViewById<Toolbar>(2131165417));
+
+		var vehicle = LoggingPreferencesManager.Instance;
+
+		// With no device connected the list stays empty and hidden, and the instructions show
+		// instead.
+		if (vehicle.Device == null)
+		{
+			_listView.Visibility = ViewStates.Invisible;
+			_instructionsTextView.Visibility = ViewStates.Visible;
+			return;
+		}
+
+		createQuickList();
+	}
+
+	void createQuickList()
+	{
+		_quickListItems = new QuickListItem[]
+		{
+			new QuickListText("Status Report", typeof(EcuResetActivity)),
+			new QuickListText("Event log", typeof(IdleLearningActivity)),
+		};
+
+		_listView.Adapter = new QuickListAdapter(this, _quickListItems);
+	}
+
+	void listView_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
+	{
+		// Every row here is built with an activity type as its tag, so the cast holds for any
+		// position.
+		var activityType = (Type)_quickListItems[e.Position].Tag;
+
+		StartActivityOnce(activityType);
+	}
+}

@@ -1,0 +1,32 @@
+using System;
+using Newtonsoft.Json;
+
+namespace EvbeFen.Android
+{
+    public class BleDevice : IEquatable<BleDevice>
+    {
+        readonly string name;
+        readonly string address;
+
+        [JsonProperty("name")]
+        public string Name => name;
+
+        [JsonProperty("address")]
+        public string Address => address;
+
+        public BleDevice(string name, string address)
+        {
+            this.name = name;
+            this.address = address;
+        }
+
+        /// <summary>
+        /// Two devices match when their addresses are equal ignoring case; the name plays no part
+        /// in the comparison.
+        /// </summary>
+        public bool Equals(BleDevice other)
+        {
+            return other.Address.Equals(Address, StringComparison.OrdinalIgnoreCase);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+internal class
+FirstPageFragment : AndroidX.Fragment.App.Fragment
+{
+    public override Android.Views.View OnCreateView(
+        Android.Views.LayoutInflater inflater,
+        Android.Views.ViewGroup container,
+        Android.OS.Bundle savedInstanceState)
+    {
+        // Passes false because the fragment manager attaches the returned view itself.
+        Android.Views.View root = inflater.Inflate(2131296339, container, false);
+        root.FindViewById<Android.Widget.Button>(2131165253).Click += this.OnButtonClick;
+        return root;
+    }
+
+    /// <summary>
+    /// Hands this fragment to the hosting activity. The cast throws if the host is not a
+    /// PasscodeActivity.
+    /// </summary>
+    private void OnButtonClick(object sender, EventArgs e)
+    {
+        ((PasscodeActivity)this.Activity).VerifyPasscode(this);
+    }
+}

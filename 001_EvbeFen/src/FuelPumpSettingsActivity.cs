@@ -1,0 +1,108 @@
+using Android.Widget;
+using System;
+using Android.App;
+using Android.OS;
+
+[Activity(Label = "Fuel pump tool")]
+class FuelPumpSettingsActivity : PresenterActivity
+{
+    protected override Type PresenterType
+    {
+        get { return typeof(FuelPumpSettingsView); }
+    }
+
+    /// <summary>
+    /// Same pattern as the main screen, limited to the poll mode.
+    /// </summary>
+    class FuelPumpSettingsView : ActivityHostBase<FuelPumpSettingsActivity>
+    {
+        Button singlePollButton;
+        Button continuousPollButton;
+
+        ValueMonitor valueMonitor;
+
+        ValueMonitor Monitor
+        {
+            get { return valueMonitor; }
+            set { valueMonitor = value; }
+        }
+
+        protected override void OnCreateWithState(global::Android.OS.Bundle savedInstanceState)
+        {
+            base.OnCreateWithState(savedInstanceState);
+
+            Activity.SetContentView(2131296313);
+            singlePollButton = Activity.FindViewById<Button>(2131165342);
+            continuousPollButton = Activity.FindViewById<Button>(2131165344);
+
+            singlePollButton.Click += OnSinglePollClick;
+            continuousPollButton.Click += OnContinuousPollClick;
+
+            Activity.SetActionBar(Activity.FindViewById<global::Android.Widget.Toolbar>(2131165417));
+
+            // A null device casts to null and shows the placeholder. A device that is not a
+            // ValueMonitor makes this cast throw.
+            Monitor = (ValueMonitor)LoggingPreferencesManager.Instance.Device;
+
+            if (Monitor != null)
+            {
+                // The mode is read before subscribing so the buttons start in sync with the
+                // device.
+                ShowPollMode(Monitor.GetValue());
+
+                Monitor.ValueChanged += OnValueChanged;
+                Monitor.ErrorRaised += OnErrorRaised;
+            }
+            else
+            {
+                // No device: the main content is hidden and the placeholder view is shown.
+                Activity.FindViewById(2131165252).Visibility = global::Android.Views.ViewStates.Gone;
+                Activity.FindViewById(2131165276).Visibility = global::Android.Views.ViewStates.Visible;
+            }
+        }
+
+        void OnSinglePollClick(object sender, EventArgs e)
+        {
+            SelectPollMode(PollMode.Single);
+        }
+
+        void OnContinuousPollClick(object sender, EventArgs e)
+        {
+            SelectPollMode(PollMode.Continuous);
+        }
+
+        void OnValueChanged(object sender, PollMode pollMode)
+        {
+            ShowPollMode(pollMode);
+        }
+
+        void OnErrorRaised(object sender, string message)
+        {
+            Activity.ShowErrorMessage(message);
+        }
+
+        /// <summary>
+        /// The buttons update before the device is told, so the tap shows immediately. ValueChanged
+        /// later re-applies the device's value.
+        /// </summary>
+        void SelectPollMode(PollMode pollMode)
+        {
+            UpdatePollModeButtons(pollMode);
+            Monitor.SetValue(pollMode);
+        }
+
+        void ShowPollMode(PollMode pollMode)
+        {
+            UpdatePollModeButtons(pollMode);
+        }
+
+        /// <summary>
+        /// Null clears both buttons. Otherwise exactly one is selected.
+        /// </summary>
+        void UpdatePollModeButtons(PollMode? pollMode)
+        {
+            singlePollButton.Selected = pollMode == PollMode.Single;
+            continuousPollButton.Selected = pollMode == PollMode.Continuous;
+        }
+    }
+}

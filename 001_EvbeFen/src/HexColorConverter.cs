@@ -1,0 +1,36 @@
+using System;
+
+using Android.Content;
+using Android.Graphics;
+using Android.Runtime;
+
+internal static class HexColorConverter
+{
+	public static Color FromHex(string hex, Color fallback)
+	{
+		// Only null falls back; text of any length other than six or eight throws.
+		if (hex == null)
+			return fallback;
+		if (hex.Length != 6 && hex.Length != 8)
+			throw new ArgumentException(ResourceText.GetString(854784), ResourceText.GetString(854246));
+		byte red;
+		// Digits are read in pairs as red, green, blue, then optional alpha; "FF000080" gives red
+		// 255 and alpha 128. A non-hex pair throws.
+		red = byte.Parse(hex.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+		byte green;
+		green = byte.Parse(hex.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
+		byte blue;
+		blue = byte.Parse(hex.Substring(4, 2), System.Globalization.NumberStyles.HexNumber);
+		byte alpha;
+		// Six digits mean fully opaque.
+		alpha = hex.Length == 8 ? byte.Parse(hex.Substring(6, 2), System.Globalization.NumberStyles.HexNumber) : (byte)255;
+		return new Color(red, green, blue, alpha);
+	}
+	public static string ToHex(Color color)
+	{
+		// Opaque colours are written without alpha.
+		if (color.A != 255)
+			return string.Format(ResourceText.GetString(854232), color.R, color.G, color.B, color.A);
+		return string.Format(ResourceText.GetString(854211), color.R, color.G, color.B);
+	}
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using EvbeFen;
+using EvbeFen.Logging;
+/// <summary>
+/// Each value's ReadAddress is split into a 16-bit page (bits 8 to 23) and a byte offset, e.g.
+/// 0x12A4C0 gives page 0x2A4C... actually page 0x12A4 and offset 0xC0. Pages that did not answer
+/// with Reg00 during probing get request index -1 and are never decoded. Values sharing a page
+/// share one 0x22 request, and each value is read at reply payload position 7 plus its offset.
+/// </summary>
+sealed  class LogParamLayout:LogSource{bool[] supported;int[] requestIndices;int[] payloadOffsets;public override string[] LookupNames=>names;readonly string[] names=new[]{ParameterNames.NameFor25089};public LogParamLayout(Session session):base(session){}public override void Unsubscribe(){base.Unsubscribe();ProbeSupport();}void ProbeSupport(){supported=new bool[Params.Count];for(int i=0;i<Params.Count;i++){var page=(ushort)((Params[i].ReadAddress&0xffff00)>>8);var request=new Request(0x22,EndianConverter.UInt16ToBytes(page,Endian.Big));supported[i]=Session.Buffer.SendRequest(request,out Reply _)==RegisterId.Reg00;}}public override Request[] BuildRequests(){requestIndices=new int[Params.Count];payloadOffsets=new int[Params.Count];var requests=new List<Request>();for(int i=0;i<Params.Count;i++){if(!supported[i]){requestIndices[i]=-1;continue;}var param=Params[i];var page=(ushort)((param.ReadAddress&0xffff00)>>8);var offset=(byte)(param.ReadAddress&0xff);var index=FindRequestIndex(requests,page);if(index<0){index=requests.Count;requests.Add(new Request(0x22,EndianConverter.UInt16ToBytes(page,Endian.Big)));}requestIndices[i]=index;payloadOffsets[i]=7+offset;}return requests.ToArray();}public override void ParseResponse(Reply[]replies,int start,int count){for(int r=0;r<count;r++){var reply=replies[start+r];for(int p=0;p<Params.Count;p++)if(requestIndices[p]==r)DecodeValue(p,reply.Payload,payloadOffsets[p],Endian.Big);}}int FindRequestIndex(List<Request>requests,ushort page){for(int i=0;i<requests.Count;i++)if(EndianConverter.ReadUInt16(requests[i].Data,Endian.Big,0)==page)return i;return-1;}}

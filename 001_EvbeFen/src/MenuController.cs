@@ -1,0 +1,89 @@
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+using EvbeFen.Android.Viewtiful;
+using System;
+
+/// <summary>
+/// Start menu that lets the user pick a tuner or go on without one.
+/// </summary>
+class MenuController : NavigationActivity
+{
+    private View contentView;
+    private Button selectTunerButton;
+    private Button skipTunerButton;
+
+    protected override int LayoutId
+    {
+        get
+        {
+            return 2131427496;
+        }
+    }
+
+    protected override int ToolbarId
+    {
+        get
+        {
+            return 2131230982;
+        }
+    }
+
+    [Bind(2131230794)]
+    private View ContentView
+    {
+        get { return contentView; }
+        set { contentView = value; }
+    }
+
+    [Bind(2131230947)]
+    private Button SelectTunerButton
+    {
+        get { return selectTunerButton; }
+        set { selectTunerButton = value; }
+    }
+
+    [Bind(2131230957)]
+    private Button SkipTunerButton
+    {
+        get { return skipTunerButton; }
+        set { skipTunerButton = value; }
+    }
+
+    public override void ViewDidLoad()
+    {
+        base.ViewDidLoad();
+
+        InsetsExtensions.SetInsetsPadding(ContentView, ViewFlags.Focusable | ViewFlags.Clickable | ViewFlags.Selectable);
+        SelectTunerButton.Click += OnSelectTunerClick;
+        SkipTunerButton.Click += OnSkipTunerClick;
+    }
+
+    private void OnSelectTunerClick(object sender, System.EventArgs args)
+    {
+        TunerListController tunerListController = new TunerListController { IsTitleHidden = true };
+        tunerListController.TunerSelected += OnTunerSelected;
+        NavigationController.PushViewController(tunerListController, true);
+    }
+
+    private void OnTunerSelected(object sender, System.EventArgs args)
+    {
+        // Replacing the whole stack with the main screen means Back cannot return to this menu or
+        // the tuner list.
+        ViewController[] viewControllers = new ViewController[]
+        {
+                    new MainViewController3()
+        };
+        NavigationController.SetViewControllers(viewControllers, true);
+    }
+
+    private void OnSkipTunerClick(Object sender, System.EventArgs args)
+    {
+        // Skipping clears any stored tuner and saves it before moving on, so the choice persists;
+        // unlike selection, the main screen is pushed, so Back still returns here.
+        SettingsManager.Instance.Settings.Tuner.Clear();
+        SettingsManager.Instance.Settings.Save();
+        MainViewController3 mainViewController = new MainViewController3();
+        NavigationController.PushViewController(mainViewController, true);
+    }
+}

@@ -1,0 +1,90 @@
+using System;
+
+internal class ModeModel : SyncChannel
+{
+    private EnableState _state;
+
+    public event EventHandler<EnableState> StateChanged;
+
+    public ModeModel(IEcuSession session, EcuProvider provider) : base(session, provider)
+    {
+    }
+
+    protected override void OnStart()
+    {
+        base.OnStart();
+        _state = ReadState();
+        // Raised on the thread running OnStart, not marshalled to the main thread like
+        // OnStateReceived.
+        StateChanged?.Invoke(this, _state);
+        ttrrwtueqxaq();
+    }
+
+    protected override void OnStop()
+    {
+        ttrrwtueqxar();
+        base.OnStop();
+    }
+
+    public EnableState GetState()
+    {
+        return _state;
+    }
+
+    public void SetState(EnableState state)
+    {
+        ttrrwtueqxav(() =>
+        {
+            WriteState(state);
+            // Runs only after WriteState returns, so a write that throws leaves the cached state
+            // unchanged.
+            _state = state;
+        }, StringTable.GetString(36960));
+    }
+
+    protected override void ResetPending()
+    {
+        Errors.SetValue16(192);
+    }
+
+    private EnableState ReadState()
+    {
+        ushort identifier = 4872;
+        Request request = new Request((byte)34, EndianBitConverter.eackbulvdonz(identifier, EvbeFen.Endian.Big));
+        FaultCode fault = TrySend(request, out Response response);
+        if (fault != FaultCode.None)
+        {
+            throw ProtocolHandler2.ToException(fault);
+        }
+        // Byte index 2 is read below, so anything shorter than three bytes is rejected instead of
+        // failing with an index error.
+        if (response.evmvgpjssnsf.Length < 3)
+        {
+            throw new Exception(StringTable.GetString(36998));
+        }
+        byte flags = response.evmvgpjssnsf[2];
+        if (EndianBitConverter.eackbulvdoqc(flags, 3))
+        {
+            return EnableState.Enabled;
+        }
+        return EnableState.Disabled;
+    }
+
+    private void WriteState(EnableState state)
+    {
+        byte[] payload = new byte[] { 45, 128, (byte)state };
+        SendWithRetry(payload);
+    }
+
+    protected override void OnStateReceived()
+    {
+        EnableState newState = ReadState();
+        if (newState != _state || !qrfywjpvnswf)
+        {
+            _state = newState;
+            // Passes newState, not _state, so listeners get the value read here even if _state
+            // changes first.
+            AppHost.RunOnMainThread(() => StateChanged?.Invoke(this, newState));
+        }
+    }
+}

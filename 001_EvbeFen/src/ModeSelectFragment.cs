@@ -1,0 +1,136 @@
+using System;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+
+using EvbeFen.Android.Viewtiful;
+
+/// <summary>
+/// Screen for switching the session mode on or off; it needs the current session to be a ModeModel,
+/// else the cast in Init throws.
+/// </summary>
+internal class ModeSelectFragment : HudViewControllerBase
+{
+	[Bind( 2131230794 )]
+	View MainContent { get; set; }
+
+	[Bind( 2131230893 )]
+	Button DisabledButton { get; set; }
+
+	[Bind( 2131230895 )]
+	Button EnabledButton { get; set; }
+
+	[Bind( 2131230861 )]
+	View Progress { get; set; }
+
+	[Bind( 2131230821 )]
+	TextView ErrorLabel { get; set; }
+
+	ModeModel Model { get; set; }
+
+
+	protected override int LayoutId => 2131427472;
+
+
+	protected override int ToolbarId => 2131230982;
+
+
+	public override void Init()
+	{
+		base.Init();
+
+		Title = StringTable.GetString(114519);
+
+		// A direct cast, so a session of another type throws here; null is kept and shows the
+		// no-session message.
+		Model = (ModeModel) SettingsManager.Instance.CurrentSession;
+
+		if (Model != null)
+		{
+			Model.ModeChanged += OnModeChanged;
+			Model.ErrorOccurred += OnError;
+		}
+	}
+
+
+	/// <summary>
+	/// Unsubscribes the same handlers Init added, so a closed screen gets no more events from the
+	/// session.
+	/// </summary>
+	public override void DeInit()
+	{
+		if (Model != null)
+		{
+			Model.ModeChanged -= OnModeChanged;
+			Model.ErrorOccurred -= OnError;
+		}
+
+		base.DeInit();
+	}
+
+
+	public override void ViewDidLoad()
+	{
+		base.ViewDidLoad();
+
+		MainContent.SetInsetsPadding(ViewFlags.Top | ViewFlags.Bottom | ViewFlags.Selectable);
+
+		if (Model != null)
+			ShowMode(Model.GetMode());
+		else
+		{
+			Progress.Visibility = ViewStates.Gone;
+			ErrorLabel.Visibility = ViewStates.Visible;
+		}
+
+		DisabledButton.Click += OnDisabledClick;
+		EnabledButton.Click += OnEnabledClick;
+	}
+
+
+	void OnDisabledClick( object sender, System.EventArgs e )
+	{
+		SelectMode( EnableState.Disabled );
+	}
+
+
+	void OnEnabledClick( object sender, System.EventArgs e )
+	{
+		SelectMode( EnableState.Enabled );
+	}
+
+
+	void OnModeChanged( object sender, EnableState e )
+	{
+		ShowMode( e );
+	}
+
+
+	void OnError( object sender, string e )
+	{
+		ShowError( e );
+	}
+
+
+	void SelectMode( EnableState value )
+	{
+		// Buttons update before the session replies, so the choice shows at once.
+		UpdateButtons( value );
+
+		Model.SetMode( value );
+	}
+
+
+	void ShowMode( EnableState value )
+	{
+		UpdateButtons( value );
+	}
+
+
+	void UpdateButtons( EnableState value )
+	{
+		DisabledButton.Selected = value == EnableState.Disabled;
+
+		EnabledButton.Selected = value == EnableState.Enabled;
+	}
+}

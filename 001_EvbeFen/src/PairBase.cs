@@ -1,0 +1,18 @@
+/// <summary>
+/// Immutable key/value pair; both parts are fixed at construction.
+/// </summary>
+internal class PairBase
+{
+    private readonly string _key;
+    private readonly string _value;
+
+    public string Key => _key;
+
+    public string Value => _value;
+
+    public PairBase(string key, string value)
+    {
+        _key = key;
+        _value = value;
+    }
+}

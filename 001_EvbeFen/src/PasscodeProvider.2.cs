@@ -1,0 +1,17 @@
+/// <summary>
+/// Maps an interface name to its stored passcode, taken from settings on each call.
+/// </summary>
+internal class PasscodeProvider : IStringTranslator
+{
+	private readonly EvbeFen.App.SettingsBase settings;
+
+	public PasscodeProvider(EvbeFen.App.SettingsBase settings)
+	{
+		this.settings = settings;
+	}
+
+	public string Translate(string interfaceName)
+	{
+		return settings.PasscodeForInterface(interfaceName);
+	}
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// Consecutive values 0 to 5.
+/// </summary>
+internal enum ReadMode : int
+{
+    Mode0 = 0,
+    Mode1 = 1,
+    Mode2 = 2,
+    Mode3 = 3,
+    Mode4 = 4,
+    Mode5 = 5,
+}

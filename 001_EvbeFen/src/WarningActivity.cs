@@ -1,0 +1,39 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Text;
+using Android.Widget;
+using EvbeFen;
+using EvbeFen.Android;
+
+[Activity(Label = "Warning")]
+internal class WarningActivity : PresenterActivity
+{
+	protected override void OnCreate(Bundle savedInstanceState)
+	{
+		base.OnCreate(savedInstanceState);
+
+		SetContentView(Resource.Layout.EvoDashboardWarning);
+
+		SetActionBar(FindViewById<Toolbar>(Resource.Id.ui_toolbar_microdash));
+
+		ISpanned msg;
+
+		// The single-argument FromHtml is deprecated from API 24. ModeLegacy keeps the same
+		// parsing on newer devices.
+		if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
+			msg = Html.FromHtml(Intent.GetStringExtra("MESSAGE"), FromHtmlOptions.ModeLegacy);
+		else
+			msg = Html.FromHtml(Intent.GetStringExtra("MESSAGE"));
+
+		// Spannable keeps the HTML styling spans on the text.
+		FindViewById<TextView>(Resource.Id.tv_warning).SetText(msg, TextView.BufferType.Spannable);
+
+		FindViewById<Button>(Resource.Id.btn_ok).Click += EvoDashboardWarningActivity_Click;
+	}
+
+	void EvoDashboardWarningActivity_Click(object sender, System.EventArgs e)
+	{
+		Finish();
+	}
+}

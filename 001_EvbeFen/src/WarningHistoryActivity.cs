@@ -1,0 +1,134 @@
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+using EvbeFen.Android;
+using System;
+using System.Threading.Tasks;
+using static ResourceText;
+
+[Android.App.ActivityAttribute(Label = "Warning history")]
+internal class WarningHistoryActivity : PresenterActivity
+{
+    protected override Type PresenterType => typeof(WarningHistoryPresenter);
+
+    private class WarningHistoryPresenter
+        : ActivityHostBase<WarningHistoryActivity>
+    {
+        protected override void OnCreateWithState(Bundle hik)
+        {
+            base.OnCreateWithState(hik);
+            Activity.SetActionBar(Activity.FindViewById<Toolbar>(2131165417));
+            // This cast throws if the current device is not an EcuDataReader.
+            EcuReader = (EcuDataReader)LoggingPreferencesManager.Instance.Device;
+            // Only a fresh start sets the layout and reads the controller. On recreation the rows
+            // already read are reused, so the controller is not queried again.
+            if (Activity.IsFreshStart)
+            {
+                Activity.SetContentView(2131296323);
+                listView = Activity.FindViewById<ListView>(2131165303);
+                // Fire-and-forget is used because LoadWarningsAsync catches its own exceptions and
+                // reports them to the user.
+                TaskExtensions.Forget(LoadWarningsAsync());
+                return;
+            }
+            // Items stay null until the first read finishes, so nothing is bound if the screen is
+            // recreated before that.
+            if (items != null)
+            {
+                ((AdapterView<IListAdapter>)listView).Adapter = new QuickListAdapter(Activity, items);
+            }
+        }
+
+        public override bool OnCreateOptionsMenu(IMenu hkj)
+        {
+            ((Android.App.Activity)Activity).MenuInflater.Inflate(2131361803, hkj);
+            return base.OnCreateOptionsMenu(hkj);
+        }
+
+        public override bool OnOptionsItemSelected(IMenuItem hlg)
+        {
+            int itemId = hlg.ItemId;
+
+            int num = 2131165242;
+
+            if (itemId == num)
+            {
+                TaskExtensions.Forget(ClearAndReloadAsync());
+                // Returning true marks the menu action as handled.
+                return true;
+            }
+            return base.OnOptionsItemSelected(hlg);
+        }
+
+        /// <summary>
+        /// Reads the stored flags once and rebuilds the whole list from them.
+        /// </summary>
+        private async Task LoadWarningsAsync()
+        {
+            try
+            {
+                Activity.ShowProgress(null, -1);
+                FeatureFlags legacyWarningSummary = await EcuReader.ReadStatusFlagsAsync();
+                // Each row pairs a label with one of two texts, chosen by the flag's value. The
+                // row order sets the on-screen order.
+                items = new QuickListItem[]
+                {
+                    new QuickListNameValue(GetString(858513), legacyWarningSummary.Flag1 ? GetString(858488) : GetString(858503), null),
+                    new QuickListNameValue(GetString(858492), legacyWarningSummary.Flag2 ? GetString(858488) : GetString(858503), null),
+                    new QuickListNameValue(GetString(858466), legacyWarningSummary.Flag3 ? GetString(858488) : GetString(858503), null),
+                    new QuickListNameValue(GetString(858440), legacyWarningSummary.Flag4 ? GetString(858488) : GetString(858503), null),
+                    new QuickListNameValue(GetString(858430), legacyWarningSummary.Flag5 ? GetString(858488) : GetString(858503), null),
+                    new QuickListNameValue(GetString(858404), legacyWarningSummary.Flag5 ? GetString(858488) : GetString(858503), null),
+                    new QuickListNameValue(GetString(858378), legacyWarningSummary.Flag5 ? GetString(858488) : GetString(858503), null),
+                    new QuickListNameValue(GetString(859888), legacyWarningSummary.Flag5 ? GetString(858488) : GetString(858503), null),
+                    new QuickListNameValue(GetString(859878), legacyWarningSummary.Flag9 ? GetString(858488) : GetString(858503), null),
+                    new QuickListNameValue(GetString(859843), legacyWarningSummary.Flag10 ? GetString(858488) : GetString(858503), null),
+                    new QuickListNameValue(GetString(859828), legacyWarningSummary.Flag11 ? GetString(858488) : GetString(858503), null),
+                    new QuickListNameValue(GetString(859800), legacyWarningSummary.Flag12 ? GetString(858488) : GetString(858503), null),
+                    new QuickListNameValue(GetString(859788), legacyWarningSummary.Flag13 ? GetString(858488) : GetString(858503), null)
+                };
+
+                ((AdapterView<IListAdapter>)listView).Adapter = new QuickListAdapter(Activity, items);
+                Activity.HideProgress();
+            }
+            catch (Exception ex)
+            {
+                // Only the exception message reaches the user.
+                Activity.ShowErrorMessage(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Clears the stored warnings on the controller, then reads the list again.
+        /// </summary>
+        private async Task ClearAndReloadAsync()
+        {
+            try
+            {
+                Activity.ShowProgress(null, -1);
+                // If the reset throws, the list is not reloaded and the rows from before the reset
+                // stay on screen.
+                await EcuReader.ResetEcuAsync();
+                // Not awaited, so a failed reload shows its error from LoadWarningsAsync rather
+                // than from here. The progress shown above stays up until that read hides it.
+                TaskExtensions.Forget(LoadWarningsAsync());
+            }
+            catch (Exception ex)
+            {
+                Activity.ShowErrorMessage(ex.Message);
+            }
+        }
+
+        private ListView listView;
+
+        private QuickListItem[] items;
+
+        private EcuDataReader ecuReader;
+
+        private EcuDataReader EcuReader
+        {
+            get => ecuReader;
+            set => ecuReader = value;
+        }
+    }
+}

@@ -1,0 +1,269 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+[MarkerAttribute]
+internal sealed class MarkerAttribute : Attribute
+{
+    public MarkerAttribute()
+    {
+    }
+}
+
+[MarkerAttribute]
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event | AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.GenericParameter, AllowMultiple = false, Inherited = false)]
+internal sealed class DataAttribute : Attribute
+{
+    public readonly byte[] Data;
+
+    public DataAttribute(byte value)
+    {
+        Data = new byte[] { value };
+    }
+
+    public DataAttribute(byte[] data)
+    {
+        Data = data;
+    }
+}
+
+[MarkerAttribute]
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Method | AttributeTargets.Interface | AttributeTargets.Delegate, AllowMultiple = false, Inherited = false)]
+internal sealed class FlagAttribute : Attribute
+{
+    public readonly byte Value;
+
+    public FlagAttribute(byte value)
+    {
+        Value = value;
+    }
+}
+
+internal abstract class ChannelBase
+{
+    public abstract bool IsActive { get; }
+
+    public abstract event EventHandler StateChanged;
+
+    public abstract string[] GetNames();
+
+    public abstract SecureChannel Open(string name);
+
+    public abstract void Start();
+
+    public abstract void Stop();
+
+    public abstract void Close();
+
+    protected ChannelBase()
+    {
+    }
+}
+
+internal static class Diagnostics2
+{
+    private static MessageHandler messageHandler;
+    private static ExceptionHandler exceptionHandler;
+
+    public static event MessageHandler MessageReported
+    {
+        add
+        {
+            MessageHandler current = messageHandler;
+            MessageHandler previous;
+            do
+            {
+                previous = current;
+                MessageHandler combined = (MessageHandler)Delegate.Combine(previous, value);
+                // Retry until no other thread has swapped the field since it was read, so
+                // concurrent subscriptions are never lost. The compare is by reference because
+                // delegates compare equal by value.
+                current = Interlocked.CompareExchange(ref messageHandler, combined, previous);
+            }
+            while ((object)current != (object)previous);
+        }
+        remove
+        {
+            MessageHandler current = messageHandler;
+            MessageHandler previous;
+            do
+            {
+                previous = current;
+                // Delegate.Remove returns null when the last handler goes, which leaves the field
+                // null and makes reporting a no-op.
+                MessageHandler reduced = (MessageHandler)Delegate.Remove(previous, value);
+                // This uses the same compare-and-swap retry as add, so a removal cannot overwrite
+                // a subscription made at the same time.
+                current = Interlocked.CompareExchange(ref messageHandler, reduced, previous);
+            }
+            while ((object)current != (object)previous);
+        }
+    }
+
+    public static event ExceptionHandler ExceptionReported
+    {
+        add
+        {
+            ExceptionHandler current = exceptionHandler;
+            ExceptionHandler previous;
+            do
+            {
+                previous = current;
+                ExceptionHandler combined = (ExceptionHandler)Delegate.Combine(previous, value);
+                // Retry until the swap succeeds against the value last read, so subscribers added
+                // at the same time are all kept.
+                current = Interlocked.CompareExchange(ref exceptionHandler, combined, previous);
+            }
+            while ((object)current != (object)previous);
+        }
+        remove
+        {
+            ExceptionHandler current = exceptionHandler;
+            ExceptionHandler previous;
+            do
+            {
+                previous = current;
+                ExceptionHandler reduced = (ExceptionHandler)Delegate.Remove(previous, value);
+                // Lock-free removal that mirrors add and retries when another thread changed the
+                // list first.
+                current = Interlocked.CompareExchange(ref exceptionHandler, reduced, previous);
+            }
+            while ((object)current != (object)previous);
+        }
+    }
+
+    public static void ReportMessage(string message, IDictionary<string, string> properties)
+    {
+        // Read the field once into a local so an unsubscribe between the null check and the call
+        // cannot null it out. Handlers run on the caller's thread, and an exception from one stops
+        // the rest of the list.
+        MessageHandler handler = messageHandler;
+        if (handler == null)
+        {
+            return;
+        }
+        handler(message, properties);
+    }
+
+    public static void ReportException(Exception exception, IDictionary<string, string> properties = null)
+    {
+        // This takes the same single-read snapshot as ReportMessage. A null properties dictionary
+        // is passed through unchanged.
+        ExceptionHandler handler = exceptionHandler;
+        if (handler == null)
+        {
+            return;
+        }
+        handler(exception, properties);
+    }
+
+    public delegate void MessageHandler(string message, IDictionary<string, string> properties);
+
+    public delegate void ExceptionHandler(Exception exception, IDictionary<string, string> properties);
+}
+
+internal static class ArrayExtensions
+{
+    /// <summary>
+    /// Returns a copy without the first count items. For example, a length-5 array with count 2
+    /// gives items 2 to 4. A count equal to Length gives an empty array, and a negative count is
+    /// rejected by Slice.
+    /// </summary>
+    public static T[] SkipFirst<T>(this T[] array, int count)
+    {
+        if (count > array.Length)
+        {
+            throw new ArgumentOutOfRangeException();
+        }
+        // The remaining length is always non-negative here, because count was checked against
+        // Length above.
+        return Slice<T>(array, count, (array.Length - count));
+    }
+
+    public static T[] Slice<T>(this T[] array, int start, int length)
+    {
+        // The end is exclusive, so start + length may equal Length. For example, start 3 and
+        // length 2 on 5 items is accepted.
+        if (start < 0 || ((start + length) > array.Length))
+        {
+            throw new ArgumentOutOfRangeException();
+        }
+        T[] result = new T[length];
+        Array.Copy(array, start, result, 0, length);
+        return result;
+    }
+
+    public static T[] DeepClone<T>(this T[] array)
+    {
+        if (!((array is ICloneable) != false))
+        {
+            throw new Exception("Type param is not clonable");
+        }
+        T[] result = new T[array.Length];
+        int index = 0;
+        while ((index < array.Length))
+        {
+            result[index] = (T)((ICloneable)(array[index])).Clone();
+            index++;
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Sets items start to start + count - 1 and leaves the rest untouched. A count of 0 changes
+    /// nothing, even when start equals Length.
+    /// </summary>
+    public static void FillRange<T>(this T[] array, T value, int start, int count)
+    {
+        if ((start < 0) || (start > array.Length))
+        {
+            throw new ArgumentOutOfRangeException("Please provide numbers that are in the range of the array");
+        }
+        if ((count < 0) || (count > array.Length))
+        {
+            throw new ArgumentOutOfRangeException("Please provide numbers that aren't negative or out of size");
+        }
+        // The two bounds above pass on their own. For example, start 4 and count 4 on 5 items
+        // would still run past the end.
+        if (((start + count) > array.Length))
+        {
+            throw new ArgumentOutOfRangeException("Please provide numbers that aren't negative or out of size");
+        }
+        int end = (start + count);
+        int index = start;
+        while (((index < end)))
+        {
+            array[index] = value;
+            index++;
+        }
+    }
+
+    /// <summary>
+    /// A start greater than Length makes the count negative, and FillRange then throws.
+    /// </summary>
+    public static void FillFrom<T>(this T[] array, T value, int start)
+    {
+        array.FillRange<T>(value, start, (array.Length - start));
+    }
+
+    public static void FillAll<T>(this T[] array, T value)
+    {
+        // Starting at 0 covers the whole array, and an empty array is left as is.
+        array.FillFrom<T>(value, 0);
+    }
+
+    public static bool ContainsByte(this byte[] bytes, byte value)
+    {
+        int index = 0;
+        byte[] data = bytes;
+        while (((index < data.Length)))
+        {
+            if ((data[index] != value))
+            {
+                return false;
+            }
+            index++;
+        }
+        return true;
+    }
+}
