@@ -41,7 +41,7 @@ internal enum ToggleState : int {
 /// <summary>
 /// Failures are negative and None is zero, so "value &lt; 0" covers both Error and Failure.
 /// </summary>
-internal enum ErrorCode : int {
+internal enum ErrorStatus : int {
 	None = 0,
 	Error = -1,
 	Failure = -2,
@@ -281,7 +281,7 @@ internal enum FaultCode : int {
 }
 
 /// <summary>
-/// Mode (uint) and Stage (int) are separate enums whose numbers overlap. Do not cast one to the
+/// Mode (uint) and LoggingStage (int) are separate enums whose numbers overlap. Do not cast one to the
 /// other.
 /// </summary>
 internal enum Mode : uint {
@@ -290,7 +290,7 @@ internal enum Mode : uint {
 	Write = 2u,
 }
 
-internal enum Stage : int {
+internal enum LoggingStage : int {
 	Init = 0,
 	Connect = 1,
 	Transfer = 2,

@@ -30,7 +30,7 @@ class LogPoller
     private LogReaderBase[][] readers;
     private ReaderSlice[] readerSlices;
     private LogReaderBase batchedReader;
-    private Stage state;
+    private LoggingStage state;
     private TimeSpan lastTimestamp;
     private int sampleCounter;
     private ParamBlock[] definitions;
@@ -70,7 +70,7 @@ class LogPoller
         }
     }
 
-    public Stage State
+    public LoggingStage State
     {
         get => state; 
         private set
@@ -78,7 +78,7 @@ class LogPoller
             if (value != state)
             {
                 state = value;
-                EventHandler<Stage> handler = StateChanged;
+                EventHandler<LoggingStage> handler = StateChanged;
                 handler?.Invoke(this, value);
             }
         }
@@ -93,7 +93,7 @@ class LogPoller
     {
         get
         {
-            if (State == Stage.Connect || State == Stage.Transfer)
+            if (State == LoggingStage.Connect || State == LoggingStage.Transfer)
             {
                 throw new InvalidOperationException(StringTable.GetString(58117));
             }
@@ -109,7 +109,7 @@ class LogPoller
     }
     public event EventHandler<ChannelConfig> DataReceived;
     public event EventHandler<Exception> ErrorOccurred;
-    public event EventHandler<Stage> StateChanged;
+    public event EventHandler<LoggingStage> StateChanged;
 
     /// <summary>
     /// Constructor
@@ -196,12 +196,12 @@ class LogPoller
 
         try
         {
-            State = Stage.Connect;
+            State = LoggingStage.Connect;
             Prepare();
             CreateReaders();
             AttachReaders();
             BuildBatch();
-            State = Stage.Transfer;
+            State = LoggingStage.Transfer;
             PollLoop();
         }
         catch (Exception ex)
@@ -209,7 +209,7 @@ class LogPoller
             error = ex;
         }
 
-        State = Stage.Finish;
+        State = LoggingStage.Finish;
         // Runs after every outcome, including a failure during setup, and swallows its own errors
         // so the final state change still happens.
         ResetBatchedReader();
@@ -227,7 +227,7 @@ class LogPoller
             }
         }
 
-        State = Stage.Init;
+        State = LoggingStage.Init;
     }
     private static LogParam[] CollectLogParams(ParamBlock[] blocks)
     {

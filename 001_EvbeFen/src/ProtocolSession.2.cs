@@ -194,10 +194,10 @@ internal abstract class ProtocolSession
 
 	public void Pause(int count)
 	{
-		PauseWithMode(count, ChannelKind.Primary);
+		PauseWithMode(count, ChannelSlot.Primary);
 	}
 
-	public virtual void PauseWithMode(int count, ChannelKind kind)
+	public virtual void PauseWithMode(int count, ChannelSlot kind)
 	{
 		if (count < 1)
 		{

@@ -68,7 +68,7 @@ internal class WarningHistoryActivity : PresenterActivity
             try
             {
                 Activity.ShowProgress(null, -1);
-                FeatureFlags legacyWarningSummary = await EcuReader.ReadStatusFlagsAsync();
+                WarningSummaryFlags legacyWarningSummary = await EcuReader.ReadStatusFlagsAsync();
                 // Each row pairs a label with one of two texts, chosen by the flag's value. The
                 // row order sets the on-screen order.
                 items = new QuickListItem[]

@@ -369,11 +369,11 @@ internal class ZReadings : ReadingsBase
         SampleReceived?.Invoke(this, sample);
     }
 
-    private void OnPollerStateChanged(object sender, Stage stage)
+    private void OnPollerStateChanged(object sender, LoggingStage stage)
     {
         // Only the Connect stage counts as recording. Every other stage clears it, and
         // RecordingChanged fires only on a real change.
-        if (stage == Stage.Connect)
+        if (stage == LoggingStage.Connect)
         {
             IsRecording = true;
             return;

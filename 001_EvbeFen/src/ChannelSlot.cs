@@ -1,7 +1,7 @@
 /// <summary>
 /// Primary is zero, the default channel.
 /// </summary>
-internal enum ChannelKind : uint
+internal enum ChannelSlot : uint
 {
     Primary = 0,
     Secondary = 1,

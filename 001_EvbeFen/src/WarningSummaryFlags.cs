@@ -1,7 +1,7 @@
 /// <summary>
 /// Thirteen booleans copied by value; a default instance has all flags false.
 /// </summary>
-internal struct FeatureFlags
+internal struct WarningSummaryFlags
 {
     public bool Flag1;
     public bool Flag2;
