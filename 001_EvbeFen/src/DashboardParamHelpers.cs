@@ -349,7 +349,7 @@ static class DashboardParamHelpers
             return null;
         }
 
-        return UnitConverter.ApplyUnitSettings(logParam, unitSettings);
+        return UnitSettingsConverter.ApplyUnitSettings(logParam, unitSettings);
     }
 
     public static LogParam ResolveLogParam(IEnumerable<LogMessage> messages, XmlLogParamRef paramRef, UnitSettings unitSettings)
@@ -361,7 +361,7 @@ static class DashboardParamHelpers
 
         // FindLogParam can return null here, and that result is handed to ApplyUnitSettings
         // without the null check ConvertLogParam makes.
-        return UnitConverter.ApplyUnitSettings(DashboardParamHelpers.FindLogParam(messages, paramRef), unitSettings);
+        return UnitSettingsConverter.ApplyUnitSettings(DashboardParamHelpers.FindLogParam(messages, paramRef), unitSettings);
     }
 
     public static LogParam[] ResolveLogParams(IEnumerable<LogMessage> messages, IEnumerable<XmlLogParamRef> paramRefs, UnitSettings unitSettings)
@@ -401,7 +401,7 @@ static class DashboardParamHelpers
                 LogParam logParam = parameters[i];
                 // Dictionary.Add throws if the same LogParam key appears twice across the
                 // messages.
-                dictionary.Add(logParam, UnitConverter.ApplyUnitSettings(logParam, unitSettings));
+                dictionary.Add(logParam, UnitSettingsConverter.ApplyUnitSettings(logParam, unitSettings));
             }
         }
 

@@ -258,7 +258,7 @@ class DataLogActivity : PresenterActivity
         /// and the message count stays the same.
         /// </summary>
         static LogMessage[] ConvertUnits(LogMessage[] messages) {
-            return messages.Select(message => new LogMessage(message.Header, message.Parameters.Select(param => UnitConverter.ApplyUnitSettings(param, LoggingPreferencesManager.Instance.Settings.Units)).ToArray())).ToArray();
+            return messages.Select(message => new LogMessage(message.Header, message.Parameters.Select(param => UnitSettingsConverter.ApplyUnitSettings(param, LoggingPreferencesManager.Instance.Settings.Units)).ToArray())).ToArray();
         }
     }
 }

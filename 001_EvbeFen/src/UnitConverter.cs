@@ -9,7 +9,7 @@ using EvbeFen.Units;
 /// Rewrites log param scaling between units of the same class. Only kph/mph, bar/psi/hPa and
 /// degC/degF pairs are handled; any other pairing throws.
 /// </summary>
-internal static class UnitConverter
+internal static class UnitSettingsConverter
 {
     /// <summary>
     /// Kilometres per mile, so kph is divided by it to get mph: 100 kph / 1.609344 ≈ 62.14 mph.

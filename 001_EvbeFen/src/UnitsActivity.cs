@@ -43,9 +43,9 @@ class UnitsActivity : PresenterActivity
         var list = new List<QuickListItem>();
         var units = LoggingPreferencesManager.Instance.Settings.Units;
 
-        list.Add(new QuickListNameValue("Speed Units", UnitConverter.GetUnitName(units.SpeedUnit), "Speed Units"));
-        list.Add(new QuickListNameValue("Pressure Units", UnitConverter.GetUnitName(units.PressureUnit), "Pressure Units"));
-        list.Add(new QuickListNameValue("Temperature Units", UnitConverter.GetUnitName(units.TemperatureUnit), "Temperature Units"));
+        list.Add(new QuickListNameValue("Speed Units", UnitSettingsConverter.GetUnitName(units.SpeedUnit), "Speed Units"));
+        list.Add(new QuickListNameValue("Pressure Units", UnitSettingsConverter.GetUnitName(units.PressureUnit), "Pressure Units"));
+        list.Add(new QuickListNameValue("Temperature Units", UnitSettingsConverter.GetUnitName(units.TemperatureUnit), "Temperature Units"));
 
         items = list.ToArray();
 
@@ -64,7 +64,7 @@ class UnitsActivity : PresenterActivity
         if (tag == "Speed Units")
         {
             var speedUnits = new Unit[] { Unit.Kph, Unit.Mph };
-            var speedNames = speedUnits.Select (i => UnitConverter.GetUnitName (i)).ToArray ();
+            var speedNames = speedUnits.Select (i => UnitSettingsConverter.GetUnitName (i)).ToArray ();
 
             // IndexOf gives -1 when the stored unit is not in this array, and the dialog then
             // opens with no row checked.
@@ -87,7 +87,7 @@ class UnitsActivity : PresenterActivity
         if (tag == "Pressure Units")
         {
             var pressureUnits = new Unit[] { Unit.Bar, Unit.Psi, Unit.HPa };
-            var pressureNames = pressureUnits.Select (i => UnitConverter.GetUnitName (i)).ToArray ();
+            var pressureNames = pressureUnits.Select (i => UnitSettingsConverter.GetUnitName (i)).ToArray ();
 
             var selected = Array.IndexOf(pressureUnits, LoggingPreferencesManager.Instance.Settings.Units.PressureUnit);
 
@@ -104,7 +104,7 @@ class UnitsActivity : PresenterActivity
         if (tag == "Temperature Units")
         {
             var temperatureUnits = new Unit[] { Unit.Celsius, Unit.Farenheit };
-            var temperatureNames = temperatureUnits.Select (i => UnitConverter.GetUnitName (i)).ToArray ();
+            var temperatureNames = temperatureUnits.Select (i => UnitSettingsConverter.GetUnitName (i)).ToArray ();
 
             var selected = Array.IndexOf(temperatureUnits, LoggingPreferencesManager.Instance.Settings.Units.TemperatureUnit);
 
