@@ -262,7 +262,7 @@ internal partial class DashboardActivity : PresenterActivity
         {
             // A custom image that cannot be read falls through and clears the image instead of
             // keeping the old bitmap.
-            if (dashboardFile.BackgroundMode == XmlDashboardBackgroundMode.Custom)
+            if (dashboardFile.BackgroundMode == XmlDashboardBackgroundMode.Single)
             {
                 byte[] imageData = DashboardFileStore.ReadDashboardBytes(dashboardName);
                 if (imageData != null)

@@ -236,7 +236,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
                 for (int i = 0; i < parameters.Length; i++)
                 {
                     ParamReference reference = parameters[i];
-                    if (reference != null && reference.Matches(param))
+                    if (reference != null && reference.MatchesLogParam(param))
                     {
                         // A widget that shows the same value in several slots gets one binding per
                         // slot.

@@ -330,7 +330,7 @@ internal static class LogParamHelpers
             LogParam[] commandSetParameters = item.Parameters;
             foreach (LogParam logParam in commandSetParameters)
             {
-                if (parameter.UsesLogParameter(logParam))
+                if (parameter.MatchesLogParam(logParam))
                 {
                     return logParam;
                 }
@@ -434,7 +434,7 @@ internal static class LogParamHelpers
                     ParamReference[] parameters = dashboardSingleValueWidget.Parameters;
                     foreach (ParamReference dashboardLogParameter in parameters)
                     {
-                        if (dashboardLogParameter != null && dashboardLogParameter.UsesLogParameter(parameter))
+                        if (dashboardLogParameter != null && dashboardLogParameter.MatchesLogParam(parameter))
                         {
                             return true;
                         }

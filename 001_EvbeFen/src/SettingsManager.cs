@@ -651,7 +651,7 @@ internal class SettingsManager : VehicleSessionBase<DrareTo.Settings>
 	{
 		foreach (ParamReference paramRef in paramRefs)
 		{
-			if (paramRef.Matches(param))
+			if (paramRef.MatchesLogParam(param))
 				return true;
 		}
 
@@ -662,7 +662,7 @@ internal class SettingsManager : VehicleSessionBase<DrareTo.Settings>
 	{
 		foreach (ParamRef paramRef in profile.ParamRefs)
 		{
-			if (paramRef.Matches(param))
+			if (paramRef.MatchesLogParam(param))
 				return true;
 		}
 

@@ -19,7 +19,7 @@ namespace EvbeFen.XmlFiles
 		public int ScreenHeight { get; set; }
 		public XmlDashboardPage[] Pages { get; set; } = new XmlDashboardPage[0];
 		public XmlDashboardColors Colors { get; set; } = new XmlDashboardColors();
-		public XmlDashboardBackgroundMode BackgroundMode { get; set; } = XmlDashboardBackgroundMode.DisplayChart;
+		public XmlDashboardBackgroundMode BackgroundMode { get; set; } = XmlDashboardBackgroundMode.Single;
 
 		/// <summary>
 		/// Rejects files whose Version exceeds CurrentVersion, so fields from a newer format are
