@@ -1,0 +1,126 @@
+// Stand-in of the platform's ActivityThread: holds the app object, the activity stack, started services and
+// open dialogs, and runs the activity lifecycle on the main loop. The host (stubs/AndroidHost) drives it.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Android.Content;
+using Android.Content.PM;
+
+namespace Android.App
+{
+    public sealed class ActivityThread
+    {
+        public static ActivityThread Current { get; } = new ActivityThread();
+
+        readonly List<Activity> activities = new List<Activity>();
+        readonly Dictionary<Type, Service> services = new Dictionary<Type, Service>();
+        internal readonly List<Application.IActivityLifecycleCallbacks> LifecycleCallbacks = new List<Application.IActivityLifecycleCallbacks>();
+        internal readonly List<Dialog> Dialogs = new List<Dialog>();
+
+        public Application Application { get; private set; }
+        public IReadOnlyList<Activity> Activities => activities;
+        public Activity Top => activities.Count > 0 ? activities[activities.Count - 1] : null;
+        public Dialog TopDialog => Dialogs.LastOrDefault(d => d.IsShowing);
+
+        public void Bind(Application application)
+        {
+            Application = application;
+            application.OnCreate();
+        }
+
+        public void StartActivity(Intent intent, Activity caller, int requestCode) =>
+            new Android.OS.Handler().Post(() => Launch(intent, caller, requestCode));
+
+        void Launch(Intent intent, Activity caller, int requestCode)
+        {
+            var type = intent.Component?.Type;
+            if (type == null || !typeof(Activity).IsAssignableFrom(type))
+            {
+                Console.WriteLine($"[device] no activity on this device handles {intent}");
+                if (caller != null && requestCode >= 0) caller.PerformActivityResult(requestCode, Result.Canceled, null);
+                return;
+            }
+            var attribute = type.GetCustomAttribute<ActivityAttribute>();
+            var existing = activities.LastOrDefault(a => a.GetType() == type && !a.IsFinishing);
+            bool clearTop = (intent.Flags & ActivityFlags.ClearTop) != 0 || attribute?.LaunchMode == LaunchMode.SingleTask;
+            bool singleTop = (intent.Flags & ActivityFlags.SingleTop) != 0 || attribute?.LaunchMode == LaunchMode.SingleTop;
+            if (existing != null && (clearTop || (singleTop && existing == Top)))
+            {
+                while (Top != existing) Remove(Top);
+                existing.PerformPause();
+                existing.PerformNewIntent(intent);
+                existing.PerformResume();
+                return;
+            }
+            if ((intent.Flags & ActivityFlags.ClearTask) != 0)
+                while (Top != null) Remove(Top);
+
+            var activity = (Activity)Activator.CreateInstance(type, true);
+            activity.Intent = intent;
+            activity.Caller = caller;
+            activity.RequestCode = requestCode;
+            var previous = Top;
+            previous?.PerformPause();
+            activities.Add(activity);
+            activity.PerformCreate(null);
+            foreach (var c in LifecycleCallbacks.ToArray()) c.OnActivityCreated(activity, null);
+            activity.PerformStart();
+            foreach (var c in LifecycleCallbacks.ToArray()) c.OnActivityStarted(activity);
+            activity.PerformResume();
+            foreach (var c in LifecycleCallbacks.ToArray()) c.OnActivityResumed(activity);
+            previous?.PerformStop();
+        }
+
+        // Takes a finished activity off the stack, hands its result back and resumes the one below.
+        internal void Remove(Activity activity)
+        {
+            if (!activities.Contains(activity)) return;
+            bool wasTop = activity == Top;
+            if (activity.LifecycleState == Activity.State.Resumed)
+            {
+                activity.PerformPause();
+                foreach (var c in LifecycleCallbacks.ToArray()) c.OnActivityPaused(activity);
+            }
+            activities.Remove(activity);
+            foreach (var d in Dialogs.Where(d => d.Context == activity).ToArray()) d.Dismiss();
+            if (activity.Caller != null && activity.RequestCode >= 0 && activities.Contains(activity.Caller))
+                activity.Caller.PerformActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
+            var top = Top;
+            if (wasTop && top != null && top.LifecycleState != Activity.State.Resumed)
+            {
+                if (top.LifecycleState == Activity.State.Stopped) { top.PerformRestart(); top.PerformStart(); }
+                top.PerformResume();
+            }
+            if (activity.LifecycleState != Activity.State.Stopped)
+            {
+                activity.PerformStop();
+                foreach (var c in LifecycleCallbacks.ToArray()) c.OnActivityStopped(activity);
+            }
+            activity.PerformDestroy();
+            foreach (var c in LifecycleCallbacks.ToArray()) c.OnActivityDestroyed(activity);
+        }
+
+        internal ComponentName StartService(Context context, Intent intent)
+        {
+            var type = intent.Component?.Type;
+            if (type == null) return null;
+            if (!services.TryGetValue(type, out var service))
+            {
+                service = (Service)Activator.CreateInstance(type, true);
+                services[type] = service;
+                service.OnCreate();
+            }
+            service.OnStartCommand(intent, 0, 1);
+            return intent.Component;
+        }
+
+        internal bool StopService(Intent intent)
+        {
+            var type = intent.Component?.Type;
+            if (type == null || !services.Remove(type, out var service)) return false;
+            service.OnDestroy();
+            return true;
+        }
+    }
+}

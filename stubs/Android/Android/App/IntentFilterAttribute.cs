@@ -1,0 +1,17 @@
+// Stand-in of Android.App.IntentFilterAttribute.
+using System;
+
+namespace Android.App
+{
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class IntentFilterAttribute : Attribute
+    {
+        public IntentFilterAttribute(string[] actions) { Actions = actions; }
+        public string[] Actions { get; }
+        public string[] Categories { get; set; }
+        public string DataScheme { get; set; }
+        public string DataHost { get; set; }
+        public string DataPathPattern { get; set; }
+        public string DataMimeType { get; set; }
+    }
+}

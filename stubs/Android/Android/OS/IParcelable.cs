@@ -1,0 +1,7 @@
+// Stand-in of Android.OS.IParcelable.
+namespace Android.OS
+{
+    public interface IParcelable : Android.Runtime.IJavaObject
+    {
+    }
+}

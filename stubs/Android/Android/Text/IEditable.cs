@@ -1,0 +1,7 @@
+// Stand-in of Android.Text.IEditable.
+namespace Android.Text
+{
+    public interface IEditable : Java.Lang.ICharSequence
+    {
+    }
+}

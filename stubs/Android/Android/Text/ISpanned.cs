@@ -1,0 +1,7 @@
+// Stand-in of Android.Text.ISpanned.
+namespace Android.Text
+{
+    public interface ISpanned : Java.Lang.ICharSequence
+    {
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in of Android.Util.TypedValue.
+namespace Android.Util
+{
+    public class TypedValue : Java.Lang.Object
+    {
+        public int Data { get; set; }
+        public int ResourceId { get; set; }
+        public int Type { get; set; }
+        public float GetDimension(DisplayMetrics metrics) => Data * metrics.Density;
+    }
+}

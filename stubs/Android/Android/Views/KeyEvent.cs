@@ -1,0 +1,7 @@
+// Stand-in of Android.Views.KeyEvent.
+namespace Android.Views
+{
+    public class KeyEvent : Java.Lang.Object
+    {
+    }
+}

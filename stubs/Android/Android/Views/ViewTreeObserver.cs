@@ -1,0 +1,11 @@
+// Stand-in of Android.Views.ViewTreeObserver: there is no layout pass, so its events do not fire.
+using System;
+
+namespace Android.Views
+{
+    public class ViewTreeObserver : Java.Lang.Object
+    {
+        public event EventHandler GlobalLayout;
+        public bool IsAlive => true;
+    }
+}

@@ -1,0 +1,100 @@
+// Stand-in of Android.Widget.AbsListView: every row is laid out at once; its children are the adapter's row
+// views, made again whenever the adapter tells of a change. Keeps the checked rows of a choice mode.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+using Android.Database;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+
+namespace Android.Widget
+{
+    public abstract class AbsListView : AdapterView<IListAdapter>
+    {
+        IListAdapter adapter;
+        readonly Observer observer;
+        readonly HashSet<int> checkedPositions = new HashSet<int>();
+
+        protected AbsListView(Context context) : base(context) { observer = new Observer(this); }
+        protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs) { observer = new Observer(this); }
+        protected AbsListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { observer = new Observer(this); }
+        protected AbsListView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { observer = new Observer(this); }
+
+        public override IListAdapter Adapter
+        {
+            get => adapter;
+            set
+            {
+                adapter?.UnregisterDataSetObserver(observer);
+                adapter = value;
+                adapter?.RegisterDataSetObserver(observer);
+                checkedPositions.Clear();
+                LayoutRows();
+            }
+        }
+
+        public virtual ChoiceMode ChoiceMode { get; set; }
+        public int CheckedItemCount => checkedPositions.Count;
+        public int CheckedItemPosition => ChoiceMode == ChoiceMode.Single && checkedPositions.Count == 1 ? checkedPositions.First() : InvalidPosition;
+        public bool IsItemChecked(int position) => checkedPositions.Contains(position);
+        public SparseBooleanArray CheckedItemPositions { get { var a = new SparseBooleanArray(); foreach (var p in checkedPositions) a.Put(p, true); return a; } }
+        public virtual void SetItemChecked(int position, bool value)
+        {
+            if (ChoiceMode == ChoiceMode.None) return;
+            if (value && ChoiceMode == ChoiceMode.Single) checkedPositions.Clear();
+            if (value) checkedPositions.Add(position); else checkedPositions.Remove(position);
+            MarkRows();
+        }
+        public void ClearChoices() { checkedPositions.Clear(); MarkRows(); }
+
+        public override bool PerformItemClick(View view, int position, long id)
+        {
+            if (ChoiceMode == ChoiceMode.Single) SetItemChecked(position, true);
+            else if (ChoiceMode != ChoiceMode.None) SetItemChecked(position, !IsItemChecked(position));
+            return base.PerformItemClick(view, position, id);
+        }
+
+        // The rows are this view's children: the adapter's views, before them the headers and after them the footers.
+        internal virtual IList<View> Headers => Array.Empty<View>();
+        internal virtual IList<View> Footers => Array.Empty<View>();
+        internal void LayoutRows()
+        {
+            var old = Enumerable.Range(0, ChildCount).Select(GetChildAt).ToList();
+            RemoveAllViews();
+            foreach (var h in Headers) AddView(h);
+            if (adapter != null)
+                for (int i = 0; i < adapter.Count; i++)
+                {
+                    int at = Headers.Count + i;
+                    var convert = at < old.Count && adapter.GetItemViewType(i) >= 0 && !Headers.Contains(old[at]) && !Footers.Contains(old[at]) ? old[at] : null;
+                    var row = adapter.GetView(i, convert, this);
+                    if (row.Parent is ViewGroup p) p.RemoveView(row);
+                    AddView(row);
+                }
+            foreach (var f in Footers) AddView(f);
+            if (EmptyView != null) EmptyView.Visibility = adapter == null || adapter.IsEmpty ? ViewStates.Visible : ViewStates.Gone;
+            MarkRows();
+        }
+        void MarkRows()
+        {
+            if (ChoiceMode == ChoiceMode.None) return;
+            for (int i = 0; i < ChildCount; i++)
+            {
+                var row = GetChildAt(i);
+                bool on = checkedPositions.Contains(i);
+                row.Activated = on;
+                if (row is CheckedTextView c) c.Checked = on;
+            }
+        }
+
+        sealed class Observer : DataSetObserver
+        {
+            readonly AbsListView list;
+            public Observer(AbsListView list) { this.list = list; }
+            public override void OnChanged() => list.LayoutRows();
+            public override void OnInvalidated() => list.LayoutRows();
+        }
+    }
+}

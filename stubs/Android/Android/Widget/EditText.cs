@@ -1,0 +1,19 @@
+// Stand-in of Android.Widget.EditText: text the user types (the host's `type` command sets it).
+using System;
+using Android.Content;
+using Android.Runtime;
+using Android.Util;
+
+namespace Android.Widget
+{
+    public class EditText : TextView
+    {
+        public EditText(Context context) : base(context) { }
+        public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        public int SelectionStart { get; private set; }
+        public void SetSelection(int index) => SelectionStart = index;
+        public void SelectAll() => SelectionStart = 0;
+    }
+}

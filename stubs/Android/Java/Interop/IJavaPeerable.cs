@@ -1,0 +1,7 @@
+// Stand-in of Java.Interop.IJavaPeerable.
+namespace Java.Interop
+{
+    public interface IJavaPeerable : System.IDisposable
+    {
+    }
+}
