@@ -1,0 +1,41 @@
+using System;
+using EvbeFen.Dtcs;
+using Xunit;
+
+public class DiagTests
+{
+    [Fact]
+    public void TroubleCodesSplitTheSystemBandsUnpackAndParse()
+    {
+        var chassis = new TroubleCode((ushort)16500);
+        Assert.Equal((CodePrefix.Chassis, 116u), (chassis.Prefix, chassis.Number));
+        var packed = new TroubleCode(0x404205u, 0, 1);
+        Assert.Equal((CodePrefix.Chassis, 66u, (byte?)5), (packed.Prefix, packed.Number, packed.Suffix));
+        Assert.Equal(CodePrefix.Raw, new TroubleCode(0x123456u, 1, 0).Prefix);
+        Assert.Throws<ArgumentOutOfRangeException>(() => new TroubleCode(0x1000000u, 0, 0));
+        var parsed = new TroubleCode("P0420");
+        Assert.Equal((CodePrefix.Powertrain, 0x420u), (parsed.Prefix, parsed.Number));
+        Assert.Throws<ArgumentException>(() => new TroubleCode("p0420"));
+
+        var network = new DiagnosticTroubleCode((ushort)49152);
+        Assert.Equal((DiagLevel.Full, 0u), (network.Category, network.Code));
+        var withFailure = new DiagnosticTroubleCode(0x401207u, 0, 1);
+        Assert.Equal((DiagLevel.Basic, 0x12u, (byte?)7), (withFailure.Category, withFailure.Code, withFailure.FailureType));
+        Assert.Equal(DiagLevel.Extended, new DiagnosticTroubleCode("P0123").Category);
+        Assert.Throws<ArgumentException>(() => new DiagnosticTroubleCode(1u, 2, 0));
+    }
+
+    [Fact]
+    public void DescriptionProvidersLookUpTheirOwnAndInheritedCodes()
+    {
+        var mx5 = new DtcDescProviderEcuMazdaMx5();
+        Assert.Equal("Manifold Absolute Pressure/Barometric Pressure Circuit High", mx5.GetValueOrEmpty("P0108"));
+        Assert.Equal(string.Empty, mx5.GetValueOrEmpty("P0420"));
+        var dit = new DtcDescProviderEcuSubaruDit();
+        Assert.Equal(ResourceText.GetString(291983), dit.GetValueOrEmpty(ResourceText.GetString(291977)));
+        Assert.Equal(ResourceText.GetString(298842), dit.GetValueOrEmpty(ResourceText.GetString(298852)));
+        foreach (Type provider in typeof(DtcDescProviderEcu).Assembly.GetTypes())
+            if (provider.Namespace == "EvbeFen.Dtcs" && !provider.IsNested)
+                Assert.NotNull(Activator.CreateInstance(provider, true));
+    }
+}
