@@ -101,6 +101,12 @@ namespace Android.App
             foreach (var c in LifecycleCallbacks.ToArray()) c.OnActivityDestroyed(activity);
         }
 
+        // The options menu as the action bar shows it (made on first use and after InvalidateOptionsMenu).
+        public Android.Views.IMenu OptionsMenu(Activity activity) => activity.GetOptionsMenu();
+        // The action bar's up button, as a menu item (android.R.id.home), when the activity shows it.
+        public Android.Views.IMenuItem HomeItem(Activity activity) =>
+            activity.ActionBar.HomeAsUp ? new Android.Views.MenuItemImpl(activity, 0, Android.Resource.Id.Home, "home") : null;
+
         internal ComponentName StartService(Context context, Intent intent)
         {
             var type = intent.Component?.Type;

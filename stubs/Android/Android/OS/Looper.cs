@@ -18,7 +18,11 @@ namespace Android.OS
         public bool IsCurrentThread => System.Threading.Thread.CurrentThread == Thread;
 
         // Not in Android: the host calls these to own and drain the main loop.
-        public static void PrepareMainLooper() => MainLooper.Thread = System.Threading.Thread.CurrentThread;
+        public static void PrepareMainLooper()
+        {
+            MainLooper.Thread = System.Threading.Thread.CurrentThread;
+            SynchronizationContext.SetSynchronizationContext(new MainSynchronizationContext());
+        }
         internal void Enqueue(Action action) { queue.Enqueue(action); posted.Set(); }
         public int RunPending()
         {
@@ -26,6 +30,18 @@ namespace Android.OS
             while (queue.TryDequeue(out var action)) { action(); n++; }
             return n;
         }
+        // As on Android, an await on the main thread continues on the main loop.
+        sealed class MainSynchronizationContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => MainLooper.Enqueue(() => d(state));
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (MainLooper.IsCurrentThread) d(state);
+                else { using var done = new ManualResetEventSlim(); MainLooper.Enqueue(() => { try { d(state); } finally { done.Set(); } }); done.Wait(); }
+            }
+            public override SynchronizationContext CreateCopy() => this;
+        }
+
         public bool WaitForPost(int milliseconds) => posted.WaitOne(milliseconds);
     }
 }
