@@ -328,7 +328,7 @@ internal class BackgroundImageScreen : HudViewControllerBase
 
     private void UpdatePageSelectorVisibility()
     {
-        if (Settings.BackgroundMode == BackgroundMode.PerPage)
+        if (Settings.BackgroundMode == BackgroundMode.ForEachPage)
         {
             PageScrollView.Visibility = ViewStates.Visible;
         }
@@ -355,7 +355,7 @@ internal class BackgroundImageScreen : HudViewControllerBase
     {
         // A missing image comes back as null, and that null drives the empty state: the
         // placeholder text is shown and Clear is disabled.
-        byte[] imageBytes = Settings.BackgroundMode == BackgroundMode.PerPage
+        byte[] imageBytes = Settings.BackgroundMode == BackgroundMode.ForEachPage
                 ? BlockWriter.LoadPageImage(StorageKey, selectedPage)
                 : BlockWriter.LoadImage(StorageKey);
         if (imageBytes != null)
@@ -385,7 +385,7 @@ internal class BackgroundImageScreen : HudViewControllerBase
 
     private void OnPerPageModeClick(object sender, EventArgs e)
     {
-        Settings.BackgroundMode = BackgroundMode.PerPage;
+        Settings.BackgroundMode = BackgroundMode.ForEachPage;
         UpdatePageSelectorVisibility();
         ShowStoredImage();
     }
@@ -429,7 +429,7 @@ internal class BackgroundImageScreen : HudViewControllerBase
         PreviewImageView.Visibility = ViewStates.Invisible;
         NoImageTextView.Visibility = ViewStates.Visible;
         ClearImageButton.Enabled = false;
-        if (Settings.BackgroundMode == BackgroundMode.PerPage)
+        if (Settings.BackgroundMode == BackgroundMode.ForEachPage)
         {
             BlockWriter.DeletePageImage(StorageKey, selectedPage);
         }

@@ -295,7 +295,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
 
     void UpdateBackgroundImage()
     {
-        if (Dashboard.BackgroundMode == BackgroundMode.Shared)
+        if (Dashboard.BackgroundMode == BackgroundMode.Single)
         {
             var img = BlockWriter.LoadBackgroundImage(DashboardName);
 
@@ -324,7 +324,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
         {
             // Images are loaded only in PerPage mode; in every other mode each page image is
             // cleared.
-            var img = Dashboard.BackgroundMode == BackgroundMode.PerPage ? BlockWriter.LoadPageImage(DashboardName, loop) : null;
+            var img = Dashboard.BackgroundMode == BackgroundMode.ForEachPage ? BlockWriter.LoadPageImage(DashboardName, loop) : null;
 
             if (img != null)
             {

@@ -40,10 +40,10 @@ public abstract class Instrument : Widget2
     {
         get
         {
-            // Array length and slot index come from ArrayDeserializer. Every slot other than the
-            // one set below stays null, so callers must skip nulls.
-            ParamReference[] parameters = new ParamReference[ArrayDeserializer.GetInt(11)];
-            parameters[ArrayDeserializer.GetInt(1)] = ParamRef;
+            // One slot, as in XmlDashboardSingleParamInstrument; it is null while no parameter is
+            // chosen, so callers must skip nulls.
+            ParamReference[] parameters = new ParamReference[1];
+            parameters[0] = ParamRef;
             return parameters;
         }
     }

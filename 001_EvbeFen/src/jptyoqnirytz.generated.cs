@@ -78,12 +78,12 @@ internal class SettingsFragment : HudViewControllerBase {
         string typeText;
         Android.Graphics.Color typeColor;
         switch (Setting.Type) {
-            case ThresholdType.Alert: {
+            case ThresholdType.Alarm: {
                 typeText = StringTable.GetString(119772);
                 typeColor = AccentColor;
                 break;
             }
-            case ThresholdType.Warning: {
+            case ThresholdType.WarmingUp: {
                 typeText = StringTable.GetString(119330);
                 typeColor = SecondaryColor2;
                 break;
@@ -99,7 +99,7 @@ internal class SettingsFragment : HudViewControllerBase {
         list.Add(new EvbeFen.Android.QuickListNameValueColor(StringTable.GetString(119468), typeText, typeColor, StringTable.GetString(119468)));
         // The flash-screen switch exists only for Alert, so switching to Warning hides it while
         // FlashScreen keeps its last value.
-        if (Setting.Type == ThresholdType.Alert) {
+        if (Setting.Type == ThresholdType.Alarm) {
             list.Add(new EvbeFen.Android.QuickListSwitch(StringTable.GetString(119540), Setting.FlashScreen, OnFlashScreenChanged));
         }
         items = list.ToArray();

@@ -1,3 +1,5 @@
+global using ThresholdType = EvbeFen.Dashboards.DashboardThresholdType;
+
 namespace EvbeFen.Dashboards
 {
     /// <summary>

@@ -1,3 +1,5 @@
+global using BackgroundMode = EvbeFen.XmlFiles.XmlDashboardBackgroundMode;
+
 namespace EvbeFen.XmlFiles
 {
     /// <summary>

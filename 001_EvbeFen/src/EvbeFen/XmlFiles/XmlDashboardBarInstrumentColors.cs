@@ -1,3 +1,5 @@
+global using BarInstrumentColors = EvbeFen.XmlFiles.XmlDashboardBarInstrumentColors;
+
 namespace EvbeFen.XmlFiles
 {
 	/// <summary>

@@ -1,3 +1,5 @@
+global using ChartInstrumentChannel = EvbeFen.XmlFiles.XmlDashboardChartInstrumentChannel;
+
 namespace EvbeFen.XmlFiles
 {
 	/// <summary>

@@ -1,3 +1,5 @@
+global using ChartColors = EvbeFen.XmlFiles.XmlDashboardChartInstrumentColors;
+
 namespace EvbeFen.XmlFiles
 {
 	/// <summary>

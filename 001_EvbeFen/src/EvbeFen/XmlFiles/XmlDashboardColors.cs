@@ -1,3 +1,5 @@
+global using DashboardColors = EvbeFen.XmlFiles.XmlDashboardColors;
+
 namespace EvbeFen.XmlFiles
 {
 	/// <summary>

@@ -1,3 +1,5 @@
+global using EditMode = EvbeFen.XmlFiles.XmlDashboardOrientation;
+
 namespace EvbeFen.XmlFiles
 {
     /// <summary>
