@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 
 /// <summary>
-/// Reads a table made of metadata lines starting with "#", then one header row, then data rows.
+/// Reads a table as CsvWriter writes it: quoted "key":"value metadata lines, then one header row,
+/// then data rows.
 /// </summary>
 internal class CsvReader : IDisposable
 {
@@ -52,7 +53,7 @@ internal class CsvReader : IDisposable
         string line;
         while ((line = ReadLineCounted()) != null)
         {
-            bool isMetadata = line.StartsWith("#", StringComparison.InvariantCulture);
+            bool isMetadata = line.StartsWith("\"", StringComparison.InvariantCulture);
             if (!isMetadata)
             {
                 break;
@@ -76,12 +77,6 @@ internal class CsvReader : IDisposable
         if (line == null)
         {
             return null;
-        }
-        // Every data row must start with a quote; any other line, including a blank one, throws.
-        bool isRow = line.StartsWith("\"", StringComparison.InvariantCulture);
-        if (!isRow)
-        {
-            throw new Exception(string.Format("Invalid split list at line {0}", _lineNumber));
         }
         string[] fields = line.Split(',');
         // The field count must equal the header count; a comma inside a field produces an extra
@@ -109,13 +104,13 @@ internal class CsvReader : IDisposable
     /// </summary>
     private void ParseMetadataLine(string line, Dictionary<string, string> metadata)
     {
-        int separatorIndex = line.IndexOf("\":", StringComparison.InvariantCulture);
+        int separatorIndex = line.IndexOf("\":\"", StringComparison.InvariantCulture);
         if (separatorIndex == -1)
         {
             return;
         }
         string key = line.Substring(1, separatorIndex - 1);
-        string value = line.Substring(separatorIndex + 2);
+        string value = line.Substring(separatorIndex + 3);
         string existing;
         bool isNew = !metadata.TryGetValue(key, out existing);
         if (!isNew)

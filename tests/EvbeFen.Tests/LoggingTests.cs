@@ -1,5 +1,9 @@
+using System.IO;
+using System.Collections.Generic;
 using EvbeFen;
 using EvbeFen.Logging;
+using EvbeFen.Units;
+using EvbeFen.XmlFiles;
 using Xunit;
 
 public class LoggingTests
@@ -28,5 +32,60 @@ public class LoggingTests
         Assert.True(float.IsNaN(param.ScaleFromRawValue(new byte[] { 0x04 }, 0, Endian.Big)));
         Assert.Equal("On", param.GetDisplayString(1f));
         Assert.Equal(new byte[] { 0x08 }, param.ScaleToRawValue(1f, Endian.Big));
+    }
+
+    [Fact]
+    public void UnitConvertersRescaleTheScalingOfAClone()
+    {
+        var temp = new AnalogLogParam { DataType = DataType.UInt8, Scaling = new AnalogScaling { UnitName = "°C", Multiplier = 1, Offset = -40 } };
+        var settings = new UnitSettings { TemperatureUnit = Unit.Farenheit, PressureUnit = Unit.Psi };
+        var fahrenheit = (AnalogLogParam)UnitSettingsConverter.ApplyUnitSettings(temp, settings);
+        Assert.Equal(212f, fahrenheit.ScaleFromRawValue(new byte[] { 140 }, 0, Endian.Big), 3);
+        Assert.Equal("degF", fahrenheit.DisplayUnitString);
+        Assert.Equal("°C", temp.DisplayUnitString);
+
+        var boost = new AnalogLogParam { DataType = DataType.UInt8, Scaling = new AnalogScaling { UnitName = "bar ", Multiplier = 0.1f, Decimals = 2 } };
+        var psi = (AnalogLogParam)UnitConverter.ConvertLogParam(boost, settings);
+        Assert.Equal(14.503774f, psi.ScaleFromRawValue(new byte[] { 10 }, 0, Endian.Big), 3);
+        Assert.Equal(1, psi.Scaling.Decimals);
+        Assert.Same(psi, UnitConverter.ConvertLogParam(psi, settings));
+    }
+
+    [Fact]
+    public void CsvReaderReadsWhatCsvWriterWrote()
+    {
+        var stream = new MemoryStream();
+        using (var writer = new CsvWriter(stream))
+        {
+            writer.WriteMetadata(new Dictionary<string, string> { ["Vehicle"] = "Demo", ["Encoding"] = "UTF-8" });
+            writer.WriteRow(new[] { "Time", "Boost (bar)" });
+            writer.WriteRow(new[] { "0.00", "1,5" });
+        }
+        using var reader = new CsvReader(new MemoryStream(stream.ToArray()));
+        Assert.Equal("Demo", reader.Metadata["Vehicle"]);
+        Assert.Equal(new[] { "Time", "Boost (bar)" }, reader.Headers);
+        Assert.Equal(new[] { "0.00", "1&comma;5" }, reader.ReadRow());
+        Assert.Null(reader.ReadRow());
+    }
+
+    [Fact]
+    public void DashboardFileRoundTripsWidgetsAndRejectsNewerVersions()
+    {
+        var gauge = new XmlDashboardGaugeInstrument { X = 5, Min = 0, Max = 2,
+            ParamRef = new XmlLogParamRef { Name = "Boost", DisplayUnitString = "bar", EcuType = EcuType.Tcm } };
+        var file = new XmlDashboardFile { Name = "Main", BackgroundMode = XmlDashboardBackgroundMode.ForEachPage,
+            Pages = new[] { new XmlDashboardPage { Widgets = new XmlDashboardWidget[] { gauge, new XmlDashboardAddMarkButtonWidget() } } } };
+        string path = Path.GetTempFileName();
+        file.Save(path);
+        var loaded = XmlDashboardFile.Load(path);
+        var widgets = loaded.Pages[0].Widgets;
+        var loadedGauge = Assert.IsType<XmlDashboardGaugeInstrument>(widgets[0]);
+        Assert.Equal(2f, loadedGauge.Max);
+        Assert.True(loadedGauge.ParamRef.MatchesLogParam(new AnalogLogParam { Name = "Boost", EcuType = EcuType.Tcm, Scaling = new AnalogScaling { UnitName = "bar" } }));
+        Assert.IsType<XmlDashboardAddMarkButtonWidget>(widgets[1]);
+        Assert.Equal(XmlDashboardBackgroundMode.ForEachPage, loaded.BackgroundMode);
+        File.WriteAllText(path, File.ReadAllText(path).Replace("<Version>1</Version>", "<Version>2</Version>"));
+        Assert.Throws<FileLoadException>(() => XmlDashboardFile.Load(path));
+        File.Delete(path);
     }
 }
