@@ -3,7 +3,7 @@ using EvbeFen;
 /// <summary>
 /// Brake unit that overrides AuxBase's Stage9 checksum with Stage4 and replaces its segment map.
 /// </summary>
-internal class AbsModule : AuxBase {
+internal class AbsModule : AuxDefinitionBase {
     public override string DisplayName {
         get {
             return ResourceText.GetString(47102);

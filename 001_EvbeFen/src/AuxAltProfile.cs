@@ -1,4 +1,4 @@
-internal class AuxAltProfile : AuxProfileBase2
+internal class AuxAltProfile : AuxYearRangeProfileBase
 {
 	public override string DisplayName => StringTable.GetString(56824);
 

@@ -1,4 +1,4 @@
-internal class AuxExtendedProfile : AuxProfileBase2
+internal class AuxExtendedProfile : AuxYearRangeProfileBase
 {
 	public override string DisplayName => StringTable.GetString(56384);
 

@@ -1,4 +1,4 @@
-internal class AuxLegacyProfile : AuxProfileBase2
+internal class AuxLegacyProfile : AuxYearRangeProfileBase
 {
 	public override string DisplayName => StringTable.GetString(49989);
 

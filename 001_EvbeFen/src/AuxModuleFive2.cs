@@ -3,7 +3,7 @@ using EvbeFen;
 /// <summary>
 /// Auxiliary unit with the default AuxBase behaviour.
 /// </summary>
-internal class AuxModuleFive2 : AuxBase {
+internal class AuxModuleFive2 : AuxDefinitionBase {
     public override string DisplayName {
         get {
             return ResourceText.GetString(46295);

@@ -4,7 +4,7 @@ using EvbeFen;
 /// Auxiliary unit without seed-key access. Flash, data read and the Stage9 checksum come from
 /// AuxBase.
 /// </summary>
-internal class AuxModuleOne2 : AuxBase {
+internal class AuxModuleOne2 : AuxDefinitionBase {
     public override string DisplayName {
         get {
             return ResourceText.GetString(46616);

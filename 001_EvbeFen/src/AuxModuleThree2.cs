@@ -3,7 +3,7 @@ using EvbeFen;
 /// <summary>
 /// Auxiliary unit with the default AuxBase behaviour.
 /// </summary>
-internal class AuxModuleThree2 : AuxBase {
+internal class AuxModuleThree2 : AuxDefinitionBase {
     public override string DisplayName {
         get {
             return ResourceText.GetString(46956);

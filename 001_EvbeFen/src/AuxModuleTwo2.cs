@@ -3,7 +3,7 @@ using EvbeFen;
 /// <summary>
 /// Auxiliary unit using only AuxBase defaults apart from its names and memory layout.
 /// </summary>
-internal class AuxModuleTwo2 : AuxBase {
+internal class AuxModuleTwo2 : AuxDefinitionBase {
     public override string DisplayName {
         get {
             return ResourceText.GetString(47020);

@@ -1,4 +1,4 @@
-internal class AuxStandardProfile : AuxProfileBase2
+internal class AuxStandardProfile : AuxYearRangeProfileBase
 {
 	public override string DisplayName => StringTable.GetString(56788);
 

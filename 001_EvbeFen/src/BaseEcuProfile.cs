@@ -4,7 +4,7 @@ using EvbeFen;
 /// Base for ECM profiles that flash with the Stage3 checksum scheme and Read access; the limits
 /// match the Drabetix ECM profiles.
 /// </summary>
-internal abstract class BaseEcuProfile : EcmBase
+internal abstract class BaseEcuProfile : EcmCommandSetBase
 {
     private readonly TransferOptions memoryLayout = new TransferOptions
     {

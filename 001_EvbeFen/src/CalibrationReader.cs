@@ -119,7 +119,7 @@ internal class CalibrationReader
     parameters.Connect();
     try
     {
-      CalibrationIdReader moduleInterface = new CalibrationIdReader(parameters, EcuType.Ecm)
+      HandlerCalibrationIdReader moduleInterface = new HandlerCalibrationIdReader(parameters, EcuType.Ecm)
       {
         SuppressErrors = true
       };
@@ -156,7 +156,7 @@ internal class CalibrationReader
     parameters.Connect();
     try
     {
-      CalibrationIdReader moduleInterface = new CalibrationIdReader(parameters, EcuType.Ecm)
+      HandlerCalibrationIdReader moduleInterface = new HandlerCalibrationIdReader(parameters, EcuType.Ecm)
       {
         SuppressErrors = true
       };
@@ -187,7 +187,7 @@ internal class CalibrationReader
     parameters.Connect();
     try
     {
-      CalibrationIdReader moduleInterface = new CalibrationIdReader(parameters, EcuType.Ecm)
+      HandlerCalibrationIdReader moduleInterface = new HandlerCalibrationIdReader(parameters, EcuType.Ecm)
       {
         SuppressErrors = true
       };
@@ -217,7 +217,7 @@ internal class CalibrationReader
     parameters.Connect();
     try
     {
-      CalibrationIdReader moduleInterface = new CalibrationIdReader(parameters, EcuType.Ecm)
+      HandlerCalibrationIdReader moduleInterface = new HandlerCalibrationIdReader(parameters, EcuType.Ecm)
       {
         SuppressErrors = true
       };
@@ -255,7 +255,7 @@ internal class CalibrationReader
       {
         try
         {
-          CalibrationIdReader moduleInterface = new CalibrationIdReader(session, EcuType.Ecm)
+          HandlerCalibrationIdReader moduleInterface = new HandlerCalibrationIdReader(session, EcuType.Ecm)
           {
             SuppressErrors = true
           };
@@ -287,7 +287,7 @@ internal class CalibrationReader
       {
         try
         {
-          CalibrationIdReader moduleInterface = new CalibrationIdReader(session, EcuType.Ecm)
+          HandlerCalibrationIdReader moduleInterface = new HandlerCalibrationIdReader(session, EcuType.Ecm)
           {
             SuppressErrors = true
           };
@@ -318,7 +318,7 @@ internal class CalibrationReader
     session.Connect();
     try
     {
-      CalibrationIdReader moduleInterface = new CalibrationIdReader(session, EcuType.Ecm)
+      HandlerCalibrationIdReader moduleInterface = new HandlerCalibrationIdReader(session, EcuType.Ecm)
       {
         SuppressErrors = true
       };
@@ -343,7 +343,7 @@ internal class CalibrationReader
     parameters.Connect();
     try
     {
-      CalibrationIdReader moduleInterface = new CalibrationIdReader(parameters, EcuType.Tcm)
+      HandlerCalibrationIdReader moduleInterface = new HandlerCalibrationIdReader(parameters, EcuType.Tcm)
       {
         SuppressErrors = true
       };
@@ -365,7 +365,7 @@ internal class CalibrationReader
   }
 
   private string ReadObdCalibrationId(
-    CalibrationIdReader mi,
+    HandlerCalibrationIdReader mi,
     out bool obdFound,
     CancellationToken token)
   {
@@ -378,7 +378,7 @@ internal class CalibrationReader
     return this.CheckForPartNumber(str, calIdType, EcuType.Ecm);
   }
 
-  private string ReadDrabetixKlineId(CalibrationIdReader mi, CancellationToken token)
+  private string ReadDrabetixKlineId(HandlerCalibrationIdReader mi, CancellationToken token)
   {
     CalibrationIdType calIdType = CalibrationIdType.DrabetixKline;
     string str = this.TryReadCalibrationId(mi, calIdType, token);
@@ -387,7 +387,7 @@ internal class CalibrationReader
     return this.CheckForPartNumber(str, calIdType, EcuType.Ecm);
   }
 
-  private string ReadToyotaAppId(CalibrationIdReader mi, CancellationToken token)
+  private string ReadToyotaAppId(HandlerCalibrationIdReader mi, CancellationToken token)
   {
     CalibrationIdType calIdType = CalibrationIdType.ToyotaAppId;
     string str = this.TryReadCalibrationId(mi, calIdType, token);
@@ -396,7 +396,7 @@ internal class CalibrationReader
     return this.CheckForPartNumber(str, calIdType, EcuType.Ecm);
   }
 
-  private string ReadDrabetixPartNumber(CalibrationIdReader mi, CancellationToken token)
+  private string ReadDrabetixPartNumber(HandlerCalibrationIdReader mi, CancellationToken token)
   {
     CalibrationIdType calIdType = CalibrationIdType.DrabetixPartNumber;
     string str = this.TryReadCalibrationId(mi, calIdType, token);
@@ -411,7 +411,7 @@ internal class CalibrationReader
     return (string) null;
   }
 
-  private string ReadDrabetixTcmPartNumber(CalibrationIdReader mi, CancellationToken token)
+  private string ReadDrabetixTcmPartNumber(HandlerCalibrationIdReader mi, CancellationToken token)
   {
     CalibrationIdType calIdType = CalibrationIdType.DrabetixPartNumber;
     string str = this.TryReadCalibrationId(mi, calIdType, token);
@@ -420,7 +420,7 @@ internal class CalibrationReader
     return this.CheckForPartNumber(str, calIdType, EcuType.Tcm);
   }
 
-  private string ReadVolkswagenTcmId(CalibrationIdReader mi, CancellationToken token)
+  private string ReadVolkswagenTcmId(HandlerCalibrationIdReader mi, CancellationToken token)
   {
     string str = this.TryReadCalibrationId(mi, CalibrationIdType.Volkswagen, token);
     if (str == null)
@@ -430,7 +430,7 @@ internal class CalibrationReader
     return this.CheckForPartNumber(str, CalibrationIdType.ObdStandard, EcuType.Tcm);
   }
 
-  private string ReadMitsubishiPartNumber(CalibrationIdReader mi, CancellationToken token)
+  private string ReadMitsubishiPartNumber(HandlerCalibrationIdReader mi, CancellationToken token)
   {
     CalibrationIdType calIdType = CalibrationIdType.MitsubishiHwPartNumber;
     string str = this.TryReadCalibrationId(mi, calIdType, token);
@@ -440,7 +440,7 @@ internal class CalibrationReader
   }
 
   private string ReadHondaPartNumber(
-    CalibrationIdReader mi,
+    HandlerCalibrationIdReader mi,
     char subSystemCode,
     CancellationToken token)
   {
@@ -461,7 +461,7 @@ internal class CalibrationReader
     return idEcm;
   }
 
-  private string ReadFordPartNumber(CalibrationIdReader mi, CancellationToken token)
+  private string ReadFordPartNumber(HandlerCalibrationIdReader mi, CancellationToken token)
   {
     CalibrationIdType calIdType = CalibrationIdType.FordHwPartNumber;
     string str = this.TryReadCalibrationId(mi, calIdType, token);
@@ -483,7 +483,7 @@ internal class CalibrationReader
     return idEcm;
   }
 
-  private string ReadSsmId(CalibrationIdReader mi, CancellationToken token)
+  private string ReadSsmId(HandlerCalibrationIdReader mi, CancellationToken token)
   {
     CalibrationIdType calIdType = CalibrationIdType.SSM;
     string str = this.TryReadCalibrationId(mi, calIdType, token);
@@ -499,7 +499,7 @@ internal class CalibrationReader
     return StringTable.GetString(27917);
   }
 
-  private string ReadBmwPartNumber(CalibrationIdReader mi, CancellationToken token)
+  private string ReadBmwPartNumber(HandlerCalibrationIdReader mi, CancellationToken token)
   {
     CalibrationIdType calIdType = CalibrationIdType.BmwBtldPartNumber;
     string str = this.TryReadCalibrationId(mi, calIdType, token);
@@ -508,7 +508,7 @@ internal class CalibrationReader
     return this.CheckForPartNumber(str, calIdType, EcuType.Ecm);
   }
 
-  private string ReadObdTcmId(CalibrationIdReader mi, CancellationToken token)
+  private string ReadObdTcmId(HandlerCalibrationIdReader mi, CancellationToken token)
   {
     CalibrationIdType calIdType = CalibrationIdType.ObdStandard;
     string str = this.TryReadCalibrationId(mi, calIdType, token);
@@ -518,7 +518,7 @@ internal class CalibrationReader
   }
 
   private string TryReadCalibrationId(
-    CalibrationIdReader mi,
+    HandlerCalibrationIdReader mi,
     CalibrationIdType calType,
     CancellationToken token)
   {

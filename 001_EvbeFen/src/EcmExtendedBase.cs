@@ -4,7 +4,7 @@ using EvbeFen;
 /// Adds two connection profiles to EcmBase: a primary one at BaudRate and a fallback at
 /// DefaultBaudRate.
 /// </summary>
-internal abstract class EcmExtendedBase : EcmBase {
+internal abstract class EcmExtendedBase : EcmCommandSetBase {
     public override int BaudRate {
         get {
             // 0x2890 is 10400 baud, used with connectionSettings.

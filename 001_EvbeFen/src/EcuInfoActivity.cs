@@ -63,7 +63,7 @@ internal class EcuInfoActivity : PresenterActivity
                 list.Add(new EvbeFen.Android.QuickListHeader(ResourceText.GetString(843841)));
                 // A size of zero is shown as a text string instead of the number.
                 list.Add(new EvbeFen.Android.QuickListNameValue(ResourceText.GetString(843798), image.Size == 0 ? ResourceText.GetString(843790) : image.Size.ToString(), null));
-                if (Ecu.EcuType == EvbeFen.CalibrationIdSource.Ecm)
+                if (Ecu.EcuType == EvbeFen.EcuType.Ecm)
                 {
                     list.Add(new EvbeFen.Android.QuickListNameValue(ResourceText.GetString(843778), image.HasPrimaryKey ? ResourceText.GetString(844275) : ResourceText.GetString(844286), null));
                 }

@@ -267,7 +267,7 @@ internal class TcmProfileA2 : EcuInfo2
 /// Unlike its siblings, this profile's response ID (1284) is lower than its request ID (1568). The
 /// two IDs here do not follow the fixed +8 offset the ECM/TCM pairs use.
 /// </summary>
-internal class AuxProfileBase : AuxProfileSet
+internal class AuxProfileLowerResponseId : AuxProfileSet
 {
     public override string Name => StringTable.GetString(54703);
 

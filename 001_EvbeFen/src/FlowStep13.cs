@@ -59,7 +59,7 @@ internal class FlowStep13 : EcuProvider {
         AddEntry(new AbsProfileD());
         AddEntry(new AuxProfileG2());
         AddEntry(new AuxProfileL());
-        AddEntry(new AuxProfileBase());
+        AddEntry(new AuxProfileLowerResponseId());
         AddEntry(new AuxProfileK());
         AddEntry(new AuxProfileF2());
         AddEntry(new AuxProfileJ());

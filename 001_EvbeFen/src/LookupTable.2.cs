@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// <summary>
 /// Parses a reply into a parameter-to-value map.
 /// </summary>
-class LookupTable
+partial class LookupTable
 {
     private System.Collections.Generic.IReadOnlyDictionary<ParameterId, uint> _entries;
 

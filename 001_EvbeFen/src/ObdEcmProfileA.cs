@@ -1,8 +1,8 @@
 /// <summary>
 /// ECM profile whose logging parameters come from two definition files merged into one set. Shared
-/// settings live in EcmProfileBase.
+/// settings live in MergedFileEcmProfileBase.
 /// </summary>
-internal class ObdEcmProfileA : EcmProfileBase {
+internal class ObdEcmProfileA : MergedFileEcmProfileBase {
 	public override string DisplayName {
 		get {
 			return ResourceText.GetString(46367);

@@ -1,7 +1,7 @@
 /// <summary>
 /// Same shape as ObdEcmProfileA, with its own pair of definition files and its own RetryCount.
 /// </summary>
-internal class ObdEcmProfileB : EcmProfileBase {
+internal class ObdEcmProfileB : MergedFileEcmProfileBase {
 	public override string DisplayName {
 		get {
 			return ResourceText.GetString(47808);

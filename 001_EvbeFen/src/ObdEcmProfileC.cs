@@ -1,7 +1,7 @@
 /// <summary>
-/// Third merged-file ECM profile. Shared settings come from EcmProfileBase.
+/// Third merged-file ECM profile. Shared settings come from MergedFileEcmProfileBase.
 /// </summary>
-internal class ObdEcmProfileC : EcmProfileBase {
+internal class ObdEcmProfileC : MergedFileEcmProfileBase {
 	public override string DisplayName {
 		get {
 			return ResourceText.GetString(47108);

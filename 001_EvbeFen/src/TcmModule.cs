@@ -3,7 +3,7 @@ using EvbeFen;
 /// <summary>
 /// Transmission unit that switches AuxBase to Read access and Stage4 checksum.
 /// </summary>
-internal class TcmModule : AuxBase {
+internal class TcmModule : AuxDefinitionBase {
     public override string DisplayName {
         get {
             return ResourceText.GetString(46262);

@@ -2,7 +2,7 @@
 /// Shared settings for the merged-file ECM profiles. Subclasses supply names, LoadLogParams and
 /// RetryCount.
 /// </summary>
-internal abstract class EcmProfileBase : EcuDefinition {
+internal abstract class MergedFileEcmProfileBase : EcuDefinition {
 	public override global::EvbeFen.EcuType EcuType {
 		get {
 			return global::EvbeFen.EcuType.Ecm;

@@ -2,7 +2,7 @@
 /// Shared defaults for auxiliary units: flash and read on, Stage9 checksum, write access, extended
 /// frames.
 /// </summary>
-internal abstract class AuxBase : EcuDefinition {
+internal abstract class AuxDefinitionBase : EcuDefinition {
     public override bool SupportsFlash {
         get {
             return true;
@@ -46,6 +46,6 @@ internal abstract class AuxBase : EcuDefinition {
         IsExtended = true,
     };
 
-    protected AuxBase() {
+    protected AuxDefinitionBase() {
     }
 }

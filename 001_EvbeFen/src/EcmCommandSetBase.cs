@@ -4,7 +4,7 @@ using EvbeFen;
 /// Abstract base for engine units sharing one command set. Subclasses supply names, baud rates and
 /// handlers, and inherit seed-key and VIN-match requirements.
 /// </summary>
-internal abstract class EcmBase : EcuDefinition {
+internal abstract class EcmCommandSetBase : EcuDefinition {
     public override EcuType EcuType {
         get {
             return EcuType.Ecm;
@@ -85,6 +85,6 @@ internal abstract class EcmBase : EcuDefinition {
 
     private readonly byte[] resetCommand = {0xb0, 0x70};
 
-    protected EcmBase() {
+    protected EcmCommandSetBase() {
     }
 }

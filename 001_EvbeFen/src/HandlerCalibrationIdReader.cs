@@ -4,14 +4,14 @@ using System.Linq;
 using System.Text;
 using EvbeFen;
 
-class CalibrationIdReader
+class HandlerCalibrationIdReader
 {
     private readonly ProtocolHandler2 nef;
     private readonly EcuType ecu;
 	public bool UseCache { get; set; } = false;
 	public bool SuppressErrors { get; set; } = false;
 
-	public CalibrationIdReader(ProtocolHandler2 nef, EcuType ecu)
+	public HandlerCalibrationIdReader(ProtocolHandler2 nef, EcuType ecu)
     {
 		this.nef = nef;
         this.ecu = ecu;

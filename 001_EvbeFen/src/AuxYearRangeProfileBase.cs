@@ -1,4 +1,4 @@
-internal abstract class AuxProfileBase2 : EcuProfileBase2
+internal abstract class AuxYearRangeProfileBase : EcuProfileBase2
 {
 	public override EvbeFen.EcuType EcuKind => EvbeFen.EcuType.Aux;
 
