@@ -503,7 +503,7 @@ class ColorPickerScreen : HudViewControllerBase, IColorPickerView
         softwareColor.SetBackgroundColor(Color.White);
     }
 
-    public void OnSliderChanged(Slider slider, float value, bool fromUser)
+    public void OnSliderValueChanged(Slider slider, float value, bool fromUser)
     {
         // Programmatic updates from UpdateCustomColor also raise this callback; ignoring them
         // stops a swatch or hex change from being re-reported as a slider change.

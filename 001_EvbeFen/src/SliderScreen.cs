@@ -77,7 +77,7 @@ internal class SliderScreen : HudViewControllerBase, IColorPickerView
             ValueSlider.Visibility = ViewStates.Gone;
             ShowUnavailable();
         }
-        // The listener is added after the first ApplyCalibration, and OnSliderChanged reads
+        // The listener is added after the first ApplyCalibration, and OnSliderValueChanged reads
         // _current, which stays unset when there is no session.
         SliderExtensions.AddValueChangeListener(ValueSlider, this);
     }
@@ -157,7 +157,7 @@ internal class SliderScreen : HudViewControllerBase, IColorPickerView
         StatusLabel.Text = StringTable.GetString(84905);
     }
 
-    public void OnSliderChanged(Slider slider, float value, bool fromUser)
+    public void OnSliderValueChanged(Slider slider, float value, bool fromUser)
     {
         // Programmatic value changes from ApplyCalibration also reach this listener; only user
         // drags are sent back.

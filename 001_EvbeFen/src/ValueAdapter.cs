@@ -338,7 +338,7 @@ class ValueAdapter : BaseAdapter<FlaggedItem>, IColorPickerView
         }
     }
 
-    public void OnSliderChanged(Slider view, float value, bool fromUser)
+    public void OnSliderValueChanged(Slider view, float value, bool fromUser)
     {
         // Ignores changes that did not come from the user, such as slider.Value being assigned in
         // GetView. Without this, redrawing a row would write to the cache and raise ValueChanged.
