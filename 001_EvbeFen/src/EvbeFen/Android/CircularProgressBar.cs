@@ -33,6 +33,9 @@ namespace EvbeFen.Android
 		int _value = 0;
 		bool _isIndeterminate;
 		
+		public static Color DefaultBarFillColor = Color.Black;
+		public static Color DefaultValueTextColor = Color.Black;
+		
 		public int Min
 		{
 			get { return _min; }
@@ -115,8 +118,8 @@ namespace EvbeFen.Android
 		void Initialize()
 		{
 			_barTrackColor = Context.Theme.ResolveColorOrDefault(16844002, Color.Gray);
-			_barFillColor = Context.Theme.ResolveColorOrDefault(16843827, Color.Black);
-			_valueTextColor = Context.Theme.ResolveColorOrDefault(16843827, Color.Black);
+			_barFillColor = Context.Theme.ResolveColorOrDefault(16843827, DefaultBarFillColor);
+			_valueTextColor = Context.Theme.ResolveColorOrDefault(16843827, DefaultValueTextColor);
 			
 			_barTrackView = new ArcView(Context)
 			                {

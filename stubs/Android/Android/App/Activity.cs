@@ -95,6 +95,15 @@ namespace Android.App
         public virtual void OnBackPressed() => Finish();
         public virtual void OnWindowFocusChanged(bool hasFocus) { }
         public virtual void OnLowMemory() { }
+        protected virtual void OnRestoreInstanceState(Bundle savedInstanceState) { }
+
+        // Input reaches the views of the window; keys, trackball and accessibility events find no receiver here.
+        public virtual bool DispatchTouchEvent(MotionEvent ev) => Window.DecorView.DispatchTouchEvent(ev);
+        public virtual bool DispatchGenericMotionEvent(MotionEvent ev) => false;
+        public virtual bool DispatchKeyEvent(KeyEvent e) => false;
+        public virtual bool DispatchKeyShortcutEvent(KeyEvent e) => false;
+        public virtual bool DispatchTrackballEvent(MotionEvent ev) => false;
+        public virtual bool DispatchPopulateAccessibilityEvent(Android.Views.Accessibility.AccessibilityEvent e) => false;
 
         internal void PerformCreate(Bundle state) { LifecycleState = State.Created; OnCreate(state); }
         internal void PerformStart() { LifecycleState = State.Started; OnStart(); }

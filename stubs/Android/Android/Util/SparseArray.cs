@@ -10,4 +10,8 @@ namespace Android.Util
         public Java.Lang.Object Get(int key) => values.TryGetValue(key, out var v) ? v as Java.Lang.Object : null;
         public int Size() => values.Count;
     }
+
+    public class SparseArray<E> : SparseArray
+    {
+    }
 }

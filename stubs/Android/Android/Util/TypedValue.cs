@@ -5,7 +5,7 @@ namespace Android.Util
     {
         public int Data { get; set; }
         public int ResourceId { get; set; }
-        public int Type { get; set; }
+        public DataType Type { get; set; }
         public float GetDimension(DisplayMetrics metrics) => Data * metrics.Density;
     }
 }

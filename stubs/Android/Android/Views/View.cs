@@ -46,16 +46,20 @@ namespace Android.Views
         public virtual bool Activated { get; set; }
         public virtual bool KeepScreenOn { get; set; }
         public virtual float Alpha { get; set; } = 1f;
+        public float TranslationX { get; set; }
+        public float ScaleX { get; set; } = 1f;
+        public float ScaleY { get; set; } = 1f;
+        public float Rotation { get; set; }
         public virtual string ContentDescription { get; set; }
         public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
         public IViewParent Parent { get; internal set; }
         public View RootView { get { var v = this; while (v.Parent is View p) v = p; return v; } }
         public virtual Android.Graphics.Drawables.Drawable Background { get; set; }
         public virtual Android.Content.Res.ColorStateList BackgroundTintList { get; set; }
-        public int Left { get; private set; }
-        public int Top { get; private set; }
-        public int Right { get; private set; }
-        public int Bottom { get; private set; }
+        public int Left { get; set; }
+        public int Top { get; set; }
+        public int Right { get; set; }
+        public int Bottom { get; set; }
         public int Width => Right - Left;
         public int Height => Bottom - Top;
         public int MeasuredWidth { get; private set; }
@@ -75,6 +79,25 @@ namespace Android.Views
         public virtual void RequestLayout() { }
         public bool RequestFocus() => true;
         public void ClearFocus() { }
+        // No view holds the focus on the stand-in.
+        public View FindFocus() => null;
+        public void CancelPendingInputEvents() { }
+        public void BringToFront() => (Parent as ViewGroup)?.BringChildToFront(this);
+        // View animations are not played; the view stays as it is.
+        public void StartAnimation(Android.Views.Animations.Animation animation) { }
+        public void ClearAnimation() { }
+
+        // No stand-in view keeps state of its own, so the hierarchy state is empty.
+        public void SaveHierarchyState(SparseArray<Android.OS.IParcelable> container) { }
+        public void RestoreHierarchyState(SparseArray<Android.OS.IParcelable> container) { }
+
+        IOnApplyWindowInsetsListener applyWindowInsetsListener;
+        public void SetOnApplyWindowInsetsListener(IOnApplyWindowInsetsListener listener) => applyWindowInsetsListener = listener;
+        public virtual WindowInsets OnApplyWindowInsets(WindowInsets insets) => insets;
+        public virtual WindowInsets DispatchApplyWindowInsets(WindowInsets insets) =>
+            applyWindowInsetsListener != null ? applyWindowInsetsListener.OnApplyWindowInsets(this, insets) : OnApplyWindowInsets(insets);
+        // Applies the device's insets again from the root of the tree.
+        public void RequestApplyInsets() => RootView.DispatchApplyWindowInsets(WindowInsets.Device);
         public bool Post(Action action) => new Android.OS.Handler().Post(action);
         public bool PostDelayed(Action action, long delayMillis) => new Android.OS.Handler().PostDelayed(action, delayMillis);
 
@@ -147,6 +170,7 @@ namespace Android.Views
         public interface IOnClickListener : IJavaObject { void OnClick(View v); }
         public interface IOnLongClickListener : IJavaObject { bool OnLongClick(View v); }
         public interface IOnTouchListener : IJavaObject { bool OnTouch(View v, MotionEvent e); }
+        public interface IOnApplyWindowInsetsListener : IJavaObject { WindowInsets OnApplyWindowInsets(View v, WindowInsets insets); }
 
         public class LongClickEventArgs : EventArgs
         {

@@ -33,6 +33,16 @@ namespace Android.Views
         public virtual void RemoveView(View view) { if (children.Remove(view)) view.Parent = null; }
         public virtual void RemoveViewAt(int index) => RemoveView(children[index]);
         public virtual void RemoveAllViews() { foreach (var c in children) c.Parent = null; children.Clear(); }
+        public virtual void BringChildToFront(View child) { if (children.Remove(child)) children.Add(child); }
+
+        // Every child gets the insets this group leaves unconsumed.
+        public override WindowInsets DispatchApplyWindowInsets(WindowInsets insets)
+        {
+            insets = base.DispatchApplyWindowInsets(insets);
+            if (!insets.IsConsumed)
+                foreach (var c in children.ToArray()) c.DispatchApplyWindowInsets(insets);
+            return insets;
+        }
 
         internal override View FindViewTraversal(int id)
         {

@@ -18,6 +18,7 @@ namespace Android.Views
             var content = (ViewGroup)DecorView;
             content.RemoveAllViews();
             content.AddView(view);
+            content.RequestApplyInsets();
         }
         public override string ToString() => $"Window{{flags={Flags}}}";
     }

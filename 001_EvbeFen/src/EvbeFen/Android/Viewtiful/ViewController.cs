@@ -15,6 +15,7 @@ using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
 using EvbeFen.Android.Viewtiful.Properties;
 using Object = Java.Lang.Object;
+using Activity = Android.App.Activity;
 
 namespace EvbeFen.Android.Viewtiful
 {

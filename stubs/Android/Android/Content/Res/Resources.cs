@@ -127,10 +127,12 @@ namespace Android.Content.Res
             float number = float.Parse(unit < 0 ? text : text.Substring(0, unit), System.Globalization.CultureInfo.InvariantCulture);
             return unit < 0 || text.Substring(unit) == "px" ? number : number * DisplayMetrics.Density;
         }
-        public Theme NewTheme() => new Theme();
+        public Theme NewTheme() => new Theme(this);
 
         public class Theme : Java.Lang.Object
         {
+            internal Theme(Resources resources) { Resources = resources; }
+            public Resources Resources { get; }
             // The stand-in holds no theme attributes.
             public bool ResolveAttribute(int resid, TypedValue outValue, bool resolveRefs) => false;
         }
