@@ -87,6 +87,7 @@ namespace AndroidHost
                     var view = Find(args[0]);
                     string text = args.Length > 1 ? args[1] : "";
                     if (view is SeekBar seek) seek.DragTo(int.Parse(text));
+                    else if (view is SearchView search) search.SetQuery(text, false);
                     else if (view is TextView edit) edit.Text = text;
                     else throw new HostError($"'{args[0]}' takes no text");
                     break;
@@ -97,6 +98,12 @@ namespace AndroidHost
                     if (args.Length != 2 || !int.TryParse(args[1], out int row)) throw new HostError("pick <list id> <row>");
                     if (!(Find(args[0]) is AdapterView list)) throw new HostError($"'{args[0]}' is not a list");
                     Pick(list, row, false);
+                    break;
+                }
+                case "menu" when device.ActionMode is ActionMode mode:
+                {
+                    var item = Items(mode.Menu).FirstOrDefault(i => IdName(i.ItemId) == rest || Matches(i.TitleFormatted, rest)) ?? throw new HostError($"no action '{rest}'");
+                    mode.Select(item);
                     break;
                 }
                 case "menu":
@@ -117,7 +124,8 @@ namespace AndroidHost
                     break;
                 }
                 case "back":
-                    if (device.TopDialog is Dialog open) { if (open.Cancelable) open.Cancel(); }
+                    if (device.ActionMode is ActionMode open) open.Finish();
+                    else if (device.TopDialog is Dialog dialog) { if (dialog.Cancelable) dialog.Cancel(); }
                     else top.OnBackPressed();
                     break;
                 case "open":
@@ -159,9 +167,10 @@ namespace AndroidHost
                 : typeof(StringTable).Assembly.GetTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && Handles(t));
         }
 
-        static IEnumerable<IMenuItem> MenuItems(Activity activity)
+        static IEnumerable<IMenuItem> MenuItems(Activity activity) => Items(device.OptionsMenu(activity));
+
+        static IEnumerable<IMenuItem> Items(IMenu menu)
         {
-            var menu = device.OptionsMenu(activity);
             for (int i = 0; i < menu.Size(); i++)
                 if (menu.GetItem(i).IsVisible) yield return menu.GetItem(i);
         }
@@ -203,6 +212,7 @@ namespace AndroidHost
                     return;
                 }
                 if (longPress ? v.PerformLongClick() : v.PerformClick()) return;
+                if (!longPress && v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, 1, 1)) | v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, 1, 1))) return;
             }
             throw new HostError($"'{Describe(view)}' does not take a {(longPress ? "long press" : "tap")}");
         }
@@ -233,11 +243,15 @@ namespace AndroidHost
                 case EditText e: s += $" \"{e.Text}\"" + (string.IsNullOrEmpty(e.Hint) ? "" : $" (hint \"{e.Hint}\")"); break;
                 case TextView t: s += $" \"{t.Text}\""; break;
                 case ProgressBar p: s += p.Indeterminate ? " (busy)" : $" {p.Progress}/{p.Max}"; break;
+                case SearchView q: s += $" \"{q.Query}\""; break;
+                case Android.Webkit.WebView w: s += $" {w.Url}"; break;
             }
             if (v is AdapterView a) s += $" ({a.Count} rows)";
             if (!v.Enabled) s += " [disabled]";
             return s;
         }
+
+        static string Describe(IMenuItem i) => $"{IdName(i.ItemId)} \"{i.TitleFormatted}\"{(i.IsEnabled ? "" : " [disabled]")}";
 
         static void Print(View root, int depth, string prefix = "")
         {
@@ -263,7 +277,9 @@ namespace AndroidHost
                 Console.WriteLine($"-- dialog \"{dialog.Title}\"");
                 PrintContent(dialog.Window);
             }
-            var items = MenuItems(top).Select(i => $"{IdName(i.ItemId)} \"{i.TitleFormatted}\"{(i.IsEnabled ? "" : " [disabled]")}").ToList();
+            if (device.ActionMode is ActionMode mode)
+                Console.WriteLine($"-- action mode \"{mode.Title}\": " + string.Join(", ", Items(mode.Menu).Select(Describe)));
+            var items = MenuItems(top).Select(Describe).ToList();
             if (device.HomeItem(top) != null) items.Insert(0, "home");
             if (items.Count > 0) Console.WriteLine("-- menu: " + string.Join(", ", items));
         }

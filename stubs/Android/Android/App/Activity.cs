@@ -67,6 +67,16 @@ namespace Android.App
             else new Handler().Post(action);
         }
         public void RunOnUiThread(Java.Lang.IRunnable action) => RunOnUiThread(action.Run);
+        // A contextual action bar over this activity (one at a time).
+        public ActionMode StartActionMode(ActionMode.ICallback callback)
+        {
+            ActivityThread.Current.ActionMode?.Finish();
+            var mode = new ActionMode(this, callback);
+            if (!mode.Start()) return null;
+            ActivityThread.Current.ActionMode = mode;
+            mode.Finished += () => { if (ActivityThread.Current.ActionMode == mode) ActivityThread.Current.ActionMode = null; };
+            return mode;
+        }
         public virtual void InvalidateOptionsMenu() => OptionsMenu = null;
         public void OverridePendingTransition(int enterAnim, int exitAnim) { }
 

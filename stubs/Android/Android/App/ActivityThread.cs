@@ -22,6 +22,8 @@ namespace Android.App
         public IReadOnlyList<Activity> Activities => activities;
         public Activity Top => activities.Count > 0 ? activities[activities.Count - 1] : null;
         public Dialog TopDialog => Dialogs.LastOrDefault(d => d.IsShowing);
+        // The open contextual action bar, if any.
+        public Android.Views.ActionMode ActionMode { get; internal set; }
 
         public void Bind(Application application)
         {
@@ -83,6 +85,7 @@ namespace Android.App
                 foreach (var c in LifecycleCallbacks.ToArray()) c.OnActivityPaused(activity);
             }
             activities.Remove(activity);
+            if (wasTop) ActionMode?.Finish();
             foreach (var d in Dialogs.Where(d => d.Context == activity).ToArray()) d.Dismiss();
             if (activity.Caller != null && activity.RequestCode >= 0 && activities.Contains(activity.Caller))
                 activity.Caller.PerformActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);

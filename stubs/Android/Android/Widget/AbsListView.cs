@@ -43,17 +43,51 @@ namespace Android.Widget
         public virtual void SetItemChecked(int position, bool value)
         {
             if (ChoiceMode == ChoiceMode.None) return;
+            if (value && ChoiceMode == ChoiceMode.MultipleModal && choiceActionMode == null && multiChoiceListener != null)
+            {
+                choiceActionMode = (Context as Android.App.Activity)?.StartActionMode(multiChoiceListener);
+                if (choiceActionMode != null) choiceActionMode.Finished += () => { choiceActionMode = null; ClearChoices(); };
+            }
             if (value && ChoiceMode == ChoiceMode.Single) checkedPositions.Clear();
-            if (value) checkedPositions.Add(position); else checkedPositions.Remove(position);
+            bool changed = value ? checkedPositions.Add(position) : checkedPositions.Remove(position);
             MarkRows();
+            if (choiceActionMode != null && changed)
+            {
+                multiChoiceListener.OnItemCheckedStateChanged(choiceActionMode, position, adapter?.GetItemId(position - Headers.Count) ?? position, value);
+                if (checkedPositions.Count == 0) choiceActionMode?.Finish();
+            }
         }
         public void ClearChoices() { checkedPositions.Clear(); MarkRows(); }
 
+        // In MultipleModal choice, a long press starts the action mode; while it is open, taps check rows.
+        IMultiChoiceModeListener multiChoiceListener;
+        ActionMode choiceActionMode;
+        public void SetMultiChoiceModeListener(IMultiChoiceModeListener listener) => multiChoiceListener = listener;
+
         public override bool PerformItemClick(View view, int position, long id)
         {
-            if (ChoiceMode == ChoiceMode.Single) SetItemChecked(position, true);
+            if (ChoiceMode == ChoiceMode.MultipleModal)
+            {
+                if (choiceActionMode != null) { SetItemChecked(position, !IsItemChecked(position)); return true; }
+            }
+            else if (ChoiceMode == ChoiceMode.Single) SetItemChecked(position, true);
             else if (ChoiceMode != ChoiceMode.None) SetItemChecked(position, !IsItemChecked(position));
             return base.PerformItemClick(view, position, id);
+        }
+
+        public override bool PerformItemLongClick(View view, int position, long id)
+        {
+            if (ChoiceMode == ChoiceMode.MultipleModal && choiceActionMode == null && multiChoiceListener != null)
+            {
+                SetItemChecked(position, true);
+                return true;
+            }
+            return base.PerformItemLongClick(view, position, id);
+        }
+
+        public interface IMultiChoiceModeListener : ActionMode.ICallback
+        {
+            void OnItemCheckedStateChanged(ActionMode mode, int position, long id, bool @checked);
         }
 
         // The rows are this view's children: the adapter's views, before them the headers and after them the footers.

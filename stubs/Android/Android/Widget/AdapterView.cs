@@ -34,7 +34,7 @@ namespace Android.Widget
             return true;
         }
         // Not in Android under this name: a long press on a row (the host's `long` command).
-        public bool PerformItemLongClick(View view, int position, long id)
+        public virtual bool PerformItemLongClick(View view, int position, long id)
         {
             if (ItemLongClick == null) return false;
             var e = new ItemLongClickEventArgs(true, this, view, position, id);
