@@ -43,7 +43,7 @@ internal abstract class HudViewControllerBase : ViewController
     /// <summary>
     /// Access to the app's global data.
     /// </summary>
-    private ThemeColors appStore;
+    private ThemeColorSet appStore;
 
     /// <summary>
     /// Whether a progress HUD has been requested, or not.
@@ -71,10 +71,10 @@ internal abstract class HudViewControllerBase : ViewController
     private Android.Graphics.Color tertiaryColor;
 
     /// <summary>
-    /// Gets or sets <see cref="ThemeColors"/>.
+    /// Gets or sets <see cref="ThemeColorSet"/>.
     /// </summary>
     /// <value>Default value is <see langword="null"/>.</value>
-    protected ThemeColors AppStore
+    protected ThemeColorSet AppStore
     {
         get
         {

@@ -55,14 +55,14 @@ internal static class DashboardColors2
             : $"#{color.R:X2}{color.G:X2}{color.B:X2}";
     }
 
-    public static void ApplyBackgroundColor(this View view, DashboardColors formatting, ThemeColors colorScheme)
+    public static void ApplyBackgroundColor(this View view, DashboardColors formatting, ThemeColorSet colorScheme)
     {
         // A new ColorDrawable replaces any existing background, including its shape or ripple.
         view.Background = new ColorDrawable(ParseColor(formatting.Background, colorScheme.BackgroundColor));
     }
 
     public static void ApplyTextWidgetColors(this DashboardTextWidgetView view, TextColors customFormatting,
-        DashboardColors commonFormatting, ThemeColors colorScheme)
+        DashboardColors commonFormatting, ThemeColorSet colorScheme)
     {
         // Each colour below falls back to a theme colour when the merged value is null, and throws
         // if a non-null value is malformed.
@@ -76,7 +76,7 @@ internal static class DashboardColors2
     }
 
     public static void ApplySecondaryTextWidgetColors(this DashboardTextWidgetView view, TextDigColors customFormatting,
-        DashboardColors commonFormatting, ThemeColors colorScheme)
+        DashboardColors commonFormatting, ThemeColorSet colorScheme)
     {
         var formatting = LogParamHelpers.MergeValueStyle(commonFormatting, customFormatting);
 
@@ -88,7 +88,7 @@ internal static class DashboardColors2
     }
 
     public static void ApplyBarWidgetColors(this DashboardBarWidgetView view, BarInstrumentColors customFormatting,
-        DashboardColors commonFormatting, ThemeColors colorScheme)
+        DashboardColors commonFormatting, ThemeColorSet colorScheme)
     {
         var formatting = LogParamHelpers.MergeBarStyle(commonFormatting, customFormatting);
 
@@ -102,7 +102,7 @@ internal static class DashboardColors2
     }
 
     public static void ApplyChartWidgetColors(this DashboardChartWidgetView view, ChartColors customFormatting,
-        DashboardColors commonFormatting, ThemeColors colorScheme)
+        DashboardColors commonFormatting, ThemeColorSet colorScheme)
     {
         var formatting = LogParamHelpers.MergeChartStyle(commonFormatting, customFormatting);
 
@@ -114,7 +114,7 @@ internal static class DashboardColors2
     }
 
     public static void ApplyGaugeWidgetColors(this DashboardGaugeWidgetView view, GaugeColors customFormatting,
-        DashboardColors commonFormatting, ThemeColors colorScheme)
+        DashboardColors commonFormatting, ThemeColorSet colorScheme)
     {
         var formatting = LogParamHelpers.MergeGaugeStyle(commonFormatting, customFormatting);
 
@@ -128,7 +128,7 @@ internal static class DashboardColors2
     }
 
     public static void ApplyLedWidgetColors(this DashboardLedWidgetView view, LedColors customFormatting,
-        DashboardColors commonFormatting, ThemeColors colorScheme)
+        DashboardColors commonFormatting, ThemeColorSet colorScheme)
     {
         var formatting = LogParamHelpers.MergeTitleStyle(commonFormatting, customFormatting);
 
@@ -138,7 +138,7 @@ internal static class DashboardColors2
     }
 
     public static void ApplyButtonWidgetColors(this DashboardButtonWidgetView view, GradientColors customFormatting,
-        DashboardColors commonFormatting, ThemeColors colorScheme)
+        DashboardColors commonFormatting, ThemeColorSet colorScheme)
     {
         // At API level 21 and below this returns without setting any tint, so the button keeps its
         // existing background and text colours.
@@ -177,7 +177,7 @@ internal static class DashboardColors2
     }
 
     public static void ApplyButtonWidgetStateColors(this DashboardButtonWidgetView view, ToggleColors customFormatting,
-        DashboardColors commonFormatting, ThemeColors colorScheme)
+        DashboardColors commonFormatting, ThemeColorSet colorScheme)
     {
         // At API level 21 and below no tint is applied, the same as for gradient buttons.
         if ((int)Build.VERSION.SdkInt <= 21)

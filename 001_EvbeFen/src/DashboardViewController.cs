@@ -290,7 +290,7 @@ internal class DashboardViewController : BluetoothDeviceActivity
 
     private int GetTeamLogoResource()
     {
-        ThemeColors style = ((ApplicationHost)Application).CurrentTheme;
+        ThemeColorSet style = ((ApplicationHost)Application).CurrentTheme;
         return style.IconResourceId;
     }
 

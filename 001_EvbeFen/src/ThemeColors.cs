@@ -4,7 +4,7 @@ using Android.Graphics;
 /// Colour set for one UI theme; each concrete theme supplies a style resource, an icon resource and
 /// an accent colour, and the rest derive from those.
 /// </summary>
-abstract class ThemeColors {
+abstract class ThemeColorSet {
 
 	public abstract int StyleResourceId { get; }
 
@@ -37,7 +37,7 @@ abstract class ThemeColors {
 	/// Construction goes through ThemeFactory, so callers never pick a concrete subclass
 	/// themselves.
 	/// </summary>
-	public static ThemeColors Create(ThemeKind theme) {
+	public static ThemeColorSet Create(ThemeKind theme) {
 		return ThemeFactory.CreateTheme(theme);
 	}
 }
@@ -47,7 +47,7 @@ abstract class ThemeColors {
 /// Greys are chosen for a white background: strong text is darkest (51), muted is 102, subtle and
 /// dividers are lightest (153).
 /// </summary>
-abstract class LightThemeColors : ThemeColors {
+abstract class LightThemeColors : ThemeColorSet {
 	public override Color BackgroundColor => Color.White;
 	public override Color MutedTextColor => new Color(102, 102, 102);
 	public override Color StrongTextColor => new Color(51, 51, 51);
@@ -74,7 +74,7 @@ abstract class LightThemeColors : ThemeColors {
 /// Greys here mirror the light theme: strong text 204 is lightest on black, and subtle 102 is
 /// dimmest, so the order of emphasis stays the same.
 /// </summary>
-abstract class DarkThemeColors : ThemeColors {
+abstract class DarkThemeColors : ThemeColorSet {
 	public override Color BackgroundColor => Color.Black;
 	public override Color MutedTextColor => new Color(153, 153, 153);
 	public override Color StrongTextColor => new Color(204, 204, 204);

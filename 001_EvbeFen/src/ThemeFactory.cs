@@ -20,7 +20,7 @@ class NavyTheme : LightThemeColors
 /// </summary>
 static class ThemeFactory
 {
-    internal static ThemeColors CreateTheme(ThemeKind kind)
+    internal static ThemeColorSet CreateTheme(ThemeKind kind)
     {
         switch (kind)
         {
