@@ -79,14 +79,14 @@ internal class IniFile
             {
                 continue;
             }
-            // Given "a":"b, the key is a and the value keeps its leading quote: "b.
+            // Given "a":"b, the key is a and the value is b.
             string key = line.Substring(1, separatorIndex - 1);
-            string value = line.Substring(separatorIndex + 2);
+            string value = line.Substring(separatorIndex + 3);
             string existing;
             if (Values.TryGetValue(key, out existing))
             {
                 // A repeated key is merged into one value joined by commas, so "k":"x then "k":"y
-                // loads as "x,"y.
+                // loads as x,y.
                 value = existing + "," + value;
             }
             Values[key] = value;
