@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using Android.Widget;
+using AndroidX.AppCompat.App;
+using EvbeFen.Android.Viewtiful;
+using Xunit;
+
+public class ViewtifulTests
+{
+    class Screen : ViewController
+    {
+        readonly string name;
+        readonly List<string> log;
+        public Screen(string name, List<string> log) { this.name = name; this.log = log; }
+        public override void LoadView() => View = new FrameLayout(Activity);
+        public override void Init() { base.Init(); log.Add(name + " Init"); }
+        public override void DeInit() { base.DeInit(); log.Add(name + " DeInit"); }
+        public override void ViewDidLoad() => log.Add(name + " ViewDidLoad");
+        public override void ViewWillAppear(bool animated) => log.Add(name + " WillAppear");
+        public override void ViewDidAppear(bool animated) => log.Add(name + " DidAppear");
+        public override void ViewWillDisappear(bool animated) => log.Add(name + " WillDisappear");
+        public override void ViewDidDisappear(bool animated) => log.Add(name + " DidDisappear");
+    }
+
+    [Fact]
+    public void NavigationControllerPushAndPopFanOutTheLifecycle()
+    {
+        var log = new List<string>();
+        var root = new Screen("root", log);
+        var next = new Screen("next", log);
+        var navigation = new NavigationController(root) { Activity = new AppCompatActivity() };
+        navigation.InvokeInit();
+        navigation.DoLoadView();
+        Assert.Equal(new[] { "root Init", "root ViewDidLoad" }, log);
+
+        log.Clear();
+        navigation.PushViewController(next, false);
+        Assert.Equal(new[] { "root WillDisappear", "next Init", "next ViewDidLoad", "next WillAppear", "next DidAppear", "root DidDisappear" }, log);
+        Assert.Same(next, navigation.TopViewController);
+        Assert.False(root.IsAttachedToActivity);
+        Assert.Same(navigation, next.NavigationController);
+
+        log.Clear();
+        Assert.Same(next, navigation.PopViewController(false));
+        Assert.Equal(new[] { "next WillDisappear", "root ViewDidLoad", "root WillAppear", "root DidAppear", "next DidDisappear", "next DeInit" }, log);
+        Assert.Equal(new ViewController[] { root }, navigation.ViewControllers);
+        Assert.False(next.IsAlive);
+        Assert.Null(next.NavigationController);
+        Assert.False(navigation.BackPressed());
+    }
+}
