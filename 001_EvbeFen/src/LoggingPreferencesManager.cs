@@ -744,7 +744,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
             RaceromVersion = settings.TimeoutMs,
             VehicleName = settings.Owner,
             EcuName = settings.Category,
-            VehicleInterface = new VehicleInterfaceInfo()
+            VehicleInterface = new EvbeFen.Telemetry.VehicleInterfaceInfo()
             {
                 Description = PrimaryPath,
                 Version = SecondaryPath,

@@ -146,7 +146,7 @@ internal class RawEventBuilder : RawEventSource
     /// <summary>
     /// Information on the vehicle interface.
     /// </summary>
-    public VehicleInterfaceInfo VehicleInterface
+    public EvbeFen.Telemetry.VehicleInterfaceInfo VehicleInterface
     {
         // The same instance is assigned to the event, not a copy, so later changes to it show up
         // in the built event.
