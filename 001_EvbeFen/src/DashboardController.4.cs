@@ -18,7 +18,6 @@ using AndroidX.Core.View;
 using EvbeFen.Android.Viewtiful;
 using DrareTo;
 using Java.Interop;
-using QuickList;
 using System;
 using System.Collections.Generic;
 using System.Linq;

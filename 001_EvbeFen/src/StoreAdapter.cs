@@ -1,5 +1,4 @@
 using OxyPlot;
-using QuickList;
 using System;
 using System.Threading.Tasks;
 

@@ -1,0 +1,20 @@
+using Android.Content;
+using Android.Views;
+
+namespace EvbeFen.Android
+{
+    public class QuickListFooter : QuickListItem
+    {
+        private readonly string text;
+
+        public QuickListFooter(string text) : base(null)
+        {
+            this.text = text;
+        }
+
+        public override View CreateView(Context context)
+        {
+            return CreateTextView(context, text);
+        }
+    }
+}
