@@ -2,7 +2,6 @@ using Android.Graphics;
 using Android.OS;
 using Android.Widget;
 using OxyPlot.Series;
-using QuickList;
 using System;
 using System.Text;
 using Android.App;

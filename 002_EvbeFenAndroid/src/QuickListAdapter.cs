@@ -7,7 +7,7 @@ namespace EvbeFen.Android
     /// <summary>
     /// Shows a fixed array of QuickListItem rows; the indexer returns the item at a position.
     /// </summary>
-    public class QuickListAdapter : BaseAdapter
+    public class QuickListAdapter : BaseAdapter<QuickListItem>
     {
         private readonly Context context;
         private readonly QuickListItem[] items;
@@ -18,7 +18,7 @@ namespace EvbeFen.Android
             this.items = items;
         }
 
-        public QuickListItem this[int position]
+        public override QuickListItem this[int position]
         {
             get { return items[position]; }
         }
@@ -26,11 +26,6 @@ namespace EvbeFen.Android
         public override int Count
         {
             get { return items.Length; }
-        }
-
-        public override Java.Lang.Object GetItem(int position)
-        {
-            return null;
         }
 
         public override long GetItemId(int position)

@@ -27,9 +27,9 @@ namespace EvbeFen.Android
             this.value = value;
         }
 
-        public Color NameColor { get; set; } = Color.Black;
+        public Color? NameColor { get; set; }
 
-        public Color ValueColor { get; set; } = Color.Black;
+        public Color? ValueColor { get; set; }
 
         public override View CreateView(Context context)
         {

@@ -20,15 +20,14 @@ namespace EvbeFen.Android
 
         public abstract View CreateView(Context context);
 
-        protected static TextView CreateTextView(Context context, string text)
+        /// <summary>
+        /// With no colour or typeface, the text keeps the theme's own.
+        /// </summary>
+        protected static TextView CreateTextView(Context context, string text, Color? color = null, Typeface typeface = null)
         {
-            return new TextView(context) { Text = text };
-        }
-
-        protected static TextView CreateTextView(Context context, string text, Color color)
-        {
-            TextView textView = CreateTextView(context, text);
-            textView.SetTextColor(color);
+            TextView textView = new TextView(context) { Text = text, Typeface = typeface };
+            if (color.HasValue)
+                textView.SetTextColor(color.Value);
             return textView;
         }
 

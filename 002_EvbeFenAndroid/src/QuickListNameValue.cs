@@ -1,4 +1,5 @@
 using Android.Content;
+using Android.Graphics;
 using Android.Views;
 
 namespace EvbeFen.Android
@@ -7,7 +8,7 @@ namespace EvbeFen.Android
     {
         private readonly string name;
 
-        public QuickListNameValue(string name, string value, object tag) : base(tag)
+        public QuickListNameValue(string name, string value, object tag = null) : base(tag)
         {
             this.name = name;
             Value = value;
@@ -15,9 +16,15 @@ namespace EvbeFen.Android
 
         public string Value { get; set; }
 
+        public Color? NameColor { get; set; }
+
+        public Typeface NameTypeface { get; set; }
+
+        public Color? ValueColor { get; set; }
+
         public override View CreateView(Context context)
         {
-            return CreateRow(context, CreateTextView(context, name), CreateTextView(context, Value));
+            return CreateRow(context, CreateTextView(context, name, NameColor, NameTypeface), CreateTextView(context, Value, ValueColor));
         }
     }
 }

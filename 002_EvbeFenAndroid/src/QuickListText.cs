@@ -1,4 +1,5 @@
 using Android.Content;
+using Android.Graphics;
 using Android.Views;
 
 namespace EvbeFen.Android
@@ -7,14 +8,18 @@ namespace EvbeFen.Android
     {
         private readonly string text;
 
-        public QuickListText(string text, object Tag) : base(Tag)
+        public QuickListText(string text, object Tag = null) : base(Tag)
         {
             this.text = text;
         }
 
+        public Color? Color { get; set; }
+
+        public Typeface Typeface { get; set; }
+
         public override View CreateView(Context context)
         {
-            return CreateTextView(context, text);
+            return CreateTextView(context, text, Color, Typeface);
         }
     }
 }

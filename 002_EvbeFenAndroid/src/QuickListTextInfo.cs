@@ -1,5 +1,6 @@
 using System;
 using Android.Content;
+using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 
@@ -19,11 +20,15 @@ namespace EvbeFen.Android
             this.infoClick = infoClick;
         }
 
+        public Color? Color { get; set; }
+
+        public Typeface Typeface { get; set; }
+
         public override View CreateView(Context context)
         {
             Button info = new Button(context) { Text = "i" };
             info.Click += (sender, e) => infoClick?.Invoke(this, EventArgs.Empty);
-            return CreateRow(context, CreateTextView(context, text), info);
+            return CreateRow(context, CreateTextView(context, text, Color, Typeface), info);
         }
     }
 }

@@ -21,6 +21,8 @@ namespace Android.Widget
         public void SetImageBitmap(Android.Graphics.Bitmap bm) { ImageBitmap = bm; ImageResource = 0; Drawable = null; }
         public void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) { Drawable = drawable; ImageResource = 0; ImageBitmap = null; }
         public void SetScaleType(ScaleType scaleType) => CurrentScaleType = scaleType;
+        public Android.Graphics.Color? ColorFilter { get; private set; }
+        public void SetColorFilter(Android.Graphics.Color color) => ColorFilter = color;
 
         public sealed class ScaleType : Java.Lang.Object
         {

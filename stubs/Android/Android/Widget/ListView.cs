@@ -19,6 +19,7 @@ namespace Android.Widget
 
         internal override IList<View> Headers => headers;
         internal override IList<View> Footers => footers;
+        public Android.Graphics.Drawables.Drawable OverscrollFooter { get; set; }
         public int HeaderViewsCount => headers.Count;
         public int FooterViewsCount => footers.Count;
         public void AddHeaderView(View v) { headers.Add(v); LayoutRows(); }

@@ -120,6 +120,8 @@ namespace Android.Content.Res
         public Android.Graphics.Color GetColor(int id) => GetColor(id, null);
         public Android.Graphics.Color GetColor(int id, Theme theme) =>
             id == Android.Resource.Color.PrimaryTextLight ? Android.Graphics.Color.Black : Android.Graphics.Color.ParseColor(Resolve(Value(id, "color").Value).Trim());
+        // Drawables are blank placeholders.
+        public Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) => new Android.Graphics.Drawables.ColorDrawable(Android.Graphics.Color.Transparent);
         public float GetDimension(int id)
         {
             var text = Resolve(Value(id, "dimen").Value).Trim();
