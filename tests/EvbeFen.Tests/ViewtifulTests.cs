@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Android.Widget;
+using Google.Android.Material.Slider;
 using AndroidX.AppCompat.App;
 using EvbeFen.Android.Viewtiful;
 using Xunit;
@@ -46,5 +47,22 @@ public class ViewtifulTests
         Assert.False(next.IsAlive);
         Assert.Null(next.NavigationController);
         Assert.False(navigation.BackPressed());
+    }
+
+    class Picker : IColorPickerView
+    {
+        public readonly List<float> Values = new List<float>();
+        public void OnSliderValueChanged(Slider slider, float value, bool fromUser) => Values.Add(value);
+    }
+
+    [Fact]
+    public void SliderValueChangesReachTheAttachedView()
+    {
+        var slider = new Slider(null);
+        var picker = new Picker();
+        slider.AddValueChangeListener(picker);
+        slider.Value = 3;
+        slider.Value = 7;
+        Assert.Equal(new[] { 3f, 7f }, picker.Values);
     }
 }
