@@ -42,7 +42,7 @@ class ColorSettingsController3 : HudViewControllerBase
 
 		ItemList.ItemClick += OnItemClick;
 		AddItems ();
-		InsetsExtensions.ApplyListViewFlags (ItemList, ViewFlags.rlgelyplidgx | ViewFlags.rlgelyplidgy | ViewFlags.Selectable);
+		InsetsExtensions.SetInsetsPadding (ItemList, ViewFlags.rlgelyplidgx | ViewFlags.rlgelyplidgy | ViewFlags.Selectable);
 	}
 	void AddItems()
 	{

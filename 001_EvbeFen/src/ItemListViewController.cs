@@ -6,7 +6,7 @@ using EvbeFen.Android.Viewtiful;
 
 class ItemListViewController : HudViewControllerBase
 {
-	[ Bind( Resource.Id.listView ) ] ListView listView;
+	[ Bind( Resource.Id.listView ) ] ListView listView { get; set; }
 
 	QuickListItem[ ] optionsList;
 

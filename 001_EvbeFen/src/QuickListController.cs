@@ -25,7 +25,7 @@ class QuickListController : HudViewControllerBase
 	}
 
 	[Bind (Resource.Id.listview)]
-	ListView _list;
+	ListView _list { get; set; }
 
 	public override void Init ()
 	{

@@ -14,10 +14,10 @@ using EvbeFen.Android.Viewtiful;
 class ResourceUpdateViewController : HudViewControllerBase
 {
 	[ Bind( Resource.Id.progress_bar ) ] ProgressBar progressBar;
-	[ Bind( 2131230794 ) ] View update_header;
-	[ Bind( 2131230848 ) ] TextView ecu_last_update;
-	[ Bind( 2131230963 ) ] TextView ecu_status;
-	[ Bind( 2131230722 ) ] Button updateButton;
+	[ Bind( 2131230794 ) ] View update_header { get; set; }
+	[ Bind( 2131230848 ) ] TextView ecu_last_update { get; set; }
+	[ Bind( 2131230963 ) ] TextView ecu_status { get; set; }
+	[ Bind( 2131230722 ) ] Button updateButton { get; set; }
 
 	CancellationTokenSource cancellationTokenSource;
 

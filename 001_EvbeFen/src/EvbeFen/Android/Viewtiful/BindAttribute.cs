@@ -5,7 +5,7 @@ namespace EvbeFen.Android.Viewtiful
     public class BindAttribute : Attribute
     {
         /// <summary>
-        /// Android layout resource id a field marked with this attribute is bound to.
+        /// Android layout resource id a property marked with this attribute is bound to.
         /// </summary>
         readonly int _ResourceId;
 
