@@ -1,6 +1,6 @@
 using System;
 
-class DataReceivedEventArgs : EventArgs
+partial class DataReceivedEventArgs : EventArgs
 {
 	/// <summary>
 	/// Holds the array the sender passed in, so handlers share it with the sender rather than
@@ -11,5 +11,8 @@ class DataReceivedEventArgs : EventArgs
 	public DataReceivedEventArgs(byte[] payload)
 	{
 		Payload = payload;
+		// The array is stored as given, not copied, so later changes by the sender show through
+		// Data too.
+		Data = payload;
 	}
 }

@@ -27,7 +27,7 @@ internal abstract class Transport2
     }
 }
 
-internal class DataReceivedEventArgs : EventArgs
+internal partial class DataReceivedEventArgs : EventArgs
 {
     private byte[] data = null;
     /// <summary>
@@ -38,14 +38,6 @@ internal class DataReceivedEventArgs : EventArgs
         get { return this.data; }
 
         private set { this.data = value; }
-    }
-
-    public DataReceivedEventArgs(byte[] data)
-        : base()
-    {
-        // The array is stored as given, not copied, so later changes by the sender show through
-        // Data.
-        this.Data = data;
     }
 }
 
