@@ -847,5 +847,29 @@ internal static class EndianBitConverter {
         return ((long)value & (1 << bit)) != 0;
     }
 
+    // The names below are the ones callers use for the readers and writers above.
+    public static ushort ToUInt16(byte[] source, EvbeFen.Endian endian, int offset = 0) => ReadUInt16(source, endian, offset);
+    public static ushort ToUInt16(ReadOnlySpan<byte> source, EvbeFen.Endian endian) => ReadUInt16(source, endian);
+    public static uint ToUInt24(byte[] source, EvbeFen.Endian endian, int offset = 0) => ReadUInt24(source, endian, offset);
+    public static uint ToUInt24(ReadOnlySpan<byte> source, EvbeFen.Endian endian) => ReadUInt24(source, endian);
+    public static uint ToUInt32(byte[] source, EvbeFen.Endian endian, int offset = 0) => ReadUInt32(source, endian, offset);
+    public static uint ToUInt32(ReadOnlySpan<byte> source, EvbeFen.Endian endian) => ReadUInt32(source, endian);
+    public static short ToInt16(ReadOnlySpan<byte> source, EvbeFen.Endian endian) => ReadInt16(source, endian);
+    public static int ToInt32(byte[] source, EvbeFen.Endian endian, int offset = 0) => ReadInt32(source, endian, offset);
+    public static int ToInt32(ReadOnlySpan<byte> source, EvbeFen.Endian endian) => ReadInt32(source, endian);
+    public static float ToSingle(byte[] source, EvbeFen.Endian endian, int offset = 0) => ReadSingle(source, endian, offset);
+    public static ushort ConvertTo16(byte[] source, EvbeFen.Endian endian, int offset = 0) => ReadUInt16(source, endian, offset);
+    public static uint ConvertTo32(byte[] source, EvbeFen.Endian endian, int offset = 0) => ReadUInt32(source, endian, offset);
+    public static void CopyBytes(ushort value, EvbeFen.Endian endian, byte[] buffer, int offset = 0) => WriteUInt16(value, endian, buffer, offset);
+    public static void CopyBytes(uint value, EvbeFen.Endian endian, byte[] buffer, int offset = 0) => WriteUInt32(value, endian, buffer, offset);
+    public static void PutUInt16(ushort value, EvbeFen.Endian endian, byte[] buffer, int offset = 0) => WriteUInt16(value, endian, buffer, offset);
+    public static void PutUInt24(uint value, EvbeFen.Endian endian, byte[] buffer, int offset = 0) => WriteUInt24(value, endian, buffer, offset);
+    public static void ConvertFrom16(ushort value, EvbeFen.Endian endian, byte[] buffer, int offset = 0) => WriteUInt16(value, endian, buffer, offset);
+    public static void ConvertFrom32(uint value, EvbeFen.Endian endian, byte[] buffer, int offset = 0) => WriteUInt32(value, endian, buffer, offset);
+    public static byte[] GetBytes16(ushort value, EvbeFen.Endian endian) => GetBytes(value, endian);
+    public static byte[] GetBytes32(uint value, EvbeFen.Endian endian) => GetBytes(value, endian);
+    public static byte[] GetUInt16Bytes(ushort value, EvbeFen.Endian endian) => GetBytes(value, endian);
+    public static byte[] GetUInt32Bytes(uint value, EvbeFen.Endian endian) => GetBytes(value, endian);
+
     private static readonly int[] PowersOfTen = new int[] { 1, 10, 100, 1000, 10000, 100000, 1000000, 10000000, 100000000 };
 }

@@ -188,7 +188,7 @@ internal partial class PackageArchive : System.IDisposable {
                 }
                 byte[] key = new byte[BlockSize];
                 System.Array.Copy(_keyTable, (int)entry.KeyIndex, key, 0, key.Length);
-                byte[] decrypted = KeyedCipher.Decrypt(stored, key);
+                byte[] decrypted = XteaCipher.Decrypt(stored, key);
                 byte[] content;
                 if ((entry.Flags & EntryFlags.Encrypted) != 0) {
                     Decompress(decrypted, out content);
@@ -282,7 +282,7 @@ internal partial class PackageArchive : System.IDisposable {
             entry.KeyIndex = (byte)random.Next(255);
             System.Array.Copy(_keyTable, (int)entry.KeyIndex, key, 0, key.Length);
             byte[] source = compressed ?? data;
-            payload = KeyedCipher.Encrypt(source, key);
+            payload = XteaCipher.Encrypt(source, key);
             entry.DataSize = payload.Length;
             if (compressed != null) {
                 WipeBuffer(compressed);
@@ -370,6 +370,22 @@ internal partial class PackageArchive : System.IDisposable {
         if (formatVersion != 0) {
             throw new System.Exception(StringTable.GetString(25161));
         }
+    }
+
+    // The inverse of Decompress: the big-endian plain size, then raw LZMA with the same properties.
+    // Gives false and null when the result would not be smaller than the data.
+    private static bool TryCompress(byte[] input, out byte[] output) {
+        using (System.IO.MemoryStream target = new System.IO.MemoryStream()) {
+            target.Write(EndianBitConverter.GetBytes((uint)input.Length, Endian.Big), 0, 4);
+            using (var encoder = new SharpCompress.Compressors.LZMA.LzmaStream(new SharpCompress.Compressors.LZMA.LzmaEncoderProperties(false, 1 << 16), false, target)) {
+                encoder.Write(input, 0, input.Length);
+            }
+            output = target.ToArray();
+        }
+        if (output.Length >= input.Length) {
+            output = null;
+        }
+        return output != null;
     }
 
     private void Decompress(byte[] input, out byte[] output) {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using DrareTo.Droid;
 
 internal partial class PackedArchive : IDisposable
 {
@@ -163,7 +164,7 @@ internal partial class PackedArchive : IDisposable
 					plain = decrypted;
 				}
 
-				if (ByteHasher.Compute(plain, 0u) != header.Checksum)
+				if (ByteHasher.Hash(plain, 0u) != header.Checksum)
 				{
 					throw new Exception(ResourceText.GetString(15024));
 				}
@@ -277,7 +278,7 @@ internal partial class PackedArchive : IDisposable
 			var random = new Random();
 			byte[] compressed;
 
-			header.Checksum = ByteHasher.Compute(data, 0u);
+			header.Checksum = ByteHasher.Hash(data, 0u);
 
 			if (TryCompress(data, out compressed))
 			{
@@ -410,6 +411,26 @@ internal partial class PackedArchive : IDisposable
 		{
 			throw new Exception(ResourceText.GetString(15355));
 		}
+	}
+
+	// The inverse of Decompress: the big-endian plain size, then raw LZMA with the same properties.
+	// Gives false and null when the result would not be smaller than the data.
+	private static bool TryCompress(byte[] input, out byte[] output)
+	{
+		using (var target = new MemoryStream())
+		{
+			target.Write(new byte[] { (byte)(input.Length >> 24), (byte)(input.Length >> 16), (byte)(input.Length >> 8), (byte)input.Length }, 0, 4);
+			using (var encoder = new SharpCompress.Compressors.LZMA.LzmaStream(new SharpCompress.Compressors.LZMA.LzmaEncoderProperties(false, 1 << 16), false, target))
+			{
+				encoder.Write(input, 0, input.Length);
+			}
+			output = target.ToArray();
+		}
+		if (output.Length >= input.Length)
+		{
+			output = null;
+		}
+		return output != null;
 	}
 
 	private void Decompress(byte[] input, out byte[] output)
