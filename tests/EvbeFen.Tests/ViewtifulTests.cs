@@ -12,7 +12,8 @@ public class ViewtifulTests
         readonly string name;
         readonly List<string> log;
         public Screen(string name, List<string> log) { this.name = name; this.log = log; }
-        public override void LoadView() => View = new FrameLayout(Activity);
+        [Bind(7)] public TextView Label { get; set; }
+        public override void LoadView() { var frame = new FrameLayout(Activity); frame.AddView(new TextView(Activity) { Id = 7 }); View = frame; }
         public override void Init() { base.Init(); log.Add(name + " Init"); }
         public override void DeInit() { base.DeInit(); log.Add(name + " DeInit"); }
         public override void ViewDidLoad() => log.Add(name + " ViewDidLoad");
@@ -32,6 +33,7 @@ public class ViewtifulTests
         navigation.InvokeInit();
         navigation.DoLoadView();
         Assert.Equal(new[] { "root Init", "root ViewDidLoad" }, log);
+        Assert.Equal(7, root.Label.Id);
 
         log.Clear();
         navigation.PushViewController(next, false);
