@@ -35,6 +35,7 @@ namespace Android.Views
         protected View(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public Context Context { get; }
+        public Android.Content.Res.Resources Resources => Context?.Resources ?? Android.Content.Res.Resources.Shared;
         public virtual int Id { get; set; } = NoId;
         public virtual Java.Lang.Object Tag { get; set; }
         public virtual ViewStates Visibility { get; set; }

@@ -6,5 +6,6 @@ namespace Android.Graphics.Drawables
         public virtual int Alpha { get; set; } = 255;
         public void SetTint(int tintColor) { }
         public virtual Drawable Mutate() => this;
+        public void InvalidateSelf() { }
     }
 }
