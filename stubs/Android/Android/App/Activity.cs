@@ -53,6 +53,9 @@ namespace Android.App
         public override void StartActivity(Intent intent) => ActivityThread.Current.StartActivity(intent, this, -1);
         public virtual void StartActivityForResult(Intent intent, int requestCode) => ActivityThread.Current.StartActivity(intent, this, requestCode);
         public virtual void StartActivityForResult(Type activityType, int requestCode) => StartActivityForResult(new Intent(this, activityType), requestCode);
+        // The options (transition animations) have no effect here.
+        public void StartActivity(Intent intent, Bundle options) => StartActivity(intent);
+        public void StartActivityForResult(Intent intent, int requestCode, Bundle options) => StartActivityForResult(intent, requestCode);
         public void SetResult(Result resultCode) { ResultCode = resultCode; ResultData = null; }
         public void SetResult(Result resultCode, Intent data) { ResultCode = resultCode; ResultData = data; }
         public virtual void Finish()
@@ -103,6 +106,8 @@ namespace Android.App
         public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
         public virtual void OnBackPressed() => Finish();
+        // The up button when the options item handler leaves it; no parent activity is declared here, so nothing happens.
+        public virtual bool OnNavigateUp() => false;
         public virtual void OnWindowFocusChanged(bool hasFocus) { }
         public virtual void OnLowMemory() { }
         protected virtual void OnRestoreInstanceState(Bundle savedInstanceState) { }

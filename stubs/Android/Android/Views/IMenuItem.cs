@@ -9,6 +9,7 @@ namespace Android.Views
         bool IsVisible { get; }
         bool IsEnabled { get; }
         bool IsChecked { get; }
+        Android.Graphics.Drawables.Drawable Icon { get; }
         IMenuItem SetTitle(string title);
         IMenuItem SetTitle(int title);
         IMenuItem SetVisible(bool visible);

@@ -18,7 +18,9 @@ namespace Android.Views
         public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
         public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
         public IMenuItem SetChecked(bool @checked) { IsChecked = @checked; return this; }
-        public IMenuItem SetIcon(int iconRes) => this;
-        public IMenuItem SetIcon(Android.Graphics.Drawables.Drawable icon) => this;
+        public Android.Graphics.Drawables.Drawable Icon { get; private set; }
+        // Art is a blank placeholder.
+        public IMenuItem SetIcon(int iconRes) { Icon = new Android.Graphics.Drawables.ColorDrawable(Android.Graphics.Color.Transparent); return this; }
+        public IMenuItem SetIcon(Android.Graphics.Drawables.Drawable icon) { Icon = icon; return this; }
     }
 }
