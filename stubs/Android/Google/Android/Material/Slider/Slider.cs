@@ -13,8 +13,10 @@ namespace Google.Android.Material.Slider
 
         public float Value { get => value; set => SetValue(value, false); }
 
-        // fromUser is true when the user moved the thumb (the host's input).
-        internal void SetValue(float newValue, bool fromUser)
+        // Not in Android: a user's drag of the thumb to a value (for the host's `type` command on a slider).
+        public void DragTo(float newValue) => SetValue(newValue, true);
+
+        void SetValue(float newValue, bool fromUser)
         {
             if (newValue == value) return;
             value = newValue;
