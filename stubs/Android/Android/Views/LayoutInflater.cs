@@ -87,7 +87,8 @@ namespace Android.Views
             lock (classes)
             {
                 if (classes.TryGetValue(name, out var found)) return found;
-                var candidates = name.Contains('.') ? new[] { name } : new[] { "Android.Widget." + name, "Android.Views." + name, "Android.Webkit." + name };
+                // A bound class drops the "com." of its Java package (com.google.android.material.slider.Slider).
+                var candidates = name.Contains('.') ? new[] { name, name.StartsWith("com.") ? name.Substring(4) : name } : new[] { "Android.Widget." + name, "Android.Views." + name, "Android.Webkit." + name };
                 var type = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
                     .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
                     .FirstOrDefault(t => typeof(View).IsAssignableFrom(t) && candidates.Any(c => string.Equals(t.FullName, c, StringComparison.OrdinalIgnoreCase)))
