@@ -23,6 +23,7 @@ namespace Android.Content.Res
         Dictionary<(string, string), XElement> values;
 
         public DisplayMetrics DisplayMetrics => DisplayMetrics.Screen();
+        public AssetManager Assets => AssetManager.Shared;
         public Configuration Configuration => new Configuration();
 
         public string PackageName => ReadManifest()?.Attribute("package")?.Value ?? "app";
