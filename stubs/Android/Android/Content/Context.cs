@@ -29,6 +29,7 @@ namespace Android.Content
         public virtual Resources Resources => Resources.Shared;
         public virtual string PackageName => Resources.PackageName;
         public virtual PackageManager PackageManager => PackageManager.Shared;
+        public virtual ApplicationInfo ApplicationInfo => new ApplicationInfo { NonLocalizedLabel = new Java.Lang.String(Resources.ApplicationLabel) };
         public virtual ContentResolver ContentResolver => ContentResolver.Shared;
         public virtual Resources.Theme Theme => Resources.NewTheme();
         public virtual Java.IO.File CacheDir => Dir("cache");

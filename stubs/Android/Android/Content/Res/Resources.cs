@@ -27,6 +27,7 @@ namespace Android.Content.Res
         public Configuration Configuration => new Configuration();
 
         public string PackageName => ReadManifest()?.Attribute("package")?.Value ?? "app";
+        internal string ApplicationLabel => ReadManifest()?.Element("application")?.Attribute(AndroidNs + "label")?.Value ?? "";
 
         static XElement ReadManifest()
         {
