@@ -22,19 +22,13 @@ internal partial class ApiClient3
     public async Task UpdateVehicleInfoAsync(String vin, VehicleInfo vehicleInfo, CancellationToken cancellationToken = default(CancellationToken)) {
         var request = new RestRequest("vehicledata/" + vin, Method.POST);
         request.AddJsonBody(vehicleInfo);
-        await ExecuteVoidAsync(RestClient, request, null, cancellationToken);
-    }
-    private async Task<T> ExecuteRequestAsync<T>(IRestClient client, IRestRequest request, Method method, CancellationToken cancellationToken) {
-        // The method argument overrides whatever method the request was built with.
-        request.Method = method;
-        var response = await client.ExecuteTaskAsync<T>(request, cancellationToken);
-        ValidateResponse(response);
-        return response.Data;
+        await ExecuteIgnoringResponseAsync(RestClient, request, null, cancellationToken);
     }
     private async Task<T[]> FetchListAsync<T>(String url, CancellationToken cancellationToken) {
         var request = new RestRequest(url, Method.GET);
         var response = await RestClient.ExecuteTaskAsync(request, cancellationToken);
-        ValidateResponse(response);
+        if (!response.IsSuccessful)
+            ValidateResponse(response);
         // The body is deserialized by Newtonsoft.Json rather than by RestSharp, so the JSON
         // settings here apply to the array elements.
         return JsonConvert.DeserializeObject<T[]>(response.Content);
@@ -42,12 +36,14 @@ internal partial class ApiClient3
     private async Task<byte[]> ExecuteBytesAsync(IRestClient client, IRestRequest request, CancellationToken cancellationToken) {
         var response = await client.ExecuteTaskAsync(request, cancellationToken);
         HandleEmptyResponse(request, response);
-        ValidateResponse(response);
+        if (!response.IsSuccessful)
+            ValidateResponse(response);
         return response.RawBytes;
     }
-    private async Task ExecuteVoidAsync(IRestClient client, IRestRequest request, String filePath, CancellationToken cancellationToken) {
+    private async Task ExecuteIgnoringResponseAsync(IRestClient client, IRestRequest request, String filePath, CancellationToken cancellationToken) {
         var response = await client.ExecuteTaskAsync(request, cancellationToken);
-        ValidateResponse(response);
+        if (!response.IsSuccessful)
+            ValidateResponse(response);
     }
     private static void HandleEmptyResponse(IRestRequest request, IRestResponse response) {
     }

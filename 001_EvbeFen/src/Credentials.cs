@@ -46,12 +46,12 @@ class UnauthorizedException : ApiException
 /// <summary>
 /// Uses two different methods successively to generate the Authorization headers
 /// </summary>
-class CompositeAuthenticator : IAuthenticator
+class BasicAndBodyHashAuthenticator : IAuthenticator
 {
     private readonly HttpBasicAuthenticator _basicAuth;
     private readonly BodyHashAuthenticator _hashAuth;
 
-    public CompositeAuthenticator(string username, string password, string apiSecret)
+    public BasicAndBodyHashAuthenticator(string username, string password, string apiSecret)
     {
         this._basicAuth = new HttpBasicAuthenticator(username, password);
         this._hashAuth = new BodyHashAuthenticator(apiSecret);
@@ -165,7 +165,7 @@ class TrackingClient
         var apiSecretCredential = WebFileClientBase.Credentials.GetCredential(new Uri(WebFileClientBase.LansavexCollectorApiUrl), "apiSecret");
 
         // Create authenticator
-        var authenticator = new CompositeAuthenticator(
+        var authenticator = new BasicAndBodyHashAuthenticator(
             credential.UserName,
             credential.Password,
             apiSecretCredential.Password);

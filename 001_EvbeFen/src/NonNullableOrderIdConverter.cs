@@ -171,11 +171,6 @@ internal class BearerTokenAuthenticator : IAuthenticator
     }
 }
 
-internal class ApiException : Exception
-{
-    public ApiException(string message) : base(message) { }
-}
-
 internal class ApiClientException : ApiException
 {
     public ApiClientException(string message) : base(message) { }

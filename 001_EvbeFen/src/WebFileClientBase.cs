@@ -15,6 +15,8 @@ abstract class WebFileClientBase
     public static string UserAgent { get; set; } = null;
     // The current credential cache, if needed
     public static CredentialCache Credentials { get; set; } = new CredentialCache();
+    // The tracking (collector) API whose credentials TrackingClient looks up in Credentials
+    public static string LansavexCollectorApiUrl { get; set; } = "https://api.evbefen.com/v1/tracking";
 
     private WebClient client;
 
