@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+public class CommsTests
+{
+    class LoopTransport : Transport2
+    {
+        public List<byte[]> Written = new List<byte[]>();
+        public override event EventHandler<DataReceivedEventArgs> DataReceived;
+        public override void Open() { }
+        public override void Close() { }
+        public override bool IsConnected => true;
+        public override void Write2(byte[] buffer, int offset, int count) => Written.Add(buffer.Skip(offset).Take(count).ToArray());
+        public void Receive(byte[] data) => DataReceived?.Invoke(this, new DataReceivedEventArgs(data));
+    }
+
+    [Fact]
+    public void AdapterFramesAreEscapedChecksummedAndDecoded()
+    {
+        var transport = new LoopTransport();
+        var channel = new EncryptedFrameChannel(transport) { Key = new byte[32] };
+        var received = new List<Packet2>();
+        channel.MessageReceived += (s, p) => received.Add(p);
+        channel.Attach();
+        byte[] payload = { 0x7E, 0x7D, 1, 2, 3 };
+        channel.Send(new Packet2 { Type = 5, Header = ToggleState.Off, Payload = payload });
+        channel.Send(new Packet2 { Type = 6, Header = ToggleState.On, Payload = payload });
+        byte[] plain = transport.Written[0];
+        Assert.Equal(new byte[] { 0x7E, 0, 9, 0, 5, 0, 5, 0, 0x7D, 0x5E, 0x7D, 0x5D, 1, 2, 3 }, plain.Take(15).ToArray());
+        Assert.Equal(1, plain.Count(b => b == 0x7E));
+        foreach (var frame in transport.Written) transport.Receive(frame);
+        Assert.Equal(new byte[] { 5, 6 }, received.Select(p => p.Type));
+        Assert.All(received, p => Assert.Equal(payload, p.Payload));
+        plain[^2] ^= 1; // checksum byte
+        transport.Receive(plain);
+        Assert.Equal(2, received.Count);
+    }
+
+    [Fact]
+    public void XteaCipherRoundTripsAndPadsToBlocks()
+    {
+        byte[] key = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+        foreach (int length in new[] { 5, 16 })
+        {
+            byte[] data = Enumerable.Range(0, length).Select(i => (byte)(i * 7)).ToArray();
+            byte[] encrypted = XteaCipher.Encrypt(data, key);
+            Assert.Equal(length == 16 ? 17 : 8, encrypted.Length);
+            Assert.NotEqual(data, encrypted.Take(length));
+            Assert.Equal(data, XteaCipher.Decrypt(encrypted, key));
+        }
+    }
+}
