@@ -12,7 +12,7 @@ internal class AuxEcuProfile : AuxDefinitionBase
     /// Connection header with no transfer mode and IsFinal cleared; the one instance is shared by
     /// every read of ConnectionSettings.
     /// </summary>
-    private readonly PacketHeader connectionSettings = new PacketHeader
+    private readonly AccessOptions connectionSettings = new AccessOptions
     {
         Kind = TransferMode.None,
         Flags = 0xFC,
@@ -32,7 +32,7 @@ internal class AuxEcuProfile : AuxDefinitionBase
 
     public override int BaudRate => 10400;
 
-    public override PacketHeader ConnectionSettings => connectionSettings;
+    public override AccessOptions ConnectionSettings => connectionSettings;
 
     public override bool SupportsFlash => false;
 

@@ -13,7 +13,7 @@ class ChannelRouter
     public event EventHandler<SegmentPair> ControlReceived;
 
     List<Tuple<TransferOptions, MessageHandlerBase>> transferHandlers = new List<Tuple<TransferOptions, MessageHandlerBase>>();
-    List<Tuple<PacketHeader, MessageHandlerBase>> packetHandlers = new List<Tuple<PacketHeader, MessageHandlerBase>>();
+    List<Tuple<AccessOptions, MessageHandlerBase>> packetHandlers = new List<Tuple<AccessOptions, MessageHandlerBase>>();
 
     public ChannelRouter(EcuProfile profile)
     {
@@ -155,7 +155,7 @@ class ChannelRouter
     void OnControlReceived(object sender, Packet packet)
     {
         MessageHandlerBase handler = (MessageHandlerBase)sender;
-        PacketHeader header = GetHeader(handler);
+        AccessOptions header = GetHeader(handler);
 
         var handlers = ControlReceived;
 
@@ -170,9 +170,9 @@ class ChannelRouter
         transferHandlers.Add(new Tuple<TransferOptions, MessageHandlerBase>(options, handler));
     }
 
-    void AddPacketHandler(PacketHeader header, MessageHandlerBase handler)
+    void AddPacketHandler(AccessOptions header, MessageHandlerBase handler)
     {
-        packetHandlers.Add(new Tuple<PacketHeader, MessageHandlerBase>(header, handler));
+        packetHandlers.Add(new Tuple<AccessOptions, MessageHandlerBase>(header, handler));
     }
 
     MessageHandlerBase FindByOptions(TransferOptions options)
@@ -206,7 +206,7 @@ class ChannelRouter
         return transferHandlers.FirstOrDefault(e => e.Item2 == handler).Item1;
     }
 
-    PacketHeader GetHeader(MessageHandlerBase handler)
+    AccessOptions GetHeader(MessageHandlerBase handler)
     {
         // Same for a handler with no packet entry. A handler raising control events must therefore
         // have connection settings.

@@ -50,7 +50,7 @@ internal class DeviceInitializer : Activatable
             return;
         }
 
-        PacketHeader header = new PacketHeader
+        AccessOptions header = new AccessOptions
         {
             Kind = TransferMode.Write,
             IsFinal = true,

@@ -12,7 +12,7 @@ internal abstract class EcmExtendedBase : EcmCommandSetBase {
         }
     }
 
-    public override PacketHeader ConnectionSettings {
+    public override AccessOptions ConnectionSettings {
         get {
             return connectionSettings;
         }
@@ -25,7 +25,7 @@ internal abstract class EcmExtendedBase : EcmCommandSetBase {
         }
     }
 
-    public override PacketHeader DefaultConnectionSettings {
+    public override AccessOptions DefaultConnectionSettings {
         get {
             return defaultConnectionSettings;
         }
@@ -85,7 +85,7 @@ internal abstract class EcmExtendedBase : EcmCommandSetBase {
         return ParameterNames.NameFor257;
     }
 
-    private readonly PacketHeader connectionSettings = new PacketHeader {
+    private readonly AccessOptions connectionSettings = new AccessOptions {
         Kind = TransferMode.ReadWrite,
         Version = 0x33,
         Flags = 0xf1
@@ -94,7 +94,7 @@ internal abstract class EcmExtendedBase : EcmCommandSetBase {
     /// <summary>
     /// Same header values as SsmEcm uses at the same 4800 baud.
     /// </summary>
-    private readonly PacketHeader defaultConnectionSettings = new PacketHeader {
+    private readonly AccessOptions defaultConnectionSettings = new AccessOptions {
         Kind = TransferMode.Write,
         IsFinal = true,
         Version = 0x10,

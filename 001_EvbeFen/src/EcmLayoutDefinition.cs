@@ -27,7 +27,7 @@ internal class EcmLayoutDefinition: EcuDefinition
 	public override int BaudRate => 10400;
 	public override Stage ChecksumScheme => Stage.Stage2;
 	public override RequestKind AccessMode => RequestKind.Read;
-	public override PacketHeader ConnectionSettings => connectionSettings;
+	public override AccessOptions ConnectionSettings => connectionSettings;
 
 
 	/// <summary>
@@ -46,7 +46,7 @@ internal class EcmLayoutDefinition: EcuDefinition
 	/// Header values are kept exactly as they are. The numbers are protocol constants, not settings
 	/// to tune.
 	/// </summary>
-	private readonly PacketHeader connectionSettings = new()
+	private readonly AccessOptions connectionSettings = new()
 	{
 		Kind = TransferMode.ReadWrite,
 		Version = 51,

@@ -270,7 +270,7 @@ internal class EcuCalibrationReader
         // The found flag stays false when the first exchange fails, so the marker below is only
         // returned when a calibration id was actually read.
         bool found = false;
-        PacketHeader header = new PacketHeader
+        AccessOptions header = new AccessOptions
         {
             Kind = TransferMode.ReadWrite,
             Version = 51,
@@ -307,7 +307,7 @@ internal class EcuCalibrationReader
         }
         // Second K-Line attempt on a new session, at the slower baud rate with a different header.
         // It runs only when the first attempt returned nothing.
-        header = new PacketHeader
+        header = new AccessOptions
         {
             Kind = TransferMode.Write,
             IsFinal = true,

@@ -15,7 +15,7 @@ internal abstract class EcuDefinition
     private readonly EvbeFen.VinType vinFormat;
     private readonly byte[] probeCommand, readCommand, writeCommand, resetCommand;
     private readonly TransferOptions memoryLayout;
-    private readonly PacketHeader connectionSettings;
+    private readonly AccessOptions connectionSettings;
     private readonly ReaderContext accessConfig = new ReaderContext();
     private readonly string[] aliasNames = new string[0];
     private readonly Stage checksumScheme;
@@ -50,13 +50,13 @@ internal abstract class EcuDefinition
     public virtual TransferOptions MemoryLayout => memoryLayout;
     public virtual int AddressOffset => 0;
     public virtual int BaudRate => 38400;
-    public virtual PacketHeader ConnectionSettings => connectionSettings;
+    public virtual AccessOptions ConnectionSettings => connectionSettings;
     /// <summary>
     /// The Default* members follow the current overrides, so a subclass that changes BaudRate or
     /// MemoryLayout changes these too unless it overrides them as well.
     /// </summary>
     public virtual int DefaultBaudRate => BaudRate;
-    public virtual PacketHeader DefaultConnectionSettings => ConnectionSettings;
+    public virtual AccessOptions DefaultConnectionSettings => ConnectionSettings;
     public virtual TransferOptions DefaultMemoryLayout => MemoryLayout;
     public virtual TransferOptions FallbackMemoryLayout => MemoryLayout;
     public virtual ProtocolInterpreter ProbeHandler => null;

@@ -10,7 +10,7 @@ using System.Text;
 internal class EcuSession : ProtocolSession
 {
     private int lockTimeout;
-    private PacketHeader header;
+    private AccessOptions header;
     private bool connected;
 
     public override bool IsConnected
@@ -18,7 +18,7 @@ internal class EcuSession : ProtocolSession
         get { return connected; }
     }
 
-    public EcuSession(IEcuConnection transport, int lockTimeout, PacketHeader header)
+    public EcuSession(IEcuConnection transport, int lockTimeout, AccessOptions header)
         : base(transport)
     {
         this.lockTimeout = lockTimeout;

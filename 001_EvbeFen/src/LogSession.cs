@@ -142,7 +142,7 @@ internal class LogSession : LogSource
       data[4 + 3 * i] = (byte) address;
     }
 
-    PacketHeader header = Session.Frame.DefaultConnectionSettings;
+    AccessOptions header = Session.Frame.DefaultConnectionSettings;
 
     request = new Packet(header, data);
     connection.TrySetOption(request);

@@ -49,7 +49,7 @@ internal abstract class MergedFileEcmProfileBase : EcuDefinition {
 		}
 	}
 
-	public override int ProtocolVersion {
+	public virtual int ProtocolVersion {
 		get {
 			return 2;
 		}

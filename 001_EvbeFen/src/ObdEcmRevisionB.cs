@@ -19,7 +19,7 @@ internal class ObdEcmRevisionB: ObdEcmBaseTwo
 	/// <summary>
 	/// The only definition here that overrides the security level.
 	/// </summary>
-	public override int SecurityLevel => 2;
+	public virtual int SecurityLevel => 2;
 
 	public override LogParam[] LoadLogParams(string calibrationId)
 	{

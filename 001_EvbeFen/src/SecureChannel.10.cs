@@ -66,9 +66,9 @@ internal partial class SecureChannel : IEcuConnection, IFileStore
                 resp.Add((byte)msg.MaxSize);
                 resp.Add(msg.Retries);
             }
-            else if (b is PacketHeader msg_mac)
+            else if (b is AccessOptions msg_mac)
             {
-                // A PacketHeader record is always 6 bytes and begins with the same two zero bytes
+                // An AccessOptions record is always 6 bytes and begins with the same two zero bytes
                 // as TransferOptions.
                 resp.Add(0);
                 resp.Add(0);

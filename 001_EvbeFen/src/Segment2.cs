@@ -6,14 +6,14 @@ internal struct Segment2
 {
     private readonly int offset;
     private readonly TransferOptions header;
-    private readonly PacketHeader trailer;
+    private readonly AccessOptions trailer;
     private readonly Request[] items;
 
     public readonly int Offset => this.offset;
 
     public readonly TransferOptions Header => this.header;
 
-    public readonly PacketHeader Trailer => this.trailer;
+    public readonly AccessOptions Trailer => this.trailer;
 
     public readonly Request[] Items => this.items;
 
@@ -31,7 +31,7 @@ internal struct Segment2
     /// <summary>
     /// This constructor marks a segment that takes the lock in SegmentStore.Begin.
     /// </summary>
-    public Segment2(int offset, PacketHeader trailer, Request[] items)
+    public Segment2(int offset, AccessOptions trailer, Request[] items)
     {
         this.offset = offset;
         this.header = null;

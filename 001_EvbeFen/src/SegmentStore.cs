@@ -196,7 +196,7 @@ internal class SegmentStore
                 TransferOptions s = category.Header;
                 filter.Items.Add( s );
             } else if( category.Trailer != null ) {
-                PacketHeader s = category.Trailer;
+                AccessOptions s = category.Trailer;
                 filter.Items.Add( s );
             }
 

@@ -56,7 +56,7 @@ internal class SsmEcm : EcuDefinition {
         }
     }
 
-    public override PacketHeader ConnectionSettings {
+    public override AccessOptions ConnectionSettings {
         get {
             return connectionSettings;
         }
@@ -101,7 +101,7 @@ internal class SsmEcm : EcuDefinition {
     /// <summary>
     /// Matches EcmExtendedBase's fallback header, so both talk the same way at 4800 baud.
     /// </summary>
-    private readonly PacketHeader connectionSettings = new PacketHeader {
+    private readonly AccessOptions connectionSettings = new AccessOptions {
         Kind = TransferMode.Write,
         IsFinal = true,
         Version = 0x10,

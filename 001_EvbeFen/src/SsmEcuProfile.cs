@@ -34,8 +34,8 @@ internal class SsmEcuProfile : EcuDefinition
     /// <summary>
     /// Write transfer mode with IsFinal set, the reverse of the auxiliary profile's header.
     /// </summary>
-    private readonly PacketHeader connectionSettings =
-        new PacketHeader
+    private readonly AccessOptions connectionSettings =
+        new AccessOptions
         {
             Kind = TransferMode.Write,
             IsFinal = true,
@@ -43,7 +43,7 @@ internal class SsmEcuProfile : EcuDefinition
             Flags = 0xF0
         };
 
-    public override PacketHeader ConnectionSettings => connectionSettings;
+    public override AccessOptions ConnectionSettings => connectionSettings;
 
     public override bool SupportsFlash => false;
 
