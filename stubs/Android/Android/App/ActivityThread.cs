@@ -24,6 +24,8 @@ namespace Android.App
         public Dialog TopDialog => Dialogs.LastOrDefault(d => d.IsShowing);
         // The open contextual action bar, if any.
         public Android.Views.ActionMode ActionMode { get; internal set; }
+        // The activity the launcher started (the first MAIN/LAUNCHER intent): the package's launch activity.
+        public ComponentName LaunchComponent { get; private set; }
 
         public void Bind(Application application)
         {
@@ -43,6 +45,8 @@ namespace Android.App
                 if (caller != null && requestCode >= 0) caller.PerformActivityResult(requestCode, Result.Canceled, null);
                 return;
             }
+            if (LaunchComponent == null && intent.Action == Intent.ActionMain && intent.Categories.Contains(Intent.CategoryLauncher))
+                LaunchComponent = intent.Component;
             var attribute = type.GetCustomAttribute<ActivityAttribute>();
             var existing = activities.LastOrDefault(a => a.GetType() == type && !a.IsFinishing);
             bool clearTop = (intent.Flags & ActivityFlags.ClearTop) != 0 || attribute?.LaunchMode == LaunchMode.SingleTask;

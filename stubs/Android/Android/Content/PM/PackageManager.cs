@@ -5,7 +5,8 @@ namespace Android.Content.PM
     {
         public const string FeatureLocationGps = "android.hardware.location.gps";
         internal static readonly PackageManager Shared = new PackageManager();
-        public Intent GetLaunchIntentForPackage(string packageName) => new Intent(Intent.ActionMain);
+        public Intent GetLaunchIntentForPackage(string packageName) =>
+            new Intent(Intent.ActionMain) { Component = Android.App.ActivityThread.Current.LaunchComponent }.AddCategory(Intent.CategoryLauncher);
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo { PackageName = packageName };
         public PackageInfo GetPackageInfo(string packageName, int flags) => new PackageInfo { PackageName = packageName };
         public bool HasSystemFeature(string name) => false;

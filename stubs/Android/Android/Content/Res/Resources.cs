@@ -137,8 +137,14 @@ namespace Android.Content.Res
         {
             internal Theme(Resources resources) { Resources = resources; }
             public Resources Resources { get; }
-            // The stand-in holds no theme attributes.
-            public bool ResolveAttribute(int resid, TypedValue outValue, bool resolveRefs) => false;
+            // The stand-in's theme holds one attribute: the colour of controls and action bar icons
+            // (android:colorControlNormal), which is the primary text colour.
+            public bool ResolveAttribute(int resid, TypedValue outValue, bool resolveRefs)
+            {
+                if (resid != Android.Resource.Attribute.ColorControlNormal) return false;
+                outValue.ResourceId = Android.Resource.Color.PrimaryTextLight;
+                return true;
+            }
         }
 
         public class NotFoundException : Exception
