@@ -27,6 +27,7 @@ namespace Android.Content
 
         public virtual Context ApplicationContext => Android.App.Application.Context;
         public virtual Resources Resources => Resources.Shared;
+        public AssetManager Assets => Resources.Assets;
         public virtual string PackageName => Resources.PackageName;
         public virtual PackageManager PackageManager => PackageManager.Shared;
         public virtual ApplicationInfo ApplicationInfo => new ApplicationInfo { NonLocalizedLabel = new Java.Lang.String(Resources.ApplicationLabel) };

@@ -47,6 +47,9 @@ namespace Android.Content
         public ICollection<string> Categories => categories;
         public Bundle Extras => extras == null ? null : new Bundle(extras);
         public string DataString => Data?.ToString();
+        public string Scheme => Data?.Scheme;
+        // Only the app's own activities are on the stand-in device.
+        public ComponentName ResolveActivity(Android.Content.PM.PackageManager pm) => Component?.Type != null ? Component : null;
 
         Bundle E => extras ??= new Bundle();
         public Intent SetAction(string action) { Action = action; return this; }
