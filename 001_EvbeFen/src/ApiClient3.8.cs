@@ -94,4 +94,7 @@ internal partial class ApiClient3
             throw new InvalidDataException("Configuration acknowledgment through http post failed. IP unit did not return the expected new value ");
         }
     }
+
+    // The name the other parts call for the same configuration post.
+    protected Task RedeemProductCodeAsync(string url, int id, string fileName, string value, CancellationToken ct) => PostInternalAsync(url, id, fileName, value, ct);
 }

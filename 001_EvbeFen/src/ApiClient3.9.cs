@@ -39,4 +39,12 @@ internal partial class ApiClient3
             return BitConverter.ToString(checksum).Replace(StringTable.GetString(23783), "").ToLower();
         });
     }
+
+    // The names the other parts call: a file's or a buffer's digest travels beside the uploaded
+    // file, and a text file is sent as a form field.
+    Task<string> PostRequestAsync(string filePath) => GetSHAsync(filePath);
+
+    Task<string> UploadBinaryAsync(byte[] bytes) => GetSHAAsync(bytes);
+
+    Task<string> ReadTextAsync(string filePath) => File.ReadAllTextAsync(filePath);
 }

@@ -17,6 +17,11 @@ internal partial class ApiClient3
 		private readonly BearerTokenAuthenticator authenticator;
 		private readonly RestClient basicClient; 
 		private readonly RestClient tokenClient;
+		// The names the other parts use: client signs in with basic credentials, cloudClient and
+		// RestClient carry the bearer token.
+		private RestClient client => basicClient;
+		private RestClient cloudClient => tokenClient;
+		private RestClient RestClient => tokenClient;
 	
 		public ApiClient3()
 		{	

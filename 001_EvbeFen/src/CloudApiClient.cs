@@ -79,7 +79,7 @@ internal class CloudApiClient
 		[Newtonsoft.Json.JsonProperty(NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore)]
 		public int? EngineDisplacement { get; }
 
-		public EvbeFen.WebApi.EvbeFenCloud.EcuInfo[] Ecus { get; }
+		public global::EcuInfo[] Ecus { get; }
 
 		public VehicleDetailsReq(int tunerId, EvbeFen.WebApi.EvbeFenCloud.VehicleInfo info)
 		{

@@ -54,6 +54,6 @@ namespace EvbeFen.WebApi.EvbeFenCloud
 
         /// <summary>Gets or sets the <see cref="EcuInfo"/>.</summary>
         [Newtonsoft.Json.JsonProperty("Ecus")]
-        public EcuInfo[] Ecus { get; set; }
+        public global::EcuInfo[] Ecus { get; set; }
     }
 }
