@@ -108,8 +108,8 @@ namespace AndroidHost
                 }
                 case "menu":
                 {
-                    var item = (device.HomeItem(top) is IMenuItem home && rest == "home") ? home
-                        : MenuItems(top).FirstOrDefault(i => IdName(i.ItemId) == rest || i.TitleFormatted == rest)
+                    if (rest == "home" && device.HomeItem(top) != null) { device.SelectHome(top); break; }
+                    var item = MenuItems(top).FirstOrDefault(i => IdName(i.ItemId) == rest || i.TitleFormatted == rest)
                           ?? MenuItems(top).FirstOrDefault(i => string.Equals(i.TitleFormatted, rest, StringComparison.OrdinalIgnoreCase))
                           ?? throw new HostError($"no menu item '{rest}'");
                     if (!item.IsEnabled) throw new HostError($"menu item '{rest}' is disabled");
@@ -244,6 +244,8 @@ namespace AndroidHost
                 case TextView t: s += $" \"{t.Text}\""; break;
                 case ProgressBar p: s += p.Indeterminate ? " (busy)" : $" {p.Progress}/{p.Max}"; break;
                 case SearchView q: s += $" \"{q.Query}\""; break;
+                case Toolbar bar: s += $" \"{bar.Title}\""; break;
+                case AndroidX.AppCompat.Widget.Toolbar bar: s += $" \"{bar.Title}\""; break;
                 case Android.Webkit.WebView w: s += $" {w.Url}"; break;
             }
             if (v is AdapterView a) s += $" ({a.Count} rows)";
