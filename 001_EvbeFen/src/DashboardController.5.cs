@@ -85,15 +85,15 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
         pageIndicator.PageIndex = currentPage;
     }
 
-    public void OnJoypadTapped(DashboardJoypadView joypad)
+    public void OnJoypadShown(DashboardJoypadView joypad)
     {
         SetSelectedJoypad(joypad);
     }
 
-    public void OnJoypadActivated(DashboardJoypadView joypad)
+    public void OnJoypadHidden(DashboardJoypadView joypad)
     {
         // Scrolling stays off during a drag so the page does not swipe under the finger;
-        // OnJoypadLayoutRequested turns it back on.
+        // OnJoypadMeasured turns it back on.
         pageScroller.ScrollingEnabled = false;
         SetSelectedJoypad(joypad);
         var entry = bindingsByJoypad[joypad];
@@ -104,12 +104,12 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
         bottomToolbar.Visibility = ViewStates.Gone;
     }
 
-    public void OnJoypadMoved(DashboardJoypadView joypad, Rect rect)
+    public void OnJoypadLayout(DashboardJoypadView joypad, Rect rect)
     {
         ApplyLayoutParams(joypad, rect);
     }
 
-    public void OnJoypadLayoutRequested(DashboardJoypadView joypad, Rect rect)
+    public void OnJoypadMeasured(DashboardJoypadView joypad, Rect rect)
     {
         DashboardGridView grid = null;
         PositionedWidget control = null;

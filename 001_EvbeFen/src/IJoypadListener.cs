@@ -1,3 +1,5 @@
+global using IDashboardHost = IJoypadListener;
+
 /// <summary>
 /// Callbacks for joypad visibility changes, with layout and measure hooks that receive bounds.
 /// </summary>

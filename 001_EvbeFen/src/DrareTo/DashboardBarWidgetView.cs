@@ -34,7 +34,7 @@ namespace DrareTo
 		/// </summary>
 		private Orientation _barOrientation;
 
-		public Orientation BarOrientation { get { return _barOrientation; } }
+		public Orientation BarOrientation { get { return _barOrientation; } set { _barOrientation = value; } }
 
 		public Color NormalTitleTextColor
 		{
