@@ -94,7 +94,7 @@ internal class SocketClient {
         errorReported = false;
         closing = false;
 
-        Socket newSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        Socket newSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
         newSocket.Connect(host, port);
 
         // The socket is stored only after Connect succeeds. If it throws, no receive thread or
