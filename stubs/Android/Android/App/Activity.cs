@@ -106,7 +106,7 @@ namespace Android.App
         public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
         public virtual void OnBackPressed() => Finish();
-        // The up button when the options item handler leaves it; no parent activity is declared here, so nothing happens.
+        // The up button when the options item handler leaves it (ActivityThread.SelectHome); no parent activity is declared here, so nothing happens.
         public virtual bool OnNavigateUp() => false;
         public virtual void OnWindowFocusChanged(bool hasFocus) { }
         public virtual void OnLowMemory() { }

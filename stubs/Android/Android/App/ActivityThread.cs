@@ -114,11 +114,14 @@ namespace Android.App
         public Android.Views.IMenuItem HomeItem(Activity activity) =>
             activity.ActionBar.HomeAsUp || (activity as AndroidX.AppCompat.App.AppCompatActivity)?.SupportActionBar?.Toolbar.IsNavigationShown == true
                 ? new Android.Views.MenuItemImpl(activity, 0, Android.Resource.Id.Home, "home") : null;
-        // A press of the up button: the options item first, else the support action bar's navigate-up.
+        // A press of the up button: the options item first, else the (support) action bar's navigate-up.
         public void SelectHome(Activity activity)
         {
             if (HomeItem(activity) is Android.Views.IMenuItem home && !activity.OnOptionsItemSelected(home))
-                (activity as AndroidX.AppCompat.App.AppCompatActivity)?.OnSupportNavigateUp();
+            {
+                if (activity is AndroidX.AppCompat.App.AppCompatActivity compat) compat.OnSupportNavigateUp();
+                else activity.OnNavigateUp();
+            }
         }
 
         internal ComponentName StartService(Context context, Intent intent)
