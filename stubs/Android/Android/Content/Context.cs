@@ -51,8 +51,8 @@ namespace Android.Content
         public string GetString(int resId, params Java.Lang.Object[] formatArgs) => string.Format(Resources.GetString(resId), formatArgs);
         public Android.Graphics.Color GetColor(int id) => Resources.GetColor(id, Theme);
 
-        // No hardware or platform service is present unless a stand-in provides one.
-        public virtual Java.Lang.Object GetSystemService(string name) => null;
+        // The caller's cast picks the service (see SystemService).
+        public virtual SystemService GetSystemService(string name) => new SystemService(name);
 
         public virtual Permission CheckSelfPermission(string permission) => Permission.Granted;
 

@@ -11,7 +11,7 @@ namespace Java.Lang
         public IntPtr Handle { get; protected set; }
         public virtual void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
         protected virtual void Dispose(bool disposing) { }
-        public T JavaCast<T>() where T : class => this as T;
+        public T JavaCast<T>() where T : class => this is Android.Content.SystemService service ? service.As<T>() : this as T;
 
         // As in Xamarin, plain values convert to and from Java objects.
         public static implicit operator Object(int value) => new Boxed(value);
