@@ -1,28 +1,17 @@
 using System.Text;
 using Newtonsoft.Json;
-using Android.Media;
 using Android.App;
 using Android.Content;
-using Android.Database;
 using Android.OS;
-using Android.Provider;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Content.PM;
 using Android;
-using AndroidX.Camera.Core;
-using AndroidX.Camera.Lifecycle;
-using AndroidX.Core.Content;
-using AndroidX.Lifecycle;
-using static Android.Graphics.ColorSpace;
 using System.Timers;
-using Android.Gms.Maps;
-using Android.Gms.Maps.Model;
 using Android.Content.Res;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.Locations;
 using Android.Text;
 
 /// <summary>
