@@ -410,15 +410,15 @@ static class DashboardParamHelpers
 
     public static bool IsThresholdTriggered(XmlDashboardSingleParamInstrument instrument, float value)
     {
-        // A high or low threshold flashes only when its value is set, its type is Flash and
+        // A high or low threshold flashes only when its value is set, its type is Alarm and
         // FlashScreen is on. The comparisons are strict, so a value equal to the threshold does
         // not trigger. High is checked before low, but either one returns true.
-        if (instrument.ThresholdHigh.Value.HasValue && value > instrument.ThresholdHigh.Value.GetValueOrDefault() && instrument.ThresholdHigh.Type == DashboardThresholdType.Flash && instrument.ThresholdHigh.FlashScreen)
+        if (instrument.ThresholdHigh.Value.HasValue && value > instrument.ThresholdHigh.Value.GetValueOrDefault() && instrument.ThresholdHigh.Type == DashboardThresholdType.Alarm && instrument.ThresholdHigh.FlashScreen)
         {
             return true;
         }
 
-        if (instrument.ThresholdLow.Value.HasValue && value < instrument.ThresholdLow.Value.GetValueOrDefault() && instrument.ThresholdLow.Type == DashboardThresholdType.Flash && instrument.ThresholdLow.FlashScreen)
+        if (instrument.ThresholdLow.Value.HasValue && value < instrument.ThresholdLow.Value.GetValueOrDefault() && instrument.ThresholdLow.Type == DashboardThresholdType.Alarm && instrument.ThresholdLow.FlashScreen)
         {
             return true;
         }

@@ -24,7 +24,7 @@ class DataLogActivity : PresenterActivity
     {
         LogParam[] logParams;
         TimingProfile timingProfile;
-        LogParamAdapter adapter;
+        LogParamReadingAdapter adapter;
         Boolean isLoading;
 
         protected override void OnPreCreate() {
@@ -41,7 +41,7 @@ class DataLogActivity : PresenterActivity
             Activity.SetContentView(Resource.Layout.activity_data_log);
             Activity.SetActionBar(Activity.FindViewById<Toolbar>(Resource.Id.toolbar));
 
-            adapter = new LogParamAdapter(Activity, logParams);
+            adapter = new LogParamReadingAdapter(Activity, logParams);
             if (timingProfile != null) {
                 adapter.SetValues(timingProfile);
             }
@@ -153,7 +153,7 @@ class DataLogActivity : PresenterActivity
 
             LoadLogParams();
 
-            adapter = new LogParamAdapter(Activity, logParams);
+            adapter = new LogParamReadingAdapter(Activity, logParams);
             Activity.FindViewById<ListView>(Resource.Id.log_list_view).Adapter = adapter;
             // Values that were read for the previous channel set would not match the new rows, so
             // the cached profile is cleared as well as the adapter values.

@@ -8,13 +8,13 @@ using EvbeFen.Logging;
 /// Adapter over a fixed array of logged parameters; row count never changes, only the displayed
 /// readings do when SetValues is called.
 /// </summary>
-internal class LogParamAdapter : BaseAdapter
+internal class LogParamReadingAdapter : BaseAdapter
 {
     Android.Content.Context context;
     LogParam[] parameters;
     TimingProfile profile;
 
-    public LogParamAdapter(Android.Content.Context context, LogParam[] parameters)
+    public LogParamReadingAdapter(Android.Content.Context context, LogParam[] parameters)
     {
         if (parameters == null)
         {
@@ -90,14 +90,14 @@ internal class LogParamAdapter : BaseAdapter
         if (valueMax != null)
         {
             valueMax.Text = output != null
-                ? output.SecondTable[position].FormattedValue
+                ? output.ThirdTable[position].FormattedValue
                 : ResourceText.GetString(845736);
         }
 
         if (valueMin != null)
         {
             valueMin.Text = output != null
-                ? output.ThirdTable[position].FormattedValue
+                ? output.SecondTable[position].FormattedValue
                 : ResourceText.GetString(845736);
         }
 

@@ -14,7 +14,7 @@ internal class LogParamAdapter : Android.Widget.BaseAdapter {
         this.context = context;
         this.parameters = parameters;
     }
-    public void SetChannels(ChannelConfig channels) {
+    public void SetConfig(ChannelConfig channels) {
         // Each channel array is indexed by the parameter's position, so Primary must have exactly
         // one entry per parameter. Null is allowed and clears the values.
         if (channels != null && channels.Primary.Length != parameters.Length) {
@@ -52,14 +52,14 @@ internal class LogParamAdapter : Android.Widget.BaseAdapter {
         ChannelConfig config = channels;
         nameView.Text = param.Name;
         unitView.Text = param.DisplayUnitString;
-        primaryView.Text = config != null ? config.Primary[position].Value : StringTable.GetString(65878);
+        primaryView.Text = config != null ? config.Primary[position].Label : StringTable.GetString(65878);
         // The secondary and tertiary fields are optional in the layout. Their arrays are assumed
         // to be as long as Primary, although only Primary's length is checked.
         if (secondaryView != null) {
-            secondaryView.Text = config != null ? config.Secondary[position].Value : StringTable.GetString(65878);
+            secondaryView.Text = config != null ? config.Secondary[position].Label : StringTable.GetString(65878);
         }
         if (tertiaryView != null) {
-            tertiaryView.Text = config != null ? config.Tertiary[position].Value : StringTable.GetString(65878);
+            tertiaryView.Text = config != null ? config.Tertiary[position].Label : StringTable.GetString(65878);
         }
         return view;
     }

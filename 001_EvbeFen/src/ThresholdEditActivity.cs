@@ -171,7 +171,7 @@ class ThresholdEditActivity : PresenterActivity
             color = _green;
             title = ResourceText.GetString(855228);
         }
-        else if (_type != DashboardThresholdType.Threshold)
+        else if (_type != DashboardThresholdType.Alarm)
         {
             throw new Exception(ResourceText.GetString(855209));
         }

@@ -49,7 +49,8 @@ public class DashboardViewTests
             view.UpdateValue(0, new Measurement { Value = value, Label = value.ToString() }, System.TimeSpan.Zero);
             return view.ValueLabel.TextColors.DefaultColor;
         }
-        Assert.Equal(view.AlarmColor.ToArgb(), ColorFor(100));
+        Assert.Equal(view.AlarmColor.ToArgb(), ColorFor(101));
+        Assert.Equal(view.NormalValueTextColor.ToArgb(), ColorFor(100));
         Assert.Equal(view.WarmingUpColor.ToArgb(), ColorFor(5));
         Assert.Equal(view.NormalValueTextColor.ToArgb(), ColorFor(50));
     }

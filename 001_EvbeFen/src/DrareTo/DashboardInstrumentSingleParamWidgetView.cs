@@ -6,7 +6,7 @@ using EvbeFen.Dashboards;
 namespace DrareTo
 {
 	/// <summary>
-	/// An instrument showing one value. A value at or above ThresholdHigh, or at or below
+	/// An instrument showing one value. A value above ThresholdHigh, or below
 	/// ThresholdLow, is shown in the colour of that threshold's type.
 	/// </summary>
 	internal abstract class DashboardInstrumentSingleParamWidgetView : DashboardInstrumentWidgetView
@@ -74,8 +74,8 @@ namespace DrareTo
 		{
 			if (float.IsNaN(value))
 				return false;
-			return (ThresholdHigh.HasValue && ThresholdHighType == type && value >= ThresholdHigh.Value)
-				|| (ThresholdLow.HasValue && ThresholdLowType == type && value <= ThresholdLow.Value);
+			return (ThresholdHigh.HasValue && ThresholdHighType == type && value > ThresholdHigh.Value)
+				|| (ThresholdLow.HasValue && ThresholdLowType == type && value < ThresholdLow.Value);
 		}
 
 		protected virtual void OnValueChanged()
