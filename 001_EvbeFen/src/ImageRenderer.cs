@@ -53,7 +53,7 @@ internal class ImageRenderer
         paint2.TextSize = paint1.TextSize;
 
         paint1.Typeface = SKTypeface.FromFamilyName(
-            name: ResourceText.GetString(868576), 	// family
+            familyName: ResourceText.GetString(868576), 	// family
             weight: SKFontStyleWeight.Normal, 	// weight 400, normal
             width: SKFontStyleWidth.Normal, 	// width 5, medium
             slant: SKFontStyleSlant.Upright); 	// upright
@@ -62,7 +62,7 @@ internal class ImageRenderer
         paint1.Color = SKColors.LightGray;
 
         paint2.Typeface = SKTypeface.FromFamilyName(
-            name: ResourceText.GetString(868576), 	// family
+            familyName: ResourceText.GetString(868576), 	// family
             weight: SKFontStyleWeight.Bold, 	// weight 700, bold
             width: SKFontStyleWidth.Normal, 	// width 5, medium
             slant: SKFontStyleSlant.Upright); 	// upright
