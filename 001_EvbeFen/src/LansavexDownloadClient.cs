@@ -22,9 +22,9 @@ internal class LansavexDownloadClient : WebFileClientBase {
     // The project query parameter carries BaseAddress itself, so the endpoint path and the project
     // name come from the same resource string.
     LansavexVersionInfoList lansavexVersionInfoList =
-        await this.RequestAsync<LansavexVersionInfoList>("vehicles/ecus?project=" +
+        await this.DownloadXmlAsync<LansavexVersionInfoList>("vehicles/ecus?project=" +
                                                         this.BaseAddress,
-                                                    Method.Get, cancellationToken);
+                                                    cancellationToken);
     // Items starts as an empty array, so a list with no File elements yields zero versions; it is
     // null only if the deserializer sets it so.
     return lansavexVersionInfoList.Items;
@@ -46,13 +46,11 @@ internal class LansavexDownloadClient : WebFileClientBase {
       < byte[] >
       DownloadFileAsync(string ecuType, string fileName, CancellationToken cancellationToken,
                         DownloadProgressChangedEventHandler progressHandler = null) =>
-                       await this.RequestAsync(string.Concat(new string[] {
+                       await this.DownloadDataAsync(string.Concat(new string[] {
                          "vehicles/ecus/",
                              fileName, "?project=", this.BaseAddress,
                              "&type=", ecuType
                        }),
-                                               Method.Get, cancellationToken,
-                                               progressHandler != null
-                                                   ? DownloadProgress.Wrap(progressHandler)
-                                                   : null);
+                                               cancellationToken,
+                                               progressHandler);
 }
