@@ -202,7 +202,7 @@ internal abstract class HudViewControllerBase : ViewController
     public override void Init()
     {
         base.Init();
-        this.AppStore = ((ApplicationHost)((Activity)this.Activity).Application).rlcngrkkfsho;
+        this.AppStore = ((ApplicationHost)((Android.App.Activity)this.Activity).Application).rlcngrkkfsho;
     }
 
     /// <summary>

@@ -162,16 +162,6 @@ internal class ArchiveEntry
 }
 #endregion
 
-#region TaskExtensions
-internal static class TaskExtensions
-{
-    /// <summary>
-    /// The body is empty, so the task is neither awaited nor observed.
-    /// </summary>
-    public static void Forget(Task task) { }
-}
-#endregion
-
 #region NameIndexPair
 internal struct NameIndexPair
 {

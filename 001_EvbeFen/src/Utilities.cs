@@ -47,52 +47,6 @@ internal struct NamedValue
     }
 }
 
-internal struct AddressRange
-{
-    public uint Start { get; }
-    public int Size { get; }
-
-    /// <summary>
-    /// End is exclusive and wraps in uint arithmetic, so a segment reaching the top of the 32-bit
-    /// space gets an End below Start and Contains then fails for every address.
-    /// </summary>
-    public uint End => (uint)(Start + Size);
-
-    public AddressRange(uint start, int size)
-    {
-        Start = start;
-        Size = size;
-    }
-
-    public bool Contains(uint address)
-    {
-        return address >= Start && address < End;
-    }
-
-    public bool Overlaps(AddressRange range)
-    {
-        // The test also counts a range that only touches this one: Contains(range.End) is true
-        // when the other range ends exactly where this one starts plus one, e.g. 0x100..0x110 and
-        // 0x110..0x120 report an overlap because 0x110 is in the second.
-        return Contains(range.Start) || Contains(range.End) || range.Contains(Start) || range.Contains(End);
-    }
-
-    public bool OverlapsAny(IEnumerable<AddressRange> ranges)
-    {
-        foreach (var range in ranges)
-        {
-            if (Overlaps(range))
-                return true;
-        }
-        return false;
-    }
-
-    public override string ToString()
-    {
-        return string.Format(Localization.Localized.Constants["FileRangeToStringFormat"], Start, End, Size);
-    }
-}
-
 internal class SegmentedMemory
 {
     public IReadOnlyList<AddressRange> Ranges => mRanges;
@@ -154,7 +108,7 @@ internal class SegmentedMemory
 
     public Span<byte> SpanOfRange(AddressRange range)
     {
-        return SpanAt(range.Start, range.Size);
+        return SpanAt(range.Start, range.Length);
     }
 
     public Span<byte> SpanAt(uint start, int size)
@@ -186,7 +140,7 @@ internal class SegmentedMemory
 
     public byte[] GetBytes(AddressRange range)
     {
-        return GetBytesAt(range.Start, range.Size);
+        return GetBytesAt(range.Start, range.Length);
     }
 
     public byte[] GetBytesAt(uint start, int size)

@@ -105,7 +105,7 @@ namespace Android.App
 
             public AlertDialog Create()
             {
-                var dialog = new AlertDialog(Context);
+                var dialog = NewDialog();
                 dialog.SetTitle(title);
                 dialog.SetMessage(message);
                 dialog.SetCancelable(cancelable);
@@ -137,6 +137,9 @@ namespace Android.App
                 }
                 return dialog;
             }
+
+            // Not in Android: the dialog Create fills in (AndroidX's builder makes its own kind).
+            internal virtual AlertDialog NewDialog() => new AlertDialog(Context);
 
             public AlertDialog Show()
             {

@@ -21,5 +21,16 @@ namespace Android.Views
         public int SystemWindowInsetRight { get; }
         public int SystemWindowInsetBottom { get; }
         public bool IsConsumed { get; }
+
+        // The system window insets are the only kind the stand-in device has, whatever the type mask.
+        public Android.Graphics.Insets GetInsets(int typeMask) =>
+            Android.Graphics.Insets.Of(SystemWindowInsetLeft, SystemWindowInsetTop, SystemWindowInsetRight, SystemWindowInsetBottom);
+
+        public static class Type
+        {
+            public static int StatusBars() => 1;
+            public static int NavigationBars() => 2;
+            public static int SystemBars() => StatusBars() | NavigationBars();
+        }
     }
 }

@@ -7,6 +7,8 @@ namespace AndroidX.AppCompat.App
 
         internal AndroidX.AppCompat.Widget.Toolbar Toolbar { get; }
 
+        public Android.Content.Context ThemedContext => Toolbar.Context;
+
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => Toolbar.IsNavigationShown = showHomeAsUp;
     }
 }

@@ -1,0 +1,4 @@
+partial class ApplicationHost
+{
+    partial void ApplySettingsTuner() => ApplyTuner(SettingsManager.Instance.Tuner);
+}

@@ -1,0 +1,49 @@
+using System;
+using Android.App;
+using Android.Runtime;
+
+/// <summary>
+/// The app object of the view controller screens: starts AppHost and holds the theme of the
+/// chosen tuner.
+/// </summary>
+[Application]
+partial class ApplicationHost : Application
+{
+    public ApplicationHost(IntPtr handle, JniHandleOwnership ownership) : base(handle, ownership)
+    {
+    }
+
+    /// <summary>
+    /// The colour set of the current tuner's theme; the screens read it under the other names below.
+    /// </summary>
+    public ThemeColorSet CurrentTheme { get; private set; } = ThemeFactory.CreateTheme(ThemeKind.Default);
+
+    public ThemeColorSet ViewtifulSettings => CurrentTheme;
+    public ThemeColorSet rlcngrkkfsho => CurrentTheme;
+    public ThemeColorSet AppStore => CurrentTheme;
+    public ThemeColorSet EvoTabGoldTheme => CurrentTheme;
+
+    public override void OnCreate()
+    {
+        base.OnCreate();
+
+        // AppHost comes first: the settings read its folders when they load.
+        AppHost.Initialize(this);
+        ApplySettingsTuner();
+    }
+
+    /// <summary>
+    /// Takes the theme of the given tuner; screens made from now on show it.
+    /// </summary>
+    public void ApplyTuner(ThemeKind tuner)
+    {
+        CurrentTheme = ThemeFactory.CreateTheme(tuner);
+    }
+
+    public void ForegroundActivityCount(ThemeKind tuner) => ApplyTuner(tuner);
+
+    /// <summary>
+    /// Applies the saved tuner's theme at start-up (ApplicationHost.Settings.cs).
+    /// </summary>
+    partial void ApplySettingsTuner();
+}

@@ -1,0 +1,15 @@
+// Stand-in of Android.Graphics.Insets: four edge sizes in pixels.
+namespace Android.Graphics
+{
+    public sealed class Insets : Java.Lang.Object
+    {
+        Insets(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+
+        public static Insets Of(int left, int top, int right, int bottom) => new Insets(left, top, right, bottom);
+
+        public int Left { get; }
+        public int Top { get; }
+        public int Right { get; }
+        public int Bottom { get; }
+    }
+}
