@@ -51,4 +51,24 @@ public class CommsTests
             Assert.Equal(data, XteaCipher.Decrypt(encrypted, key));
         }
     }
+
+    // The archive streams seek by keystream position: a buffer ciphered in pieces equals it ciphered whole, and twice is plain.
+    [Fact]
+    public void StreamCiphersArePositionalAndSelfInverse()
+    {
+        var ciphers = new Action<byte[], int, int, byte[], byte[], int>[] { Salsa20.XorKeystream, KeystreamCipher.ApplyKeystream };
+        byte[] key = Enumerable.Range(3, 32).Select(i => (byte)i).ToArray(), nonce = { 1, 2, 3, 4, 5, 6, 7, 8 };
+        byte[] plain = Enumerable.Range(0, 200).Select(i => (byte)i).ToArray();
+        foreach (var xor in ciphers)
+        {
+            byte[] whole = (byte[])plain.Clone(), pieces = (byte[])plain.Clone();
+            xor(whole, 0, 200, key, nonce, 0);
+            xor(pieces, 0, 70, key, nonce, 0);
+            xor(pieces, 70, 130, key, nonce, 70);
+            Assert.Equal(whole, pieces);
+            Assert.NotEqual(plain, whole);
+            xor(whole, 0, 200, key, nonce, 0);
+            Assert.Equal(plain, whole);
+        }
+    }
 }
