@@ -24,6 +24,9 @@ namespace DrareTo {
 			public const int trans_enter = 2132803591;
 			public const int trans_exit = 2132803592;
 		}
+		public partial class Attribute {
+			public const int warningTextColor = 2130903297;
+		}
 		public partial class Drawable {
 			public const int DefaultAppIconsAppIconForeground = 2133000193;
 			public const int actionbaricon_transparent = 2133000194;
@@ -580,6 +583,15 @@ namespace DrareTo {
 			public const int titleConnectRead = 2133262419;
 			public const int titleConnectWrite = 2133262420;
 			public const int yes = 2133262421;
+		}
+		public partial class Style {
+			public const int BlueTheme = 2131886081;
+			public const int LightThemeDefault = 2131886091;
+			public const int NavyTheme = 2131886371;
+			public const int DarkYellowTheme = 2131886392;
+			public const int DarkGreenTheme = 2131886407;
+			public const int DarkBlueTheme = 2131886480;
+			public const int DarkWhiteTheme = 2131887186;
 		}
 	}
 }

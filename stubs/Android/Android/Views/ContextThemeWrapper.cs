@@ -10,5 +10,9 @@ namespace Android.Views
         protected ContextThemeWrapper(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public int ThemeResId { get; private set; }
         public virtual void SetTheme(int resid) => ThemeResId = resid;
+        public override Android.Content.Res.Resources.Theme Theme
+        {
+            get { var theme = Resources.NewTheme(); theme.ApplyStyle(ThemeResId, true); return theme; }
+        }
     }
 }

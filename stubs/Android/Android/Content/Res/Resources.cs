@@ -88,17 +88,20 @@ namespace Android.Content.Res
             return path;
         }
 
+        void LoadValues()
+        {
+            if (values != null) return;
+            values = new Dictionary<(string, string), XElement>();
+            var dir = Path.Combine(Directory, "values");
+            if (System.IO.Directory.Exists(dir))
+                foreach (var file in System.IO.Directory.GetFiles(dir, "*.xml"))
+                    foreach (var e in XDocument.Load(file).Root.Elements())
+                        values[(e.Name.LocalName == "item" ? (string)e.Attribute("type") : e.Name.LocalName, (string)e.Attribute("name"))] = e;
+        }
+
         XElement Value(int id, string kind)
         {
-            if (values == null)
-            {
-                values = new Dictionary<(string, string), XElement>();
-                var dir = Path.Combine(Directory, "values");
-                if (System.IO.Directory.Exists(dir))
-                    foreach (var file in System.IO.Directory.GetFiles(dir, "*.xml"))
-                        foreach (var e in XDocument.Load(file).Root.Elements())
-                            values[(e.Name.LocalName == "item" ? (string)e.Attribute("type") : e.Name.LocalName, (string)e.Attribute("name"))] = e;
-            }
+            LoadValues();
             var n = NameOf(id);
             if (n != null && values.TryGetValue((kind, n.Value.Name), out var v)) return v;
             throw new NotFoundException($"{kind} resource ID #0x{id:x} ({n?.Name}) is not in {Path.Combine(Directory, "values")}");
@@ -133,14 +136,38 @@ namespace Android.Content.Res
         }
         public Theme NewTheme() => new Theme(this);
 
+        // The value a style of values/ (or a style it inherits through parent="...") gives an attribute; a
+        // framework attribute is named android:camelCase there (android:textColorPrimary), the app's by its name.
+        internal string StyleItem(int styleId, int attributeId)
+        {
+            var attribute = NameOf(attributeId);
+            if (attribute == null) return null;
+            string item = attributeId < 0x7F000000
+                ? "android:" + char.ToLowerInvariant(attribute.Value.Name[0]) + attribute.Value.Name.Substring(1)
+                : attribute.Value.Name;
+            LoadValues();
+            for (var name = NameOf(styleId)?.Name; name != null && values.TryGetValue(("style", name), out var style); name = (string)style.Attribute("parent"))
+                if (style.Elements("item").FirstOrDefault(e => (string)e.Attribute("name") == item) is XElement found)
+                    return found.Value.Trim();
+            return null;
+        }
+
         public class Theme : Java.Lang.Object
         {
             internal Theme(Resources resources) { Resources = resources; }
             public Resources Resources { get; }
-            // The stand-in's theme holds one attribute: the colour of controls and action bar icons
-            // (android:colorControlNormal), which is the primary text colour.
+            int style;
+            public void ApplyStyle(int resId, bool force) => style = resId;
+            // An attribute resolves to the colour the theme's style gives it. Without one, the colour of controls and
+            // action bar icons (android:colorControlNormal) is the primary text colour.
             public bool ResolveAttribute(int resid, TypedValue outValue, bool resolveRefs)
             {
+                if (style != 0 && Resources.StyleItem(style, resid) is string value)
+                {
+                    outValue.Type = DataType.FirstColorInt;
+                    outValue.Data = Android.Graphics.Color.ParseColor(Resources.Resolve(value).Trim()).ToArgb();
+                    return true;
+                }
                 if (resid != Android.Resource.Attribute.ColorControlNormal) return false;
                 outValue.ResourceId = Android.Resource.Color.PrimaryTextLight;
                 return true;
