@@ -17,6 +17,8 @@ namespace Android.Graphics
         public byte G { get => (byte)(argb >> 8); set => argb = (int)((argb & 0xFFFF00FF) | (uint)(value << 8)); }
         public byte B { get => (byte)argb; set => argb = (int)((argb & 0xFFFFFF00) | value); }
         public int ToArgb() => argb;
+        // The HSL lightness, 0 to 1.
+        public float GetBrightness() => (System.Math.Max(R, System.Math.Max(G, B)) + System.Math.Min(R, System.Math.Min(G, B))) / 510f;
 
         public static Color Argb(int alpha, int red, int green, int blue) => new Color(red, green, blue, alpha);
         public static Color Rgb(int red, int green, int blue) => new Color(red, green, blue);

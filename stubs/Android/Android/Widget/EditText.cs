@@ -1,4 +1,4 @@
-// Stand-in of Android.Widget.EditText: text the user types (the host's `type` command sets it).
+// Stand-in of Android.Widget.EditText: text the user types (the host's `type` command sets it) and its selection.
 using System;
 using Android.Content;
 using Android.Runtime;
@@ -12,8 +12,14 @@ namespace Android.Widget
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        // New text leaves the caret at its end, as after typing.
+        public override string Text
+        {
+            get => base.Text;
+            set { SelectionStart = SelectionEnd = value?.Length ?? 0; base.Text = value; }
+        }
         public int SelectionStart { get; private set; }
-        public void SetSelection(int index) => SelectionStart = index;
-        public void SelectAll() => SelectionStart = 0;
+        public int SelectionEnd { get; private set; }
+        public void SetSelection(int index) => SelectionStart = SelectionEnd = index;
     }
 }

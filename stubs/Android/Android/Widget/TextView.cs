@@ -60,6 +60,8 @@ namespace Android.Widget
         public void SetTextColor(ColorStateList colors) => TextColors = colors;
         public virtual void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
         public void SetMaxLines(int maxLines) => MaxLines = maxLines;
+        public void SetMinLines(int minLines) => MinLines = minLines;
+        public int MinLines { get; private set; }
         public void SetFilters(IInputFilter[] filters) { }
         public void AddTextChangedListener(ITextWatcher watcher) => watchers.Add(watcher);
         public void RemoveTextChangedListener(ITextWatcher watcher) => watchers.Remove(watcher);
