@@ -8,7 +8,7 @@ internal class AuxModuleProfile : EcuProfileBase2
 
 	public override string Alias => StringTable.GetString(55365);
 
-	public override bool SupportsRead => false;
+	public override bool SupportsReadout => false;
 
 	public override int GetBlockSize(ReadContext context)
 	{

@@ -4,7 +4,7 @@ internal abstract class AuxYearRangeProfileBase : EcuProfileBase2
 
 	public override string Alias => StringTable.GetString(56959);
 
-	public override bool SupportsRead => false;
+	public override bool SupportsReadout => false;
 
 	public override StyleSettings Detection => detection;
 

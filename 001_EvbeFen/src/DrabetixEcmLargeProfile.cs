@@ -12,7 +12,7 @@ internal class DrabetixEcmLargeProfile : EcuInfo2
 
 	public override string Alias => StringTable.GetString(49749);
 
-	public override bool SupportsRead => true;
+	public override bool SupportsReadout => true;
 
 	public override CalibrationIdType CalibrationIdKind => CalibrationIdType.DrabetixPartNumber;
 

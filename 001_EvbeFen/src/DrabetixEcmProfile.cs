@@ -11,7 +11,7 @@ internal class DrabetixEcmProfile : EcuInfo2
 
 	public override string Alias => StringTable.GetString(55811);
 
-	public override bool SupportsRead => true;
+	public override bool SupportsReadout => true;
 
 	public override CalibrationIdType CalibrationIdKind => CalibrationIdType.DrabetixPartNumber;
 

@@ -6,7 +6,7 @@ internal abstract class EcmCommonBase : EcuInfo2
 
 	public override string Alias => StringTable.GetString(51112);
 
-	public override bool SupportsRead => true;
+	public override bool SupportsReadout => true;
 
 	public override CalibrationIdType CalibrationIdKind => CalibrationIdType.ObdStandard;
 

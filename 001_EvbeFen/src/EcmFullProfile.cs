@@ -100,7 +100,7 @@ internal class EcmFullProfile : EcuInfo2
     /// These settings match EcmProfileC2's but not EcmProfileBase3's, which are
     /// default-constructed. Keep this profile consistent with the three-byte command set below.
     /// </summary>
-    public override ConfigNode ChecksumSettings
+    public override ConfigNode ChecksumConfig
     {
         get
         {

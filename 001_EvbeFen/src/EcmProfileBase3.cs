@@ -100,7 +100,7 @@ internal abstract class EcmProfileBase3 : EcuInfo2
         }
     }
 
-    public override ConfigNode ChecksumSettings
+    public override ConfigNode ChecksumConfig
     {
         get
         {

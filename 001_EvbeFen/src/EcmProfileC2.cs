@@ -80,7 +80,7 @@ internal class EcmProfileC2 : EcuInfo2
         }
     }
 
-    public override ConfigNode ChecksumSettings
+    public override ConfigNode ChecksumConfig
     {
         get
         {

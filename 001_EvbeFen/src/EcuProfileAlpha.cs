@@ -163,7 +163,7 @@ internal abstract class EcmProfileBase4: EcuInfo2
         }
     }
 
-    public override bool SupportsRead
+    public override bool SupportsReadout
     {
         get
         {
@@ -300,7 +300,7 @@ internal abstract class DrabetixKlineProfile: EcmProfileBase4
     }
 
 
-    public override ProfileCategory Protocol
+    public override ProfileCategory Category
     {
         get
         {
@@ -423,7 +423,7 @@ internal abstract class DrabetixPartNumberProfile: EcmProfileBase4
     }
 
 
-    public override ProfileCategory Protocol
+    public override ProfileCategory Category
     {
         get
         {

@@ -11,7 +11,7 @@ internal class SsmEcmAltProfile : EcuInfo2
 
 	public override string Alias => StringTable.GetString(50672);
 
-	public override bool SupportsRead => true;
+	public override bool SupportsReadout => true;
 
 	public override CalibrationIdType CalibrationIdKind => CalibrationIdType.SSM;
 

@@ -12,7 +12,7 @@ internal class SsmEcmProfile : EcuInfo2
 
 	public override string Alias => StringTable.GetString(49569);
 
-	public override bool SupportsRead => true;
+	public override bool SupportsReadout => true;
 
 	public override CalibrationIdType CalibrationIdKind => CalibrationIdType.SSM;
 

@@ -10,7 +10,7 @@ internal class TcmProfile : EcuProfileBase2
 
 	public override string Alias => StringTable.GetString(57157);
 
-	public override bool SupportsRead => false;
+	public override bool SupportsReadout => false;
 
 	public override AddressRange2 GetYearRange(ReadContext context)
 	{

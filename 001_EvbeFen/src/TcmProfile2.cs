@@ -95,6 +95,6 @@ internal class TcmProfile2 : EcuProfileBase3
     /// </summary>
     private readonly StyleSettings addressSettings = new StyleSettings
     {
-        Opacity = 176U
+        Opacity = (byte)176U
     };
 }

@@ -10,7 +10,7 @@ internal class TpmsProfile : EcuProfileBase2
 
 	public override string Alias => StringTable.GetString(57292);
 
-	public override bool SupportsRead => false;
+	public override bool SupportsReadout => false;
 
 	public override AddressRange2 GetYearRange(ReadContext context)
 	{
