@@ -1,12 +1,11 @@
-// Stand-in of Android.Content.PM.PackageInfo: the app's version from its assembly.
+// Stand-in of Android.Content.PM.PackageInfo: the app's version from its manifest.
 namespace Android.Content.PM
 {
     public class PackageInfo : Java.Lang.Object
     {
-        static System.Version Version => (System.Reflection.Assembly.GetEntryAssembly() ?? typeof(PackageInfo).Assembly).GetName().Version;
         public string PackageName { get; set; }
-        public string VersionName { get; set; } = Version.ToString(3);
-        public int VersionCode { get; set; } = Version.Major * 10000 + Version.Minor * 100 + Version.Build;
+        public string VersionName { get; set; } = Res.Resources.Shared.VersionName;
+        public int VersionCode { get; set; } = Res.Resources.Shared.VersionCode;
         public long LongVersionCode => VersionCode;
     }
 }

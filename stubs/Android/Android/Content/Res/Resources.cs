@@ -27,6 +27,8 @@ namespace Android.Content.Res
         public Configuration Configuration => new Configuration();
 
         public string PackageName => ReadManifest()?.Attribute("package")?.Value ?? "app";
+        internal string VersionName => ReadManifest()?.Attribute(AndroidNs + "versionName")?.Value ?? "1.0";
+        internal int VersionCode => int.TryParse(ReadManifest()?.Attribute(AndroidNs + "versionCode")?.Value, out var code) ? code : 1;
         internal string ApplicationLabel => ReadManifest()?.Element("application")?.Attribute(AndroidNs + "label")?.Value ?? "";
 
         static XElement ReadManifest()
