@@ -88,4 +88,23 @@ public class LoggingTests
         Assert.Throws<FileLoadException>(() => XmlDashboardFile.Load(path));
         File.Delete(path);
     }
+
+    [Fact]
+    public void PerfAndLoggingPreferenceFilesRoundTrip()
+    {
+        string path = Path.GetTempFileName();
+        var perf = new XmlPerfFile { Comment = "run 1", Properties = new Dictionary<string, string> { ["Vehicle"] = "Demo" } };
+        perf.Results.Time0To100kph = 5300;
+        perf.Save(path);
+        var loadedPerf = XmlPerfFile.Load(path);
+        Assert.Equal("Demo", loadedPerf.Properties["Vehicle"]);
+        Assert.Equal(5300, loadedPerf.Results.Time0To100kph);
+
+        var boost = new AnalogLogParam { Name = "Boost", EcuType = EcuType.Ecm, ReadMethod = "m", Scaling = new AnalogScaling { UnitName = "bar" } };
+        new XmlLoggingPreferencesFile { SelectedEcuTypes = new[] { EcuType.Ecm, EcuType.Tcm }, LogParamsRefs = new[] { new XmlLogParamRef(boost) } }.Save(path);
+        var prefs = XmlLoggingPreferencesFile.Load(path);
+        Assert.Equal(new[] { EcuType.Ecm, EcuType.Tcm }, prefs.SelectedEcuTypes);
+        Assert.True(prefs.LogParamsRefs[0].MatchesLogParam(boost));
+        File.Delete(path);
+    }
 }
