@@ -33,4 +33,21 @@ internal static class HexColorConverter
 			return string.Format(ResourceText.GetString(854232), color.R, color.G, color.B, color.A);
 		return string.Format(ResourceText.GetString(854211), color.R, color.G, color.B);
 	}
+
+	// The other names the colour screens call these two by.
+	public static Color ParseColor(string hex, Color fallback) => FromHex(hex, fallback);
+	public static Color ParseColour(string hex, Color fallback) => FromHex(hex, fallback);
+	public static Color ColorStringToColor(string hex, Color fallback) => FromHex(hex, fallback);
+	public static Color ConvertStringToColor(string hex, Color fallback) => FromHex(hex, fallback);
+	public static Color GetColour(string hex, Color fallback) => FromHex(hex, fallback);
+	public static Color ConvertHex(string hex, Color fallback) => FromHex(hex, fallback);
+	public static Color ToColor(string hex, Color fallback) => FromHex(hex, fallback);
+	public static Color ToAndroidColor(string hex, Color fallback) => FromHex(hex, fallback);
+	public static Color ClampColour(string hex, Color fallback) => FromHex(hex, fallback);
+	public static Color ShadeColor(string hex, Color fallback) => FromHex(hex, fallback);
+	public static string ColorToString(Color color) => ToHex(color);
+	public static string StringFromColor(Color color) => ToHex(color);
+	public static string ConvertColorToString(Color color) => ToHex(color);
+	public static string ToHexString(Color color) => ToHex(color);
+	public static string ToRGBHex(Color color) => ToHex(color);
 }

@@ -25,4 +25,15 @@ internal static class SizeFormatter
         if (count == 1) return text;
         return text + 's';
     }
+
+    // The other names callers use for these two.
+    public static string Format(ulong bytes) => FormatByteSize(bytes);
+    public static string FormatSize(ulong bytes) => FormatByteSize(bytes);
+    public static string FormatFileSizeNumbers(ulong bytes) => FormatByteSize(bytes);
+    public static string FormatBytes(ulong bytes) => FormatByteSize(bytes);
+    public static string ljarmmwejfhg(ulong bytes) => FormatByteSize(bytes);
+    public static string Normal(ulong bytes) => FormatByteSize(bytes);
+    public static string ToHumanReadableSize(ulong bytes) => FormatByteSize(bytes);
+    public static string Format(string text, int count) => AppendSuffix(text, count);
+    public static string FormatCount(string text, int count) => AppendSuffix(text, count);
 }
