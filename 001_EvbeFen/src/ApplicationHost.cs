@@ -27,8 +27,9 @@ partial class ApplicationHost : Application
     {
         base.OnCreate();
 
-        // AppHost comes first: the settings read its folders when they load.
+        // AppHost comes first: the log and the settings read its folders.
         AppHost.Initialize(this);
+        TraceLogger.Initialize();
         ApplySettingsTuner();
     }
 
