@@ -5,7 +5,7 @@ using System;
 /// <summary>
 /// Passes the user's answer to a USB access request on to subscribers.
 /// </summary>
-class UsbPermissionReceiver : BroadcastReceiver
+partial class UsbPermissionReceiver : BroadcastReceiver
 {
   public const string ActionUsbPermission = "com.evbefen.USB_PERMISSION";
 
@@ -46,6 +46,7 @@ class UsbPermissionReceiver : BroadcastReceiver
     // A local copy keeps the null check and the call on the same list even if a subscriber is
     // removed in between.
     var eventHandler = usbPermissionResult;
+    PermissionReceived?.Invoke(this, new UsbPermissionEventArgs(usbDevice, granted));
     if (eventHandler == null)
       return;
 
