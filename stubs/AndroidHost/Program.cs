@@ -131,10 +131,8 @@ namespace AndroidHost
                 case "open":
                 {
                     var path = System.IO.Path.GetFullPath(rest);
-                    var handler = HandlerOf(Intent.ActionView) ?? throw new HostError("no activity of the app opens files");
-                    var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(new Uri(path).AbsoluteUri));
-                    intent.SetComponent(new ComponentName(device.Application, handler));
-                    device.StartActivity(intent, null, -1);
+                    try { device.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(new Uri(path).AbsoluteUri)), null, -1); }
+                    catch (ActivityNotFoundException) { throw new HostError("no activity of the app opens files"); }
                     break;
                 }
                 case "wait":
@@ -156,15 +154,6 @@ namespace AndroidHost
         sealed class HostError : Exception
         {
             public HostError(string message) : base(message) { }
-        }
-
-        // The launcher when it opens files, else the first activity that does.
-        static Type HandlerOf(string action)
-        {
-            bool Handles(Type t) => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(action));
-            var launcher = device.Activities.FirstOrDefault()?.GetType();
-            return launcher != null && Handles(launcher) ? launcher
-                : typeof(StringTable).Assembly.GetTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && Handles(t));
         }
 
         static IEnumerable<IMenuItem> MenuItems(Activity activity) => Items(device.OptionsMenu(activity));

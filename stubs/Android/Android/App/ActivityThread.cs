@@ -33,18 +33,29 @@ namespace Android.App
             application.OnCreate();
         }
 
-        public void StartActivity(Intent intent, Activity caller, int requestCode) =>
+        // An intent that names no class goes to the app's activity whose [IntentFilter] takes it; no other app is
+        // on the device, so an intent nothing takes throws (a chooser shows "no app" and returns nothing).
+        public void StartActivity(Intent intent, Activity caller, int requestCode)
+        {
+            var type = intent.Component?.Type ?? Resolve(intent);
+            if (type == null || !typeof(Activity).IsAssignableFrom(type))
+            {
+                if (intent.Action != Intent.ActionChooser) throw new ActivityNotFoundException($"No Activity found to handle {intent}");
+                Console.WriteLine($"[device] no app on this device takes {intent.GetParcelableExtra(Intent.ExtraIntent)}");
+                if (caller != null && requestCode >= 0) new Android.OS.Handler().Post(() => caller.PerformActivityResult(requestCode, Result.Canceled, null));
+                return;
+            }
+            if (intent.Component == null) intent.Component = new ComponentName(Application, type);
             new Android.OS.Handler().Post(() => Launch(intent, caller, requestCode));
+        }
+
+        public Type Resolve(Intent intent) =>
+            (LaunchComponent?.Type ?? Application?.GetType())?.Assembly.GetTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) &&
+                t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action) && (f.DataScheme == null || f.DataScheme == intent.Data?.Scheme)));
 
         void Launch(Intent intent, Activity caller, int requestCode)
         {
-            var type = intent.Component?.Type;
-            if (type == null || !typeof(Activity).IsAssignableFrom(type))
-            {
-                Console.WriteLine($"[device] no activity on this device handles {intent}");
-                if (caller != null && requestCode >= 0) caller.PerformActivityResult(requestCode, Result.Canceled, null);
-                return;
-            }
+            var type = intent.Component.Type;
             if (LaunchComponent == null && intent.Action == Intent.ActionMain && intent.Categories.Contains(Intent.CategoryLauncher))
                 LaunchComponent = intent.Component;
             var attribute = type.GetCustomAttribute<ActivityAttribute>();
