@@ -16,7 +16,7 @@ internal class EcuClient
 
     public TroubleCode[] ReadEcuData()
     {
-        if (!ecu.SupportsLiveData)
+        if (!ecu.SupportsRead)
             throw new Exception(StringTable.GetString(76157));
 
         // The caller's read timeout is saved so the finally can restore it whether or not a read

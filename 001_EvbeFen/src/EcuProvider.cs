@@ -38,7 +38,7 @@ internal abstract class EcuProvider
         // The first entry of the requested type wins, so when a provider adds two of one type, the
         // order of the AddEntry calls decides which one is found.
         foreach (var entry in entries)
-            if (entry.EcuKind == type) return entry;
+            if (entry.TargetEcuType == type) return entry;
         return null;
     }
     protected void AddEntry(EcuInfo2 entry) => entries.Add(entry);

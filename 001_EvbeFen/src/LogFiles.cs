@@ -740,7 +740,7 @@ static class LogFiles
             .Select(r => new EcuDtcGroup
             {
                 EcuName = r.Descriptor.Name,
-                EcuType = r.Descriptor.EcuType,
+                EcuType = r.Descriptor.TargetEcuType,
                 Dtcs = r.Dtcs.Select(code => new EcuDtc { Code = code.ToString(), Description = reader.DescribeCode(r.Descriptor, code) }).ToArray()
             })
             .ToArray();

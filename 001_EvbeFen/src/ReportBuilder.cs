@@ -22,7 +22,7 @@ internal static class ReportBuilder
         foreach (EcuInfo2 selectedProtocol in vehicle.Entries.Where(selected => selected.IsSelected))
         {
             report.AppendLine();
-            report.AppendLine(selectedProtocol.EcuType.ToString().ToUpper());
+            report.AppendLine(selectedProtocol.TargetEcuType.ToString().ToUpper());
 
             // TryGetValue resets protocol to null on a miss, so a previous entry's protocol never
             // leaks into this one.
@@ -48,7 +48,7 @@ internal static class ReportBuilder
                 // A zero flag value is shown as no code rather than as 0.
                 report.AppendLine("Unlock code: " + (testResults.Flags != 0 ? testResults.Flags.ToString() : "No code provided"));
 
-                if (selectedProtocol.EcuType == default(EcuType))
+                if (selectedProtocol.TargetEcuType == default(EcuType))
                 {
                     report.AppendLine("Bypass enabled: " + (testResults.HasCapabilities ? StringTable.GetString(130044) : StringTable.GetString(130047)));
                 }

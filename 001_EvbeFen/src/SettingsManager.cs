@@ -414,7 +414,7 @@ internal class SettingsManager : VehicleSessionBase<DrareTo.Settings>
 	{
 		foreach (EcuInfo2 ecu in CurrentVehicle.Entries)
 		{
-			if (ecu.SupportsLiveData || ecu.SupportsWrite)
+			if (ecu.SupportsRead || ecu.SupportsWrite)
 				return true;
 		}
 

@@ -283,9 +283,9 @@ internal class TunerSettingsController2 : HudViewControllerBase
             // The display name is used as the tag, and OnItemClick matches units by it with
             // SingleOrDefault. Two units with the same display name would throw there.
             items.Add(new QuickListNameValue(
-                definition.DisplayName,
+                definition.Name,
                 value,
-                definition.DisplayName
+                definition.Name
             ));
         }
 
@@ -340,7 +340,7 @@ internal class TunerSettingsController2 : HudViewControllerBase
         else
         {
             // This is the fallback for unit rows. A tag matching no unit does nothing.
-            ListEntry selectableEcu = _selectableEcus.SingleOrDefault(x => x.Definition.DisplayName == tag);
+            ListEntry selectableEcu = _selectableEcus.SingleOrDefault(x => x.Definition.Name == tag);
             if (selectableEcu != null)
             {
                 EcuInfo2 definition = selectableEcu.Definition;

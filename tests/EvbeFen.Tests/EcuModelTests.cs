@@ -1,0 +1,49 @@
+using EvbeFen;
+using Xunit;
+
+public class EcuModelTests
+{
+    [Fact]
+    public void DefinitionKeepsItsCanAddressingAndItsDefaultsFollowIt()
+    {
+        var definition = new AuxDefinitionD2();
+        Assert.Equal((1939u, 1947u), (definition.MemoryLayout.Timeout, definition.MemoryLayout.MaxSize));
+        Assert.Same(definition.MemoryLayout, definition.DefaultMemoryLayout);
+        Assert.Same(definition.MemoryLayout, definition.FallbackMemoryLayout);
+        Assert.Null(definition.ConnectionSettings);
+        Assert.Same(definition.GetCachedLogParams("a"), definition.GetCachedLogParams("a"));
+    }
+
+    [Fact]
+    public void AddressingRecordsMatchByValueWhateverNamesSetThem()
+    {
+        var range = new AddressRange2 { xyexcscgrpmg = true, xyexcscgrpmi = 1777u, xyexcscgrpmk = 1554u, xyexcscgrpmj = 18, xyexcscgrpml = 241 };
+        var options = new TransferOptions { IsAuthenticated = true, Timeout = 1777u, MaxSize = 1554u, Priority = 18, Retries = 241 };
+        Assert.True(range.Equals(options));
+        options.Retries = 240;
+        Assert.False(range.Equals(options));
+        var kline = new AccessOptions { Channel = ChannelKind.Kline, UseFastInit = true, TargetAddress = 16, SourceAddress = 240 };
+        Assert.Equal(new AccessOptions { Kind = TransferMode.Write, IsFinal = true, Version = 16, Flags = 240 }, kline);
+        Assert.NotEqual(new AccessOptions { Kind = TransferMode.Write, Version = 16, Flags = 240 }, kline);
+    }
+
+    [Fact]
+    public void ProfilesAnswerUnderTheNamesCallersReadWhicheverDialectTheyOverride()
+    {
+        EcuInfo2 tcm = new TcmProfileA();
+        Assert.Equal((EcuType.Tcm, true, true), (tcm.TargetEcuType, tcm.SupportsRead, tcm.SupportsClear));
+        Assert.Equal((ProfileCategory.Default, ProtocolType.Restricted), (tcm.AccessMode, tcm.ReadMode));
+        Assert.Equal(2025u, tcm.GetAddressRange(ReadContext.Default).ResponseId);
+        Assert.Null(tcm.GetAccessOptions(ReadContext.Default));
+
+        EcuInfo2 tpms = new TpmsProfile();
+        Assert.Equal((EcuType.Tpms, false, true), (tpms.TargetEcuType, tpms.SupportsReadout, tpms.SupportsRead));
+        Assert.Equal((ProfileCategory.DrabetixGtrTpms, ProtocolType.DrabetixGtrTpms), (tpms.AccessMode, tpms.ReadMode));
+        Assert.True(tpms.ChecksumSettings.IsVisible);
+
+        EcuInfo2 aux = new AuxModuleProfile();
+        Assert.Equal((false, ProtocolType.KLine, 10400), (aux.SupportsRead, aux.ReadMode, aux.GetAccessTarget(ReadContext.Default)));
+        Assert.Equal(89, aux.GetAccessOptions(ReadContext.Default).Version);
+        Assert.Null(aux.GetAddressRange(ReadContext.Default));
+    }
+}
