@@ -42,7 +42,7 @@ internal class ParamPickerFragment : HudViewControllerBase
     /// </summary>
     private bool IsSelected(ParamChoice choice)
     {
-        return this.SelectedParam.Matches(choice.Param);
+        return this.SelectedParam.MatchesLogParam(choice.Param);
     }
 
     public override void Init()

@@ -61,8 +61,8 @@ class ParameterListAdapter : BaseAdapter<ParamChoice>
       var colourView = view.FindViewById<TextView>(Resource.Id.param_colour);
       var descriptionView = view.FindViewById<TextView>(Resource.Id.param_description);
 
-      colourView.SetBackgroundColor(Colour(option.Ecu.Type));
-      colourView.Text = option.Ecu.Type.ToString().ToUpper();
+      colourView.SetBackgroundColor(Colour(option.Ecu.TargetEcuType));
+      colourView.Text = option.Ecu.TargetEcuType.ToString().ToUpper();
       descriptionView.Text = option.Param.Name;
       // Both branches set the colour, so a recycled row that was tinted does not carry its colour
       // over.
