@@ -156,4 +156,21 @@ internal class FrameConfig
 			mode = value;
 		}
 	}
+
+	/// <summary>
+	/// The trouble-code reader's names for the values above: the sessions entered and left around
+	/// a read or clear, the group and status bytes sent with the read requests, and the groups
+	/// cleared.
+	/// </summary>
+	public ProtocolInterpreter EnterInterpreter => PrimaryAddress;
+	public ProtocolInterpreter ExitInterpreter => SecondaryAddress;
+	public ushort ClearGroup => HeaderMask;
+	public bool ClearAll => IsExtended;
+	public uint ClearGroupFull => AddressMask;
+	public ushort DtcStatusGroup => ResponseMask;
+	public byte KwpDtcGroup => Channel;
+	public ushort DtcGroup => FilterMask;
+	public byte DtcStatus => Priority;
+	public byte DtcFormat => Mode;
+	public byte DtcStatusMask => PaddingByte;
 }

@@ -69,4 +69,21 @@ internal class StyleSettings {
 	// Constructors
 	public StyleSettings() {
 	}
+
+	/// <summary>
+	/// The trouble-code client's names for the values above: the sessions entered and left around
+	/// a read or clear, the group and status bytes sent with the read requests, and the groups
+	/// cleared.
+	/// </summary>
+	public PayloadReplayer EnterSequence => PrimaryBrush;
+	public PayloadReplayer ExitSequence => SecondaryBrush;
+	public ushort ClearGroupId => BorderWidth;
+	public bool ClearAllGroups => IsVisible;
+	public uint ClearGroupId24 => BackColor;
+	public ushort StatusGroup => Padding;
+	public byte CodeGroup => Opacity;
+	public ushort GroupMask => Spacing;
+	public byte StatusMask => Alpha;
+	public byte RecordFormat => Tint;
+	public byte ReportMask => Shade;
 }

@@ -15,6 +15,15 @@ public class EcuModelTests
     }
 
     [Fact]
+    public void TroubleCodeSettingsReachTheReadersUnderTheirNames()
+    {
+        Assert.Equal((176, true), (new TcmModule().SegmentMap.KwpDtcGroup, new AuxModuleOne2().SegmentMap.ClearAll));
+        FrameConfig map = new TcmDefinitionWithExtraData().SegmentMap;
+        Assert.Equal((0, 0, 0xFF00, 0xFFFFFFu), (map.DtcGroup, map.DtcStatus, map.ClearGroup, map.ClearGroupFull));
+        Assert.Equal((176, 0xAF), (new StyleSettings { Opacity = 176 }.CodeGroup, new StyleSettings().ReportMask));
+    }
+
+    [Fact]
     public void AddressingRecordsMatchByValueWhateverNamesSetThem()
     {
         var range = new AddressRange2 { xyexcscgrpmg = true, xyexcscgrpmi = 1777u, xyexcscgrpmk = 1554u, xyexcscgrpmj = 18, xyexcscgrpml = 241 };
