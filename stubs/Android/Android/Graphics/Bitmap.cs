@@ -10,6 +10,7 @@ namespace Android.Graphics
         internal SKBitmap Pixels { get; }
         public int Width => Pixels.Width;
         public int Height => Pixels.Height;
+        public int ByteCount => Pixels.ByteCount;
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {

@@ -14,6 +14,7 @@ namespace Android.Graphics
         public int CenterX() => (Left + Right) / 2;
         public int CenterY() => (Top + Bottom) / 2;
         public void Set(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+        public void Offset(int dx, int dy) { Left += dx; Right += dx; Top += dy; Bottom += dy; }
         public bool Contains(int x, int y) => x >= Left && x < Right && y >= Top && y < Bottom;
     }
 }

@@ -19,6 +19,7 @@ namespace Android.Text
         TextFlagCapCharacters = 4096,
         TextFlagCapWords = 8192,
         TextFlagCapSentences = 16384,
+        TextFlagMultiLine = 131072,
         TextFlagNoSuggestions = 524288,
     }
 }

@@ -123,6 +123,11 @@ namespace Android.Widget
             }
         }
 
+        public new class LayoutParams : ViewGroup.LayoutParams
+        {
+            public LayoutParams(int width, int height) : base(width, height) { }
+        }
+
         sealed class Observer : DataSetObserver
         {
             readonly AbsListView list;

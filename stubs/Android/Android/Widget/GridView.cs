@@ -12,6 +12,7 @@ namespace Android.Widget
         public GridView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public GridView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected GridView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public int NumColumns { get; set; } = 1;
+        public int ColumnWidth { get; private set; }
+        public void SetColumnWidth(int columnWidth) => ColumnWidth = columnWidth;
     }
 }

@@ -18,6 +18,7 @@ namespace Android.Widget
         protected LinearLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public virtual Orientation Orientation { get; set; }
         public virtual GravityFlags Gravity { get; set; }
+        public void SetGravity(GravityFlags gravity) => Gravity = gravity;
 
         public new class LayoutParams : MarginLayoutParams
         {
