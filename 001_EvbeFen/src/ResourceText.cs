@@ -3,4 +3,7 @@
 public static class ResourceText
 {
     public static string GetString(int id) => "ResourceText#" + id;
+
+    // The same store, as some callers name it.
+    public static string GetString2(int id) => GetString(id);
 }
