@@ -100,10 +100,10 @@ internal interface IEcuConnection
     bool IsAuthenticated();
     bool CanRead();
     void Reinitialize();
-    void ApplyProfile(ObjectList profile);
+    void ApplyProfile(ByteArrayCollection profile);
     void SetEnabled(bool enabled);
     void Save();
-    ChunkedPayload GetStatus();
+    FrameData GetStatus();
     uint GetCounter();
     void SetCounter(uint value);
     string GetLabel();

@@ -597,7 +597,7 @@ internal class LoggingConnection : IEcuConnection
         inner.Reinitialize();
     }
 
-    public void ApplyProfile(ObjectList profile)
+    public void ApplyProfile(ByteArrayCollection profile)
     {
         inner.ApplyProfile(profile);
     }
@@ -612,7 +612,7 @@ internal class LoggingConnection : IEcuConnection
         inner.Save();
     }
 
-    public ChunkedPayload GetStatus()
+    public FrameData GetStatus()
     {
         return inner.GetStatus();
     }

@@ -38,7 +38,7 @@ internal partial class SecureChannel : IEcuConnection, IFileStore
             };
     }
 
-    private byte[] Serialize(ObjectList list)
+    private byte[] Serialize(ByteArrayCollection list)
     {
         List<byte> resp = new List<byte>();
         foreach (var b in list.Items)

@@ -342,7 +342,7 @@ internal partial class SecureChannel : IEcuConnection, IFileStore
 
 	private Queue<Packet> pendingRequests;
 
-	private Queue<ChunkedPayload> packetQueue;
+	private Queue<FrameData> packetQueue;
 
 	private global::ToggleState deviceHandle;
 

@@ -204,7 +204,7 @@ partial class SecureChannel : IEcuConnection, IFileStore
 		sendQueue = new Queue<byte[]>();
 		inboundPackets = new Queue<byte[]>();
 		pendingRequests = new Queue<Packet>();
-		packetQueue = new Queue<ChunkedPayload>();
+		packetQueue = new Queue<FrameData>();
 		// BaudRate stores into readTimeout, so this sets that field to 2000.
 		BaudRate = 2000;
 		Timeout = DefaultTimeout;

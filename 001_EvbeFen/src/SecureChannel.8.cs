@@ -239,7 +239,7 @@ internal partial class SecureChannel : IEcuConnection, IFileStore
             return;
         }
 
-        ChunkedPayload payload = null;
+        FrameData payload = null;
 
         lock (inboundFrames)
         {
@@ -248,7 +248,7 @@ internal partial class SecureChannel : IEcuConnection, IFileStore
             // batch.
             if (inboundFrames.Count == batchSize)
             {
-                payload = new ChunkedPayload(length, inboundFrames.ToArray());
+                payload = new FrameData(length, inboundFrames.ToArray());
             }
             inboundFrames.Clear();
         }

@@ -190,7 +190,7 @@ internal class SegmentStore
     /// </summary>
     private void ApplySegments()
     {
-        ObjectList filter = new ObjectList();
+        ByteArrayCollection filter = new ByteArrayCollection();
         foreach( var category in this.Segments ) {
             if( category.Header != null ) {
                 TransferOptions s = category.Header;

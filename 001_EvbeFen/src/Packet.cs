@@ -1,0 +1,20 @@
+/// <summary>
+/// A frame of the adapter's K-line channel: the header values of its AccessOptions and the data.
+/// </summary>
+struct Packet
+{
+    public TransferMode Kind { get; set; }
+    public byte Flags { get; set; }
+    public byte Version { get; set; }
+    public bool IsFinal { get; set; }
+    public byte[] Payload { get; set; }
+
+    public Packet(AccessOptions header, byte[] payload)
+    {
+        Kind = header.Kind;
+        Flags = header.Flags;
+        Version = header.Version;
+        IsFinal = header.IsFinal;
+        Payload = payload;
+    }
+}
