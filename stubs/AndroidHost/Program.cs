@@ -239,6 +239,7 @@ namespace AndroidHost
             }
             if (v is AdapterView a) s += $" ({a.Count} rows)";
             if (!v.Enabled) s += " [disabled]";
+            if (v.Activated) s += " [activated]";
             return s;
         }
 

@@ -25,7 +25,8 @@ namespace Android.App
         public virtual Intent Intent { get; set; }
         public Application Application => ActivityThread.Current.Application;
         public override Context ApplicationContext => ActivityThread.Current.Application;
-        public virtual Window Window { get; } = new Window();
+        Window window;
+        public virtual Window Window => window ??= new Window(this);
         public virtual IWindowManager WindowManager => Android.Views.WindowManager.Shared;
         public virtual ActionBar ActionBar => actionBar ??= new ActionBar(this);
         public virtual MenuInflater MenuInflater => new MenuInflater(this);

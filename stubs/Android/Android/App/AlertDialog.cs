@@ -25,6 +25,7 @@ namespace Android.App
         }
 
         public ListView ListView { get; }
+        internal string Message => message.Visibility == ViewStates.Visible ? message.Text : null;
 
         public void SetMessage(string text)
         {

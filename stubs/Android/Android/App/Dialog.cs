@@ -15,7 +15,8 @@ namespace Android.App
 
         public Context Context { get; }
         public bool IsShowing { get; private set; }
-        public Window Window { get; } = new Window();
+        Window window;
+        public Window Window => window ??= new Window(Context);
         public string Title { get; private set; }
         public LayoutInflater LayoutInflater => LayoutInflater.From(Context);
 
@@ -43,7 +44,7 @@ namespace Android.App
             if (!created) { created = true; OnCreate(null); }
             IsShowing = true;
             ActivityThread.Current.Dialogs.Add(this);
-            Console.WriteLine($"[dialog] {Title}");
+            Console.WriteLine($"[dialog] {Title ?? (this as AlertDialog)?.Message}");
             ShowEvent?.Invoke(this, EventArgs.Empty);
         }
 

@@ -4,7 +4,8 @@ namespace Android.Views
     public class Window : Java.Lang.Object
     {
         public const int IdAndroidContent = Android.Resource.Id.Content;
-        public Window() { DecorView = new Android.Widget.FrameLayout(null) { Id = IdAndroidContent }; }
+        public Window(Android.Content.Context context) { Context = context; DecorView = new Android.Widget.FrameLayout(context) { Id = IdAndroidContent }; }
+        public Android.Content.Context Context { get; }
         public View DecorView { get; }
         public WindowManagerFlags Flags { get; private set; }
         public SoftInput SoftInputMode { get; private set; }

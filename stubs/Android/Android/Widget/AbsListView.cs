@@ -35,6 +35,12 @@ namespace Android.Widget
             }
         }
 
+        public override View EmptyView
+        {
+            get => base.EmptyView;
+            set { base.EmptyView = value; if (value != null) value.Visibility = adapter == null || adapter.IsEmpty ? ViewStates.Visible : ViewStates.Gone; }
+        }
+
         public virtual ChoiceMode ChoiceMode { get; set; }
         public int CheckedItemCount => checkedPositions.Count;
         public int CheckedItemPosition => ChoiceMode == ChoiceMode.Single && checkedPositions.Count == 1 ? checkedPositions.First() : InvalidPosition;
@@ -95,15 +101,12 @@ namespace Android.Widget
         internal virtual IList<View> Footers => Array.Empty<View>();
         internal void LayoutRows()
         {
-            var old = Enumerable.Range(0, ChildCount).Select(GetChildAt).ToList();
             RemoveAllViews();
             foreach (var h in Headers) AddView(h);
             if (adapter != null)
                 for (int i = 0; i < adapter.Count; i++)
                 {
-                    int at = Headers.Count + i;
-                    var convert = at < old.Count && adapter.GetItemViewType(i) >= 0 && !Headers.Contains(old[at]) && !Footers.Contains(old[at]) ? old[at] : null;
-                    var row = adapter.GetView(i, convert, this);
+                    var row = adapter.GetView(i, null, this);
                     if (row.Parent is ViewGroup p) p.RemoveView(row);
                     AddView(row);
                 }
