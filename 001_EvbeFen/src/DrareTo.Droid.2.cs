@@ -1,3 +1,5 @@
+global using ArrayDeserializer = EmbeddedResources;
+
 using System;
 using System.IO;
 using System.Reflection;

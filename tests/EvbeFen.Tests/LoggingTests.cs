@@ -90,6 +90,31 @@ public class LoggingTests
     }
 
     [Fact]
+    public void GenerationADashboardReadsTheFileGenerationBWrote()
+    {
+        var gauge = new XmlDashboardGaugeInstrument { Max = 2, ParamRef = new XmlLogParamRef { Name = "Boost" } };
+        gauge.ThresholdHigh.Value = 1.5f;
+        gauge.ThresholdHigh.Type = EvbeFen.Dashboards.DashboardThresholdType.WarmingUp;
+        var chart = new XmlDashboardChartInstrument { Channels = new[] { new XmlDashboardChartInstrumentChannel { ParamRef = new XmlLogParamRef { Name = "Rpm" }, Color = "FF0000" } } };
+        var file = new XmlDashboardFile { Name = "Main", ScreenOrientation = XmlDashboardOrientation.Landscape, BackgroundMode = XmlDashboardBackgroundMode.ForEachPage,
+            Pages = new[] { new XmlDashboardPage { Widgets = new XmlDashboardWidget[] { gauge, new XmlDashboardBarInstrument { ShowPeak = true }, chart, new XmlDashboardAddMarkButtonWidget() } } } };
+        file.Colors.Alarm = "00FF00";
+        var stream = new MemoryStream();
+        new System.Xml.Serialization.XmlSerializer(typeof(XmlDashboardFile)).Serialize(stream, file);
+        stream.Position = 0;
+
+        var loaded = DashboardFile.LoadFromStream(stream);
+        var widgets = loaded.Pages[0].Widgets;
+        var loadedGauge = Assert.IsType<GaugeInstrument>(widgets[0]);
+        Assert.Equal("Boost", loadedGauge.ParamRef.Name);
+        Assert.Equal(EvbeFen.Dashboards.DashboardThresholdType.WarmingUp, loadedGauge.ThresholdHigh.Type);
+        Assert.True(Assert.IsType<DashboardBarInstrument>(widgets[1]).ShowPeak);
+        Assert.Equal("Rpm", Assert.IsType<DashboardChartInstrument>(widgets[2]).Parameters[0].Name);
+        Assert.IsType<DashboardAddMarkButtonWidget>(widgets[3]);
+        Assert.Equal((XmlDashboardOrientation.Landscape, XmlDashboardBackgroundMode.ForEachPage, "00FF00"), (loaded.ScreenOrientation, loaded.BackgroundMode, loaded.Colors.Alarm));
+    }
+
+    [Fact]
     public void PerfAndLoggingPreferenceFilesRoundTrip()
     {
         string path = Path.GetTempFileName();
