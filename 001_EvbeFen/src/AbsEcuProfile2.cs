@@ -98,7 +98,7 @@ internal class AbsEcuProfile2 : EcuProfileBase3
     /// </summary>
     private readonly StyleSettings addressSettings = new StyleSettings
     {
-        Opacity = 128U,
+        Opacity = (byte)128U,
         IsVisible = true
     };
 

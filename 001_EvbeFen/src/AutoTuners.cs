@@ -196,9 +196,9 @@ internal class VolkswagenEcmProfileA : EcuInfo2
 
     public override EvbeFen.Logging.LogParam[] GetLogParams(string variant)
     {
-        return LogParamFactory
+        return EvbeFen.XmlFiles.XmlLogParamsFile
             .Load(StringTable.GetString(79598))
-            .Build(TargetEcuType, variant);
+            .ToLogParams(TargetEcuType, variant);
     }
 
     public override ProtocolSettings Descriptor
@@ -416,9 +416,9 @@ internal class VolkswagenEcmProfileB : EcuInfo2
 
     public override EvbeFen.Logging.LogParam[] GetLogParams(string variant)
     {
-        return LogParamFactory
+        return EvbeFen.XmlFiles.XmlLogParamsFile
             .Load(StringTable.GetString(79192))
-            .Build(TargetEcuType, variant);
+            .ToLogParams(TargetEcuType, variant);
     }
 
     public override ProtocolSettings Descriptor
@@ -466,9 +466,9 @@ internal class BigEndianProfile : BmwProfileBase
 
     public override EvbeFen.Logging.LogParam[] GetLogParams(string variant)
     {
-        return LogParamFactory
+        return EvbeFen.XmlFiles.XmlLogParamsFile
             .Load(StringTable.GetString(79352))
-            .Build(TargetEcuType, variant);
+            .ToLogParams(TargetEcuType, variant);
     }
 
     public override EvbeFen.Endian ByteOrder
@@ -721,9 +721,9 @@ internal class ObdEcmProfile : EcuInfo2
 
     public override EvbeFen.Logging.LogParam[] GetLogParams(string variant)
     {
-        return LogParamFactory
+        return EvbeFen.XmlFiles.XmlLogParamsFile
             .Load(StringTable.GetString(53177))
-            .Build(TargetEcuType, variant);
+            .ToLogParams(TargetEcuType, variant);
     }
 
     public override int BufferSize

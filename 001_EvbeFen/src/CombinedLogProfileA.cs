@@ -29,13 +29,13 @@ internal class CombinedLogProfileA : EcmProfileBase3
     /// </summary>
     public override LogParam[] GetLogParams(string key)
     {
-        LogParamFactory first = LogParamFactory.Load(StringTable.GetString(50158));
-        LogParamFactory second = LogParamFactory.Load(StringTable.GetString(49672));
-        return LogParamFactory.Combine(new LogParamFactory[]
+        EvbeFen.XmlFiles.XmlLogParamsFile first = EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(50158));
+        EvbeFen.XmlFiles.XmlLogParamsFile second = EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(49672));
+        return EvbeFen.XmlFiles.XmlLogParamsFile.Merge(new EvbeFen.XmlFiles.XmlLogParamsFile[]
         {
             first,
             second
-        }).GetParams(this.EcuType, key);
+        }).ToLogParams(this.EcuType, key);
     }
 
     /// <summary>

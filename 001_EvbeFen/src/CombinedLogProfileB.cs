@@ -28,13 +28,13 @@ internal class CombinedLogProfileB : EcmProfileBase3
     /// </summary>
     public override LogParam[] GetLogParams(string key)
     {
-        LogParamFactory first = LogParamFactory.Load(StringTable.GetString(49430));
-        LogParamFactory second = LogParamFactory.Load(StringTable.GetString(49410));
-        return LogParamFactory.Combine(new LogParamFactory[]
+        EvbeFen.XmlFiles.XmlLogParamsFile first = EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(49430));
+        EvbeFen.XmlFiles.XmlLogParamsFile second = EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(49410));
+        return EvbeFen.XmlFiles.XmlLogParamsFile.Merge(new EvbeFen.XmlFiles.XmlLogParamsFile[]
         {
             first,
             second
-        }).GetParams(this.EcuType, key);
+        }).ToLogParams(this.EcuType, key);
     }
 
     /// <summary>

@@ -61,7 +61,7 @@ internal class DrabetixEcmLargeProfile : EcuInfo2
 
 	public override LogParam[] GetLogParams(string variant)
 	{
-		return LogParamFactory.Create(StringTable.GetString(49782)).GetParams(EcuKind, variant);
+		return EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(49782)).ToLogParams(EcuKind, variant);
 	}
 
 	public override Type ExtraModuleType => typeof(FlashImageWriter);

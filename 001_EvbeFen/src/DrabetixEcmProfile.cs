@@ -60,7 +60,7 @@ internal class DrabetixEcmProfile : EcuInfo2
 
 	public override EvbeFen.Logging.LogParam[] GetLogParams(string variant)
 	{
-		return LogParamFactory.Create(StringTable.GetString(55915)).GetParams(EcuKind, variant);
+		return EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(55915)).ToLogParams(EcuKind, variant);
 	}
 
 	public override int MaxReadSize => 1048576;

@@ -13,8 +13,8 @@ class EcmFlashProfileC : EcmSecureMaskedBaseTwo
         => StringTable.GetString(56125);
 
     public override LogParam[] BuildLogParams(string calibrationId) =>
-        LogParamFactory.FromTemplate(StringTable.GetString(55893))
-            .Build(EcuKind, calibrationId);
+        EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(55893))
+            .ToLogParams(EcuKind, calibrationId);
 
     public override int MaxReadSize
         => 0x200000;

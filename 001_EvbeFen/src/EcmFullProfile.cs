@@ -182,7 +182,7 @@ internal class EcmFullProfile : EcuInfo2
 
     public override LogParam[] GetLogParams(string key)
     {
-        return LogParamFactory.Load(StringTable.GetString(52800)).GetParams(this.EcuType, key);
+        return EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(52800)).ToLogParams(this.EcuType, key);
     }
 
     /// <summary>

@@ -19,6 +19,6 @@ class EcmLogProfileA : EcmBase
     /// Build unchanged.
     /// </summary>
     public override LogParam[] BuildLogParams(string calibrationId) =>
-        LogParamFactory.FromTemplate(StringTable.GetString(60074))
-        .Build(EcuKind, calibrationId);
+        EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(60074))
+        .ToLogParams(EcuKind, calibrationId);
 }

@@ -14,6 +14,6 @@ class EcmLogProfileB : EcmBase
     public override ProtocolType Protocol
          => ProtocolType.Restricted;
     public override LogParam[] BuildLogParams(string calibrationId) =>
-        LogParamFactory.FromTemplate(StringTable.GetString(59874))
-        .Build(EcuKind, calibrationId);
+        EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(59874))
+        .ToLogParams(EcuKind, calibrationId);
 }

@@ -12,9 +12,9 @@ class EcmLogProfileC : EcmSecureMaskedBaseTwo
         => StringTable.GetString(54307);
 
     public override LogParam[] BuildLogParams(string calibrationId)
-        => LogParamFactory.FromTemplate
+        => EvbeFen.XmlFiles.XmlLogParamsFile.Load
         (
             StringTable.GetString(54390)
         )
-            .Build(EcuKind, calibrationId);
+            .ToLogParams(EcuKind, calibrationId);
 }

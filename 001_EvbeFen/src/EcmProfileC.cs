@@ -53,6 +53,6 @@ class EcmProfileC : EcuInfo2
         => ProtocolType.Restricted;
 
     public override LogParam[] BuildLogParams(string calibrationId) =>
-        LogParamFactory.FromTemplate(StringTable.GetString(54642))
-            .Build(EcuKind, calibrationId);
+        EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(54642))
+            .ToLogParams(EcuKind, calibrationId);
 }

@@ -165,7 +165,7 @@ internal class EcmProfileC2 : EcuInfo2
     /// </summary>
     public override LogParam[] GetLogParams(string key)
     {
-        return LogParamFactory.Load(StringTable.GetString(49264)).GetParams(this.EcuType, key);
+        return EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(49264)).ToLogParams(this.EcuType, key);
     }
 
     /// <summary>

@@ -28,6 +28,6 @@ class EcmSecureLogProfile : EcmBase
             = new FrameValidator(new byte[] { 0x81 })
     };
     public override LogParam[] BuildLogParams(string calibrationId) =>
-        LogParamFactory.FromTemplate(StringTable.GetString(60137))
-        .Build(EcuKind, calibrationId);
+        EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(60137))
+        .ToLogParams(EcuKind, calibrationId);
 }

@@ -81,7 +81,7 @@ abstract class EcmSecureMaskedBase : EcuInfo2
     /// </summary>
     public override LogParam[] BuildLogParams(string calibrationId)
     {
-        return LogParamFactory.FromTemplate(StringTable.GetString(53883))
-            .Build(EcuKind, calibrationId);
+        return EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(53883))
+            .ToLogParams(EcuKind, calibrationId);
     }
 }

@@ -36,9 +36,9 @@ class EcmSecureProfile : EcmSecureBase
     public override int RetryCount
         => 2;
     public override LogParam[] BuildLogParams(string calibrationId)
-        => LogParamFactory.FromTemplate
+        => EvbeFen.XmlFiles.XmlLogParamsFile.Load
         (
             StringTable.GetString(61001)
         )
-        .Build(EcuKind, calibrationId);
+        .ToLogParams(EcuKind, calibrationId);
 }

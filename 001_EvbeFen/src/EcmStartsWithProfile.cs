@@ -32,7 +32,7 @@ class EcmStartsWithProfile : EcmSecureBase
         // If the ID starts with any of the three table prefixes, template 61221 is used; otherwise
         // 61258. The match is ordinal-insensitive only to culture, not to case. A null
         // calibrationId throws here.
-        return LogParamFactory.FromTemplate(
+        return EvbeFen.XmlFiles.XmlLogParamsFile.Load(
             (calibrationId.StartsWith(StringTable.GetString(59472),
              System.StringComparison.InvariantCulture) ||
              calibrationId.StartsWith(StringTable.GetString(59468),
@@ -41,6 +41,6 @@ class EcmStartsWithProfile : EcmSecureBase
              System.StringComparison.InvariantCulture)) ?
                 StringTable.GetString(61221)
                 : StringTable.GetString(61258)
-            ).Build(EcuKind, calibrationId);
+            ).ToLogParams(EcuKind, calibrationId);
     }
 }

@@ -330,7 +330,7 @@ internal abstract class DrabetixKlineProfile: EcmProfileBase4
 
     public override LogParam[] GetLogParams(string name)
     {
-        return LogParamFactory.Load(StringTable.GetString(73869)).GetParams(Family, name);
+        return EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(73869)).ToLogParams(Family, name);
     }
 }
 internal abstract class DrabetixPartNumberProfile: EcmProfileBase4
@@ -465,7 +465,7 @@ internal abstract class DrabetixPartNumberProfile: EcmProfileBase4
 
     public override LogParam[] GetLogParams(string name)
     {
-        return LogParamFactory.Load(StringTable.GetString(73945)).GetParams(Family, name);
+        return EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(73945)).ToLogParams(Family, name);
     }
 }
 internal class DrabetixKlineEcuProfile: DrabetixKlineProfile

@@ -118,7 +118,7 @@ internal abstract class EcmProfileBase : EcuInfo2
     /// </summary>
     public override LogParam[] GetLogParams(string variant)
     {
-        return LogParamFactory.Load(StringTable.GetString(56371)).GetParams(EcuType, variant);
+        return EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(56371)).ToLogParams(EcuType, variant);
     }
 }
 
@@ -231,7 +231,7 @@ internal abstract class DrabetixEcmProfileBase : EcuInfo2
 
     public override LogParam[] GetLogParams(string variant)
     {
-        return LogParamFactory.Load(StringTable.GetString(55246)).GetParams(EcuType, variant);
+        return EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(55246)).ToLogParams(EcuType, variant);
     }
 }
 
@@ -416,7 +416,7 @@ internal class EcmProfileH : AuxProfileSet
 
     public override LogParam[] GetLogParams(string variant)
     {
-        return LogParamFactory.Load(StringTable.GetString(55336)).GetParams(EcuType, variant);
+        return EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(55336)).ToLogParams(EcuType, variant);
     }
 }
 
@@ -598,7 +598,7 @@ internal abstract class DrabetixProfileBase : EcuInfo2
 
     public override LogParam[] GetLogParams(string variant)
     {
-        return LogParamFactory.Load(StringTable.GetString(50038)).GetParams(EcuType, variant);
+        return EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(50038)).ToLogParams(EcuType, variant);
     }
 
     /// <summary>

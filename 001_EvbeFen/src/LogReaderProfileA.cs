@@ -38,7 +38,7 @@ internal class LogReaderProfileA : EcmBaseProfile
     /// </summary>
     public override LogParam[] GetLogParams(string key)
     {
-        return LogParamFactory.Load(StringTable.GetString(78823)).GetParams(this.EcuType, key);
+        return EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(78823)).ToLogParams(this.EcuType, key);
     }
 
     public override string[] LogFieldNames

@@ -38,7 +38,7 @@ internal class LogReaderProfileB : SsmSeedBase
     /// </summary>
     public override LogParam[] GetLogParams(string key)
     {
-        LogParam[] logParams = LogParamFactory.Load(StringTable.GetString(78166)).GetParams(this.EcuType, key);
+        LogParam[] logParams = EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(78166)).ToLogParams(this.EcuType, key);
         // An empty array from GetParams skips the loop and is returned as it is.
         for (int i = 0; i < logParams.Length; i++)
         {

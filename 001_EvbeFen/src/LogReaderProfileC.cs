@@ -45,7 +45,7 @@ internal class LogReaderProfileC : EcmBaseProfile
 
     public override LogParam[] GetLogParams(string key)
     {
-        return LogParamFactory.Load(StringTable.GetString(79618)).GetParams(this.EcuType, key);
+        return EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(79618)).ToLogParams(this.EcuType, key);
     }
 
     /// <summary>

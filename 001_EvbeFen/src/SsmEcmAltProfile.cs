@@ -41,7 +41,7 @@ internal class SsmEcmAltProfile : EcuInfo2
 
 	public override EvbeFen.Logging.LogParam[] GetLogParams(string variant)
 	{
-		return LogParamFactory.Create(StringTable.GetString(50251)).GetParams(EcuKind, variant);
+		return EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(50251)).ToLogParams(EcuKind, variant);
 	}
 
 	public override string[] Tags => tags;

@@ -42,7 +42,7 @@ internal class SsmEcmProfile : EcuInfo2
 
 	public override LogParam[] GetLogParams(string variant)
 	{
-		return LogParamFactory.Create(StringTable.GetString(49221)).GetParams(EcuKind, variant);
+		return EvbeFen.XmlFiles.XmlLogParamsFile.Load(StringTable.GetString(49221)).ToLogParams(EcuKind, variant);
 	}
 
 	public override string[] Tags => tags;
