@@ -43,30 +43,14 @@ internal partial class SecureChannel :
     progress(100);
   }
 
-  [AsyncStateMachine(typeof (SecureChannel.FileSerializeStateMachine))]
   public Task SendNameAsync(string name, Action<int> progress)
   {
-    SecureChannel.FileSerializeStateMachine stateMachine = default(SecureChannel.FileSerializeStateMachine);
-    stateMachine.Owner = this;
-    stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-    stateMachine.FilePath = name;
-    stateMachine.ProgressCallback = progress;
-    stateMachine.State = -1;
-    stateMachine.Builder.Start<SecureChannel.FileSerializeStateMachine>(ref stateMachine);
-    return stateMachine.Builder.Task;
+    return Task.Run(() => UploadFirmware(name, progress));
   }
 
-  [AsyncStateMachine(typeof (SecureChannel.BufferSerializeStateMachine))]
   public Task SendDataAsync(byte[] data, Action<int> progress)
   {
-    SecureChannel.BufferSerializeStateMachine stateMachine = default(SecureChannel.BufferSerializeStateMachine);
-    stateMachine.Owner = this;
-    stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-    stateMachine.Data = data;
-    stateMachine.ProgressCallback = progress;
-    stateMachine.State = -1;
-    stateMachine.Builder.Start<SecureChannel.BufferSerializeStateMachine>(ref stateMachine);
-    return stateMachine.Builder.Task;
+    return Task.Run(() => SendData(data, progress));
   }
 
   private void VerifyDevice()
@@ -133,18 +117,9 @@ internal partial class SecureChannel :
     this.CheckUploadStatus();
   }
 
-  [AsyncStateMachine(typeof (SecureChannel.NamedSerializeStateMachine))]
   public Task UploadFileAsync(string fileName, byte[] content, Action<int> progress = null)
   {
-    SecureChannel.NamedSerializeStateMachine stateMachine = default(SecureChannel.NamedSerializeStateMachine);
-    stateMachine.Owner = this;
-    stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-    stateMachine.Data = content;
-    stateMachine.ProgressCallback = progress;
-    stateMachine.Name = fileName;
-    stateMachine.State = -1;
-    stateMachine.Builder.Start<SecureChannel.NamedSerializeStateMachine>(ref stateMachine);
-    return stateMachine.Builder.Task;
+    return Task.Run(() => UploadFile(fileName, content, progress));
   }
 
   private void SendFileHeader(string fileName, uint fileSize)
