@@ -138,7 +138,7 @@ internal abstract partial class VehicleSessionBase <TSettings> where TSettings :
 			// Runs before activation, so overrides see the resource while it is still inactive.
 			OnResourceLoaded (resource);
 
-			resource.Activate ();
+			resource.Enable ();
 
 			// Device is assigned only after activation succeeds; any failure leaves it null and
 			// returns null instead of throwing.
@@ -164,7 +164,7 @@ internal abstract partial class VehicleSessionBase <TSettings> where TSettings :
 			throw new Exception (ResourceText.GetString (8826));
 
 		if (Device.IsActive)
-			Device.Deactivate ();
+			Device.Disable ();
 
 		Device = null;
 	}
@@ -194,7 +194,7 @@ internal abstract partial class VehicleSessionBase <TSettings> where TSettings :
 	private void RefreshIfStale()
 	{
 		if (IsStale)
-			TaskExtensions.Forget (RefreshResourcesAsync ());
+			TaskExtensions.Forget (CheckForUpdateAndLogAsync ());
 	}
 
 	public virtual bool CanHandle(string name)

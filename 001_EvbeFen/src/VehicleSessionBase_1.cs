@@ -100,7 +100,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
         this.isLoaded = true;
         try
         {
-            var flag = await this.resourceKey.uwdhccqdfeln(cancellationToken);
+            var flag = await this.resourceKey.SyncAsync(cancellationToken);
             // The timestamp is saved only when the check returns; a thrown check leaves the last
             // recorded update unchanged.
             this.Settings.LastResourceUpdate = DateTime.Now;

@@ -236,7 +236,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
     private void Flush()
     { if (HasDevice)
       { if (Device.IsFixed == false)
-        { Device.Deactivate();
+        { Device.Disable();
 
           // These flags tell CommitChanges which steps to undo once the link returns.
           hasFailed = true;
@@ -278,7 +278,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
         { Connections.Stop(); }
 
         if (hasFailed)
-        { Device.Activate(); } }
+        { Device.Enable(); } }
       catch (Exception e)
       { System.Diagnostics.Trace.TraceError(e.Message);
 

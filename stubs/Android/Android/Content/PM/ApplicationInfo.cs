@@ -5,5 +5,6 @@ namespace Android.Content.PM
     {
         public int LabelRes { get; set; }
         public Java.Lang.ICharSequence NonLocalizedLabel { get; set; }
+        public ApplicationInfoFlags Flags { get; set; }
     }
 }
