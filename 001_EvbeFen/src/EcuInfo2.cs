@@ -186,8 +186,8 @@ internal abstract class EcuInfo2
         return value;
     }
 
-    // ROM size and read delay.
-    public virtual int RetryCount => RomSize;
+    // Retries, ROM size and read delay.
+    public virtual int RetryCount => 0;
     public virtual int RomSize => MaxReadSize;
     public virtual int MaxReadSize => MaxBlockSize;
     public virtual int MaxBlockSize => BufferSize;
