@@ -8,7 +8,6 @@ using Android.Views;
 using Android.Widget;
 using EvbeFen.Android;
 using EvbeFen.XmlFiles;
-using EvbeFenFlashTool;
 
 /// <summary>
 /// Lists the seven colour roles of a bar gauge and opens the colour picker for the one tapped. The

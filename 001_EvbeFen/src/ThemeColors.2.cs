@@ -36,6 +36,23 @@ internal static class ThemeColors
 
 	public static readonly Color OverlayColor;
 
+	// The dashboard colour lists' defaults are the theme colours the text colour list (ColoursActivity)
+	// falls back to: title hint grey, value primary, unit secondary, alarm accent, warming-up link;
+	// the bar track is the panel background and the bar fill the highlight.
+	public static Color DefaultTitleColour => HintTextColor;
+
+	public static Color DefaultValueColour => PrimaryTextColor;
+
+	public static Color DefaultUnitColour => SecondaryTextColor;
+
+	public static Color DefaultAlarmColour => AccentColor;
+
+	public static Color DefaultWarmingUpColour => LinkColor;
+
+	public static Color DefaultBarTrackColour => PanelBackground;
+
+	public static Color DefaultBarFillColour => HighlightColor;
+
 	/// <summary>
 	/// Several entries take their value from ResultColors, so changing a colour there also changes
 	/// every entry here that copies it.

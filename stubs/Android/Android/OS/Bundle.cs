@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Android.OS
 {
-    public class Bundle : Java.Lang.Object
+    public class Bundle : BaseBundle
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public Bundle() { }
@@ -33,7 +33,7 @@ namespace Android.OS
         public void PutSparseParcelableArray(string key, Android.Util.SparseArray value) => values[key] = value;
         public string GetString(string key) => Get<string>(key, null);
         public string GetString(string key, string defaultValue) => Get(key, defaultValue);
-        public int GetInt(string key) => Get(key, 0);
+        public override int GetInt(string key) => Get(key, 0);
         public int GetInt(string key, int defaultValue) => Get(key, defaultValue);
         public long GetLong(string key) => Get(key, 0L);
         public long GetLong(string key, long defaultValue) => Get(key, defaultValue);
