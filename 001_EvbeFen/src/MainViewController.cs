@@ -540,7 +540,7 @@ internal class MainViewController : HudViewControllerBase
 				// A new token source is created for each load, so a cancel from an earlier run
 				// does not affect this one.
 				cancellation = new CancellationTokenSource();
-				await SettingsManager.Instance.SelectVehicleAsync(pendingVehicleId, new ProgressHandler(OnProgress), cancellation.Token);
+				await SettingsManager.Instance.SelectVehicleAsync(pendingVehicleId, new StatusHandler(OnProgress), cancellation.Token);
 				ShowItems();
 				screenMode = ScreenMode.LoadItems;
 			} catch (Exception ex) {
@@ -550,7 +550,7 @@ internal class MainViewController : HudViewControllerBase
 		} else {
 			try {
 				cancellation = new CancellationTokenSource();
-				await SettingsManager.Instance.InitializeAsync(new ProgressHandler(OnProgress), cancellation.Token);
+				await SettingsManager.Instance.InitializeAsync(new StatusHandler(OnProgress), cancellation.Token);
 				ShowItems();
 				// The permission notice is shown only on the initialise path, after the list is
 				// built, so back from the notice lands on the list.

@@ -133,7 +133,7 @@ internal class SettingsManager : VehicleSessionBase<DrareTo.Settings>
 		return new StressRunner((SecureChannel)(object)VehicleInterface);
 	}
 
-	public async Task InitializeAsync(ProgressHandler progress, CancellationToken cancellationToken)
+	public async Task InitializeAsync(StatusHandler progress, CancellationToken cancellationToken)
 	{
 		EnsureReady();
 

@@ -109,6 +109,7 @@ namespace DrareTo {
 			public const int action_help = 2133065777;
 			public const int action_refresh = 2133065778;
 			public const int action_save = 2133065779;
+			public const int action_settings = 2131230952;
 			public const int action_share = 2133065780;
 			public const int action_toolbar = 2133065781;
 			public const int actionbar = 2133065782;
@@ -186,6 +187,7 @@ namespace DrareTo {
 			public const int configGeneralViewList = 2133065854;
 			public const int container = 2133065855;
 			public const int content_frame = 2133065856;
+			public const int content_view = 2131230794;
 			public const int controlsListView = 2133065857;
 			public const int createAccountButton = 2133065858;
 			public const int dash_colours_list = 2133065859;
@@ -194,8 +196,11 @@ namespace DrareTo {
 			public const int deleteAccountButton = 2133065862;
 			public const int delete_dtc_xml_file = 2133065863;
 			public const int delete_file = 2133065864;
+			public const int demo_vehicle_text = 2131230810;
+			public const int diagnostics_button = 2131230730;
 			public const int download_button = 2133065865;
 			public const int dtcs_list = 2133065866;
+			public const int ecu_button = 2131230883;
 			public const int ecus = 2133065867;
 			public const int edit_dtc_comment = 2133065868;
 			public const int emailAddress = 2133065869;
@@ -213,6 +218,7 @@ namespace DrareTo {
 			public const int frameLayout = 2133065881;
 			public const int fu_main_toolbar = 2133065882;
 			public const int gaugeFrame = 2133065883;
+			public const int headline_text = 2131230749;
 			public const int history_button = 2133065884;
 			public const int indicator_light_1 = 2133065885;
 			public const int indicator_light_2 = 2133065886;
@@ -252,8 +258,11 @@ namespace DrareTo {
 			public const int log_list_progress_bar = 2133065920;
 			public const int log_list_view = 2133065921;
 			public const int logfiles_info = 2133065922;
+			public const int logging_indicator = 2131230917;
+			public const int logging_status = 2131230916;
 			public const int login_btn = 2133065923;
 			public const int loginbutton = 2133065924;
+			public const int logo_image = 2131230856;
 			public const int logoutButton = 2133065925;
 			public const int lstPickers = 2133065926;
 			public const int lvChannel = 2133065927;
@@ -317,13 +326,17 @@ namespace DrareTo {
 			public const int romDump_item_emailSelectedFile = 2133065985;
 			public const int romDump_item_flashSelectedFile = 2133065986;
 			public const int scan = 2133065987;
+			public const int screen_toolbar = 2131230982;
 			public const int select_button = 2133065988;
+			public const int select_tuner_button = 2131230947;
 			public const int sensor_list = 2133065989;
 			public const int share = 2133065990;
 			public const int skip_btn = 2133065991;
+			public const int skip_button = 2131230957;
 			public const int slider = 2133065992;
 			public const int sliderCaption = 2133065993;
 			public const int statusView = 2133065994;
+			public const int store_map_button = 2131230804;
 			public const int table_toolbar = 2133065995;
 			public const int textView = 2133065996;
 			public const int textViewMessage = 2133065997;
@@ -439,6 +452,7 @@ namespace DrareTo {
 			public const int comment = 2133131335;
 			public const int configure_digital_text = 2133131336;
 			public const int content_listview = 2133131337;
+			public const int dashboard_screen = 2131427424;
 			public const int dealermap = 2133131338;
 			public const int dtcs = 2133131339;
 			public const int file_information = 2133131340;
@@ -471,6 +485,7 @@ namespace DrareTo {
 			public const int settings_slider = 2133131367;
 			public const int settings_switch = 2133131368;
 			public const int translationtable = 2133131369;
+			public const int tuner_menu = 2131427496;
 			public const int value_item = 2133131370;
 			public const int wallet_action = 2133131371;
 		}
@@ -481,6 +496,7 @@ namespace DrareTo {
 			public const int channels_menu = 2133196804;
 			public const int comment_menu = 2133196805;
 			public const int dashboard = 2133196806;
+			public const int dashboard_options = 2131558409;
 			public const int dashboards_multiselect_menu = 2133196807;
 			public const int dealer_locator = 2133196808;
 			public const int deleteoptionsmenu = 2133196809;
