@@ -4,7 +4,7 @@ using EvbeFen.XmlFiles;
 /// <summary>
 /// TCM profile that needs no seed key; the settings it leaves alone come from AuxDefinitionBase.
 /// </summary>
-internal class TcmAuxDefinition : AuxDefinitionBase
+internal class TcmProfile2 : AuxDefinitionBase
 {
     /// <summary>
     /// Timeout 2017 and MaxSize 2025 are each one above the engine profiles' 2016 and 2024.

@@ -4,7 +4,7 @@ using EvbeFen.XmlFiles;
 /// <summary>
 /// TPMS profile with Stage8 checksums and Routine access, and with one alias name for lookup.
 /// </summary>
-internal class TpmsDefinition : AuxDefinitionBase
+internal class TpmsProfile : AuxDefinitionBase
 {
     private readonly TransferOptions memoryLayout =
         new TransferOptions
