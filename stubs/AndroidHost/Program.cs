@@ -87,6 +87,7 @@ namespace AndroidHost
                     var view = Find(args[0]);
                     string text = args.Length > 1 ? args[1] : "";
                     if (view is SeekBar seek) seek.DragTo(int.Parse(text));
+                    else if (view is Google.Android.Material.Slider.Slider slider) slider.DragTo(float.Parse(text, System.Globalization.CultureInfo.InvariantCulture));
                     else if (view is SearchView search) search.SetQuery(text, false);
                     else if (view is TextView edit) edit.Text = text;
                     else throw new HostError($"'{args[0]}' takes no text");
@@ -233,6 +234,7 @@ namespace AndroidHost
                 case TextView t: s += $" \"{t.Text}\""; break;
                 case ProgressBar p: s += p.Indeterminate ? " (busy)" : $" {p.Progress}/{p.Max}"; break;
                 case SearchView q: s += $" \"{q.Query}\""; break;
+                case Google.Android.Material.Slider.Slider slider: s += $" {slider.Value}"; break;
                 case Toolbar bar: s += $" \"{bar.Title}\""; break;
                 case AndroidX.AppCompat.Widget.Toolbar bar: s += $" \"{bar.Title}\""; break;
                 case Android.Webkit.WebView w: s += $" {w.Url}"; break;
