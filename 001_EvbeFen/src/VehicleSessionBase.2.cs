@@ -43,7 +43,7 @@ internal abstract partial class VehicleSessionBase <TSettings> where TSettings :
 
 				try
 				{
-					calibrationId = reader.ReadId (module.CalibrationIdFormat);
+					calibrationId = reader.GetAsString (module.CalibrationIdFormat);
 					// Add throws on a duplicate module in the catalog.
 					labels.Add (module, calibrationId);
 				}

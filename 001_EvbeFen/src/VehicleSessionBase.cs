@@ -429,20 +429,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
     }
 
     public Task SaveAsync(string path){
-        ReloadStateMachine stateMachine = default(ReloadStateMachine);
-
-        stateMachine.Parent = this;
-
-        stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-        
-        stateMachine.Path = path;
-        // State -1 marks the state machine as not yet started; Start then runs it synchronously up
-        // to its first await.
-        stateMachine.State = -1;
-        stateMachine.Builder.Start<ReloadStateMachine>(ref stateMachine);
-
-        // The returned task completes when the state machine finishes, and carries any exception
-        // it throws.
-        return stateMachine.Builder.Task;
+        // Opens the link named by path off the calling thread.
+        return Task.Run(() => Open(path));
     }
 }

@@ -1,0 +1,21 @@
+// Names for the resource ids that the generation-B code uses by number (the numbers stay as the code has them).
+namespace DrareTo {
+	public partial class Resource {
+		public partial class Id {
+			public const int ActionBarToolbar = 2131165417;
+			public const int ButtonConnect = 2131165333;
+			public const int ButtonDealerLocator = 2131165261;
+			public const int ButtonFiles = 2131165193;
+			public const int LabelDemoMode = 2131165267;
+			public const int LabelFirstStart = 2131165367;
+			public const int LayoutMainContent = 2131165366;
+			public const int MenuSettings = 2131165391;
+		}
+		public partial class Layout {
+			public const int ecuconnectactivity = 2131296311;
+		}
+		public partial class Menu {
+			public const int ecuconnectactivity = 2131361801;
+		}
+	}
+}
