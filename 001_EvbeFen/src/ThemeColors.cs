@@ -31,6 +31,22 @@ abstract class ThemeColorSet {
 	/// </summary>
 	protected abstract Color AccentColor { get; }
 
+	// The dashboard colours of this theme, under the names the dashboard screens use.
+	public Color Background => BackgroundColor;
+	public Color NormalTitleText => MutedTextColor;
+	public Color NormalValueText => StrongTextColor;
+	public Color NormalUnitText => SubtleTextColor;
+	public Color NormalBarTrack => PanelColor;
+	public Color NormalBarFill => BrandColor;
+	public Color Alarm => HighlightColor;
+	public Color WarmingUp => LinkColor;
+	public Color ChartAreaBackground => SurfaceColor;
+	public Color ChartAxes => DividerColor;
+	public Color DefaultChartColor => BrandColor;
+	public Color DefaultLineColor => BrandColor;
+	public Color LedBarMinColor => InputBackgroundColor;
+	public Color LedBarMaxColor => BrandColor;
+
 
 
 	/// <summary>
