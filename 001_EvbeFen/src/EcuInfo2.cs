@@ -186,7 +186,8 @@ internal abstract class EcuInfo2
         return value;
     }
 
-    // Retries, ROM size and read delay.
+    // Retries (the revision the interface is set to), ROM size and read delay.
+    public virtual int Revision => RetryCount;
     public virtual int RetryCount => 0;
     public virtual int RomSize => MaxReadSize;
     public virtual int MaxReadSize => MaxBlockSize;
