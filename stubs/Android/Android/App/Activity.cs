@@ -81,6 +81,8 @@ namespace Android.App
             mode.Finished += () => { if (ActivityThread.Current.ActionMode == mode) ActivityThread.Current.ActionMode = null; };
             return mode;
         }
+        // Made again, as after a configuration change: the new instance gets the old one's saved state.
+        public virtual void Recreate() => new Handler().Post(() => ActivityThread.Current.Recreate(this));
         public virtual void InvalidateOptionsMenu() => OptionsMenu = null;
         public void OverridePendingTransition(int enterAnim, int exitAnim) { }
 
@@ -129,6 +131,8 @@ namespace Android.App
         internal void PerformStop() { LifecycleState = State.Stopped; OnStop(); }
         internal void PerformDestroy() { LifecycleState = State.Destroyed; OnDestroy(); }
         internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
+        internal Bundle PerformSaveInstanceState() { var state = new Bundle(); OnSaveInstanceState(state); return state; }
+        internal void PerformRestoreInstanceState(Bundle state) => OnRestoreInstanceState(state);
         internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
         internal MenuBuilder GetOptionsMenu()
         {

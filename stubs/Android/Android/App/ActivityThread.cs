@@ -89,6 +89,27 @@ namespace Android.App
             previous?.PerformStop();
         }
 
+        internal void Recreate(Activity old)
+        {
+            int index = activities.IndexOf(old);
+            if (index < 0 || old.IsFinishing) return;
+            bool resumed = old.LifecycleState == Activity.State.Resumed;
+            if (resumed) old.PerformPause();
+            var state = old.PerformSaveInstanceState();
+            foreach (var d in Dialogs.Where(d => d.Context == old).ToArray()) d.Dismiss();
+            if (old.LifecycleState != Activity.State.Stopped) old.PerformStop();
+            old.PerformDestroy();
+            var activity = (Activity)Activator.CreateInstance(old.GetType(), true);
+            activity.Intent = old.Intent;
+            activity.Caller = old.Caller;
+            activity.RequestCode = old.RequestCode;
+            activities[index] = activity;
+            activity.PerformCreate(state);
+            activity.PerformStart();
+            activity.PerformRestoreInstanceState(state);
+            if (resumed) activity.PerformResume();
+        }
+
         // Takes a finished activity off the stack, hands its result back and resumes the one below.
         internal void Remove(Activity activity)
         {
