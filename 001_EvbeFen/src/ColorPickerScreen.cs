@@ -270,6 +270,8 @@ class ColorPickerScreen : HudViewControllerBase, IColorPickerView
     public Color? InitialColor { get; set; } = null;
     public Color? SelectedColor { get; set; } = null;
     public bool ShowFullColor { get; set; } = true;
+    // False hides the default swatch, so the colour cannot be cleared back to the default.
+    public bool Removable { get; set; } = true;
 
     public override void Init()
     {
@@ -293,6 +295,7 @@ class ColorPickerScreen : HudViewControllerBase, IColorPickerView
                 Text = StringTable.GetString(130758),
                 LayoutParameters = new FrameLayout.LayoutParams(FrameLayout.LayoutParams.MatchParent, FrameLayout.LayoutParams.MatchParent),
                 Clickable = true,
+                Visibility = Removable ? ViewStates.Visible : ViewStates.Gone,
             };
             colorPanel.AddView(transparentView);
         }

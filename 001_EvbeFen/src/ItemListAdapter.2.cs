@@ -10,6 +10,9 @@ internal abstract class ItemListAdapter<T> : BaseAdapter<T>
 
     protected Context Context => context;
 
+    // The other copy's name for the context (ItemListAdapter.cs), which its callers use.
+    protected Context HostContext => context;
+
     public ItemListAdapter(Context context)
     {
         if (context == null) throw new ArgumentNullException(nameof(context));
