@@ -109,7 +109,7 @@ class ChannelRouter
         return protocol.TryRead(first, second, out resultHigh, out resultLow);
     }
 
-    public void SendRequest(MessageHeader header)
+    public void SendRequest(Packet header)
     {
         // Version and Flags act as the route's group and index for lookup.
         var protocol = FindByRoute(header.Version, header.Flags);
@@ -155,7 +155,7 @@ class ChannelRouter
         handler(this, new EncodedPayload { State = endpoint, Data = data });
     }
 
-    void OnProtocolFrameSent(object sender, MessageHeader header)
+    void OnProtocolFrameSent(object sender, Packet header)
     {
         var protocol = (EcuProtocol)sender;
         var route = GetRoute(protocol);

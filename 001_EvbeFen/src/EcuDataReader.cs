@@ -62,7 +62,7 @@ class EcuDataReader : LogReaderBase
 		uint address;
 		int data_size;
 
-		MessageHeader params_bytes = DoRequestFrame(comm);
+		Packet params_bytes = DoRequestFrame(comm);
 
 		if (params_bytes.Payload[0] != 0xe8)
 		{
@@ -146,13 +146,13 @@ class EcuDataReader : LogReaderBase
 		request[1] = 0x01;
 
 		AccessOptions options = Connection.Header.GetOptions(ReadContext.Logging);
-		var request_frame = new MessageHeader(options, request);
+		var request_frame = new Packet(options, request);
 		comm.ApplyState(request_frame);
 	}
 
-	MessageHeader DoRequestFrame(IEcuSession comm)
+	Packet DoRequestFrame(IEcuSession comm)
 	{
-		MessageHeader response;
+		Packet response;
 		// Frames with other flags are skipped until a data frame arrives.
 		do
 		{

@@ -273,7 +273,7 @@ internal abstract class EcuProtocol
 	public event EventHandler<byte[]> RawDataReceived;
 
 	/// Raised when a response frame is sent.
-	public event EventHandler<MessageHeader> FrameSent;
+	public event EventHandler<Packet> FrameSent;
 
 	protected EcuProtocol()
 	{
@@ -508,7 +508,7 @@ internal abstract class EcuProtocol
 	{
 		throw new InvalidOperationException(StringTable.GetString(27297));
 	}
-	public virtual void HandleResponse(MessageHeader header)
+	public virtual void HandleResponse(Packet header)
 	{
 		throw new ProtocolException(header.Payload);
 	}
@@ -540,9 +540,9 @@ internal abstract class EcuProtocol
 	/// </summary>
 	/// <param name="header">The request frame.</param>
 	/// <param name="code">The response code</param>
-	protected void SendFrame(MessageHeader header, byte code)
+	protected void SendFrame(Packet header, byte code)
 	{
-		MessageHeader packet = new MessageHeader();
+		Packet packet = new Packet();
 
 		packet.Payload = BuildNegativeResponse(header.Payload, code);
 		packet.IsCompressed = header.IsCompressed;
@@ -571,9 +571,9 @@ internal abstract class EcuProtocol
 	/// </summary>
 	/// <param name="header">The request frame.</param>
 	/// <param name="data">The response data</param>
-	protected void SendFrameWithData(MessageHeader header, byte[] data)
+	protected void SendFrameWithData(Packet header, byte[] data)
 	{
-		MessageHeader packet = new MessageHeader();
+		Packet packet = new Packet();
 
 		packet.Kind = header.Kind;
 		// Flags and Version are swapped here as well, matching SendFrame.
@@ -1262,9 +1262,9 @@ internal abstract class EcuProtocol
 	/// Raise the frame sent event.
 	/// </summary>
 	/// <param name="header">The frame.</param>
-	private void RaiseFrameSent(MessageHeader header)
+	private void RaiseFrameSent(Packet header)
 	{
-		EventHandler<MessageHeader> eventHandler = this.FrameSent;
+		EventHandler<Packet> eventHandler = this.FrameSent;
 		if (eventHandler == null)
 			return;
 

@@ -278,6 +278,13 @@ internal enum FaultCode : int {
 	Fault55 = 55,
 	Fault56 = 56,
 	Fault57 = 57,
+	// The names callers test against: success, the retry-worthy "conditions not correct" (Fault10)
+	// and "not supported in this session" (Fault39), after which the session is entered again.
+	None = Fault0,
+	Success = Fault0,
+	Ok = Fault0,
+	Retry = Fault10,
+	Success2 = Fault39,
 }
 
 /// <summary>

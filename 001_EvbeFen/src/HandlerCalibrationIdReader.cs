@@ -318,7 +318,7 @@ class HandlerCalibrationIdReader
 
 		// An all-zero block counts as "no ID" and returns null even with SuppressErrors off, so
 		// nothing gets cached.
-		if (ArrayExtensions.AllEqualTo(data, 0))
+		if (ArrayExtensions.ContainsByte(data, 0))
 		{
 			return null;
 		}
@@ -361,7 +361,7 @@ class HandlerCalibrationIdReader
 
 		// Only the first 7 bytes are used; any extra bytes are ignored.
 		var cal = ArrayExtensions.Slice(response, 0, 7);
-		if (ArrayExtensions.AllEqualTo(cal, 0))
+		if (ArrayExtensions.ContainsByte(cal, 0))
 		{
 			return null;
 		}

@@ -12,7 +12,7 @@ internal interface IEcuSession {
 	event EventHandler Opened;
 	event EventHandler<byte[]> DataReceived;
 	event EventHandler Closed;
-	event EventHandler<MessageHeader> HeaderReceived;
+	event EventHandler<Packet> HeaderReceived;
 	event EventHandler<StatusLevel> StatusChanged;
 	bool IsOpen {
 		get;
@@ -102,8 +102,8 @@ internal interface IEcuSession {
 	/// </summary>
 	bool ExchangeFrame(int address, int length, ChannelKind kind, byte first, byte second, out byte firstResult, out byte secondResult);
 	bool ValidateRange(int start, int end);
-	bool ApplyState(MessageHeader state);
-	bool TryGetState(out MessageHeader state);
+	bool ApplyState(Packet state);
+	bool TryGetState(out Packet state);
 	void Suspend();
 	void Resume();
 	bool IsAlive();

@@ -113,7 +113,7 @@ internal class LoggingEcuSession : IEcuSession
         remove { inner.Closed -= value; }
     }
 
-    public event EventHandler<MessageHeader> StateReceived
+    public event EventHandler<Packet> StateReceived
     {
         add { inner.StateReceived += value; }
         remove { inner.StateReceived -= value; }
@@ -480,7 +480,7 @@ internal class LoggingEcuSession : IEcuSession
         return result;
     }
 
-    public bool ApplyState(MessageHeader state)
+    public bool ApplyState(Packet state)
     {
         bool result = inner.ApplyState(state);
 
@@ -499,7 +499,7 @@ internal class LoggingEcuSession : IEcuSession
         return result;
     }
 
-    public bool TryGetState(out MessageHeader state)
+    public bool TryGetState(out Packet state)
     {
         bool result = inner.TryGetState(out state);
 

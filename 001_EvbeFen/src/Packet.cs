@@ -1,5 +1,6 @@
 /// <summary>
-/// A frame of the adapter's K-line channel: the header values of its AccessOptions and the data.
+/// A frame of the adapter's K-line channel: the header values of its AccessOptions and the data. The other
+/// generation's link code calls IsFinal IsCompressed.
 /// </summary>
 struct Packet
 {
@@ -7,6 +8,7 @@ struct Packet
     public byte Flags { get; set; }
     public byte Version { get; set; }
     public bool IsFinal { get; set; }
+    public bool IsCompressed { get => IsFinal; set => IsFinal = value; }
     public byte[] Payload { get; set; }
 
     public Packet(AccessOptions header, byte[] payload)

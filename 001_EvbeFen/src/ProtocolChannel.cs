@@ -141,13 +141,13 @@ internal class ProtocolChannel : IEcuSession
     private EventHandler<StatusLevel> statusChanged;
     private EventHandler<PacketHeader> packetReceived;
     private EventHandler messagesSent;
-    private EventHandler<MessageHeader> messageReceived;
+    private EventHandler<Packet> messageReceived;
     private EventHandler<byte[]> dataReceived;
     private EventHandler dataSent;
 
     private ConcurrentQueue<PacketHeader> packetQueue;
     private ConcurrentQueue<byte[]> dataQueue;
-    private ConcurrentQueue<MessageHeader> messageQueue;
+    private ConcurrentQueue<Packet> messageQueue;
 
     private bool isRunning;
     private bool loopContinuously;
@@ -245,29 +245,29 @@ internal class ProtocolChannel : IEcuSession
         }
     }
 
-    public event EventHandler<MessageHeader> MessageReceived
+    public event EventHandler<Packet> MessageReceived
     {
         add
         {
-            EventHandler<MessageHeader> previous;
-            EventHandler<MessageHeader> current = this.messageReceived;
+            EventHandler<Packet> previous;
+            EventHandler<Packet> current = this.messageReceived;
             do
             {
                 previous = current;
-                EventHandler<MessageHeader> combined = (EventHandler<MessageHeader>)Delegate.Combine(previous, value);
-                current = System.Threading.Interlocked.CompareExchange<EventHandler<MessageHeader>>(ref this.messageReceived, combined, previous);
+                EventHandler<Packet> combined = (EventHandler<Packet>)Delegate.Combine(previous, value);
+                current = System.Threading.Interlocked.CompareExchange<EventHandler<Packet>>(ref this.messageReceived, combined, previous);
             }
             while (current != previous);
         }
         remove
         {
-            EventHandler<MessageHeader> previous;
-            EventHandler<MessageHeader> current = this.messageReceived;
+            EventHandler<Packet> previous;
+            EventHandler<Packet> current = this.messageReceived;
             do
             {
                 previous = current;
-                EventHandler<MessageHeader> combined = (EventHandler<MessageHeader>)Delegate.Remove(previous, value);
-                current = System.Threading.Interlocked.CompareExchange<EventHandler<MessageHeader>>(ref this.messageReceived, combined, previous);
+                EventHandler<Packet> combined = (EventHandler<Packet>)Delegate.Remove(previous, value);
+                current = System.Threading.Interlocked.CompareExchange<EventHandler<Packet>>(ref this.messageReceived, combined, previous);
             }
             while (current != previous);
         }
@@ -703,7 +703,7 @@ internal class ProtocolChannel : IEcuSession
         }
         this.currentStep = step;
         // The message queue is created before ValueReceived is attached.
-        this.messageQueue = new ConcurrentQueue<MessageHeader>();
+        this.messageQueue = new ConcurrentQueue<Packet>();
         this.router.ValueReceived += this.OnValueReceived;
         this.IsReady = true;
         return true;
@@ -737,7 +737,7 @@ internal class ProtocolChannel : IEcuSession
         throw new NotSupportedException();
     }
 
-    public bool ApplyState(MessageHeader header)
+    public bool ApplyState(Packet header)
     {
         this.EnsureOpen();
         if (!this.IsReady)
@@ -761,7 +761,7 @@ internal class ProtocolChannel : IEcuSession
         return true;
     }
 
-    public bool TryGetState(out MessageHeader header)
+    public bool TryGetState(out Packet header)
     {
         this.EnsureOpen();
         if (!this.IsReady)
@@ -940,7 +940,7 @@ internal class ProtocolChannel : IEcuSession
                     }
                     else if (kind == ProtocolChannel.MessageKind.Query)
                     {
-                        MessageHeader value = new MessageHeader
+                        Packet value = new Packet
                         {
                             Version = this.sequenceOptions.Version,
                             Flags = this.sequenceOptions.Flags,
@@ -949,7 +949,7 @@ internal class ProtocolChannel : IEcuSession
                             Payload = item
                         };
                         this.ApplyState(value);
-                        MessageHeader value2;
+                        Packet value2;
                         this.TryGetState(out value2);
                         this.ValidateResponse(value2.Payload);
                         list.Add(value2.Payload);
@@ -1147,7 +1147,7 @@ internal class ProtocolChannel : IEcuSession
         {
             this.messageQueue.Enqueue(pair.Right);
             this.messageSignal.Set();
-            EventHandler<MessageHeader> eventHandler = this.messageReceived;
+            EventHandler<Packet> eventHandler = this.messageReceived;
             if (eventHandler != null)
             {
                 eventHandler(this, pair.Right);

@@ -203,7 +203,8 @@ internal abstract class ProtocolSession
 		{
 			throw new System.ArgumentOutOfRangeException(ResourceText.GetString(37023));
 		}
-		if (!IsOpen)
+		// Pipelined mode starts here (subclasses set IsOpen after this), so it must not be on yet.
+		if (IsOpen)
 		{
 			throw new System.InvalidOperationException(ResourceText.GetString(37000));
 		}

@@ -81,22 +81,22 @@ internal partial class SecureChannel : IEcuSession, IDataChannel {
     /// <summary>
     /// MessageReceived subscribers are kept in the RequestReceived field.
     /// </summary>
-    public event System.EventHandler<MessageHeader> MessageReceived {
+    public event System.EventHandler<Packet> MessageReceived {
         add {
-            System.EventHandler<MessageHeader> current = RequestReceived;
-            System.EventHandler<MessageHeader> original;
+            System.EventHandler<Packet> current = RequestReceived;
+            System.EventHandler<Packet> original;
             do {
                 original = current;
-                System.EventHandler<MessageHeader> combined = (System.EventHandler<MessageHeader>)System.Delegate.Combine(original, value);
+                System.EventHandler<Packet> combined = (System.EventHandler<Packet>)System.Delegate.Combine(original, value);
                 current = System.Threading.Interlocked.CompareExchange(ref RequestReceived, combined, original);
             } while ((object)current != (object)original);
         }
         remove {
-            System.EventHandler<MessageHeader> current = RequestReceived;
-            System.EventHandler<MessageHeader> original;
+            System.EventHandler<Packet> current = RequestReceived;
+            System.EventHandler<Packet> original;
             do {
                 original = current;
-                System.EventHandler<MessageHeader> reduced = (System.EventHandler<MessageHeader>)System.Delegate.Remove(original, value);
+                System.EventHandler<Packet> reduced = (System.EventHandler<Packet>)System.Delegate.Remove(original, value);
                 current = System.Threading.Interlocked.CompareExchange(ref RequestReceived, reduced, original);
             } while ((object)current != (object)original);
         }

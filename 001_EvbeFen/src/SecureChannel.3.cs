@@ -110,7 +110,7 @@ internal partial class SecureChannel : IEcuSession, IDataChannel
         {
             return;
         }
-        MessageHeader header = default(MessageHeader);
+        Packet header = default(Packet);
         header.Kind = (ChannelKind)this.knrtinbrerzy(frame.Payload, 1);
         header.Version = this.knrtinbrerzy(frame.Payload, 2);
         header.Flags = this.knrtinbrerzy(frame.Payload, 3);

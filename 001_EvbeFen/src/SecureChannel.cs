@@ -157,7 +157,7 @@ internal partial class SecureChannel : IEcuSession, IDataChannel
     private EventHandler<byte[]> FragmentReceived;
     private EventHandler Stopped;
     private EventHandler Ended;
-    private EventHandler<MessageHeader> RequestReceived;
+    private EventHandler<Packet> RequestReceived;
     private EventHandler<StatusLevel> StatusChanged;
     private Transport2 transport;
     private SecureFrameChannel transport2;
@@ -186,7 +186,7 @@ internal partial class SecureChannel : IEcuSession, IDataChannel
     private Queue<PacketHeader> incomingQueue;
     private Queue<byte[]> inboundQueue;
     private Queue<byte[]> eventQueue;
-    private Queue<MessageHeader> incomingPackets;
+    private Queue<Packet> incomingPackets;
     private Queue<FrameData> frameQueue;
     private ToggleState channelContext;
     /// <summary>

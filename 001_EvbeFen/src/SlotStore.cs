@@ -208,13 +208,13 @@ internal class SlotStore : ProtocolHandler2
             byte[] array = ArrayExtensions.Slice<byte>(data, offset, width);
             // An entry made entirely of 0xFF bytes gets a fixed placeholder string instead of
             // being decoded.
-            if (ArrayExtensions.AllEqualTo(array, ProtocolConstants.FlagAll))
+            if (ArrayExtensions.ContainsByte(array, ProtocolConstants.FlagAll))
             {
                 values[i] = StringTable.GetString(63642);
             }
             else
             {
-                string text = EndianBitConverter.eackbulvdopy(array, Encoding.ASCII, 0);
+                string text = EndianBitConverter.ReadNullTerminatedString(array, Encoding.ASCII, 0);
                 // Surrounding whitespace is removed first, then trailing dashes used as padding.
                 values[i] = text.Trim().TrimEnd(new char[]
                 {

@@ -71,4 +71,34 @@ public class CommsTests
             Assert.Equal(plain, whole);
         }
     }
+
+    class QueuedHandler : ProtocolHandler2
+    {
+        public Queue<byte[]> Frames = new Queue<byte[]>();
+        public List<byte[]> Sent = new List<byte[]>();
+        public QueuedHandler() : base(null) { }
+        public override bool IsConnected => true;
+        public override void Connect() { }
+        public override void Disconnect() { }
+        protected override bool CheckResponse(byte[] frame) { Sent.Add(frame); return true; }
+        protected override byte[] ReadFrame(int timeout) => Frames.Count > 0 ? Frames.Dequeue() : null;
+    }
+
+    [Fact]
+    public void RepliesMatchTheRequestAndNegativeRepliesBecomeFaults()
+    {
+        var handler = new QueuedHandler();
+        // a stray reply is skipped, "pending" (0x78) waits on, the 0x62 reply answers 0x22
+        handler.Frames.Enqueue(new byte[] { 0x50, 1 });
+        handler.Frames.Enqueue(new byte[] { 0x7F, 0x22, 0x78 });
+        handler.Frames.Enqueue(new byte[] { 0x62, 0xF1, 0x90, 0x41 });
+        Assert.Equal(FaultCode.Fault0, handler.TryReadKeyedBlock(0xF190, out byte[] data));
+        Assert.Equal(new byte[] { 0x22, 0xF1, 0x90 }, handler.Sent[0]);
+        Assert.Equal(new byte[] { 0x41 }, data);
+        // 0x31 request out of range, then no reply at all
+        handler.Frames.Enqueue(new byte[] { 0x7F, 0x1A, 0x31 });
+        Assert.Equal(FaultCode.Fault15, handler.TryReadIndexedBlock(0x87, out data));
+        Assert.Null(data);
+        Assert.Throws<MissingDataException>(() => handler.SendAndReceive(new Request(0x3E)));
+    }
 }
