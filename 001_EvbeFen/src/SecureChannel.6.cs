@@ -248,6 +248,6 @@ internal partial class SecureChannel : IEcuConnection, IFileStore
 	public void UploadFirmware(string path, Action<int> progress = null)
 	{
 		byte[] firmware = File.ReadAllBytes(path);
-		UploadFirmwareBytes(firmware, progress);
+		SendData(firmware, progress);
 	}
 }
