@@ -299,9 +299,9 @@ internal abstract class ProtocolSession
 	private static RegisterId MapErrorCode(byte code)
 	{
 		// Codes beyond the lookup table map to Reg03.
-		if (code < ProtocolCodes.wgonvasypuph.Length)
+		if (code < ProtocolConstants.ResultCodes.Length)
 		{
-			return ProtocolCodes.wgonvasypuph[(int)code];
+			return (RegisterId)ProtocolConstants.ResultCodes[(int)code];
 		}
 		return RegisterId.Reg03;
 	}

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using EvbeFen;
 using Xunit;
 
@@ -54,5 +55,29 @@ public class EcuModelTests
         Assert.Equal((false, ProtocolType.KLine, 10400), (aux.SupportsRead, aux.ReadMode, aux.GetAccessTarget(ReadContext.Default)));
         Assert.Equal(89, aux.GetAccessOptions(ReadContext.Default).Version);
         Assert.Null(aux.GetAddressRange(ReadContext.Default));
+    }
+
+    [Fact]
+    public void EnterSessionSendsSessionControlAndARefusalThrows()
+    {
+        var session = new RecordingSession();
+        ProtocolInterpreter enter = new AbsDefinition2().SegmentMap.EnterInterpreter;
+        session.Replies.Enqueue(new byte[] { 0x50, 146 });
+        enter.Interpret(session);
+        Assert.Equal(new byte[] { 16, 146 }, session.Sent[0]);
+        session.Replies.Enqueue(new byte[] { 0x7F, 16, 0x22 });
+        Assert.ThrowsAny<ProtocolException>(() => enter.Interpret(session));
+    }
+
+    class RecordingSession : ProtocolSession
+    {
+        public readonly List<byte[]> Sent = new List<byte[]>();
+        public readonly Queue<byte[]> Replies = new Queue<byte[]>();
+        public RecordingSession() : base(null) { }
+        public override bool IsConnected => true;
+        protected override bool TryTransmit(byte[] frame) { Sent.Add(frame); return true; }
+        protected override byte[] ReadFrame(int timeout) => Replies.Count > 0 ? Replies.Dequeue() : null;
+        public override void Connect() { }
+        public override void Disconnect() { }
     }
 }
