@@ -37,7 +37,7 @@ namespace AndroidHost
                 application.StartActivity(new Intent(application, type).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
                 RunLoop();
                 string line;
-                while (device.Top != null && (line = Console.ReadLine()) != null)
+                while (device.Top != null && (line = ReadLine()) != null)
                 {
                     line = line.Trim();
                     if (line.Length == 0 || line.StartsWith("#")) continue;
@@ -61,6 +61,34 @@ namespace AndroidHost
             type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, Type.EmptyTypes) != null
                 ? Activator.CreateInstance(type, true)
                 : Activator.CreateInstance(type, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer }, null);
+
+        // The next command; the main loop keeps running what the app posts while the user has not typed it.
+        static readonly System.Collections.Concurrent.BlockingCollection<string> input = StartReader();
+
+        static System.Collections.Concurrent.BlockingCollection<string> StartReader()
+        {
+            var lines = new System.Collections.Concurrent.BlockingCollection<string>();
+            new System.Threading.Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null) lines.Add(line);
+                lines.CompleteAdding();
+            }) { IsBackground = true }.Start();
+            return lines;
+        }
+
+        static string ReadLine()
+        {
+            string line;
+            while (!input.TryTake(out line, 0))
+            {
+                if (input.IsCompleted) return null;
+                Looper.MainLooper.WaitForPost(50);
+                RunLoop();
+                if (device.Top == null) return null;
+            }
+            return line;
+        }
 
         static void RunLoop()
         {
