@@ -147,7 +147,7 @@ class AccountActivity : HudViewControllerBase
         {
             // WebException is tested first as a transport failure; ApiException text is shown as
             // the server sent it; anything else gets a generic message and is also reported
-            // through CacheEvents.
+            // through Diagnostics2.
             if (e is WebException)
             {
                 this.ShowMessage(StringTable.GetString(97713));
@@ -159,7 +159,7 @@ class AccountActivity : HudViewControllerBase
             else
             {
                 this.ShowMessage(StringTable.GetString(97760));
-                CacheEvents.RaiseError(e);
+                Diagnostics2.ReportException(e);
             }
             Trace.TraceError(StringTable.GetString(97337) + e.Message);
             // Controls are re-enabled only on failure; after success they stay disabled while the
@@ -204,7 +204,7 @@ class AccountActivity : HudViewControllerBase
             else
             {
                 this.ShowMessage(StringTable.GetString(97944));
-                CacheEvents.RaiseError(e);
+                Diagnostics2.ReportException(e);
             }
             Trace.TraceError(StringTable.GetString(97979) + e.Message);
             // A failed code request lets the user edit the e-mail and retry.

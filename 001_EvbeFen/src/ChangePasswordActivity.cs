@@ -102,7 +102,7 @@ internal class ChangePasswordActivity : HudViewControllerBase
             else
             {
                 ShowMessage(StringTable.GetString(96959));
-                CacheEvents.RaiseError(e);
+                Diagnostics2.ReportException(e);
             }
             // Every failure kind is traced, including those already shown to the user.
             System.Diagnostics.Trace.TraceError(StringTable.GetString(96930) + e.Message);

@@ -176,7 +176,7 @@ internal abstract class CloudUploadBase : HudViewControllerBase
             else
             {
                 ShowMessage(StringTable.GetString(67189));
-                CacheEvents.RaiseError(ex);
+                Diagnostics2.ReportException(ex);
             }
 
             Trace.TraceError(StringTable.GetString(67298) + ex.Message);

@@ -108,14 +108,14 @@ class LoginActivity : HudViewControllerBase
             succeeded = true;
         } catch (Exception ex) {
             // Network and service errors get a message for the user. Only unexpected exceptions
-            // are also passed to CacheEvents.
+            // are also passed to Diagnostics2.
             if (ex is WebException) {
                 ShowMessage (StringTable.GetString (95232));
             } else if (ex is ApiException) {
                 ShowMessage (ex.Message);
             } else {
                 ShowMessage (StringTable.GetString (95349));
-                CacheEvents.RaiseError (ex);
+                Diagnostics2.ReportException (ex);
             }
             Trace.TraceError (StringTable.GetString (95384) + ex.Message);
 

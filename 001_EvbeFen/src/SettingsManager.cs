@@ -182,7 +182,7 @@ internal class SettingsManager : VehicleSessionBase<DrareTo.Settings>
 				[StringTable.GetString(146854)] = recognitionTime.TotalSeconds.ToString(StringTable.GetString(146908), CultureInfo.InvariantCulture)
 			};
 
-			CacheEvents.RaiseMessage(StringTable.GetString(146940), eventToLog);
+			Diagnostics2.ReportMessage(StringTable.GetString(146940), eventToLog);
 		}
 	}
 
@@ -843,7 +843,7 @@ internal class SettingsManager : VehicleSessionBase<DrareTo.Settings>
 		props.Add(StringTable.GetString(146981), report.UserName);
 		props.Add(StringTable.GetString(147000), report.Password);
 
-		CacheEvents.RaiseMessage(StringTable.GetString(146951), props);
+		Diagnostics2.ReportMessage(StringTable.GetString(146951), props);
 
 		var vehicleEvent = new VehicleEventFactory
 		{

@@ -146,7 +146,7 @@ class SignUpScreen : HudViewControllerBase
 		catch (Exception ex)
 		{
 			// Network failures and API errors get their own messages; only unexpected exceptions
-			// are also passed to CacheEvents.RaiseError.
+			// are also passed to Diagnostics2.ReportException.
 			if (ex is System.Net.WebException)
 			{
 				ShowMessage(StringTable.GetString(96200));
@@ -159,7 +159,7 @@ class SignUpScreen : HudViewControllerBase
 			{
 				ShowMessage(StringTable.GetString(95799));
 
-				CacheEvents.RaiseError(ex);
+				Diagnostics2.ReportException(ex);
 			}
 			System.Diagnostics.Trace.TraceError(StringTable.GetString(95826) + ex.Message);
 			// The form is re-enabled only on failure; after success it stays disabled.

@@ -142,7 +142,7 @@ internal class TunerListController : HudViewControllerBase
                 return;
             }
             // Network failures get a fixed message, server errors show their own message, and
-            // anything else gets a generic message and is also passed to CacheEvents.
+            // anything else gets a generic message and is also passed to Diagnostics2.
             if (ex is System.Net.WebException)
             {
                 ShowError(StringTable.GetString(111935));
@@ -154,7 +154,7 @@ internal class TunerListController : HudViewControllerBase
             else
             {
                 ShowError(StringTable.GetString(112033));
-                CacheEvents.RaiseError(ex);
+                Diagnostics2.ReportException(ex);
             }
             System.Diagnostics.Trace.TraceError($"{StringTable.GetString(112068)}{ex.Message}");
         }

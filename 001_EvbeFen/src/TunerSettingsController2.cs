@@ -584,7 +584,7 @@ internal class TunerSettingsController2 : HudViewControllerBase
             else
             {
                 ShowMessage(StringTable.GetString(107850));
-                CacheEvents.RaiseError(ex);
+                Diagnostics2.ReportException(ex);
             }
 
             Trace.TraceError(StringTable.GetString(108004) + ex.Message);
@@ -672,7 +672,7 @@ internal class TunerSettingsController2 : HudViewControllerBase
             else
             {
                 ShowMessage(StringTable.GetString(109209));
-                CacheEvents.RaiseError(ex);
+                Diagnostics2.ReportException(ex);
             }
 
             Trace.TraceError(StringTable.GetString(109244) + ex.Message);
@@ -686,7 +686,7 @@ internal class TunerSettingsController2 : HudViewControllerBase
     {
         Tuner[] tuners = await client.ListTuners(default);
         // SingleOrDefault throws if the list has duplicate IDs. If the tuner is missing, the
-        // generic exception below is reported through the fallback message and CacheEvents.
+        // generic exception below is reported through the fallback message and Diagnostics2.
         Tuner tuner = tuners.SingleOrDefault(t => t.Id == tunerId);
 
         if (tuner == null)
