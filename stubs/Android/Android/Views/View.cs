@@ -46,6 +46,7 @@ namespace Android.Views
         public virtual bool Selected { get; set; }
         public virtual bool Activated { get; set; }
         public virtual bool KeepScreenOn { get; set; }
+        public virtual bool FitsSystemWindows { get; set; }
         public virtual float Alpha { get; set; } = 1f;
         public float TranslationX { get; set; }
         public float ScaleX { get; set; } = 1f;
