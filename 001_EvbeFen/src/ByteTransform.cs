@@ -12,4 +12,12 @@ internal class ByteTransform
     }
 
     protected byte[] SessionBytes => sessionBytes;
+
+    /// <summary>
+    /// Puts the module in its session (service 0x10 with the bytes) before its sources start.
+    /// </summary>
+    public void Apply(Session session)
+    {
+        session.Buffer.Exchange(new Request(0x10, sessionBytes));
+    }
 }

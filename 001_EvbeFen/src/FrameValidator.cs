@@ -12,4 +12,12 @@ internal class FrameValidator
     }
 
     protected byte[] SessionBytes => sessionBytes;
+
+    /// <summary>
+    /// Puts the module in its session (service 0x10 with the bytes) before its readers start.
+    /// </summary>
+    public void Validate(Message connection)
+    {
+        connection.Stream.SendAndReceive(new Request(0x10, sessionBytes));
+    }
 }
