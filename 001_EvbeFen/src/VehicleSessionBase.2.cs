@@ -267,9 +267,8 @@ internal abstract partial class VehicleSessionBase <TSettings> where TSettings :
 			data = output.ToArray ();
 		}
 
-		// Runs on the deflated bytes, so it transforms the compressed form in place rather than
-		// the raw buffer.
-		StreamCipher.Transform (data, 0, data.Length, LookupTables.FirstTable, LookupTables.SecondTable);
+		// Runs on the deflated bytes, so it encodes the compressed form rather than the raw buffer.
+		data = TableCipher.Encode (data);
 
 		return data;
 	}

@@ -1,4 +1,6 @@
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 
 using EvbeFen.App;
 
@@ -55,5 +57,85 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 		PrimaryPath = ActiveSession.DeviceName;
 		SecondaryPath = ActiveSession.GetVersion ();
 		TempPath = ActiveSession.GetSerialNumber ();
+	}
+
+	/// <summary>
+	/// What the interface reports of itself and the open link.
+	/// </summary>
+	ConnectionOptions BuildSnapshot()
+	{
+		return new ConnectionOptions
+		{
+			IsEnabled = ActiveSession.IsAuthenticated (),
+			Label = ActiveSession.GetLabel (),
+			Address = ActiveKey,
+			Description = ActiveSession.DeviceName,
+			Timeout = ActiveSession.Timeout
+		};
+	}
+
+	/// <summary>
+	/// What must happen before the vehicle can be read: the interface's passcode (Engine), or
+	/// registering an interface that is not authorised (Body); None when nothing is needed.
+	/// </summary>
+	public async Task<ModuleKind> LoadVehicleAsync()
+	{
+		EnsureInitialised ();
+		if (!await CheckPasscodeAsync ())
+			return ModuleKind.Engine;
+		ConnectionOptions state = await GetVehicleStateAsync ();
+		return state.IsEnabled ? ModuleKind.None : ModuleKind.Body;
+	}
+
+	/// <summary>
+	/// Reads the vehicle chosen by name instead of the one the interface recognises.
+	/// </summary>
+	public Task SwitchVehicleAsync(string name, StatusHandler notify, CancellationToken cancellationToken)
+	{
+		cancellationToken.ThrowIfCancellationRequested ();
+		return SetActiveProfileAsync (name, notify);
+	}
+
+	/// <summary>
+	/// An interface with a passcode is accepted once it is unlocked, or with the passcode stored for it.
+	/// </summary>
+	class PasscodeValidator
+	{
+		public VehicleSessionBase<TSettings> Owner;
+		public IFileStore Scanner;
+
+		public bool IsPasscodeAccepted()
+		{
+			if (!Scanner.IsValid () || Scanner.IsConnected ())
+				return true;
+			string passcode = Owner.Settings.PasscodeForInterface (Owner.ActiveKey);
+			return passcode != null && Scanner.FindLookup (passcode) == LookupResult.NotFound;
+		}
+	}
+
+	/// <summary>
+	/// Interface names: the USB ones carry a kind prefix, which is dropped for display when
+	/// there is only one such name.
+	/// </summary>
+	class FilterCache
+	{
+		public static readonly FilterCache Instance = new FilterCache ();
+
+		public bool MatchesPrefix(string name)
+		{
+			return name.StartsWith (ResourceText.GetString (849236), StringComparison.Ordinal);
+		}
+	}
+
+	class FilterClosure
+	{
+		public int ActiveFlag;
+
+		public string NormalizeName(string name)
+		{
+			if (ActiveFlag != 1 || !FilterCache.Instance.MatchesPrefix (name))
+				return name;
+			return name.Substring (ResourceText.GetString (849236).Length);
+		}
 	}
 }
