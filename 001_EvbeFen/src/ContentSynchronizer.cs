@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using EvbeFen.WebApi.EcuConnectFilesDownloader;
+using DrareTo.Utils;
 
 class ContentSynchronizer
 {

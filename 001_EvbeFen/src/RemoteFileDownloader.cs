@@ -18,9 +18,9 @@ internal class RemoteFileDownloader : WebFileClientBase
 
     public async Task<EcuConnectFileInfo[]> GetFileInfosAsync(string fileName, CancellationToken token)
     {
-        EcuConnectFilesList filesList = await uqobwtyhdhnk(fileName, token).ConfigureAwait(false);
+        EcuConnectFilesList filesList = await DownloadXmlAsync<EcuConnectFilesList>("files?path=" + fileName, token).ConfigureAwait(false);
         // Returns the list's Files array as is; nothing here filters it.
-        return filesList.Files;
+        return filesList.Items;
     }
 
     public async Task<EcuConnectFileInfo> GetFileInfoAsync(uint id)
@@ -30,7 +30,7 @@ internal class RemoteFileDownloader : WebFileClientBase
 
     public async Task<EcuConnectFileInfo> GetFileInfoAsync(uint id, CancellationToken token)
     {
-        return await uqobwtyhdhnt(id, token).ConfigureAwait(false);
+        return await DownloadXmlAsync<EcuConnectFileInfo>("files/" + id, token).ConfigureAwait(false);
     }
 
     public async Task<byte[]> DownloadFileAsync(uint id, DownloadProgressChangedEventHandler progressHandler = null)
@@ -40,7 +40,7 @@ internal class RemoteFileDownloader : WebFileClientBase
 
     public async Task<byte[]> DownloadFileAsync(uint id, CancellationToken token, DownloadProgressChangedEventHandler progressHandler = null)
     {
-        return await uqobwtyhdhoa(id, token, progressHandler).ConfigureAwait(false);
+        return await DownloadDataAsync("files/" + id + "/content", token, progressHandler).ConfigureAwait(false);
     }
 
     /// <summary>

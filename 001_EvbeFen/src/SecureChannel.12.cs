@@ -1,10 +1,13 @@
 using System;
+using System.IO;
+using System.Security.Cryptography;
 using System.Text;
 
 /// <summary>
-/// The IEcuConnection and IFileStore members the other parts leave unwritten. The code holds no
-/// command numbers for them, so they use free type-0 commands, in the request/reply forms of the
-/// rest (a byte, bool or uint reply after the echoed command byte).
+/// The members the other parts call and leave unwritten. The code holds no command numbers for the
+/// IEcuConnection and IFileStore ones, so they use free type-0 commands, in the request/reply forms
+/// of the rest (a byte, bool or uint reply after the echoed command byte); batch control frames
+/// come as type 5.
 /// </summary>
 internal partial class SecureChannel
 {
@@ -146,5 +149,104 @@ internal partial class SecureChannel
 	public bool IsValid()
 	{
 		return RequestBool(0, IsValidCommand, DefaultTimeout, deviceHandle);
+	}
+
+	const bool xaqkrslwrtxv = false, xaqkrslwrtxw = true;
+
+	/// <summary>
+	/// A frame from the adapter: the reply to the request waiting in WaitForPacket (same type, its
+	/// command byte echoed), else routed by type.
+	/// </summary>
+	void OnMessageReceived(object sender, Packet2 frame)
+	{
+		Packet2 request = incomingBuffer;
+		if (request != null && frame.Type == request.Type && frame.Payload.Length > 0 && frame.Payload[0] == request.Payload[0])
+		{
+			outgoingBuffer = frame;
+			stopSignal.Set();
+			return;
+		}
+		if (frame.Payload.Length == 0)
+			return;
+		switch (frame.Type)
+		{
+			case 2:
+				ReceiveCanFrames(frame);
+				break;
+			case 3:
+				RouteInboundFrame(frame);
+				break;
+			case 4:
+				ProcessResponseFrame(frame);
+				break;
+			case 5:
+				ExecuteCommand(frame);
+				break;
+			case 8:
+				RouteAckFrame(frame);
+				break;
+		}
+	}
+
+	/// <summary>
+	/// Raw CAN frames, in BuildPacket's records: 4-byte id, completion flag, length, 6 data bytes.
+	/// </summary>
+	void ReceiveCanFrames(Packet2 frame)
+	{
+		if (frame.Payload.Length < 2)
+			return;
+		int count = frame.Payload[1];
+		for (int index = 0, position = 2; index < count && position + 8 <= frame.Payload.Length; ++index, position += 14)
+		{
+			int length = Math.Min(ReadByte(frame.Payload, position + 5), frame.Payload.Length - position - 6);
+			byte[] data = new byte[Math.Max(length, 0)];
+			Array.Copy(frame.Payload, position + 6, data, 0, data.Length);
+			uint id = ReadUInt32(frame.Payload, position);
+			Segment segment = new Segment { SegmentId = id, Offset = id, IsComplete = ReadByte(frame.Payload, position + 4) != 0, Payload = data };
+			lock (inboundQueue)
+			{
+				inboundQueue.Enqueue(segment);
+				dataAvailable.Set();
+			}
+			messageReceived?.Invoke(this, segment);
+		}
+	}
+
+	/// <summary>
+	/// A CAN filter: command, variant, extended-id flag, id and mask.
+	/// </summary>
+	bool SendRangeRequest(byte command, bool variant, bool extended, uint id, uint mask)
+	{
+		byte[] body = new byte[11];
+		WriteByte(body, 0, command);
+		WriteByte(body, 1, (byte)(variant ? 1 : 0));
+		WriteByte(body, 2, (byte)(extended ? 1 : 0));
+		WriteUInt32(body, 3, id);
+		WriteUInt32(body, 7, mask);
+		return GetBooleanValue(new Packet2 { Type = 2, Header = deviceHandle, Payload = body }, DefaultTimeout);
+	}
+
+	static bool IsVersionAtLeast(string version, string minimum)
+	{
+		Version actual, required;
+		return Version.TryParse(version, out actual) && Version.TryParse(minimum, out required) && actual >= required;
+	}
+
+	static RSA CreateLocalRsa()
+	{
+		return RSA.Create(1024);
+	}
+
+	/// <summary>
+	/// The adapter's public key, from adapter_public_key.pem in the app's files; without it no
+	/// signature of the adapter verifies.
+	/// </summary>
+	static RSA CreatePublicKey()
+	{
+		RSA key = RSA.Create(1024);
+		string path = Path.Combine(Dispatcher.RootDirectory, "adapter_public_key.pem");
+		if (File.Exists(path))
+			key.ImportFromPem(File.ReadAllText(path));
+		return key;
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using System.Threading.Tasks;
 
 [MarkerAttribute]
 internal sealed class MarkerAttribute : Attribute
@@ -57,6 +58,38 @@ internal abstract class ChannelBase
 
     protected ChannelBase()
     {
+    }
+
+    /// <summary>
+    /// Readies the provider before a link is opened.
+    /// </summary>
+    public void Prepare(string name)
+    {
+        Start();
+    }
+
+    public Task<IEcuConnection> OpenAsync(string name)
+    {
+        return Task.Run<IEcuConnection>(() => Open(name));
+    }
+
+    /// <summary>
+    /// Opens the first interface whose name passes the filter; null if none does.
+    /// </summary>
+    public Task<IEcuConnection> OpenMatchingAsync(LogMessageHandler log, Func<string, bool> filter, CancellationToken cancellationToken)
+    {
+        return Task.Run<IEcuConnection>(() =>
+        {
+            foreach (string name in GetNames())
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                if (!filter(name))
+                    continue;
+                log?.Invoke(name, 0);
+                return Open(name);
+            }
+            return null;
+        }, cancellationToken);
     }
 }
 
