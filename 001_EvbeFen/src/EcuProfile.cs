@@ -108,7 +108,7 @@ internal abstract class EcuProfile
             throw new ArgumentNullException(nameof(ecuName));
         }
 
-        return TypeRegistry.CreateByName(ecuName);
+        return EcuProfileRegistry.CreateByName(ecuName);
     }
 
     /// <summary>
@@ -117,6 +117,6 @@ internal abstract class EcuProfile
     /// <returns>Returns the profile names.</returns>
     public static string[] GetNames()
     {
-        return TypeRegistry.GetRegisteredNames();
+        return EcuProfileRegistry.GetRegisteredNames();
     }
 }

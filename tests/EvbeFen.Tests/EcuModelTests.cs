@@ -58,6 +58,15 @@ public class EcuModelTests
     }
 
     [Fact]
+    public void VehicleProfileIsFoundByItsNameAndAnUnknownNameThrows()
+    {
+        string name = new DrareTo.Droid.GroupEight().ProfileName;
+        Assert.Contains(name, EcuProfile.GetNames());
+        Assert.IsType<DrareTo.Droid.GroupEight>(EcuProfile.Create(name));
+        Assert.Throws<KeyNotFoundException>(() => EcuProfile.Create("none"));
+    }
+
+    [Fact]
     public void EnterSessionSendsSessionControlAndARefusalThrows()
     {
         var session = new RecordingSession();
