@@ -62,7 +62,7 @@ class AccountPage : HudViewControllerBase
 
     private void OnLoginClicked( object sender, System.EventArgs e )
     {
-        var vc = new LoginActivity();
+        var vc = new LoginScreen();
         vc.Authenticated += this.OnLoginAuthenticated;
         vc.Cancelled += this.OnLoginCancelled;
         this.NavigationController.PushViewController( vc, true );

@@ -8,7 +8,7 @@ using Android.Views;
 using Android.Widget;
 using EvbeFen.Android.Viewtiful;
 
-class LoginActivity : HudViewControllerBase
+class LoginScreen : HudViewControllerBase
 {
     public event EventHandler Authenticated;
     public event EventHandler Cancelled;

@@ -72,7 +72,7 @@ class MainViewController3 : NavigationActivity
 
     void OnLoginClicked(object sender, EventArgs e)
     {
-        var loginScreen = new LoginActivity
+        var loginScreen = new LoginScreen
         {
             HideTitle = true
         };

@@ -262,7 +262,7 @@ static class PasscodeFlow
 
     static void PushLogin(ViewController controller, Action<bool> callback, bool hideHint)
     {
-        var screen = new LoginActivity();
+        var screen = new LoginScreen();
         screen.Authenticated += delegate
         {
             PopToController(controller, () => callback?.Invoke(true));
