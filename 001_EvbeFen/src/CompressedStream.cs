@@ -1,3 +1,5 @@
+global using ByteStream = CompressedStream;
+
 using System;
 using System.IO;
 using System.Runtime.InteropServices;

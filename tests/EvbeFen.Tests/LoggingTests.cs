@@ -132,4 +132,33 @@ public class LoggingTests
         Assert.True(prefs.LogParamsRefs[0].MatchesLogParam(boost));
         File.Delete(path);
     }
+
+    [Fact]
+    public void LogParamDefinitionsLoadFromTheAssetsAndDropParamsWithoutAddress()
+    {
+        string root = Path.Combine(Path.GetTempPath(), "evbefen-assets-" + System.Guid.NewGuid().ToString("N"));
+        string assets = Android.Content.Res.AssetManager.Directory;
+        Android.Content.Res.AssetManager.Directory = root;
+        Directory.CreateDirectory(Path.Combine(root, XmlPaths.GetXmlLogParamsDirectory()));
+        File.WriteAllText(Path.Combine(root, XmlPaths.GetXmlLogParamsDirectory(), "ecm.xml"),
+            "<LogParams><XmlLogParams>" +
+            "<XmlAnalogLogParam><Name>Boost</Name><ReadMethod>m</ReadMethod><ReadAddress>0x00FF10</ReadAddress><DataType>UInt16</DataType>" +
+            "<Scaling><UnitName>bar</UnitName><Offset>-1</Offset><Multiplier>0.01</Multiplier></Scaling></XmlAnalogLogParam>" +
+            "<XmlDigitalLogParam><Name>Fan</Name><ReadAddress>0</ReadAddress><Mask>0x000001</Mask></XmlDigitalLogParam>" +
+            "<XmlDigitalLogParam><Name>Lamp</Name><ReadAddress>16</ReadAddress><Mask>0x000080</Mask></XmlDigitalLogParam>" +
+            "</XmlLogParams></LogParams>");
+        AppHost.Initialize(new Android.App.Application());
+
+        var file = XmlLogParamsFile.Load("ecm.xml");
+        var merged = XmlLogParamsFile.Merge(file, file);
+        Assert.Equal(6, merged.XmlLogParams.Length);
+        var logParams = file.ToLogParams(EcuType.Tcm, "cal");
+        Assert.Equal(new[] { "Boost", "Lamp" }, System.Array.ConvertAll(logParams, p => p.Name));
+        var boost = Assert.IsType<AnalogLogParam>(logParams[0]);
+        Assert.Equal((0xFF10u, EcuType.Tcm, 2, "bar"), (boost.ReadAddress, boost.EcuType, boost.DataSize, boost.DisplayUnitString));
+        Assert.Equal(0x80u, Assert.IsType<DigitalLogParam>(logParams[1]).Mask);
+        Assert.Throws<System.Exception>(() => XmlLogParamsFile.Load("missing.xml"));
+        Android.Content.Res.AssetManager.Directory = assets;
+        Directory.Delete(root, true);
+    }
 }

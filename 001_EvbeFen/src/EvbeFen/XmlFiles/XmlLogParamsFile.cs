@@ -6,6 +6,7 @@ using EvbeFen.Logging;
 
 namespace EvbeFen.XmlFiles
 {
+    [XmlRoot(ROOT_XMLNAME)]
     public class XmlLogParamsFile
     {
         private const string ROOT_XMLNAME = "LogParams";
