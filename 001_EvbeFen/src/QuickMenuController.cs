@@ -77,7 +77,7 @@ class QuickMenuController : HudViewControllerBase
 		else if (tag == StringTable.GetString(113846))
 			controller = new DiagnosticsController();
 		else if (tag == StringTable.GetString(107281))
-			controller = new SettingsActivity();
+			controller = new RangeValueSettingsController();
 		else if (tag == StringTable.GetString(107322))
 			controller = new NameListScreen();
 		else

@@ -7,7 +7,7 @@ using EvbeFen.Android.Viewtiful;
 /// <summary>
 /// Shows the four range values of the current session and lets the user adjust or reset them.
 /// </summary>
-internal class SettingsActivity
+internal class RangeValueSettingsController
     : HudViewControllerBase {
     private RangeValues VariablesLoop;
     private bool isLoaded;
