@@ -1,3 +1,4 @@
+global using TaggedStringPair = LabeledPair;
 /// <summary>
 /// Adds a label and a count to an immutable pair.
 /// </summary>
@@ -9,6 +10,8 @@ internal class LabeledPair : PairBase
     public string Label => _label;
 
     public int Count => _count;
+
+    public int Rank => Count;
 
     public LabeledPair(string key, string value, string label, int count) : base(key, value)
     {

@@ -738,7 +738,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
 
         var rawEvent = new RawEventBuilder
         {
-            IsEnabled = settings.IsEnabled,
+            IsDrareToEvent = settings.IsEnabled,
             Vin = settings.Description,
             CalId = settings.Tag,
             RaceromVersion = settings.TimeoutMs,

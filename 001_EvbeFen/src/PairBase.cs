@@ -1,3 +1,4 @@
+global using StringPair = PairBase;
 /// <summary>
 /// Immutable key/value pair; both parts are fixed at construction.
 /// </summary>
@@ -9,6 +10,11 @@ internal class PairBase
     public string Key => _key;
 
     public string Value => _value;
+
+    // The names the generation-B callers use.
+    public string First => Key;
+
+    public string Second => Value;
 
     public PairBase(string key, string value)
     {

@@ -31,7 +31,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 	/// <summary>
 	/// Work on the vehicle needs an open session.
 	/// </summary>
-	void EnsureInitialised()
+	protected void EnsureInitialised()
 	{
 		if (!HasSession)
 			throw new InvalidOperationException ("No vehicle interface is connected");
@@ -50,9 +50,37 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 	}
 
 	/// <summary>
+	/// The request sessions of the log-parameter filters: the module's own protocol session.
+	/// </summary>
+	protected ProtocolSession CreateLegacyRequest(EcuDefinition definition)
+	{
+		return CreateRequest (definition);
+	}
+
+	/// <summary>
+	/// Takes the demo vehicle, or the vehicle the interface recognises (remembered as the last one);
+	/// an unrecognised vehicle throws, leaving the choice to the user.
+	/// </summary>
+	protected void ApplyVehicleSelection(CancellationToken cancellationToken)
+	{
+		EnsureInitialised ();
+		string name = Settings.DemoVehicle;
+		if (name == null)
+		{
+			name = new EcuCalibrationReader (Transport).LookupCalibrationIdCore (cancellationToken);
+			if (name == null)
+				throw new Exception ("The vehicle was not recognised");
+			Settings.LastRecognisedVehicleId = name;
+			Settings.Save ();
+		}
+		SelectedName = name;
+		Catalog = EcuProfile.Create (name);
+	}
+
+	/// <summary>
 	/// Reads what the interface tells about itself: name, firmware version and serial number.
 	/// </summary>
-	void ExecuteRequest()
+	protected void ExecuteRequest()
 	{
 		PrimaryPath = ActiveSession.DeviceName;
 		SecondaryPath = ActiveSession.GetVersion ();
