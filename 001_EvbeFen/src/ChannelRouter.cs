@@ -18,18 +18,18 @@ class ChannelRouter
         {
             EcuInfo2 entry = provider.Entries[index];
             
-            var name = entry.yyshyqnxincq;
+            var name = entry.Name;
             var protocol = EcuProtocol.Create(name);
-            var endpoint = entry.yyxljvebinso(ReadContext.Default);
+            var endpoint = entry.GetAddressRange(ReadContext.Default);
             if (endpoint != null)
                 AddEndpoint(endpoint, protocol);
-            var route = entry.xviglhkewfwk(ReadContext.Default);
+            var route = entry.GetAccessOptions(ReadContext.Default);
             if (route != null)
                 AddRoute(route, protocol);
 
             // Set after registration; a handler may end up in neither list if both endpoint and
             // route are null, yet it still gets its events wired.
-            protocol.eanwlasqoken = entry.tlqwytqmxheg(null);
+            protocol.ControlLogParams = entry.LoadLogParams(null);
 
             protocol.MessageReceived += OnProtocolMessage;
             protocol.RawDataReceived += OnProtocolRawData;
@@ -187,7 +187,7 @@ class ChannelRouter
 
     EcuProtocol FindByRoute(byte group, byte index)
     {
-        var match = channelRoutes.FirstOrDefault(item => item.Item1.outdchypexjs == group && item.Item1.outdchypexjt == index);
+        var match = channelRoutes.FirstOrDefault(item => item.Item1.Version == group && item.Item1.Flags == index);
         if (match == null)
             return null;
 

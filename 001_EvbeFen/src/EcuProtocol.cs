@@ -771,7 +771,7 @@ internal abstract class EcuProtocol
 		}
 		this.readsDisabled = true;
 		// The reply echoes the request minus its identifier.
-		this.SendPayload(request, ArrayExtensions.SliceFrom(request, 1));
+		this.SendPayload(request, ArrayExtensions.SkipFirst(request, 1));
 	}
 	/// <summary>
 	/// Empty the reported lists when the request holds the full block marker
@@ -784,7 +784,7 @@ internal abstract class EcuProtocol
 		if (record == 0xffffff)
 		{
 			this.readsDisabled = true;
-			this.SendPayload(request, ArrayExtensions.SliceFrom(request, 1));
+			this.SendPayload(request, ArrayExtensions.SkipFirst(request, 1));
 		}
 		else
 			throw new ProtocolException(request);
@@ -831,7 +831,7 @@ internal abstract class EcuProtocol
 					// unlock time alone.
 					uint key = 0x00B044E1;
 					var expected = EndianBitConverter.GetBytes(key, this.ByteOrder);
-					var received = ArrayExtensions.SliceFrom(request, 1);
+					var received = ArrayExtensions.SkipFirst(request, 1);
 
 					if (received.SequenceEqual(expected))
 					{

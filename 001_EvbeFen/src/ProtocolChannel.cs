@@ -217,7 +217,7 @@ internal class ProtocolChannel : IEcuSession
         }
     }
 
-    public event EventHandler MessagesSent
+    public event EventHandler Opened
     {
         add
         {
@@ -245,7 +245,7 @@ internal class ProtocolChannel : IEcuSession
         }
     }
 
-    public event EventHandler<Packet> MessageReceived
+    public event EventHandler<Packet> HeaderReceived
     {
         add
         {
@@ -301,7 +301,7 @@ internal class ProtocolChannel : IEcuSession
         }
     }
 
-    public event EventHandler DataSent
+    public event EventHandler Closed
     {
         add
         {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// Maps handler names to handler types; the table is filled once in the static constructor and only
 /// read afterwards.
 /// </summary>
-internal static class TypeFactory
+internal static class MessageHandlerFactory
 {
 	private readonly static Dictionary<string, Type> registeredTypes;
 
@@ -15,7 +15,7 @@ internal static class TypeFactory
 	public static MessageHandlerBase CreateByName(string name)
 	{
 		Type type;
-		if (TypeFactory.registeredTypes.TryGetValue(name, out type))
+		if (MessageHandlerFactory.registeredTypes.TryGetValue(name, out type))
 		{
 			// The registered type must have a public parameterless constructor, or
 			// Activator.CreateInstance throws.
@@ -31,9 +31,9 @@ internal static class TypeFactory
 
 	/// <summary>
 	/// Dictionary.Add throws on a duplicate key, so two names resolving to the same text would make
-	/// the type initializer fail and every later use of TypeFactory throw.
+	/// the type initializer fail and every later use of MessageHandlerFactory throw.
 	/// </summary>
-	static TypeFactory()
+	static MessageHandlerFactory()
 	{
 		Dictionary<string, Type> dictionaries = new Dictionary<string, Type>();
 		// Several names share one type; each lookup still gets its own instance.
@@ -67,6 +67,6 @@ internal static class TypeFactory
 		dictionaries.Add(ResourceText.GetString(10861), typeof(ControlHandler));
 		dictionaries.Add(ResourceText.GetString(10842), typeof(ControlHandler));
 		dictionaries.Add(ResourceText.GetString(10824), typeof(ControlHandler));
-		TypeFactory.registeredTypes = dictionaries;
+		MessageHandlerFactory.registeredTypes = dictionaries;
 	}
 }
