@@ -1,4 +1,11 @@
 partial class ApplicationHost
 {
     partial void ApplySettingsTuner() => ApplyTuner(SettingsManager.Instance.Tuner);
+
+    partial void StartSettingsManager()
+    {
+        // The transport must be assigned before RefreshResources and before any screen lists interfaces.
+        SettingsManager.Instance.Transport = new DeviceConnector(this, System.IO.Path.Combine(AppHost.FilesDirectory, "BleDevices.json"));
+        SettingsManager.Instance.RefreshResources();
+    }
 }

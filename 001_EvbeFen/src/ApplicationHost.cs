@@ -31,6 +31,7 @@ partial class ApplicationHost : Application
         AppHost.Initialize(this);
         TraceLogger.Initialize();
         ApplySettingsTuner();
+        StartSettingsManager();
     }
 
     /// <summary>
@@ -47,4 +48,10 @@ partial class ApplicationHost : Application
     /// Applies the saved tuner's theme at start-up (ApplicationHost.Settings.cs).
     /// </summary>
     partial void ApplySettingsTuner();
+
+    /// <summary>
+    /// Gives the state manager its transport and refreshes its resources (ApplicationHost.Settings.cs), as
+    /// MainApplication does for generation B.
+    /// </summary>
+    partial void StartSettingsManager();
 }

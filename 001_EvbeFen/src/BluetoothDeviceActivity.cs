@@ -165,7 +165,7 @@ abstract class BluetoothDeviceActivity : HudViewControllerBase {
 			if (drivers.Length == 1) {
 				doConnectDriver(drivers[0]);
 			} else {
-				var items = VehicleSessionBase<DrareTo.Settings>.FormatItemNames(drivers);
+				var items = VehicleSessionBase<DrareTo.Settings>.CountAndSelect(drivers);
 				deviceSelectionDialog = new AlertDialog.Builder(Activity)
 					.SetTitle(StringTable.GetString(69508))
 					.SetItems(items, (sender, e) => {

@@ -423,7 +423,7 @@ internal class MainViewController : HudViewControllerBase
 		}
 	}
 
-	private void OpenScreen(string key, ViewController controller, Action<SessionContext> setup = null) {
+	private void OpenScreen(string key, ViewController controller, Action<BaseService> setup = null) {
 		// Only one push is allowed until this screen appears again. ViewDidAppear clears the flag,
 		// so a double tap before the transition ends does not push two screens.
 		if (isNavigating) return;

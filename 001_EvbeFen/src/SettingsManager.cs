@@ -9,7 +9,7 @@ using System.Linq;
 using EvbeFen;
 using EvbeFen.Logging;
 
-internal class SettingsManager : VehicleSessionBase<DrareTo.Settings>
+internal class SettingsManager : VehicleInterfaceSessionBase<DrareTo.Settings>
 {
 	#region Constants
 
