@@ -7,7 +7,7 @@ using System.Diagnostics;
 
 using ZipFile = System.IO.Compression.ZipFile;
 
-internal class BlockWriter : EcuSessionComponent
+internal class BlockWriter : LogSessionController
 {
 	#region Properties
 	public static string VehiclesRoot { get { return Path.Combine(AppHost.DocumentsDirectory, "vehicles"); } }

@@ -10,7 +10,7 @@ using System;
 using System.IO;
 using static EvbeFen.Android.Viewtiful.ViewController;
 
-internal abstract class LocationLoggerBase<TController> : HudViewControllerBase where TController : DataLogger
+internal abstract class LocationLoggerBase<TController> : HudViewControllerBase where TController : LogSessionController
 {
     private TController controller;
 

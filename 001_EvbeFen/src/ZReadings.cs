@@ -1,3 +1,6 @@
+global using ReadingsBase = BaseService;
+global using LogSessionController = ZReadings;
+
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -46,6 +49,24 @@ internal class ZReadings : ReadingsBase
 
     public bool IsRunning { get { return isRunning; } private set { isRunning = value; } }
     public bool IsOpen { get { return isOpen; } private set { isOpen = value; } }
+
+    // The names the dashboard reads these states by, as the other generation's dashboard reads
+    // GpsCsvLogger: logging is a file being open, busy is the poller recording, connected is the
+    // poller running.
+    public bool IsLogging { get { return IsOpen; } }
+    public bool IsBusy { get { return IsRecording; } }
+    public bool IsConnected { get { return IsRunning; } }
+    public bool IsMainThread { get { return Android.OS.Looper.MainLooper.IsCurrentThread; } }
+    public ParamBlock[] ParamBlocks { get { return Channels; } set { Channels = value; } }
+    public LogParam[] LogParams { get { return Parameters; } }
+
+    /// <summary>
+    /// Resets the minimum and maximum values.
+    /// </summary>
+    public void Reset()
+    {
+        Flush();
+    }
 
     public SampleProvider SampleSource
     {
