@@ -56,6 +56,19 @@ internal class GpsCsvLogger : Activatable
 
 	#endregion
 
+	/// <summary>
+	/// Creates the data logger on the connection and takes its samples, errors and state changes.
+	/// </summary>
+	public GpsCsvLogger(IEcuConnection connection, EcuProfile profile)
+		: base(connection, profile)
+	{
+		dataLogger = new DataLogger2(connection);
+
+		dataLogger.SampleReceived += OnSampleLogged;
+		dataLogger.ErrorOccurred += OnLoggerError;
+		dataLogger.StateChanged += OnPriorityChanged;
+	}
+
 	#region Properties
 
 	public override bool IsFixed
