@@ -67,15 +67,15 @@ public class EcuModelTests
     }
 
     [Fact]
-    public void EnterSessionSendsSessionControlAndARefusalThrows()
+    public void DefinitionReadsCodesInItsSessionByItsStatusAndGroupAndARefusedSessionThrows()
     {
         var session = new RecordingSession();
-        ProtocolInterpreter enter = new AbsDefinition2().SegmentMap.EnterInterpreter;
         session.Replies.Enqueue(new byte[] { 0x50, 146 });
-        enter.Interpret(session);
-        Assert.Equal(new byte[] { 16, 146 }, session.Sent[0]);
+        session.Replies.Enqueue(new byte[] { 88, 1, 0x01, 0x23, 0x08 });
+        Assert.Single(new EcuDataReader2(session, new AbsDefinition2()).ReadRecords());
+        Assert.Equal(new[] { new byte[] { 16, 146 }, new byte[] { 24, 0, 0xFF, 0 } }, session.Sent);
         session.Replies.Enqueue(new byte[] { 0x7F, 16, 0x22 });
-        Assert.ThrowsAny<ProtocolException>(() => enter.Interpret(session));
+        Assert.ThrowsAny<ProtocolException>(() => new AbsDefinition2().SegmentMap.EnterInterpreter.Interpret(session));
     }
 
     class RecordingSession : ProtocolSession
