@@ -7,4 +7,6 @@ internal enum DataSource : int
     Live = 1,
     Logged = 2,
     Replayed = 3,
+    // The status reader's name for the fourth state.
+    Disabled = Replayed,
 }

@@ -36,7 +36,7 @@ internal class DeviceInitializer : Activatable
         if (layout != null)
         {
             session = CreateHandler(Ecm);
-            ExecuteInitially(Ecm, session);
+            ExecuteProbe(Ecm, session);
             try
             {
                 session.Exchange(request);

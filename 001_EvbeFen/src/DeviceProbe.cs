@@ -31,7 +31,7 @@ internal class DeviceProbe : Activatable
     protected override void OnEntered()
     {
         base.OnEntered();
-        ExecuteInitially(Ecm, Session);
+        ExecuteProbe(Ecm, Session);
     }
 
     protected override void OnLeft()

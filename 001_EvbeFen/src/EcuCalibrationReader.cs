@@ -532,7 +532,7 @@ internal class EcuCalibrationReader
     /// </summary>
     private string ReadCalibrationId(CalibrationIdReader reader, CalibrationIdType calibrationIdType, CancellationToken ct)
     {
-        string text = reader.nxdjxivcongz(calibrationIdType);
+        string text = reader.GetAsString(calibrationIdType);
         if (text != null)
         {
             return text;

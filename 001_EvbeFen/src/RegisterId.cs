@@ -61,4 +61,6 @@ internal enum RegisterId : int
     Reg55 = 55,
     Reg56 = 56,
     Reg57 = 57,
+    // The name some callers test success against.
+    Ok = Reg00,
 }

@@ -30,7 +30,7 @@ internal class SmartCardSession : DeviceCommandBase
   {
     base.OnEntered();
     // Runs after base.OnEntered so the handler is set up before the sequence uses it.
-    this.dabhkuthrsce(this.Definition, this.Session);
+    this.ExecuteProbe(this.Definition, this.Session);
   }
 
   protected override void OnLeft()

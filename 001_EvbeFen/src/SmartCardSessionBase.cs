@@ -19,7 +19,7 @@ internal abstract class SmartCardSessionBase : QueuedWorker
   protected override void OnEntered()
   {
     base.OnEntered();
-    this.dabhkuthrsce(this.SessionConfiguration, this.SessionChannel);
+    this.ExecuteProbe(this.SessionConfiguration, this.SessionChannel);
   }
 
   protected override void OnLeft()

@@ -36,7 +36,7 @@ internal class StatusMonitor : QueuedWorker
     protected override void OnEntered()
     {
         base.OnEntered();
-        ExecuteInitial(Definition, Session);
+        ExecuteProbe(Definition, Session);
         ReadFlags();
         StartWorker();
     }
