@@ -229,7 +229,7 @@ class EcuConnectActivity: PresenterActivity
 			Android.Hardware.Usb.UsbDevice usbDevice = null;
 			pi = Android.App.PendingIntent.GetBroadcast (this, 0, new Android.Content.Intent (ResourceText.GetString(849227)), 0);
 			usbMan= (Android.Hardware.Usb.UsbManager)GetSystemService (ResourceText.GetString(849205));
-			usbDevice = UsbDeviceSession.GettAspUsbDevice (this, usbString);
+			usbDevice = UsbDeviceSession.FindDevice (this, usbString);
 			// Without permission the request is sent and the flow continues in OnUsbConnected once
 			// the broadcast answers.
 			if (!usbMan.HasPermission (usbDevice))

@@ -35,6 +35,8 @@ namespace Android.App
         public bool IsDestroyed => LifecycleState == State.Destroyed;
         public Android.Net.Uri Referrer => null;
         public int TaskId => 1;
+        // One task: its root is the bottom activity of the stack.
+        public bool IsTaskRoot => ActivityThread.Current.Activities.Count > 0 && ActivityThread.Current.Activities[0] == this;
         public string Title
         {
             get => title ?? (Attribute.GetCustomAttribute(GetType(), typeof(ActivityAttribute)) as ActivityAttribute)?.Label;
