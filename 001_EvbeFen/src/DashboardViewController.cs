@@ -230,7 +230,7 @@ internal class DashboardViewController : BluetoothDeviceActivity
             StopTimer();
         }
 
-        ExitWatchdog.Start();
+        ExitWatcher.StartExitWatch();
     }
 
     void StartTimer()

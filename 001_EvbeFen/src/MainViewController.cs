@@ -282,7 +282,7 @@ internal class MainViewController : HudViewControllerBase
 		// The captured icon id is passed as the second image argument of every image row.
 		listItems = items.Select(item => ToListItem(item, iconId)).ToArray();
 		ItemList.Adapter = new QuickListAdapter(Activity, listItems);
-		ViewHelper.Refresh();
+		LineWatcher.StartLineWatch();
 	}
 
 	/// <summary>

@@ -790,7 +790,7 @@ internal class SettingsManager : VehicleInterfaceSessionBase<DrareTo.Settings>
 			(int width, int height) = AppHost.GetScreenSizeDp();
 			// The import is sized to the screen in dp, so the width and height must be read on
 			// this device.
-			BlockWriter.Import(path, width, height);
+			BlockWriter.ReadVehicleFromZipFile(path, width, height);
 		}
 		catch (Exception ex)
 		{

@@ -226,7 +226,7 @@ namespace DrareTo
             // The EDF import is given the screen size in dp, so the result depends on the device
             // it is imported on.
             var (width, height) = AppHost.GetScreenSizeDp();
-            BlockWriter.ImportEdf(stream, width, height);
+            BlockWriter.ReadVehicleFromZipStream(stream, width, height);
         }
 
         private void HandleImportRom(Intent intent)
