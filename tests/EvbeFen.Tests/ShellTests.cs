@@ -6,6 +6,8 @@ using AndroidX.AppCompat.App;
 using EvbeFen.Android.Viewtiful;
 using Xunit;
 
+// The tests that bind the app to the one stand-in device run one at a time.
+[Collection("Android device")]
 public class ShellTests
 {
     class Screen : HudViewControllerBase

@@ -18,8 +18,8 @@ namespace Android.Widget
         readonly HashSet<int> checkedPositions = new HashSet<int>();
 
         protected AbsListView(Context context) : base(context) { observer = new Observer(this); }
-        protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs) { observer = new Observer(this); }
-        protected AbsListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { observer = new Observer(this); }
+        protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs) { observer = new Observer(this); ReadChoiceMode(attrs); }
+        protected AbsListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { observer = new Observer(this); ReadChoiceMode(attrs); }
         protected AbsListView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { observer = new Observer(this); }
 
         public override IListAdapter Adapter
@@ -42,6 +42,12 @@ namespace Android.Widget
         }
 
         public virtual ChoiceMode ChoiceMode { get; set; }
+        // android:choiceMode of a layout.
+        void ReadChoiceMode(IAttributeSet attrs)
+        {
+            if (attrs is XmlAttributeSet a)
+                ChoiceMode = a.GetValue("choiceMode") switch { "singleChoice" => ChoiceMode.Single, "multipleChoice" => ChoiceMode.Multiple, "multipleChoiceModal" => ChoiceMode.MultipleModal, _ => ChoiceMode.None };
+        }
         public int CheckedItemCount => checkedPositions.Count;
         public int CheckedItemPosition => ChoiceMode == ChoiceMode.Single && checkedPositions.Count == 1 ? checkedPositions.First() : InvalidPosition;
         public bool IsItemChecked(int position) => checkedPositions.Contains(position);

@@ -1,0 +1,47 @@
+using System;
+using Android.App;
+using Android.Graphics;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+using AndroidX.AppCompat.App;
+using DrareTo;
+using EvbeFen.Android.Viewtiful;
+using Xunit;
+
+[Collection("Android device")]
+public class SettingsTests
+{
+    [Fact]
+    public void ADashboardColourPickedAsHexIsStoredAndTheDefaultSwatchClearsIt()
+    {
+        var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        var activity = new AppCompatActivity();
+        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
+        var colours = new EvbeFen.XmlFiles.XmlDashboardColors();
+        var list = new ColorSettingsController { Theme2 = colours };
+        var navigation = new NavigationController(list) { Activity = activity };
+        navigation.InvokeInit();
+        navigation.DoLoadView();
+        var rows = list.View.FindViewById<ListView>(Resource.Id.ListView);
+
+        // Row 1 is the title text: a typed code is stored as "#RRGGBB" (alpha only when not opaque).
+        rows.PerformItemClick(rows.GetChildAt(1), 1, 1);
+        var picker = (ColorPickerScreen)navigation.TopViewController;
+        picker.View.FindViewById<EditText>(Resource.Id.software_color).Text = "12AB34FF";
+        Assert.Equal("#12AB34", colours.NormalTitleText);
+        picker.View.FindViewById<EditText>(Resource.Id.software_color).Text = "12AB3480";
+        Assert.Equal("#12AB3480", colours.NormalTitleText);
+        // The default swatch clears the stored colour, so the theme's shows again.
+        var swatch = (CheckableColorView)picker.View.FindViewById<FrameLayout>(Resource.Id.color_panel).GetChildAt(0);
+        swatch.PerformClick();
+        Assert.Null(colours.NormalTitleText);
+        navigation.PopViewController(false);
+
+        // The background (row 0) cannot be cleared: its picker shows no default swatch.
+        rows.PerformItemClick(rows.GetChildAt(0), 0, 0);
+        picker = (ColorPickerScreen)navigation.TopViewController;
+        Assert.Equal(ViewStates.Gone, picker.View.FindViewById<FrameLayout>(Resource.Id.color_panel).GetChildAt(0).Visibility);
+    }
+}
