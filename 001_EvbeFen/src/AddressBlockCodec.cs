@@ -124,7 +124,7 @@ class AddressBlockCodec : LogReaderBase
         Connection.Stream.ReadTimeout = 1000;
 
         Response response;
-        while (Connection.Stream.Receive(out response) == ReceiveStatus.Success)
+        while (Connection.Stream.ReceiveAnyFrame(out response) == FaultCode.Fault0)
         {
             ParseBlockResponse(response, found);
         }

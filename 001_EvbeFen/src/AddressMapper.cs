@@ -147,10 +147,10 @@ internal class AddressMapper : LogReaderBase
             }
 
             byte[] array = bf.ExchangeByteCommand(1, regpage);
-            uint num = EndianBitConverter.eackbulvdopg(array, EvbeFen.Endian.Big, 0);
+            uint num = EndianBitConverter.ToUInt32(array, EvbeFen.Endian.Big, 0);
             for (int i = 0; i < 32; i++)
             {
-                if (EndianBitConverter.eackbulvdoqc(num, 31 - i))
+                if (EndianConverter.TestBit(num, 31 - i))
                 {
                     list.Add((byte)(regpage + 1 + i));
                 }

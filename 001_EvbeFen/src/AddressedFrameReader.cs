@@ -90,7 +90,7 @@ internal class AddressedFrameReader : LogReaderBase
             Request request = requests[i];
             // Reads the first four payload bytes as big-endian and compares them with the full
             // address.
-            if (EndianBitConverter.ToUInt32(request.Payload, Endian.Big, 0) == address)
+            if (EndianBitConverter.ToUInt32(request.Data, Endian.Big, 0) == address)
             {
                 return i;
             }

@@ -231,7 +231,7 @@ class BlockTableBuilder : LogSource
         for (ushort segmentId = FirstSegmentId; segmentId <= LastSegmentId; segmentId++)
         {
             EndianConverter.WriteUInt16(segmentId, Endian.Big, msg, 1);
-            Session.Buffer.uoldybwasvxo(new Request(0x2C, msg));
+            Session.Buffer.Exchange(new Request(0x2C, msg));
         }
     }
 
@@ -272,7 +272,7 @@ class BlockTableBuilder : LogSource
 
             // Only selectors that read back successfully get a size, and later steps treat unsized
             // ones as unreadable.
-            if (Session.Buffer.uoldybwasvye(addr, out byte[] bytes) != RegisterId.Reg00)
+            if (Session.Buffer.ReadWord(addr, out byte[] bytes) != RegisterId.Reg00)
             {
                 continue;
             }
@@ -331,6 +331,6 @@ class BlockTableBuilder : LogSource
         msg[5] = (byte)(1 + sourceOffset);
         msg[6] = (byte)length;
 
-        return Session.Buffer.uoldybwasvxp(new Request(0x2C, msg), out Reply reply) == RegisterId.Reg00;
+        return Session.Buffer.SendAndReceive(new Request(0x2C, msg), out Reply reply) == RegisterId.Reg00;
     }
 }

@@ -63,7 +63,7 @@ class BulkItemReader : LogSource
             lowByte = (byte)(Params[i].ReadAddress & 0xFF);
             // Only the register result matters; a parameter is readable when the probe answers
             // Reg00.
-            RegisterId registerId = Session.Buffer.TryRead(0x21, lowByte, out byte[] _);
+            RegisterId registerId = Session.Buffer.Execute(0x21, lowByte, out byte[] _);
             readArray[i] = registerId == RegisterId.Reg00;
         }
     }

@@ -36,7 +36,7 @@ internal class DataBlockCodec : LogSource
             new byte[] { 0xB2, 0x00 }
         );
 
-        var result = Session.Buffer.Transfer(frame);
+        var result = Session.Buffer.Exchange(frame);
 
         if (result.Payload.Length != 7)
             throw new ResultException();
@@ -197,7 +197,7 @@ internal class DataBlockCodec : LogSource
             }
 
             // Each block is defined on the ECU as soon as it is built, one transfer per block.
-            Session.Buffer.Transfer(
+            Session.Buffer.Exchange(
                 new Request((byte)0x22, fra));
         }
     }

@@ -33,7 +33,7 @@ internal class DynamicIdentifierDefiner : LogSource {
     /// acts on the identifiers just defined.
     /// </summary>
     private void UnlockEcu() {
-        Session.Buffer.uoldybwasvyp(0x2c, 3);
+        Session.Buffer.ExecuteData(0x2c, 3);
     }
     #endregion
     #region internal methods
@@ -59,7 +59,7 @@ internal class DynamicIdentifierDefiner : LogSource {
             if (realSize + don.DataSize > 7) {
                 // lets prepare request
                 Request request = new Request(0x2c, data.ToArray());
-                Session.Buffer.uoldybwasvxo(request);
+                Session.Buffer.Exchange(request);
                 // clear request parameters
                 data.Clear();
                 // reset request size
@@ -115,7 +115,7 @@ internal class DynamicIdentifierDefiner : LogSource {
             // Sends the last definition; with no parameters nothing is sent and activePids ends up
             // empty.
             Request request = new Request(0x2c, data.ToArray());
-            Session.Buffer.uoldybwasvxo(request);
+            Session.Buffer.Exchange(request);
         }
         // prepar private pid array
         activePids = pids.ToArray();

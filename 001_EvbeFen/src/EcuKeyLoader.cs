@@ -166,7 +166,7 @@ internal abstract class EcuKeyLoader : LogSource
                 break;
             }
 
-            if (result != RegisterId.Reg0)
+            if (result != RegisterId.Reg00)
             {
                 throw ProtocolSession.CreateError(result);
             }

@@ -51,7 +51,7 @@ internal class ParameterReader : LogSource
 			ushort address = (ushort)(Params[i].ReadAddress & 0xFFFFu);
 			Request request = new Request(34, EndianConverter.UInt16ToBytes(address, EvbeFen.Endian.Big));
 			Reply reply;
-			RegisterId result = Session.Buffer.Exchange(request, out reply);
+			RegisterId result = Session.Buffer.SendAndReceive(request, out reply);
 			// Any result other than Reg00 marks the parameter unsupported.
 			supported[i] = result == RegisterId.Reg00;
 		}

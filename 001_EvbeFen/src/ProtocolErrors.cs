@@ -19,3 +19,9 @@ internal class SequenceException : ProtocolException { public SequenceException(
 internal class IdentityException : ProtocolException { public IdentityException() : base("Identity error") { } }
 internal class PermissionException : ProtocolException { public PermissionException() : base("Permission denied") { } }
 internal class ResourceException : ProtocolException { public ResourceException() : base("Resource error") { } }
+internal class InvalidResponseLengthException : ProtocolException { public InvalidResponseLengthException() : base("Invalid response length") { } }
+internal class InvalidHeaderException : ProtocolException { public InvalidHeaderException() : base("Invalid header") { } }
+internal class ResultException : ProtocolException { public ResultException() : base("Unexpected result") { } }
+internal class InvalidLengthException : ProtocolException { public InvalidLengthException() : base("Invalid length") { } }
+internal class UnexpectedResponseException : ProtocolException { public UnexpectedResponseException() : base("Unexpected response") { } }
+internal class InsufficientDataException : ProtocolException { public InsufficientDataException() : base("Insufficient data") { } }

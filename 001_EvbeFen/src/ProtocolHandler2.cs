@@ -380,4 +380,37 @@ internal abstract class ProtocolHandler2
 		}
 		return data;
 	}
+
+	// The names the log readers call these by.
+	public void Send(Request request) => EnsureValidRequest(request);
+
+	public Response Exchange(Request request) => SendAndReceive(request);
+
+	public FaultCode Transact(Request request, out Response response) => TryExchange(request, out response);
+
+	public FaultCode SendRequest(Request request, out Response response) => TryExchange(request, out response);
+
+	public FaultCode SendAndReceive(Request request, out Response response) => TryExchange(request, out response);
+
+	public FaultCode SendRequest(byte serviceId, byte argument, out byte[] data) => TryExchangeByteCommand(serviceId, argument, out data);
+
+	public FaultCode Query(byte serviceId, byte argument, out byte[] data) => TryExchangeByteCommand(serviceId, argument, out data);
+
+	public void SendControl(byte serviceId, byte argument) => ExchangeByteCommand(serviceId, argument);
+
+	public FaultCode ReadDataByIdentifier(ushort identifier, out byte[] data) => TryReadKeyedBlock(identifier, out data);
+
+	public FaultCode ReadIdentifier(ushort identifier, out byte[] data) => TryReadKeyedBlock(identifier, out data);
+
+	public byte[] ReadIdentifier(ushort identifier)
+	{
+		FaultCode status = TryReadKeyedBlock(identifier, out var data);
+		if (status != FaultCode.Fault0)
+		{
+			throw ToException(status);
+		}
+		return data;
+	}
+
+	public byte[] ReadLocalIdentifier(ushort identifier) => ReadIdentifier(identifier);
 }

@@ -56,7 +56,7 @@ class SegmentedReadCommand : LogSource
         // Probe whether high addresses can be read at all.
         Reply dummy;
         // A non-zero status from this probe exchange marks addresses above 0xFFFF as skipped.
-        if ((int)Session.Buffer.Exchange(new Request(0xA8, new byte[] { 0x00, 0xff, 0x00, 0x00 }), out dummy) != 0)
+        if ((int)Session.Buffer.SendAndReceive(new Request(0xA8, new byte[] { 0x00, 0xff, 0x00, 0x00 }), out dummy) != 0)
         {
             InitSplitLogParams();
         }
