@@ -37,3 +37,48 @@ public class ShellTests
         Assert.IsType<NavyTheme>(first.AppTheme);
     }
 }
+
+public class GenerationBSessionTests
+{
+    class Session : VehicleSessionBase<DrareTo.Settings>
+    {
+        public Session() { Settings = new DrareTo.Settings(); }
+        protected override IEcuConnection CreateProcessor(EcuProfile profile) => null;
+    }
+
+    class Link : ChannelBase
+    {
+        public override bool IsActive => false;
+        public override event EventHandler StateChanged;
+        public void Lose() => StateChanged?.Invoke(this, EventArgs.Empty);
+        public override string[] GetNames() => new string[0];
+        public override SecureChannel Open(string name) => null;
+        public override void Start() { }
+        public override void Stop() { }
+        public override void Close() { }
+    }
+
+    [Fact]
+    public void ALostLinkInsideBatchesIsReportedOnceWhenTheOutermostEnds()
+    {
+        Dispatcher.Initialize(new Application());
+        var session = new Session();
+        var link = new Link();
+        session.Connections = link;
+        int changes = 0;
+        session.Changed += (sender, e) => changes++;
+        Assert.Throws<InvalidOperationException>(() => session.EndBatch());
+
+        session.BeginBatch();
+        session.BeginBatch();
+        link.Lose();
+        link.Lose();
+        session.EndBatch();
+        Assert.Equal(0, changes);
+        session.EndBatch();
+        Assert.Equal(1, changes);
+
+        link.Lose();
+        Assert.Equal(2, changes);
+    }
+}
