@@ -504,7 +504,7 @@ internal class DataLogger2
                 continue;
             }
 
-            Segment2 segment = null;
+            Segment2 segment;
 
             if (definition.MemoryLayout != null)
             {
@@ -600,7 +600,7 @@ internal class DataLogger2
 
         if (store != null)
         {
-            segmentStore.Prepare();
+            segmentStore.Begin();
         }
 
         try
@@ -625,7 +625,7 @@ internal class DataLogger2
 
                     if (segmentStore != null)
                     {
-                        Reply[] replies = segmentStore.Read(out timestamp);
+                        Reply[] replies = segmentStore.GetReplies(out timestamp);
 
                         foreach (var pendingRead in pendingReads)
                         {

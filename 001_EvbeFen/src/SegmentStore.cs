@@ -180,7 +180,7 @@ internal class SegmentStore
             result[ i ] = new Reply( qlogData.Chunks[ i ] );
         }
 
-        elapsed = qlogData.Id;
+        elapsed = qlogData.TotalLength;
         return result;
     }
 
