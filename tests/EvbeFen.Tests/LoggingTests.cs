@@ -161,4 +161,27 @@ public class LoggingTests
         Android.Content.Res.AssetManager.Directory = assets;
         Directory.Delete(root, true);
     }
+
+    [Fact]
+    public void DefaultDashboardGaugesRpmAndBoostAndAnImportRescalesIt()
+    {
+        Dispatcher.Initialize(new Android.App.Application());
+        var rpm = new AnalogLogParam { Name = "Rpm", Scaling = new AnalogScaling { UnitName = "rpm" } };
+        var boost = new AnalogLogParam { Name = "Boost Pressure", Scaling = new AnalogScaling { UnitName = "bar" } };
+        string dir = DashboardFileStore.CreateDashboard(600, 1000, 60, "Main", XmlDashboardOrientation.Portrait, "car", new LogParam[] { boost, rpm });
+        var widgets = DashboardFileStore.LoadDashboardFile(dir).Pages[0].Widgets;
+        Assert.Equal(new[] { "Rpm", "Boost Pressure" }, new[] { ((XmlDashboardGaugeInstrument)widgets[0]).ParamRef.Name, ((XmlDashboardGaugeInstrument)widgets[1]).ParamRef.Name });
+        Assert.IsType<XmlDashboardStartStopButtonWidget>(widgets[2]);
+
+        string zip = Path.GetTempFileName();
+        File.Delete(zip);
+        DashboardFileStore.ZipDirectory(dir, zip);
+        string imported = Path.Combine(DashboardFileStore.DashboardRoot, DashboardFileStore.ReadZippedDashboard(zip, 1200, 2000));
+        var scaled = DashboardFileStore.LoadDashboardFile(imported);
+        Assert.Equal((1200, 2000), (scaled.ScreenWidth, scaled.ScreenHeight));
+        Assert.Equal(widgets[0].Width * 2, scaled.Pages[0].Widgets[0].Width);
+        DashboardFileStore.DeleteDirectory(dir);
+        DashboardFileStore.DeleteDirectory(imported);
+        File.Delete(zip);
+    }
 }
