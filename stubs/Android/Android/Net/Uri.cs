@@ -1,7 +1,7 @@
 // Stand-in of Android.Net.Uri: a parsed URI string (scheme, path).
 namespace Android.Net
 {
-    public class Uri : Java.Lang.Object
+    public class Uri : Java.Lang.Object, Android.OS.IParcelable
     {
         readonly string text;
         Uri(string text) { this.text = text; }
