@@ -321,7 +321,7 @@ class FlashPage : HudViewControllerBase
         StatusText.Text = progress.Name;
     }
 
-    void OnDiagnosticReportReady(object sender, DiagnosticReport e) => SettingsManager.Instance.SendDiagnosticReport(e);
+    void OnDiagnosticReportReady(object sender, DiagnosticInfo e) => SettingsManager.Instance.SendDiagnosticReport(e);
     void OnPromptRequested(object sender, PromptDialog e)
     {
         // The prompt is kept until answered so that a view rebuilt while it is open can show it

@@ -126,11 +126,11 @@ internal class SettingsManager : VehicleInterfaceSessionBase<DrareTo.Settings>
 		eventQueue.Start();
 	}
 
-	public StressRunner CreateVehicleLink()
+	public StressTest CreateVehicleLink()
 	{
 		// The double cast goes through object, so a VehicleInterface that is not a SecureChannel
 		// throws InvalidCastException here and not at compile time.
-		return new StressRunner((SecureChannel)(object)VehicleInterface);
+		return new StressTest((SecureChannel)(object)VehicleInterface);
 	}
 
 	public async Task InitializeAsync(StatusHandler progress, CancellationToken cancellationToken)
@@ -834,7 +834,7 @@ internal class SettingsManager : VehicleInterfaceSessionBase<DrareTo.Settings>
 		Settings.Save();
 	}
 
-	public void SendDiagnosticReport(DiagnosticReport report)
+	public void SendDiagnosticReport(DiagnosticInfo report)
 	{
 		var props = new Dictionary<string, string>();
 
