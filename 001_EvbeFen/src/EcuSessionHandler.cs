@@ -52,13 +52,13 @@ internal class EcuSessionHandler : MessageHandlerBase
             case 0x01:
                 HandleCurrentData(data); break;
             case 0x09:
-                dibfgejynjqj(data, ""); break;
+                SendNamedValue(data, ""); break;
             case 0x10:
                 HandleSessionControl(data); break;
             case 0x14:
-                dibfgejynjqr(data); break;
+                HandleBlockRequest(data); break;
             case 0x19:
-                dibfgejynjqm(data); break;
+                HandleWriteFlags(data); break;
             case 0x1A:
                 RejectService(data); break;
             case 0x22:
@@ -68,7 +68,7 @@ internal class EcuSessionHandler : MessageHandlerBase
             case 0x2C:
                 HandleDynamicDefinition(data); break;
             case 0x3E:
-                dibfgejynjqk(data); break;
+                SendEmpty(data); break;
             default: base.HandleRequest(data); break;
         }
     }
@@ -93,7 +93,7 @@ internal class EcuSessionHandler : MessageHandlerBase
                         // Written big-endian on purpose, even though ByteOrder is Little for the
                         // rest of the module.
                         EndianConverter.WriteUInt32Alt(ModuleId, EvbeFen.Endian.Big, b, 0);
-                        dibfgejynjqg(request, b);
+                        SendPayload(request, b);
                         return;
                     }
                 case 0x3F:
@@ -101,8 +101,8 @@ internal class EcuSessionHandler : MessageHandlerBase
                         byte[] b = new byte[16];
                         // The name is zero-padded to 16 bytes. A name longer than 16 characters
                         // makes GetBytes throw.
-                        System.Text.Encoding.ASCII.GetBytes(ylyojtgbqojs, 0, ylyojtgbqojs.Length, b, 0);
-                        dibfgejynjqg(request, b);
+                        System.Text.Encoding.ASCII.GetBytes(ProtocolName, 0, ProtocolName.Length, b, 0);
+                        SendPayload(request, b);
                         return;
                     }
                 case 0x41:
@@ -114,12 +114,12 @@ internal class EcuSessionHandler : MessageHandlerBase
                         // The last word reports RegionEndAddress, so changing that override
                         // changes this reply.
                         EndianConverter.WriteUInt32Alt(RegionEndAddress, EvbeFen.Endian.Big, b, 12);
-                        dibfgejynjqg(request, b);
+                        SendPayload(request, b);
                         return;
                     }
                 default:
                     {
-                        dibfgejynjqe(request, 49);
+                        SendCommand(request, 49);
                         return;
                     }
             }
@@ -130,19 +130,19 @@ internal class EcuSessionHandler : MessageHandlerBase
             case 0x00:
                 {
                     byte[] ret = { 0x00, 0xBE, 0x3E, 0xA8, 0x13 };
-                    dibfgejynjqg(request, ret);
+                    SendPayload(request, ret);
                     return;
                 }
             case 0x20:
                 {
                     byte[] ret = { 0x20, 0xA0, 0x07, 0xB0, 0x11 };
-                    dibfgejynjqg(request, ret);
+                    SendPayload(request, ret);
                     return;
                 }
             case 0x40:
                 {
                     byte[] ret = { 0x40, 0xFE, 0xD0, 0x80, 0x00 };
-                    dibfgejynjqg(request, ret);
+                    SendPayload(request, ret);
                     return;
                 }
             // These support ranges return without sending any response at all.
@@ -157,7 +157,7 @@ internal class EcuSessionHandler : MessageHandlerBase
         }
 
         // Any other PID goes to the shared handler.
-        dibfgejynjqi(request);
+        HandleSubCommand(request);
     }
 
     private void HandleExtendedRequest(byte[] request) 
@@ -166,14 +166,14 @@ internal class EcuSessionHandler : MessageHandlerBase
 
         // A status of 0 means success, and data is then sent as the reply. Any other status is
         // sent back as the negative code.
-        byte status = dibfgejynjqs(argument, out byte[] data);
+        byte status = Dispatch(argument, out byte[] data);
         if (status == 0)
         {
-            dibfgejynjqg(request, data);
+            SendPayload(request, data);
         }
         else
         {
-            dibfgejynjqe(request, status);
+            SendCommand(request, status);
         }
     }
 
@@ -183,7 +183,7 @@ internal class EcuSessionHandler : MessageHandlerBase
         // The request must be exactly the service byte plus the session byte.
         if (rxLen != 2)
         {
-            dibfgejynjqe(request, 19);
+            SendCommand(request, 19);
         }
         else
         {
@@ -191,18 +191,18 @@ internal class EcuSessionHandler : MessageHandlerBase
             // Only sessions 1 and 3 are accepted. Other sessions get 18.
             if (session == 1 || session == 3)
             {
-                dibfgejynjqg(request, new byte[] { session });
+                SendPayload(request, new byte[] { session });
             }
             else
             {
-                dibfgejynjqe(request, 18);
+                SendCommand(request, 18);
             }
         }
     }
 
     private void RejectService(byte[] request)
     {
-        dibfgejynjqe(request, 17);
+        SendCommand(request, 17);
     }
 
     private void HandleReadDataByIdentifier(byte[] request)
@@ -217,7 +217,7 @@ internal class EcuSessionHandler : MessageHandlerBase
                     byte[] ret = new byte[sizeof(ushort) + str.Length];
                     EndianConverter.WriteUInt16(pid, EvbeFen.Endian.Big, ret, 0);
                     System.Array.Copy(str, 0, ret, 2, str.Length);
-                    dibfgejynjqg(request, ret);
+                    SendPayload(request, ret);
                     break;
                 }
             case 61832:
@@ -228,7 +228,7 @@ internal class EcuSessionHandler : MessageHandlerBase
                     // matter here.
                     System.Array.Copy(str, 0, ret, 2, str.Length);
                     EndianConverter.WriteUInt16(pid, EvbeFen.Endian.Big, ret, 0);
-                    dibfgejynjqg(request, ret);
+                    SendPayload(request, ret);
                     break;
                 }
             default:
@@ -238,7 +238,7 @@ internal class EcuSessionHandler : MessageHandlerBase
                     if (data == null)
                     {
                         // An unknown or undefined identifier gets 49.
-                        dibfgejynjqe(request, 49);
+                        SendCommand(request, 49);
                     }
                     else
                     {
@@ -246,7 +246,7 @@ internal class EcuSessionHandler : MessageHandlerBase
                         byte[] bytes = new byte[sizeof(ushort) + data.Length];
                         Array.Copy(data, 0, bytes, 2, data.Length);
                         EndianConverter.WriteUInt16(pid, EvbeFen.Endian.Big, bytes, 0);
-                        dibfgejynjqg(request, bytes);
+                        SendPayload(request, bytes);
                     }
                     break;
                 }
@@ -267,15 +267,15 @@ internal class EcuSessionHandler : MessageHandlerBase
 
                         if (identifiers.Length == 0)
                         {
-                            dibfgejynjqe(request, 19);
+                            SendCommand(request, 19);
                         }
                         else if (!identifiers.All(CanTransmit))
                         {
-                            dibfgejynjqe(request, 49);
+                            SendCommand(request, 49);
                         }
                         else if (schedulerThread != null)
                         {
-                            dibfgejynjqe(request, 34);
+                            SendCommand(request, 34);
                         }
                         else
                         {
@@ -285,7 +285,7 @@ internal class EcuSessionHandler : MessageHandlerBase
                             stopRequested = false;
                             schedulerThread = new System.Threading.Thread(new ThreadStart(RunPeriodicTransmission));
                             schedulerThread.Start();
-                            dibfgejynjqg(request, new byte[0]);
+                            SendPayload(request, new byte[0]);
                         }
                         break;
                     }
@@ -293,11 +293,11 @@ internal class EcuSessionHandler : MessageHandlerBase
                     {
                         if (len != 2)
                         {
-                            dibfgejynjqe(request, 19);
+                            SendCommand(request, 19);
                         }
                         else if (schedulerThread == null)
                         {
-                            dibfgejynjqe(request, 34);
+                            SendCommand(request, 34);
                         }
                         else
                         {
@@ -306,7 +306,7 @@ internal class EcuSessionHandler : MessageHandlerBase
                             // up to one sleep interval plus the current tick's frames.
                             schedulerThread.Join();
                             schedulerThread = null;
-                            dibfgejynjqg(request, new byte[0]);
+                            SendPayload(request, new byte[0]);
                         }
                         break;
                     }
@@ -314,7 +314,7 @@ internal class EcuSessionHandler : MessageHandlerBase
         }
         else
         {
-            dibfgejynjqe(request, 19);
+            SendCommand(request, 19);
         }
     }
 
@@ -330,7 +330,7 @@ internal class EcuSessionHandler : MessageHandlerBase
             // The timestamp advances by the same 20 as PollIntervalMs, so it counts emulated
             // milliseconds. It wraps silently at the uint limit.
             timestamp += 20;
-            dibfgejynjqc();
+            UpdateSampling();
 
             // The array reference is read once per tick, so the loop walks one consistent list.
             byte[] identifiers = scheduledIdentifiers;
@@ -360,7 +360,7 @@ internal class EcuSessionHandler : MessageHandlerBase
                     Offset = frameId,
                     Payload = frame
                 };
-                dibfgejynjqd(packet);
+                RaiseMessageReceived(packet);
 
                 // The frame id alternates after every frame sent, not once per tick. With two
                 // identifiers scheduled, each one keeps the same frame id on every tick.
@@ -406,7 +406,7 @@ internal class EcuSessionHandler : MessageHandlerBase
                             // nothing is stored.
                             if (idx + 4 > request.Length)
                             {
-                                dibfgejynjqe(request, 19);
+                                SendCommand(request, 19);
                                 return;
                             }
                             ushort source = EndianConverter.ReadUInt16(request, EvbeFen.Endian.Big, idx);
@@ -436,7 +436,7 @@ internal class EcuSessionHandler : MessageHandlerBase
                             dynamicDefinitions.Add(pid, packet);
                         }
 
-                        dibfgejynjqg(request, new byte[0]);
+                        SendPayload(request, new byte[0]);
                         break;
                     }
                 case 0x03:
@@ -446,24 +446,24 @@ internal class EcuSessionHandler : MessageHandlerBase
                             dynamicDefinitions.Remove(pid);
                             // The positive reply echoes request bytes after the service byte.
                             // Removing an undefined identifier still succeeds.
-                            dibfgejynjqg(request, ArrayExtensions.Slice<byte>(request, 1, 3));
+                            SendPayload(request, ArrayExtensions.Slice<byte>(request, 1, 3));
                         }
                         else
                         {
-                            dibfgejynjqe(request, 18);
+                            SendCommand(request, 18);
                         }
                         break;
                     }
                 default:
                     {
-                        dibfgejynjqe(request, 18);
+                        SendCommand(request, 18);
                         break;
                     }
             }
         }
         else
         {
-            dibfgejynjqe(request, 18);
+            SendCommand(request, 18);
         }
     }
 
@@ -518,7 +518,7 @@ internal class EcuSessionHandler : MessageHandlerBase
     private byte[] ReadStandardIdentifier(ushort identifier)
     {
         // Every standard read goes through the same parameter set with the fixed argument 3.
-        return dibfgejynjpx(ParameterNames.NameFor29440, identifier, 3);
+        return BuildReadPayload(ParameterNames.NameFor29440, identifier, 3);
     }
     #endregion
     #region DEFINES 

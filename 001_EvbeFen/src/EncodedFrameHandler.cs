@@ -72,13 +72,13 @@ abstract class EncodedFrameHandler : MessageProcessor
             case 0x3e:
                 byte[] keepalive = new byte[5];
                 keepalive[0] = command;
-                EndianConverter.WriteUInt32Alt(ResponseTimeout, Endian.Big, keepalive, 1);
+                EndianConverter.WriteUInt32Alt(DeviceId, Endian.Big, keepalive, 1);
                 SendResponse(bytes, keepalive);
                 break;
             case 0x3f:
                 byte[] chassisId = new byte[17];
                 chassisId[0] = command;
-                Encoding.ASCII.GetBytes(cachedChassisId, 0, cachedChassisId.Length, chassisId, 1);
+                Encoding.ASCII.GetBytes(ProtocolName, 0, ProtocolName.Length, chassisId, 1);
                 SendResponse(bytes, chassisId);
                 break;
             case 0x41:
@@ -87,7 +87,7 @@ abstract class EncodedFrameHandler : MessageProcessor
                 EndianConverter.WriteUInt32Alt(0x20u, Endian.Big, bootId, 1);
                 EndianConverter.WriteUInt32Alt(Signature, Endian.Big, bootId, 5);
                 EndianConverter.WriteUInt32Alt(0x03u, Endian.Big, bootId, 9);
-                EndianConverter.WriteUInt32Alt(BootId, Endian.Big, bootId, 13);
+                EndianConverter.WriteUInt32Alt(PageSize, Endian.Big, bootId, 13);
                 SendResponse(bytes, bootId);
                 break;
             case 0x70:

@@ -157,7 +157,7 @@ abstract class MessageProcessor : MessageHandlerBase {
     void clearOutBuffer(uint start, uint length) {
         // Every byte in the range becomes 0xFF; a zero second argument writes nothing.
         for (long i = 0; i < length; i++) {
-            memoryImage[start + i] = 0xFF;
+            MemoryImage[start + i] = 0xFF;
         }
     }
     
@@ -172,11 +172,11 @@ abstract class MessageProcessor : MessageHandlerBase {
         int byteCount = bsl[5];
         // Widening to long keeps the end address from wrapping; 0xFFFFFFF0 plus 32 would wrap in
         // 32-bit arithmetic.
-        if (startAddress >= memoryImage.Length || (long) startAddress + byteCount > memoryImage.Length) {
+        if (startAddress >= MemoryImage.Length || (long) startAddress + byteCount > MemoryImage.Length) {
             throw new SettingsDataException(ResourceText.GetString(11057));
         }
         // Counter is passed into the decryption, so it must be set before the block arrives.
-        BlockCipher2.Decrypt(ArrayExtensions.Slice<byte>(bsl, 6, byteCount), Counter).CopyTo(memoryImage, (long) startAddress);
+        BlockCipher2.Decrypt(ArrayExtensions.Slice<byte>(bsl, 6, byteCount), Counter).CopyTo(MemoryImage, (long) startAddress);
         dropInBuffer(bsl, new byte[]{0x02});
     }
 }

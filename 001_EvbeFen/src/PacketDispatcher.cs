@@ -5,7 +5,7 @@ internal class PacketDispatcher : MessageHandlerBase
         // Needs at least two bytes; shorter input throws IndexOutOfRangeException.
         if (message[1] == 176)
         {
-            dibfgejynjqn(message);
+            HandleReadFlags(message);
             return;
         }
         // Any other second byte is rejected with the message attached.

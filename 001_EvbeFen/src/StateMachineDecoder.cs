@@ -12,11 +12,11 @@ internal class StateMachineDecoder : MessageHandlerBase
 		byte messageType = data[0];
 		if (messageType == 20)
 		{
-			dibfgejynjqr(data);
+			HandleBlockRequest(data);
 		}
 		else if (messageType == 62)
 		{
-			dibfgejynjqk(data);
+			SendEmpty(data);
 		}
 	}
 }

@@ -101,4 +101,24 @@ public class CommsTests
         Assert.Null(data);
         Assert.Throws<MissingDataException>(() => handler.SendAndReceive(new Request(0x3E)));
     }
+
+    [Fact]
+    public void SimulatedModulesAnswerDiagnosticRequests()
+    {
+        var unit = new ImageDecoder();
+        var replies = new List<byte[]>();
+        unit.PayloadReceived += (s, data) => replies.Add(data);
+        unit.HandlePayload(new byte[] { 0x10, 0xC0 });
+        unit.HandlePayload(new byte[] { 0x27, 0x81 });
+        Assert.Equal(new byte[] { 0x50, 0xC0 }, replies[0]);
+        Assert.Equal(new byte[] { 0x67, 0x81, 0, 0, 0, 0 }, replies[1]);
+        Assert.Throws<SettingsDataException>(() => unit.HandlePayload(new byte[] { 0x10, 0x05 }));
+        // a K-line module answers with tester and module addresses swapped
+        var kline = new HeaderReader();
+        Packet reply = default;
+        kline.ControlReceived += (s, p) => reply = p;
+        kline.HandleControl(new Packet { Flags = 0xF1, Version = 0x10, Payload = new byte[] { 0x3E } });
+        Assert.Equal(new byte[] { 0x7E }, reply.Payload);
+        Assert.Equal((0x10, 0xF1), (reply.Flags, reply.Version));
+    }
 }

@@ -6,7 +6,7 @@ using System.Linq;
 /// Each module's handler is kept in one list per key type, a handler with both a memory layout and
 /// connection settings appears in both lists under the same instance.
 /// </summary>
-class ChannelRouter
+class MessageHandlerRouter
 {
     public event EventHandler<Segment> MessageReceived;
     public event EventHandler<PayloadBlock> PayloadReceived;
@@ -15,7 +15,7 @@ class ChannelRouter
     List<Tuple<TransferOptions, MessageHandlerBase>> transferHandlers = new List<Tuple<TransferOptions, MessageHandlerBase>>();
     List<Tuple<AccessOptions, MessageHandlerBase>> packetHandlers = new List<Tuple<AccessOptions, MessageHandlerBase>>();
 
-    public ChannelRouter(EcuProfile profile)
+    public MessageHandlerRouter(EcuProfile profile)
     {
         foreach (EcuDefinition module in profile.Modules)
         {
