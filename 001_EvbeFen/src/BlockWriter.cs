@@ -365,6 +365,14 @@ internal class BlockWriter : LogSessionController
 		}
 	}
 
+	// The background image screen's names for the same blob: one image, or one per page.
+	public static void SaveImage(string dirPath, byte[] buffer) => saveLANSAVEXTuneData(dirPath, buffer);
+	public static void SavePageImage(string dirPath, byte[] buffer, int page) => saveLANSAVEXTuneData(dirPath, buffer, page);
+	public static byte[] LoadImage(string dirPath) => getLANSAVEXTuneData(dirPath);
+	public static byte[] LoadPageImage(string dirPath, int page) => getLANSAVEXTuneData(dirPath, page);
+	public static void DeleteImage(string dirPath) => deleteLANSAVEXTuneData(dirPath);
+	public static void DeletePageImage(string dirPath, int page) => deleteLANSAVEXTuneData(dirPath, page);
+
 	/// <summary>
 	/// Index -1 names the unnumbered blob and index n is stored as n+1, so index 0 gives
 	/// "temp_empty.txt_1.lansavex" and never collides with the unnumbered "temp_empty.txt.lansavex". Any

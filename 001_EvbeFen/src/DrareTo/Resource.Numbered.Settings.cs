@@ -5,6 +5,7 @@ namespace DrareTo {
 			public const int a_description = 2131230726;
 			public const int a_slider = 2131230727;
 			public const int a_value = 2131230728;
+			public const int AddImageButton = 2131165237;
 			public const int AlphaLabel = 2131165189;
 			public const int AlphaSeekBar = 2131165190;
 			public const int AlphaValue = 2131165191;
@@ -13,10 +14,13 @@ namespace DrareTo {
 			public const int b_value = 2131230739;
 			public const int background_color_preview = 2131230788;
 			public const int background_color_type = 2131230946;
+			public const int BackgroundImageView = 2131165357;
 			public const int BlueLabel = 2131165198;
 			public const int BlueSeekBar = 2131165199;
 			public const int BlueValue = 2131165200;
 			public const int button_container = 2131230905;
+			public const int choose_image_button = 2131230779;
+			public const int clear_image_button = 2131230922;
 			public const int color_grid = 2131230840;
 			public const int color_panel = 2131230806;
 			public const int color_picker_button = 2131230898;
@@ -26,6 +30,7 @@ namespace DrareTo {
 			public const int custom_color_layout = 2131230899;
 			public const int CustomButton = 2131165259;
 			public const int CustomLayout = 2131165260;
+			public const int EachPageButton = 2131165281;
 			public const int g_description = 2131230837;
 			public const int g_slider = 2131230838;
 			public const int g_value = 2131230839;
@@ -35,19 +40,30 @@ namespace DrareTo {
 			public const int HexText = 2131165293;
 			public const int item_list = 2131230852;
 			public const int ListItems = 2131165303;
+			public const int no_image_text_view = 2131230890;
+			public const int NoImageText = 2131165339;
 			public const int OriginalColourLayout = 2131165263;
+			public const int page_scroll_view = 2131230897;
+			public const int PageButtonsScroll = 2131165347;
 			public const int PaletteButton = 2131165348;
 			public const int PaletteLayout = 2131165349;
+			public const int per_page_mode_button = 2131230830;
+			public const int preview_image_view = 2131230906;
 			public const int r_description = 2131230919;
 			public const int r_slider = 2131230920;
 			public const int r_value = 2131230921;
 			public const int RedLabel = 2131165368;
 			public const int RedSeekBar = 2131165369;
 			public const int RedValue = 2131165370;
+			public const int RemoveImageButton = 2131165371;
+			public const int single_mode_button = 2131230956;
+			public const int SingleImageButton = 2131165395;
 			public const int software_color = 2131230842;
 			public const int software_color_layout = 2131230802;
 		}
 		public partial class Layout {
+			public const int background_image_activity = 2131296276;
+			public const int background_image_screen = 2131427373;
 			public const int color_picker_screen = 2131427364;
 			public const int colour_picker_activity = 2131296266;
 			public const int list_activity = 2131296360;
