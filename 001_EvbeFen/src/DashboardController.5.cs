@@ -20,7 +20,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
         else if (control is DashboardChartInstrument chartInstrument) controller = new ChartSettingsViewController { Scheme = Dashboard.Colors, Settings = chartInstrument };
         else if (control is TextDigInstrument textDigInstrument) controller = new ParameterDetailViewController { Scheme = Dashboard.Colors, Model = textDigInstrument };
         else if (control is LedInstrument ledInstrument) controller = new DigitalParamController { Scheme = Dashboard.Colors, Model = ledInstrument };
-        else if (control is StartStopButtonWidget startStopButton) controller = new StartStopButtonSettingsController { Scheme = Dashboard.Colors, Colors = startStopButton };
+        else if (control is StartStopButtonWidget startStopButton) controller = new StartStopButtonSettingsPage { Scheme = Dashboard.Colors, Colors = startStopButton };
         else if (control is DashboardAddMarkButtonWidget addMarkButton) controller = new ColorSettingsPage { Scheme = Dashboard.Colors, Theme3 = addMarkButton };
         else throw new Exception(StringTable.GetString(112514));
         NavigationController.PushViewController(controller, true);

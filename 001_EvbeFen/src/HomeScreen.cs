@@ -212,7 +212,7 @@ class HomeScreen : NavigationActivity
 
     void OpenMode(string mode)
     {
-        var modeScreen = new npbkiefvetes
+        var modeScreen = new BluetoothStartController
         {
             PermissionState = mode
         };

@@ -25,6 +25,6 @@ class LandingViewController : HudViewControllerBase
 		// navigation bars.
 		InsetsExtensions.SetInsetsPadding(introImage, ViewFlags.Clickable | ViewFlags.Focusable | ViewFlags.Selectable);
 		// Replaces this screen with the connection screen instead of stacking on top of it.
-		continueButton.Click += delegate { NavigationController.ReplaceTopViewController(new ConnectActivity(), true); ; };
+		continueButton.Click += delegate { NavigationController.ReplaceTopViewController(new ConnectScreen(), true); ; };
 	}
 }

@@ -130,7 +130,7 @@ internal class MainMenuController : HudViewControllerBase
 		else if (tag == StringTable.GetString(128595))
 		{
 			var widget = new StartStopButtonWidget();
-			var page = new ButtonSettingsController { Scheme = Session, Colors = widget };
+			var page = new StartStopButtonSettingsPage { Scheme = Session, Colors = widget };
 			OpenController(page, widget);
 		}
 		else if (tag == StringTable.GetString(128579))
