@@ -36,6 +36,23 @@ namespace DrareTo
 
 		public Orientation BarOrientation { get { return _barOrientation; } set { _barOrientation = value; } }
 
+		/// <summary>
+		/// Sets the colours from a file's colour strings; a colour left empty keeps the current one.
+		/// </summary>
+		public EvbeFen.XmlFiles.XmlDashboardBarInstrumentColors Colors
+		{
+			set
+			{
+				NormalTitleTextColor = HexColorConverter.FromHex(value.NormalTitleText, NormalTitleTextColor);
+				NormalValueTextColor = HexColorConverter.FromHex(value.NormalValueText, NormalValueTextColor);
+				NormalUnitTextColor = HexColorConverter.FromHex(value.NormalUnitText, NormalUnitTextColor);
+				AlarmColor = HexColorConverter.FromHex(value.Alarm, AlarmColor);
+				WarmingUpColor = HexColorConverter.FromHex(value.WarmingUp, WarmingUpColor);
+				NormalBarTrackColor = HexColorConverter.FromHex(value.NormalBarTrack, NormalBarTrackColor);
+				NormalBarFillColor = HexColorConverter.FromHex(value.NormalBarFill, NormalBarFillColor);
+			}
+		}
+
 		public Color NormalTitleTextColor
 		{
 			get { return _normalTitleTextColor; }

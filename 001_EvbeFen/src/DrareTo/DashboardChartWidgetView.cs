@@ -38,6 +38,19 @@ namespace DrareTo
 		public Color ChartAxesColor { get; set; } = Color.Gray;
 		public Color ChartAreaBackgroundColor { get; set; } = Color.White;
 
+		/// <summary>
+		/// Sets the colours from a file's colour strings; a colour left empty keeps the current one.
+		/// </summary>
+		public EvbeFen.XmlFiles.XmlDashboardChartInstrumentColors Colors
+		{
+			set
+			{
+				NormalTitleTextColor = HexColorConverter.FromHex(value.NormalTitleText, NormalTitleTextColor);
+				ChartAreaBackgroundColor = HexColorConverter.FromHex(value.ChartAreaBackground, ChartAreaBackgroundColor);
+				ChartAxesColor = HexColorConverter.FromHex(value.ChartAxes, ChartAxesColor);
+			}
+		}
+
 		private Color _normalTitleTextColor = Color.Black;
 
 		public Color NormalTitleTextColor

@@ -37,6 +37,23 @@ namespace DrareTo
 		public TextView ValueLabel { get; private set; }
 		public TextView UnitLabel { get; private set; }
 
+		/// <summary>
+		/// Sets the colours from a file's colour strings; a colour left empty keeps the current one.
+		/// </summary>
+		public EvbeFen.XmlFiles.XmlDashboardGaugeInstrumentColors Colors
+		{
+			set
+			{
+				NormalTitleTextColor = HexColorConverter.FromHex(value.NormalTitleText, NormalTitleTextColor);
+				NormalValueTextColor = HexColorConverter.FromHex(value.NormalValueText, NormalValueTextColor);
+				NormalUnitTextColor = HexColorConverter.FromHex(value.NormalUnitText, NormalUnitTextColor);
+				AlarmColor = HexColorConverter.FromHex(value.Alarm, AlarmColor);
+				WarmingUpColor = HexColorConverter.FromHex(value.WarmingUp, WarmingUpColor);
+				NormalBarTrackColor = HexColorConverter.FromHex(value.NormalBarTrack, NormalBarTrackColor);
+				NormalBarFillColor = HexColorConverter.FromHex(value.NormalBarFill, NormalBarFillColor);
+			}
+		}
+
 		public Color NormalTitleTextColor { get { return _normalTitleTextColor; } set { SetAndRun(ref _normalTitleTextColor, value, OnColorsChanged); } }
 		public Color NormalValueTextColor { get { return _normalValueTextColor; } set { SetAndRun(ref _normalValueTextColor, value, OnColorsChanged); } }
 		public Color NormalUnitTextColor { get { return _normalUnitTextColor; } set { SetAndRun(ref _normalUnitTextColor, value, OnColorsChanged); } }

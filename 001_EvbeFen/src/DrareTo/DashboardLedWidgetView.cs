@@ -33,6 +33,15 @@ namespace DrareTo
 
         public TextView NameLabel { get; private set; }
 
+        /// <summary>
+        /// Sets the title colour from a file's colour string; left empty it keeps the current one.
+        /// </summary>
+        public EvbeFen.XmlFiles.XmlDashboardLedInstrumentColors Colors {
+            set {
+                NormalTitleTextColor = HexColorConverter.FromHex(value.NormalTitleText, NormalTitleTextColor);
+            }
+        }
+
         public Color NormalTitleTextColor {
             get => _normalTitleTextColor;
             set => SetAndRun(ref _normalTitleTextColor, value, OnColorsChanged);

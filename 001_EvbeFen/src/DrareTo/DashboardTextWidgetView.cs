@@ -28,6 +28,21 @@ namespace DrareTo
 
 		private Rect _unitLabelFrame;
 
+		/// <summary>
+		/// Sets the colours from a file's colour strings; a colour left empty keeps the current one.
+		/// </summary>
+		public EvbeFen.XmlFiles.XmlDashboardTextInstrumentColors Colors
+		{
+			set
+			{
+				NormalTitleTextColor = HexColorConverter.FromHex(value.NormalTitleText, NormalTitleTextColor);
+				NormalValueTextColor = HexColorConverter.FromHex(value.NormalValueText, NormalValueTextColor);
+				NormalUnitTextColor = HexColorConverter.FromHex(value.NormalUnitText, NormalUnitTextColor);
+				AlarmColor = HexColorConverter.FromHex(value.Alarm, AlarmColor);
+				WarmingUpColor = HexColorConverter.FromHex(value.WarmingUp, WarmingUpColor);
+			}
+		}
+
 		public Color NormalTitleTextColor
 		{
 			get { return _normalTitleTextColor; }
