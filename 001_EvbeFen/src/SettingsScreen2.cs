@@ -183,7 +183,7 @@ class SettingsScreen2 : ScreenBase
 		if (item == StringTable.GetString(93743)) {
 			if (mCanChangeName) {
 				var vc = new CodeEntryFragment { PageKey = SelectedName };
-				vc.InterfaceNameChanged += OnInterfaceNameChanged;
+				vc.DeviceSelected += OnInterfaceNameChanged;
 				NavigationController.PushViewController(vc, true);
 			}
 		}
