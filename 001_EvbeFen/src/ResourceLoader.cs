@@ -69,7 +69,7 @@ internal class ResourceLoader : Activatable
 
         session = CreateSession(definition, definition.DefaultMemoryLayout);
 
-        dabhkuthrsce(definition, session);
+        ExecuteProbe(definition, session);
         
         try
         {
@@ -129,7 +129,7 @@ internal class ResourceLoader : Activatable
         EcuDefinition definition
     ) {
         ProtocolSession session = CreateSession(definition, definition.FallbackMemoryLayout);
-        dabhkuthrsce(definition, session);
+        ExecuteProbe(definition, session);
         try
         {
             EcuDataReader2 reader = new EcuDataReader2(
