@@ -23,8 +23,10 @@ internal static class DashboardColors2
         if (value == null)
             return defaultColor;
 
-        // Only bare hex digits are accepted, with no leading '#'; a null value returns the
-        // default, while any other length, including an empty string, throws.
+        // Hex digits are accepted with or without the leading '#' that FormatColor writes; a null
+        // value returns the default, while any other length, including an empty string, throws.
+        if (value.StartsWith("#"))
+            value = value.Substring(1);
         if (value.Length != 6 && value.Length != 8)
             throw new ArgumentException("Expected hex formatted value RRGGBBAA or RRGGBB", nameof(value));
 

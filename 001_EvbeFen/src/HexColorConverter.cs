@@ -8,9 +8,12 @@ internal static class HexColorConverter
 {
 	public static Color FromHex(string hex, Color fallback)
 	{
-		// Only null falls back; text of any length other than six or eight throws.
+		// Only null falls back; text of any length other than six or eight, after a leading '#' as
+		// the other generation writes it, throws.
 		if (hex == null)
 			return fallback;
+		if (hex.StartsWith("#"))
+			hex = hex.Substring(1);
 		if (hex.Length != 6 && hex.Length != 8)
 			throw new ArgumentException(ResourceText.GetString(854784), ResourceText.GetString(854246));
 		byte red;

@@ -6,6 +6,10 @@ using EvbeFen.Units;
 using EvbeFen.XmlFiles;
 using Xunit;
 
+[CollectionDefinition("LoggingFiles", DisableParallelization = true)]
+public class LoggingFilesCollection { }
+
+[Collection("LoggingFiles")]
 public class LoggingTests
 {
     [Fact]
@@ -183,5 +187,15 @@ public class LoggingTests
         DashboardFileStore.DeleteDirectory(dir);
         DashboardFileStore.DeleteDirectory(imported);
         File.Delete(zip);
+    }
+
+    [Fact]
+    public void ColourSavedByThePickerReadsBackInBothGenerations()
+    {
+        var color = new Android.Graphics.Color(0x12, 0x34, 0x56, 0x80);
+        string saved = DashboardColors2.FormatColor(color);
+        Assert.Equal(color.ToArgb(), DashboardColors2.ParseColor(saved, Android.Graphics.Color.Black).ToArgb());
+        Assert.Equal(color.ToArgb(), HexColorConverter.FromHex(saved, Android.Graphics.Color.Black).ToArgb());
+        Assert.Throws<System.ArgumentException>(() => DashboardColors2.ParseColor("12345", Android.Graphics.Color.Black));
     }
 }
