@@ -40,6 +40,7 @@ namespace DrareTo {
 			public const int HexText = 2131165293;
 			public const int item_list = 2131230852;
 			public const int ListItems = 2131165303;
+			public const int menu_done = 2131230812;
 			public const int no_image_text_view = 2131230890;
 			public const int NoImageText = 2131165339;
 			public const int OriginalColourLayout = 2131165263;
@@ -69,6 +70,9 @@ namespace DrareTo {
 			public const int list_activity = 2131296360;
 			public const int list_screen = 2131427528;
 			public const int settings_page = 2131427375;
+		}
+		public partial class Menu {
+			public const int settings_page_options = 2131558413;
 		}
 	}
 }
