@@ -13,7 +13,7 @@ using Xunit;
 public class SettingsTests
 {
     [Fact]
-    public void ADashboardColourPickedAsHexIsStoredAndTheDefaultSwatchClearsIt()
+    public void ADashboardColourTypedOrPickedIsStoredAndTheDefaultSwatchClearsIt()
     {
         var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
         ActivityThread.Current.Bind(app);
@@ -37,6 +37,12 @@ public class SettingsTests
         var swatch = (CheckableColorView)picker.View.FindViewById<FrameLayout>(Resource.Id.color_panel).GetChildAt(0);
         swatch.PerformClick();
         Assert.Null(colours.NormalTitleText);
+        // A palette swatch stores its colour and takes the check from the default swatch.
+        var grid = picker.View.FindViewById<GridView>(Resource.Id.color_grid);
+        grid.PerformItemClick(grid.GetChildAt(0), 0, 0);
+        Assert.Equal("#082938", colours.NormalTitleText);
+        Assert.False(swatch.Checked);
+        Assert.Equal(0, grid.CheckedItemPosition);
         navigation.PopViewController(false);
 
         // The background (row 0) cannot be cleared: its picker shows no default swatch.
