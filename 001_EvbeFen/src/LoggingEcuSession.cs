@@ -101,10 +101,10 @@ internal class LoggingEcuSession : IEcuSession
         remove { inner.Opened -= value; }
     }
 
-    public event EventHandler<byte[]> RawDataReceived
+    public event EventHandler<byte[]> DataReceived
     {
-        add { inner.RawDataReceived += value; }
-        remove { inner.RawDataReceived -= value; }
+        add { inner.DataReceived += value; }
+        remove { inner.DataReceived -= value; }
     }
 
     public event EventHandler Closed
@@ -113,10 +113,10 @@ internal class LoggingEcuSession : IEcuSession
         remove { inner.Closed -= value; }
     }
 
-    public event EventHandler<Packet> StateReceived
+    public event EventHandler<Packet> HeaderReceived
     {
-        add { inner.StateReceived += value; }
-        remove { inner.StateReceived -= value; }
+        add { inner.HeaderReceived += value; }
+        remove { inner.HeaderReceived -= value; }
     }
 
     public event EventHandler<StatusLevel> StatusChanged
