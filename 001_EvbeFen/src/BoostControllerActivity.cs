@@ -18,7 +18,7 @@ using Android.Net;
 [Android.App.Activity(Label = "Boost controller")]
 class BoostControllerActivity : PresenterActivity
 {
-    BlockTable currentTable;
+    KeyBlock currentTable;
     Android.Widget.SeekBar[] seekBars;
     Android.Widget.TextView[] labels;
     ChartSeries activeSeries;
@@ -75,7 +75,7 @@ class BoostControllerActivity : PresenterActivity
         if (ActiveSeries != null)
         {
             ShowConnected();
-            BlockTable table;
+            KeyBlock table;
             table = ActiveSeries.GetSnapshot();
             ApplyTable(table);
             // ApplySeekBarValue reads and writes currentTable, so it must be set before any user
@@ -127,7 +127,7 @@ class BoostControllerActivity : PresenterActivity
         base.OnDestroy();
     }
 
-    void OnSnapshotChanged(object sender, BlockTable table)
+    void OnSnapshotChanged(object sender, KeyBlock table)
     {
         ApplyTable(table);
         currentTable = table;
@@ -150,7 +150,7 @@ class BoostControllerActivity : PresenterActivity
         ShowErrorMessage(message);
     }
 
-    void ApplyTable(BlockTable table)
+    void ApplyTable(KeyBlock table)
     {
         int count = table.Segments.Length;
         for (int index = 0; index < 4; index++)
@@ -187,7 +187,7 @@ class BoostControllerActivity : PresenterActivity
     /// Slider units are tenths: UpperBound is the slider's lower end and Increment its upper end.
     /// Bounds 1.0 and 2.5 give progress 0..15, and a value of 1.8 sits at 8.
     /// </summary>
-    static void ConfigureSeekBar(Android.Widget.SeekBar seekBar, CalibrationPoint point)
+    static void ConfigureSeekBar(Android.Widget.SeekBar seekBar, ValueRange point)
     {
         int value = (int)((decimal)10 * point.LowerBound);
         int minimum = (int)((decimal)10 * point.UpperBound);

@@ -3,7 +3,7 @@ using System;
 internal class ChartSeries : QueuedWorker
 {
     private RomPatcher patcher;
-    private BlockTable snapshot;
+    private KeyBlock snapshot;
     private decimal[] values;
     private readonly ProtocolSession session;
     private readonly EcuDefinition definition;
@@ -24,7 +24,7 @@ internal class ChartSeries : QueuedWorker
         }
     }
 
-    public event EventHandler<BlockTable> SnapshotChanged;
+    public event EventHandler<KeyBlock> SnapshotChanged;
 
     public ChartSeries(IEcuConnection connection, EcuProfile profile) : base(connection, profile)
     {
@@ -37,7 +37,7 @@ internal class ChartSeries : QueuedWorker
         // Order matters: initial commands run before the patcher reads the table, and the worker
         // starts only after views get the first snapshot.
         base.OnEntered();
-        ExecuteInitial(Definition, Session);
+        ExecuteProbe(Definition, Session);
         patcher = new RomPatcher(Definition, Session);
         snapshot = patcher.ReadCalibrationTable();
         values = new decimal[snapshot.Segments.Length];
@@ -55,7 +55,7 @@ internal class ChartSeries : QueuedWorker
         base.OnLeft();
     }
 
-    public BlockTable GetSnapshot()
+    public KeyBlock GetSnapshot()
     {
         return snapshot;
     }
@@ -115,7 +115,7 @@ internal class ChartSeries : QueuedWorker
     private sealed class ChangeNotifier
     {
         public ChartSeries owner;
-        public BlockTable snapshot;
+        public KeyBlock snapshot;
 
         internal void RaiseChanged()
         {

@@ -145,7 +145,7 @@ class EcuDataReader : LogReaderBase
 		request[0] = 0xa8;
 		request[1] = 0x01;
 
-		AccessOptions options = Connection.Header.GetOptions(ReadContext.Logging);
+		AccessOptions options = Connection.Header.GetAccessOptions(ReadContext.Logging);
 		var request_frame = new Packet(options, request);
 		comm.ApplyState(request_frame);
 	}

@@ -9,6 +9,10 @@ internal class KeyBlock : IEquatable<KeyBlock>
     /// </summary>
     public int Index { get; set; } = -1;
 
+    // The names the other generation's boost controller reads them by.
+    public ValueRange[] Segments => Subkeys;
+    public int Revision => Index;
+
     /// <summary>
     /// Null Subkeys are never equal, not even to the same instance. Subkeys must match in order,
     /// and a null element in this array throws.
@@ -62,6 +66,11 @@ internal class ValueRange : IEquatable<ValueRange>
     public decimal Value { get; set; }
     public decimal Min { get; set; }
     public decimal Max { get; set; }
+
+    // The other generation's names: the value, and the slider's lower and upper ends.
+    public decimal LowerBound { get => Value; set => Value = value; }
+    public decimal UpperBound => Min;
+    public decimal Increment => Max;
 
     /// <summary>
     /// Decimal comparison ignores scale, so 1.0 equals 1.00.

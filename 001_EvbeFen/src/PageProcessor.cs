@@ -24,7 +24,7 @@ internal class PageProcessor: QueuedWorker
     protected override void OnEntered()
     {
         base.OnEntered();
-        this.ExecuteInitially(this.Definition, this.Session);
+        this.ExecuteProbe(this.Definition, this.Session);
         this.patcher = new RomPatcher(this.Definition, this.Session);
         this.samples = this.patcher.ReadFloatArray();
         this.SamplesChanged?.Invoke(this, this.samples);

@@ -36,8 +36,8 @@ internal class PageViewModel : QueuedWorker
 	protected override void OnEntered ()
 	{
 		base.OnEntered ();
-		ExecuteStart (Definition, Session);
-		// The patcher is built only after ExecuteStart, and the first record is read before
+		ExecuteProbe (Definition, Session);
+		// The patcher is built only after ExecuteProbe, and the first record is read before
 		// StartWorker, so OnRun and queued requests always have a state to compare against.
 		patcher = new RomPatcher (Definition, Session);
 		state = patcher.ReadBlockRecord ();

@@ -24,7 +24,7 @@ class ProfileSynchronizer : QueuedWorker
     protected override void OnEntered()
     {
         base.OnEntered();
-        dabhkuthrsce(Definition, Session);
+        ExecuteProbe(Definition, Session);
         isActive = ReadStatus();
         var eventHandler = StateChanged;
         eventHandler?.Invoke(this, isActive);

@@ -2,8 +2,9 @@ using System;
 
 /// <summary>
 /// Reads and patches a module's ROM through its protocol session; temporary files go to
-/// WorkDirectory. Only what the vehicle session calls is here: the layout of the ROM's image
-/// descriptor is not in the code, so reading it is not supported.
+/// WorkDirectory. Only what the vehicle session and the features call is here: the layout of the
+/// ROM's image descriptor and the commands that read and write its tables are not in the code, so
+/// they are not supported.
 /// </summary>
 internal class RomPatcher
 {
@@ -21,5 +22,26 @@ internal class RomPatcher
     public ImageDescriptor ReadImage()
     {
         throw new NotSupportedException("The ROM image descriptor of " + definition.ShortName + " cannot be read: its layout is not known");
+    }
+
+    public KeyBlock ReadCalibrationTable() => throw Unsupported("calibration table");
+
+    public void WriteScaledValue(decimal value, int index) => throw Unsupported("calibration table");
+
+    public float[] ReadFloatArray() => throw Unsupported("value table");
+
+    public void WriteFloatValue(int index, float value) => throw Unsupported("value table");
+
+    public float[] ConvertToFloats(int[] keys) => throw Unsupported("register");
+
+    public void WriteFloatBlock(int key, float value) => throw Unsupported("register");
+
+    public BlockRecord ReadBlockRecord() => throw Unsupported("block record");
+
+    public void SetActive(bool active) => throw Unsupported("block record");
+
+    NotSupportedException Unsupported(string what)
+    {
+        return new NotSupportedException("The " + what + " of " + definition.ShortName + " cannot be read or written: its commands are not known");
     }
 }

@@ -9,4 +9,10 @@ internal enum StepKind : int
     Check = 3,
     Commit = 4,
     Finish = 5,
+    // The TPMS reader's and screen's steps.
+    Idle = 6,
+    Write = 7,
+    Complete = 8,
+    Verify = 9,
+    Failed = 10,
 }

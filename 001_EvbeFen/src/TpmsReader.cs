@@ -24,7 +24,7 @@ internal class TpmsReader : DeviceCommandBase
 	{
 		base.OnEntered();
 		// Setup runs after the base entry, and teardown in OnLeft runs before the base exit.
-		ExecuteInitial(Definition, Session);
+		ExecuteProbe(Definition, Session);
 	}
 
 	protected override void OnLeft()

@@ -68,7 +68,7 @@ namespace DrareTo.Droid
 		{
 			base.OnEntered();
 
-			ExecuteInitial(Definition, Session);
+			ExecuteProbe(Definition, Session);
 
 			patcher = new RomPatcher(Definition, Session);
 
