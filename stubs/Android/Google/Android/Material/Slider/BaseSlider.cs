@@ -16,6 +16,9 @@ namespace Google.Android.Material.Slider
 
         void AddOnChangeListener(IBaseOnChangeListener listener) => listeners.Add(listener);
 
+        public ILabelFormatter LabelFormatter { get; private set; }
+        public void SetLabelFormatter(ILabelFormatter formatter) => LabelFormatter = formatter;
+
         internal void NotifyValueChange(float value, bool fromUser)
         {
             foreach (var listener in listeners.ToArray()) listener.OnValueChange(this, value, fromUser);
