@@ -24,3 +24,28 @@ public class TuningTests
         Assert.Null(incompressible[1]);
     }
 }
+
+public class RomChecksumTests
+{
+    // A ROM's block table (start, inclusive end, checksum; big-endian, 12 bytes an entry) gets each
+    // stale checksum rewritten as 0x5AA5A55A less the block's word sum; 0xFFFFFFFF entries are skipped,
+    // a start past the image ends the table, and a checksum inside another entry's block is settled too.
+    [Fact]
+    public void ChecksumFixerRewritesStaleBlockChecksums()
+    {
+        var rom = new byte[0x100];
+        for (int i = 0; i < 0x40; i++) rom[i] = (byte)(i * 7);
+        void Entry(int at, uint start, uint end) { EndianBitConverter.WriteUInt32(start, EvbeFen.Endian.Big, rom, at); EndianBitConverter.WriteUInt32(end, EvbeFen.Endian.Big, rom, at + 4); }
+        Entry(0x80, 0x00, 0x3F);
+        Entry(0x8C, 0x80, 0x8F);
+        Entry(0x98, 0xFFFFFFFF, 0x10);
+        Entry(0xA4, 0x200, 0x2FF);
+        var memory = new SegmentedMemory(rom, 0);
+        new EvbeFen.ChecksumFixer(0x80).ApplyPatch(memory);
+        uint Expected(uint start, int length) => 1520805210u - Checksum32.ComputeChecksum32Span(memory.SpanAt(start, length), EvbeFen.Endian.Big, 0);
+        Assert.Equal(Expected(0x00, 0x40), memory.ReadUInt32(0x88, EvbeFen.Endian.Big));
+        Assert.Equal(Expected(0x80, 0x10), memory.ReadUInt32(0x94, EvbeFen.Endian.Big));
+        Assert.Equal(0u, memory.ReadUInt32(0xA0, EvbeFen.Endian.Big));
+        Assert.Equal(0u, memory.ReadUInt32(0xAC, EvbeFen.Endian.Big));
+    }
+}
