@@ -239,7 +239,7 @@ partial class DashboardActivity : PresenterActivity
 			}
 		}
 
-		protected override void OnBusyChanged(bool busy)
+		protected override void OnLoggingToggled(bool busy)
 		{
 			if (busy)
 				Activity.ShowProgress(null, -1);
@@ -254,31 +254,31 @@ partial class DashboardActivity : PresenterActivity
 				OnBusyStarted();
 		}
 
-		protected override void OnConnected()
+		protected override void OnLoggingStarted()
 		{
 			UpdateControls();
 			StartWidgets();
 		}
 
-		protected override void OnDisconnected()
+		protected override void OnLoggingStopped()
 		{
 			StopWidgets();
 			UpdateControls();
 		}
 
-		protected override void OnEnteredForeground()
+		protected override void OnServiceStarted()
 		{
 			UpdateControls();
 			IsInForeground = true;
 		}
 
-		protected override void OnEnteredBackground()
+		protected override void OnServiceStopped()
 		{
 			UpdateControls();
 			IsInForeground = false;
 		}
 
-		protected override void OnTimingProfileChanged(TimingProfile profile, int index)
+		protected override void OnSampleAvailable(TimingProfile profile, int index)
 		{
 			ApplyTimingProfile(profile);
 		}

@@ -162,33 +162,33 @@ class DataLogActivity : PresenterActivity
             StartLogging();
         }
 
-        protected override void iflspomatefe(Boolean loading) {
+        protected override void OnLoggingToggled(Boolean loading) {
             isLoading = loading;
 
             UpdateProgress();
         }
 
-        protected override void iflspomateff() {
+        protected override void OnLoggingStarted() {
             UpdateButtons();
         }
 
-        protected override void iflspomatefg() {
+        protected override void OnLoggingStopped() {
             UpdateButtons();
         }
 
-        protected override void iflspomatefh() {
+        protected override void OnServiceStarted() {
             UpdateButtons();
             IsInForeground = true;
             Activity.InvalidateOptionsMenu();
         }
 
-        protected override void iflspomatefi() {
+        protected override void OnServiceStopped() {
             UpdateButtons();
             IsInForeground = false;
             Activity.InvalidateOptionsMenu();
         }
 
-        protected override void iflspomatefj(TimingProfile profile, int errorCount) {
+        protected override void OnSampleAvailable(TimingProfile profile, int errorCount) {
             timingProfile = profile;
 
             adapter.SetValues(profile);
