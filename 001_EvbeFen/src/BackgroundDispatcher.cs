@@ -2,7 +2,7 @@ using System.Threading;
 using System.Collections.Generic;
 using System;
 
-internal abstract class BackgroundDispatcher : npbkiefvesen {
+internal abstract class BackgroundDispatcher : BaseService {
     private const int PollIntervalMs = 500;
 
     private readonly AutoResetEvent signal = new AutoResetEvent(initialState: false);

@@ -382,7 +382,7 @@ internal class MainViewController : HudViewControllerBase
 			OpenScreen(key, new OptionListView(), null);
 		} else if (key == StringTable.GetString(107603)) {
 			OpenScreen(key, new OptionListView(), session => {
-				((ProfileSessionContext)session).Entries = SettingsManager.Instance.ResultState.Entries;
+				((OptionTable)session).Entries = SettingsManager.Instance.ResultState.Entries;
 			});
 		} else if (key == StringTable.GetString(107584)) {
 			OpenScreen(key, new PerformanceResultsViewController(), null);

@@ -15,14 +15,14 @@ internal class ModeModel : SyncChannel
         base.OnStart();
         _state = ReadState();
         // Raised on the thread running OnStart, not marshalled to the main thread like
-        // OnStateReceived.
+        // OnBeforeRun.
         StateChanged?.Invoke(this, _state);
-        ttrrwtueqxaq();
+        Start2();
     }
 
     protected override void OnStop()
     {
-        ttrrwtueqxar();
+        Stop2();
         base.OnStop();
     }
 
@@ -33,7 +33,7 @@ internal class ModeModel : SyncChannel
 
     public void SetState(EnableState state)
     {
-        ttrrwtueqxav(() =>
+        EnqueueUnique(() =>
         {
             WriteState(state);
             // Runs only after WriteState returns, so a write that throws leaves the cached state
@@ -50,7 +50,7 @@ internal class ModeModel : SyncChannel
     private EnableState ReadState()
     {
         ushort identifier = 4872;
-        Request request = new Request((byte)34, EndianBitConverter.eackbulvdonz(identifier, EvbeFen.Endian.Big));
+        Request request = new Request((byte)34, EndianBitConverter.GetBytes(identifier, EvbeFen.Endian.Big));
         FaultCode fault = TrySend(request, out Response response);
         if (fault != FaultCode.None)
         {
@@ -63,7 +63,7 @@ internal class ModeModel : SyncChannel
             throw new Exception(StringTable.GetString(36998));
         }
         byte flags = response.evmvgpjssnsf[2];
-        if (EndianBitConverter.eackbulvdoqc(flags, 3))
+        if (EndianBitConverter.IsBitSet(flags, 3))
         {
             return EnableState.Enabled;
         }
@@ -76,10 +76,10 @@ internal class ModeModel : SyncChannel
         SendWithRetry(payload);
     }
 
-    protected override void OnStateReceived()
+    protected override void OnBeforeRun()
     {
         EnableState newState = ReadState();
-        if (newState != _state || !qrfywjpvnswf)
+        if (newState != _state || !IsActive2)
         {
             _state = newState;
             // Passes newState, not _state, so listeners get the value read here even if _state

@@ -28,30 +28,30 @@ internal class OptionTable : ValueSourceBase
 	{
 	}
 
-	protected override void InitializeCore()
+	protected override void OnStart()
 	{
-		base.InitializeCore();
+		base.OnStart();
 		// Entries must be assigned before initialization.
 		if (Entries == null)
 		{
 			throw new InvalidOperationException(StringTable.GetString(34377));
 		}
-		Attach(Secondary, Primary);
+		ExecuteOrRollback(Secondary, Primary);
 		reader = new RomPatchReader(Secondary, Primary);
 		values = reader.ReadValues(EntryCount);
-		StartPolling();
+		Start2();
 		// Listeners get the first snapshot without waiting for a poll.
 		RaiseValuesChanged(values);
 	}
 
-	protected override void ReleaseCore()
+	protected override void OnStop()
 	{
-		// Polling stops before the reader is cleared, so SyncValues never runs against a null
+		// Polling stops before the reader is cleared, so OnBeforeRun never runs against a null
 		// reader.
-		StopPolling();
-		base.ReleaseCore();
+		Stop2();
+		base.OnStop();
 		reader = null;
-		Detach(Secondary, Primary);
+		AtomicVIAction(Secondary, Primary);
 	}
 
 	public override byte[] ReadBytes()
@@ -109,7 +109,7 @@ internal class OptionTable : ValueSourceBase
 		return ValueSourceBase.SelectLabels(value, a);
 	}
 
-	protected override void SyncValues()
+	protected override void OnBeforeRun()
 	{
 		uint[] array = reader.ReadValues(EntryCount);
 		// Listeners hear only about real changes, and they get the same array that was stored.

@@ -39,10 +39,10 @@ internal class OptionsModel : SyncChannel {
         EventHandler<KeyPair> handler = statusChanged;
         if (handler != null)
             handler.Invoke(this, status);
-        StartPolling();
+        Start2();
     }
     protected override void OnStop() {
-        StopPolling();
+        Stop2();
         base.OnStop();
     }
     public KeyPair GetStatus() {
@@ -52,7 +52,7 @@ internal class OptionsModel : SyncChannel {
         var context = new ModeContext();
         context.Owner = this;
         context.Mode = mode;
-        EnqueueCommand(() => {
+        EnqueueUnique(() => {
             WriteMode(context.Mode);
             // The cached status changes only after WriteMode returns.
             status.Key = context.Mode;
@@ -62,7 +62,7 @@ internal class OptionsModel : SyncChannel {
         var context = new OutputContext();
         context.Owner = this;
         context.State = state;
-        EnqueueCommand(() => {
+        EnqueueUnique(() => {
             WriteOutputState(context.State);
             status.Value = context.State;
         }, StringTable.GetString(38874));
@@ -105,12 +105,12 @@ internal class OptionsModel : SyncChannel {
         byte[] command = { 45, 128, (byte)state };
         SendWithRetry(command);
     }
-    protected override void RefreshStatus() {
+    protected override void OnBeforeRun() {
         var update = new StatusUpdate();
         update.Owner = this;
         update.Status = ReadStatus();
         // When not polling, every refresh notifies listeners, even if the status is unchanged.
-        if (!update.Status.Equals(status) || !IsPolling) {
+        if (!update.Status.Equals(status) || !IsActive2) {
             status = update.Status;
             AppHost.RunOnMainThread(() => {
                 // The delegate is read when the posted action runs, so handlers removed before

@@ -43,7 +43,7 @@ internal class SessionHost : BackgroundDispatcher {
 
     public SessionHost(IEcuSession session, EcuProvider provider) : base(session, provider) {
         ecuInfo = provider.EcmEntry;
-        protocolHandler = ivdigotpuslt(EcuInfo);
+        protocolHandler = CreateRequest(EcuInfo);
     }
 
     protected override void OnStart() {
@@ -62,7 +62,7 @@ internal class SessionHost : BackgroundDispatcher {
         Stop2();
 
         reader = null;
-        ivdigotpusls(EcuInfo, ProtocolHandler);
+        AtomicVIAction(EcuInfo, ProtocolHandler);
         base.OnStop();
     }
 

@@ -21,7 +21,7 @@ internal abstract class SyncChannel : BackgroundDispatcher
         : base(session, provider)
     {
         _session = provider.EcmEntry;
-        _errors = CreateHandler(Session);
+        _errors = CreateRequest(Session);
     }
 
     /// <inheritdoc />
@@ -34,7 +34,7 @@ internal abstract class SyncChannel : BackgroundDispatcher
     /// <inheritdoc />
     protected override void OnStop()
     {
-        RemoveHandler(Session, Errors);
+        AtomicVIAction(Session, Errors);
         base.OnStop();
     }
 

@@ -64,7 +64,7 @@ internal class SyncedItemHost : BackgroundDispatcher
     public SyncedItemHost(IEcuSession session, EcuProvider provider) : base(session, provider)
     {
         ecuInfo = provider.EcmEntry;
-        handler = ivdigotpuslt(EcuInfo);
+        handler = CreateRequest(EcuInfo);
     }
     
     protected override void OnStart()
@@ -91,7 +91,7 @@ internal class SyncedItemHost : BackgroundDispatcher
     {
         Stop2();
         reader = null;
-        ivdigotpusls(EcuInfo, Handler);
+        AtomicVIAction(EcuInfo, Handler);
         base.OnStop();
     }
     

@@ -59,7 +59,7 @@ internal class ValueModel : BackgroundDispatcher
     public ValueModel(IEcuSession session, EcuProvider provider) : base(session, provider)
     {
         ecuInfo = provider.EcmEntry;
-        protocol = ivdigotpuslt(EcuInfo);
+        protocol = CreateRequest(EcuInfo);
     }
 
     protected override void OnStart()
@@ -80,7 +80,7 @@ internal class ValueModel : BackgroundDispatcher
     {
         Stop2();
         romReader = null;
-        ivdigotpusls(EcuInfo, Protocol);
+        AtomicVIAction(EcuInfo, Protocol);
         base.OnStop();
     }
 

@@ -29,7 +29,7 @@ internal abstract class ValueSourceBase : BackgroundDispatcher
     {
         _secondary = provider.EcmEntry;
         // Secondary must be assigned first because the handler is built from it.
-        _primary = CreateHandler(Secondary);
+        _primary = CreateRequest(Secondary);
     }
 
     public uint GetValue(byte channel)
