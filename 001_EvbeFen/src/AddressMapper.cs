@@ -150,7 +150,7 @@ internal class AddressMapper : LogReaderBase
             uint num = EndianBitConverter.ToUInt32(array, EvbeFen.Endian.Big, 0);
             for (int i = 0; i < 32; i++)
             {
-                if (EndianConverter.TestBit(num, 31 - i))
+                if (EndianBitConverter.IsBitSet(num, 31 - i))
                 {
                     list.Add((byte)(regpage + 1 + i));
                 }

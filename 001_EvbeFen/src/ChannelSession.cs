@@ -1,5 +1,4 @@
 using System;
-using PcmHacking;
 
 internal abstract class ChannelSession : EcuProtocol
 {
@@ -185,7 +184,7 @@ internal abstract class ChannelSession : EcuProtocol
         {
             throw new ProtocolException(StringTable.GetString(25834));
         }
-        var block = RotateMixCipher.EncryptData(ArrayExtensions.Slice<byte>(request, 6, count), SequenceNumber);
+        var block = BlockCipher2.Decrypt(ArrayExtensions.Slice<byte>(request, 6, count), SequenceNumber);
         block.CopyTo(CalibrationData, (long)start);
         SendPayload(request, new byte[] { 2 });
     }

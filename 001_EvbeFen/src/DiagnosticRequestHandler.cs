@@ -188,7 +188,7 @@ internal class DiagnosticRequestHandler : EcuProtocol
     {
         // The forwarded request starts after the three-byte header. A non-zero dispatch result
         // becomes the reply code, and zero means the response is sent as the payload.
-        byte[] array = ArrayExtensions.SliceFrom(request, 3);
+        byte[] array = ArrayExtensions.SkipFirst(request, 3);
         byte[] response;
         byte result = Dispatch(array, out response);
         if (result != 0)
@@ -290,7 +290,7 @@ internal class DiagnosticRequestHandler : EcuProtocol
             {
                 case 3:
                     {
-                        byte[] array = ArrayExtensions.SliceFrom(request, 2);
+                        byte[] array = ArrayExtensions.SkipFirst(request, 2);
                         if (array.Length == 0)
                         {
                             SendCommand(request, 19);

@@ -217,7 +217,7 @@ abstract class EcuRequestHandler : ChannelSession
         }
 
         byte localId = request[1];
-        byte[] definition = ArrayExtensions.SliceFrom(request, 2);
+        byte[] definition = ArrayExtensions.SkipFirst(request, 2);
 
         if (ReachesIdentifier(definition, localId))
         {
@@ -236,7 +236,7 @@ abstract class EcuRequestHandler : ChannelSession
     /// <param name="request">Service request information.</param>
     private void ProcessDispatchRequest(byte[] request)
     {
-        byte[] payload = ArrayExtensions.SliceFrom(request, 2);
+        byte[] payload = ArrayExtensions.SkipFirst(request, 2);
         byte[] output;
         byte result = Dispatch(payload, out output);
 

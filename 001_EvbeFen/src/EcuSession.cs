@@ -137,11 +137,11 @@ class EcuSession : EcuService
             {
                 throw new Exception("Invalid Flash Counter response length!");
             }
-            result.Min = (int)EndianBitConverter.eackbulvdope(response, Endian.Big, 43);
-            result.Step = (int)EndianBitConverter.eackbulvdope(response, Endian.Big, 49);
-            result.Max = (int)EndianBitConverter.eackbulvdope(response, Endian.Big, 46);
-            result.Window = (int)EndianBitConverter.eackbulvdope(response, Endian.Big, 52);
-            result.Offset = (int)EndianBitConverter.eackbulvdope(response, Endian.Big, 55);
+            result.Min = (int)EndianBitConverter.ToUInt24(response, Endian.Big, 43);
+            result.Step = (int)EndianBitConverter.ToUInt24(response, Endian.Big, 49);
+            result.Max = (int)EndianBitConverter.ToUInt24(response, Endian.Big, 46);
+            result.Window = (int)EndianBitConverter.ToUInt24(response, Endian.Big, 52);
+            result.Offset = (int)EndianBitConverter.ToUInt24(response, Endian.Big, 55);
             return result;
         }
         finally

@@ -126,7 +126,7 @@ internal class ProtocolHandler : EcuProtocol
     {
         // The three bytes after the service id must be FF FF FF (all groups); any other group
         // throws instead of sending a negative response.
-        var groupOfDtc = EndianBitConverter.eackbulvdope(request, EvbeFen.Endian.Big, 1);
+        var groupOfDtc = EndianBitConverter.ToUInt24(request, EvbeFen.Endian.Big, 1);
         if (groupOfDtc != 0x00FFFFFF)
         {
             throw new ProtocolException(request);
@@ -135,7 +135,7 @@ internal class ProtocolHandler : EcuProtocol
         // Clearing is one-way within this instance; later report type 0x02 reads return an empty
         // list.
         dtcsCleared = true;
-        SendPayload(request, ArrayExtensions.SliceFrom<byte>(request, 1));
+        SendPayload(request, ArrayExtensions.SkipFirst<byte>(request, 1));
     }
 
     private void HandleReadDtc(byte[] request)
@@ -157,7 +157,7 @@ internal class ProtocolHandler : EcuProtocol
                     response[1] = statusMask;
                     for (int i = 0; i < dtcs.Length; i++)
                     {
-                        EndianBitConverter.eackbulvdoog(dtcs[i], EvbeFen.Endian.Big, response, 2 + 4 * i);
+                        EndianBitConverter.WriteUInt24(dtcs[i], EvbeFen.Endian.Big, response, 2 + 4 * i);
                     }
                     break;
                 }
@@ -203,14 +203,14 @@ internal class ProtocolHandler : EcuProtocol
         var response = new List<byte>();
         for (int i = 1; i < request.Length; i += 2)
         {
-            var identifier = EndianBitConverter.eackbulvdopc(request, EvbeFen.Endian.Big, i);
+            var identifier = EndianBitConverter.ToUInt16(request, EvbeFen.Endian.Big, i);
             var data = ReadIdentifier(identifier);
             if (data == null)
             {
                 SendCommand(request, 0x31);
                 return;
             }
-            response.AddRange(EndianBitConverter.eackbulvdonz(identifier, EvbeFen.Endian.Big));
+            response.AddRange(EndianBitConverter.GetBytes(identifier, EvbeFen.Endian.Big));
             response.AddRange(data);
         }
 
@@ -239,7 +239,7 @@ internal class ProtocolHandler : EcuProtocol
         var subFunction = request[1];
         // Only identifiers in DynamicIdFirst..DynamicIdLast may be defined or cleared; everything
         // else gets 0x31 before the sub-function is looked at.
-        var identifier = EndianBitConverter.eackbulvdopc(request, EvbeFen.Endian.Big, 2);
+        var identifier = EndianBitConverter.ToUInt16(request, EvbeFen.Endian.Big, 2);
 
         if (identifier < DynamicIdFirst || identifier > DynamicIdLast)
         {
@@ -266,7 +266,7 @@ internal class ProtocolHandler : EcuProtocol
                     }
 
                     var entry = new StoredEntry();
-                    entry.Key = EndianBitConverter.eackbulvdopc(request, EvbeFen.Endian.Big, 4);
+                    entry.Key = EndianBitConverter.ToUInt16(request, EvbeFen.Endian.Big, 4);
                     // The request carries a one-based position, stored zero-based: position 1
                     // becomes Offset 0. A position byte of 0 gives Offset -1.
                     entry.Offset = request[6] - 1;
@@ -320,7 +320,7 @@ internal class ProtocolHandler : EcuProtocol
             return;
         }
 
-        var routine = EndianBitConverter.eackbulvdopc(request, EvbeFen.Endian.Big, 2);
+        var routine = EndianBitConverter.ToUInt16(request, EvbeFen.Endian.Big, 2);
         switch (routine)
         {
             case 0x0F0C:

@@ -113,6 +113,11 @@ public class CommsTests
         Assert.Equal(new byte[] { 0x50, 0xC0 }, replies[0]);
         Assert.Equal(new byte[] { 0x67, 0x81, 0, 0, 0, 0 }, replies[1]);
         Assert.Throws<SettingsDataException>(() => unit.HandlePayload(new byte[] { 0x10, 0x05 }));
+        // the other generation's twin answers tester present the same way
+        var twin = new RawPacketHandler();
+        twin.RawDataReceived += (s, data) => replies.Add(data);
+        twin.ProcessRequest(new byte[] { 0x3E });
+        Assert.Equal(new byte[] { 0x7E }, replies[2]);
         // a K-line module answers with tester and module addresses swapped
         var kline = new HeaderReader();
         Packet reply = default;
