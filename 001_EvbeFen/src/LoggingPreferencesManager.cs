@@ -68,7 +68,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
             ["Evo_Combo_Map_2_0T_VF44_46"] = typeof(StatusMonitor),
             ["Evo_Combo_Map_2_0T_VF50"] = typeof(PageCache2),
             ["Evo_Combo_Map_2_0T_VF52"] = typeof(TestRunner),
-            ["Evo_Combo_Map_2_0T_VF54"] = typeof(PageCache3),
+            ["Evo_Combo_Map_2_0T_VF54"] = typeof(DrareTo.Droid.PageCache3),
             ["Evo_Combo_Map_2_0T_VF57"] = typeof(DataLogger),
         };
         handlerTypes = allParamMaps;
@@ -324,7 +324,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
                 var module = ActiveRecord.Entries[i];
 
                 if (module.Matches(checksum))
-                    traceCapableList.Add(new TaggedStringPair("CDL", module.Name, module.Code, i));
+                    traceCapableList.Add(new TaggedStringPair("CDL", module.Name, module.Description, i));
             }
         }
 

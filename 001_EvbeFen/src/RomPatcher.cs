@@ -40,6 +40,12 @@ internal class RomPatcher
 
     public void SetActive(bool active) => throw Unsupported("block record");
 
+    public DataBlock ReadLaunchTable() => throw Unsupported("launch control table");
+
+    public void WriteLaunchRank(int rank) => throw Unsupported("launch control table");
+
+    public void WriteLaunchValue(decimal value, int position) => throw Unsupported("launch control table");
+
     NotSupportedException Unsupported(string what)
     {
         return new NotSupportedException("The " + what + " of " + definition.ShortName + " cannot be read or written: its commands are not known");
