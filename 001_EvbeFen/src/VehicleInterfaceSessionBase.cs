@@ -436,8 +436,9 @@ internal abstract class VehicleInterfaceSessionBase<TSettings> where TSettings :
             Trace.TraceError("Reading calibration ids failed: " + ex.Message);
         }
 
+        // Nothing of the previous vehicle's profiles survives the switch.
         itemStates = new Dictionary<EcuInfo2, DeviceProfile>();
-        resultState = null;
+        resultState = DeviceProfile.Blank;
         Trace.TraceInformation("Vehicle selected: " + currentVehicle.Summary);
     }
 
