@@ -241,9 +241,9 @@ internal class CalibrationReader
     bool obdFound = false;
     AccessOptions options = new AccessOptions()
     {
-      outdchypexjq = ChannelKind.Ethernet,
-      outdchypexjt = 51,
-      outdchypexjs = 241
+      Channel = ChannelKind.Ethernet,
+      TargetAddress = 51,
+      SourceAddress = 241
     };
     DeviceSession session = new DeviceSession(this.connectionParameters, TcuBaudRate, options);
     session.Connect();
@@ -251,7 +251,7 @@ internal class CalibrationReader
     {
       // The read runs only when this handshake succeeds; Ping in the inner finally follows every
       // attempted read.
-      if (session.gjunfcwkdkxe(options.outdchypexjq, out byte _, out byte _))
+      if (session.TrySwitchChannel(options.Channel))
       {
         try
         {
@@ -275,15 +275,15 @@ internal class CalibrationReader
     }
     options = new AccessOptions()
     {
-      outdchypexjq = ChannelKind.Kline,
-      outdchypexjt = 16,
-      outdchypexjs = 252
+      Channel = ChannelKind.Kline,
+      TargetAddress = 16,
+      SourceAddress = 252
     };
     session = new DeviceSession(this.connectionParameters, TcuBaudRate, options);
     session.Connect();
     try
     {
-      if (session.gjunfcwkdkxe(options.outdchypexjq, out byte _, out byte _))
+      if (session.TrySwitchChannel(options.Channel))
       {
         try
         {
@@ -307,10 +307,10 @@ internal class CalibrationReader
     }
     options = new AccessOptions()
     {
-      outdchypexjq = ChannelKind.Kline,
-      outdchypexjr = true,
-      outdchypexjt = 16,
-      outdchypexjs = 240
+      Channel = ChannelKind.Kline,
+      UseFastInit = true,
+      TargetAddress = 16,
+      SourceAddress = 240
     };
     // The last attempt uses the slower rate and its session is read without the handshake the
     // first two require.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DrareTo.Droid;
 
 [global::Android.App.Activity]
 internal class FileListActivity2 : PresenterActivity {
@@ -24,16 +25,16 @@ internal class FileListActivity2 : PresenterActivity {
             Cache.ActiveChanged += OnActiveChanged;
             Cache.ErrorRaised += OnErrorRaised;
             var index = Activity.Intent.GetIntExtra(ResourceText.GetString(860198), 0);
-            var module = LoggingPreferencesManager.Instance.ActiveRecord.hpwjnfeyoxtj[index];
-            var mask = LoggingPreferencesManager.Instance.ActiveRecord.hpwjnfeyoxtk;
+            var module = LoggingPreferencesManager.Instance.ActiveRecord.Modules[index];
+            var mask = LoggingPreferencesManager.Instance.ActiveRecord.ModuleMask;
             // Any failure while loading leaves items null, and OnCreateWithState then shows the
             // waiting message instead of the list.
             try {
-                Cache.pvvbabfqeqxt(module, mask);
+                Cache.SelectModule(module, mask);
                 items = FilterItems(module, mask);
                 // A copy is kept so OnValuesChanged can clear and refill it without touching the
                 // cache's own dictionary.
-                values = new Dictionary<int, float>(Cache.pvvbabfqeqxu());
+                values = new Dictionary<int, float>(Cache.GetValues());
             } catch (Exception) {
             }
         }
@@ -44,8 +45,8 @@ internal class FileListActivity2 : PresenterActivity {
             // This extra key differs from the one read in OnPreCreate; both fall back to module 0
             // when the extra is absent.
             var index = Activity.Intent.GetIntExtra(ResourceText.GetString(860176), 0);
-            var module = LoggingPreferencesManager.Instance.ActiveRecord.hpwjnfeyoxtj[index];
-            Activity.Title = module.eanwlbongdot;
+            var module = LoggingPreferencesManager.Instance.ActiveRecord.Modules[index];
+            Activity.Title = module.Name;
             listView = Activity.FindViewById<global::Android.Widget.ListView>(2131165303);
             statusText = Activity.FindViewById<global::Android.Widget.TextView>(2131165276);
             // Without items there is no adapter, so later value changes and teardown must tolerate
@@ -115,7 +116,7 @@ internal class FileListActivity2 : PresenterActivity {
             var val = (NumberedItem)changed;
             // The value is read from the shared dictionary, which the adapter is expected to have
             // updated before raising the event; a missing number throws KeyNotFoundException.
-            Cache.pvvbabfqeqxv(val.Number, values[val.Number]);
+            Cache.SetValue(val.Number, values[val.Number]);
         }
         private void ShowWaiting() {
             statusText.Text = ResourceText.GetString(860170);
@@ -131,7 +132,7 @@ internal class FileListActivity2 : PresenterActivity {
         /// Only items whose Permits check accepts the record's mask are listed, in module order.
         /// </summary>
         private static MaskedItem[] FilterItems(ModuleDescriptor module, uint mask) {
-            return (from item in module.eanwlbongdov
+            return (from item in module.Items
                     where item.Permits(mask)
                     select item).ToArray();
         }

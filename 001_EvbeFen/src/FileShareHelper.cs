@@ -366,7 +366,7 @@ internal static class FileShareHelper
     {
         // The cache name comes from the encoded dashboard name, not from the directory path, so
         // two paths with the same dashboard name produce the same archive file.
-        var fileName = NameEncoder.EncodeName(DashboardFileStore.LoadDashboardFile(path).Name) + ResourceText.GetString(856795);
+        var fileName = FileNames.SanitizeFileName(DashboardFileStore.LoadDashboardFile(path).Name) + ResourceText.GetString(856795);
         var cachePath = System.IO.Path.Combine(Dispatcher.CacheDirectory, fileName);
         // The whole directory is packed into one archive in the cache, so a folder is shared as a
         // single file.

@@ -453,7 +453,7 @@ class HandlerCalibrationIdReader
             return ThrowOrNull("Response data not enough bytes");
         }
 
-        var newCalId = EndianBitConverter.GetStringWithDynamicLength(response, Encoding.ASCII, 0);
+        var newCalId = EndianBitConverter.ReadZeroPaddedString(response, Encoding.ASCII, 0);
 
         // The value read here is not used. Only success is checked: a failure throws or returns
         // null even though newCalId has already been read.
@@ -479,7 +479,7 @@ class HandlerCalibrationIdReader
             return ThrowOrNull("Response data not enough bytes");
         }
 
-        var calibrationNumber = EndianBitConverter.GetStringWithDynamicLength(response, Encoding.ASCII, 0);
+        var calibrationNumber = EndianBitConverter.ReadZeroPaddedString(response, Encoding.ASCII, 0);
         return calibrationNumber;
     }
 
@@ -496,7 +496,7 @@ class HandlerCalibrationIdReader
             return ThrowOrNull("Response data not enough bytes");
         }
 
-        var calibrationNumber = EndianBitConverter.GetStringWithDynamicLength(response, Encoding.ASCII, 0);
+        var calibrationNumber = EndianBitConverter.ReadZeroPaddedString(response, Encoding.ASCII, 0);
         return calibrationNumber;
     }
 
@@ -512,7 +512,7 @@ class HandlerCalibrationIdReader
             return ThrowOrNull("Response data not enough bytes");
         }
 
-        var calibrationNumber = EndianBitConverter.GetStringWithDynamicLength(response, Encoding.ASCII, 0);
+        var calibrationNumber = EndianBitConverter.ReadZeroPaddedString(response, Encoding.ASCII, 0);
         return calibrationNumber;
     }
     
@@ -570,7 +570,7 @@ class HandlerCalibrationIdReader
 		{
 			int start = 1 + recordLength * i;
 			ReadOnlySpan<byte> record = response.AsSpan(start, recordLength);
-			var appId = EndianBitConverter.GetStringWithDynamicLength(record, Encoding.ASCII);
+			var appId = EndianBitConverter.ReadZeroPaddedString(record, Encoding.ASCII);
 			appIds.Add(appId);
 		}
 

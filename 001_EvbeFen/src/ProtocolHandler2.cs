@@ -381,6 +381,11 @@ internal abstract class ProtocolHandler2
 		return data;
 	}
 
+	/// <summary>
+	/// The keep-alive request (130) sent after a read, as ProtocolSession.Ping.
+	/// </summary>
+	public FaultCode Ping() => TryExchange(new Request(130), out _);
+
 	// The names the log readers call these by.
 	public void Send(Request request) => EnsureValidRequest(request);
 
