@@ -101,7 +101,7 @@ class BlockDataLogger: LogReaderBase
 
 	public override void ParseResponses(Response[] responses, int offset, int count)
 	{
-		Endian endian = Connection.Header.Platform.ByteOrder;
+		Endian endian = Connection.Header.ByteOrder;
 
 		for (int r = 0; r < count; r++) {
 			var response = responses [offset + r];

@@ -395,7 +395,7 @@ class LogPoller
 
     private void BuildBatch()
     {
-        if (batchedReader == null)
+        if (batchedReader != null)
         {
             changeBatch = null;
             return;
