@@ -32,7 +32,7 @@ internal class DiagnosticsController : HudViewControllerBase
     [Bind(2131230988)]
     private TextView HighText { get; set; }
 
-    private EcuSession Session { get; set; }
+    private TcmAdaptationService Session { get; set; }
 
     private RangeValues range;
     private bool isLoaded;
@@ -43,7 +43,7 @@ internal class DiagnosticsController : HudViewControllerBase
 
         Title = StringTable.GetString(107378);
 
-        Session = (EcuSession)SettingsManager.Instance.CurrentSession;
+        Session = (TcmAdaptationService)SettingsManager.Instance.CurrentSession;
     }
 
     public override void ViewDidLoad()

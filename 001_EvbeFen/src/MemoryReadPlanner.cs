@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using EvbeFen;
 using EvbeFen.Logging;
-using EvbeFen.Logging.CommsMethods;
 
 class MemoryReadPlanner : LogReaderBase {
 	public override string[] AllowedReadMethods => allowedReadMethods;

@@ -1,7 +1,7 @@
 /// <summary>
 /// Maps an interface name to its stored passcode, taken from settings on each call.
 /// </summary>
-internal class PasscodeProvider : IStringTranslator
+internal partial class PasscodeProvider : IStringTranslator
 {
 	private readonly EvbeFen.App.SettingsBase settings;
 

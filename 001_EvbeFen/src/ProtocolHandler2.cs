@@ -403,6 +403,9 @@ internal abstract class ProtocolHandler2
 
 	public void SendControl(byte serviceId, byte argument) => ExchangeByteCommand(serviceId, argument);
 
+	// Sub-function 3 of the define service clears every dynamic definition, as the readers send it.
+	public void ClearDynamicIdentifier(byte serviceId) => ExchangeByteCommand(serviceId, 3);
+
 	public FaultCode ReadDataByIdentifier(ushort identifier, out byte[] data) => TryReadKeyedBlock(identifier, out data);
 
 	public FaultCode ReadIdentifier(ushort identifier, out byte[] data) => TryReadKeyedBlock(identifier, out data);

@@ -58,7 +58,7 @@ internal class SettingsManager : VehicleInterfaceSessionBase<DrareTo.Settings>
 			{StringTable.GetString(117882), typeof(NetworkHandler)},
 			{StringTable.GetString(117869), typeof(QueueHandler)},
 			{StringTable.GetString(117856), typeof(ModeModel)},
-			{StringTable.GetString(117901), typeof(EcuSession)},
+			{StringTable.GetString(117901), typeof(TcmAdaptationService)},
 			{StringTable.GetString(117888), typeof(TpmsController)},
 			{StringTable.GetString(117938), typeof(OptionsModel)},
 			{StringTable.GetString(117920), typeof(SyncHandler)},

@@ -4,7 +4,7 @@ using System.Text;
 using System.Threading.Tasks;
 using EvbeFen;
 
-class EcuSession : EcuService
+class TcmAdaptationService : EcuService
 {
     public const int TimeoutMs = 600000;
     public const int MinOffset = -7;
@@ -16,24 +16,24 @@ class EcuSession : EcuService
     ProtocolHandler2 Handler => _handler;
     EcuInfo2 EcuInfo => _ecuInfo;
 
-    public EcuSession(IEcuSession session, EcuProvider provider) : base(session, provider)
+    public TcmAdaptationService(IEcuSession session, EcuProvider provider) : base(session, provider)
     {
         _ecuInfo = provider.TcmEntry;
-        _handler = ivdigotpuslt(EcuInfo);
+        _handler = CreateRequest(EcuInfo);
     }
 
     protected override void OnActivated()
     {
         // The base activation runs before the handler is registered.
         base.OnActivated();
-        ivdigotpuslr(EcuInfo, Handler);
+        ExecuteOrRollback(EcuInfo, Handler);
     }
 
     protected override void OnDeactivated()
     {
         // This step is the reverse of OnActivated: the handler is released before the base
         // deactivates.
-        ivdigotpusls(EcuInfo, Handler);
+        AtomicVIAction(EcuInfo, Handler);
         base.OnDeactivated();
     }
 
