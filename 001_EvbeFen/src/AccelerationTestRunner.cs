@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using EvbeFen.Logging;
 using EvbeFen.Tools;
 
-partial class AccelerationTestRunner : SessionOperationBase
+partial class AccelerationTestRunner : BaseService
 {
     /// <summary>
     /// Whole km/h equivalents of the mph targets, e.g. 30 mph is 48.28 km/h, which rounds to 48.

@@ -160,7 +160,7 @@ internal class PerformanceResultsViewController : HudViewControllerBase
 		// A Finished event only chimes when the previous state was Accelerating or Reached, so a
 		// run that finishes straight from Starting or Aborted stays silent; run_state must be
 		// updated after this check, not before.
-		if (e == AccelerationTestRunner.RunState.Finished)
+		if (e == AccelerationTestRunner.RunState.Waiting)
 		{
 			if (run_state == AccelerationTestRunner.RunState.Accelerating ||
 				run_state == AccelerationTestRunner.RunState.Reached)
@@ -225,7 +225,7 @@ internal class PerformanceResultsViewController : HudViewControllerBase
 				status_textview.Text = StringTable.GetString (111788);
 				status_textview.SetTextColor (SecondaryColor);
 				break;
-			case AccelerationTestRunner.RunState.Finished:
+			case AccelerationTestRunner.RunState.Waiting:
 				status_textview.Text = StringTable.GetString (111778);
 				status_textview.SetTextColor (SecondaryColor);
 				break;
