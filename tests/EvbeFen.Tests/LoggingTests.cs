@@ -198,4 +198,29 @@ public class LoggingTests
         Assert.Equal(color.ToArgb(), HexColorConverter.FromHex(saved, Android.Graphics.Color.Black).ToArgb());
         Assert.Throws<System.ArgumentException>(() => DashboardColors2.ParseColor("12345", Android.Graphics.Color.Black));
     }
+
+    class ObdEcu : ProtocolHandler2
+    {
+        byte[] request;
+        public ObdEcu() : base(null) { }
+        public override bool IsConnected => true;
+        public override void Connect() { }
+        public override void Disconnect() { }
+        protected override bool CheckResponse(byte[] frame) { request = frame; return true; }
+        // Mode 1 answers: PIDs 0x01-0x20 support only 0x0C and 0x0D; PID 0x1D has no sensor bank.
+        protected override byte[] ReadFrame(int timeout) =>
+            request[1] == 0x00 ? new byte[] { 0x41, 0x00, 0x00, 0x18, 0x00, 0x00 } : new byte[] { 0x41, request[1], 0x00 };
+    }
+
+    [Fact]
+    public void ObdPidFilterExcludesThePidsTheEcuDoesNotSupport()
+    {
+        LogParam Pid(uint pid) => new AnalogLogParam { ReadMethod = ErrorMessages.Message512, ReadAddress = pid, Scaling = new AnalogScaling() };
+        var rpm = Pid(0x0C);
+        var speed = Pid(0x0D);
+        var fuel = Pid(0x2F);
+        var other = new AnalogLogParam { ReadMethod = "other", ReadAddress = 0x2F, Scaling = new AnalogScaling() };
+        var excluded = LogParamFilterBase.Create("LogParamDetectorObdPid").Apply(new[] { rpm, speed, fuel, other }, new ObdEcu());
+        Assert.Equal(new[] { fuel }, excluded);
+    }
 }
