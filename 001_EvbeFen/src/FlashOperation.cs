@@ -87,15 +87,14 @@ internal class FlashOperation : LogSource {
     private void LoadBlocks() {
         System.Collections.Generic.List<FlashOperation.AddressBlock> found = new System.Collections.Generic.List<FlashOperation.AddressBlock>();
         int timeout;
-        // Receive returns false while data keeps arriving, so blocks accumulate until it reports
-        // true; the timeout is restored afterwards.
+        // Blocks accumulate while replies keep arriving; the timeout is restored afterwards.
         Session.Buffer.Send(new Request((byte)168, new byte[]{1}));
-        timeout = Session.Buffer.Timeout;
-        Session.Buffer.Timeout = 1000;
-        while (!Session.Buffer.Receive(out Reply reply)) {
+        timeout = Session.Buffer.ReadTimeout;
+        Session.Buffer.ReadTimeout = 1000;
+        while (Session.Buffer.ReceiveResponse(out Reply reply) == RegisterId.Reg00) {
             ParseBlocks(reply, found);
         }
-        Session.Buffer.Timeout = timeout;
+        Session.Buffer.ReadTimeout = timeout;
         blocks = found.ToArray();
     }
     private void MapParams() {

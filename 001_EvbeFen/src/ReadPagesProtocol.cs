@@ -118,7 +118,7 @@ class ReadPagesProtocol : LogSource
     bool TryClearLocalIds()
     {
         Reply reply;
-        return Session.Buffer.SendRequest(new Request(0x2C, new byte[] { 0xe0, 0x04 }), out reply) != RegisterId.Reg05;
+        return Session.Buffer.SendAndReceive(new Request(0x2C, new byte[] { 0xe0, 0x04 }), out reply) != RegisterId.Reg05;
     }
 
     /// <summary>
@@ -214,7 +214,7 @@ class ReadPagesProtocol : LogSource
             {
                 var item = new Request(0x2C, record.ToArray());
 
-                Session.Buffer.QueueRequest(item);
+                Session.Buffer.Send(item);
                 record.Clear();
 
                 stringInputIndex = 0;
@@ -226,7 +226,7 @@ class ReadPagesProtocol : LogSource
         if (stringInputIndex > 0)
         {
             var item = new Request(0x2C, record.ToArray());
-            Session.Buffer.QueueRequest(item);
+            Session.Buffer.Send(item);
         }
     }
 
