@@ -161,4 +161,7 @@ internal class TractionControlActivity : PresenterActivity
 internal static class LabelProvider
 {
     public static string Title => ResourceText.GetString(867297);
+
+    // The app's notification channel (made at start-up); its id is not among the app's strings.
+    public static string ChannelId => "general";
 }
