@@ -25,8 +25,8 @@ internal class FileListActivity2 : PresenterActivity {
             Cache.ActiveChanged += OnActiveChanged;
             Cache.ErrorRaised += OnErrorRaised;
             var index = Activity.Intent.GetIntExtra(ResourceText.GetString(860198), 0);
-            var module = LoggingPreferencesManager.Instance.ActiveRecord.Modules[index];
-            var mask = LoggingPreferencesManager.Instance.ActiveRecord.ModuleMask;
+            var module = LoggingPreferencesManager.Instance.ActiveRecord.Entries[index];
+            var mask = LoggingPreferencesManager.Instance.ActiveRecord.Checksum;
             // Any failure while loading leaves items null, and OnCreateWithState then shows the
             // waiting message instead of the list.
             try {
@@ -45,7 +45,7 @@ internal class FileListActivity2 : PresenterActivity {
             // This extra key differs from the one read in OnPreCreate; both fall back to module 0
             // when the extra is absent.
             var index = Activity.Intent.GetIntExtra(ResourceText.GetString(860176), 0);
-            var module = LoggingPreferencesManager.Instance.ActiveRecord.Modules[index];
+            var module = LoggingPreferencesManager.Instance.ActiveRecord.Entries[index];
             Activity.Title = module.Name;
             listView = Activity.FindViewById<global::Android.Widget.ListView>(2131165303);
             statusText = Activity.FindViewById<global::Android.Widget.TextView>(2131165276);

@@ -41,12 +41,6 @@ internal class ImageDescriptor
     public class TableOptions { public bool HasMaxima { get; set; } }
 
     /// <summary>
-    /// The tuning modules the image holds, and the mask of the items it permits.
-    /// </summary>
-    public ModuleDescriptor[] Modules { get; set; }
-    public uint ModuleMask { get; set; }
-
-    /// <summary>
     /// The header of the image: null when the image has none.
     /// </summary>
     public class ImageHeader
