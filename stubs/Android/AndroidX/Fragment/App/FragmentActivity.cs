@@ -1,4 +1,4 @@
-// Stand-in of AndroidX.Fragment.App.FragmentActivity: an activity; nothing more is called on it here.
+// Stand-in of AndroidX.Fragment.App.FragmentActivity: an activity with a manager of its fragments.
 using System;
 using Android.Runtime;
 
@@ -8,5 +8,8 @@ namespace AndroidX.Fragment.App
     {
         public FragmentActivity() { }
         protected FragmentActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        FragmentManager supportFragmentManager;
+        public FragmentManager SupportFragmentManager => supportFragmentManager ??= new FragmentManager(this);
     }
 }
