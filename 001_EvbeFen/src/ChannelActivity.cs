@@ -5,7 +5,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using EvbeFen.Android;
-using EvbeFen.Droid;
 using EvbeFen.XmlFiles;
 
 [Activity(Label = "Channel")]

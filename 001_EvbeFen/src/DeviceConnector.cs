@@ -172,7 +172,7 @@ internal class DeviceConnector : StoreProvider
             Android.Hardware.Usb.UsbDevice usbDevice = UsbBulkChannel.FindDeviceByName(context, deviceName);
 
             UsbDeviceReader reader = new UsbDeviceReader(usbManager, usbDevice);
-            reader.Disconnected += OnTransportChanged;
+            reader.StreamError += OnTransportChanged;
 
             transport = reader;
         }
