@@ -64,13 +64,13 @@ internal class RangeValueSettingsController
     [Bind(2131230986)]
     private Button HighDecreaseButton { get; set; }
 
-    private EcuSession Session { get; set; }
+    private TcmAdaptationService Session { get; set; }
 
     /// <inheritdoc/>
     public override void Init() {
         base.Init();
         this.Title = StringTable.GetString(107618);
-        this.Session = (EcuSession)SettingsManager.Instance.CurrentSession;
+        this.Session = (TcmAdaptationService)SettingsManager.Instance.CurrentSession;
     }
 
     /// <inheritdoc/>
