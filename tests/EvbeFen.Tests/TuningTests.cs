@@ -49,3 +49,29 @@ public class RomChecksumTests
         Assert.Equal(0u, memory.ReadUInt32(0xAC, EvbeFen.Endian.Big));
     }
 }
+
+public class PerformanceTimingTests
+{
+    // A run's trap time is interpolated between the two samples around the mark (0-100 km/h: 96 km/h at
+    // 800 ms, 108 km/h at 900 ms gives 833 ms), and the run ends once the speed limit is passed.
+    [Fact]
+    public void PerfRunnerInterpolatesTrapTimesAndStopsPastTheLimit()
+    {
+        var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+        var runner = (PerfRunner)RuntimeHelpers.GetUninitializedObject(typeof(PerfRunner));
+        var done = new System.Threading.ManualResetEvent(false);
+        typeof(PerfRunner).GetField("done", flags).SetValue(runner, done);
+        typeof(PerfRunner).GetField("minSpeed", flags).SetValue(runner, 100);
+        typeof(PerfRunner).GetMethod("Reset", flags).Invoke(runner, null);
+        var track = typeof(PerfRunner).GetMethod("Track", flags);
+        for (int i = 0; i <= 8; i++)
+            track.Invoke(runner, new object[] { i * 100, i * 12 });
+        Assert.False(done.WaitOne(0));
+        track.Invoke(runner, new object[] { 900, 108 });
+        Assert.True(done.WaitOne(0));
+        var results = (EvbeFen.Tools.PerfResults)typeof(PerfRunner).GetMethod("GetResults", flags).Invoke(runner, new object[] { new[] { PerfMeas.Time0To100kph, PerfMeas.Time0To60mph, PerfMeas.SpeedMax } });
+        Assert.Equal(833, results.Time0To100kph);
+        Assert.Equal(800 + 100 * (97 - 96) / 12, results.Time0To60mph);
+        Assert.Equal(108, results.SpeedMax);
+    }
+}
