@@ -176,8 +176,8 @@ internal class CanSnifferActivity : PresenterActivity
 			logger.RequestId = result;
 			logger.ResponseId = result2;
 			string text = CreateCaptureFilePath();
-			logger.StartRecording(text);
-			// The path is stored only after StartRecording returns. If it throws, captureFilePath
+			logger.StartLogging(text);
+			// The path is stored only after StartLogging returns. If it throws, captureFilePath
 			// stays null, so nothing is offered for sharing or deleted later.
 			captureFilePath = text;
 			isCapturing = true;
@@ -188,7 +188,7 @@ internal class CanSnifferActivity : PresenterActivity
 		{
 			try
 			{
-				logger.StopRecording();
+				logger.StopLogging();
 			}
 			finally
 			{

@@ -4,6 +4,7 @@ namespace Java.Lang
     public sealed class String : Object, ICharSequence
     {
         readonly string value;
+        public String() : this("") { }
         public String(string value) { this.value = value ?? ""; }
         public int Length() => value.Length;
         public char CharAt(int index) => value[index];
