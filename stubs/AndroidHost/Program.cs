@@ -31,7 +31,11 @@ namespace AndroidHost
             }
             try
             {
-                var appType = types.FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null);
+                // Each generation has its own [Application], as its own manifest would name it: MainApplication for
+                // generation B's launcher (on PresenterActivity), ApplicationHost for generation A's.
+                string appName = types.Any(t => t.Name == "PresenterActivity" && t.IsAssignableFrom(type)) ? "MainApplication" : "ApplicationHost";
+                var appTypes = types.Where(t => typeof(Application).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null).ToArray();
+                var appType = appTypes.FirstOrDefault(t => t.Name == appName) ?? appTypes.FirstOrDefault();
                 var application = appType == null ? new Application() : (Application)Create(appType);
                 device.Bind(application);
                 application.StartActivity(new Intent(application, type).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
