@@ -253,7 +253,7 @@ class PerformanceAnalyserActivity : PresenterActivity {
                 // Reset before the run so a state left over from an earlier run cannot trigger the
                 // start sound on the first change to tracking.
                 lastState = PerfRunner.RunState.Idle;
-                Runner.LogParams = LoggingPreferencesManager.Instance.GetLogParams( LoggingPreferencesManager.Instance.Catalog.Ecu );
+                Runner.LogParams = LoggingPreferencesManager.Instance.GetLogParams( LoggingPreferencesManager.Instance.Catalog.Ecm );
                 // Results are displayed even when the run was cancelled; only the finish sound
                 // depends on the token.
                 PerfResults     results = await Runner.MeasureAsync( selectedMeasurements, taskCancellationTokenSource.Token );
@@ -310,7 +310,7 @@ class PerformanceAnalyserActivity : PresenterActivity {
 
             NameValueCollection   data = PerfRunner.ToNameValues( displayResults );
 
-            format = LoggingPreferencesManager.Instance.Catalog.TemplateName;
+            format = LoggingPreferencesManager.Instance.Catalog.ProfileTitle;
 
             var renderer = new ImageRenderer();
             bytes = renderer.RenderPng( data, format );
