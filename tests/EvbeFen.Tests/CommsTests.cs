@@ -126,4 +126,41 @@ public class CommsTests
         Assert.Equal(new byte[] { 0x7E }, reply.Payload);
         Assert.Equal((0x10, 0xF1), (reply.Flags, reply.Version));
     }
+
+    class DemoModule : EcuDefinition
+    {
+        public override string DisplayName => ResourceText.GetString(10932); // a simulator's registry name
+        public override string ShortName => "";
+        public override EvbeFen.EcuType EcuType => EvbeFen.EcuType.Ecm;
+        public override string FamilyName => "";
+        public override bool RequiresSeedKey => false;
+        public override bool SupportsFlash => false;
+        public override bool SupportsDataRead => true;
+        public override TransferOptions MemoryLayout { get; } = new TransferOptions { Timeout = 0x7E0, MaxSize = 0x7E8 };
+        public override EvbeFen.Logging.LogParam[] LoadLogParams(string key) => new EvbeFen.Logging.LogParam[0];
+    }
+
+    class DemoVehicle : EcuProfile
+    {
+        public DemoVehicle() { AddModule(new DemoModule()); }
+        public override string ProfileName => "";
+        public override string ProfileTitle => "";
+        public override string ProfileCode => "";
+    }
+
+    [Fact]
+    public void DemoVehicleAnswersOverItsLink()
+    {
+        var profile = new DemoVehicle();
+        var link = new SerialLink(profile);
+        link.Initialize();
+        var session = new ChannelTransport(link, 500000, profile.Modules[0].MemoryLayout);
+        session.Connect();
+        Assert.Equal(new byte[] { 0xC0 }, session.Exchange(new Request(0x10, new byte[] { 0xC0 })).Payload);
+        // a module at other ids hears nothing: the read times out
+        session.Disconnect();
+        var other = new ChannelTransport(link, 500000, 0x7E1, 0x7E9) { ReadTimeout = 50 };
+        other.Connect();
+        Assert.Throws<MissingDataException>(() => other.Exchange(new Request(0x3E)));
+    }
 }
