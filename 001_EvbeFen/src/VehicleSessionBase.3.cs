@@ -116,6 +116,31 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 	}
 
 	/// <summary>
+	/// Looks the passcode up in the interface's store (NotFound is the accepted one, as the
+	/// passcode check reads it).
+	/// </summary>
+	public LookupResult GetVehicleInfo(string passcode)
+	{
+		return ((IFileStore)ActiveSession).FindLookup (passcode);
+	}
+
+	/// <summary>
+	/// Sets the interface's passcode.
+	/// </summary>
+	public void SelectVehicle(string passcode)
+	{
+		((IFileStore)ActiveSession).Select (passcode);
+	}
+
+	/// <summary>
+	/// Clears the interface's passcode: the command that does it is not in the code.
+	/// </summary>
+	public void ResetProfile()
+	{
+		throw new NotSupportedException ("The interface's passcode reset command is not known");
+	}
+
+	/// <summary>
 	/// Reads the vehicle chosen by name instead of the one the interface recognises.
 	/// </summary>
 	public Task SwitchVehicleAsync(string name, StatusHandler notify, CancellationToken cancellationToken)
