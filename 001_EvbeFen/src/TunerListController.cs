@@ -129,7 +129,7 @@ internal class TunerListController : HudViewControllerBase
             var source = new ApiClient3();
             // Both arrays start empty rather than null, so RefreshList and the search filter work
             // before this load completes.
-            allTuners = await source.ListTuners(cancellationSource.Token);
+            allTuners = await source.GetTunersAsync(cancellationSource.Token);
             filteredTuners = allTuners;
             RefreshList();
         }

@@ -1,0 +1,22 @@
+// Names for the resource ids that the performance analyser and the module values screen use by number (the numbers stay as the code has them).
+namespace DrareTo {
+	public partial class Resource {
+		public partial class Id {
+			public const int ModuleValuesStatus = 2131165276;
+			public const int PerfMeasNames = 2131165413;
+			public const int PerfProgress = 2131165407;
+			public const int PerfResults = 2131165414;
+			public const int PerfSave = 2131165392;
+			public const int PerfSend = 2131165383;
+			public const int PerfStartStop = 2131165185;
+			public const int PerfStatus = 2131165401;
+		}
+		public partial class Layout {
+			public const int module_values = 2131296367;
+			public const int performance_analyser = 2131296342;
+		}
+		public partial class Menu {
+			public const int performance_analyser = 2131361807;
+		}
+	}
+}
