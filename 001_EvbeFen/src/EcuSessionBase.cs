@@ -21,7 +21,7 @@ internal abstract class EcuSessionBase
 
     protected abstract byte XorKey { get; }
 
-    public abstract void ExecuteTransfer(string calId, ProgressCallback progress);
+    public abstract void ExecuteTransfer(string calId, LogMessageHandler progress);
 
     protected IEcuSession VehicleInterface => _vehicleInterface;
     protected EcuProvider SessionContext => _sessionContext;
@@ -117,7 +117,7 @@ internal abstract class EcuSessionBase
         return romInfo.StdSum;
     }
 
-    public virtual void ExecuteRoutine(string calId, ProgressCallback progress)
+    public virtual void ExecuteRoutine(string calId, LogMessageHandler progress)
     {
         throw new NotSupportedException();
     }
@@ -610,7 +610,7 @@ internal abstract class EcuSessionBase
         return args.Answer.Result;
     }
 
-    protected void PollUntil(ProtocolHandler2 handler, int holdMilliseconds, Func<ProtocolHandler2, bool> isWaiting, ProgressCallback progress)
+    protected void PollUntil(ProtocolHandler2 handler, int holdMilliseconds, Func<ProtocolHandler2, bool> isWaiting, LogMessageHandler progress)
     {
         int oldTimeout = handler.ReadTimeout;
         handler.ReadTimeout = 500;
@@ -658,7 +658,7 @@ internal abstract class EcuSessionBase
         }
     }
 
-    protected void RunWithRetry(ProtocolHandler2 handler, int holdMilliseconds, Request request, ProgressCallback progress)
+    protected void RunWithRetry(ProtocolHandler2 handler, int holdMilliseconds, Request request, LogMessageHandler progress)
     {
         PollUntil(handler, holdMilliseconds, h => h.TryExchange(request, out Response _) != FaultCode.Ok, progress);
     }
@@ -699,7 +699,7 @@ internal abstract class EcuSessionBase
         return false;
     }
 
-    protected void LoadModules(ProgressCallback progress)
+    protected void LoadModules(LogMessageHandler progress)
     {
         Type procedureType = SessionContext.ItemType;
         if (procedureType != null)

@@ -29,12 +29,12 @@ internal class PageImporter : DiagnosticServiceBase
             cancellationToken));
     }
 
-    public string Detect(ProgressCallback progressMessage)
+    public string Detect(LogMessageHandler progressMessage)
     {
         return DetectWithCancellation(progressMessage, CancellationToken.None);
     }
 
-    public string DetectWithCancellation(ProgressCallback progressMessage,
+    public string DetectWithCancellation(LogMessageHandler progressMessage,
                                          CancellationToken cancellationToken)
     {
         // Returns early when another device answers, so the identifier is not read in that case.
@@ -57,7 +57,7 @@ internal class PageImporter : DiagnosticServiceBase
         return string.Format(StringTable.GetString(36440), vd.Summary);
     }
 
-    bool DetectConflictingDevice(ProgressCallback progressMessage,
+    bool DetectConflictingDevice(LogMessageHandler progressMessage,
                                  CancellationToken cancellationToken)
     {
         if (progressMessage != null)
@@ -102,7 +102,7 @@ internal class PageImporter : DiagnosticServiceBase
         return false;
     }
 
-    string PopulateVin(ProgressCallback progressMessage,
+    string PopulateVin(LogMessageHandler progressMessage,
                        CancellationToken cancellationToken)
     {
         if (progressMessage != null)

@@ -15,7 +15,7 @@ using EvbeFen.Android.Viewtiful;
 internal class QuickListScreen : HudViewControllerBase
 {
     private int mode;
-    private StatusMonitor.ChangedEventArgs lastChange;
+    private ReadinessMonitor.ChangedEventArgs lastChange;
     private QuickListItem[] items;
     private Google.Android.Material.Button.MaterialButtonToggleGroup modeToggleGroup;
     private Button leftButton;
@@ -23,7 +23,7 @@ internal class QuickListScreen : HudViewControllerBase
     private ListView itemsList;
     private TextView messageText;
 
-    private StatusMonitor monitor;
+    private ReadinessMonitor monitor;
 
     protected override int LayoutId
     {
@@ -69,7 +69,7 @@ internal class QuickListScreen : HudViewControllerBase
         set { messageText = value; }
     }
 
-    private StatusMonitor Monitor
+    private ReadinessMonitor Monitor
     {
         get { return monitor; }
         set { monitor = value; }
@@ -81,10 +81,10 @@ internal class QuickListScreen : HudViewControllerBase
 
         Title = StringTable.GetString(85390);
         SetKeepScreenOn(true);
-        // The current session is cast to StatusMonitor, so a session of any other type throws
+        // The current session is cast to ReadinessMonitor, so a session of any other type throws
         // here; a null session leaves Monitor null, and UpdateView then shows the no-monitor
         // message.
-        Monitor = (StatusMonitor)SettingsManager.Instance.CurrentSession;
+        Monitor = (ReadinessMonitor)SettingsManager.Instance.CurrentSession;
         if (Monitor != null)
         {
             Monitor.Changed += OnMonitorChanged;
@@ -230,7 +230,7 @@ internal class QuickListScreen : HudViewControllerBase
         ((QuickListAdapter)ItemsList.Adapter).NotifyDataSetChanged();
     }
 
-    private QuickListItem BuildItem(StatusMonitor.EntryInfo entry, bool useAlternate)
+    private QuickListItem BuildItem(ReadinessMonitor.EntryInfo entry, bool useAlternate)
     {
         var newValue = (useAlternate ? entry.Right : entry.Left);
         string strImg = "";
@@ -239,15 +239,15 @@ internal class QuickListScreen : HudViewControllerBase
         int imageId = -1;
         switch(newValue)
         {
-            case StatusMonitor.ItemState.Unset:
+            case ReadinessMonitor.ItemState.Unset:
                 strImg = StringTable.GetString(85128);
                 imageId = Resource.Drawable.status_unset;
                 break;
-            case StatusMonitor.ItemState.On:
+            case ReadinessMonitor.ItemState.On:
                 strImg = StringTable.GetString(111378);
                 imageId = Resource.Drawable.status_on;
                 break;
-            case StatusMonitor.ItemState.Off:
+            case ReadinessMonitor.ItemState.Off:
                 strImg = StringTable.GetString(111110);
                 imageId = Resource.Drawable.status_off;
                 break;
@@ -255,7 +255,7 @@ internal class QuickListScreen : HudViewControllerBase
 
         // Unset entries use the theme's secondary text colour so they read as dimmed; On and Off
         // use the primary colour.
-        var colorAttr = (newValue == StatusMonitor.ItemState.Unset
+        var colorAttr = (newValue == ReadinessMonitor.ItemState.Unset
             ? Android.Resource.Attribute.TextColorSecondary
             : Android.Resource.Attribute.TextColorPrimary);
 
@@ -268,7 +268,7 @@ internal class QuickListScreen : HudViewControllerBase
         return item;
     }
 
-    private void OnMonitorChanged(object sender, StatusMonitor.ChangedEventArgs e)
+    private void OnMonitorChanged(object sender, ReadinessMonitor.ChangedEventArgs e)
     {
         // Only the latest change is kept; ShowList rebuilds the items from it for the current
         // mode.

@@ -67,7 +67,7 @@ internal class SettingsManager : VehicleInterfaceSessionBase<DrareTo.Settings>
 			{StringTable.GetString(118001), typeof(SharedPortSession)},
 			{StringTable.GetString(117988), typeof(AccelerationTestRunner)},
 			{StringTable.GetString(144144), typeof(BlockWriter)},
-			{StringTable.GetString(144134), typeof(StatusMonitor)},
+			{StringTable.GetString(144134), typeof(ReadinessMonitor)},
 			{StringTable.GetString(144185), typeof(TraceHandler)},
 			{StringTable.GetString(144166), typeof(CaptureHandler)},
 			{StringTable.GetString(144211), typeof(AppState)},

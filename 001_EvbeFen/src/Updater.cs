@@ -41,12 +41,12 @@ internal class Updater
     {
     }
 
-    public async Task<bool> UpdateAsync(ProgressCallback progress, CancellationToken cancellationToken)
+    public async Task<bool> UpdateAsync(LogMessageHandler progress, CancellationToken cancellationToken)
     {
         return await UpdateAsync(null, progress, cancellationToken);
     }
 
-    public async Task<bool> UpdateAsync(string packageName, ProgressCallback progress, CancellationToken cancellationToken)
+    public async Task<bool> UpdateAsync(string packageName, LogMessageHandler progress, CancellationToken cancellationToken)
     {
         progress?.Invoke(StringTable.GetString(43006), -1);
         try

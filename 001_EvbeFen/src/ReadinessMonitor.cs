@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using EvbeFen;
 
-internal class StatusMonitor : BackgroundDispatcher
+internal class ReadinessMonitor : BackgroundDispatcher
 {
     private static readonly string[] ContinuousMonitorNames = new string[]
     {
@@ -38,7 +38,7 @@ internal class StatusMonitor : BackgroundDispatcher
 
     public event EventHandler<ChangedEventArgs> Changed;
 
-    public StatusMonitor(IEcuSession session, EcuProvider provider) : base(session, provider)
+    public ReadinessMonitor(IEcuSession session, EcuProvider provider) : base(session, provider)
     {
         ecu = provider.EcmEntry;
         handler = CreateRequest(Ecu, ReadContext.ObdReadiness);
