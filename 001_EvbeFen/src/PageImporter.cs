@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-internal class PageImporter : DiagnosticServiceBase
+internal class PageImporter : BaseService
 {
     private const string OtherDeviceMessage = "There seems to be another device connected to the CANbus making OBD requests.\nThis will conflict with OBD requests made by the EvbeFen Vehicle Interface.\n\nExamples of aftermarket devices that could cause this problem include:\n- Dashcams\n- Security systems\n- Hardware dashboards\n\nPlease contact your installer to check if this could be the case.\n";
     private const string VehicleNotFoundMessage = "No vehicle was recognised.\nIf you're positive that this vehicle is supported, please send the diagnostic log to EvbeFen support.";
