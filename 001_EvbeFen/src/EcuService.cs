@@ -1,6 +1,6 @@
 using System;
 
-abstract class EcuService : EcuServiceBase
+abstract class EcuService : BaseService
 {
     protected EcuService(IEcuSession session, EcuProvider provider)
         : base(session, provider)

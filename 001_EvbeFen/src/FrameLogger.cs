@@ -5,7 +5,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 
-class FrameLogger : EcuTaskBase
+class FrameLogger : BaseService
 {
     private object syncRoot = new object();
 
@@ -178,7 +178,7 @@ class FrameLogger : EcuTaskBase
             VehicleInterface.SelectBank(this.BufferSize);
             VehicleInterface.ConfigureTiming(AutoFlush, TxCanId, RxCanId);
             this.stream = new FileStream(path, FileMode.Create, FileAccess.Write);
-            VehicleInterface.FrameReceived += this.OnFrameReceived;
+            VehicleInterface.PacketReceived += this.OnFrameReceived;
             this.IsLogging = true;
         }
         catch
@@ -207,7 +207,7 @@ class FrameLogger : EcuTaskBase
         // The flag is cleared and the handler removed before the stream is closed, so the stop
         // sequence does not wait on frames while holding the lock.
         this.IsLogging = false;
-        VehicleInterface.FrameReceived -= this.OnFrameReceived;
+        VehicleInterface.PacketReceived -= this.OnFrameReceived;
         lock (this.syncRoot)
         {
             this.stream.Dispose();

@@ -22,19 +22,19 @@ class TcmAdaptationService : EcuService
         _handler = CreateRequest(EcuInfo);
     }
 
-    protected override void OnActivated()
+    protected override void OnStart()
     {
         // The base activation runs before the handler is registered.
-        base.OnActivated();
+        base.OnStart();
         ExecuteOrRollback(EcuInfo, Handler);
     }
 
-    protected override void OnDeactivated()
+    protected override void OnStop()
     {
         // This step is the reverse of OnActivated: the handler is released before the base
         // deactivates.
         AtomicVIAction(EcuInfo, Handler);
-        base.OnDeactivated();
+        base.OnStop();
     }
 
     public async Task<TimingParams> ReadEcuInfoAsync()

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 
 
-internal class TroubleCodeService : EcuServiceBase
+internal class TroubleCodeService : BaseService
 {
     private readonly Dictionary<EcuInfo2, KeyValueStoreBase> codeTables;
 
