@@ -6,7 +6,6 @@ using Android.Views;
 using EvbeFen.XmlFiles;
 using DrareTo;
 
-[Activity(Label = "Dashboard")]
 internal partial class DashboardActivity : PresenterActivity
 {
     private partial class DashboardPageController : LocationTracker<DashboardFileStore, DashboardActivity>, IJoypadListener

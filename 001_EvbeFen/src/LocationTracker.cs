@@ -308,7 +308,7 @@ internal class LocationTracker<TLogger, TActivity> : ActivityHostBase<TActivity>
 
     private void ShowNotification(string title, string text)
     {
-        Notification notification = new AndroidX.Core.App.NotificationCompat.Builder(this.Activity, LabelProvider.NotificationChannelId)
+        Notification notification = new AndroidX.Core.App.NotificationCompat.Builder(this.Activity, LabelProvider.ChannelId)
             .SetContentTitle(title)
             .SetContentText(text)
             .SetSmallIcon(2131099689)

@@ -16,7 +16,7 @@ class SilentForegroundService : Service
 
     public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
     {
-        Notification notification = new NotificationCompat.Builder(this, LabelProvider.AppName)
+        Notification notification = new NotificationCompat.Builder(this, LabelProvider.ChannelId)
             .SetContentTitle(ResourceText.GetString2(860975))
             .SetContentText(ResourceText.GetString2(860954))
             .SetSmallIcon(Resource.Drawable.DefaultAppIconsAppIconForeground)
