@@ -8,7 +8,7 @@ using Android.Views;
 using Android.Widget;
 
 [Activity(Label = "Evbefen Account")]
-class AccountActivity : PresenterActivity
+class CloudAccountActivity : PresenterActivity
 {
     /// <summary>
     /// Request codes must stay distinct; OnActivityResult2 routes on them.
@@ -23,7 +23,7 @@ class AccountActivity : PresenterActivity
     /// <summary>
     /// This inner class provides basic sign-in/out functionality for the EvbeFen Cloud system. 
     /// </summary>
-    class AccountView : ActivityHostBase<AccountActivity>
+    class AccountView : ActivityHostBase<CloudAccountActivity>
     {
         TextView accountTextView;
         Button createAccountButton;

@@ -26,11 +26,11 @@ internal static class DialogHelper
         string title = ResourceText.GetString(875506);
         string message = ResourceText.GetString(875482);
 
-        // Same layout as the first prompt, but confirming opens AccountActivity.
+        // Same layout as the first prompt, but confirming opens CloudAccountActivity.
         new AlertDialog.Builder(activity)
             .SetTitle(title)
             .SetMessage(message)
-            .SetPositiveButton(ResourceText.GetString(875432), (sender, e) => activity.StartActivity(typeof(AccountActivity)))
+            .SetPositiveButton(ResourceText.GetString(875432), (sender, e) => activity.StartActivity(typeof(CloudAccountActivity)))
             .SetNegativeButton(ResourceText.GetString(875438), (sender, e) => { })
             .Create()
             .Show();

@@ -2,7 +2,6 @@ using Android.App;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
-using DrareTo.Libs.Utilities;
 using System;
 using System.Diagnostics;
 using System.Threading;

@@ -3,7 +3,6 @@ using Android.Content;
 using Android.OS;
 using AndroidX.Fragment.App;
 using EvbeFen.Android;
-using EvbeFen.Common;
 using EvbeFen.XmlFiles;
 using System.Collections.Generic;
 using Toolbar = Android.Widget.Toolbar;

@@ -207,7 +207,7 @@ internal class SettingsActivity : PresenterActivity
 
         if (tag == ResourceText.GetString(845201))
         {
-            StartActivityOnce(typeof(AccountActivity), REQUEST_ACCOUNT);
+            StartActivityOnce(typeof(CloudAccountActivity), REQUEST_ACCOUNT);
         }
         else if (tag == ResourceText.GetString(845199))
         {

@@ -19,7 +19,6 @@ using Android.Views;
 using Android.Widget;
 using EvbeFen.Android;
 using DrareTo;
-using Lzma;
 using Newtonsoft.Json;
 using OxyPlot;
 using SkiaSharp;

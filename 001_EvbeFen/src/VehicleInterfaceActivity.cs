@@ -7,7 +7,6 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using EvbeFen.Android;
-using EvbeFen.EliteFsdk;
 using DrareTo.Droid;
 
 [Activity(Label = "Vehicle Interface")]
