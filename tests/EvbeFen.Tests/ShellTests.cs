@@ -82,3 +82,23 @@ public class GenerationBSessionTests
         Assert.Equal(2, changes);
     }
 }
+
+[Collection("Android device")]
+public class GenerationBStartTests
+{
+    [Fact]
+    public void OnlyParameterMapsAreClaimedAndOneThatFailsToInstallIsShownAsAnError()
+    {
+        Dispatcher.Initialize(new Application());
+        var manager = LoggingPreferencesManager.Instance;
+        var notices = new System.Collections.Generic.List<NotificationEventArgs>();
+        manager.DataChanged += (sender, e) => notices.Add(e);
+
+        Assert.False(manager.CanHandle("map.edf"));
+        Assert.Empty(notices);
+        Assert.True(manager.CanHandle(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "no such map.PDM")));
+        var notice = Assert.Single(notices);
+        Assert.True(notice.IsPersistent);
+        Assert.Equal(5000, notice.TimeoutMs);
+    }
+}
