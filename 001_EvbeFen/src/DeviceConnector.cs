@@ -152,7 +152,7 @@ internal class DeviceConnector : StoreProvider
             }
         }
 
-        names.AddRange(knownDevices.Select(d => "BT:" + d.Name));
+        names.AddRange(knownDevices.Select(d => "WIFI:" + d.Name));
         return names.ToArray();
     }
 
@@ -178,7 +178,7 @@ internal class DeviceConnector : StoreProvider
         }
         else if (name.StartsWith("BT:", StringComparison.Ordinal))
         {
-            string deviceName = name[10..];
+            string deviceName = name[3..];
 
 
             SocketConnection connection = new SocketConnection(context, deviceName);
@@ -188,7 +188,7 @@ internal class DeviceConnector : StoreProvider
         }
         else if (name.StartsWith("WIFI:", StringComparison.Ordinal))
         {
-            string deviceName = name[12..];
+            string deviceName = name[5..];
             EvbeFen.Android.BleDevice bleDevice = knownDevices.FirstOrDefault(d => d.Name == deviceName);
 
             if (bleDevice == null)
