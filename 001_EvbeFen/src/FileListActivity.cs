@@ -105,51 +105,51 @@ internal class FileListActivity : PresenterActivity
             return;
 
         // Switch on the item id
-        switch (Fnv1aHasher.ComputeHash(id))
+        switch (id)
         {
-            case 282050438:
+            case BuildConfig.sIdMyFilesOriginal:
                 if (id == BuildConfig.sIdMyFilesOriginal)
                 {
                     ShowFolderActivity(1, BuildConfig.sMyOriginalFilesFolderFullName);
                 }
                 break;
 
-            case 301389947:
+            case BuildConfig.sIdMyFilesDashboards:
                 if (id == BuildConfig.sIdMyFilesDashboards)
                 {
                     StartActivityOnce(typeof(DashboardActivity2));
                 }
                 break;
 
-            case 2130520105:
+            case BuildConfig.sIdMyFilesBenchMaps:
                 if (id == BuildConfig.sIdMyFilesBenchMaps)
                 {
                     ShowFolderActivity(5, BuildConfig.sMyBenchFilesFolderFullName);
                 }
                 break;
 
-            case 2418464355:
+            case BuildConfig.sIdMyFilesMaps:
                 if (id == BuildConfig.sIdMyFilesMaps)
                 {
                     ShowFolderActivity(4, BuildConfig.sMyMapFilesFolderFullName);
                 }
                 break;
 
-            case 2425918073:
+            case BuildConfig.sIdMyFilesLogs:
                 if (id == BuildConfig.sIdMyFilesLogs)
                 {
                     ShowFolderActivity(3, BuildConfig.sMyLoggerFilesFolderFullName);
                 }
                 break;
 
-            case 2564417619:
+            case BuildConfig.sIdMyFilesModified:
                 if (id == BuildConfig.sIdMyFilesModified)
                 {
                     ShowFolderActivity(2, BuildConfig.sMyModifiedFilesFolderFullName);
                 }
                 break;
 
-            case 2715646961:
+            case BuildConfig.sIdMyFilesDownloaded:
                 if (id == BuildConfig.sIdMyFilesDownloaded)
                 {
                     // Downloaded files are listed from the device downloads path, not from the
