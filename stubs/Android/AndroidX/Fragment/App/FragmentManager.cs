@@ -1,4 +1,4 @@
-// Stand-in of AndroidX.Fragment.App.FragmentManager: the fragments shown in an activity's containers and the back stack of replace transactions (a transaction runs when committed).
+// Stand-in of AndroidX.Fragment.App.FragmentManager: the fragments shown in an activity's containers and the back stack of add and replace transactions (a transaction runs when committed).
 using System.Collections.Generic;
 using Android.Views;
 
@@ -67,11 +67,11 @@ namespace AndroidX.Fragment.App
             foreach (Fragment fragment in record.Removed) Add(record.ContainerId, fragment, fragment.Tag);
         }
 
-        internal void Replace(int containerId, Fragment fragment, string tag, string backStackName, bool addToBackStack)
+        internal void Replace(int containerId, Fragment fragment, string tag, string backStackName, bool addToBackStack, bool keepShown)
         {
             var record = new Record { Name = backStackName, ContainerId = containerId, Added = fragment };
             foreach (var entry in shown.ToArray())
-                if (entry.ContainerId == containerId) { Remove(entry.Fragment); record.Removed.Add(entry.Fragment); }
+                if (entry.ContainerId == containerId && !keepShown) { Remove(entry.Fragment); record.Removed.Add(entry.Fragment); }
             Add(containerId, fragment, tag);
             if (addToBackStack) backStack.Add(record);
         }

@@ -1,4 +1,4 @@
-// Stand-in of AndroidX.Fragment.App.FragmentTransaction: one replace in a container, optionally kept on the back stack; Commit runs it.
+// Stand-in of AndroidX.Fragment.App.FragmentTransaction: one add or replace in a container, optionally kept on the back stack; Commit runs it.
 namespace AndroidX.Fragment.App
 {
     public class FragmentTransaction : Java.Lang.Object
@@ -9,6 +9,7 @@ namespace AndroidX.Fragment.App
         string tag;
         string backStackName;
         bool addToBackStack;
+        bool add;
 
         internal FragmentTransaction(FragmentManager manager) { this.manager = manager; }
 
@@ -17,6 +18,13 @@ namespace AndroidX.Fragment.App
             containerId = containerViewId;
             this.fragment = fragment;
             this.tag = tag;
+            return this;
+        }
+
+        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag)
+        {
+            Replace(containerViewId, fragment, tag);
+            add = true;
             return this;
         }
 
@@ -29,7 +37,7 @@ namespace AndroidX.Fragment.App
 
         public int Commit()
         {
-            manager.Replace(containerId, fragment, tag, backStackName, addToBackStack);
+            manager.Replace(containerId, fragment, tag, backStackName, addToBackStack, add);
             return 0;
         }
     }
