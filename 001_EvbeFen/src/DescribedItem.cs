@@ -1,7 +1,7 @@
 /// <summary>
 /// Numbered item carrying two texts.
 /// </summary>
-class DescribedItem : NumberedItem
+class NumberedDescribedItem : NumberedItem
 {
     private readonly string _first;
 
@@ -11,7 +11,7 @@ class DescribedItem : NumberedItem
 
     public string Second => _second;
 
-    public DescribedItem(uint mask, int number, string first, string second) : base(mask, number)
+    public NumberedDescribedItem(uint mask, int number, string first, string second) : base(mask, number)
     {
         _first = first;
         _second = second;

@@ -120,7 +120,7 @@ internal class EntryTable
                 int tag = reader.ReadByte(offset + 8u);
                 string text = reader.ReadStringRef(offset + 12u, false);
                 string description = reader.ReadStringRef(offset + 16u, false);
-                return new DescribedItem(id, tag, text, description);
+                return new NumberedDescribedItem(id, tag, text, description);
             }
             // An unknown kind aborts the whole constructor, so no partial table is ever kept.
             default:

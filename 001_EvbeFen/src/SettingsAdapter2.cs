@@ -64,7 +64,7 @@ class SettingsAdapter2 : BaseAdapter<MaskedItem>
                 return 5;
             case FormattedNumberItem _:
                 return 6;
-            case DescribedItem _:
+            case NumberedDescribedItem _:
                 return 7;
             default:
                 throw new Exception(ResourceText.GetString(860670));
@@ -178,7 +178,7 @@ class SettingsAdapter2 : BaseAdapter<MaskedItem>
 
             view.SetOnClickListener(null);
 
-        } else if (vclView is DescribedItem VVDescribedItem)
+        } else if (vclView is NumberedDescribedItem VVDescribedItem)
         {
             view = convertView ?? LayoutInflater.FromContext(context).Inflate(Resource.Layout.LVMessageItem, null);
             view.FindViewById<TextView>(Resource.Id.txtLabel).Text = VVDescribedItem.First;
@@ -226,7 +226,7 @@ class SettingsAdapter2 : BaseAdapter<MaskedItem>
             return ResourceText.GetString(860614);
     }
 
-    private string DescribedItem_ItemValue(DescribedItem VVDescribedItem, int pos)
+    private string DescribedItem_ItemValue(NumberedDescribedItem VVDescribedItem, int pos)
     {
         string[] descriptions = VVDescribedItem.Second.Split('\n');
         if (pos >= 0 && pos < descriptions.Length)

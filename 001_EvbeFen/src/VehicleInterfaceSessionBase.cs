@@ -34,6 +34,8 @@ internal abstract class VehicleInterfaceSessionBase<TSettings> where TSettings :
 
     IReadOnlyDictionary<EcuInfo2, string> itemNames;
 
+    IReadOnlyDictionary<EcuInfo2, string> itemData;
+
     IReadOnlyDictionary<EcuInfo2, DeviceProfile> itemStates;
 
     DeviceProfile resultState;
@@ -136,6 +138,15 @@ internal abstract class VehicleInterfaceSessionBase<TSettings> where TSettings :
     public IReadOnlyDictionary<EcuInfo2, string> ItemNames {
         get {
             return itemNames;
+        }
+    }
+
+    /// <summary>
+    /// The name of the map each ECU that is unlocked with a seed key runs.
+    /// </summary>
+    public IReadOnlyDictionary<EcuInfo2, string> ItemData {
+        get {
+            return itemData;
         }
     }
 
@@ -335,6 +346,7 @@ internal abstract class VehicleInterfaceSessionBase<TSettings> where TSettings :
             currentVehicle = null;
             isVehicleSelected = false;
             itemNames = null;
+            itemData = null;
             itemStates = null;
             resultState = null;
             readValue = null;
@@ -561,6 +573,58 @@ internal abstract class VehicleInterfaceSessionBase<TSettings> where TSettings :
         }
 
         itemNames = names;
+    }
+
+    /// <summary>
+    /// Reads the map name of each ECU that is unlocked with a seed key.
+    /// </summary>
+    protected void LoadItemValues()
+    {
+        var names = new Dictionary<EcuInfo2, string>();
+        foreach (EcuInfo2 ecu in CurrentVehicle.Entries.Where(e => e.SupportsReadout))
+        {
+            names[ecu] = ReadFromEcu(ecu, reader => reader.ReadMapName());
+        }
+        itemData = names;
+    }
+
+    /// <summary>
+    /// Reads the device profile of each ECU that is unlocked with a seed key; the ECM's is the ResultState
+    /// (Blank when there is no ECM or its profile was not read).
+    /// </summary>
+    protected void LoadItemStates()
+    {
+        var states = new Dictionary<EcuInfo2, DeviceProfile>();
+        foreach (EcuInfo2 ecu in CurrentVehicle.Entries.Where(e => e.SupportsReadout))
+        {
+            states[ecu] = ReadFromEcu(ecu, reader => reader.ReadProfile());
+        }
+        itemStates = states;
+
+        EcuInfo2 ecm = CurrentVehicle.EcmEntry;
+        resultState = ecm != null && states.TryGetValue(ecm, out DeviceProfile profile) ? profile : DeviceProfile.Blank;
+    }
+
+    T ReadFromEcu<T>(EcuInfo2 ecu, Func<RomPatchReader, T> read)
+    {
+        ProtocolHandler2 handler = CreateRequest(ecu, ReadContext.Default);
+        handler.Connect();
+        try
+        {
+            ecu.OnSuccessGroup?.Replay(handler);
+            try
+            {
+                return read(new RomPatchReader(ecu, handler));
+            }
+            finally
+            {
+                ecu.OnCompletionGroup?.Replay(handler);
+            }
+        }
+        finally
+        {
+            handler.Disconnect();
+        }
     }
 
     /// <summary>
