@@ -177,6 +177,8 @@ internal abstract class EcuInfo2
     public virtual string[] FilterNames => Tags;
     public virtual string[] Tags => LogFieldNames;
     public virtual string[] LogFieldNames => new string[0];
+    // The tool sessions the module offers (session keys; a TPMS module names its TPMS tool).
+    public virtual string[] SupportedItems => Aliases;
     public virtual string[] Aliases => AliasNames;
     public virtual string[] AliasNames => SoftwareNumbers;
     public virtual string[] SoftwareNumbers => new string[0];

@@ -662,7 +662,7 @@ internal class SettingsManager : VehicleInterfaceSessionBase<DrareTo.Settings>
 	{
 		foreach (ParamRef paramRef in profile.ParamRefs)
 		{
-			if (paramRef.MatchesLogParam(param))
+			if (paramRef.Matches(param))
 				return true;
 		}
 
