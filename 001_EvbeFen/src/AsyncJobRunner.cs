@@ -24,7 +24,7 @@ internal class AsyncJobRunner : AsyncChannel
 	private void RunConnectSequence()
 	{
 		this.Errors.SetMode(3);
-		EcuService.ReadVerified(this.Errors, 774, this.ShortTimeout);
+		EcuService.ReadVerified(this.Errors, 774, ShortTimeout);
 		EcuService.SendWrite(this.Errors, 774);
 		this.Errors.SetMode(1);
 	}
@@ -32,7 +32,7 @@ internal class AsyncJobRunner : AsyncChannel
 	private void RunDisconnectSequence()
 	{
 		this.Errors.SetMode(3);
-		EcuService.ReadVerified(this.Errors, 771, this.LongTimeout);
+		EcuService.ReadVerified(this.Errors, 771, LongTimeout);
 		EcuService.SendWrite(this.Errors, 771);
 		this.Errors.SetMode(1);
 	}

@@ -99,6 +99,12 @@ abstract class BaseService
         }
     }
 
+    // The names the services call these by.
+    protected ProtocolHandler2 CreateHandler(EcuInfo2 op) => CreateRequest(op);
+    protected void RemoveHandler(EcuInfo2 op, ProtocolHandler2 runner) => AtomicVIAction(op, runner);
+    protected void ReleaseRequest(EcuInfo2 op, ProtocolHandler2 runner) => AtomicVIAction(op, runner);
+    protected void CloseRequest(EcuInfo2 op, ProtocolHandler2 runner) => AtomicVIAction(op, runner);
+
     protected ProtocolHandler2 CreateRequest(EcuInfo2 op)
     {
         return CreateRequest(op, ReadContext.Default);

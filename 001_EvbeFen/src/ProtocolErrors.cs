@@ -25,3 +25,5 @@ internal class ResultException : ProtocolException { public ResultException() : 
 internal class InvalidLengthException : ProtocolException { public InvalidLengthException() : base("Invalid length") { } }
 internal class UnexpectedResponseException : ProtocolException { public UnexpectedResponseException() : base("Unexpected response") { } }
 internal class InsufficientDataException : ProtocolException { public InsufficientDataException() : base("Insufficient data") { } }
+internal class CodeReadException : ProtocolException { public CodeReadException() : base("No reply") { } }
+internal class BusyException : ProtocolException { public BusyException() : base("Busy") { } }

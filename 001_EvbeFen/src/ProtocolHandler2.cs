@@ -220,13 +220,13 @@ internal abstract class ProtocolHandler2
 	{
 		return status switch
 		{
-			FaultCode.Fault1 => new MissingDataException(),
+			FaultCode.Fault1 => new CodeReadException(),
 			FaultCode.Fault4 => new ChecksumException(),
 			FaultCode.Fault5 => new TimeoutException(),
 			FaultCode.Fault6 => new VersionMismatchException(),
 			FaultCode.Fault7 => new AuthenticationException(),
 			FaultCode.Fault8 => new BufferOverflowException(),
-			FaultCode.Fault9 => new UnexpectedEndException(),
+			FaultCode.Fault9 => new BusyException(),
 			FaultCode.Fault10 => new InvalidStateException(),
 			FaultCode.Fault11 => new UnsupportedOperationException(),
 			FaultCode.Fault12 => new BadFormatException(),
@@ -311,6 +311,8 @@ internal abstract class ProtocolHandler2
 	{
 		ExchangeByteCommand(16, value);
 	}
+
+	public void SetMode(byte mode) => SetValue16(mode);
 
 	public FaultCode TryReadBlock(byte id, out byte[] data)
 	{

@@ -166,19 +166,19 @@ class TcmAdaptationService : EcuService
         var low = response[1];
         // The high byte maps bits 7..0 to Flag1..Flag8, and the low byte maps bits 4..0 to
         // Flag9..Flag13. Bits 7..5 of the low byte are not read.
-        result.Flag4 = EndianBitConverter.eackbulvdoqc(high, 4);
-        result.Flag5 = EndianBitConverter.eackbulvdoqc(high, 3);
-        result.Flag6 = EndianBitConverter.eackbulvdoqc(high, 2);
-        result.Flag1 = EndianBitConverter.eackbulvdoqc(high, 7);
-        result.Flag2 = EndianBitConverter.eackbulvdoqc(high, 6);
-        result.Flag3 = EndianBitConverter.eackbulvdoqc(high, 5);
-        result.Flag7 = EndianBitConverter.eackbulvdoqc(high, 1);
-        result.Flag8 = EndianBitConverter.eackbulvdoqc(high, 0);
-        result.Flag9 = EndianBitConverter.eackbulvdoqc(low, 4);
-        result.Flag10 = EndianBitConverter.eackbulvdoqc(low, 3);
-        result.Flag11 = EndianBitConverter.eackbulvdoqc(low, 2);
-        result.Flag12 = EndianBitConverter.eackbulvdoqc(low, 1);
-        result.Flag13 = EndianBitConverter.eackbulvdoqc(low, 0);
+        result.Flag4 = EndianBitConverter.IsBitSet(high, 4);
+        result.Flag5 = EndianBitConverter.IsBitSet(high, 3);
+        result.Flag6 = EndianBitConverter.IsBitSet(high, 2);
+        result.Flag1 = EndianBitConverter.IsBitSet(high, 7);
+        result.Flag2 = EndianBitConverter.IsBitSet(high, 6);
+        result.Flag3 = EndianBitConverter.IsBitSet(high, 5);
+        result.Flag7 = EndianBitConverter.IsBitSet(high, 1);
+        result.Flag8 = EndianBitConverter.IsBitSet(high, 0);
+        result.Flag9 = EndianBitConverter.IsBitSet(low, 4);
+        result.Flag10 = EndianBitConverter.IsBitSet(low, 3);
+        result.Flag11 = EndianBitConverter.IsBitSet(low, 2);
+        result.Flag12 = EndianBitConverter.IsBitSet(low, 1);
+        result.Flag13 = EndianBitConverter.IsBitSet(low, 0);
         return result;
     }
 
@@ -224,12 +224,12 @@ class TcmAdaptationService : EcuService
     void ApplyPatch()
     {
         EnsureConnected();
-        rofxoexuxgte(Handler);
-        rofxoexuxgte(Handler);
+        SendActivation(Handler);
+        SendActivation(Handler);
         // TimeoutMs is 600000 ms, which is ten minutes.
-        rofxoexuxgtf(Handler, 7, TimeoutMs);
-        rofxoexuxgte(Handler);
-        rofxoexuxgte(Handler);
+        WaitForAcknowledge(Handler, 7, TimeoutMs);
+        SendActivation(Handler);
+        SendActivation(Handler);
         Handler.SetValue16(150 - 21);
     }
 

@@ -99,7 +99,7 @@ public class CommsTests
         handler.Frames.Enqueue(new byte[] { 0x7F, 0x1A, 0x31 });
         Assert.Equal(FaultCode.Fault15, handler.TryReadIndexedBlock(0x87, out data));
         Assert.Null(data);
-        Assert.Throws<MissingDataException>(() => handler.SendAndReceive(new Request(0x3E)));
+        Assert.Throws<CodeReadException>(() => handler.SendAndReceive(new Request(0x3E)));
     }
 
     [Fact]
