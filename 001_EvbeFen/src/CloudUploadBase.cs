@@ -203,10 +203,10 @@ internal abstract class CloudUploadBase : HudViewControllerBase
             switch (kind)
             {
                 case FileKind.Log:
-                    await request.SendMessageAsync(tunerId, vin, tempFile, notes, default(CancellationToken));
+                    await request.SendMessageAsync(tempFile, tunerId, notes, vin, default(CancellationToken));
                     break;
                 case FileKind.Dtcs:
-                    await request.ImportBatchAsync(tunerId, vin, tempFile, notes, default(CancellationToken));
+                    await request.ImportBatchAsync(tempFile, tunerId, notes, vin, default(CancellationToken));
                     break;
                 default:
                     // Only Log and Dtcs sources reach upload through the options dialog, so this
