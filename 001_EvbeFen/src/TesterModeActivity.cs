@@ -9,7 +9,6 @@ using Android.Runtime;
 using Android.Widget;
 using EvbeFen.Android;
 using DrareTo;
-using Resource = DrareTo.Droid.Resource;
 using Toolbar = Android.Widget.Toolbar;
 
 [Activity(Label = "Tester Mode")]
