@@ -91,13 +91,18 @@ internal class DeviceSession : ProtocolHandler2
     }
 
     /// <summary>
-    /// K-line modules send the text in numbered chunks: a length query (9, 3) whose reply is one
-    /// byte, then a request (9, 4) answered by chunks 1 .. length-1 of [?, index, 4 text bytes].
+    /// K-line modules send the text in numbered chunks: a length query (9, selector - 1) whose
+    /// reply is one byte, then a request (9, selector) answered by chunks 1 .. length-1 of
+    /// [?, index, 4 text bytes]. Without chunks the reply is the usual table.
     /// </summary>
-    public override FaultCode TryReadIdentifiers(out string[] strings)
+    public FaultCode ReadStringTable(byte selector, int width, out string[] strings, bool chunked)
     {
+        if (!chunked)
+        {
+            return ReadStringTable(selector, width, out strings);
+        }
         strings = null;
-        FaultCode result = TryExchangeByteCommand(9, 3, out byte[] msg);
+        FaultCode result = TryExchangeByteCommand(9, (byte)(selector - 1), out byte[] msg);
         if (result != FaultCode.Fault0)
         {
             return result;
@@ -107,7 +112,7 @@ internal class DeviceSession : ProtocolHandler2
             return FaultCode.Fault2;
         }
         int messageLength = msg[0];
-        result = SendRequest(new Request(9, new byte[] { 4 }));
+        result = SendRequest(new Request(9, new byte[] { selector }));
         if (result != FaultCode.Fault0)
         {
             return result;
@@ -129,5 +134,10 @@ internal class DeviceSession : ProtocolHandler2
         int end = name.IndexOf(0);
         strings = new string[] { Encoding.ASCII.GetString(name.ToArray(), 0, end == -1 ? name.Count : end).Trim() };
         return FaultCode.Fault0;
+    }
+
+    public override FaultCode TryReadIdentifiers(out string[] strings)
+    {
+        return ReadStringTable(4, 16, out strings, true);
     }
 }

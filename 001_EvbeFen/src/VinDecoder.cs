@@ -137,7 +137,7 @@ internal class VinDecoder
 		{
 			throw new Exception(StringTable.GetString(28330));
 		}
-		FaultCode status = session.gjunfcwkdkxo(2, 17, out var versions, true);
+		FaultCode status = session.ReadStringTable(2, 17, out var versions, true);
 		if (status != FaultCode.None)
 		{
 			return Fail(ProtocolHandler2.ToException(status));
