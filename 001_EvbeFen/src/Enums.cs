@@ -7,7 +7,7 @@ internal enum StatusLevel : int {
 	Critical = 3,
 }
 
-internal enum ReadMode : int {
+internal enum AdapterMode : int {
 	Normal = 0,
 	Fast = 1,
 	Verbose = 2,

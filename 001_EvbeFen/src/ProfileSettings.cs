@@ -6,5 +6,16 @@ internal class ProfileSettings
 {
     public int Kind { get; set; }
 
-    public int Mode => Kind;
+    public ReadMode Mode => (ReadMode)Kind;
+
+    // What the inputs screen shows for the setting: its text, a slider's range, a counter's step and
+    // limits, a choice's options (one a line).
+    public string Description { get; set; }
+    public string Units { get; set; }
+    public float Minimum { get; set; }
+    public float Maximum { get; set; }
+    public int Step { get; set; }
+    public int CountMinimum { get; set; }
+    public int CountMaximum { get; set; }
+    public string Choices { get; set; }
 }

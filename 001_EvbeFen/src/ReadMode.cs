@@ -1,12 +1,13 @@
 /// <summary>
-/// Consecutive values 0 to 5.
+/// Consecutive values 0 to 5: the control an input setting shows (SettingsAdapter); 0 is an
+/// inactive setting, the rest follow the row order of the adapter's view types.
 /// </summary>
 internal enum ReadMode : int
 {
     Mode0 = 0,
-    Mode1 = 1,
-    Mode2 = 2,
-    Mode3 = 3,
-    Mode4 = 4,
-    Mode5 = 5,
+    Toggle = 1,
+    Slider = 2,
+    Counter = 3,
+    Choice = 4,
+    Button = 5,
 }

@@ -68,11 +68,11 @@ internal class Updater
                 throw new Exception(StringTable.GetString(42647));
             }
 
-            IReadOnlyList<ReadMode> modes = SecureChannel.GetModules(status, current.RemotePath, current.Checksum);
+            IReadOnlyList<AdapterMode> modes = SecureChannel.GetModules(status, current.RemotePath, current.Checksum);
             string scriptName = SecureChannel.GetScriptName(status);
             // On non-stable channels without Fast mode the script step is dropped. The latest info
             // then carries no checksum, and the script never counts as changed.
-            if (scriptName != null && IsNonStable(_releaseChannel) && !modes.Contains(ReadMode.Fast))
+            if (scriptName != null && IsNonStable(_releaseChannel) && !modes.Contains(AdapterMode.Fast))
             {
                 scriptName = null;
             }
@@ -375,9 +375,9 @@ internal class Updater
             bool hasErrors = _channel.HasErrors();
             string version = _channel.ReadVersion();
             string serial = _channel.ReadSerial();
-            IReadOnlyList<ReadMode> modes = SecureChannel.GetModules(status, serial, null);
+            IReadOnlyList<AdapterMode> modes = SecureChannel.GetModules(status, serial, null);
             bool hasScript = SecureChannel.GetScriptName(status) != null;
-            bool normalMode = modes.Contains(ReadMode.Normal);
+            bool normalMode = modes.Contains(AdapterMode.Normal);
 
             string checksum = null;
             // The checksum is read only with a script, no errors and Normal mode. A read failure

@@ -50,4 +50,25 @@ public class SettingsTests
         picker = (ColorPickerScreen)navigation.TopViewController;
         Assert.Equal(ViewStates.Gone, picker.View.FindViewById<FrameLayout>(Resource.Id.color_panel).GetChildAt(0).Visibility);
     }
+
+    [Fact]
+    public void AnInputCounterStepsOnlyWithinItsLimitsAndASliderShowsItsShareOfTheRange()
+    {
+        var counter = new BoostEntry { Label = "Count", Ratio = 3, Owner = new ProfileSettings { Kind = (int)ReadMode.Counter, Step = 5, CountMinimum = 0, CountMaximum = 10 } };
+        var slider = new BoostEntry { Label = "Level", Ratio = 15, Owner = new ProfileSettings { Kind = (int)ReadMode.Slider, Minimum = 10, Maximum = 30 } };
+        var adapter = new SettingsAdapter(new Application(), new[] { counter, slider });
+
+        var row = adapter.GetView(0, null, null);
+        row.FindViewById<Button>(Resource.Id.InputAddButton).PerformClick();
+        Assert.Equal(8, counter.Ratio);
+        // A step past a limit is refused, not clamped.
+        row.FindViewById<Button>(Resource.Id.InputAddButton).PerformClick();
+        Assert.Equal(8, counter.Ratio);
+        row.FindViewById<Button>(Resource.Id.InputSubtractButton).PerformClick();
+        row.FindViewById<Button>(Resource.Id.InputSubtractButton).PerformClick();
+        Assert.Equal(3, counter.Ratio);
+        Assert.Equal("3", row.FindViewById<TextView>(Resource.Id.InputValue).Text);
+
+        Assert.Equal(25, adapter.GetView(1, null, null).FindViewById<SeekBar>(Resource.Id.InputSeekBar).Progress);
+    }
 }

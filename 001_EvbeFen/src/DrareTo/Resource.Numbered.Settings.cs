@@ -38,6 +38,15 @@ namespace DrareTo {
 			public const int GreenSeekBar = 2131165289;
 			public const int GreenValue = 2131165290;
 			public const int HexText = 2131165293;
+			public const int InputAddButton = 2131165296;
+			public const int InputButton = 2131165209;
+			public const int InputDescription = 2131165327;
+			public const int InputLabel = 2131165335;
+			public const int InputSeekBar = 2131165397;
+			public const int InputSubtractButton = 2131165262;
+			public const int InputSwitch = 2131165402;
+			public const int InputUnits = 2131165331;
+			public const int InputValue = 2131165428;
 			public const int item_list = 2131230852;
 			public const int ListItems = 2131165303;
 			public const int menu_done = 2131230812;
@@ -67,6 +76,10 @@ namespace DrareTo {
 			public const int background_image_screen = 2131427373;
 			public const int color_picker_screen = 2131427364;
 			public const int colour_picker_activity = 2131296266;
+			public const int input_button_row = 2131296269;
+			public const int input_counter_row = 2131296271;
+			public const int input_slider_row = 2131296272;
+			public const int input_toggle_row = 2131296273;
 			public const int list_activity = 2131296360;
 			public const int list_screen = 2131427528;
 			public const int settings_page = 2131427375;
