@@ -163,4 +163,27 @@ public class CommsTests
         other.Connect();
         Assert.Throws<MissingDataException>(() => other.Exchange(new Request(0x3E)));
     }
+
+    class QueuedKlineSession : DeviceSession
+    {
+        public Queue<byte[]> Frames = new Queue<byte[]>();
+        public QueuedKlineSession() : base(null, 10400, new AccessOptions()) { }
+        public override bool IsConnected => true;
+        protected override bool CheckResponse(byte[] frame) => true;
+        protected override byte[] ReadFrame(int timeout) => Frames.Count > 0 ? Frames.Dequeue() : null;
+    }
+
+    [Fact]
+    public void KlineTextComesInNumberedChunks()
+    {
+        var session = new QueuedKlineSession();
+        session.Frames.Enqueue(new byte[] { 0x49, 0x01, 0x03 }); // 3: two chunks follow
+        session.Frames.Enqueue(new byte[] { 0x49, 0x02, 0x01, (byte)'J', (byte)'F', (byte)'1', (byte)'A' });
+        session.Frames.Enqueue(new byte[] { 0x49, 0x02, 0x02, (byte)'B', 0, 0, 0 });
+        Assert.Equal(FaultCode.Fault0, session.ReadStringTable(2, 17, out string[] vin, true));
+        Assert.Equal(new[] { "JF1AB" }, vin);
+        session.Frames.Enqueue(new byte[] { 0x49, 0x01, 0x03 });
+        session.Frames.Enqueue(new byte[] { 0x49, 0x02, 0x02, 1, 2, 3, 4 }); // chunk out of order
+        Assert.Equal(FaultCode.Fault2, session.ReadStringTable(2, 17, out vin, true));
+    }
 }
