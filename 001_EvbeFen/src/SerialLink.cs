@@ -282,7 +282,7 @@ internal class SerialLink : IEcuConnection
             throw new InvalidOperationException();
         }
         // While the byte channel is connected, the bank must equal the channel passed to
-        // IsSupported.
+        // IsTimerExpired.
         if (this.IsReady && bank != this.connectedChannel)
         {
             throw new InvalidOperationException();
@@ -312,7 +312,7 @@ internal class SerialLink : IEcuConnection
 
     private int connectedChannel;
     /// <summary>
-    /// Every packet is raised on the router synchronously before MessagesSent fires. The return
+    /// Every packet is raised on the router synchronously before Connected fires. The return
     /// value is always the full input length.
     /// </summary>
     public int SendFrames(Segment[] messages)
@@ -369,8 +369,8 @@ internal class SerialLink : IEcuConnection
     }
 
     /// <summary>
-    /// Discards all received packets. packetQueue is non-null only between SelectBank and
-    /// ClearBuffer.
+    /// Discards all received packets. packetQueue is non-null only between CheckStatus and
+    /// Start.
     /// </summary>
     public void ClearBuffers()
     {
@@ -421,7 +421,7 @@ internal class SerialLink : IEcuConnection
         }
         this.connectedChannel = channel;
         // The queue is created before the handler is attached, for the same reason as in
-        // SelectBank.
+        // CheckStatus.
         this.dataQueue = new ConcurrentQueue<byte[]>();
         this.router.PayloadReceived += this.OnBytesReceived;
         this.IsReady = true;
@@ -681,8 +681,8 @@ internal class SerialLink : IEcuConnection
         this.loopContinuously = continuous;
         this.stopRequested = false;
         this.isRunning = true;
-        // The task is not awaited. Callers learn about its progress only through GetReadStatus,
-        // StatusChanged and Dump.
+        // The task is not awaited. Callers learn about its progress only through GetStatus,
+        // ConnectionStateChanged and Save.
         TaskExtensions.Forget(Task.Run(new Action(this.RunSequence)));
     }
 
@@ -727,7 +727,7 @@ internal class SerialLink : IEcuConnection
     }
 
     /// <summary>
-    /// Runs on a pool thread started by SetDebug. TransferOptions and AccessOptions items are
+    /// Runs on a pool thread started by SetEnabled. TransferOptions and AccessOptions items are
     /// markers: each one switches the mode for the byte[] items after it. A byte[] item is sent and
     /// its reply collected. When the index wraps past the last item, one FrameData holding all
     /// replies from that pass is queued.
@@ -804,7 +804,7 @@ internal class SerialLink : IEcuConnection
                     index = 0;
                     list.Clear();
                     // In single-shot mode the loop ends after exactly one full pass. In continuous
-                    // mode it ends only when Dump sets stopRequested.
+                    // mode it ends only when Save sets stopRequested.
                     if (!this.loopContinuously)
                     {
                         this.stopRequested = true;
@@ -838,7 +838,7 @@ internal class SerialLink : IEcuConnection
                 eventHandler3(this, this.lastStatus);
             }
         }
-        // These run after either catch block as well. Dump and GetReadStatus rely on finishedEvent
+        // These run after either catch block as well. Save and GetStatus rely on finishedEvent
         // being set once the run ends.
         this.isRunning = false;
         this.finishedEvent.Set();
@@ -938,13 +938,13 @@ internal class SerialLink : IEcuConnection
 
     /// <summary>
     /// Runs on the router's thread. A payload is queued only when its State equals the range most
-    /// recently set by SetPayloadKind. Replies for other ranges are silently ignored.
+    /// recently set by SetLogLevel. Replies for other ranges are silently ignored.
     /// </summary>
     private void OnBytesReceived(object sender, PayloadBlock payload)
     {
         TransferOptions range;
         Object obj = this.router;
-        // The router object serves as the shared lock with SetPayloadKind, so the range is read as
+        // The router object serves as the shared lock with SetLogLevel, so the range is read as
         // one consistent value.
         lock (obj)
         {
