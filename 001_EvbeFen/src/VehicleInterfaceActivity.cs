@@ -200,10 +200,10 @@ class VehicleInterfaceActivity : PresenterActivity
 
 				// A failed version check opens the passcode screen; its result comes back under
 				// PasscodeRequest, where Ok reloads and anything else shows an error.
-				if (await LoggingPreferencesManager.Instance.CheckVersionAsync())
+				if (await LoggingPreferencesManager.Instance.CheckPasscodeAsync())
 				{
 					var isMicrosquirt = interfaceName.StartsWith(ResourceText.GetString(857503), StringComparison.Ordinal);
-					var elm = await LoggingPreferencesManager.Instance.GetVehicleAsync();
+					var elm = await LoggingPreferencesManager.Instance.GetVehicleStateAsync();
 					isEnabled = elm.IsEnabled;
 					address = elm.Address;
 					token = elm.Token;

@@ -8,7 +8,7 @@ using EvbeFen.App;
 
 internal abstract partial class VehicleSessionBase<TSettings> where TSettings : SettingsBase
 {
-    private async Task<bool> CheckPasscodeAsync()
+    internal async Task<bool> CheckPasscodeAsync()
     {
         bool flag;
         var validator = new PasscodeValidator();
@@ -35,7 +35,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
         return flag;
     }
     
-    private async Task<ConnectionOptions> GetVehicleStateAsync()
+    internal async Task<ConnectionOptions> GetVehicleStateAsync()
     {
         return await Task.Run(new Func<ConnectionOptions>(BuildSnapshot));
     }
