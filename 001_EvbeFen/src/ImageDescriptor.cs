@@ -9,6 +9,7 @@ internal class ImageDescriptor
     public static readonly ImageDescriptor Empty = new ImageDescriptor();
 
     public string Name { get; set; }
+    public string[] Labels { get; set; }
     public bool IsCompressed { get; set; }
     public int Size { get; set; }
     public byte[] Data { get; set; }

@@ -48,11 +48,11 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
         var allParamMaps = new Dictionary<string, Type>
         {
             ["Evo_Admin_Map_1_8T_VF36"] = typeof(GpsCsvLogger),
-            ["Evo_Admin_Map_1_8T_VF39"] = typeof(DeviceSession),
+            ["Evo_Admin_Map_1_8T_VF39"] = typeof(MapSwitchHandler),
             ["Evo_Admin_Map_1_8T_VF40"] = typeof(SignalChannel),
             ["Evo_Admin_Map_2_0T"] = typeof(PageViewModel),
             ["Evo_Admin_Map_2_0T_VF44_46"] = typeof(ChartSeries),
-            ["Evo_Admin_Map_2_0T_VF50"] = typeof(PageCache),
+            ["Evo_Admin_Map_2_0T_VF50"] = typeof(ValetModeHandler),
             ["Evo_Admin_Map_2_0T_VF52"] = typeof(PageProcessor),
             ["Evo_Admin_Map_2_0T_VF54"] = typeof(SmartCardSession),
             ["Evo_Admin_Map_2_0T_VF56"] = typeof(ValueMonitor),

@@ -7,8 +7,8 @@ using Android.Widget;
 [Activity(Label = "Map switch")]
 internal class MapSwitchActivity : PresenterActivity
 {
-	private DeviceSession session;
-	private DeviceSession Session
+	private MapSwitchHandler session;
+	private MapSwitchHandler Session
 	{
 		get
 		{
@@ -37,7 +37,7 @@ internal class MapSwitchActivity : PresenterActivity
 		FindViewById<Button>(Resource.Id.btnMap4).Click += OnMap4Click;
 		// Label slots are matched to maps by index: slot 0 is map 1. A missing or empty entry
 		// leaves that map's label as the layout defines it, so a short array is allowed.
-		string[] labels = LoggingPreferencesManager.Instance.ActiveRecord.hpwjnfeyoxtb;
+		string[] labels = LoggingPreferencesManager.Instance.ActiveRecord.Labels;
 		if (labels.Length >= 1)
 		{
 			if (labels[0] != "")
@@ -66,11 +66,11 @@ internal class MapSwitchActivity : PresenterActivity
 				FindViewById<TextView>(Resource.Id.tvMap4).Text = labels[3];
 			}
 		}
-		Session = (DeviceSession)LoggingPreferencesManager.Instance.Device;
+		Session = (MapSwitchHandler)LoggingPreferencesManager.Instance.Device;
 		if (Session != null)
 		{
 			ClearStatus();
-			Position mapState = Session.GetState();
+			Dimensions mapState = Session.GetState();
 			ShowState(mapState);
 			Session.StateChanged += OnStateChanged;
 			Session.ActiveChanged += OnActiveChanged;
@@ -112,7 +112,7 @@ internal class MapSwitchActivity : PresenterActivity
 		base.OnDestroy();
 	}
 
-	private void OnStateChanged(object sender, Position state)
+	private void OnStateChanged(object sender, Dimensions state)
 	{
 		ShowState(state);
 	}
@@ -134,22 +134,22 @@ internal class MapSwitchActivity : PresenterActivity
 		ShowErrorMessage(message);
 	}
 
-	private void ShowState(Position state)
+	private void ShowState(Dimensions state)
 	{
 		LinearLayout llMapButtons;
 		LinearLayout llMapExtra;
 		View map1 = FindViewById(Resource.Id.layoutMap1);
-		// Minor is the number of maps the device offers, so the rows show as a prefix: 2 shows
+		// Height is the number of maps the device offers, so the rows show as a prefix: 2 shows
 		// maps 1 and 2 and hides 3 and 4. A value of 0 or less hides all four.
-		map1.Visibility = state.Minor >= 1 ? ViewStates.Visible : ViewStates.Gone;
+		map1.Visibility = state.Height >= 1 ? ViewStates.Visible : ViewStates.Gone;
 		View map2 = FindViewById(Resource.Id.layoutMap2);
-		map2.Visibility = state.Minor >= 2 ? ViewStates.Visible : ViewStates.Gone;
+		map2.Visibility = state.Height >= 2 ? ViewStates.Visible : ViewStates.Gone;
 		View map3 = FindViewById(Resource.Id.layoutMap3);
-		map3.Visibility = state.Minor >= 3 ? ViewStates.Visible : ViewStates.Gone;
-		FindViewById(Resource.Id.layoutMap4).Visibility = state.Minor >= 4 ? ViewStates.Visible : ViewStates.Gone;
-		// Major is the active map number from 1 to 4. Any other value leaves no button selected.
-		UpdateSelection(state.Major);
-		int mapCount = state.Minor;
+		map3.Visibility = state.Height >= 3 ? ViewStates.Visible : ViewStates.Gone;
+		FindViewById(Resource.Id.layoutMap4).Visibility = state.Height >= 4 ? ViewStates.Visible : ViewStates.Gone;
+		// Width is the active map number from 1 to 4. Any other value leaves no button selected.
+		UpdateSelection(state.Width);
+		int mapCount = state.Height;
 		llMapButtons = FindViewById<LinearLayout>(Resource.Id.mapButtons_layout);
 		llMapExtra = FindViewById<LinearLayout>(Resource.Id.mapExtra_layout);
 		if (llMapButtons != null)
@@ -186,7 +186,7 @@ internal class MapSwitchActivity : PresenterActivity
 	private void SelectMap(int mode)
 	{
 		// The selection is marked at once rather than waiting for StateChanged. A later state
-		// event overwrites it with the device's own Major.
+		// event overwrites it with the device's own Width.
 		Session.SetLevel(mode);
 		UpdateSelection(mode);
 	}

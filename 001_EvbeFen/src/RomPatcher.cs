@@ -46,6 +46,14 @@ internal class RomPatcher
 
     public void WriteLaunchValue(decimal value, int position) => throw Unsupported("launch control table");
 
+    public Dimensions ReadMapTable() => throw Unsupported("map table");
+
+    public void WriteMapIndex(int index) => throw Unsupported("map table");
+
+    public FlagPair ReadValetFlags() => throw Unsupported("valet mode flags");
+
+    public void WriteValetMode(bool on) => throw Unsupported("valet mode flags");
+
     NotSupportedException Unsupported(string what)
     {
         return new NotSupportedException("The " + what + " of " + definition.ShortName + " cannot be read or written: its commands are not known");

@@ -9,9 +9,9 @@ using Android.Widget;
 [Activity(Label = "Valet Mode")]
 internal class ValetModeActivity : PresenterActivity
 {
-	Flags applicationSettings;
+	FlagPair applicationSettings;
 
-	PageCache vehicleInformation { get; set; }
+	ValetModeHandler vehicleInformation { get; set; }
 
 	protected override void OnCreate(Bundle savedInstanceState)
 	{
@@ -30,15 +30,15 @@ internal class ValetModeActivity : PresenterActivity
 
 		FindViewById<Button>(Resource.Id.btn_valetmode_toggle).Click += ToggleButton_Click;
 
-		// If the device is not a PageCache, this cast throws instead of giving null.
-		vehicleInformation = (PageCache)LoggingPreferencesManager.Instance.Device;
+		// If the device is not a ValetModeHandler, this cast throws instead of giving null.
+		vehicleInformation = (ValetModeHandler)LoggingPreferencesManager.Instance.Device;
 
 		if (vehicleInformation != null) { 
 			UpdateUIPostCommand();
 			vehicleInformation.PageLoaded     += OnPageLoaded;
 			vehicleInformation.ActiveChanged  += OnActiveChanged;
 			vehicleInformation.ErrorRaised    += OnErrorRaised;
-			Flags flags = vehicleInformation.GetCurrentFlags();
+			FlagPair flags = vehicleInformation.GetCurrentFlags();
 			UpdateUIPostDataFetch(flags);
 			// applicationSettings is the last known state; the toggle decides its direction from
 			// it, not from the button text.
@@ -75,7 +75,7 @@ internal class ValetModeActivity : PresenterActivity
 		base.OnDestroy();
 	}
 
-	void OnPageLoaded(object sender, Flags flags)
+	void OnPageLoaded(object sender, FlagPair flags)
 	{
 		UpdateUIPostDataFetch(flags);
 		applicationSettings = flags;
@@ -108,7 +108,7 @@ internal class ValetModeActivity : PresenterActivity
 			vehicleInformation.EnableCache();
 			// Local state changes only when EnableCache returns; if it throws, state and text stay
 			// as they were.
-			applicationSettings.IsSecondary = true;
+			applicationSettings.IsVisible = true;
 			UpdateUIPostDataFetch(applicationSettings);
 		}
 		catch (Exception ex)
@@ -123,7 +123,7 @@ internal class ValetModeActivity : PresenterActivity
 		try
 		{
 			vehicleInformation.DisableCache();
-			applicationSettings.IsSecondary = false;
+			applicationSettings.IsVisible = false;
 			UpdateUIPostDataFetch(applicationSettings);
 		}
 		catch (Exception ex)
@@ -133,9 +133,9 @@ internal class ValetModeActivity : PresenterActivity
 
 	}
 
-	void UpdateUIPostDataFetch(Flags metadata)
+	void UpdateUIPostDataFetch(FlagPair metadata)
 	{
-		bool isOn = metadata.IsSecondary;
+		bool isOn = metadata.IsVisible;
 		if (isOn){ 
 			FindViewById<TextView>(Resource.Id.tv_valetmode_status).Text = ResourceText.GetString(845400);
 			((Button)FindViewById<Button>(Resource.Id.btn_valetmode_toggle)).Text = ResourceText.GetString(845390);
@@ -158,7 +158,7 @@ internal class ValetModeActivity : PresenterActivity
 
 	void ToggleButton_Click(object sender, EventArgs e)
 	{
-		if (applicationSettings.IsSecondary){
+		if (applicationSettings.IsVisible){
 			DisengageValetMode();
 		} else { 
 			EngageValetMode();
