@@ -123,8 +123,8 @@ internal class CreateDashboardActivity : PresenterActivity
 		EcuDefinition ecm;
 		EvbeFen.Logging.LogParam[] logParams;
 
-		profileName = LoggingPreferencesManager.Instance.LogParamSettings.ProfileName;
-		ecm = LoggingPreferencesManager.Instance.LogParamSettings.Ecm;
+		profileName = LoggingPreferencesManager.Instance.Catalog.ProfileName;
+		ecm = LoggingPreferencesManager.Instance.Catalog.Ecm;
 
 		// With no ECU set in the logging settings, the dashboard is created with an empty
 		// parameter list instead of failing.

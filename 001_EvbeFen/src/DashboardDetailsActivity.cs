@@ -33,7 +33,7 @@ internal class DashboardDetailsActivity : PresenterActivity
 			DashboardFile = DashboardFileStore.LoadDashboardFile (FilePath);
 			// A layout whose VehicleId matches the current profile name is applied directly. Any
 			// other layout must be copied for this vehicle first.
-			ShowVehicleName = DashboardFile.VehicleId == LoggingPreferencesManager.Instance.LogParamSettings.ProfileName;
+			ShowVehicleName = DashboardFile.VehicleId == LoggingPreferencesManager.Instance.Catalog.ProfileName;
 
 			var downloadButton10 = FindViewById<Button> (Resource.Id.buttonOk);
 			var backButton10 = FindViewById<TextView> (Resource.Id.backTV);
@@ -158,7 +158,7 @@ internal class DashboardDetailsActivity : PresenterActivity
 	void CopyDashboard()
 	{
 		// The caller receives the path of the new copy, not the original layout.
-		var fileName = DashboardFileStore.CopyDashboardForVehicle (FilePath, LoggingPreferencesManager.Instance.LogParamSettings.ProfileName);
+		var fileName = DashboardFileStore.CopyDashboardForVehicle (FilePath, LoggingPreferencesManager.Instance.Catalog.ProfileName);
 		var intent2 = new Intent ();
 		intent2.PutExtra ("LansavexFlash.Dashboard.Path", fileName);
 		SetResult (Android.App.Result.FirstUser + 1, intent2);
