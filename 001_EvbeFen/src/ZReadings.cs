@@ -460,7 +460,7 @@ internal class ZReadings : ReadingsBase
 
         for (; i < sample.Primary.Length; i++)
         {
-            parameters[parameterIndex++] = sample.Primary[i].Value;
+            parameters[parameterIndex++] = sample.Primary[i].CsvText;
         }
 
         if (gpsOutput)
