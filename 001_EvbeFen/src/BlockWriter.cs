@@ -373,6 +373,16 @@ internal class BlockWriter : LogSessionController
 	public static void DeleteImage(string dirPath) => deleteLANSAVEXTuneData(dirPath);
 	public static void DeletePageImage(string dirPath, int page) => deleteLANSAVEXTuneData(dirPath, page);
 
+	// The dashboard file list's names: the vehicle folders, one folder's dashboard, deleting a folder.
+	public static string[] GetFilePaths() => getAllVehicles();
+	public static DashboardFile LoadFile(string dirPath) => getTuneData(dirPath);
+	public static void DeleteFile(string path) => deleteVehicle(path);
+
+	// The dashboard item screen's names: load, save or delete the dashboard of one folder.
+	public static DashboardFile Load(string dirPath) => getTuneData(dirPath);
+	public static void Save(string dirPath, DashboardFile tData) => SaveVehicleData(dirPath, tData);
+	public static void Delete(string path) => deleteVehicle(path);
+
 	/// <summary>
 	/// Index -1 names the unnumbered blob and index n is stored as n+1, so index 0 gives
 	/// "temp_empty.txt_1.lansavex" and never collides with the unnumbered "temp_empty.txt.lansavex". Any
