@@ -34,7 +34,7 @@ private class MapPresenter : ActivityHostBase<DealerLocatorActivity> {
     private MapView mapView;
     private GoogleMap googleMap;
     private Android.Locations.Location? lastLocation;
-    private Dealer[]? dealers;
+    private EvbeFen.WebApi.DealerLocator.Dealer[]? dealers;
     private Product[]? products;
     private int selectedProductIndex = -1;
     private CancellationTokenSource? cancellation;
@@ -257,7 +257,7 @@ private class MapPresenter : ActivityHostBase<DealerLocatorActivity> {
     /// <summary>
     /// Draw the dealer markers on the map
     /// </summary>
-    private void DrawDealerMarkers(IEnumerable<Dealer> dealers) {
+    private void DrawDealerMarkers(IEnumerable<EvbeFen.WebApi.DealerLocator.Dealer> dealers) {
         // Clearing first makes a filtered result replace the previous pins instead of adding to
         // them.
         this.googleMap.Clear();
@@ -270,7 +270,7 @@ private class MapPresenter : ActivityHostBase<DealerLocatorActivity> {
     /// <summary>
     /// Convert a dealer to a map marker
     /// </summary>
-    private MarkerOptions MarkerOptions(Dealer dealer) {
+    private MarkerOptions MarkerOptions(EvbeFen.WebApi.DealerLocator.Dealer dealer) {
         // Customer type code "PR" gets the black pin; every other code, including null, gets the
         // red one.
         var isPremie = dealer.CustomerTypeCode == "PR";

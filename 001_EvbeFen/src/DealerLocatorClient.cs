@@ -6,6 +6,8 @@ using System.Threading;
 using System.Net.Http;
 using System.IO.Compression;
 
+namespace EvbeFen.WebApi.DealerLocator;
+
 class DealerLocatorClient : WebFileClientBase
 {
     protected override string BaseAddress { get { return "AppDrareTo_RELEASE_DISABLE_CACHING_FUEL"; } }
@@ -26,7 +28,7 @@ class DealerLocatorClient : WebFileClientBase
 
     public async Task<Dealer[]> FetchDealersAsync(CancellationToken token)
     {
-        var d = (await this.GetDealersAsync(PrepareRequest(HttpMethod.Get, "dealers"), token).ConfigureAwait(false)).Dealers;
+        var d = (await this.GetDealersAsync(PrepareRequest(HttpMethod.Get, "dealers"), token).ConfigureAwait(false)).Items;
 #if !DEBUG
         try
         {
@@ -58,7 +60,7 @@ class DealerLocatorClient : WebFileClientBase
             "country",
             country
         }
-        }), token).ConfigureAwait(false)).Dealers;
+        }), token).ConfigureAwait(false)).Items;
         return d;
     }
 
@@ -70,7 +72,7 @@ class DealerLocatorClient : WebFileClientBase
     
             public async Task<Product[]> FetchProductsAsync(CancellationToken token)
             {
-                var result = (await this.GetProductsAsync(this.PrepareRequest(System.Net.Http.HttpMethod.Get, "products", null), token).ConfigureAwait(false)).Products;
+                var result = (await this.GetProductsAsync(this.PrepareRequest(System.Net.Http.HttpMethod.Get, "products", null), token).ConfigureAwait(false)).Items;
                 return result;
             }
     
@@ -172,5 +174,41 @@ class DealerLocatorClient : WebFileClientBase
             public bool TryGetDongle(UInt32 serialNumber, out Dongle dongle)
             {
                 return donglesCache.TryGetValue(serialNumber, out dongle);
+            }
+
+            // The request's path, with each {name} of the template replaced by its escaped value, relative
+            // to BaseAddress.
+            private HttpRequestMessage PrepareRequest(HttpMethod method, string template, Dictionary<string, object> parameters = null)
+            {
+                string path = template;
+                if (parameters != null)
+                    foreach (KeyValuePair<string, object> parameter in parameters)
+                        path = path.Replace("{" + parameter.Key + "}", Uri.EscapeDataString(Convert.ToString(parameter.Value, System.Globalization.CultureInfo.InvariantCulture)));
+                return new HttpRequestMessage(method, new Uri(path, UriKind.Relative));
+            }
+
+            private Task<DealersList> GetDealersAsync(HttpRequestMessage request, CancellationToken token)
+            {
+                return DownloadXmlAsync<DealersList>(request.RequestUri.OriginalString, token);
+            }
+
+            private Task<ProductsList> GetProductsAsync(HttpRequestMessage request, CancellationToken token)
+            {
+                return DownloadXmlAsync<ProductsList>(request.RequestUri.OriginalString, token);
+            }
+
+            private Task<Dealer> GetDealerAsync(HttpRequestMessage request, CancellationToken token)
+            {
+                return DownloadXmlAsync<Dealer>(request.RequestUri.OriginalString, token);
+            }
+
+            private Task<Dongle> GetDongleAsync(HttpRequestMessage request, CancellationToken token)
+            {
+                return DownloadXmlAsync<Dongle>(request.RequestUri.OriginalString, token);
+            }
+
+            private Task<byte[]> GetAvatarImageAsync(HttpRequestMessage request, CancellationToken token)
+            {
+                return DownloadDataAsync(request.RequestUri.OriginalString, token);
             }
         }

@@ -1,3 +1,5 @@
+using EvbeFen.WebApi.DealerLocator;
+
 [Android.App.Activity(Label = "ECU info")]
 internal class EcuInfoActivity : PresenterActivity
 {
