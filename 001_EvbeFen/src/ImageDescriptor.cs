@@ -25,6 +25,10 @@ internal class ImageDescriptor
     public LogParam[] LogEntries { get; set; }
     public ProfileSettings[] Settings { get; set; }
     public object[] Records { get; set; }
+    /// <summary>
+    /// The malfunction indicators the module reports; none until a reading fills them.
+    /// </summary>
+    public Severity[] Indicators { get; set; } = new Severity[0];
     public TriggerInfo Origin { get; set; }
     public FrameInfo Block { get; set; }
     public EventInfo Layout { get; set; }

@@ -16,8 +16,8 @@ class ItemDetailActivity : PresenterActivity
 	private ListView main_listview;
 	private TextView status_text;
 
-	PageCache2 connection;
-	private PageCache2 Connection
+	MalfunctionIndicatorMonitor connection;
+	private MalfunctionIndicatorMonitor Connection
 	{
 		get
 		{
@@ -59,20 +59,20 @@ class ItemDetailActivity : PresenterActivity
 		SetActionBar(FindViewById<Android.Widget.Toolbar>(2131165417));
 
 		// Title text comes from the intent extra; a missing extra leaves the title null.
-		Title = Intent.GetStringExtra(ResourceText.GetString(867598));
+		Title = Intent.GetStringExtra(ResourceText.GetString(867592));
 
 		// Falls back to 0 when the extra is absent.
-		Indicator = (Severity)(byte)Intent.GetIntExtra(ResourceText.GetString(867588), 0);
+		Indicator = (Severity)(byte)Intent.GetIntExtra(ResourceText.GetString(867614), 0);
 
 		main_listview = FindViewById<ListView>(2131165303);
 
 		status_text = FindViewById<Android.Widget.TextView>(2131165330);
 
-		Connection = (PageCache2)LoggingPreferencesManager.Instance.Device;
+		Connection = (MalfunctionIndicatorMonitor)LoggingPreferencesManager.Instance.Device;
 		// Without a device, empty results and the inactive state show the disconnected message.
 		if (Connection != null)
 		{
-			results = PageCache2.GetResultLines(Connection.GetIndicator(Indicator));
+			results = MalfunctionIndicatorMonitor.GetResultLines(Connection.GetIndicator(Indicator));
 
 			isActive = Connection.IsActive2;
 			UpdateDisplay();
@@ -107,7 +107,7 @@ class ItemDetailActivity : PresenterActivity
 	{
 		// The clear menu appears only with a device present, which keeps Connection non-null in
 		// Button_ClearFaultsClicked.
-		if (!PageCache2.IsStatusOnly(Indicator) && Connection != null)
+		if (!MalfunctionIndicatorMonitor.IsStatusOnly(Indicator) && Connection != null)
 		{
 			MenuInflater.Inflate(2131361803, menu);
 		}
@@ -168,7 +168,7 @@ class ItemDetailActivity : PresenterActivity
 		// Single throws if an update holds no entry, or more than one, for this indicator.
 		TaggedAddress match = updated.Single(mil => mil.Source == Indicator);
 
-		results = PageCache2.GetResultLines(match);
+		results = MalfunctionIndicatorMonitor.GetResultLines(match);
 		UpdateDisplay();
 	}
 

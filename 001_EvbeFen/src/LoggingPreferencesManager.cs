@@ -66,7 +66,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
             ["Evo_Combo_Map_1_8T_VF40"] = typeof(PerfRunner),
             ["Evo_Combo_Map_2_0T"] = typeof(DashboardFileStore),
             ["Evo_Combo_Map_2_0T_VF44_46"] = typeof(StatusMonitor),
-            ["Evo_Combo_Map_2_0T_VF50"] = typeof(PageCache2),
+            ["Evo_Combo_Map_2_0T_VF50"] = typeof(MalfunctionIndicatorMonitor),
             ["Evo_Combo_Map_2_0T_VF52"] = typeof(TestRunner),
             ["Evo_Combo_Map_2_0T_VF54"] = typeof(DrareTo.Droid.PageCache3),
             ["Evo_Combo_Map_2_0T_VF57"] = typeof(DataLogger),

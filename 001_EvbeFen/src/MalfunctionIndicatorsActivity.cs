@@ -39,7 +39,7 @@ class MalfunctionIndicatorsActivity : PresenterActivity
 		// Items are built from data in the same order, so a list position indexes data directly.
 		data = LoggingPreferencesManager.Instance.ActiveRecord.Indicators;
 
-		items = data.Select(d => new QuickListText(PageCache2.GetDisplayName(d), null)).ToArray();
+		items = data.Select(d => new QuickListText(MalfunctionIndicatorMonitor.GetDisplayName(d), null)).ToArray();
 		main_listview.Adapter = new QuickListAdapter(this, items);
 	}
 
@@ -51,7 +51,7 @@ class MalfunctionIndicatorsActivity : PresenterActivity
 		// Passed as an int through byte; the detail screen casts the int back through byte to
 		// restore the Severity.
 		intent.PutExtra(ResourceText.GetString(867614), (int)(byte)selectedData);
-		intent.PutExtra(ResourceText.GetString(867592), PageCache2.GetDisplayName(selectedData));
+		intent.PutExtra(ResourceText.GetString(867592), MalfunctionIndicatorMonitor.GetDisplayName(selectedData));
 
 		StartActivityOnce(intent);
 	}

@@ -10,12 +10,15 @@ namespace DrareTo {
 			public const int LabelFirstStart = 2131165367;
 			public const int LayoutMainContent = 2131165366;
 			public const int MenuSettings = 2131165391;
+			public const int MenuClear = 2131165242;
+			public const int ContentMessage = 2131165330;
 		}
 		public partial class Layout {
 			public const int ecuconnectactivity = 2131296311;
 		}
 		public partial class Menu {
 			public const int ecuconnectactivity = 2131361801;
+			public const int clear_menu = 2131361803;
 		}
 	}
 }
