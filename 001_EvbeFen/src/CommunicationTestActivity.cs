@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using DrareTo.Droid;
-using DrareTo.Resources;
 using Task = System.Threading.Tasks.Task;
 
 [Activity(Label = "Communication test")]
