@@ -12,7 +12,7 @@ internal partial class DashboardActivity : PresenterActivity
 {
 	private partial class DashboardPageController : LocationTracker<DashboardFileStore, DashboardActivity>, IJoypadListener
 	{
-		private void LoadDashboard()
+		private void UpdateBackgroundLayout()
 		{
 			for (int i = 0; i < dashboardFile.Pages.Length; i++)
 			{
@@ -66,14 +66,14 @@ internal partial class DashboardActivity : PresenterActivity
 
 		void AddGridView(int pagenum)
 		{
-			var pr = GetPageBounds(pagenum);
+			var pr = GetPageRect(pagenum);
 			var gridview = new DashboardGridView(Activity)
 			{
-				Interval = ConvertGridIntervalMode(RequestCode),
+				Interval = DipsToPixels(RequestCode),
 				Visibility = isLocked ? ViewStates.Visible : ViewStates.Invisible
 			};
 
-			SetLayoutBounds(gridview, pr);
+			SetViewArea(gridview, pr);
 			// The grid view is stored by page index so RemoveGridView can find it and take it out
 			// later.
 			gridViews[pagenum] = gridview;
@@ -87,13 +87,13 @@ internal partial class DashboardActivity : PresenterActivity
 		}
 		void AddBackImageView(int pagenum)
 		{
-			var pr = GetPageBounds(pagenum);
+			var pr = GetPageRect(pagenum);
 			var backImageView = new ImageView(Activity);
 
 			// CenterCrop fills the page bounds and crops the overflow, so the image keeps its
 			// aspect ratio at any page size.
 			backImageView.SetScaleType(ImageView.ScaleType.CenterCrop);
-			SetLayoutBounds(backImageView, pr);
+			SetViewArea(backImageView, pr);
 			pageDots[pagenum] = backImageView;
 			pageLayout.AddView(backImageView);
 		}
@@ -105,21 +105,21 @@ internal partial class DashboardActivity : PresenterActivity
 
 		GaugeItem GetTypedView(XmlDashboardWidget instrument, int pagenum, XmlDashboardColors defcolors)
 		{
-			var rect = GetWidgetBounds(instrument);
+			var rect = GetRect(instrument);
 			if (instrument is XmlDashboardTextInstrument)
 			{
 				var ti = (XmlDashboardTextInstrument)instrument;
 				var texttempview = new DashboardTextWidgetView(Activity);
 				// SingleOrDefault gives null when the text instrument has no logging parameter and
 				// throws when it has more than one, so these widgets allow at most one.
-				var log = GetLogParams(ti).SingleOrDefault();
+				var log = GetInstrumentParams(ti).SingleOrDefault();
 				texttempview.Colors = DashboardParamHelpers.MergeTextColors(defcolors, ti.Colors);
 				texttempview.NameLabel.Text = DashboardParamHelpers.GetSingleParamTitle(ti, log);
 				texttempview.UnitLabel.Text = DashboardParamHelpers.GetSingleParamUnit(ti, log);
 				// "---" is shown until the first value arrives.
 				texttempview.ValueLabel.Text = "---";
-				ApplyInstrumentFormat(texttempview, ti);
-				return CreateGaugeItem(texttempview, rect, instrument, pagenum);
+				SetupInstrumentSingleParamWidget(texttempview, ti);
+				return AddJoypadToGrid(texttempview, rect, instrument, pagenum);
 			}
 			else if (instrument is XmlDashboardVerticalBarInstrument)
 			{
@@ -128,7 +128,7 @@ internal partial class DashboardActivity : PresenterActivity
 				{
 					BarOrientation = DashboardBarWidgetView.Orientation.Vertical,
 				};
-				var log = GetLogParams(bi).SingleOrDefault();
+				var log = GetInstrumentParams(bi).SingleOrDefault();
 				bartempview.Colors = DashboardParamHelpers.MergeBarColors(defcolors, bi.Colors);
 				bartempview.NameLabel.Text = DashboardParamHelpers.GetSingleParamTitle(bi, log);
 				bartempview.UnitLabel.Text = DashboardParamHelpers.GetSingleParamUnit(bi, log);
@@ -137,8 +137,8 @@ internal partial class DashboardActivity : PresenterActivity
 				bartempview.Min = DashboardParamHelpers.GetBarMin(bi, range);
 				bartempview.Max = DashboardParamHelpers.GetBarMax(bi, range);
 				bartempview.ShowPeak = bi.ShowPeak;
-				ApplyInstrumentFormat(bartempview, bi);
-				return CreateGaugeItem(bartempview, rect, instrument, pagenum);
+				SetupInstrumentSingleParamWidget(bartempview, bi);
+				return AddJoypadToGrid(bartempview, rect, instrument, pagenum);
 			}
 			else if (instrument is XmlDashboardBarInstrument)
 			{
@@ -147,7 +147,7 @@ internal partial class DashboardActivity : PresenterActivity
 				{
 					BarOrientation = DashboardBarWidgetView.Orientation.Horizontal
 				};
-				var log = GetLogParams(bi).SingleOrDefault();
+				var log = GetInstrumentParams(bi).SingleOrDefault();
 				bartempview.Colors = DashboardParamHelpers.MergeBarColors(defcolors, bi.Colors);
 				bartempview.NameLabel.Text = DashboardParamHelpers.GetSingleParamTitle(bi, log);
 				bartempview.UnitLabel.Text = DashboardParamHelpers.GetSingleParamUnit(bi, log);
@@ -156,14 +156,14 @@ internal partial class DashboardActivity : PresenterActivity
 				bartempview.Min = DashboardParamHelpers.GetBarMin(bi, range);
 				bartempview.Max = DashboardParamHelpers.GetBarMax(bi, range);
 				bartempview.ShowPeak = bi.ShowPeak;
-				ApplyInstrumentFormat(bartempview, bi);
-				return CreateGaugeItem(bartempview, rect, instrument, pagenum);
+				SetupInstrumentSingleParamWidget(bartempview, bi);
+				return AddJoypadToGrid(bartempview, rect, instrument, pagenum);
 			}
 			else if (instrument is XmlDashboardGaugeInstrument)
 			{
 				var gi = (XmlDashboardGaugeInstrument)instrument;
 				var gaugetempview = new DashboardGaugeWidgetView(Activity);
-				var log = GetLogParams(gi).SingleOrDefault();
+				var log = GetInstrumentParams(gi).SingleOrDefault();
 				gaugetempview.Colors = DashboardParamHelpers.MergeGaugeColors(defcolors, gi.Colors);
 				gaugetempview.NameLabel.Text = DashboardParamHelpers.GetSingleParamTitle(gi, log);
 				gaugetempview.UnitLabel.Text = DashboardParamHelpers.GetSingleParamUnit(gi, log);
@@ -172,14 +172,14 @@ internal partial class DashboardActivity : PresenterActivity
 				gaugetempview.Min = DashboardParamHelpers.GetGaugeMin(gi, range);
 				gaugetempview.Max = DashboardParamHelpers.GetGaugeMax(gi, range);
 				gaugetempview.ShowPeak = gi.ShowPeak;
-				ApplyInstrumentFormat(gaugetempview, gi);
-				return CreateGaugeItem(gaugetempview, rect, instrument, pagenum);
+				SetupInstrumentSingleParamWidget(gaugetempview, gi);
+				return AddJoypadToGrid(gaugetempview, rect, instrument, pagenum);
 			}
 			else if (instrument is XmlDashboardChartInstrument)
 			{
 				var ci = (XmlDashboardChartInstrument)instrument;
 				var charttempview = new DashboardChartWidgetView(Activity);
-				var logs = GetLogParams(ci);
+				var logs = GetInstrumentParams(ci);
 				charttempview.Colors = DashboardParamHelpers.MergeChartColors(defcolors, ci.Colors);
 				charttempview.NameLabel.Text = DashboardParamHelpers.GetInstrumentTitle(ci, logs);
 				// A limit missing from the file becomes NaN rather than zero, which leaves that
@@ -197,55 +197,55 @@ internal partial class DashboardActivity : PresenterActivity
 				{
 					charttempview.AddChannel(HexColorConverter.ParseColor(chan.Color, ThemeColors.HighlightColor));
 				}
-				return CreateGaugeItem(charttempview, rect, instrument, pagenum);
+				return AddJoypadToGrid(charttempview, rect, instrument, pagenum);
 			}
 			else if (instrument is XmlDashboardTextDigInstrument)
 			{
 				var tdi = (XmlDashboardTextDigInstrument)instrument;
 				var ti = new DashboardTextWidgetView(Activity);
-				var log = GetLogParams(tdi).SingleOrDefault();
+				var log = GetInstrumentParams(tdi).SingleOrDefault();
 				ti.Colors = DashboardParamHelpers.MergeTextDigColors(defcolors, tdi.Colors);
 				ti.NameLabel.Text = DashboardParamHelpers.GetSingleParamTitle(tdi, log);
 				ti.ValueLabel.Text = "---";
-				return CreateGaugeItem(ti, rect, instrument, pagenum);
+				return AddJoypadToGrid(ti, rect, instrument, pagenum);
 			}
 			else if (instrument is XmlDashboardLedInstrument)
 			{
 				var ledInstrument = instrument as XmlDashboardLedInstrument;
 				var ledWidgetView = new DashboardLedWidgetView(Activity);
-				var log = GetLogParams(ledInstrument).SingleOrDefault();
+				var log = GetInstrumentParams(ledInstrument).SingleOrDefault();
 				ledWidgetView.Colors = DashboardParamHelpers.MergeLedColors(defcolors, ledInstrument.Colors);
 				ledWidgetView.NameLabel.Text = DashboardParamHelpers.GetSingleParamTitle(ledInstrument, log);
 				// Color.ParseColor throws on a malformed string, so one bad LED state color stops
 				// the whole widget from being built.
 				ledWidgetView.StateColors = (from s in ledInstrument.StateColors select Color.ParseColor(s)).ToArray();
-				return CreateGaugeItem(ledWidgetView, rect, instrument, pagenum);
+				return AddJoypadToGrid(ledWidgetView, rect, instrument, pagenum);
 			}
 			else if (instrument is XmlDashboardStartStopButtonWidget)
 			{
 				var widgetView = new DashboardButtonWidgetView(Activity)
 				{
 					Text = "Start/Stop",
-					BackgroundTintList = GetButtonTintList((XmlDashboardStartStopButtonWidget)instrument)
+					BackgroundTintList = GetStartStopButtonTextColor((XmlDashboardStartStopButtonWidget)instrument)
 				};
 				// The white text color is only set above Lollipop; on Lollipop and older the
 				// default button text color stays.
 				if (Build.VERSION.SdkInt > BuildVersionCodes.Lollipop)
 					widgetView.TextColor = Android.Graphics.Color.White;
-				widgetView.Click += StartStopClick;
-				return CreateGaugeItem(widgetView, rect, instrument, pagenum);
+				widgetView.Click += RecordBackStart;
+				return AddJoypadToGrid(widgetView, rect, instrument, pagenum);
 			}
 			else if (instrument is XmlDashboardAddMarkButtonWidget)
 			{
 				var widgetView = new DashboardButtonWidgetView(Activity)
 				{
 					Text = "Add mark",
-					BackgroundTintList = GetButtonTintList((XmlDashboardAddMarkButtonWidget)instrument)
+					BackgroundTintList = GetAddMarkButtonTextColor((XmlDashboardAddMarkButtonWidget)instrument)
 				};
 				if (Build.VERSION.SdkInt > BuildVersionCodes.Lollipop)
 					widgetView.TextColor = Android.Graphics.Color.White;
-				widgetView.Click += AddMarkClick;
-				return CreateGaugeItem(widgetView, rect, instrument, pagenum);
+				widgetView.Click += RecordBackEnd;
+				return AddJoypadToGrid(widgetView, rect, instrument, pagenum);
 			}
 			// Reached only for a widget type with no case above, which stops the page build
 			// instead of leaving a gap.

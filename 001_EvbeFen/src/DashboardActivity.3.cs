@@ -77,13 +77,13 @@ partial class DashboardActivity : PresenterActivity
 
         GaugeItem AddJoypadToGrid (View widget, Rect rect, XmlDashboardWidget widgetInfo, int pageIndex)
         {
-            var joypadRect = GetJoypadPadding(pageIndex);
+            var joypadRect = GetPageRect(pageIndex);
 
             // The rect is shifted by this page's joypad padding before use, so the widget and its
             // joypad share the same shifted bounds.
             rect.Offset(joypadRect.Left, joypadRect.Top);
 
-            MoveViewToLocation(widget, rect);
+            SetViewArea(widget, rect);
 
             pageLayout.AddView(widget);
 
@@ -91,14 +91,14 @@ partial class DashboardActivity : PresenterActivity
             // It is only visible while editing.
             var joypad = new DashboardJoypadView(Activity)
             {
-                MinSize = DP(120),
-                CornerPadsSize = DP(50),
+                MinSize = DipsToPixels(120),
+                CornerPadsSize = DipsToPixels(50),
                 Delegate = this,
                 Visibility = isLocked ? ViewStates.Visible : ViewStates.Invisible,
-                AllowResizing = IsJoypadAllowResizing(widgetInfo),
+                AllowResizing = CanResize(widgetInfo),
             };
 
-            MoveViewToLocation(joypad, rect);
+            SetViewArea(joypad, rect);
 
             pageLayout.AddView(joypad);
 
@@ -134,24 +134,24 @@ partial class DashboardActivity : PresenterActivity
 
             // Page count, dots and grid arrays are all sized from the same numPages and must stay
             // equal.
-            SetupPageCount(numPages);
+            SetSpaceViewWidth(numPages);
 
             pageIndicator.NumPages = numPages;
 
             pageDots = new ImageView[numPages];
 
             for (i = 0; i < numPages; i++)
-                AddPageIndicator(i);
+                AddBackImageView(i);
 
             // Indicators are laid out only after every dot has been added.
-            LayoutPageIndicators();
+            UpdateBackgroundLayout();
 
             gridViews = new DashboardGridView[numPages];
 
             // Every page view must exist before any widget is placed, since a widget may belong to
             // any page.
             for (i = 0; i < numPages; i++)
-                CreatePage(i);
+                AddGridView(i);
 
             var colors = dashboardFile.Colors;
             for (int g = 0; g < numPages; g++)
@@ -161,7 +161,7 @@ partial class DashboardActivity : PresenterActivity
                 for (int w = 0; w < widgets.Length; w++)
                 {
                     widget = widgets[w];
-                    AdjustNewWidget(widget, g, colors);
+                    GetTypedView(widget, g, colors);
                 }
             }
         }
@@ -214,15 +214,15 @@ partial class DashboardActivity : PresenterActivity
             }
 
             if (editing)
-                UpdateEditControls();
+                UpdatePausePlayButton();
 
             // Edit mode adds one empty page at the end so widgets can be moved onto a new page.
             if (editing)
                 AddLastPage();
             else
-                RemoveLastPage();
+                SetupPages();
 
-            SetJoypadsVisible(editing);
+            HideSystemUI(editing);
 
             Activity.InvalidateOptionsMenu();
         }
@@ -231,7 +231,7 @@ partial class DashboardActivity : PresenterActivity
         {
             ++pageCount;
 
-            SetupPageCount(pageCount);
+            SetSpaceViewWidth(pageCount);
 
             pageIndicator.NumPages = pageCount;
 
@@ -239,11 +239,11 @@ partial class DashboardActivity : PresenterActivity
             // pageCount - 1.
             Array.Resize(ref pageDots, pageCount);
 
-            AddPageIndicator(pageCount - 1);
+            AddBackImageView(pageCount - 1);
 
             Array.Resize(ref gridViews, pageCount);
 
-            CreatePage(pageCount - 1);
+            AddGridView(pageCount - 1);
 
             // The file gains a matching empty page, keeping Pages the same length as pageCount.
             dashboardFile.Pages = dashboardFile.Pages.Append(new XmlDashboardPage()).ToArray();

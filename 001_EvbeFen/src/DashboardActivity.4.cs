@@ -39,7 +39,7 @@ internal partial class DashboardActivity : PresenterActivity
             {
                 RemoveGridView(x);
                 DashboardFileStore.DeleteIndexedFile(dashboardName, x);
-                RemovePage(x);
+                RemoveBackImageView(x);
             }
 
             // The resized arrays keep their first newPageCount entries and drop the rest.
@@ -105,7 +105,7 @@ internal partial class DashboardActivity : PresenterActivity
             }
             else
             {
-                UpdateButtonWidgets();
+                UpdateLoggingChanged();
             }
 
             // The top toolbar also stays visible while isDragging is set, even when the editing
@@ -161,13 +161,13 @@ internal partial class DashboardActivity : PresenterActivity
 
             if (IsPageEmpty(pageNumber))
             {
-                UpdateNumPages();
+                AddLastPage();
             }
 
             SaveDashboard();
 
             XmlDashboardColors colors = dashboardFile.Colors;
-            GaugeItem item = CreateWidget(newWidget, pageNumber, colors);
+            GaugeItem item = GetTypedView(newWidget, pageNumber, colors);
             SelectJoypad(item.Joypad);
         }
 
@@ -244,7 +244,7 @@ internal partial class DashboardActivity : PresenterActivity
             page.Widgets = page.Widgets.Where((w) => w != target.WidgetDefinition).ToArray();
 
             SaveDashboard();
-            RemoveWidgetView(target);
+            RemoveJoypad(target);
             selectedJoypad = null;
         }
 

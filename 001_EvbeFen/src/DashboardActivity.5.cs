@@ -17,7 +17,7 @@ internal partial class DashboardActivity : PresenterActivity
         public void OnJoypadHidden(DashboardJoypadView joypad)
         {
             PageScroll.ScrollingEnabled = false;
-            ShowJoypad(joypad);
+            SelectJoypad(joypad);
             joypadSlots[joypad].WidgetView.Visibility = ViewStates.Invisible;
             topToolbar.Visibility = ViewStates.Gone;
             bottomToolbar.Visibility = ViewStates.Gone;
@@ -25,7 +25,7 @@ internal partial class DashboardActivity : PresenterActivity
 
         public void OnJoypadLayout(DashboardJoypadView joypad, Rect rect)
         {
-            Touch(joypad, rect);
+            SetViewArea(joypad, rect);
         }
 
         /// <summary>
@@ -37,9 +37,9 @@ internal partial class DashboardActivity : PresenterActivity
         {
             var item = joypadSlots[joypad];
             var device = gridViews[item.WidgetPage];
-            rect = MakeJoypadFit(rect, device);
-            Touch(joypad, rect);
-            Touch(item.WidgetView, rect);
+            rect = SnapToGrid(rect, device);
+            SetViewArea(joypad, rect);
+            SetViewArea(item.WidgetView, rect);
             item.WidgetView.Visibility = ViewStates.Visible;
             var xml = item.WidgetDefinition;
             var newJoypadRect = TranslateToPage(item.WidgetPage, rect);
@@ -108,7 +108,7 @@ internal partial class DashboardActivity : PresenterActivity
         /// </summary>
         Rect GetGridSize()
         {
-            var size = SnapSize(RequestCode);
+            var size = DipsToPixels(RequestCode);
             var width = ScreenBounds.Width() / 2 / size * size * 2;
             var height = ScreenBounds.Height() / 2 / size * size * 2;
             var x = (ScreenBounds.Width() - width) / 2;
@@ -136,15 +136,15 @@ internal partial class DashboardActivity : PresenterActivity
         {
             if (dashboardWidget is XmlDashboardVerticalBarInstrument)
             {
-                return MakeItFit(new Rect(0, 0, 120, 240));
+                return DipsToPixels(new Rect(0, 0, 120, 240));
             }
             else if (dashboardWidget is XmlDashboardStartStopButtonWidget || dashboardWidget is XmlDashboardAddMarkButtonWidget)
             {
-                return MakeItFit(new Rect(0, 0, 90, 90));
+                return DipsToPixels(new Rect(0, 0, 90, 90));
             }
             else
             {
-                return MakeItFit(new Rect(0, 0, 180, 180));
+                return DipsToPixels(new Rect(0, 0, 180, 180));
             }
         }
 
@@ -171,7 +171,7 @@ internal partial class DashboardActivity : PresenterActivity
         /// </summary>
         bool GetBestPosition(Rect size, out Point location)
         {
-            var grids = WidgetEntries.Where(IsOnCurrentPage).Select(GetWidgetBounds).ToArray();
+            var grids = WidgetEntries.Where(IsPageIndex).Select(GetWidgetBounds).ToArray();
             var gridSize = GetGridSize();
             var pageRect = GetPageRect(PageScroll.PageIndex);
             var area = new Rect(gridSize);

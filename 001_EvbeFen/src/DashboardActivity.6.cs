@@ -27,7 +27,7 @@ partial class DashboardActivity : PresenterActivity {
 		/// interval.
 		/// </summary>
 		Android.Graphics.Rect SnapToGrid( Android.Graphics.Rect bounds, DashboardGridView grid ) {
-			Android.Graphics.Rect screen = iflspomatedh();
+			Android.Graphics.Rect screen = GetGridSize();
 			var gridBounds = new Android.Graphics.Rect( grid.Left, grid.Top, grid.Right, grid.Bottom );
 			// The screen rect starts at 0,0 and is shifted into the grid's coordinates before
 			// clamping.
@@ -108,7 +108,7 @@ partial class DashboardActivity : PresenterActivity {
 		void StartLogging() {
 			if( Writer.IsRunning )
 				throw new InvalidOperationException( ResourceText.GetString( 852034 ) );
-			Writer.Channels = gauges.Select<LogMessage, LogMessage>( iflspomatees ).ToArray<LogMessage>();
+			Writer.Channels = gauges.Select<LogMessage, LogMessage>( ConvertLogParams ).ToArray<LogMessage>();
 			// Bindings are built from Writer.LogParams, so this must run after Channels is set.
 			RebuildInstrumentBindings();
 		}
@@ -156,7 +156,7 @@ partial class DashboardActivity : PresenterActivity {
 		}
 
 		LogParam[] GetInstrumentParams( XmlDashboardInstrument instrument ) {
-			var resolved = from paramXml in instrument.ParamRefs select iflspomateeu( paramXml );
+			var resolved = from paramXml in instrument.ParamRefs select LogParamForDisplay( paramXml );
 			return ( from param in resolved where param != null select param ).ToArray<LogParam>();
 		}
 

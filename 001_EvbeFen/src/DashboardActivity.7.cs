@@ -80,7 +80,7 @@ internal partial class DashboardActivity : PresenterActivity
             // timer is not created for each reading.
             if (hasAlerts)
             {
-                if (!IsAlerting)
+                if (!HasModel)
                 {
                     ShowOverlay();
                 }
@@ -88,7 +88,7 @@ internal partial class DashboardActivity : PresenterActivity
             }
 
             // The overlay is hidden only once no threshold remains crossed.
-            if (IsAlerting)
+            if (HasModel)
             {
                 HideOverlay();
             }
@@ -143,7 +143,7 @@ internal partial class DashboardActivity : PresenterActivity
         {
             // Pause/play needs a selected joypad whose widget allows it. selectedJoypad must be a
             // key in joypadSlots, or the lookup throws.
-            LeftButton.Enabled = selectedJoypad != null && CanPauseOrPlay(joypadSlots[selectedJoypad].WidgetDefinition);
+            LeftButton.Enabled = selectedJoypad != null && IsSubMenuWidget(joypadSlots[selectedJoypad].WidgetDefinition);
             // Disabled buttons are dimmed to 30% opacity.
             LeftButton.Alpha = LeftButton.Enabled ? 1 : 0.3f;
             RightButton.Enabled = selectedJoypad != null;
@@ -152,7 +152,7 @@ internal partial class DashboardActivity : PresenterActivity
 
         private void ShowOverlay()
         {
-            if (IsAlerting)
+            if (HasModel)
             {
                 return;
             }
@@ -166,7 +166,7 @@ internal partial class DashboardActivity : PresenterActivity
 
         private void HideOverlay()
         {
-            if (!IsAlerting)
+            if (!HasModel)
             {
                 return;
             }
@@ -220,7 +220,7 @@ internal partial class DashboardActivity : PresenterActivity
 
         private void ScrollToInitialPage()
         {
-            ShowPage(InitialPage);
+            ChangeDashboardPage(InitialPage);
         }
 
         void OnTouch(object sender, View.TouchEventArgs e)
@@ -260,7 +260,7 @@ internal partial class DashboardActivity : PresenterActivity
 
         private LogParam LogParamForDisplay(XmlLogParamRef logParam)
         {
-            return LookupLogParam(logParam);
+            return ResolveLogParam(logParam);
         }
     }
 }

@@ -42,19 +42,19 @@ internal partial class DashboardActivity : PresenterActivity
                 LayoutParameters = new Toolbar.LayoutParams(GravityFlags.Center),
             };
             leftButton.SetImageResource(2131099674);
-            leftButton.Click += OnSettingsClick;
+            leftButton.Click += onBackPressedHandler;
             LeftButton = new ImageButton(Activity, null, 16843563)
             {
                 LayoutParameters = new Toolbar.LayoutParams(GravityFlags.Center),
             };
             LeftButton.SetImageResource(2131099694);
-            LeftButton.Click += OnShareClick;
+            LeftButton.Click += onEditButtonPressedHandler;
             RightButton = new ImageButton(Activity, null, 16843563)
             {
                 LayoutParameters = new Toolbar.LayoutParams(GravityFlags.Center),
             };
             RightButton.SetImageResource(2131099690);
-            RightButton.Click += OnGaugeClick;
+            RightButton.Click += onSettingsButtonPressedHandler;
             bottomToolbar.AddView(leftButton);
             bottomToolbar.AddView(LeftButton);
             bottomToolbar.AddView(RightButton);
@@ -63,8 +63,8 @@ internal partial class DashboardActivity : PresenterActivity
                 HorizontalScrollBarEnabled = false,
                 LayoutParameters = new FrameLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent)
             };
-            PageScroll.Touch += OnPageScrollTouch;
-            PageScroll.ViewTreeObserver.ScrollChanged += OnPageScrollChanged;
+            PageScroll.Touch += OnTouch;
+            PageScroll.ViewTreeObserver.ScrollChanged += onPageChangedHandler;
             pageLayout = new DashboardAbsoluteLayout(Activity);
             // The content is WrapContent in width, so the horizontal scroll extent follows the
             // width of the page layout.
@@ -78,9 +78,9 @@ internal partial class DashboardActivity : PresenterActivity
             // bottom under the toolbars added later.
             pageIndicator = new PageIndicatorView(Activity)
             {
-                LayoutParameters = new FrameLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, DpToPixels(RequestCode), GravityFlags.Bottom)
+                LayoutParameters = new FrameLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, DipsToPixels(RequestCode), GravityFlags.Bottom)
             };
-            int padding = DpToPixels(10);
+            int padding = DipsToPixels(10);
             pageIndicator.SetPadding(0, padding, 0, padding);
             ContentFrame = new FrameLayout(Activity)
             {
@@ -104,7 +104,7 @@ internal partial class DashboardActivity : PresenterActivity
             {
                 LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent)
                 {
-                    TopMargin = DpToPixels(20),
+                    TopMargin = DipsToPixels(20),
                 },
                 Gravity = GravityFlags.Center,
             };
@@ -189,8 +189,8 @@ internal partial class DashboardActivity : PresenterActivity
             // Every open starts on the first page, whichever page was showing in the previous
             // dashboard.
             InitialPage = 0;
-            ScrollToPage(InitialPage);
-            UpdateStatus();
+            ChangeDashboardPage(InitialPage);
+            UpdateProgressOverlay();
         }
         private void OpenActiveDashboard()
         {
@@ -231,7 +231,7 @@ internal partial class DashboardActivity : PresenterActivity
             // pageCount is only reassigned from dashboardFile.Pages further down.
             for (int page = 0; page < pageCount; ++page)
             {
-                CreatePage(page);
+                AddGridView(page);
                 LayoutPage(page);
             }
             ScreenBounds = GetScreenBounds(dashboardFile.ScreenOrientation);
@@ -243,7 +243,7 @@ internal partial class DashboardActivity : PresenterActivity
             Overlay.Background = new ColorDrawable(HexColorConverter.ToColor(dashboardFile.Colors.Alarm, ThemeColors.AccentColor));
             UpdateOrientation();
             // Applies the current lock state again to the views that have just been rebuilt.
-            SetLocked(isLocked);
+            SetEditMode(isLocked);
             ((Android.App.Activity)Activity).InvalidateOptionsMenu();
             // Clears any joypad selection, since it may point at a gauge from the previous
             // dashboard.

@@ -75,7 +75,7 @@ partial class DashboardActivity : PresenterActivity
 	    HandlerTimer overlayPanel;
 	    bool isLocked;
 
-	    DashboardJoypadView selectedJoypad { get => joypadView; set { joypadView = value; UpdateJoypadView(); } }
+	    DashboardJoypadView selectedJoypad { get => joypadView; set { joypadView = value; UpdatePausePlayButton(); } }
 
 	    bool HasModel => HideTimer != null;
 
@@ -83,18 +83,18 @@ partial class DashboardActivity : PresenterActivity
 		{
 			base.OnCreateWithState(savedInstanceState);
 
-			Activity.SetContentView(CreateContentView());
+			Activity.SetContentView(CreateView());
 			Activity.SetActionBar(topToolbar);
 			Gestures = new GestureDetector(Activity, new GestureDetector.SimpleOnGestureListener());
 
-			Gestures.SingleTapConfirmed += GestureDetector_SingleTapConfirmed;
+			Gestures.SingleTapConfirmed += onClickHandler;
 
 			// A fresh start loads the dashboard and starts logging; a recreated activity only
 			// rebuilds views from the existing state, so logging and location are not started a
 			// second time.
 			if (Activity.IsFreshStart)
 			{
-				LoadDashboard();
+				OpenActiveDashboard();
 				if (LogGpsCoordinates)
 					InitializeLocation();
 				StartLogging();
@@ -103,14 +103,14 @@ partial class DashboardActivity : PresenterActivity
 
 			ApplyDashboardSettings();
 			RestorePages();
-			UpdateControls();
+			UpdateLoggingChanged();
 			RestoreWidgets();
 			if (LogGpsCoordinates)
 				UpdateStatusText();
 
 			// Posted to the main looper so the page layout is requested after the current pass,
 			// once the restored views are attached.
-			new Android.OS.Handler(Looper.MainLooper).Post(RequestPageLayout);
+			new Android.OS.Handler(Looper.MainLooper).Post(ScrollToInitialPage);
 		}
 
 		protected override void OnPause2()
@@ -119,7 +119,7 @@ partial class DashboardActivity : PresenterActivity
 
 			if (!isLocked)
 			{
-				StopPageTimers();
+				StopHideTimer();
 				topToolbar.Visibility = ViewStates.Gone;
 				isDragging = false;
 			}
@@ -127,7 +127,7 @@ partial class DashboardActivity : PresenterActivity
 
 		protected override void OnDestroy2()
 		{
-			Gestures.SingleTapConfirmed -= GestureDetector_SingleTapConfirmed;
+			Gestures.SingleTapConfirmed -= onClickHandler;
 			Gestures = null;
 
 			// Logging and location updates stop only when the screen is really closing; a destroy
@@ -170,9 +170,9 @@ partial class DashboardActivity : PresenterActivity
 			int id = item.ItemId;
 
 			if (id == Resource.Id.mnu_Done)
-				DoneActionClick();
+				LeaveEditMode();
 			else if (id == Resource.Id.mnu_edit)
-	            EditActionClick();
+	            EnterEditMode();
 	        else if (id == Resource.Id.mnu_list)
 				Activity.StartActivityOnce(typeof(DashboardManagerActivity), 0);
 			else if (id == Resource.Id.mnu_options)
@@ -187,15 +187,15 @@ partial class DashboardActivity : PresenterActivity
 		/// </summary>
 		public void UpdateXmlWidgetSize(XmlDashboardWidget widget)
 		{
-			var sizeInfo = GetWidgetDimensions(widget);
-			var screenRect = ToScreenRect(sizeInfo);
+			var sizeInfo = GetSize(widget);
+			var screenRect = PixelsToDips(sizeInfo);
 
 			widget.X = screenRect.Left;
 			widget.Y = screenRect.Top;
 			widget.Width = screenRect.Width();
 			widget.Height = screenRect.Height();
 
-			RefreshWidgetView(widget);
+			GenerateNewGridView(widget);
 		}
 
 		void OpenOptions()
@@ -218,7 +218,7 @@ partial class DashboardActivity : PresenterActivity
 						if (Writer.IsRunning)
 							StopLogging();
 
-						LoadDashboard();
+						OpenActiveDashboard();
 						StartLogging();
 					}
 					break;
@@ -248,7 +248,7 @@ partial class DashboardActivity : PresenterActivity
 
 			// Controls are refreshed after the progress indicator changes and before busy-start
 			// work runs, so they reflect the new busy state.
-			UpdateControls();
+			UpdateLoggingChanged();
 
 			if (busy)
 				OnBusyStarted();
@@ -256,31 +256,31 @@ partial class DashboardActivity : PresenterActivity
 
 		protected override void OnLoggingStarted()
 		{
-			UpdateControls();
-			StartWidgets();
+			UpdateLoggingChanged();
+			StartPeriodicUpdates();
 		}
 
 		protected override void OnLoggingStopped()
 		{
-			StopWidgets();
-			UpdateControls();
+			StopPeriodicUpdates();
+			UpdateLoggingChanged();
 		}
 
 		protected override void OnServiceStarted()
 		{
-			UpdateControls();
+			UpdateLoggingChanged();
 			IsInForeground = true;
 		}
 
 		protected override void OnServiceStopped()
 		{
-			UpdateControls();
+			UpdateLoggingChanged();
 			IsInForeground = false;
 		}
 
 		protected override void OnSampleAvailable(TimingProfile profile, int index)
 		{
-			ApplyTimingProfile(profile);
+			UpdateInstrumentValues(profile);
 		}
 	}
 }
