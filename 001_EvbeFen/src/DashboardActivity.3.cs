@@ -180,8 +180,8 @@ partial class DashboardActivity : PresenterActivity
             SetEditMode(false);
             // The layout is committed after edit mode is switched off, so the temporary last page
             // has already been removed.
-            CommitLayout();
-            RefreshWidgets();
+            SaveDashboard();
+            UpdateParams();
             // Logging always restarts on leaving edit mode, even if it was not running when
             // editing began.
             StartLogging();
@@ -201,7 +201,7 @@ partial class DashboardActivity : PresenterActivity
 
             isLocked = editing;
             if (editing)
-                PrepareEditMode();
+                ClearInstrumentValues();
 
             isDragging = false;
             if (!editing)

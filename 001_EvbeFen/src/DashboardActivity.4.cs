@@ -145,6 +145,11 @@ internal partial class DashboardActivity : PresenterActivity
             builder.Create().Show();
         }
 
+        private void onDialogYesButtonPressedHandler(object sender, DialogClickEventArgs e)
+        {
+            DeleteSelectedWidget();
+        }
+
         private void GenerateNewGridView(XmlDashboardWidget newWidget)
         {
             if (newWidget == null)

@@ -241,6 +241,14 @@ internal partial class DashboardActivity : PresenterActivity
             return rect;
         }
 
+        Rect GetWidgetBounds(GaugeItem item)
+        {
+            var rect = GetRect(item.WidgetDefinition);
+            var pageRect = GetPageRect(item.WidgetPage);
+            rect.Offset(pageRect.Left, pageRect.Top);
+            return rect;
+        }
+
         Rect GetRect(XmlDashboardWidget xml)
         {
             var metrics = Activity.Resources.DisplayMetrics;

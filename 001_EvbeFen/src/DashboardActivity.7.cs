@@ -241,7 +241,7 @@ internal partial class DashboardActivity : PresenterActivity
 
         void OnDismissHint(object sender, DialogClickEventArgs e)
         {
-            DismissErrorHint();
+            HideOverlay();
         }
 
         private bool IsPageIndex(GaugeItem w) => w.WidgetPage == PageScroll.PageIndex;

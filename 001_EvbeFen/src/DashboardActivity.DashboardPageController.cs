@@ -146,8 +146,8 @@ internal partial class DashboardActivity : PresenterActivity
             // so a 1080x1920 screen at 3.0 gives a 360x640 dashboard.
             int width = (int)(bounds.Width() / metrics.ScaledDensity);
             int height = (int)(bounds.Height() / metrics.ScaledDensity);
-            string vehicleId = LoggingPreferencesManager.Instance.Catalog.VehicleId;
-            EcuDefinition ecu = LoggingPreferencesManager.Instance.Catalog.CurrentEcu;
+            string vehicleId = LoggingPreferencesManager.Instance.Catalog.ProfileName;
+            EcuDefinition ecu = LoggingPreferencesManager.Instance.Catalog.Ecm;
             // When there is no current ECU, an empty parameter array is passed and the default
             // dashboard is created without any parameters.
             LogParam[] logParams = (ecu != null) ? LoggingPreferencesManager.Instance.GetLogParams(ecu) : new LogParam[0];
@@ -196,7 +196,7 @@ internal partial class DashboardActivity : PresenterActivity
         {
             // If no active dashboard is recorded for this vehicle, TryGetValue leaves
             // activeDashboard null, and that null goes on to the lookup.
-            string vehicleId = LoggingPreferencesManager.Instance.Catalog.VehicleId;
+            string vehicleId = LoggingPreferencesManager.Instance.Catalog.ProfileName;
             string activeDashboard;
             LoggingPreferencesManager.Instance.Settings.Dashboard.ActiveDashboards.TryGetValue(vehicleId, out activeDashboard);
             string fileName = DashboardFileStore.FindDashboardByVehicle(vehicleId, activeDashboard);
@@ -211,6 +211,48 @@ internal partial class DashboardActivity : PresenterActivity
         private void SaveDashboard()
         {
             DashboardFileStore.SaveDashboardFile(dashboardName, dashboardFile);
+        }
+        /// <summary>
+        /// Reads the open dashboard's file again, as a widget's settings screen saved it.
+        /// </summary>
+        private void ReloadDashboardFile()
+        {
+            dashboardFile = DashboardFileStore.LoadDashboardFile(dashboardName);
+        }
+        /// <summary>
+        /// Builds the pages and widgets again from the dashboard file.
+        /// </summary>
+        private void ApplyDashboardSettings()
+        {
+            ClearDashboard();
+            UpdateParams();
+            BuildPages();
+            UpdateBackground();
+        }
+        /// <summary>
+        /// Takes every widget, grid and page image view off the page layout.
+        /// </summary>
+        private void ClearDashboard()
+        {
+            foreach (GaugeItem item in WidgetEntries.ToArray())
+            {
+                RemoveJoypad(item);
+            }
+            for (int page = 0; page < pageCount; page++)
+            {
+                RemoveGridView(page);
+                RemoveBackImageView(page);
+            }
+            pageCount = 0;
+        }
+        private void AddGauge(GaugeItem item)
+        {
+            pageLayout.AddView(item.WidgetView);
+            pageLayout.AddView(item.Joypad);
+        }
+        private void UpdateOrientation()
+        {
+            Activity.RequestedOrientation = dashboardFile.ScreenOrientation == XmlDashboardOrientation.Landscape ? ScreenOrientation.Landscape : ScreenOrientation.Portrait;
         }
         private void UpdateParams()
         {
@@ -232,11 +274,11 @@ internal partial class DashboardActivity : PresenterActivity
             for (int page = 0; page < pageCount; ++page)
             {
                 AddGridView(page);
-                LayoutPage(page);
+                AddBackImageView(page);
             }
             ScreenBounds = GetScreenBounds(dashboardFile.ScreenOrientation);
             pageCount = dashboardFile.Pages.Length;
-            UpdateToolbars();
+            CreateGrid();
             // If a colour in the file can't be converted, the theme defaults are used instead, the
             // background colour for the background and the accent colour for the alarm overlay.
             backgroundImage.Background = new ColorDrawable(HexColorConverter.ToColor(dashboardFile.Colors.Background, ThemeColors.DefaultBackground));

@@ -102,9 +102,9 @@ partial class DashboardActivity : PresenterActivity
 			}
 
 			ApplyDashboardSettings();
-			RestorePages();
+			UpdateProgressOverlay();
 			UpdateLoggingChanged();
-			RestoreWidgets();
+			RefreshInstrumentBindings();
 			if (LogGpsCoordinates)
 				UpdateStatusText();
 
@@ -234,7 +234,7 @@ partial class DashboardActivity : PresenterActivity
 				// change both display and communication settings.
 				case 2:
 					ApplyDashboardSettings();
-					ApplyCommunicationSettings();
+					RefreshInstrumentBindings();
 					break;
 			}
 		}
@@ -251,7 +251,7 @@ partial class DashboardActivity : PresenterActivity
 			UpdateLoggingChanged();
 
 			if (busy)
-				OnBusyStarted();
+				ClearInstrumentValues();
 		}
 
 		protected override void OnLoggingStarted()

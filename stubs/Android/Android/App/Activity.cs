@@ -32,6 +32,7 @@ namespace Android.App
         public virtual MenuInflater MenuInflater => new MenuInflater(this);
         public virtual LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public virtual bool IsFinishing { get; private set; }
+        public virtual Android.Content.PM.ScreenOrientation RequestedOrientation { get; set; } = Android.Content.PM.ScreenOrientation.Unspecified;
         public bool IsDestroyed => LifecycleState == State.Destroyed;
         public Android.Net.Uri Referrer => null;
         public int TaskId => 1;

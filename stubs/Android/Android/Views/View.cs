@@ -59,7 +59,7 @@ namespace Android.Views
         public virtual Android.Graphics.Drawables.Drawable Background { get; set; }
         public virtual Android.Content.Res.ColorStateList BackgroundTintList { get; set; }
         public int Left { get; set; }
-        public int ScrollX { get; private set; }
+        public int ScrollX { get; set; }
         public int ScrollY { get; private set; }
         public virtual void ScrollTo(int x, int y) { ScrollX = x; ScrollY = y; }
         public bool HorizontalScrollBarEnabled { get; set; } = true;

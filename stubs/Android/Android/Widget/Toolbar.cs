@@ -24,6 +24,7 @@ namespace Android.Widget
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
+            public LayoutParams(GravityFlags gravity) : base(WrapContent, WrapContent) { Gravity = gravity; }
             public LayoutParams(int width, int height, GravityFlags gravity) : base(width, height) { Gravity = gravity; }
             public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
             public GravityFlags Gravity { get; set; }
