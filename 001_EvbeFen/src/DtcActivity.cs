@@ -128,7 +128,7 @@ class DtcActivity : PresenterActivity
 				{
 					// A timeout only counts as "reading not supported" when a logger type is set;
 					// otherwise its message is shown like any other error.
-					if (LoggingPreferencesManager.Instance.Catalog.LoggerType != null)
+					if (LoggingPreferencesManager.Instance.Catalog.ConfigType != null)
 					{
 						ShowUnsupportedDialog();
 					}

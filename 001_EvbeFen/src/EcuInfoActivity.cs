@@ -27,7 +27,7 @@ internal class EcuInfoActivity : PresenterActivity
         }
         SetContentView(2131296294);
         // An index missing from the intent gives -1, which is passed to the catalog unchecked.
-        Ecu = LoggingPreferencesManager.Instance.Catalog.Ecus[Intent.GetIntExtra(ResourceText.GetString(843895), -1)];
+        Ecu = LoggingPreferencesManager.Instance.Catalog.Modules[Intent.GetIntExtra(ResourceText.GetString(843895), -1)];
         SetActionBar(FindViewById<Android.Widget.Toolbar>(2131165417));
         PopulateList();
     }

@@ -63,6 +63,12 @@ internal abstract class EcuProfile
     public virtual bool IsReadOnly => false;
 
     /// <summary>
+    /// Gets a value indicating whether the profile's licence is missing. Nothing in the code grants
+    /// a licence, so every profile stays locked.
+    /// </summary>
+    public bool IsLocked => true;
+
+    /// <summary>
     /// Attempts to find a module by the ECU type.
     /// </summary>
     /// <param name="type">The ECU type.</param>

@@ -52,6 +52,7 @@ internal class ImageDescriptor
     {
         public uint Checksum { get; set; }
         public DateTime Timestamp { get; set; }
+        public uint DongleSerial { get; set; }
         public int Version { get; set; }
         public string Label { get; set; }
     }

@@ -256,7 +256,7 @@ class MainActivity : PresenterActivity
 			Activity.FindViewById(MessagePanelId).Visibility = ViewStates.Gone;
 			Activity.FindViewById(DetailsPanelId).Visibility = ViewStates.Gone;
 			Activity.FindViewById(FeatureListId).Visibility = ViewStates.Visible;
-			Activity.Title = LoggingPreferencesManager.Instance.Catalog.Name;
+			Activity.Title = LoggingPreferencesManager.Instance.Catalog.ProfileName;
 			// The items array backs the adapter built from it. OnFeatureItemClick indexes it by
 			// list position, so it must only be replaced together with the adapter.
 			items = LoggingPreferencesManager.Instance.GetCompatibilityIssues();

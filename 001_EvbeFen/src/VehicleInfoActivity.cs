@@ -86,7 +86,7 @@ class VehicleInfoActivity : PresenterActivity
 		menuItems.Add(new QuickListHeader(GetString(Resource.String.LabelItemVehicleInfo)));
 		// Only units that need an unlock key are listed, in catalog order, each tagged with its
 		// EcuDefinition for the click handler.
-		menuItems.AddRange(LoggingPreferencesManager.Instance.Catalog.Ecus.Where(x => x.RequiresSeedKey).Select(item => new QuickListNameValue(item.FamilyName, ResourceText.GetString(843896), item)));
+		menuItems.AddRange(LoggingPreferencesManager.Instance.Catalog.Modules.Where(x => x.RequiresSeedKey).Select(item => new QuickListNameValue(item.FamilyName, ResourceText.GetString(843896), item)));
 
 		this.menuItems = menuItems.ToArray();
 
@@ -107,10 +107,10 @@ class VehicleInfoActivity : PresenterActivity
 			return;
 
 		var moduleIntent = new Intent(this, typeof(EcuInfoActivity));
-		// The detail screen gets the unit's index in Catalog.Ecus rather than the object, so the
+		// The detail screen gets the unit's index in Catalog.Modules rather than the object, so the
 		// catalog must keep the same order until that screen reads it; a unit no longer in the
 		// array gives -1.
-		moduleIntent.PutExtra("moduleId", Array.IndexOf<EcuDefinition>(LoggingPreferencesManager.Instance.Catalog.Ecus, moduleInfo));
+		moduleIntent.PutExtra("moduleId", Array.IndexOf<EcuDefinition>(LoggingPreferencesManager.Instance.Catalog.Modules, moduleInfo));
 		StartActivityOnce(moduleIntent);
 	}
 }
