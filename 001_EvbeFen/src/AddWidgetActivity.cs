@@ -121,7 +121,7 @@ class AddWidgetActivity : PresenterActivity
                     {
                         EvbeFen.XmlFiles.XmlDashboardTextDigInstrument widget = new EvbeFen.XmlFiles.XmlDashboardTextDigInstrument();
                         WidgetConfigActivity3.SharedColors = Colors;
-                        WidgetConfigActivity3.TextDigInstrument = widget;
+                        WidgetConfigActivity3.Widget = widget;
                         ActiveWidget = widget;
                         launchInstrumentActivity(typeof(WidgetConfigActivity3));
                         break;

@@ -211,7 +211,7 @@ internal partial class DashboardActivity : PresenterActivity
             }
             else if (widget is XmlDashboardTextDigInstrument digInstrument)
             {
-                WidgetConfigActivity3.TextDigInstrument = digInstrument;
+                WidgetConfigActivity3.Widget = digInstrument;
                 WidgetConfigActivity3.SharedColors = dashboardFile.Colors;
                 Activity.StartActivityOnce(typeof(WidgetConfigActivity3), 1);
             }

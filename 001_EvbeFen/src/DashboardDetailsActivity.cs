@@ -5,7 +5,6 @@ using Android.Graphics;
 using Android.OS;
 using Android.Widget;
 using Android.Views;
-using EvbeFen.ConsoleCommon;
 using EvbeFen.XmlFiles;
 using Android.Content;
 using EvbeFen.Android;

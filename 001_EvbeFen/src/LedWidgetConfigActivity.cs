@@ -10,7 +10,7 @@ using Android.Widget;
 using DrareTo;
 using EvbeFen.Android;
 using EvbeFen.Logging;
-using EvbeFen.Resources;
+using Strings = LedWidgetStrings;
 using EvbeFen.XmlFiles;
 
 [Activity(Label = "Configure widget")]

@@ -139,7 +139,7 @@ internal class WidgetConfigActivity5 : InputDialogActivity
         var items = new List<QuickListItem>();
 
         items.Add(new QuickListSpacer());
-        items.Add(new QuickListText(Static.DwTextDashboardColours, Static.DwStrDashboardColoursDesc));
+        items.Add(new QuickListText(Static.DwTextDashboardColours, Static.DwDashboardColoursTag));
         _items = items.ToArray();
 
         _listView.Adapter = new QuickListAdapter(this, _items);
