@@ -59,7 +59,7 @@ class CloudAccountActivity : PresenterActivity
 
             createAccountButton.Click += (_, _) => Activity.StartActivityOnce(typeof(CreateAccountActivity), RequestCodeCreateAccount);
             loginButton.Click += (_, _) => Activity.StartActivityOnce(typeof(LoginActivity), RequestCodeLogin);
-            changePasswordButton.Click += (_, _) => Activity.StartActivityOnce(typeof(ChangePasswordActivity), RequestCodeChangePassword);
+            changePasswordButton.Click += (_, _) => Activity.StartActivityOnce(typeof(CloudChangePasswordActivity), RequestCodeChangePassword);
             logoutButton.Click += (_, _) => Logout().Forget();
             deleteAccountButton.Click += DeleteAccountButton_OnClick;
         }

@@ -9,6 +9,7 @@ using Android.OS;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
+using DrareTo.Droid;
 
 [Activity(Label = "My files")]
 internal class MyFilesActivity : PresenterActivity

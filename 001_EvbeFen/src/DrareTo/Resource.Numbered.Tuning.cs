@@ -1,7 +1,12 @@
-// Names for the resource ids that the performance analyser and the module values screen use by number (the numbers stay as the code has them).
+// Names for the resource ids that the performance analyser and the module values screen use by number (the numbers stay as the code has them),
+// and the ids of the cloud change password screen's layout.
 namespace DrareTo {
 	public partial class Resource {
 		public partial class Id {
+			public const int ChangePasswordNew = 2131755002;
+			public const int ChangePasswordOld = 2131755001;
+			public const int ChangePasswordRepeat = 2131755003;
+			public const int ChangePasswordSave = 2131755004;
 			public const int ModuleValuesStatus = 2131165276;
 			public const int PerfMeasNames = 2131165413;
 			public const int PerfProgress = 2131165407;
@@ -12,6 +17,7 @@ namespace DrareTo {
 			public const int PerfStatus = 2131165401;
 		}
 		public partial class Layout {
+			public const int cloud_change_password = 2131755005;
 			public const int module_values = 2131296367;
 			public const int performance_analyser = 2131296342;
 		}
