@@ -15,12 +15,12 @@ class ClutchAdjustmentActivity : PresenterActivity
     /// </summary>
     private class ClutchAdjustmentView : ActivityHostBase<ClutchAdjustmentActivity>
     {
-        CounterBlock values = null;
+        CounterBlock values;
         bool IsInitializeCompleted = false;
 
         TextView lblValue1, lblValue2, lblValue3, lblValue4;
 
-        EcuDataReader Reader { get; set; }
+        TcmDataReader Reader { get; set; }
 
         protected override void OnCreateWithState(Bundle savedInstanceState)
         {
@@ -44,7 +44,7 @@ class ClutchAdjustmentActivity : PresenterActivity
             Activity.FindViewById<Button>(Resource.Id.btnValue4Up).Click += BtnValue4Up_Click;
             Activity.FindViewById<Button>(Resource.Id.btnValue4Down).Click += BtnValue4Down_Click;
 
-            Reader = (EcuDataReader)LoggingPreferencesManager.Instance.Device;
+            Reader = (TcmDataReader)LoggingPreferencesManager.Instance.Device;
 
             // A fresh start reads the counters from the controller; a recreated activity reuses
             // the cached block and reads nothing.

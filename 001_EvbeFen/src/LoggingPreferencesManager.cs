@@ -56,7 +56,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
             ["Evo_Admin_Map_2_0T_VF52"] = typeof(PageProcessor),
             ["Evo_Admin_Map_2_0T_VF54"] = typeof(SmartCardSession),
             ["Evo_Admin_Map_2_0T_VF56"] = typeof(ValueMonitor),
-            ["Evo_Admin_Map_2_0T_VF57"] = typeof(EcuDataReader),
+            ["Evo_Admin_Map_2_0T_VF57"] = typeof(TcmDataReader),
             ["Evo_Admin_Map_2_0T_VF59"] = typeof(TpmsReader),
             ["Evo_Admin_Map_2_0T_VF60"] = typeof(StatusReporter),
             ["Evo_Admin_Map_2_0T_VF58_ES_USDM"] = typeof(ResourceLoader),

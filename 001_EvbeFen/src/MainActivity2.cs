@@ -23,7 +23,7 @@ class MainActivity2 : PresenterActivity
         TextView successCountText;
         TextView totalCountText;
 
-        EcuDataReader reader;
+        TcmDataReader reader;
 
         protected override void OnCreateWithState(Bundle bundle)
         {
@@ -43,7 +43,7 @@ class MainActivity2 : PresenterActivity
             resetButton.Enabled = false;
             startButton.Click += OnStartClick;
             resetButton.Click += OnResetClick;
-            reader = (EcuDataReader)LoggingPreferencesManager.Instance.Device;
+            reader = (TcmDataReader)LoggingPreferencesManager.Instance.Device;
 
             // On a fresh start the counters are read from the unit. On a recreate the cached block
             // is shown instead, and the buttons stay disabled if the first read never finished.

@@ -27,8 +27,8 @@ class OilTemperatureHistoryActivity : PresenterActivity
     {
         private ListView listView;
         private QuickListItem[] items;
-        private EcuDataReader dataReader;
-        private EcuDataReader DataReader
+        private TcmDataReader dataReader;
+        private TcmDataReader DataReader
         {
             get {
             return dataReader; }
@@ -40,8 +40,8 @@ class OilTemperatureHistoryActivity : PresenterActivity
             base.OnCreateWithState(savedInstanceState);
             Activity.SetContentView(Resource.Layout.activity_datalog_simple_listview);
             Activity.SetActionBar(Activity.FindViewById<Toolbar>(Resource.Id.toolbar));
-            // Throws InvalidCastException if the selected device is not an EcuDataReader.
-            DataReader = (EcuDataReader)LoggingPreferencesManager.Instance.Device;
+            // Throws InvalidCastException if the selected device is not an TcmDataReader.
+            DataReader = (TcmDataReader)LoggingPreferencesManager.Instance.Device;
             listView = Activity.FindViewById<ListView>(Resource.Id.listView1);
             // On a fresh start the read is started and the list filled when it returns; otherwise
             // the items already read are rebound, so the controller is not queried again.
@@ -105,8 +105,8 @@ class LaunchStatisticsActivity : PresenterActivity
     {
         private ListView listView;
         private QuickListItem[] items;
-        private EcuDataReader dataReader;
-        private EcuDataReader DataReader
+        private TcmDataReader dataReader;
+        private TcmDataReader DataReader
         {
             get {
             return dataReader; }
@@ -118,7 +118,7 @@ class LaunchStatisticsActivity : PresenterActivity
             base.OnCreateWithState(savedInstanceState);
             Activity.SetContentView(Resource.Layout.activity_datalog_simple_listview);
             listView = Activity.FindViewById<ListView>(Resource.Id.listView1);
-            DataReader = (EcuDataReader)LoggingPreferencesManager.Instance.Device;
+            DataReader = (TcmDataReader)LoggingPreferencesManager.Instance.Device;
             Activity.SetActionBar(Activity.FindViewById<Toolbar>(Resource.Id.toolbar));
             if (Activity.IsFreshStart)
             {

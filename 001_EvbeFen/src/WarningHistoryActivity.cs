@@ -18,8 +18,8 @@ internal class WarningHistoryActivity : PresenterActivity
         {
             base.OnCreateWithState(hik);
             Activity.SetActionBar(Activity.FindViewById<Toolbar>(2131165417));
-            // This cast throws if the current device is not an EcuDataReader.
-            EcuReader = (EcuDataReader)LoggingPreferencesManager.Instance.Device;
+            // This cast throws if the current device is not an TcmDataReader.
+            EcuReader = (TcmDataReader)LoggingPreferencesManager.Instance.Device;
             // Only a fresh start sets the layout and reads the controller. On recreation the rows
             // already read are reused, so the controller is not queried again.
             if (Activity.IsFreshStart)
@@ -73,19 +73,19 @@ internal class WarningHistoryActivity : PresenterActivity
                 // row order sets the on-screen order.
                 items = new QuickListItem[]
                 {
-                    new QuickListNameValue(GetString(858513), legacyWarningSummary.Flag1 ? GetString(858488) : GetString(858503), null),
-                    new QuickListNameValue(GetString(858492), legacyWarningSummary.Flag2 ? GetString(858488) : GetString(858503), null),
-                    new QuickListNameValue(GetString(858466), legacyWarningSummary.Flag3 ? GetString(858488) : GetString(858503), null),
-                    new QuickListNameValue(GetString(858440), legacyWarningSummary.Flag4 ? GetString(858488) : GetString(858503), null),
-                    new QuickListNameValue(GetString(858430), legacyWarningSummary.Flag5 ? GetString(858488) : GetString(858503), null),
-                    new QuickListNameValue(GetString(858404), legacyWarningSummary.Flag5 ? GetString(858488) : GetString(858503), null),
-                    new QuickListNameValue(GetString(858378), legacyWarningSummary.Flag5 ? GetString(858488) : GetString(858503), null),
-                    new QuickListNameValue(GetString(859888), legacyWarningSummary.Flag5 ? GetString(858488) : GetString(858503), null),
-                    new QuickListNameValue(GetString(859878), legacyWarningSummary.Flag9 ? GetString(858488) : GetString(858503), null),
-                    new QuickListNameValue(GetString(859843), legacyWarningSummary.Flag10 ? GetString(858488) : GetString(858503), null),
-                    new QuickListNameValue(GetString(859828), legacyWarningSummary.Flag11 ? GetString(858488) : GetString(858503), null),
-                    new QuickListNameValue(GetString(859800), legacyWarningSummary.Flag12 ? GetString(858488) : GetString(858503), null),
-                    new QuickListNameValue(GetString(859788), legacyWarningSummary.Flag13 ? GetString(858488) : GetString(858503), null)
+                    new QuickListNameValue(ResourceText.GetString(858513), legacyWarningSummary.Flag1 ? ResourceText.GetString(858488) : ResourceText.GetString(858503), null),
+                    new QuickListNameValue(ResourceText.GetString(858492), legacyWarningSummary.Flag2 ? ResourceText.GetString(858488) : ResourceText.GetString(858503), null),
+                    new QuickListNameValue(ResourceText.GetString(858466), legacyWarningSummary.Flag3 ? ResourceText.GetString(858488) : ResourceText.GetString(858503), null),
+                    new QuickListNameValue(ResourceText.GetString(858440), legacyWarningSummary.Flag4 ? ResourceText.GetString(858488) : ResourceText.GetString(858503), null),
+                    new QuickListNameValue(ResourceText.GetString(858430), legacyWarningSummary.Flag5 ? ResourceText.GetString(858488) : ResourceText.GetString(858503), null),
+                    new QuickListNameValue(ResourceText.GetString(858404), legacyWarningSummary.Flag6 ? ResourceText.GetString(858488) : ResourceText.GetString(858503), null),
+                    new QuickListNameValue(ResourceText.GetString(858378), legacyWarningSummary.Flag7 ? ResourceText.GetString(858488) : ResourceText.GetString(858503), null),
+                    new QuickListNameValue(ResourceText.GetString(859888), legacyWarningSummary.Flag8 ? ResourceText.GetString(858488) : ResourceText.GetString(858503), null),
+                    new QuickListNameValue(ResourceText.GetString(859878), legacyWarningSummary.Flag9 ? ResourceText.GetString(858488) : ResourceText.GetString(858503), null),
+                    new QuickListNameValue(ResourceText.GetString(859843), legacyWarningSummary.Flag10 ? ResourceText.GetString(858488) : ResourceText.GetString(858503), null),
+                    new QuickListNameValue(ResourceText.GetString(859828), legacyWarningSummary.Flag11 ? ResourceText.GetString(858488) : ResourceText.GetString(858503), null),
+                    new QuickListNameValue(ResourceText.GetString(859800), legacyWarningSummary.Flag12 ? ResourceText.GetString(858488) : ResourceText.GetString(858503), null),
+                    new QuickListNameValue(ResourceText.GetString(859788), legacyWarningSummary.Flag13 ? ResourceText.GetString(858488) : ResourceText.GetString(858503), null)
                 };
 
                 ((AdapterView<IListAdapter>)listView).Adapter = new QuickListAdapter(Activity, items);
@@ -123,9 +123,9 @@ internal class WarningHistoryActivity : PresenterActivity
 
         private QuickListItem[] items;
 
-        private EcuDataReader ecuReader;
+        private TcmDataReader ecuReader;
 
-        private EcuDataReader EcuReader
+        private TcmDataReader EcuReader
         {
             get => ecuReader;
             set => ecuReader = value;

@@ -1,19 +1,19 @@
 /// <summary>
-/// Thirteen booleans copied by value; a default instance has all flags false.
+/// The transmission controller's stored warnings, one flag each, as the warning history lists them.
 /// </summary>
-internal struct WarningSummaryFlags
+internal class WarningSummaryFlags
 {
-    public bool Flag1;
-    public bool Flag2;
-    public bool Flag3;
-    public bool Flag4;
-    public bool Flag5;
-    public bool Flag6;
-    public bool Flag7;
-    public bool Flag8;
-    public bool Flag9;
-    public bool Flag10;
-    public bool Flag11;
-    public bool Flag12;
-    public bool Flag13;
+    public bool Flag1 { get; set; }
+    public bool Flag2 { get; set; }
+    public bool Flag3 { get; set; }
+    public bool Flag4 { get; set; }
+    public bool Flag5 { get; set; }
+    public bool Flag6 { get; set; }
+    public bool Flag7 { get; set; }
+    public bool Flag8 { get; set; }
+    public bool Flag9 { get; set; }
+    public bool Flag10 { get; set; }
+    public bool Flag11 { get; set; }
+    public bool Flag12 { get; set; }
+    public bool Flag13 { get; set; }
 }

@@ -49,6 +49,7 @@ namespace Android.Content
         public virtual Java.IO.File GetDir(string name, FileCreationMode mode) => Dir("app_" + name);
         public string GetString(int resId) => Resources.GetString(resId);
         public string GetString(int resId, params Java.Lang.Object[] formatArgs) => string.Format(Resources.GetString(resId), formatArgs);
+        public string GetText(int resId) => Resources.GetText(resId);
         public Android.Graphics.Color GetColor(int id) => Resources.GetColor(id, Theme);
 
         // The caller's cast picks the service (see SystemService).
