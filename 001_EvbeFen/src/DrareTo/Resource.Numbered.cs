@@ -15,6 +15,7 @@ namespace DrareTo {
 		}
 		public partial class Layout {
 			public const int ecuconnectactivity = 2131296311;
+			public const int dashboard_manager = 2131296281;
 		}
 		public partial class Menu {
 			public const int ecuconnectactivity = 2131361801;
