@@ -9,4 +9,6 @@ internal enum DataSource : int
     Replayed = 3,
     // The status reader's name for the fourth state.
     Disabled = Replayed,
+    // The fuel pump screen's name for the fourth state.
+    Simulated = Replayed,
 }
