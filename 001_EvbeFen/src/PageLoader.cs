@@ -21,7 +21,7 @@ internal class PageLoader
         this.deviceName = deviceName ?? throw new ArgumentNullException(StringTable.GetString(99750));
         this.navigationController = navigationController ?? throw new ArgumentNullException(StringTable.GetString(99786));
     }
-    public async void LoadAsync()
+    public async void Load()
     {
         try
         {
