@@ -383,6 +383,16 @@ internal class BlockWriter : LogSessionController
 	public static void Save(string dirPath, DashboardFile tData) => SaveVehicleData(dirPath, tData);
 	public static void Delete(string path) => deleteVehicle(path);
 
+	// The dashboard screens' names: the dashboards (vehicle folders) and their count, creating one,
+	// loading and saving one folder's dashboard, and its background image.
+	public static string[] ListDashboards() => getAllVehicles();
+	public static int GetCount() => CountVehicleFolders();
+	public static string GetDashboardFileName(int screenWidth, int screenHeight, int gridColumns, string vehicleDesc, EditMode orientation, string vid, IEnumerable<EvbeFen.Logging.LogParam> logParams) => CreateVehicleDataFolder(screenWidth, screenHeight, gridColumns, vehicleDesc, orientation, vid, logParams);
+	public static DashboardFile LoadDashboard(string dirPath) => getTuneData(dirPath);
+	public static void SaveDashboard(string dirPath, DashboardFile tData) => SaveVehicleData(dirPath, tData);
+	public static void Update(string dirPath, DashboardFile tData) => SaveVehicleData(dirPath, tData);
+	public static byte[] LoadBackgroundImage(string dirPath) => getLANSAVEXTuneData(dirPath);
+
 	/// <summary>
 	/// Index -1 names the unnumbered blob and index n is stored as n+1, so index 0 gives
 	/// "temp_empty.txt_1.lansavex" and never collides with the unnumbered "temp_empty.txt.lansavex". Any
