@@ -97,7 +97,7 @@ class CustomInputsActivity : PresenterActivity
                     ShowInputsList();
                 }
 
-                LogEntry header = LoggingPreferencesManager.Instance.ActiveRecord.Header;
+                ImageDescriptor.ImageHeader header = LoggingPreferencesManager.Instance.ActiveRecord.Header;
                 if (header != null)
                 {
                     // The synchronous lookup is tried first; only when it fails is the async fetch
@@ -169,11 +169,11 @@ class CustomInputsActivity : PresenterActivity
         {
             DealerLocatorClient webApiAccess = new DealerLocatorClient();
 
-            Dongle dongle;
+            EvbeFen.WebApi.DealerLocator.Dongle dongle;
             if (!webApiAccess.TryGetDongle(userDongleId, out dongle))
                 return false;
 
-            Dealer dealer;
+            EvbeFen.WebApi.DealerLocator.Dealer dealer;
             if (!webApiAccess.TryGetDealer(dongle.DealerId, out dealer))
                 return false;
 
@@ -198,7 +198,7 @@ class CustomInputsActivity : PresenterActivity
                 DealerLocatorClient webApiAccess = new DealerLocatorClient();
 
                 // Retrieve dealer Id
-                Dongle dongle = await webApiAccess.FetchDongleAsync(userDongleId, loadLogoTokenSrc.Token);
+                EvbeFen.WebApi.DealerLocator.Dongle dongle = await webApiAccess.FetchDongleAsync(userDongleId, loadLogoTokenSrc.Token);
                 if (dongle == null)
                     return;
 
@@ -248,7 +248,7 @@ class CustomInputsActivity : PresenterActivity
         {
             // Uses the device index (Count), not the list position, so the ratio reaches the right
             // setting.
-            ViewModel.SetRatio(input.Count, input.Ratio);
+            ViewModel.SetSample(input.Count, input.Ratio);
         }
 
         private void PopulateInputSourcesList()
@@ -261,7 +261,7 @@ class CustomInputsActivity : PresenterActivity
                 int count = record.Settings.Length;
                 // The ratios array is indexed by setting position, so it is assumed to hold at
                 // least record.Settings.Length values.
-                float[] ratios = ViewModel.GetRatios();
+                float[] ratios = ViewModel.GetSamples();
 
                 // Settings with the default Mode are skipped, so list position and Count can
                 // differ: with settings 0 and 2 active, inputs[1] has Count 2.

@@ -10,6 +10,7 @@ internal class ImageDescriptor
 
     public string Name { get; set; }
     public string[] Labels { get; set; }
+    public string[] Names { get; set; }
     public bool IsCompressed { get; set; }
     public int Size { get; set; }
     public byte[] Data { get; set; }
