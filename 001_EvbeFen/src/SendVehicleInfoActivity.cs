@@ -288,7 +288,7 @@ class SendVehicleInfoActivity : PresenterActivity
             {
                 if (tag == ResourceText.GetString(873636))
                 {
-                    ShowChoiceDialog(ResourceText.GetString(873636), make, LookupTables2.DefaultCodes, x => SetField(ref make, x, e.Position));
+                    ShowChoiceDialog(ResourceText.GetString(873636), make, StringTables.PrimaryNames, x => SetField(ref make, x, e.Position));
                     return;
                 }
                 if (tag == ResourceText.GetString(873627))
@@ -303,22 +303,22 @@ class SendVehicleInfoActivity : PresenterActivity
                 }
                 if (tag == ResourceText.GetString(873620))
                 {
-                    ShowChoiceDialog(ResourceText.GetString(873557), fuelType, LookupTables2.ShortCodes, x => SetField(ref fuelType, x, e.Position));
+                    ShowChoiceDialog(ResourceText.GetString(873557), fuelType, StringTables.SecondaryNames, x => SetField(ref fuelType, x, e.Position));
                     return;
                 }
                 if (tag == ResourceText.GetString(873615))
                 {
-                    ShowChoiceDialog(ResourceText.GetString(873551), transmission, LookupTables2.ExtendedCodes, x => SetField(ref transmission, x, e.Position));
+                    ShowChoiceDialog(ResourceText.GetString(873551), transmission, StringTables.TertiaryNames, x => SetField(ref transmission, x, e.Position));
                     return;
                 }
                 if (tag == ResourceText.GetString(873598))
                 {
-                    ShowChoiceDialog(ResourceText.GetString(873521), wheelDrive, LookupTables2.ErrorCodes, x => SetField(ref wheelDrive, x, e.Position));
+                    ShowChoiceDialog(ResourceText.GetString(873521), wheelDrive, StringTables.QuaternaryNames, x => SetField(ref wheelDrive, x, e.Position));
                     return;
                 }
                 if (tag == ResourceText.GetString(873579))
                 {
-                    ShowChoiceDialog(ResourceText.GetString(873579), region, LookupTables2.FlashCodes, x => SetField(ref region, x, e.Position));
+                    ShowChoiceDialog(ResourceText.GetString(873579), region, StringTables.QuinaryNames, x => SetField(ref region, x, e.Position));
                     return;
                 }
                 if (tag == ResourceText.GetString(873568))
@@ -358,7 +358,7 @@ class SendVehicleInfoActivity : PresenterActivity
         {
             field = value;
             ((QuickListNameValue)items[position]).Value = field;
-            ItemList.RefreshItemAt(position);
+            ItemList.RefreshListItem(position);
             UpdateSendButton();
         }
 
