@@ -14,5 +14,12 @@ namespace AndroidX.AppCompat.Widget
         public string Title { get; set; }
         public Java.Lang.ICharSequence SubtitleFormatted { get; set; }
         internal bool IsNavigationShown { get; set; }
+        public void SetTitleTextColor(Android.Graphics.Color color) { }
+
+        public new class LayoutParams : ViewGroup.MarginLayoutParams
+        {
+            public LayoutParams(int gravity) : base(WrapContent, WrapContent) { Gravity = gravity; }
+            public int Gravity { get; set; }
+        }
     }
 }
