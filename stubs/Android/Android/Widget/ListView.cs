@@ -24,6 +24,7 @@ namespace Android.Widget
         public int FooterViewsCount => footers.Count;
         public void AddHeaderView(View v) { headers.Add(v); LayoutRows(); }
         public void AddFooterView(View v) { footers.Add(v); LayoutRows(); }
+        public void AddFooterView(View v, Java.Lang.Object data, bool isSelectable) => AddFooterView(v);
         public bool RemoveHeaderView(View v) { bool r = headers.Remove(v); LayoutRows(); return r; }
         public bool RemoveFooterView(View v) { bool r = footers.Remove(v); LayoutRows(); return r; }
     }

@@ -16,6 +16,9 @@ namespace Google.Android.Material.Slider
 
         void AddOnChangeListener(IBaseOnChangeListener listener) => listeners.Add(listener);
 
+        public float ValueFrom { get; set; }
+        public float ValueTo { get; set; } = 1f;
+        public float StepSize { get; set; }
         public ILabelFormatter LabelFormatter { get; private set; }
         public void SetLabelFormatter(ILabelFormatter formatter) => LabelFormatter = formatter;
 
