@@ -2,5 +2,5 @@
 // decodes nothing: each id gives a placeholder that names it, the same id always the same text.
 public static class StringTable
 {
-    public static string GetString(int id) => "StringTable#" + id;
+    public static string GetString(int id) => "StringTable_" + id;
 }
