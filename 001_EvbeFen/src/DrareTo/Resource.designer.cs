@@ -303,6 +303,8 @@ namespace DrareTo {
 			public const int npbkiefvetdl = 2133065962;
 			public const int optionsListView = 2133065963;
 			public const int pagelist = 2133065964;
+			public const int paramEcuType = 2131165272;
+			public const int paramName = 2131165350;
 			public const int param_colour = 2133065965;
 			public const int param_description = 2133065966;
 			public const int parameterList = 2133065967;
