@@ -12,8 +12,8 @@ using System.Text;
 internal partial class SecureChannel
 {
 	const byte GetCounterCommand = 8, SetCounterCommand = 9, GetLabelCommand = 10, SetLabelCommand = 11,
-		RewindCommand = 12, SkipCommand = 13, GetIndexCommand = 14, SetIndexCommand = 15, GetInfoCommand = 17,
-		WriteInfoCommand = 32, SelectCommand = 33, FindLookupCommand = 35, ApplyProfileCommand = 50,
+		RewindCommand = 12, SkipCommand = 13, GetIndexCommand = 14, SetIndexCommand = 15, GetInfoCommand = 19,
+		WriteInfoCommand = 20, SelectCommand = 21, FindLookupCommand = 35, ApplyProfileCommand = 50,
 		SaveCommand = 51, IsConnectedCommand = 52, IsLoadedCommand = 53, IsValidCommand = 54;
 
 	Packet2 BuildFrame(byte command, byte[] data)

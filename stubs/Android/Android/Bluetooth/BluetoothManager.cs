@@ -1,9 +1,9 @@
-// Stand-in of Android.Bluetooth.BluetoothManager: the stand-in device has no Bluetooth, so it has no adapter.
+// Stand-in of Android.Bluetooth.BluetoothManager: its adapter is BluetoothAdapter.DefaultAdapter (none unless EVBEFEN_ADAPTER is set).
 namespace Android.Bluetooth
 {
     public class BluetoothManager : Java.Lang.Object
     {
         public static explicit operator BluetoothManager(Android.Content.SystemService service) => service.Get(() => new BluetoothManager());
-        public BluetoothAdapter Adapter => null;
+        public BluetoothAdapter Adapter => BluetoothAdapter.DefaultAdapter;
     }
 }
