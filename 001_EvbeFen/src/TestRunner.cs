@@ -1,15 +1,23 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
 /// <summary>
 /// The module flash runner the flash screens take as the vehicle's device (registered by the
-/// logging preferences manager). The flash and ROM read engines are not in the code, so running
-/// either, and finding the flash files that suit a module, is not supported.
+/// logging preferences manager). Each module is read and written by the programmer its definition
+/// names (ProtocolType); a ROM read is saved as the plain image, and a flash file holds its image
+/// under ImageEntry.
 /// </summary>
 internal class TestRunner : Activatable
 {
+    /// <summary>
+    /// The flash file's entry that holds the ROM image (the code names none; entry names are at most
+    /// eight characters).
+    /// </summary>
+    public const string ImageEntry = "ROM";
+
     public TestRunner(IEcuConnection connection, EcuProfile profile) : base(connection, profile)
     {
     }
@@ -29,34 +37,61 @@ internal class TestRunner : Activatable
     /// </summary>
     public event EventHandler<ConfirmationEventArgs> StatusChanged;
 
-    public Task RunAsync(EcuDefinition ecu, string filePath, IProgress<NamedValue> progress)
+    /// <summary>
+    /// Flashes the image of the flash file to the module once the user confirms it; a refusal
+    /// cancels the run before anything is sent.
+    /// </summary>
+    public async Task RunAsync(EcuDefinition ecu, string filePath, IProgress<NamedValue> progress)
     {
-        throw new NotSupportedException("Flashing " + ecu.ShortName + " is not supported: the flash engine is not in the code");
-    }
+        byte[] image;
+        using (PackedArchive archive = PackedArchive.OpenFile(filePath, true))
+            image = archive.GetBytes(ImageEntry);
 
-    public Task RunSessionAsync(EcuDefinition ecu, string filePath, IProgress<NamedValue> progress)
-    {
-        throw new NotSupportedException("Reading the ROM of " + ecu.ShortName + " is not supported: the ROM read engine is not in the code");
+        var confirmation = new ConfirmationEventArgs(ecu.DisplayName, Path.GetFileNameWithoutExtension(filePath));
+        StatusChanged?.Invoke(this, confirmation);
+        if (!await confirmation.Result)
+            throw new OperationCanceledException();
+
+        FlashProgrammer programmer = CreateProgrammer(ecu);
+        await Task.Run(() => programmer.WriteRom(ecu, image, (name, percent) => progress.Report(new NamedValue(name, percent))));
     }
 
     /// <summary>
-    /// Whether the module's ROM can be read: no ROM read engine is in the code.
+    /// Reads the module's ROM into the file.
+    /// </summary>
+    public async Task RunSessionAsync(EcuDefinition ecu, string filePath, IProgress<NamedValue> progress)
+    {
+        FlashProgrammer programmer = CreateProgrammer(ecu);
+        byte[] image = await Task.Run(() => programmer.ReadRom(ecu, percent => progress.Report(new NamedValue(ecu.DisplayName, percent))));
+        File.WriteAllBytes(filePath, image);
+    }
+
+    /// <summary>
+    /// Whether the module's ROM can be read: its definition names a programmer.
     /// </summary>
     public bool CanRun(EcuDefinition ecu)
     {
-        return false;
+        return ecu.HasProtocolType;
     }
 
     /// <summary>
-    /// The hashes of the flash files that suit the module with this calibration label.
+    /// The hashes of the flash files that suit the module with this calibration label: a flash
+    /// file is made for one calibration, whose label it keeps as its hash.
     /// </summary>
     public IEnumerable<string> Search(EcuDefinition ecu, string label)
     {
-        throw new NotSupportedException("Finding the flash files for " + ecu.ShortName + " is not supported: the flash engine's file matching is not in the code");
+        return CanRun(ecu) && label != null ? new[] { label } : new string[0];
     }
 
     public bool HasMatches(EcuDefinition ecu, string label)
     {
         return Search(ecu, label).Any();
+    }
+
+    private FlashProgrammer CreateProgrammer(EcuDefinition ecu)
+    {
+        if (!ecu.HasProtocolType)
+            throw new TransferException();
+        return (FlashProgrammer)Activator.CreateInstance(ecu.ProtocolType, Context, Descriptor);
     }
 }

@@ -75,3 +75,53 @@ public class PerformanceTimingTests
         Assert.Equal(108, results.SpeedMax);
     }
 }
+
+public class RomProgrammerTests
+{
+    // A module's memory behind the read (0x23) and download services (0x31 erase, 0x34, 0x36, 0x37,
+    // 0x11 reset), answering as a module does; a request it refuses gets a negative reply.
+    class Module : ProtocolSession
+    {
+        public byte[] Rom = new byte[0x300];
+        public System.Collections.Generic.List<byte> Services = new System.Collections.Generic.List<byte>();
+        public byte Refuse;
+        uint next;
+        readonly System.Collections.Generic.Queue<byte[]> replies = new System.Collections.Generic.Queue<byte[]>();
+        public Module() : base(null) { }
+        public override bool IsConnected => true;
+        public override void Connect() { }
+        public override void Disconnect() { }
+        protected override byte[] ReadFrame(int timeout) => replies.Count > 0 ? replies.Dequeue() : null;
+        protected override bool TryTransmit(byte[] frame)
+        {
+            Services.Add(frame[0]);
+            uint At(int offset) => EndianBitConverter.ReadUInt32(frame, EvbeFen.Endian.Big, offset);
+            byte[] data = new byte[0];
+            if (frame[0] == Refuse) { replies.Enqueue(new byte[] { 0x7F, frame[0], 0x22 }); return true; }
+            if (frame[0] == 0x23) data = Rom.Skip((int)At(1)).Take(EndianBitConverter.ReadUInt16(frame, EvbeFen.Endian.Big, 5)).ToArray();
+            if (frame[0] == 0x31) System.Array.Fill(Rom, (byte)0xFF, (int)At(4), (int)At(8));
+            if (frame[0] == 0x34) { next = At(3); data = new byte[] { 0x20, 1, 2 }; }
+            if (frame[0] == 0x36) { frame.Skip(2).ToArray().CopyTo(Rom, next); next += (uint)frame.Length - 2; }
+            replies.Enqueue(new byte[] { (byte)(frame[0] + 0x40) }.Concat(data).ToArray());
+            return true;
+        }
+    }
+
+    // A tune is erased over, downloaded in numbered blocks, read back and the module reset; the ROM
+    // read returns what the module holds; a refused download fails the flash.
+    [Fact]
+    public void ProgrammerWritesReadsBackAndReadsTheRom()
+    {
+        var module = new Module();
+        var programmer = new EcuFlasher(null, null);
+        byte[] tune = Enumerable.Range(0, 0x300).Select(i => (byte)(i * 13)).ToArray();
+        var steps = new System.Collections.Generic.List<int>();
+        programmer.WriteMemory(module, tune, (name, percent) => steps.Add(percent));
+        Assert.Equal(tune, module.Rom);
+        Assert.Equal(new byte[] { 0x31, 0x34, 0x36, 0x36, 0x36, 0x37, 0x23, 0x23, 0x23, 0x11 }, module.Services);
+        Assert.Equal(100, steps.Last());
+        Assert.Equal(tune, FlashProgrammer.ReadMemory(module, 0, tune.Length, null));
+        module.Refuse = 0x34;
+        Assert.ThrowsAny<ProtocolException>(() => programmer.WriteMemory(module, new byte[0x300], null));
+    }
+}
