@@ -294,7 +294,7 @@ class ContentSynchronizer
         else
         {
             var sameVersionFiles = versionFilesInfo.Where(f => !f.FilePath.StartsWith(version, StringComparison.OrdinalIgnoreCase))
-                .Select(f => new ManifestEntry(ExtractFileName(f, "Resources"), f.FileSize, f.Sha256Hash, f.Id))
+                .Select(f => new ManifestEntry(ExtractFileName(f, ResourceFolder), f.FileSize, f.Sha256Hash, f.Id))
                 .ToArray();
             return sameVersionFiles;
         }

@@ -88,8 +88,9 @@ namespace Android.Views
             lock (classes)
             {
                 if (classes.TryGetValue(name, out var found)) return found;
-                // A bound class drops the "com." of its Java package (com.google.android.material.slider.Slider).
-                var candidates = name.Contains('.') ? new[] { name, name.StartsWith("com.") ? name.Substring(4) : name } : new[] { "Android.Widget." + name, "Android.Views." + name, "Android.Webkit." + name };
+                // A bound class drops the "com." of its Java package (com.google.android.material.slider.Slider),
+                // Play services' the "com.google." (com.google.android.gms.maps.MapView).
+                var candidates = name.Contains('.') ? new[] { name, name.StartsWith("com.") ? name.Substring(4) : name, name.StartsWith("com.google.") ? name.Substring(11) : name } : new[] { "Android.Widget." + name, "Android.Views." + name, "Android.Webkit." + name };
                 var type = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
                     .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
                     .FirstOrDefault(t => typeof(View).IsAssignableFrom(t) && candidates.Any(c => string.Equals(t.FullName, c, StringComparison.OrdinalIgnoreCase)))
