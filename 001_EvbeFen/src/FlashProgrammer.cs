@@ -4,8 +4,8 @@ using EvbeFen;
 
 /// <summary>
 /// A module's ROM programmer, the type its definition names as ProtocolType (made by the flash
-/// runner with the handler constructor). It reads the ROM by address (service 0x23: a big-endian
-/// 32-bit address and 16-bit length, the form the code's simulated units answer) and writes it with
+/// runner with the handler constructor). It reads the ROM by address (service 0x23 with format 0x24:
+/// a big-endian 32-bit address and 16-bit length, as the log readers send it) and writes it with
 /// the download services the diagnostic session shows: the erase routine (0x31), request download
 /// (0x34), transfer data (0x36, numbered blocks), transfer exit (0x37), then a module reset (0x11).
 /// The ROM is RetryCount bytes long (each definition's ROM size) and starts at BaseAddress.
@@ -15,7 +15,7 @@ internal class FlashProgrammer : Activatable
     /// <summary>
     /// The largest block one read request asks for.
     /// </summary>
-    public const int MaxReadLength = 0x100;
+    public const int MaxReadLength = 0x400;
 
     public FlashProgrammer(IEcuConnection connection, EcuProfile profile) : base(connection, profile)
     {
@@ -123,9 +123,10 @@ internal class FlashProgrammer : Activatable
         while (offset < length)
         {
             int size = Math.Min(MaxReadLength, length - offset);
-            byte[] request = new byte[6];
-            EndianBitConverter.WriteUInt32(address + (uint)offset, Endian.Big, request, 0);
-            EndianBitConverter.WriteUInt16((ushort)size, Endian.Big, request, 4);
+            byte[] request = new byte[7];
+            request[0] = 0x24;
+            EndianBitConverter.WriteUInt32(address + (uint)offset, Endian.Big, request, 1);
+            EndianBitConverter.WriteUInt16((ushort)size, Endian.Big, request, 5);
             byte[] block = session.Exchange(new Request(0x23, request)).Payload;
             if (block.Length != size)
                 throw new ProtocolException(ResourceText.GetString(2613));

@@ -82,7 +82,7 @@ public class RomProgrammerTests
     // 0x11 reset), answering as a module does; a request it refuses gets a negative reply.
     class Module : ProtocolSession
     {
-        public byte[] Rom = new byte[0x300];
+        public byte[] Rom = new byte[0x900];
         public System.Collections.Generic.List<byte> Services = new System.Collections.Generic.List<byte>();
         public byte Refuse;
         uint next;
@@ -98,9 +98,9 @@ public class RomProgrammerTests
             uint At(int offset) => EndianBitConverter.ReadUInt32(frame, EvbeFen.Endian.Big, offset);
             byte[] data = new byte[0];
             if (frame[0] == Refuse) { replies.Enqueue(new byte[] { 0x7F, frame[0], 0x22 }); return true; }
-            if (frame[0] == 0x23) data = Rom.Skip((int)At(1)).Take(EndianBitConverter.ReadUInt16(frame, EvbeFen.Endian.Big, 5)).ToArray();
+            if (frame[0] == 0x23) data = Rom.Skip((int)At(2)).Take(EndianBitConverter.ReadUInt16(frame, EvbeFen.Endian.Big, 6)).ToArray();
             if (frame[0] == 0x31) System.Array.Fill(Rom, (byte)0xFF, (int)At(4), (int)At(8));
-            if (frame[0] == 0x34) { next = At(3); data = new byte[] { 0x20, 1, 2 }; }
+            if (frame[0] == 0x34) { next = At(3); data = new byte[] { 0x20, 3, 2 }; }
             if (frame[0] == 0x36) { frame.Skip(2).ToArray().CopyTo(Rom, next); next += (uint)frame.Length - 2; }
             replies.Enqueue(new byte[] { (byte)(frame[0] + 0x40) }.Concat(data).ToArray());
             return true;
@@ -114,7 +114,7 @@ public class RomProgrammerTests
     {
         var module = new Module();
         var programmer = new EcuFlasher(null, null);
-        byte[] tune = Enumerable.Range(0, 0x300).Select(i => (byte)(i * 13)).ToArray();
+        byte[] tune = Enumerable.Range(0, 0x900).Select(i => (byte)(i * 13)).ToArray();
         var steps = new System.Collections.Generic.List<int>();
         programmer.WriteMemory(module, tune, (name, percent) => steps.Add(percent));
         Assert.Equal(tune, module.Rom);
@@ -122,6 +122,59 @@ public class RomProgrammerTests
         Assert.Equal(100, steps.Last());
         Assert.Equal(tune, FlashProgrammer.ReadMemory(module, 0, tune.Length, null));
         module.Refuse = 0x34;
-        Assert.ThrowsAny<ProtocolException>(() => programmer.WriteMemory(module, new byte[0x300], null));
+        Assert.ThrowsAny<ProtocolException>(() => programmer.WriteMemory(module, new byte[0x900], null));
+    }
+}
+
+// The flash runner against the stand-in vehicle interface (.ci/run starts it with its sample vehicle,
+// whose engine keeps a 0x8000-byte ROM: 0xFF with its calibration id at 0x2000).
+public class RomOverAdapterTests
+{
+    class Engine : EcuDefinition
+    {
+        public override string DisplayName => "";
+        public override string ShortName => "";
+        public override EvbeFen.EcuType EcuType => EvbeFen.EcuType.Ecm;
+        public override string FamilyName => "";
+        public override bool RequiresSeedKey => false;
+        public override bool SupportsFlash => false;
+        public override bool SupportsDataRead => false;
+        public override TransferOptions MemoryLayout { get; } = new TransferOptions { Timeout = 0x7E0, MaxSize = 0x7E8 };
+        public override System.Type ProtocolType => typeof(EcuFlasher);
+        public override int RetryCount => 0x8000;
+    }
+
+    [Fact]
+    public async System.Threading.Tasks.Task RomIsReadToAFileAndATuneFlashedStaysWritten()
+    {
+        string setting = System.Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
+        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
+        var channel = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        channel.Initialize();
+        try
+        {
+            channel.EndSession();
+            var runner = new TestRunner(channel, null);
+            var engine = new Engine();
+            string path = System.IO.Path.GetTempFileName();
+            await runner.RunSessionAsync(engine, path, new System.Progress<NamedValue>());
+            byte[] rom = System.IO.File.ReadAllBytes(path);
+            System.IO.File.Delete(path);
+            byte[] expected = Enumerable.Repeat((byte)0xFF, 0x8000).ToArray();
+            System.Text.Encoding.ASCII.GetBytes("A2WL510N").CopyTo(expected, 0x2000);
+            Assert.Equal(expected, rom);
+
+            var programmer = new EcuFlasher(channel, null);
+            byte[] tune = (byte[])rom.Clone();
+            tune[0x10] = 0x42;
+            programmer.WriteRom(engine, tune, null);
+            Assert.Equal(tune, programmer.ReadRom(engine, null));
+            programmer.WriteRom(engine, rom, null);
+            Assert.Throws<TransferException>(() => programmer.WriteRom(engine, new byte[0x10], null));
+        }
+        finally
+        {
+            channel.StartSession();
+        }
     }
 }
