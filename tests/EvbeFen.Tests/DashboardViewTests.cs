@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Android.Graphics;
 using Android.Views;
 using DrareTo;
@@ -53,5 +54,18 @@ public class DashboardViewTests
         Assert.Equal(view.NormalValueTextColor.ToArgb(), ColorFor(100));
         Assert.Equal(view.WarmingUpColor.ToArgb(), ColorFor(5));
         Assert.Equal(view.NormalValueTextColor.ToArgb(), ColorFor(50));
+    }
+
+    [Fact]
+    public void ChartKeepsTheLastTimeSpanOfEachChannelAndItsAxesFollowTheData()
+    {
+        var chart = new DashboardChartWidgetView(null) { TimeSpanX = System.TimeSpan.FromSeconds(10), Min = float.NaN, Max = float.NaN };
+        chart.AddChannel(Color.Red);
+        foreach (var (t, v) in new[] { (0, 5f), (6, 20f), (12, 8f) })
+            chart.UpdateValue(0, new Measurement { Value = v }, System.TimeSpan.FromSeconds(t));
+        Assert.Equal(new[] { 20f, 8f }, chart.GetPoints(0).Select(p => p.Value));
+        var axes = chart.Model.Axes;
+        Assert.Equal((2.0, 12.0, 8.0, 20.0), (axes[0].Minimum, axes[0].Maximum, axes[1].Minimum, axes[1].Maximum));
+        Assert.Equal(OxyPlot.OxyColors.Red, ((OxyPlot.Series.LineSeries)chart.Model.Series[0]).Color);
     }
 }

@@ -15,8 +15,13 @@ namespace DrareTo
 	/// </summary>
 	internal class DashboardChartWidgetView : DashboardInstrumentWidgetView
 	{
-		private readonly List<Color> _channelColors = new List<Color>();
-		private readonly List<List<(TimeSpan Time, float Value)>> _channelPoints = new List<List<(TimeSpan, float)>>();
+		private readonly OxyPlot.Axes.LinearAxis _axisX = new OxyPlot.Axes.LinearAxis { Position = OxyPlot.Axes.AxisPosition.Bottom };
+		private readonly OxyPlot.Axes.LinearAxis _axisY = new OxyPlot.Axes.LinearAxis { Position = OxyPlot.Axes.AxisPosition.Left };
+
+		/// <summary>
+		/// The chart's OxyPlot model: one line series per channel, time in seconds along X.
+		/// </summary>
+		public OxyPlot.PlotModel Model { get; } = new OxyPlot.PlotModel();
 
 		public DashboardChartWidgetView(Context context) : base(context)
 		{
@@ -35,8 +40,20 @@ namespace DrareTo
 		public bool FreezeOnTap { get; set; } = true;
 		public bool IsFrozen { get; private set; }
 
-		public Color ChartAxesColor { get; set; } = Color.Gray;
-		public Color ChartAreaBackgroundColor { get; set; } = Color.White;
+		public Color ChartAxesColor
+		{
+			get { return _chartAxesColor; }
+			set { _chartAxesColor = value; _axisX.AxislineColor = _axisY.AxislineColor = _axisX.TextColor = _axisY.TextColor = _axisX.TicklineColor = _axisY.TicklineColor = value.ToOxyColor(); }
+		}
+
+		public Color ChartAreaBackgroundColor
+		{
+			get { return _chartAreaBackgroundColor; }
+			set { _chartAreaBackgroundColor = value; Model.PlotAreaBackground = value.ToOxyColor(); }
+		}
+
+		private Color _chartAxesColor;
+		private Color _chartAreaBackgroundColor;
 
 		/// <summary>
 		/// Sets the colours from a file's colour strings; a colour left empty keeps the current one.
@@ -59,26 +76,46 @@ namespace DrareTo
 			set { _normalTitleTextColor = value; NameLabel.SetTextColor(value); }
 		}
 
-		public int ChannelCount => _channelColors.Count;
+		public int ChannelCount => Model.Series.Count;
 
-		public IReadOnlyList<(TimeSpan Time, float Value)> GetPoints(int channel) => _channelPoints[channel];
+		public IReadOnlyList<(TimeSpan Time, float Value)> GetPoints(int channel) =>
+			Series(channel).Points.Select(p => (TimeSpan.FromSeconds(p.X), (float)p.Y)).ToList();
+
+		private OxyPlot.Series.LineSeries Series(int channel) => (OxyPlot.Series.LineSeries)Model.Series[channel];
 
 		private void Initialize()
 		{
 			NameLabel = new TextView(Context) { Gravity = GravityFlags.Center };
 			AddView(NameLabel);
+			Model.Axes.Add(_axisX);
+			Model.Axes.Add(_axisY);
+			ChartAxesColor = Color.Gray;
+			ChartAreaBackgroundColor = Color.White;
 		}
 
 		public void AddChannel(Color color)
 		{
-			_channelColors.Add(color);
-			_channelPoints.Add(new List<(TimeSpan, float)>());
+			Model.Series.Add(new OxyPlot.Series.LineSeries { Color = color.ToOxyColor(), StrokeThickness = LineThickness });
 		}
 
 		public void ClearChannels()
 		{
-			_channelColors.Clear();
-			_channelPoints.Clear();
+			Model.Series.Clear();
+			Refresh();
+		}
+
+		/// <summary>
+		/// The axes follow the time span and the value range, and the model is drawn again.
+		/// </summary>
+		private void Refresh()
+		{
+			double end = Model.Series.OfType<OxyPlot.Series.LineSeries>().SelectMany(s => s.Points).Select(p => p.X).DefaultIfEmpty(0).Max();
+			_axisX.Minimum = end - TimeSpanX.TotalSeconds;
+			_axisX.Maximum = end;
+			var (min, max) = GetRangeY();
+			_axisY.Minimum = min;
+			_axisY.Maximum = max;
+			Model.InvalidatePlot(true);
 			Invalidate();
 		}
 
@@ -91,17 +128,17 @@ namespace DrareTo
 			if (IsFrozen)
 				return;
 
-			var points = _channelPoints[logParamIndex];
-			points.Add((time, logParamValue.Value));
-			points.RemoveAll(p => p.Time < time - TimeSpanX);
-			Invalidate();
+			var points = Series(logParamIndex).Points;
+			points.Add(new OxyPlot.DataPoint(time.TotalSeconds, logParamValue.Value));
+			points.RemoveAll(p => p.X < (time - TimeSpanX).TotalSeconds);
+			Refresh();
 		}
 
 		public override void ClearValues()
 		{
-			foreach (var points in _channelPoints)
-				points.Clear();
-			Invalidate();
+			foreach (var series in Model.Series.OfType<OxyPlot.Series.LineSeries>())
+				series.Points.Clear();
+			Refresh();
 		}
 
 		/// <summary>
@@ -109,7 +146,7 @@ namespace DrareTo
 		/// </summary>
 		public (float Min, float Max) GetRangeY()
 		{
-			var values = _channelPoints.SelectMany(p => p).Select(p => p.Value).Where(v => !float.IsNaN(v)).ToList();
+			var values = Model.Series.OfType<OxyPlot.Series.LineSeries>().SelectMany(p => p.Points).Select(p => (float)p.Y).Where(v => !float.IsNaN(v)).ToList();
 			float min = !float.IsNaN(Min) ? Min : values.Count > 0 ? values.Min() : 0;
 			float max = !float.IsNaN(Max) ? Max : values.Count > 0 ? values.Max() : 0;
 			return (min, max);
