@@ -43,6 +43,7 @@ class AdapterSession
     string fileName;
     int fileSize;
     CancellationTokenSource batch;
+    Thread batchThread;
 
     public AdapterSession(Vehicle vehicle, Stream stream)
     {
@@ -83,7 +84,7 @@ class AdapterSession
         catch (IOException) { }
         catch (ObjectDisposedException) { }
         closed = true;
-        batch?.Cancel();
+        StopBatch();
     }
 
     void Send(byte type, params byte[] payload)
@@ -135,6 +136,10 @@ class AdapterSession
     void Device(byte[] p)
     {
         byte c = p[0];
+        // the batch thread asks the modules under the vehicle's lock: start and stop it outside that lock
+        if (c == 50) StartBatch(p.Skip(1).ToArray());
+        if (c == 51) StopBatch();
+        if (c == 4 || c == 48 || c == 242) CloseChannels(); // reinitialise, reboot (no reply), reset
         lock (vehicle)
             switch (c)
             {
@@ -142,7 +147,6 @@ class AdapterSession
                 case 1: Send(0, With(c, Encoding.UTF8.GetBytes(vehicle.AdapterSerial))); break;
                 case 3: Send(0, c, 1); break;
                 case 2: break; // calibrate: no reply
-                case 4: case 48: CloseChannels(); break; // reinitialise, reboot: no reply
                 case 6: Send(0, With(c, vehicle.HardwareId)); break;
                 case 7: Send(0, c, vehicle.Model); break;
                 case 8: Send(0, With(c, Le32(vehicle.Counter))); break;
@@ -208,19 +212,17 @@ class AdapterSession
                     break;
                 }
                 case 49: Send(0, With(c, p.Skip(2).Select(b => (byte)(b ^ p[1])).ToArray())); break;
-                case 50: StartBatch(p.Skip(1).ToArray()); break;
-                case 51: batch?.Cancel(); break;
                 case 52: Send(0, c, (byte)(unlocked ? 1 : 0)); break;
                 case 54: Send(0, c, (byte)(vehicle.Pin != "" ? 1 : 0)); break;
                 case 241: Send(0, c, 0); break;
-                case 242: CloseChannels(); Send(0, c, 0); break;
+                case 242: Send(0, c, 0); break;
             }
     }
 
     void CloseChannels()
     {
         canOpen = isoTpOpen = klineOpen = false;
-        batch?.Cancel();
+        StopBatch();
     }
 
     IEnumerable<Ecu> EcusFor(int requestId) =>
@@ -400,10 +402,10 @@ class AdapterSession
                 at += 13;
             }
         }
-        batch?.Cancel();
+        StopBatch();
         var cancel = batch = new CancellationTokenSource();
         Send(0, 50, 1);
-        new Thread(() =>
+        batchThread = new Thread(() =>
         {
             var clock = System.Diagnostics.Stopwatch.StartNew();
             Send(5, 4);
@@ -418,6 +420,15 @@ class AdapterSession
                 Thread.Sleep(50);
             }
             Send(5, new byte[] { 6 }.Concat(Le32((uint)clock.ElapsedMilliseconds)).Append((byte)0).ToArray());
-        }) { IsBackground = true }.Start();
+        }) { IsBackground = true };
+        batchThread.Start();
+    }
+
+    /// <summary>Ends a running batch: its end frame goes out before the answer to anything that follows.</summary>
+    void StopBatch()
+    {
+        batch?.Cancel();
+        batchThread?.Join();
+        batchThread = null;
     }
 }
