@@ -49,7 +49,11 @@ internal static class AppHost
     {
         get { string path = Path.Combine(CacheDirectory, StringTable.GetString(12321)); System.IO.Directory.CreateDirectory(path); return path; }
     }
-    public static string DocumentsDirectory { get { return System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal); } }
+    /// <summary>
+    /// The app's files folder: what Personal names on Android (elsewhere Personal may be empty, which put the
+    /// app's files in the working folder).
+    /// </summary>
+    public static string DocumentsDirectory { get { return Android.App.Application.Context.FilesDir.AbsolutePath; } }
     public static string AppLabel
     {
         get

@@ -129,7 +129,7 @@ internal class CloudApiClient
 		public int VehicleId { get; set; }
 	}
 
-	private const string BaseUrl = "https://api.cloud.example/v1/cloud";
+	private static readonly string BaseUrl = ServerSetting.Address + "v1/cloud";
 
 	private readonly TokenAuthenticator tokenAuthenticator;
 

@@ -153,16 +153,16 @@ class BodyHashAuthenticator : IAuthenticator
 
 class TrackingClient
 {
-    private const string _apiUrl = "https://api.evbefen.com/v1/tracking";
+    private static readonly string _apiUrl = ServerSetting.Address + "v1/tracking";
     private readonly RestClient _client;
 
     public TrackingClient()
     {
-        // Get username/password
-        var credential = WebFileClientBase.Credentials.GetCredential(new Uri(WebFileClientBase.LansavexCollectorApiUrl), "user");
+        // Get username/password (CredentialCacheBuilder stores them under auth type 866964)
+        var credential = WebFileClientBase.Credentials.GetCredential(new Uri(WebFileClientBase.LansavexCollectorApiUrl), ResourceText.GetString(866964));
 
-        // Get API secret
-        var apiSecretCredential = WebFileClientBase.Credentials.GetCredential(new Uri(WebFileClientBase.LansavexCollectorApiUrl), "apiSecret");
+        // Get API secret (stored under auth type 866841, with no user name)
+        var apiSecretCredential = WebFileClientBase.Credentials.GetCredential(new Uri(WebFileClientBase.LansavexCollectorApiUrl), ResourceText.GetString(866841));
 
         // Create authenticator
         var authenticator = new BasicAndBodyHashAuthenticator(

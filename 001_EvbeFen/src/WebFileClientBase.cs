@@ -15,8 +15,9 @@ abstract class WebFileClientBase
     public static string UserAgent { get; set; } = null;
     // The current credential cache, if needed
     public static CredentialCache Credentials { get; set; } = new CredentialCache();
-    // The tracking (collector) API whose credentials TrackingClient looks up in Credentials
-    public static string LansavexCollectorApiUrl { get; set; } = "https://api.evbefen.com/v1/tracking";
+    // The tracking (collector) API whose credentials TrackingClient looks up in Credentials: the tracking host
+    // (ResourceText 866877) on the prefix CredentialCacheBuilder registers it under
+    public static string LansavexCollectorApiUrl { get; set; } = ResourceText.GetString(866819) + ResourceText.GetString(866877);
 
     private WebClient client;
 

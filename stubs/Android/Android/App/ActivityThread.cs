@@ -82,6 +82,8 @@ namespace Android.App
             activities.Add(activity);
             activity.PerformCreate(null);
             foreach (var c in LifecycleCallbacks.ToArray()) c.OnActivityCreated(activity, null);
+            // An activity that finishes in OnCreate goes on to OnDestroy alone (no start, resume, pause or stop).
+            if (activity.IsFinishing) return;
             activity.PerformStart();
             foreach (var c in LifecycleCallbacks.ToArray()) c.OnActivityStarted(activity);
             activity.PerformResume();
@@ -131,7 +133,7 @@ namespace Android.App
                 if (top.LifecycleState == Activity.State.Stopped) { top.PerformRestart(); top.PerformStart(); }
                 top.PerformResume();
             }
-            if (activity.LifecycleState != Activity.State.Stopped)
+            if (activity.LifecycleState != Activity.State.Stopped && activity.LifecycleState != Activity.State.Created)
             {
                 activity.PerformStop();
                 foreach (var c in LifecycleCallbacks.ToArray()) c.OnActivityStopped(activity);

@@ -1,0 +1,32 @@
+using System;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Widget;
+using Xunit;
+
+// Generation B's start as the host plays it: MainApplication is created and started, then the launcher.
+[Collection("Android device")]
+public class EcuConnectStartTests
+{
+    static void RunLoop()
+    {
+        while (Looper.MainLooper.RunPending() > 0) { }
+    }
+
+    [Fact]
+    public void MainApplicationStartsAndEcuConnectActivityShows()
+    {
+        Looper.PrepareMainLooper();
+        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+        RunLoop();
+        var start = Assert.IsType<EcuConnectActivity>(ActivityThread.Current.Top);
+        Assert.NotNull(start.FindViewById<Button>(DrareTo.Resource.Id.ButtonConnect));
+        start.Finish();
+        RunLoop();
+    }
+}
