@@ -224,3 +224,58 @@ public class LoggingTests
         Assert.Equal(new[] { fuel }, excluded);
     }
 }
+
+// Generation B's CSV logger (GpsCsvLogger on DataLogger2) against the stand-in vehicle interface (.ci/run starts it
+// with its sample vehicle, whose engine speed swings between 3200 and 12800 raw, a quarter rpm each, at DID F40C).
+public class LoggingOverAdapterTests
+{
+    class Engine : EcuDefinition
+    {
+        public override string DisplayName => "";
+        public override string ShortName => "";
+        public override EcuType EcuType => EcuType.Ecm;
+        public override string FamilyName => "";
+        public override bool RequiresSeedKey => false;
+        public override bool SupportsFlash => false;
+        public override bool SupportsDataRead => true;
+        public override TransferOptions MemoryLayout { get; } = new TransferOptions { Timeout = 0x7E0, MaxSize = 0x7E8 };
+    }
+
+    [Fact]
+    public void LiveValuesOfTheChosenParameterAreWrittenToTheCsvWithGpsColumns()
+    {
+        string setting = System.Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
+        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
+        var channel = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        channel.Initialize();
+        string path = Path.GetTempFileName();
+        try
+        {
+            channel.EndSession();
+            var rpm = new AnalogLogParam { Name = "Engine speed", ReadMethod = ParameterNames.NameFor514, ReadAddress = 0x03F40C, DataType = DataType.UInt16,
+                Scaling = new AnalogScaling { UnitName = "rpm", Multiplier = 0.25f } };
+            var logger = new GpsCsvLogger(channel, null) { GpsSource = () => new GeoPoint(51.5, -0.12, 30) };
+            logger.Channels = new[] { new LogMessage(new Engine(), new LogParam[] { rpm }) };
+            var samples = new System.Collections.Concurrent.BlockingCollection<TimingProfile>();
+            logger.SampleLogged += (s, sample) => samples.Add(sample);
+            logger.StartRecording();
+            logger.OpenLogFile(path, new Dictionary<string, string> { ["Vehicle"] = "sample" });
+            for (int i = 0; i < 3; i++) Assert.True(samples.TryTake(out _, 5000));
+            logger.CloseFile();
+            logger.StopRecording();
+            // metadata, the header (time, marks, the parameter, latitude, longitude, altitude), then a row a sample
+            var lines = File.ReadAllLines(path);
+            Assert.Equal("\"Vehicle\":\"sample", lines[0]);
+            Assert.Contains(",Engine speed (rpm),", lines[1]);
+            Assert.True(lines.Length >= 5);
+            var row = lines[2].Split(',');
+            Assert.Equal(new[] { "0", "51.5", "-0.12", "30" }, new[] { row[1], row[3], row[4], row[5] });
+            Assert.InRange(float.Parse(row[2], System.Globalization.CultureInfo.InvariantCulture), 800, 3200);
+        }
+        finally
+        {
+            channel.StartSession();
+            File.Delete(path);
+        }
+    }
+}
