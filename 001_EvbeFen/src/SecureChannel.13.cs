@@ -118,15 +118,8 @@ internal partial class SecureChannel : IEcuSession, IDataChannel
 	void IEcuSession.StoreEntry(string key, byte kind, uint value) => WriteInfo(key, kind, value);
 
 	void IDataChannel.Register(string name) => Select(name);
-	ReadResult IDataChannel.Resolve(string name)
-	{
-		switch (FindLookup(name))
-		{
-			case LookupResult.Found: return ReadResult.Success;
-			case LookupResult.Ambiguous: return ReadResult.Partial;
-			default: return ReadResult.Failed;
-		}
-	}
+	// The lookup's answer in the same place: right passcode, wrong one, locked out for a while.
+	ReadResult IDataChannel.Resolve(string name) => (ReadResult)(int)FindLookup(name);
 	bool IDataChannel.IsAvailable() => IsConnected();
 	bool IDataChannel.IsEnabled() => IsLoaded();
 	bool IDataChannel.IsClosed() => IsValid();

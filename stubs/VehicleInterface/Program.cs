@@ -204,11 +204,14 @@ class AdapterSession
                 }
                 case 35:
                 {
-                    // 0: the passcode is right and the interface is unlocked; 1: wrong passcode
+                    // 0: the passcode is right and the interface unlocked; 1: wrong; 2: locked out (three
+                    // wrong ones in a row lock it for ten seconds)
                     bool right = vehicle.Pin != "" && Encoding.UTF8.GetString(p, 1, p.Length - 1) == vehicle.Pin;
-                    if (right) unlocked = true;
-                    Console.WriteLine(right ? "passcode accepted" : "wrong passcode refused");
-                    Send(0, c, (byte)(right ? 0 : 1));
+                    byte answer = DateTime.UtcNow < vehicle.LockedUntil ? (byte)2 : right ? (byte)0 : (byte)1;
+                    if (answer == 0) { unlocked = true; vehicle.WrongPins = 0; }
+                    if (answer == 1 && ++vehicle.WrongPins >= 3) { vehicle.LockedUntil = DateTime.UtcNow.AddSeconds(10); vehicle.WrongPins = 0; answer = 2; }
+                    Console.WriteLine(answer == 0 ? "passcode accepted" : answer == 1 ? "wrong passcode refused" : "passcode locked out");
+                    Send(0, c, answer);
                     break;
                 }
                 case 49: Send(0, With(c, p.Skip(2).Select(b => (byte)(b ^ p[1])).ToArray())); break;

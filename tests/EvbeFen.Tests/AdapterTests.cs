@@ -41,4 +41,52 @@ public class AdapterTests
             channel.StartSession();
         }
     }
+
+    // Generation A's adapter list names the paired interface, and the link it opens speaks to it.
+    [Fact]
+    public void GenerationAListsThePairedAdapterAndConnectsToIt()
+    {
+        var connector = new DeviceConnector(new Android.App.Activity(), System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".json"));
+        string name = "BT:" + AdapterName();
+        Assert.Contains(name, connector.ListNames());
+        IEcuSession session = new SecureChannel(connector.FetchAsync(name).Result);
+        session.Reset2();
+        try
+        {
+            Assert.Equal("2.6.0", session.ReadVersion());
+            Assert.True(session.IsAlive());
+        }
+        finally
+        {
+            session.Start();
+            connector.Flush();
+        }
+    }
+
+    // The interface's PIN: set while there is none, then a wrong one is refused, the right one unlocks,
+    // and three wrong ones in a row lock it out; generation A reads the same answers as ReadResult.
+    [Fact]
+    public void WrongAdapterPinIsRefusedAndTheRightOneUnlocks()
+    {
+        var channel = Connect();
+        try
+        {
+            IFileStore store = channel;
+            Assert.False(store.IsValid());
+            store.Select("4321");
+            Assert.True(store.IsValid());
+            Assert.Equal(ReadResult.Partial, ((IDataChannel)channel).Resolve("1234"));
+            Assert.False(store.IsConnected());
+            Assert.Equal(LookupResult.NotFound, store.FindLookup("4321"));
+            Assert.True(store.IsConnected());
+            Assert.Equal(LookupResult.Found, store.FindLookup("0000"));
+            Assert.Equal(LookupResult.Found, store.FindLookup("0001"));
+            Assert.Equal(LookupResult.Ambiguous, store.FindLookup("0002"));
+            Assert.Equal(ReadResult.Failed, ((IDataChannel)channel).Resolve("4321"));
+        }
+        finally
+        {
+            channel.StartSession();
+        }
+    }
 }
