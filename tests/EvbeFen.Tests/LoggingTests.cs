@@ -241,13 +241,19 @@ public class LoggingOverAdapterTests
         public override TransferOptions MemoryLayout { get; } = new TransferOptions { Timeout = 0x7E0, MaxSize = 0x7E8 };
     }
 
-    [Fact]
-    public void LiveValuesOfTheChosenParameterAreWrittenToTheCsvWithGpsColumns()
+    static SecureChannel Connect()
     {
         string setting = System.Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
         Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
         var channel = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
         channel.Initialize();
+        return channel;
+    }
+
+    [Fact]
+    public void LiveValuesOfTheChosenParameterAreWrittenToTheCsvWithGpsColumns()
+    {
+        var channel = Connect();
         string path = Path.GetTempFileName();
         try
         {
@@ -276,6 +282,34 @@ public class LoggingOverAdapterTests
         {
             channel.StartSession();
             File.Delete(path);
+        }
+    }
+
+    class Vehicle : EcuProfile
+    {
+        public Vehicle() { AddModule(new Engine()); }
+        public override string ProfileName => "";
+        public override string ProfileTitle => "";
+        public override string ProfileCode => "";
+    }
+
+    [Fact]
+    public async System.Threading.Tasks.Task PerformanceRunTimesTheStandingStartTo100Kph()
+    {
+        var channel = Connect();
+        try
+        {
+            channel.EndSession();
+            // the throttle (DID F411, raw 20..230 over 5 s) read as a speed of raw - 20 kph: 0 to 100 takes about 1.1 s
+            var speed = new AnalogLogParam { Name = "EvbeFen.Perf speed", ReadMethod = ParameterNames.NameFor514, ReadAddress = 0x03F411, DataType = DataType.UInt8,
+                Scaling = new AnalogScaling { UnitName = "kph", Multiplier = 1, Offset = -20 } };
+            var runner = new PerfRunner(channel, new Vehicle()) { LogParams = new LogParam[] { speed } };
+            var results = await runner.MeasureAsync(new[] { PerfMeas.Time0To100kph }, new System.Threading.CancellationTokenSource(20000).Token);
+            Assert.InRange(results.Time0To100kph, 900, 1400);
+        }
+        finally
+        {
+            channel.StartSession();
         }
     }
 }
