@@ -312,4 +312,32 @@ public class LoggingOverAdapterTests
             channel.StartSession();
         }
     }
+
+    class EngineA : EcuInfo2
+    {
+        public override AddressRange2 GetAddressRange(ReadContext context) => new AddressRange2 { RequestId = 0x7E0, ResponseId = 0x7E8 };
+    }
+
+    [Fact]
+    public void GenerationALoggerPollsTheChosenParameter()
+    {
+        var channel = Connect();
+        try
+        {
+            channel.EndSession();
+            var rpm = new AnalogLogParam { Name = "Engine speed", ReadMethod = ErrorMessages.Message514, ReadAddress = 0x03F40C, DataType = DataType.UInt16,
+                Scaling = new AnalogScaling { UnitName = "rpm", Multiplier = 0.25f } };
+            var poller = new LogPoller(channel) { Definitions = new[] { new ParamBlock(new EngineA(), new LogParam[] { rpm }) } };
+            var samples = new System.Collections.Concurrent.BlockingCollection<ChannelConfig>();
+            poller.DataReceived += (s, sample) => samples.Add(sample);
+            poller.Start();
+            Assert.True(samples.TryTake(out var first, 5000));
+            poller.Stop();
+            Assert.InRange(first.Primary[0].Value, 800, 3200);
+        }
+        finally
+        {
+            channel.StartSession();
+        }
+    }
 }
