@@ -39,3 +39,30 @@ public class DiagTests
                 Assert.NotNull(Activator.CreateInstance(provider, true));
     }
 }
+
+// Generation B's vehicle tools against the stand-in vehicle interface (.ci/run starts it with its sample
+// vehicle, whose engine answers at 7E0/7E8 as the extended profile's ECM).
+public class VehicleToolTests
+{
+    [Fact]
+    public async System.Threading.Tasks.Task EcuResetAndIdleLearningRunTheirRoutinesToTheEnd()
+    {
+        string setting = Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
+        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
+        var channel = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        channel.Initialize();
+        try
+        {
+            channel.EndSession();
+            var tool = new SmartCardSession(channel, new ExtendedProfile());
+            tool.Enable();
+            await tool.StartAsync();
+            await tool.StopAsync();
+            tool.Disable();
+        }
+        finally
+        {
+            channel.StartSession();
+        }
+    }
+}
