@@ -12,9 +12,9 @@ class DtcListView : HudViewControllerBase
     [Bind(2131230880)]
     private TextView MessageText { get; set; }
 
-    private DiagnosticSession Session => (DiagnosticSession)SettingsManager.Instance.CurrentSession;
+    private TroubleCodeService Session => (TroubleCodeService)SettingsManager.Instance.CurrentSession;
     
-    public DiagnosticSession.LoadResult Module { get; set; }
+    public TroubleCodeService.LoadResult Module { get; set; }
 
     /// <summary>
     /// Module must be assigned before Init runs, since the title is read from its descriptor here.
@@ -39,7 +39,7 @@ class DtcListView : HudViewControllerBase
 		
         // A failed read takes precedence over an empty result, so a module whose codes could not
         // be read never shows the "no codes" message.
-        if (Module.Status == false)
+        if (Module.Status == TroubleCodeService.LoadStatus.None)
         {
             isvalidtrimtim = StringTable.GetString(110842);
         }

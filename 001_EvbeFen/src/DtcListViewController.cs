@@ -9,7 +9,7 @@ using EvbeFen.Android.Viewtiful;
 
 class DtcListViewController : HudViewControllerBase
 {
-    DiagnosticSession.LoadResult[] results;
+    TroubleCodeService.LoadResult[] results;
 
     [Bind(2131230852)]
     ListView list { get; set; }
@@ -18,7 +18,7 @@ class DtcListViewController : HudViewControllerBase
     protected override int ToolbarId => 2131230982;
     protected override int OptionsMenuId => 2131558408;
 
-    DiagnosticSession session => (DiagnosticSession)SettingsManager.Instance.CurrentSession;
+    TroubleCodeService session => (TroubleCodeService)SettingsManager.Instance.CurrentSession;
 
     public override void Init()
     {
@@ -64,11 +64,11 @@ class DtcListViewController : HudViewControllerBase
     {
         // Position indexes results directly, since fillList builds one row per result in the same
         // order.
-        DiagnosticSession.LoadResult result = results[e.Position];
-        DiagnosticSession.LoadStatus status = result.Status;
+        TroubleCodeService.LoadResult result = results[e.Position];
+        TroubleCodeService.LoadStatus status = result.Status;
 
         // Failed and Error rows have no usable codes, so tapping them does nothing.
-        if (status != DiagnosticSession.LoadStatus.None && status != DiagnosticSession.LoadStatus.Loaded)
+        if (status != TroubleCodeService.LoadStatus.None && status != TroubleCodeService.LoadStatus.Loaded)
         {
             return;
         }
@@ -91,7 +91,7 @@ class DtcListViewController : HudViewControllerBase
 
         for (int i = 0; i < results.Length; i++)
         {
-            DiagnosticSession.LoadResult result = results[i];
+            TroubleCodeService.LoadResult result = results[i];
 
             string name = result.Descriptor.Name;
             string text = "";
@@ -99,12 +99,12 @@ class DtcListViewController : HudViewControllerBase
 
             switch (result.Status)
             {
-                case DiagnosticSession.LoadStatus.None:
+                case TroubleCodeService.LoadStatus.None:
                     text = StringTable.GetString(111214);
                     colour = TertiaryColor;
                     break;
 
-                case DiagnosticSession.LoadStatus.Loaded:
+                case TroubleCodeService.LoadStatus.Loaded:
                     int count = result.Dtcs.Length;
 
                     if (count > 0)
@@ -119,12 +119,12 @@ class DtcListViewController : HudViewControllerBase
                     }
                     break;
 
-                case DiagnosticSession.LoadStatus.Failed:
+                case TroubleCodeService.LoadStatus.Failed:
                     text = StringTable.GetString(111312);
                     colour = TertiaryColor;
                     break;
 
-                case DiagnosticSession.LoadStatus.Error:
+                case TroubleCodeService.LoadStatus.Error:
                     text = StringTable.GetString(110868);
                     colour = PrimaryColor;
                     break;
@@ -169,7 +169,7 @@ class DtcListViewController : HudViewControllerBase
 
                 // The archive log is written only when the setting is on and the load found
                 // diagnostics, so empty scans leave no log.
-                if (SettingsManager.Instance.Settings.SaveDtcsToArchive && DiagnosticSession.AnyDiagnostics(results))
+                if (SettingsManager.Instance.Settings.SaveDtcsToArchive && TroubleCodeService.AnyDiagnostics(results))
                 {
                     saveDtcsLog(results);
                 }
@@ -208,7 +208,7 @@ class DtcListViewController : HudViewControllerBase
             {
                 // After a failed clear the old results no longer match the vehicle, so the list is
                 // emptied rather than left showing stale codes.
-                results = new DiagnosticSession.LoadResult[0];
+                results = new TroubleCodeService.LoadResult[0];
                 showList();
                 ShowError(e.Message);
                 return;
@@ -217,7 +217,7 @@ class DtcListViewController : HudViewControllerBase
             // Outcome is read after UnloadAsync has finished, while results still holds the
             // pre-clear array, because the reload below replaces it.
             string[] faulted = results
-                .Where(result => result.Outcome == DiagnosticSession.UnloadResult.Faulted)
+                .Where(result => result.Outcome == TroubleCodeService.UnloadResult.Faulted)
                 .Select(result => result.Descriptor.Name)
                 .ToArray();
 
@@ -252,7 +252,7 @@ class DtcListViewController : HudViewControllerBase
     /// <summary>
     /// The parameter shadows the field; the log is written from the array passed in.
     /// </summary>
-    void saveDtcsLog(DiagnosticSession.LoadResult[] results)
+    void saveDtcsLog(TroubleCodeService.LoadResult[] results)
     {
         SettingsManager manager = SettingsManager.Instance;
 
