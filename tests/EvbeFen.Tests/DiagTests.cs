@@ -66,3 +66,39 @@ public class VehicleToolTests
         }
     }
 }
+
+public class TractionControlTests
+{
+    // Traction control (the second screen's handler) reads the brake module's state and switches it
+    // off and on again; the stand-in keeps what was written.
+    [Fact]
+    public void TractionControlIsSwitchedOffAndOnOnTheBrakeModule()
+    {
+        string setting = Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
+        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
+        var channel = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        channel.Initialize();
+        try
+        {
+            channel.EndSession();
+            foreach (bool on in new[] { false, true })
+            {
+                var tool = new ProfileSynchronizer(channel, new ExtendedProfile());
+                tool.Enable();
+                Assert.Equal(!on, tool.IsActive4());
+                tool.SetActive(on);
+                for (int i = 0; i < 50 && tool.IsActive4() != on; i++)
+                    System.Threading.Thread.Sleep(100);
+                tool.Disable();
+            }
+            var check = new ProfileSynchronizer(channel, new ExtendedProfile());
+            check.Enable();
+            Assert.True(check.IsActive4());
+            check.Disable();
+        }
+        finally
+        {
+            channel.StartSession();
+        }
+    }
+}
