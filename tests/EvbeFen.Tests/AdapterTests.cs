@@ -1,9 +1,17 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Widget;
 using Xunit;
 
 // The app's adapter classes against the stand-in vehicle interface (stubs/VehicleInterface) with its sample
 // vehicle; .ci/run starts it and names it in EVBEFEN_ADAPTER, which makes it the Android stand-in's paired adapter.
+[Collection("Android device")]
 public class AdapterTests
 {
     static string AdapterName()
@@ -11,6 +19,24 @@ public class AdapterTests
         string setting = Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
         Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run, which starts the stand-in adapter");
         return "LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1);
+    }
+
+    // The far end of the bridge: a connection the bridge opened to it.
+    class RemoteEnd : Transport2
+    {
+        readonly TcpClient client;
+        public RemoteEnd(TcpClient client) { this.client = client; }
+        public override event EventHandler<DataReceivedEventArgs> DataReceived;
+        public override bool IsConnected => client.Connected;
+        public override void Open() => new System.Threading.Thread(() =>
+        {
+            var buffer = new byte[4096];
+            int count;
+            try { while ((count = client.GetStream().Read(buffer)) > 0) DataReceived?.Invoke(this, new DataReceivedEventArgs(buffer.Take(count).ToArray())); }
+            catch (Exception) { }
+        }) { IsBackground = true }.Start();
+        public override void Close() => client.Close();
+        public override void Write2(byte[] buffer, int offset, int count) => client.GetStream().Write(buffer, offset, count);
     }
 
     static SecureChannel Connect()
@@ -64,7 +90,8 @@ public class AdapterTests
     }
 
     // The interface's PIN: set while there is none, then a wrong one is refused, the right one unlocks,
-    // and three wrong ones in a row lock it out; generation A reads the same answers as ReadResult.
+    // and three wrong ones in a row lock it out; generation A reads the same answers as ReadResult. (The stand-in
+    // keeps the PIN while it runs: this needs a fresh one, as .ci/run starts.)
     [Fact]
     public void WrongAdapterPinIsRefusedAndTheRightOneUnlocks()
     {
@@ -87,6 +114,44 @@ public class AdapterTests
         finally
         {
             channel.StartSession();
+        }
+    }
+
+    // Generation B's remote bridge relays a remote end's adapter requests to the paired interface and back.
+    [Fact]
+    public void RemoteBridgeRelaysTheAdapterToARemoteEnd()
+    {
+        AdapterName();
+        var remote = new TcpListener(IPAddress.Loopback, 0);
+        remote.Start();
+        Looper.PrepareMainLooper();
+        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+        while (Looper.MainLooper.RunPending() > 0) { }
+        var start = ActivityThread.Current.Top;
+        start.StartActivity(new Intent(start, typeof(RemoteConnectionActivity)));
+        while (Looper.MainLooper.RunPending() > 0) { }
+        var screen = Assert.IsType<RemoteConnectionActivity>(ActivityThread.Current.Top);
+        screen.FindViewById<EditText>(DrareTo.Resource.Id.remote_host).Text = "127.0.0.1";
+        screen.FindViewById<EditText>(DrareTo.Resource.Id.remote_port).Text = ((IPEndPoint)remote.LocalEndpoint).Port.ToString();
+        var connect = screen.FindViewById<Button>(DrareTo.Resource.Id.remote_connect_button);
+        connect.PerformClick();
+        var far = new SecureChannel(new RemoteEnd(remote.AcceptTcpClient()));
+        try
+        {
+            far.Initialize();
+            Assert.Equal("LX26-000417", far.GetSerialNumber());
+        }
+        finally
+        {
+            far.StartSession();
+            connect.PerformClick();
+            screen.Finish();
+            start.Finish();
+            while (Looper.MainLooper.RunPending() > 0) { }
+            remote.Stop();
         }
     }
 }
