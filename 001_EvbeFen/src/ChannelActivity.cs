@@ -85,7 +85,7 @@ class ChannelActivity : PresenterActivity
             case RequestColor:
                 if(resultCode == Result.Ok)
                 {
-                    Channel.Color = data.GetStringExtra("color");
+                    Channel.Color = data.GetStringExtra(ResourceText.GetString(856058));
                     RefreshList();
                 }
                 break;

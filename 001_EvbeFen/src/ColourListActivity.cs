@@ -91,7 +91,7 @@ class ColourListActivity : PresenterActivity
 
     protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
     {
-        var value = data.GetStringExtra(IntentValue);
+        var value = data.GetStringExtra(ResourceText.GetString(856058));
         var index = selectedIndex;
 
         // The case numbers are list positions and must match the row order built in ReloadList.

@@ -73,7 +73,7 @@ internal class ColourListActivity2 : PresenterActivity
 
 	protected override void OnActivityResult (int requestCode, [GeneratedEnum] Result resultCode, Intent data)
 	{
-		string str = data.GetStringExtra("reloadList");
+		string str = data.GetStringExtra(ResourceText.GetString(856058));
 		// Only row 0 exists, so a result for any other index leaves the colours unchanged; the
 		// list is still rebuilt.
 		if (selectedIndex == 0)

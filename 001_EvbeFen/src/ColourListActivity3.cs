@@ -95,7 +95,7 @@ internal class ColourListActivity3 : PresenterActivity
 
 	protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
 	{
-		string sName = data.GetStringExtra("Name");
+		string sName = data.GetStringExtra(ResourceText.GetString(856058));
 
 		// Row 0 is the "Colour Name" swatch, which edits the LED title colour directly rather than
 		// a slot in ColourValues.

@@ -88,7 +88,7 @@ internal class ColourListActivity5 : PresenterActivity
 
 	protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
 	{
-		String col = data.GetStringExtra("COLOURCODE");
+		String col = data.GetStringExtra(ResourceText.GetString(856058));
 		// Any value outside 0 to 2, such as -1, changes no colour, but the list is still rebuilt.
 		switch (_SelectedColour)
 		{

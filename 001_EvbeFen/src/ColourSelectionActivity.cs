@@ -87,7 +87,7 @@ internal class ColourSelectionActivity : PresenterActivity
 
 	protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
 	{
-		string str = data.GetStringExtra("SelectedColour");
+		string str = data.GetStringExtra(ResourceText.GetString(856058));
 
 		// The switch cases follow the order of the items built in DisplayTheList: 0 is title text,
 		// 1 is graph background, 2 is axes. Reordering that list means changing this switch and

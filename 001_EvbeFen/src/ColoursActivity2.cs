@@ -67,7 +67,7 @@ class ColoursActivity2 : PresenterActivity
 
     protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
     {
-        string colourname = data.GetStringExtra("colourName");
+        string colourname = data.GetStringExtra(ResourceText.GetString(856058));
         int parameterNumber = -1;
         // Any negative index leaves -1, which matches no case, so nothing is stored but the list
         // is still rebuilt.

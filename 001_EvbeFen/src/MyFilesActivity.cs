@@ -66,7 +66,7 @@ internal class MyFilesActivity : PresenterActivity
 
             // The file category comes from the launching intent and defaults to Step0 when the
             // extra is absent.
-            MyFileType = (ProcessingStep)Activity.Intent.GetIntExtra(ResourceText.GetString(845905), (int)ProcessingStep.Step0);
+            MyFileType = (ProcessingStep)Activity.Intent.GetIntExtra("listType", (int)ProcessingStep.Step0);
         }
 
         protected override void OnCreateWithState(Bundle savedInstanceState)
@@ -75,7 +75,7 @@ internal class MyFilesActivity : PresenterActivity
 
             Activity.SetContentView(my_files_layout);
             Activity.SetActionBar(Activity.FindViewById<Toolbar>(toolbar_id));
-            Activity.Title = Activity.Intent.GetStringExtra(ResourceText.GetString(845896));
+            Activity.Title = Activity.Intent.GetStringExtra("folderFilter");
 
             ListView = Activity.FindViewById<ListView>(list_view_id);
             EmptyView = Activity.FindViewById<TextView>(empty_view_id);

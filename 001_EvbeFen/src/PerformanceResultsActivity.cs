@@ -43,7 +43,7 @@ internal class PerformanceResultsActivity : PresenterActivity
             
             // The path of the run file comes from the intent. Every later load, save, delete and
             // upload uses it.
-            fileName = Activity.Intent.GetStringExtra(Constants.RESULT_FILE);
+            fileName = Activity.Intent.GetStringExtra(ResourceText.GetString(845843));
         }
         
         protected override void OnCreateWithState(Bundle savedInstanceState)

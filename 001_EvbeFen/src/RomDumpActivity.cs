@@ -31,7 +31,7 @@ class RomDumpActivity : PresenterActivity
         {
             base.OnPreCreate();
 
-            _path = Activity.Intent.GetStringExtra("filepath");
+            _path = Activity.Intent.GetStringExtra(ResourceText.GetString(845843));
         }
 
         protected override void OnCreateWithState(Bundle savedInstanceState)

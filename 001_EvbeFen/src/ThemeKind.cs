@@ -1,5 +1,6 @@
 /// <summary>
-/// Colour theme of the app, picked from the selected tuner (see ThemeFactory).
+/// Colour theme of the app, picked from the selected tuner (see ThemeFactory). The tuner parser
+/// (ModelParser) names the six themes Variant1..6, in the order the factory lists them.
 /// </summary>
 enum ThemeKind
 {
@@ -10,10 +11,10 @@ enum ThemeKind
     DarkBlue,
     Blue,
     Navy,
-    Variant1,
-    Variant2,
-    Variant3,
-    Variant4,
-    Variant5,
-    Variant6,
+    Variant1 = DarkYellow,
+    Variant2 = DarkWhite,
+    Variant3 = DarkGreen,
+    Variant4 = DarkBlue,
+    Variant5 = Blue,
+    Variant6 = Navy,
 }
