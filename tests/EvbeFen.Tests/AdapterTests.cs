@@ -68,24 +68,27 @@ public class AdapterTests
         }
     }
 
-    // Generation A's adapter list names the paired interface, and the link it opens speaks to it.
+    // Generation A's adapter list names the interface, paired and plugged in, and the links it opens speak to it.
     [Fact]
-    public void GenerationAListsThePairedAdapterAndConnectsToIt()
+    public void GenerationAListsTheAdapterAndConnectsToItOverBluetoothAndUsb()
     {
         var connector = new DeviceConnector(new Android.App.Activity(), System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".json"));
-        string name = "BT:" + AdapterName();
-        Assert.Contains(name, connector.ListNames());
-        IEcuSession session = new SecureChannel(connector.FetchAsync(name).Result);
-        session.Reset2();
-        try
+        string[] names = { "BT:" + AdapterName(), "USB:/dev/bus/usb/001/002" };
+        Assert.Equal(names.OrderBy(n => n), connector.ListNames().OrderBy(n => n));
+        foreach (string name in names)
         {
-            Assert.Equal("2.6.0", session.ReadVersion());
-            Assert.True(session.IsAlive());
-        }
-        finally
-        {
-            session.Start();
-            connector.Flush();
+            IEcuSession session = new SecureChannel(connector.FetchAsync(name).Result);
+            session.Reset2();
+            try
+            {
+                Assert.Equal("2.6.0", session.ReadVersion());
+                Assert.True(session.IsAlive());
+            }
+            finally
+            {
+                session.Start();
+                connector.Flush();
+            }
         }
     }
 

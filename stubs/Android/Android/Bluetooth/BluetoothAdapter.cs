@@ -1,5 +1,5 @@
 // Stand-in of Android.Bluetooth.BluetoothAdapter: the stand-in device has none (DefaultAdapter is null), unless
-// EVBEFEN_ADAPTER=<host>:<port> names a stand-in vehicle interface (stubs/VehicleInterface): then Bluetooth is
+// EVBEFEN_ADAPTER names a stand-in vehicle interface (see AdapterSetting): then Bluetooth is
 // on and that interface is the one paired device.
 using System.Collections.Generic;
 

@@ -1,10 +1,9 @@
 // Stand-in of Android.Bluetooth.BluetoothDevice: the one paired device is the stand-in vehicle interface that
-// EVBEFEN_ADAPTER=<host>:<port> names ("LANSAVEX-<port>"); its serial port socket is a TCP connection to it.
+// EVBEFEN_ADAPTER names (see AdapterSetting), "LANSAVEX-<port>"; its serial port socket is a TCP connection to it.
 namespace Android.Bluetooth
 {
     public class BluetoothDevice : Java.Lang.Object, Android.OS.IParcelable
     {
-        static string pairedSetting;
         static BluetoothDevice paired;
         readonly string host;
         readonly int port;
@@ -23,13 +22,10 @@ namespace Android.Bluetooth
         {
             get
             {
-                string setting = System.Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
-                if (setting != pairedSetting)
-                {
-                    int colon = setting?.LastIndexOf(':') ?? -1;
-                    paired = colon > 0 ? new BluetoothDevice(setting.Substring(0, colon), int.Parse(setting.Substring(colon + 1))) : null;
-                    pairedSetting = setting;
-                }
+                if (!AdapterSetting.TryGet(out string host, out int port))
+                    return null;
+                if (paired == null || paired.host != host || paired.port != port)
+                    paired = new BluetoothDevice(host, port);
                 return paired;
             }
         }

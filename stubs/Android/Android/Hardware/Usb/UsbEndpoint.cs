@@ -4,6 +4,7 @@ namespace Android.Hardware.Usb
     public class UsbEndpoint : Java.Lang.Object
     {
         protected UsbEndpoint() { }
+        internal UsbEndpoint(UsbAddressing direction) { Direction = direction; }
         public UsbAddressing Direction { get; protected set; }
     }
 }

@@ -3,9 +3,15 @@ namespace Android.Hardware.Usb
 {
     public class UsbInterface : Java.Lang.Object
     {
+        readonly UsbEndpoint[] endpoints = new UsbEndpoint[0];
         protected UsbInterface() { }
+        internal UsbInterface(UsbClass interfaceClass, params UsbAddressing[] directions)
+        {
+            InterfaceClass = interfaceClass;
+            endpoints = System.Array.ConvertAll(directions, direction => new UsbEndpoint(direction));
+        }
         public UsbClass InterfaceClass { get; protected set; }
-        public int EndpointCount => 0;
-        public UsbEndpoint GetEndpoint(int index) => null;
+        public int EndpointCount => endpoints.Length;
+        public UsbEndpoint GetEndpoint(int index) => endpoints[index];
     }
 }
