@@ -241,25 +241,30 @@ XElement DealerXml(JsonNode d)
         new XElement("HasLogo", store.DealerLogos.ContainsKey((int)d["Id"]) ? "true" : "false"));
 }
 IResult Xml(XElement root) => Results.Content(root.ToString(), "text/xml; charset=utf-8");
-app.MapGet("/dealers", () => Xml(new XElement("Dealers", store.Dealers.Select(DealerXml))));
-app.MapGet("/products", () => Xml(new XElement("Products", store.Products.Select(ProductXml))));
-// Both clients ask dealers/{n} for one dealer and for the dealers of product n: a product id gives
-// that product's dealers, a dealer id the dealer (the seed keeps the two kinds of id apart).
-app.MapGet("/dealers/{id:int}", (int id) =>
+// Generation B's dealer client asks the server's root; generation A's joins its base address from hidden
+// strings and puts the resource right after it.
+foreach (string prefix in new[] { "/", "/StringTable_21618StringTable_16485" })
 {
-    if (store.Products.Any(p => (int)p["Id"] == id))
-        return Xml(new XElement("Dealers", store.Dealers.Where(d => (d["Products"]?.AsArray() ?? new JsonArray()).Any(p => (int)p == id)).Select(DealerXml)));
-    JsonNode dealer = store.Dealers.FirstOrDefault(d => (int)d["Id"] == id);
-    return dealer == null ? Results.NotFound() : Xml(DealerXml(dealer));
-});
-app.MapGet("/dealers/{id:int}/avatarImage", (int id) =>
-    store.DealerLogos.TryGetValue(id, out byte[] logo) ? Results.Bytes(logo, "image/png") : Results.NotFound());
-app.MapGet("/dongles/{serial}", (string serial) =>
-{
-    JsonNode dongle = store.Dongles.FirstOrDefault(d => d["Id"].ToString() == serial);
-    return dongle == null ? Results.NotFound() : Xml(new XElement("Dongle", new XAttribute("id", serial),
-        Text("TypeCode", dongle["TypeCode"]), Text("TypeName", dongle["TypeName"]), new XElement("Assigned", dongle["DealerId"] != null ? "true" : "false"), Text("DealerId", dongle["DealerId"] ?? 0)));
-});
+    app.MapGet(prefix + "dealers", () => Xml(new XElement("Dealers", store.Dealers.Select(DealerXml))));
+    app.MapGet(prefix + "products", () => Xml(new XElement("Products", store.Products.Select(ProductXml))));
+    // Both clients ask dealers/{n} for one dealer and for the dealers of product n: a product id gives
+    // that product's dealers, a dealer id the dealer (the seed keeps the two kinds of id apart).
+    app.MapGet(prefix + "dealers/{id:int}", (int id) =>
+    {
+        if (store.Products.Any(p => (int)p["Id"] == id))
+            return Xml(new XElement("Dealers", store.Dealers.Where(d => (d["Products"]?.AsArray() ?? new JsonArray()).Any(p => (int)p == id)).Select(DealerXml)));
+        JsonNode dealer = store.Dealers.FirstOrDefault(d => (int)d["Id"] == id);
+        return dealer == null ? Results.NotFound() : Xml(DealerXml(dealer));
+    });
+    app.MapGet(prefix + "dealers/{id:int}/avatarImage", (int id) =>
+        store.DealerLogos.TryGetValue(id, out byte[] logo) ? Results.Bytes(logo, "image/png") : Results.NotFound());
+    app.MapGet(prefix + "dongles/{serial}", (string serial) =>
+    {
+        JsonNode dongle = store.Dongles.FirstOrDefault(d => d["Id"].ToString() == serial);
+        return dongle == null ? Results.NotFound() : Xml(new XElement("Dongle", new XAttribute("id", serial),
+            Text("TypeCode", dongle["TypeCode"]), Text("TypeName", dongle["TypeName"]), new XElement("Assigned", dongle["DealerId"] != null ? "true" : "false"), Text("DealerId", dongle["DealerId"] ?? 0)));
+    });
+}
 
 // Interface firmware: the version of each type, and a type's image.
 app.MapGet("/vehicles/ecus", () => Xml(new XElement("Files", store.Firmware.Select(f => new XElement("File", new XAttribute("type", f.Type), new XElement("Version", f.Version))))));
@@ -273,8 +278,11 @@ app.MapGet("/vehicles/ecus/{name}", (string name, string type) =>
 XElement FileXml(CloudStore.ConnectFile f) => new XElement("EcuConnectFile", new XAttribute("id", f.Id),
     new XElement("FileName", f.FileName), new XElement("FilePath", f.FilePath), new XElement("FileSize", f.Content.Length),
     new XElement("LastModifiedDate", f.LastModified.ToString("o")), new XElement("Sha256Hash", CloudStore.Sha256(f.Content)));
-app.MapGet("/files", (string path) => Xml(new XElement("EcuConnectFiles", store.Files.Where(f => f.List == path).Select(FileXml))));
-app.MapGet("/files/{id}", (uint id) => store.Files.FirstOrDefault(f => f.Id == id) is { } f ? Xml(FileXml(f)) : Results.NotFound());
-app.MapGet("/files/{id}/content", (uint id) => store.Files.FirstOrDefault(f => f.Id == id) is { } f ? Results.Bytes(f.Content) : Results.NotFound());
+foreach (string prefix in new[] { "/", "/StringTable_21618StringTable_16730" })
+{
+    app.MapGet(prefix + "files", (string path) => Xml(new XElement("EcuConnectFiles", store.Files.Where(f => f.List == path).Select(FileXml))));
+    app.MapGet(prefix + "files/{id}", (uint id) => store.Files.FirstOrDefault(f => f.Id == id) is { } f ? Xml(FileXml(f)) : Results.NotFound());
+    app.MapGet(prefix + "files/{id}/content", (uint id) => store.Files.FirstOrDefault(f => f.Id == id) is { } f ? Results.Bytes(f.Content) : Results.NotFound());
+}
 
 app.Run();
