@@ -10,7 +10,8 @@ namespace EvbeFen.WebApi.DealerLocator;
 
 class DealerLocatorClient : WebFileClientBase
 {
-    protected override string BaseAddress { get { return "AppDrareTo_RELEASE_DISABLE_CACHING_FUEL"; } }
+    // The server's address (ServerSetting); the code held a build flag's name here, which is no address.
+    protected override string BaseAddress { get { return ServerSetting.Address; } }
     public bool IsEnabled { get { return enableServerCaching; } set { enableServerCaching = value; } }
 
     private bool enableServerCaching = true;

@@ -168,7 +168,8 @@ void Upload(string path, string kind, string fileField, string hashField, string
         stored.Hash = CloudStore.Sha256(stored.Content);
         foreach (var field in form)
             stored.Fields[field.Key] = field.Value;
-        if (hashField != null && stored.Hash != (string)form[hashField])
+        // The app drops the separators of the hex pairs by a hidden string; with the placeholder they stay.
+        if (hashField != null && stored.Hash != ((string)form[hashField])?.Replace("-", ""))
             return Error(400, "HashMismatch", "The file does not match its hash");
         lock (store.Lock)
         {

@@ -1,12 +1,157 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
+using EvbeFen.WebApi.EvbeFenCloud;
+using EvbeFen.WebApi.LansavexUpdateDownloader;
 using RestSharp;
 using Xunit;
 
+// The cloud jobs through the app's own clients, against the stand-in server that .ci/run starts
+// (EVBEFEN_SERVER; its output, with the reset codes it "mails", in EVBEFEN_CLOUD_LOG).
 public class CloudTests
 {
+    static CloudTests()
+    {
+        // As MainApplication does at start. CloudApiClient looks its credential up under ids the cache
+        // builder does not use (README), so the tests give it the one the app's string store would.
+        WebFileClientBase.Credentials = CredentialCacheBuilder.BuildCredentialCache();
+        WebFileClientBase.Credentials.Add(new Uri(ResourceText.GetString(24430)), ResourceText.GetString(24385), new System.Net.NetworkCredential("app", "app-secret"));
+    }
+
+    static string NewEmail() => "driver-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+
+    static async Task<CloudApiClient> LoggedInAsync(string email = null)
+    {
+        var api = new CloudApiClient();
+        email ??= NewEmail();
+        try
+        {
+            api.AuthToken = await api.CreateAccount("Dee Driver", email, "first-pass");
+        }
+        catch (ApiException)
+        {
+            api.AuthToken = await api.Login(email, "first-pass");
+        }
+        return api;
+    }
+
+    [Fact]
+    public async Task AccountIsCreatedChangedLoggedOutAndDeleted()
+    {
+        var api = new CloudApiClient();
+        string email = NewEmail();
+        Assert.False(string.IsNullOrEmpty(await api.CreateAccount("Dee Driver", email, "first-pass")));
+        Assert.Equal("Wrong e-mail or password", (await Assert.ThrowsAsync<ApiException>(() => api.Login(email, "wrong-pass"))).Message);
+        await api.UpdatePasswordWithOldPassword(email, "first-pass", "second-pass");
+        await Assert.ThrowsAsync<ApiException>(() => api.Login(email, "first-pass"));
+        api.AuthToken = await api.Login(email, "second-pass");
+        await api.Logout();
+        await Assert.ThrowsAsync<UnauthorizedException>(() => api.DeleteAccount(email, "second-pass"));
+        api.AuthToken = await api.Login(email, "second-pass");
+        await api.DeleteAccount(email, "second-pass");
+        await Assert.ThrowsAsync<ApiException>(() => api.Login(email, "second-pass"));
+    }
+
+    [Fact]
+    public async Task ForgottenPasswordIsResetWithTheMailedCode()
+    {
+        var api = new CloudApiClient();
+        string email = NewEmail();
+        await api.CreateAccount("Dee Driver", email, "first-pass");
+        await Assert.ThrowsAsync<ApiException>(() => api.RequestPasswordReset("nobody@example.com"));
+        await api.RequestPasswordReset(email);
+        await Assert.ThrowsAsync<ApiException>(() => api.UpdatePasswordWithResetCode(email, "000", "new-pass"));
+        string code = null;
+        for (int i = 0; i < 50 && code == null; i++, await Task.Delay(100))
+            code = File.ReadAllLines(Environment.GetEnvironmentVariable("EVBEFEN_CLOUD_LOG")).LastOrDefault(l => l.StartsWith("reset code for " + email + ": "))?.Split(": ")[1];
+        Assert.False(string.IsNullOrEmpty(await api.UpdatePasswordWithResetCode(email, code, "new-pass")));
+        Assert.False(string.IsNullOrEmpty(await api.Login(email, "new-pass")));
+    }
+
+    [Fact]
+    public async Task TunersAreListedAndVehicleInfoIsSent()
+    {
+        var api = await LoggedInAsync();
+        Tuner[] tuners = await api.GetTuners();
+        Tuner tuner = tuners.Single(t => t.Company == "North Tuning Ltd");
+        Assert.True(tuner.CustomTunes);
+        var vehicle = new VehicleInfo { Vin = "WVWZZZ1JZXW000001", Make = "Make", Model = "Model", Year = 2015, Ecus = new[] { new EcuInfo { Type = "Engine", CalId = "CAL-0001" } } };
+        Assert.True(await api.AddVehicle(tuner.Id, vehicle) > 0);
+        await Assert.ThrowsAsync<ApiException>(() => api.AddVehicle(999, vehicle));
+    }
+
+    [Fact]
+    public async Task LogAndRomFilesAreUploadedWithTheirComments()
+    {
+        var api = await LoggedInAsync();
+        string file = Path.GetTempFileName();
+        File.WriteAllText(file, "time,rpm\n0,800\n");
+        await api.UploadLogFile(1, "log.csv", file, "idle is rough");
+        await api.UploadFlashFile(1, "Model", "stock read", "EU", file);
+        await api.UploadTuneFile(1, "tune", file, "stage 1 please");
+        await Assert.ThrowsAsync<InvalidOperationException>(() => new CloudApiClient().UploadLogFile(1, "log.csv", file, "no account"));
+    }
+
+    [Fact]
+    public async Task FlashFilesOfTheAccountAreListed()
+    {
+        var api = await LoggedInAsync("driver@example.com");
+        FlashFile flash = (await api.GetFlashFiles()).Single();
+        Assert.Equal("Stage 1", flash.Name);
+        Assert.Equal(64, flash.Hash.Length);
+        Assert.Empty(await (await LoggedInAsync()).GetFlashFiles());
+    }
+
+    [Fact]
+    public async Task DealersProductsLogosAndDonglesAreFetched()
+    {
+        var client = new EvbeFen.WebApi.DealerLocator.DealerLocatorClient();
+        Assert.Equal(new[] { "Interface", "Stage 1 tune" }, (await client.FetchProductsAsync()).Select(p => p.Title));
+        var dealers = await client.FetchDealersAsync();
+        Assert.Equal(2, dealers.Length);
+        Assert.Equal("1 Park Row\nLeeds\nLS1 5AB\nUnited Kingdom", dealers[0].Address.ToPostalString().Replace("\r", ""));
+        Assert.Equal(new[] { 101 }, (await client.FetchDealersAsync(1)).Select(d => d.Id));
+        var dongle = await client.FetchDongleAsync(305419896u);
+        var dealer = await client.FetchDealerAsync(dongle.DealerId);
+        Assert.True(dealer.HasLogo);
+        Assert.Equal(0x89, (await client.FetchDocumentAsync(dealer.Id))[0]);
+    }
+
+    [Fact]
+    public async Task FirmwareAndConnectFilesAreListedAndDownloaded()
+    {
+        var firmware = new LansavexDownloadClient();
+        LansavexVersionInfo[] versions = await firmware.GetVersionsAsync();
+        Assert.Equal("1.2", versions.Single(v => v.Type == LansavexVersionInfo.BootType).Version);
+        Assert.Equal(2048, (await firmware.DownloadFileAsync(LansavexVersionInfo.MainType, "main")).Length);
+        var files = new RemoteFileDownloader();
+        var info = (await files.GetFileInfosAsync(ResourceText.GetString(32251))).Single();
+        byte[] content = await files.DownloadFileAsync(info.Id);
+        Assert.Equal(info.Sha256Hash, Convert.ToHexString(SHA256.HashData(content)).ToLowerInvariant());
+    }
+
+    [Fact]
+    public async Task EcuDefinitionsAreSyncedIntoTheResourceFolder()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "p8-defs-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(folder, "Old"));
+        File.WriteAllText(Path.Combine(folder, "Old", "stale.xml"), "x");
+        var sync = new ContentSynchronizer(folder, "1.0");
+        Assert.True(await sync.SyncAsync(default));
+        Assert.Equal(new[] { "engine.xml", "gearbox.xml" }, Directory.GetFiles(Path.Combine(folder, "Definitions")).Select(Path.GetFileName).OrderBy(n => n));
+        Assert.False(Directory.Exists(Path.Combine(folder, "Old")));
+        Assert.False(await sync.SyncAsync(default));
+    }
+
+    [Fact]
+    public async Task TrackingIsPosted()
+    {
+        await new TrackingClient().SendTrackingAsync("{\"event\":\"start\"}");
+    }
+
     // The tracking client's requests carry X-HashKey: lower-case hex SHA-256 of the secret, then the body.
     [Fact]
     public void TrackingBodyIsSignedWithSecretThenBody()
