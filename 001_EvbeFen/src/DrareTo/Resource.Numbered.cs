@@ -12,10 +12,16 @@ namespace DrareTo {
 			public const int MenuSettings = 2131165391;
 			public const int MenuClear = 2131165242;
 			public const int ContentMessage = 2131165330;
+			public const int remote_connect_button = 2131165209;
+			public const int remote_host = 2131165294;
+			public const int remote_port = 2131165354;
+			public const int remote_received_count = 2131165382;
+			public const int remote_sent_count = 2131165426;
 		}
 		public partial class Layout {
 			public const int ecuconnectactivity = 2131296311;
 			public const int dashboard_manager = 2131296281;
+			public const int remote_connection = 2131296304;
 		}
 		public partial class Menu {
 			public const int ecuconnectactivity = 2131361801;

@@ -76,11 +76,6 @@ namespace DrareTo {
 			public const int NoDeviceText = 2133065744;
 			public const int Password = 2133065745;
 			public const int PropertiesListView = 2133065746;
-			public const int remote_connect_button = 2131165209;
-			public const int remote_host = 2131165294;
-			public const int remote_port = 2131165354;
-			public const int remote_received_count = 2131165382;
-			public const int remote_sent_count = 2131165426;
 			public const int ResetButton = 2133065747;
 			public const int SaveButton = 2133065748;
 			public const int SaveDataButton = 2133065749;
@@ -89,7 +84,6 @@ namespace DrareTo {
 			public const int StartStopButton = 2133065752;
 			public const int StatusText = 2133065753;
 			public const int SwcValue = 2133065754;
-			public const int tester_toolbar = 2131165417;
 			public const int ToolList = 2133065755;
 			public const int Toolbar = 2133065756;
 			public const int ToolbarEditWid = 2133065757;
@@ -419,7 +413,6 @@ namespace DrareTo {
 			public const int OBD2_MILScannerScreen = 2133131294;
 			public const int OptionsLayout = 2133131295;
 			public const int QlDashboardColours = 2133131296;
-			public const int remote_connection = 2131296304;
 			public const int ResetPassword = 2133131297;
 			public const int Screen_ColourChooser = 2133131298;
 			public const int SendVehicleInfo = 2133131299;
