@@ -125,7 +125,7 @@ internal class ConnectScreen : BluetoothDeviceActivity
         this.IsBusy = true;
         try
         {
-            this._transport = await SettingsManager.Instance.Transport.CreateTransportAsync(token);
+            this._transport = await SettingsManager.Instance.Transport.FetchAsync(token);
 
             // Open runs on a worker thread so the UI thread stays responsive; the assignment above
             // must finish first, because OpenTransport reads _transport.
@@ -146,7 +146,7 @@ internal class ConnectScreen : BluetoothDeviceActivity
                 if (this._transport.IsConnected)
                     this._transport.Close();
                 this._transport = null;
-                SettingsManager.Instance.Transport.ReleaseTransport();
+                SettingsManager.Instance.Transport.Flush();
             }
             if (this._client != null)
             {
@@ -172,7 +172,7 @@ internal class ConnectScreen : BluetoothDeviceActivity
             _client = null;
             _transport.Close();
             _transport = null;
-            SettingsManager.Instance.Transport.ReleaseTransport();
+            SettingsManager.Instance.Transport.Flush();
             IsConnected = false;
         }
         catch (Exception ex)

@@ -148,7 +148,7 @@ static class PasscodeFlow
             {
                 await SettingsManager.Instance.ConnectAsync(pendingInterfaceName);
             }
-            SettingsManager.Instance.SendMessage(passcode);
+            SettingsManager.Instance.ChangePasscode(passcode);
             SettingsManager.Instance.Settings.SetInterfacePasscode(pendingInterfaceName, passcode);
             SettingsManager.Instance.Settings.Save();
             Finish(true);

@@ -310,6 +310,42 @@ internal abstract class VehicleInterfaceSessionBase<TSettings> where TSettings :
     }
 
     /// <summary>
+    /// Opens the first interface that the caller lets through (asked with its name, a USB permission
+    /// for instance); false if none did.
+    /// </summary>
+    public async Task<bool> ValidateAsync(LogMessageHandler progress, Func<string, bool> permission, CancellationToken cancellationToken)
+    {
+        foreach (string name in await Task.Run(() => ListItems(), cancellationToken))
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            progress?.Invoke(name, -1);
+            if (!await Task.Run(() => permission(name), cancellationToken))
+            {
+                continue;
+            }
+            await ConnectAsync(name);
+            return true;
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Checks a passcode against the interface's: right, wrong, or locked out for a while.
+    /// </summary>
+    public ReadResult CheckPasscode(string passcode)
+    {
+        return ((IDataChannel)loggingInterface.Inner).Resolve(passcode);
+    }
+
+    /// <summary>
+    /// Sets the interface's passcode, when it has none or has been unlocked.
+    /// </summary>
+    public void ChangePasscode(string passcode)
+    {
+        ((IDataChannel)loggingInterface.Inner).Register(passcode);
+    }
+
+    /// <summary>
     /// Closes the interface and forgets the vehicle read on it.
     /// </summary>
     public void Disconnect()
@@ -334,7 +370,7 @@ internal abstract class VehicleInterfaceSessionBase<TSettings> where TSettings :
         loggingInterface = null;
         try
         {
-            inner.Close();
+            inner.Start();
         }
         finally
         {
