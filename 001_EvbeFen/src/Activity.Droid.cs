@@ -26,6 +26,11 @@ internal abstract class HudViewControllerBase : ViewController
     private static bool keepScreenOn = false;
 
     /// <summary>
+    /// A string resource of the app.
+    /// </summary>
+    protected string GetString(int resId) => AndroidHelper.GetString(resId);
+
+    /// <summary>
     /// Whether the "<see cref="AndHUD"/> is being shown or not.
     /// </summary>
     private bool isHudShown;

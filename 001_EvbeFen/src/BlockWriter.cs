@@ -392,6 +392,10 @@ internal class BlockWriter : LogSessionController
 	public static void SaveDashboard(string dirPath, DashboardFile tData) => SaveVehicleData(dirPath, tData);
 	public static void Update(string dirPath, DashboardFile tData) => SaveVehicleData(dirPath, tData);
 	public static byte[] LoadBackgroundImage(string dirPath) => getLANSAVEXTuneData(dirPath);
+	public static void DeletePage(string dirPath, int page) => deleteLANSAVEXTuneData(dirPath, page);
+	public static string ResolveDashboardFileName(string vid, string folderName) => getVehicleDir(vid, folderName);
+	public static string GetActiveDashboardName(string vid, string folderName) => getVehicleDir(vid, folderName);
+	public static string GetStoredDashboardName(string path) => getFileNameWithoutLocation(path);
 
 	/// <summary>
 	/// Index -1 names the unnumbered blob and index n is stored as n+1, so index 0 gives

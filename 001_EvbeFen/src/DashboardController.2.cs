@@ -174,8 +174,8 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
         var width = (int)(bounds.Width() / metrics.ScaledDensity);
         var height = (int)(bounds.Height() / metrics.ScaledDensity);
 
-        var dconf = SettingsManager.Instance.CurrentVehicle.DashboardCode;
-        var ecu = SettingsManager.Instance.CurrentVehicle.EcuInfo;
+        var dconf = SettingsManager.Instance.CurrentVehicle.DisplayName;
+        var ecu = SettingsManager.Instance.CurrentVehicle.EcmEntry;
 
         // With no ECU on the current vehicle an empty parameter list is passed instead of null.
         LogParam[] dpars = ecu != null ? SettingsManager.Instance.GetLogParams(ecu) : new LogParam[0];
@@ -234,7 +234,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
 
     string GetActiveDashboardName()
     {
-        var code = SettingsManager.Instance.CurrentVehicle.DashboardCode;
+        var code = SettingsManager.Instance.CurrentVehicle.DisplayName;
 
         // A missing entry leaves active null, and that null is passed on for
         // ResolveDashboardFileName to handle.

@@ -271,7 +271,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
 	{
 		// Emptiness is judged from widgetEntries, so a removed widget must also leave that list
 		// for its page to count as empty.
-		return !widgetEntries.Exists((p) => p.Screen == page);
+		return !widgetEntries.Exists((p) => p.PageIndex == page);
 	}
 
 	/// <summary>

@@ -18,6 +18,27 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
         public PositionedWidget Control;
     }
 
+    /// <summary>
+    /// The widget an editor closed on: every other widget of its page stays.
+    /// </summary>
+    private sealed class EditorSession
+    {
+        public WidgetEntry targetEntry;
+
+        public bool IsOtherJoypad(PositionedWidget widget) => widget != targetEntry.Control;
+    }
+
+    /// <summary>
+    /// Selectors shared by the widget searches: a widget's bounds are its view's rectangle on the
+    /// dashboard layout.
+    /// </summary>
+    private sealed class DelegateCache
+    {
+        public static readonly DelegateCache Instance = new DelegateCache();
+
+        public Android.Graphics.Rect GetWidgetBounds(WidgetEntry entry) => new Android.Graphics.Rect(((DashboardAbsoluteLayout.LayoutParams)entry.View.LayoutParameters).Rect);
+    }
+
     private struct Binding
     {
         public Widget2 Source;

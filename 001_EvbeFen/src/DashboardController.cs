@@ -354,7 +354,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
 
     private void OpenSettingsPage()
     {
-        var dashboardSelectorView = new DashboardSelectorScreen();
+        var dashboardSelectorView = new DashboardListScreen();
         dashboardSelectorView.SelectionChanged += OnSettingsClosed;
 
         NavigationController.PushViewController(dashboardSelectorView, true);

@@ -37,6 +37,8 @@ internal abstract class EcuInfo2
     public virtual bool IsPrimary => IsEcm;
     public virtual bool IsEcm => IsDiagnosticOnly;
     public virtual bool IsDiagnosticOnly => false;
+    // Marked in the logging ECU choice (EcuDefinition.IsLegacy's twin); no module is.
+    public virtual bool IsMarked => false;
 
     // Calibration id and VIN.
     public virtual CalibrationIdType CalibrationIdKind => CalIdType;

@@ -1,9 +1,7 @@
 using Android.Views;
 using Android.Widget;
 using EvbeFen.Android;
-using EvbeFen.Android.Logging;
 using EvbeFen.Android.Viewtiful;
-using EvbeFen.ComponentModel;
 using EvbeFen.Logging;
 using DrareTo;
 

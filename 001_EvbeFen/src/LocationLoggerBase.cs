@@ -97,9 +97,9 @@ internal abstract class LocationLoggerBase<TController> : HudViewControllerBase 
         Controller = (TController)SettingsManager.Instance.CurrentSession;
         Controller.RowLimit = SettingsManager.Instance.Settings.MaxLogFileSize;
 
-        ((DataLogger)Controller).SampleReceived += OnSampleReceived;
-        ((DataLogger)Controller).ErrorOccurred += OnErrorOccurred;
-        ((DataLogger)Controller).RecordingChanged += OnRecordingChanged;
+        Controller.SampleReceived += OnSampleReceived;
+        Controller.ErrorOccurred += OnErrorOccurred;
+        Controller.RecordingChanged += OnRecordingChanged;
 
         // The position source is attached only when the setting is on at Init. A later settings
         // change takes effect only on the next Init.
@@ -115,9 +115,9 @@ internal abstract class LocationLoggerBase<TController> : HudViewControllerBase 
     /// </summary>
     public override void DeInit()
     {
-        ((DataLogger)Controller).SampleReceived -= OnSampleReceived;
-        ((DataLogger)Controller).ErrorOccurred -= OnErrorOccurred;
-        ((DataLogger)Controller).RecordingChanged -= OnRecordingChanged;
+        Controller.SampleReceived -= OnSampleReceived;
+        Controller.ErrorOccurred -= OnErrorOccurred;
+        Controller.RecordingChanged -= OnRecordingChanged;
 
         base.DeInit();
     }
@@ -327,7 +327,7 @@ internal abstract class LocationLoggerBase<TController> : HudViewControllerBase 
                 {
                     m = "I/O write error";
                 }
-                else if (error is LogException)
+                else if (error is TransportException)
                 {
                     m = "Bluetooth link was lost";
                 }
@@ -345,8 +345,8 @@ internal abstract class LocationLoggerBase<TController> : HudViewControllerBase 
                     {
                         var manager = SettingsManager.Instance;
                         var metadata = Controller.BuildMetadata(manager.ItemNames, manager.ResultState.IsValid, manager.ResultState.Code);
-                        var channels = Controller.DescribeChannels();
-                        CacheEvents.RaiseErrorDetailed(error, metadata, channels);
+                        metadata[nameof(Controller.DescribeChannels)] = Controller.DescribeChannels();
+                        Diagnostics2.ReportException(error, metadata);
                     }
                 }
             }

@@ -6,5 +6,6 @@ namespace AndroidX.Core.View
     public static class WindowCompat
     {
         public static void SetDecorFitsSystemWindows(Window window, bool decorFitsSystemWindows) => window.SetDecorFitsSystemWindows(decorFitsSystemWindows);
+        public static WindowInsetsControllerCompat GetInsetsController(Window window, global::Android.Views.View view) => new WindowInsetsControllerCompat(window, view);
     }
 }
