@@ -157,4 +157,31 @@ public class AdapterTests
             remote.Stop();
         }
     }
+
+    // The CAN sniffer's logger records the frames on the bus that its filter lets through (here all of
+    // them: the modules' broadcast values), 19 bytes a frame.
+    [Fact]
+    public void CanSnifferRecordsTheBusFramesItsFilterPasses()
+    {
+        var channel = Connect();
+        string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".can");
+        try
+        {
+            var sniffer = new DataLogger(channel, null) { RequestId = 0, ResponseId = 0 };
+            int written = 0;
+            sniffer.RecordWritten += (s, e) => written++;
+            sniffer.StartLogging(path);
+            System.Threading.Thread.Sleep(400);
+            sniffer.StopLogging();
+            byte[] records = System.IO.File.ReadAllBytes(path);
+            Assert.True(written > 0);
+            Assert.Equal(19 * written, records.Length);
+            Assert.Contains(records.Chunk(19), r => r[3] == 0xC0 && r[10] == 2); // engine speed, 2 bytes
+        }
+        finally
+        {
+            channel.StartSession();
+            System.IO.File.Delete(path);
+        }
+    }
 }
