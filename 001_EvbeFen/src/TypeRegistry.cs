@@ -46,7 +46,7 @@ internal static class TypeRegistry {
         registry.Add(StringTable.GetString(27658), typeof(SecondaryCommandHandler));
         registry.Add(StringTable.GetString(28073), typeof(SecondaryCommandHandler));
         registry.Add(StringTable.GetString(28126), typeof(SecondaryCommandHandler));
-        registry.Add(StringTable.GetString(27894), typeof(FrameHandler));
+        registry.Add(StringTable.GetString(27894), typeof(DrareTo.Droid.FrameHandler));
         registry.Add(StringTable.GetString(27874), typeof(ScoreHandler));
         registry.Add(StringTable.GetString(21268), typeof(SeedProvider));
         registry.Add(StringTable.GetString(21254), typeof(StatusFrameReader));

@@ -30,7 +30,7 @@ namespace DrareTo.Droid
 			return false;
 		}
 
-		public override void HandleResponse(MessageHeader header)
+		public override void HandleResponse(Packet header)
 		{
 			// First payload bytes 0x14, 0x3E and 0x82 get an empty data frame; others go to the
 			// base handling.
