@@ -141,9 +141,9 @@ class MainActivity : PresenterActivity
 		protected override void OnPreCreate()
 		{
 			base.OnPreCreate();
-			// The session key comes from the launching intent. It is reused for SaveAsync and is
-			// sent to both passcode screens.
-			SessionKey = Activity.Intent.GetStringExtra(ResourceText.GetString(850686));
+			// The session key comes from the launching intent, where EcuConnectActivity puts the chosen
+			// device. It is reused for SaveAsync and is sent to both passcode screens.
+			SessionKey = Activity.Intent.GetStringExtra(ResourceText.GetString(849193));
 			MainActivity.IsForeground = true;
 		}
 
