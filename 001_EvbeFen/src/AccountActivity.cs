@@ -137,7 +137,7 @@ class AccountActivity : HudViewControllerBase
         try
         {
             var client = new ApiClient3();
-            string token = await client.QueryRecords(email, code, password, default(CancellationToken));
+            string token = await client.upDateMobileNumber(email, code, password, default(CancellationToken));
             SettingsManager.Instance.Settings.Account.Email = email;
             SettingsManager.Instance.Settings.Account.AccessToken = token;
             SettingsManager.Instance.Settings.Save();
@@ -188,7 +188,7 @@ class AccountActivity : HudViewControllerBase
         try
         {
             var client = new ApiClient3();
-            await client.RemoveRecord(email, default(CancellationToken));
+            await client.acceptTsAndCs(email, default(CancellationToken));
             succeeded = true;
         }
         catch (Exception e)

@@ -104,6 +104,8 @@ abstract class BaseService
     protected void RemoveHandler(EcuInfo2 op, ProtocolHandler2 runner) => AtomicVIAction(op, runner);
     protected void ReleaseRequest(EcuInfo2 op, ProtocolHandler2 runner) => AtomicVIAction(op, runner);
     protected void CloseRequest(EcuInfo2 op, ProtocolHandler2 runner) => AtomicVIAction(op, runner);
+    protected ProtocolHandler2 CreateProtocolHandler(EcuInfo2 op) => CreateRequest(op);
+    protected void RestoreState(EcuInfo2 op, ProtocolHandler2 runner) => AtomicVIAction(op, runner);
 
     protected ProtocolHandler2 CreateRequest(EcuInfo2 op)
     {

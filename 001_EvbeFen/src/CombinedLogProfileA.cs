@@ -48,4 +48,17 @@ internal class CombinedLogProfileA : EcmProfileBase3
             return 1572864;
         }
     }
+
+    /// <summary>
+    /// The value the vehicles' entry step chains (MenuBuilder and the command groups) draw for a code;
+    /// each leads its chain on to the step that comes next. A code no chain uses has none (-1).
+    /// </summary>
+    internal static int DeriveOffset(int code)
+    {
+        switch (code)
+        {
+            case 61: return -2;
+            default: return -1;
+        }
+    }
 }

@@ -27,4 +27,18 @@ public class DashboardPage
         get { return m_widgets; }
         set { m_widgets = value; }
     }
+
+    /// <summary>
+    /// The value the vehicles' entry step chains (MenuBuilder and the command groups) draw for a code;
+    /// each leads its chain on to the step that comes next. A code no chain uses has none (-1).
+    /// </summary>
+    internal static int ComputeSwitchValue(int code)
+    {
+        switch (code)
+        {
+            case 141: return 28;
+            case 145: return 24;
+            default: return -1;
+        }
+    }
 }

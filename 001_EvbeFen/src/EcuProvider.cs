@@ -16,6 +16,9 @@ internal abstract class EcuProvider
     /// can, through AddEntry.
     /// </summary>
     public EcuInfo2[] Entries => entries.ToArray();
+    // The names the flash screens read the entries by.
+    public EcuInfo2[] Ecus => Entries;
+    public EcuInfo2[] EcuInfos => Entries;
     /// <summary>
     /// Both lookups run a linear search on every access; a provider without a matching entry
     /// returns null.

@@ -232,4 +232,19 @@ internal class FileBackedQueue
             Events = events;
         }
     }
+
+    /// <summary>
+    /// The value the vehicles' entry step chains (MenuBuilder and the command groups) draw for a code;
+    /// each leads its chain on to the step that comes next. A code no chain uses has none (-1).
+    /// </summary>
+    internal static int ComputeOffset(int code)
+    {
+        switch (code)
+        {
+            case 21: return -11;
+            case 22: return -9;
+            case 25: return 0;
+            default: return -1;
+        }
+    }
 }

@@ -46,7 +46,7 @@ internal class FlowStep05 : EcuProvider {
         // purpose.
         AddEntry(new EcmProfileC());
         AddEntry(new TcmProfileA());
-        AddEntry(new AuxEcuProfile());
+        AddEntry(new AuxModuleProfile());
         AddEntry(new AbsEcuProfile());
         AddEntry(new AuxProfileA());
         AddEntry(new AuxProfileB());

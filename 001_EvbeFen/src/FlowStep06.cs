@@ -46,7 +46,7 @@ internal class FlowStep06 : EcuProvider {
         // stay the same as in FlowStep05 and FlowStep07 if these variants are to behave alike.
         AddEntry(new EcmLogProfileC());
         AddEntry(new TcmProfileA());
-        AddEntry(new AuxEcuProfile());
+        AddEntry(new AuxModuleProfile());
         AddEntry(new AbsEcuProfile());
         AddEntry(new AuxProfileA());
         AddEntry(new AuxProfileB());

@@ -45,7 +45,7 @@ internal class FlowStep07 : EcuProvider {
         // FlowStep05 and FlowStep06, so a change here should be made in all three.
         AddEntry(new EcmFlashProfileC());
         AddEntry(new TcmProfileA());
-        AddEntry(new AuxEcuProfile());
+        AddEntry(new AuxModuleProfile());
         AddEntry(new AbsEcuProfile());
         AddEntry(new AuxProfileA());
         AddEntry(new AuxProfileB());

@@ -16,8 +16,19 @@ internal class FrameValidator
     /// <summary>
     /// Puts the module in its session (service 0x10 with the bytes) before its readers start.
     /// </summary>
-    public void Validate(Message connection)
+    public virtual void Validate(Message connection)
     {
         connection.Stream.SendAndReceive(new Request(0x10, sessionBytes));
+    }
+}
+
+/// <summary>
+/// A FrameValidator given its session bytes as two numbers (the option and TCM sessions enter
+/// their module's session with it before they write); not held by the code under this name.
+/// </summary>
+internal class RangeFrameValidator : FrameValidator
+{
+    public RangeFrameValidator(byte first, byte second) : base(new[] { first, second })
+    {
     }
 }

@@ -30,4 +30,20 @@ internal class IndexedMap : StringMapHolder {
 		// Runs only if every lookup and Add above succeeded.
 		MergeEntries (entries);
 	}
+
+	/// <summary>
+	/// The value the vehicles' entry step chains (MenuBuilder and the command groups) draw for a code;
+	/// each leads its chain on to the step that comes next. A code no chain uses has none (-1).
+	/// </summary>
+	internal static int MapCodeToIndex(int code)
+	{
+	    switch (code)
+	    {
+	        case 62: return -8;
+	        case 70: return -12;
+	        case 73: return 5;
+	        case 85: return 25;
+	        default: return -1;
+	    }
+	}
 }

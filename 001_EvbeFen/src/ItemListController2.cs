@@ -297,4 +297,19 @@ class ItemListController2 : AsyncLoadScreen
             info);
   }
 
+    /// <summary>
+    /// The value the vehicles' entry step chains (MenuBuilder and the command groups) draw for a code;
+    /// each leads its chain on to the step that comes next. A code no chain uses has none (-1).
+    /// </summary>
+    internal static int ComputeOffset(int code)
+    {
+        switch (code)
+        {
+            case 83: return -22;
+            case 87: return -31;
+            case 88: return -32;
+            case 91: return 6;
+            default: return -1;
+        }
+    }
 }

@@ -1,3 +1,5 @@
+global using DtcReader = TroubleCodeService;
+
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -740,7 +742,7 @@ static class LogFiles
             .Select(r => new EcuDtcGroup
             {
                 EcuName = r.Descriptor.Name,
-                EcuType = r.Descriptor.TargetEcuType,
+                EcuType = r.Descriptor.TargetEcuType.ToString(),
                 Dtcs = r.Dtcs.Select(code => new EcuDtc { Code = code.ToString(), Description = reader.DescribeCode(r.Descriptor, code) }).ToArray()
             })
             .ToArray();

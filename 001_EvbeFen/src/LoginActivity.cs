@@ -98,7 +98,7 @@ class LoginScreen : HudViewControllerBase
         try {
             var client = new ApiClient3 ();
 
-            var token = await client.FetchRecord (email, password, default (CancellationToken));
+            var token = await client.refreshTokenusingPinApi (email, password, default (CancellationToken));
 
             // If Save throws, this counts as a failed sign-in, although the e-mail and token may
             // already be set in memory.

@@ -7,7 +7,6 @@ using Android.Provider;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using EvbeFen.Core;
 using EvbeFen.Android;
 using Log = Android.Util.Log;
 using EvbeFen.Android.Viewtiful;
@@ -276,4 +275,16 @@ internal class QuickListScreen : HudViewControllerBase
         UpdateView();
     }
 
+    /// <summary>
+    /// The value the vehicles' entry step chains (MenuBuilder and the command groups) draw for a code;
+    /// each leads its chain on to the step that comes next. A code no chain uses has none (-1).
+    /// </summary>
+    internal static int ResolveCodeValue(int code)
+    {
+        switch (code)
+        {
+            case 111: return -25;
+            default: return -1;
+        }
+    }
 }

@@ -2,7 +2,7 @@ using System;
 
 /// <summary>
 /// Reads a control unit's licence record and feature tables through its protocol handler; what it
-/// reads is kept under CacheRoot. Only what the vehicle session calls is here: the commands and layout
+/// reads is kept under CacheRoot. Only what the vehicle session and the feature sessions call is here: the commands and layout
 /// of the record are not in the code, so reading it is not supported.
 /// </summary>
 internal class RomPatchReader
@@ -21,6 +21,23 @@ internal class RomPatchReader
     public DeviceProfile ReadProfile() => throw Unsupported("licence record");
 
     public string ReadMapName() => throw Unsupported("map name");
+
+    // The feature tables the sessions read and write, by the names they call.
+    public FlagPair sppitgeanjdd() => throw Unsupported("feature switch");
+
+    public void sppitgeanjdf(bool enabled) => throw Unsupported("feature switch");
+
+    public StatusFlags sppitgeanjda() => throw Unsupported("status flags");
+
+    public void sppitgeanjdc(bool enabled) => throw Unsupported("status flags");
+
+    public KeyBlock sppitgeanjct() => throw Unsupported("value table");
+
+    public void WriteScaledValue(decimal value, int index) => throw Unsupported("value table");
+
+    public Dimensions GetMapSize() => throw Unsupported("map table");
+
+    public void SetWidth(int index) => throw Unsupported("map table");
 
     NotSupportedException Unsupported(string what)
     {

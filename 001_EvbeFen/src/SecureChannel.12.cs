@@ -249,4 +249,12 @@ internal partial class SecureChannel
 			key.ImportFromPem(File.ReadAllText(path));
 		return key;
 	}
+
+	/// <summary>
+	/// The licence claim and the licence report the licence screen asks through StoreAdapter: the code
+	/// holds neither their commands nor the record's layout, so neither is supported.
+	/// </summary>
+	public void Execute() => throw new NotSupportedException("Claiming a licence is not supported: its command is not in the code");
+
+	public string ReadValue() => throw new NotSupportedException("Reading the licence report is not supported: its command is not in the code");
 }

@@ -133,7 +133,7 @@ class SignUpScreen : HudViewControllerBase
 		bool success = false;
 		try
 		{
-			var token = await new ApiClient3().SendRequest(cardNumberString, email, password, default(CancellationToken));
+			var token = await new ApiClient3().refreshTokenApi(cardNumberString, email, password, default(CancellationToken));
 
 			// Email and token are stored and saved only after the request returns; a failure
 			// leaves the stored account untouched.

@@ -1,3 +1,6 @@
+global using EcuAdapterBase = BaseService;
+global using SessionWrapper = LoggingEcuSession;
+
 using OxyPlot;
 using System;
 using System.Threading.Tasks;

@@ -142,7 +142,7 @@ internal class ValueModel : BackgroundDispatcher
             // The value goes to the unit first and then into the cached block, so a failed write
             // leaves the cache unchanged.
             Owner.romReader.WriteScaledValue(NewValue, Index);
-            Owner.currentBlock.Subkeys[ArrayIndex].ceiyuhqyjhxf = NewValue;
+            Owner.currentBlock.Subkeys[ArrayIndex].Value = NewValue;
         }
     }
 

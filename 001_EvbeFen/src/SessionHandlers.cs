@@ -1,0 +1,95 @@
+/// <summary>
+/// The session handlers SettingsManager registers (SessionFactory.RegisterAll) and that the code does
+/// not hold, one family in one file: sessions on BaseService, the base the other registered types
+/// share, made with its (IEcuSession, EcuProvider) constructor, with no behaviour beyond it.
+/// </summary>
+internal class AbsStateSwitch : BaseService
+{
+    public AbsStateSwitch(IEcuSession session, EcuProvider provider) : base(session, provider)
+    {
+    }
+}
+
+internal class CaptureHandler : BaseService
+{
+    public CaptureHandler(IEcuSession session, EcuProvider provider) : base(session, provider)
+    {
+    }
+}
+
+internal class DefaultHandler : BaseService
+{
+    public DefaultHandler(IEcuSession session, EcuProvider provider) : base(session, provider)
+    {
+    }
+}
+
+internal class DeviceConfigurator : BaseService
+{
+    public DeviceConfigurator(IEcuSession session, EcuProvider provider) : base(session, provider)
+    {
+    }
+}
+
+internal class NetworkHandler : BaseService
+{
+    public NetworkHandler(IEcuSession session, EcuProvider provider) : base(session, provider)
+    {
+    }
+}
+
+internal class QueueHandler : BaseService
+{
+    public QueueHandler(IEcuSession session, EcuProvider provider) : base(session, provider)
+    {
+    }
+}
+
+internal class SampleProcessor : BaseService
+{
+    public SampleProcessor(IEcuSession session, EcuProvider provider) : base(session, provider)
+    {
+    }
+}
+
+internal class SensorValues : BaseService
+{
+    public SensorValues(IEcuSession session, EcuProvider provider) : base(session, provider)
+    {
+    }
+}
+
+internal class SharedPortSession : BaseService
+{
+    public SharedPortSession(IEcuSession session, EcuProvider provider) : base(session, provider)
+    {
+    }
+}
+
+internal class SharedPortWriter : BaseService
+{
+    public SharedPortWriter(IEcuSession session, EcuProvider provider) : base(session, provider)
+    {
+    }
+}
+
+internal class SyncHandler : BaseService
+{
+    public SyncHandler(IEcuSession session, EcuProvider provider) : base(session, provider)
+    {
+    }
+}
+
+internal class TpmsController : BaseService
+{
+    public TpmsController(IEcuSession session, EcuProvider provider) : base(session, provider)
+    {
+    }
+}
+
+internal class TraceHandler : BaseService
+{
+    public TraceHandler(IEcuSession session, EcuProvider provider) : base(session, provider)
+    {
+    }
+}
