@@ -27,7 +27,7 @@ internal class DashboardActivity3 : global::PresenterActivity
 		}
 		this.SetContentView(2131296360);
 		this.SetActionBar(this.FindViewById<global::Android.Widget.Toolbar> (2131165417));
-		DashboardPath = Intent.GetStringExtra(ResourceText.GetString(865252));
+		DashboardPath = Intent.GetStringExtra("DASHBOARD_TYPE");
 		dashboardFile = DashboardFileStore.LoadDashboardFile(DashboardPath);
 		DashboardList = this.FindViewById<global::Android.Widget.ListView> (2131165303);
 		DashboardList.ItemClick += OnItemClick;

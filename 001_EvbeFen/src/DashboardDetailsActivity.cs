@@ -101,7 +101,7 @@ internal class DashboardDetailsActivity : PresenterActivity
 
 		// Only an entry tagged with the string "NameField" opens the rename dialog. Clicks on any
 		// other row do nothing.
-		if (s != null && s.Equals ("NameField")) {
+		if (s != null && s.Equals (CommonHelper.GetLocalizedString ((int)LanguageStrings.Name))) {
 			this.EditName ();
 
 		}
