@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
 using Android.App;
+using Android.Content;
+using Android.OS;
 using Android.Graphics;
 using Android.Runtime;
 using Android.Views;
@@ -49,6 +52,69 @@ public class SettingsTests
         rows.PerformItemClick(rows.GetChildAt(0), 0, 0);
         picker = (ColorPickerScreen)navigation.TopViewController;
         Assert.Equal(ViewStates.Gone, picker.View.FindViewById<FrameLayout>(Resource.Id.color_panel).GetChildAt(0).Visibility);
+    }
+
+    static void RunLoop()
+    {
+        while (Looper.MainLooper.RunPending() > 0) { }
+    }
+
+    static void Pick(int list, int row)
+    {
+        var view = ActivityThread.Current.Top.FindViewById<ListView>(list);
+        view.PerformItemClick(view.GetChildAt(row), row, row);
+        RunLoop();
+    }
+
+    static T First<T>(View view) where T : View =>
+        view as T ?? (view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(i => First<T>(group.GetChildAt(i))).FirstOrDefault(v => v != null) : null);
+
+    static void Answer(DialogButtonType button)
+    {
+        ((Android.App.AlertDialog)ActivityThread.Current.TopDialog).GetButton((int)button).PerformClick();
+        RunLoop();
+    }
+
+    [Fact]
+    public void MyFilesOpensAPerformanceResultKeepsItsNewCommentAndDeletesItOnlyOnConfirmation()
+    {
+        Looper.PrepareMainLooper();
+        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        // The name the results folder lists (its search pattern: the hidden strings' placeholders).
+        string path = System.IO.Path.Combine(TuningFiles.CustomFilesDirectory, ResourceText.GetString(868511) + ResourceText.GetString(870263));
+        new EvbeFen.XmlFiles.XmlPerfFile { Comment = "first", Results = new EvbeFen.Tools.PerfResults { Time0To60mph = 5230, SpeedMax = 212 } }.Save(path);
+        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+        RunLoop();
+        ActivityThread.Current.Top.FindViewById<Button>(Resource.Id.ButtonFiles).PerformClick();
+        RunLoop();
+
+        // My files' row 1 is the performance results; their one file opens its details, row 4 its comment.
+        Pick(Resource.Id.mainPage_listView, 1);
+        Pick(Resource.Id.ListItems, 0);
+        var details = Assert.IsType<PerformanceResultsActivity>(ActivityThread.Current.Top);
+        Pick(Resource.Id.mylist, 4);
+        First<EditText>(ActivityThread.Current.TopDialog.Window.DecorView).Text = "wet road";
+        Answer(DialogButtonType.Positive);
+        Assert.Equal("wet road", EvbeFen.XmlFiles.XmlPerfFile.Load(path).Comment);
+        Assert.Equal("wet road", ((TextView)details.FindViewById<ListView>(Resource.Id.mylist).GetChildAt(4)).Text);
+
+        // Delete asks first: "No" keeps the file, "Yes" deletes it and the folder's list is empty again.
+        var delete = ActivityThread.Current.OptionsMenu(details).FindItem(Resource.Id.menuDelete);
+        details.OnOptionsItemSelected(delete);
+        Answer(DialogButtonType.Negative);
+        Assert.True(System.IO.File.Exists(path));
+        details.OnOptionsItemSelected(delete);
+        Answer(DialogButtonType.Positive);
+        Assert.False(System.IO.File.Exists(path));
+        Assert.IsType<MyFilesActivity>(ActivityThread.Current.Top);
+        Assert.Equal(0, ActivityThread.Current.Top.FindViewById<ListView>(Resource.Id.ListItems).Adapter.Count);
+        while (ActivityThread.Current.Top != null)
+        {
+            ActivityThread.Current.Top.Finish();
+            RunLoop();
+        }
     }
 
     [Fact]

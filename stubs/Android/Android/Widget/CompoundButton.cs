@@ -1,4 +1,4 @@
-// Stand-in of Android.Widget.CompoundButton: a button with a checked state that a click toggles.
+// Stand-in of Android.Widget.CompoundButton: a button with a checked state that a click toggles (clickable, as Android makes it).
 using System;
 using Android.Content;
 using Android.Runtime;
@@ -10,10 +10,11 @@ namespace Android.Widget
     {
         bool isChecked;
 
-        protected CompoundButton(Context context) : base(context) { }
+        protected CompoundButton(Context context) : base(context) { Clickable = true; }
         protected CompoundButton(Context context, IAttributeSet attrs) : this(context, attrs, 0) { }
         protected CompoundButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr)
         {
+            Clickable = true;
             if (attrs is XmlAttributeSet a) isChecked = a.GetBool("checked", false);
         }
         protected CompoundButton(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
