@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using EvbeFen.Dtcs;
 using Xunit;
@@ -99,6 +100,36 @@ public class TractionControlTests
         finally
         {
             channel.StartSession();
+        }
+    }
+}
+
+public class TroubleCodeServiceTests
+{
+    // Generation A's trouble codes on the stand-in's engine (its pending code, the profile reads
+    // mode 7), described from the profile's code table; after clearing they are gone.
+    [Fact]
+    public async System.Threading.Tasks.Task CodesAreReadWithTheirTableThenGoneAfterClearing()
+    {
+        string setting = Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
+        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
+        IEcuSession link = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        link.Reset2();
+        try
+        {
+            var vehicle = new StepWindow();
+            var service = new TroubleCodeService(link, vehicle);
+            var results = await service.LoadAsync();
+            Assert.Equal(TroubleCodeService.LoadStatus.Loaded, results[0].Status);
+            Assert.Equal(new[] { (CodePrefix.Powertrain, 0x171u) }, results[0].Dtcs.Select(c => (c.Prefix, c.Number)));
+            Assert.NotNull(service.DescribeCode(vehicle.Entries[0], results[0].Dtcs[0]));
+            await service.UnloadAsync(results);
+            Assert.Equal(TroubleCodeService.UnloadResult.Unloaded, results[0].Outcome);
+            Assert.Empty((await service.LoadAsync())[0].Dtcs);
+        }
+        finally
+        {
+            link.Start();
         }
     }
 }
