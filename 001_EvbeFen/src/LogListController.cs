@@ -416,7 +416,7 @@ internal class LogListController : CloudUploadBase {
         // Each file is deleted before its row is removed from the adapter. The empty state is
         // refreshed once, after the loop.
         LogFiles.DeleteFile(item.Info);
-        adapter.RemoveItem(item);
+        adapter.Remove(item);
       }
       Owner.UpdateEmptyState();
     }

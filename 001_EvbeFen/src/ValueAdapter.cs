@@ -418,7 +418,7 @@ class ValueAdapter : BaseAdapter<FlaggedItem>, IColorPickerView
         value = GetIntValue(item);
         // A step that would pass Maximum is dropped and the value stays as it was. With value 8,
         // step 3 and Maximum 10, the step to 11 is refused, so 10 is never reached from 8.
-        value += item.Step;
+        value += item.DefaultValue;
 
         if (value > item.Maximum)
         {
@@ -449,7 +449,7 @@ class ValueAdapter : BaseAdapter<FlaggedItem>, IColorPickerView
 
         value = GetIntValue(item);
         // A step below Minimum is refused in the same way, with no partial move to Minimum.
-        value -= item.Step;
+        value -= item.DefaultValue;
 
         if (value < item.Minimum)
         {
