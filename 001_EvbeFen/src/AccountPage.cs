@@ -92,7 +92,7 @@ class AccountPage : HudViewControllerBase
     private void OnSwitchAccountClicked( object sender, System.EventArgs e )
     {
         var vc = new LoginScreen();
-        vc.LoginCompleted += this.OnLoginCompleted;
+        vc.Authenticated += this.OnLoginCompleted;
         this.NavigationController.PushViewController( vc, true );
     }
 
@@ -110,7 +110,7 @@ class AccountPage : HudViewControllerBase
         try
         {
             var rm = new ApiClient3 { Token = Instance.Settings.Account.AccessToken };
-            await rm.DeleteRecords();
+            await rm.cloudRequestApi(default);
         }
         catch ( Exception ex )
         {

@@ -31,6 +31,11 @@ internal abstract class HudViewControllerBase : ViewController
     protected string GetString(int resId) => AndroidHelper.GetString(resId);
 
     /// <summary>
+    /// The app's resources, as the screens read them.
+    /// </summary>
+    protected Android.Content.Res.Resources Resources => Android.App.Application.Context.Resources;
+
+    /// <summary>
     /// Whether the "<see cref="AndHUD"/> is being shown or not.
     /// </summary>
     private bool isHudShown;

@@ -83,7 +83,7 @@ internal class ChangePasswordActivity : HudViewControllerBase
         try
         {
             var api = new ApiClient3();
-            var accessToken = await api.PostRecord(email, activationEdit.Text, password, CancellationToken.None);
+            var accessToken = await api.ChangePasswordAsync(email, activationEdit.Text, password, CancellationToken.None);
             // The token is saved right away so later requests use the one issued after the change.
             SettingsManager.Instance.Settings.Account.AccessToken = accessToken;
             SettingsManager.Instance.Settings.Save();

@@ -63,7 +63,7 @@ class CustomerDetailsView : HudViewControllerBase
 		quickListItems.Add(new QuickListNameValue(Resources.GetString(Resource.String.Company_Type), customer.CustomerType, null));
 		// The third argument becomes the row's Tag, which ItemClick switches on. Rows given null
 		// there do nothing when tapped.
-		quickListItems.Add(new QuickListNameValue(Resources.GetString(Resource.String.Company_Address), customer.Address.GetAddressLines(), Resources.GetString(Resource.String.Company_Address)));
+		quickListItems.Add(new QuickListNameValue(Resources.GetString(Resource.String.Company_Address), customer.Address.FormatAddress(), Resources.GetString(Resource.String.Company_Address)));
 
 		// Phone, e-mail and website rows are added only when set, so their handlers never see a
 		// null value.

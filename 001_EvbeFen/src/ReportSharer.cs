@@ -239,12 +239,12 @@ internal static class ReportSharer
 		// The suffix is appended directly to the safe name with no separator. For example, a
 		// dashboard named "Track" becomes "Tracklog.txt". Two logs whose dashboards share a name
 		// overwrite each other's cache file.
-		string fileName = FileNames.GetSafeName(dashboard.Name) + suffix;
+		string fileName = FileNames.SanitizeFileName(dashboard.Name) + suffix;
 		string text = System.IO.Path.Combine(AppHost.AssetCacheDirectory, fileName);
 
 		// The export writes to the cache path before the URI is built, so the provider points at
 		// an existing file.
-		BlockWriter.ExportLog(logPath, text);
+		BlockWriter.createZipTuneFile(logPath, text);
 		return FileProvider.GetUriForFile(context, "com.evbefen.fileprovider", new Java.IO.File(text));
 	}
 

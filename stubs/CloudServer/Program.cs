@@ -28,11 +28,15 @@ IResult Error(int status, string error, string description) =>
 async Task<JsonObject> Body(HttpRequest request) =>
     (await JsonNode.ParseAsync(request.Body))?.AsObject() ?? new JsonObject();
 
-CloudStore.Account Bearer(HttpRequest request)
+// Generation B sends "Authorization: Bearer <token>"; generation A names the header and its prefix by hidden strings.
+string BearerToken(HttpRequest request)
 {
-    string header = request.Headers.Authorization;
-    return header != null && header.StartsWith("Bearer ") ? store.ByToken(header.Substring(7)) : null;
+    string header = request.Headers.Authorization, hidden = request.Headers["StringTable_23474"];
+    return header != null && header.StartsWith("Bearer ") ? header.Substring(7)
+        : hidden != null && hidden.StartsWith("StringTable_23225") ? hidden.Substring("StringTable_23225".Length) : null;
 }
+
+CloudStore.Account Bearer(HttpRequest request) => store.ByToken(BearerToken(request));
 
 IResult Unauthorized() => Error(401, "Unauthorized", "Log in again");
 
@@ -76,7 +80,7 @@ Map("POST", new[] { Rt(23793), St(24208) }, (HttpRequest request) =>
         var account = Bearer(request);
         if (account == null)
             return Unauthorized();
-        account.Tokens.Remove(request.Headers.Authorization.ToString().Substring(7));
+        account.Tokens.Remove(BearerToken(request));
         return Results.Json(new { });
     }
 });

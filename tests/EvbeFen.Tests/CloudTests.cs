@@ -166,3 +166,43 @@ public class CloudTests
         Assert.DoesNotContain(bodiless.Parameters, p => p.Name == "X-HashKey");
     }
 }
+
+// Generation A's clients against the same server.
+public class CloudGenerationATests
+{
+    static CloudGenerationATests()
+    {
+        // Nothing in the code fills DownloaderBase.Credentials2 (README); the tests give ApiClient3 the credential
+        // it looks up, as the app's string store would.
+        DownloaderBase.Credentials2.Add(new Uri(StringTable.GetString(23207) + DownloaderBase.DefaultAccept + StringTable.GetString(23284) + StringTable.GetString(23274)), StringTable.GetString(23272), new System.Net.NetworkCredential("app", "app-secret"));
+    }
+
+    [Fact]
+    public async Task AccountIsCreatedChangedLoggedOutAndDeleted()
+    {
+        var api = new ApiClient3();
+        string email = "gen-a-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+        Assert.False(string.IsNullOrEmpty(await api.refreshTokenApi("Dee Driver", email, "first-pass", default)));
+        Assert.Equal("Wrong e-mail or password", (await Assert.ThrowsAsync<ApiException>(() => api.refreshTokenusingPinApi(email, "wrong-pass", default))).Message);
+        await api.ChangePasswordAsync(email, "first-pass", "second-pass", default);
+        api.Token = await api.refreshTokenusingPinApi(email, "second-pass", default);
+        Assert.Contains(await api.GetTunersAsync(default), t => t.Company == "Harbour Performance");
+        await api.cloudRequestApi(default);
+        await Assert.ThrowsAsync<ApiServerException>(() => api.logoutApi(email, "second-pass", default));
+        api.Token = await api.refreshTokenusingPinApi(email, "second-pass", default);
+        await api.logoutApi(email, "second-pass", default);
+        await Assert.ThrowsAsync<ApiException>(() => api.refreshTokenusingPinApi(email, "second-pass", default));
+    }
+
+    [Fact]
+    public async Task StoreMapCustomersAndLogosAreFetched()
+    {
+        var cache = new PageCache();
+        Assert.Equal(2, (await cache.GetAllEntriesAsync()).Length);
+        Assert.Equal(new[] { 101, 102 }, (await cache.GetAllPagesAsync()).Select(d => d.Id));
+        Assert.Equal(new[] { 101 }, (await cache.GetPagesAsync(1)).Select(d => d.Id));
+        Assert.Equal("Harbour Performance Bristol", (await cache.GetPageAsync(102)).Name);
+        Assert.Equal(101, (await cache.GetItemAsync(305419896u)).DealerId);
+        Assert.Equal(0x89, (await cache.GetPageBytesAsync(101))[0]);
+    }
+}
