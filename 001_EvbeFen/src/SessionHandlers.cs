@@ -1,3 +1,4 @@
+using System;
 /// <summary>
 /// The session handlers SettingsManager registers (SessionFactory.RegisterAll) and that the code does
 /// not hold, one family in one file: sessions on BaseService, the base the other registered types
@@ -64,6 +65,10 @@ internal class SharedPortSession : BaseService
     public SharedPortSession(IEcuSession session, EcuProvider provider) : base(session, provider)
     {
     }
+
+    // The device setup screen's command and failure check (PollingScreen2); what they send is not in the code.
+    public System.Threading.Tasks.Task SendCommandAsync() => throw new NotSupportedException();
+    public System.Threading.Tasks.Task<bool> HasFailedAsync() => throw new NotSupportedException();
 }
 
 internal class SharedPortWriter : BaseService

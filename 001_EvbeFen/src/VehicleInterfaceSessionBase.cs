@@ -208,6 +208,12 @@ internal abstract class VehicleInterfaceSessionBase<TSettings> where TSettings :
     }
 
     /// <summary>
+    /// Whether the app went to the background (generation B's session tells it by IsConnected, which its
+    /// application sets on a background timeout); nothing in generation A tells it, so it stays false.
+    /// </summary>
+    public bool IsReady { get; private set; }
+
+    /// <summary>
     /// A finished log is there to be saved only while no logging runs.
     /// </summary>
     public bool HasLog {
