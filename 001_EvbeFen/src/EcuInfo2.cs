@@ -32,7 +32,9 @@ internal abstract class EcuInfo2
     public virtual string Alias => Label;
     public virtual string Label => null;
 
-    // The module is unlocked with a seed key.
+    // The module is unlocked with a seed key (listed in the vehicle report and sent to the tuner).
+    public virtual bool IsSelected => IsSupported;
+    public virtual bool IsSupported => SupportsReadout;
     public virtual bool SupportsReadout => IsPrimary;
     public virtual bool IsPrimary => IsEcm;
     public virtual bool IsEcm => IsDiagnosticOnly;

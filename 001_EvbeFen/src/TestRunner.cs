@@ -75,12 +75,12 @@ internal class TestRunner : Activatable
     }
 
     /// <summary>
-    /// The hashes of the flash files that suit the module with this calibration label: a flash
-    /// file is made for one calibration, whose label it keeps as its hash.
+    /// The hashes of the original ROMs the ROM database knows for the module's calibration label,
+    /// which the flash files made for them keep: the database is not in the code, so none are known.
     /// </summary>
     public IEnumerable<string> Search(EcuDefinition ecu, string label)
     {
-        return CanRun(ecu) && label != null ? new[] { label } : new string[0];
+        return new string[0];
     }
 
     public bool HasMatches(EcuDefinition ecu, string label)

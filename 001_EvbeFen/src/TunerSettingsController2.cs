@@ -543,7 +543,7 @@ internal class TunerSettingsController2 : HudViewControllerBase
             // The vehicle is submitted before the records, and each record refers to it by
             // info.Vin. If a record fails after this point, the vehicle has already been
             // submitted.
-            await client.SubmitVehicle(tunerId, info, default);
+            await client.AddVehicleAsync(tunerId, info, default);
 
             foreach (var selectableEcu in _selectableEcus)
             {
@@ -684,7 +684,7 @@ internal class TunerSettingsController2 : HudViewControllerBase
 
     async Task LoadTunerAsync(ApiClient3 client, int tunerId)
     {
-        Tuner[] tuners = await client.ListTuners(default);
+        Tuner[] tuners = await client.GetTunersAsync(default);
         // SingleOrDefault throws if the list has duplicate IDs. If the tuner is missing, the
         // generic exception below is reported through the fallback message and Diagnostics2.
         Tuner tuner = tuners.SingleOrDefault(t => t.Id == tunerId);

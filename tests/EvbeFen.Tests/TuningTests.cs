@@ -178,3 +178,40 @@ public class RomOverAdapterTests
         }
     }
 }
+
+// Generation A's flash session reads and writes a module's memory through the memory session
+// (block transfer, scrambled with the key it sets) on the stand-in's engine.
+public class RomSessionOverAdapterTests
+{
+    [Fact]
+    public void ModuleMemoryReadsTheRomAndWritesATune()
+    {
+        string setting = System.Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
+        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
+        IEcuSession link = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        link.Reset2();
+        try
+        {
+            EcuInfo2 ecu = new StepWindow().Entries[0];
+            var handler = new SlotStore(link, ecu.SlotLayout, ecu.GetAddressRange(ReadContext.Default));
+            handler.Connect();
+            var memory = new AppState.ModuleMemory(handler);
+            byte[] rom = memory.ReadImage(0, 0x8000);
+            Assert.Equal(System.Text.Encoding.ASCII.GetBytes("A2WL510N"), rom.Skip(0x2000).Take(8));
+            Assert.All(rom.Take(0x2000), b => Assert.Equal(0xFF, b));
+
+            byte[] tune = (byte[])rom.Clone();
+            tune[0x10] = 0x42;
+            memory.EraseMemory(0, 0x8000);
+            memory.WriteImageChecked(tune, 0);
+            Assert.Equal(tune, memory.ReadImage(0, 0x8000));
+            memory.EraseMemory(0, 0x8000);
+            memory.WriteImageChecked(rom, 0);
+            handler.Disconnect();
+        }
+        finally
+        {
+            link.Start();
+        }
+    }
+}
