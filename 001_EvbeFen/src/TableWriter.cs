@@ -41,11 +41,11 @@ internal class TableWriter : IDisposable {
         }
         // Blank keys are rejected, as are keys containing characters that would break the "key:
         // value" line format when it is read back.
-        if ((!string.IsNullOrWhiteSpace(key) ? 0 : 1) == 0)
+        if ((string.IsNullOrWhiteSpace(key) ? 0 : 1) == 0)
         {
             throw new ArgumentException(StringTable.GetString(31007), StringTable.GetString(31242));
         }
-        if ((!key.Contains(StringTable.GetString(31132)) ? 0 : 1) == 0)
+        if ((key.Contains(StringTable.GetString(31132)) ? 0 : 1) == 0)
         {
             throw new ArgumentException(StringTable.GetString(31164), StringTable.GetString(31242));
         }
@@ -55,7 +55,7 @@ internal class TableWriter : IDisposable {
         }
         // This one key may only be the very first setting written. Any earlier call to
         // WriteSetting makes it throw.
-        if ((!(key == StringTable.GetString(30889)) ? 0 : 1) == 0)
+        if (((key == StringTable.GetString(30889)) ? 0 : 1) == 0)
         {
             if (this.settingCount != 0)
             {

@@ -318,26 +318,45 @@ public class LoggingOverAdapterTests
         public override AddressRange2 GetAddressRange(ReadContext context) => new AddressRange2 { RequestId = 0x7E0, ResponseId = 0x7E8 };
     }
 
+    class VehicleA : EcuProvider
+    {
+        public VehicleA() { AddEntry(new EngineA()); }
+        public override string DisplayName => "";
+        public override string Summary => "";
+        public override string LookupKey => "";
+    }
+
     [Fact]
-    public void GenerationALoggerPollsTheChosenParameter()
+    public void GenerationALoggerWritesTheChosenParameterToItsCsv()
     {
         var channel = Connect();
+        string path = Path.GetTempFileName();
         try
         {
             channel.EndSession();
             var rpm = new AnalogLogParam { Name = "Engine speed", ReadMethod = ErrorMessages.Message514, ReadAddress = 0x03F40C, DataType = DataType.UInt16,
                 Scaling = new AnalogScaling { UnitName = "rpm", Multiplier = 0.25f } };
-            var poller = new LogPoller(channel) { Definitions = new[] { new ParamBlock(new EngineA(), new LogParam[] { rpm }) } };
+            var vehicle = new VehicleA();
+            var logger = new ZReadings(channel, vehicle) { Channels = new[] { new ParamBlock(vehicle.Entries[0], new LogParam[] { rpm }) } };
             var samples = new System.Collections.Concurrent.BlockingCollection<ChannelConfig>();
-            poller.DataReceived += (s, sample) => samples.Add(sample);
-            poller.Start();
-            Assert.True(samples.TryTake(out var first, 5000));
-            poller.Stop();
-            Assert.InRange(first.Primary[0].Value, 800, 3200);
+            logger.SampleReceived += (s, sample) => samples.Add(sample);
+            logger.Start3();
+            logger.Open(path, new Dictionary<string, string> { ["Vehicle"] = "sample" });
+            for (int i = 0; i < 3; i++) Assert.True(samples.TryTake(out _, 5000));
+            logger.Close();
+            logger.Stop3();
+            // the header (time, marks, the parameter) and a row a sample: seconds ("N2"), marks, the value's text
+            // (the table writer's line end is a hidden string, so the rows are found by their form)
+            string text = File.ReadAllText(path);
+            Assert.Contains(",Engine speed (rpm)", text);
+            var rows = System.Text.RegularExpressions.Regex.Matches(text, @"\d+\.\d\d,0,(\d+)");
+            Assert.True(rows.Count >= 3);
+            Assert.InRange(int.Parse(rows[0].Groups[1].Value), 800, 3200);
         }
         finally
         {
             channel.StartSession();
+            File.Delete(path);
         }
     }
 }
