@@ -128,9 +128,9 @@ internal class SettingsManager : VehicleInterfaceSessionBase<DrareTo.Settings>
 
 	public StressTest CreateVehicleLink()
 	{
-		// The double cast goes through object, so a VehicleInterface that is not a SecureChannel
-		// throws InvalidCastException here and not at compile time.
-		return new StressTest((SecureChannel)(object)VehicleInterface);
+		// The test talks to the adapter itself, under the traffic log that wraps it; the demo
+		// vehicle's interface is no SecureChannel and throws InvalidCastException here.
+		return new StressTest((SecureChannel)((LoggingEcuSession)VehicleInterface).Inner);
 	}
 
 	public async Task InitializeAsync(StatusHandler progress, CancellationToken cancellationToken)

@@ -184,4 +184,28 @@ public class AdapterTests
             System.IO.File.Delete(path);
         }
     }
+
+    // Generation A's state manager connects to the paired interface through its transport (as the
+    // application host gives it), takes a PIN, checks one, hands out the link for the stress test and
+    // lets the interface go.
+    [Fact]
+    public void GenerationAStateManagerConnectsChecksThePinAndReleasesTheInterface()
+    {
+        ActivityThread.Current.Bind(new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer));
+        var manager = SettingsManager.Instance;
+        manager.Transport = new DeviceConnector(new Android.App.Activity(), System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".json"));
+        manager.ConnectAsync("BT:" + AdapterName()).Wait();
+        try
+        {
+            Assert.True(manager.HasInterface);
+            Assert.True(manager.CreateVehicleLink() != null);
+            Assert.NotEqual(ReadResult.Success, manager.CheckPasscode("9999"));
+        }
+        finally
+        {
+            manager.Disconnect();
+        }
+        Assert.False(manager.HasInterface);
+        Assert.False(manager.Transport.IsReady);
+    }
 }
