@@ -143,7 +143,7 @@ internal class TuneScreen : HudViewControllerBase {
 		if (mBoostControlModel != null) {
 			// Clears the status line before the current values are applied.
 			ShowProgress();
-			Dimensions values = mBoostControlModel.GetValues();
+			Dimensions values = mBoostControlModel.GetDimensions();
 			SetValues(values);
 		} else {
 			// Without a session no level can be chosen, so every row is hidden and the status line
