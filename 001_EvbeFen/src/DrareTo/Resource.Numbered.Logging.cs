@@ -1,8 +1,15 @@
-// Names for the resource ids that generation B's dashboard creation, dashboard manager and parameter pick screens use by
-// number (the numbers stay as the code has them).
+// Names for the resource ids that generation B's dashboard creation, dashboard manager and parameter pick screens and
+// generation A's raw CAN capture and performance measurements screens use by number (the numbers stay as the code has them).
 namespace DrareTo {
 	public partial class Resource {
 		public partial class Id {
+			public const int CanBufferSize = 2131230736;
+			public const int CanFile = 2131230827;
+			public const int CanFrameCount = 2131230892;
+			public const int CanRxId = 2131230902;
+			public const int CanShare = 2131230948;
+			public const int CanStartStop = 2131230915;
+			public const int CanTxId = 2131230876;
 			public const int CreateDashboardLandscape = 2131165298;
 			public const int CreateDashboardName = 2131165336;
 			public const int CreateDashboardOk = 2131165256;
@@ -10,9 +17,11 @@ namespace DrareTo {
 			public const int MenuCreateDashboard = 2131165257;
 		}
 		public partial class Layout {
+			public const int can_capture = 2131427408;
 			public const int create_dashboard = 2131296279;
 			public const int parameter_select = 2131296282;
 			public const int parameter_select_row = 2131296283;
+			public const int perf_measurements = 2131427503;
 		}
 		public partial class Menu {
 			public const int dashboard_manager_menu = 2131361795;
