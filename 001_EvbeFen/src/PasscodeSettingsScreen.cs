@@ -55,13 +55,13 @@ class PasscodeSettingsScreen
             return;
           }
           case ReadResult.Partial: {
-            _pinScreen.IndicateInvalidPin();
+            _pinScreen.Vibrate();
             _pinScreen.StatusText = StringTable.GetString(117249);
             _pinScreen.ClearPin();
             return;
           }
           case ReadResult.Failed: {
-            _pinScreen.IndicateInvalidPin();
+            _pinScreen.Vibrate();
             _pinScreen.StatusText = StringTable.GetString(117283);
             _pinScreen.ClearPin();
             _pinScreen.DigitsEnabled = false;
@@ -86,7 +86,7 @@ class PasscodeSettingsScreen
           SavePasscode(_newPasscode);
           return;
         }
-        _pinScreen.IndicateInvalidPin();
+        _pinScreen.Vibrate();
         _pinScreen.StatusText = StringTable.GetString(117353);
         _pinScreen.ClearPin();
         break;
@@ -120,7 +120,7 @@ class PasscodeSettingsScreen
     handler(this, null);
   }
   private void SavePasscode(string passcode){
-    _pinScreen.ShowProgress();
+    _pinScreen.ShowLoading();
     try {
       // The interface is changed before the local settings. If ChangePasscode throws, the stored
       // passcode is left as it was.
@@ -134,7 +134,7 @@ class PasscodeSettingsScreen
       _pinScreen.ClearPin();
       _step = PasscodeStep.Confirm;
       UpdateStatusText(_step);
-      _pinScreen.HideProgress();
+      _pinScreen.HideHud();
       _pinScreen.ShowError(StringTable.GetString(117080));
       return;
     }
