@@ -1,3 +1,6 @@
+global using RomTool = EvbeFen.XmlFiles.XmlProgDefFile;
+global using RomInfo = EvbeFen.XmlFiles.XmlProgDefRom;
+
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,11 +1,87 @@
+using System;
+
 /// <summary>
 /// The live tuning session the slider screens take as the current session (registered by the
-/// settings manager; the twin of ChartSeries). Only its making is here: its values are read and
-/// written through the ROM value reader, whose commands are not in the code.
+/// settings manager; the twin of generation B's SignalChannel): it reads the ECM's calibration
+/// table through the ROM value reader, polls it and queues the writes. The reader's commands are
+/// not in the code, so reading and writing the table are not supported.
 /// </summary>
-internal class PriceSession : BaseService
+internal class PriceSession : BackgroundDispatcher
 {
+    readonly EcuInfo2 ecu;
+    readonly ProtocolHandler2 handler;
+    RomPatchReader reader;
+    CalibrationData snapshot;
+
+    public event EventHandler<CalibrationData> CalibrationChanged;
+
     public PriceSession(IEcuSession vehicleInterface, EcuProvider provider) : base(vehicleInterface, provider)
     {
+        ecu = provider.EcmEntry;
+        handler = CreateProtocolHandler(ecu);
     }
+
+    protected override void OnStart()
+    {
+        base.OnStart();
+        ExecuteOrRollback(ecu, handler);
+        reader = new RomPatchReader(ecu, handler);
+        snapshot = reader.ReadCalibration();
+        CalibrationChanged?.Invoke(this, snapshot);
+        Start2();
+    }
+
+    protected override void OnStop()
+    {
+        Stop2();
+        base.OnStop();
+        RestoreState(ecu, handler);
+        reader = null;
+    }
+
+    public CalibrationData GetSnapshot() => snapshot;
+
+    public void UpdateIndex(int index)
+    {
+        if (!IsActive)
+            throw new InvalidOperationException("Device isn't connected");
+        EnqueueUnique(() =>
+        {
+            reader.WriteCalibrationIndex(index);
+            snapshot.Major = index;
+        }, nameof(UpdateIndex));
+    }
+
+    protected override void OnBeforeRun()
+    {
+        CalibrationData current = reader.ReadCalibration();
+        snapshot = current;
+        AppHost.RunOnMainThread(() => CalibrationChanged?.Invoke(this, current));
+    }
+
+    /// <summary>
+    /// Puts the bounds in order (lower first).
+    /// </summary>
+    public static void NormalizeBounds(ref int min, ref int max)
+    {
+        if (min > max)
+        {
+            (min, max) = (max, min);
+        }
+    }
+
+    public static int ClampIndex(int value, int min, int max) => Math.Min(Math.Max(value, min), max);
+}
+
+/// <summary>
+/// The ECM's calibration table (PriceSession): the set point (Major) with its bounds (Minor to
+/// Revision) and the active stage (Index, a bit of Mode; -1 is every stage); the twin of DataBlock.
+/// </summary>
+internal class CalibrationData
+{
+    public int Major { get; set; }
+    public int Minor { get; set; }
+    public int Revision { get; set; }
+    public uint Mode { get; set; }
+    public int Index { get; set; } = -1;
 }

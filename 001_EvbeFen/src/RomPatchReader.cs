@@ -39,6 +39,10 @@ internal class RomPatchReader
 
     public void SetWidth(int index) => throw Unsupported("map table");
 
+    public CalibrationData ReadCalibration() => throw Unsupported("calibration table");
+
+    public void WriteCalibrationIndex(int index) => throw Unsupported("calibration table");
+
     NotSupportedException Unsupported(string what)
     {
         return new NotSupportedException("The " + what + " of " + ecu.Name + " cannot be read: its commands are not known");

@@ -103,6 +103,10 @@ internal class SettingsManager : VehicleInterfaceSessionBase<DrareTo.Settings>
 
 	public ThemeKind Tuner => ParseTunerTheme();
 
+	// The names the screens read the current session's kinds and the licence record by.
+	public BaseService CurrentProcessor => CurrentSession;
+	public DeviceProfile CurrentProfile => ResultState;
+
 	public string DisplayVehicleName => ResultState?.Name ?? CurrentVehicle?.Summary;
 
 	public string DisplayVehicleModel => ResultState?.Name ?? CurrentVehicle?.LookupKey;

@@ -352,6 +352,86 @@ internal abstract class VehicleInterfaceSessionBase<TSettings> where TSettings :
     }
 
     /// <summary>
+    /// What must happen before the vehicle can be read (the twin of generation B's LoadVehicleAsync):
+    /// an interface without a passcode has one set up first, then the passcode stored for it must be
+    /// the interface's. The demo vehicle's interface has none.
+    /// </summary>
+    public async Task<LoadResult> ReadStatusAsync()
+    {
+        if (!(loggingInterface.Inner is IFileStore store))
+        {
+            return LoadResult.Ready;
+        }
+        return await Task.Run(() =>
+        {
+            if (!store.IsValid())
+            {
+                return LoadResult.PasscodeSetupRequired;
+            }
+            return IsPasscodeAccepted() ? LoadResult.Ready : LoadResult.PasscodeRequired;
+        });
+    }
+
+    /// <summary>
+    /// True when the interface has no passcode, or the one stored for it is right.
+    /// </summary>
+    public async Task<bool> IsCompatibleAsync()
+    {
+        if (!(loggingInterface.Inner is IFileStore store))
+        {
+            return true;
+        }
+        return await Task.Run(() => !store.IsValid() || IsPasscodeAccepted());
+    }
+
+    bool IsPasscodeAccepted()
+    {
+        string passcode = Settings.PasscodeForInterface(interfaceName);
+        return passcode != null && CheckPasscode(passcode) == ReadResult.Success;
+    }
+
+    /// <summary>
+    /// The interface's own settings (the twin of generation B's GetVehicleStateAsync).
+    /// </summary>
+    public async Task<ConnectionSettings> ReadDiagnosticsAsync()
+    {
+        IEcuConnection connection = (IEcuConnection)loggingInterface.Inner;
+        return await Task.Run(() => new ConnectionSettings
+        {
+            Enabled = connection.IsAuthenticated(),
+            Label = connection.GetLabel(),
+            Address = interfaceName,
+            Name = connection.DeviceName,
+            Timeout = connection.Timeout
+        });
+    }
+
+    /// <summary>
+    /// Gives the connected interface a new name (its label).
+    /// </summary>
+    public async Task SetVehicleAsync(string name)
+    {
+        IEcuConnection connection = (IEcuConnection)loggingInterface.Inner;
+        await Task.Run(() => connection.SetLabel(name));
+    }
+
+    public string[] ListConnectionItems() => ListItems();
+
+    /// <summary>
+    /// Whether the interface still reaches the vehicle.
+    /// </summary>
+    public bool IsLinkActive() => HasInterface && vehicleInterface.CheckLink();
+
+    public bool IsVehicleReachable() => IsLinkActive();
+
+    public void ResetLink() => vehicleInterface.Reset2();
+
+    /// <summary>
+    /// Starts the traffic log (StartLog); the name the import screen gives it is not kept.
+    /// </summary>
+    public void WriteLog(string name) => StartLog();
+
+    /// <summary>
     /// Closes the interface and forgets the vehicle read on it.
     /// </summary>
     public void Disconnect()
