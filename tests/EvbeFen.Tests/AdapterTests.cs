@@ -185,16 +185,17 @@ public class AdapterTests
         }
     }
 
-    // Generation A's state manager connects to the paired interface through its transport (as the
-    // application host gives it), takes a PIN, checks one, hands out the link for the stress test and
-    // lets the interface go.
+    // Generation A's state manager connects to the first interface its caller lets through (the USB
+    // connect screen asks for the USB permission) over its transport (as the application host gives it),
+    // checks a PIN, hands out the link for the stress test and lets the interface go.
     [Fact]
     public void GenerationAStateManagerConnectsChecksThePinAndReleasesTheInterface()
     {
         ActivityThread.Current.Bind(new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer));
         var manager = SettingsManager.Instance;
         manager.Transport = new DeviceConnector(new Android.App.Activity(), System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".json"));
-        manager.ConnectAsync("BT:" + AdapterName()).Wait();
+        AdapterName();
+        Assert.True(manager.ValidateAsync(null, name => name.StartsWith("USB:"), System.Threading.CancellationToken.None).Result);
         try
         {
             Assert.True(manager.HasInterface);
