@@ -380,6 +380,7 @@ internal class BlockWriter : LogSessionController
 
 	// The dashboard item screen's names: load, save or delete the dashboard of one folder.
 	public static DashboardFile Load(string dirPath) => getTuneData(dirPath);
+	public static string Create(string origPath, string vid) => loadTuneFromFile(origPath, vid);
 	public static void Save(string dirPath, DashboardFile tData) => SaveVehicleData(dirPath, tData);
 	public static void Delete(string path) => deleteVehicle(path);
 

@@ -255,7 +255,7 @@ internal class PerformanceResultsViewController : HudViewControllerBase
 			// events overwrite it as the run progresses.
 			run_state = AccelerationTestRunner.RunState.Starting;
 
-			Runner.LogParams = SettingsManager.Instance.GetLogParams (SettingsManager.Instance.CurrentVehicle.EcuInfo);
+			Runner.LogParams = SettingsManager.Instance.GetLogParams (SettingsManager.Instance.CurrentVehicle.EcmEntry);
 
 			r = await Runner.MeasureAsync (selected_measurements, cts.Token);
 
@@ -322,7 +322,7 @@ internal class PerformanceResultsViewController : HudViewControllerBase
 	private void Share_button_Click(object sender, EventArgs e)
 	{
 		NameValueCollection values = AccelerationTestRunner.ToNameValues (r);
-		string title = SettingsManager.Instance.CurrentVehicle.Name;
+		string title = SettingsManager.Instance.CurrentVehicle.DisplayName;
 
 		TableImageRenderer renderer = new TableImageRenderer ();
 		byte[] pngBytes = renderer.RenderTableImage (values, title);
