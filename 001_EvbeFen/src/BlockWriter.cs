@@ -385,10 +385,12 @@ internal class BlockWriter : LogSessionController
 	public static void Delete(string path) => deleteVehicle(path);
 
 	// The dashboard screens' names: the dashboards (vehicle folders) and their count, creating one,
-	// loading and saving one folder's dashboard, and its background image.
+	// loading and saving one folder's dashboard, and its background image (BuildComment: the new dashboard
+	// screen's name for creating one).
 	public static string[] ListDashboards() => getAllVehicles();
 	public static int GetCount() => CountVehicleFolders();
 	public static string GetDashboardFileName(int screenWidth, int screenHeight, int gridColumns, string vehicleDesc, EditMode orientation, string vid, IEnumerable<EvbeFen.Logging.LogParam> logParams) => CreateVehicleDataFolder(screenWidth, screenHeight, gridColumns, vehicleDesc, orientation, vid, logParams);
+	public static string BuildComment(int screenWidth, int screenHeight, int gridColumns, string vehicleDesc, EditMode orientation, string vid, IEnumerable<EvbeFen.Logging.LogParam> logParams) => CreateVehicleDataFolder(screenWidth, screenHeight, gridColumns, vehicleDesc, orientation, vid, logParams);
 	public static DashboardFile LoadDashboard(string dirPath) => getTuneData(dirPath);
 	public static void SaveDashboard(string dirPath, DashboardFile tData) => SaveVehicleData(dirPath, tData);
 	public static void Update(string dirPath, DashboardFile tData) => SaveVehicleData(dirPath, tData);

@@ -118,7 +118,7 @@ internal class LoadPageView : BluetoothDeviceActivity {
                 throw new System.Exception(StringTable.GetString(104172));
             }
             PageImporter importer = (PageImporter)SettingsManager.Instance.CreateSession(StringTable.GetString(103772));
-            string result = await importer.ImportAsync(new System.Progress<NameIndexPair>(new System.Action<NameIndexPair>(OnProgress)));
+            string result = await importer.DetectVehicleAsync(new System.Progress<NameIndexPair>(new System.Action<NameIndexPair>(OnProgress)));
             message = result;
             // Export is enabled only after an import completes, because the saved log is only
             // worth sharing then.
