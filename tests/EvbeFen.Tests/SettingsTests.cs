@@ -117,6 +117,21 @@ public class SettingsTests
         }
     }
 
+    // The tuner the cloud gives names the app's theme (ModelParser's six tuners are the factory's six themes).
+    [Fact]
+    public void TheTunerChosenGivesTheAppItsThemeAndNoTunerTheDefault()
+    {
+        var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        var manager = SettingsManager.Instance;
+        manager.UpdateTunerInfo(new EvbeFen.WebApi.EvbeFenCloud.Tuner { Company = StringTable.GetString(120668) });
+        app.ApplyTuner(manager.Tuner);
+        Assert.IsType<NavyTheme>(app.ViewtifulSettings);
+        manager.UpdateTunerInfo(null);
+        app.ApplyTuner(manager.Tuner);
+        Assert.IsType<LightThemeDefault>(app.ViewtifulSettings);
+    }
+
     [Fact]
     public void AnInputCounterStepsOnlyWithinItsLimitsAndASliderShowsItsShareOfTheRange()
     {
