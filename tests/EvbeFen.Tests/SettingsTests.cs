@@ -132,6 +132,30 @@ public class SettingsTests
         Assert.IsType<LightThemeDefault>(app.ViewtifulSettings);
     }
 
+    // Generation A's settings list: the "save trouble codes" switch is saved, and shown again when the list reopens.
+    [Fact]
+    public void ASettingsSwitchIsSavedAndShownAgainWhenTheListReopens()
+    {
+        var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        var activity = new AppCompatActivity();
+        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
+        Switch SaveDtcs()
+        {
+            var screen = new SettingsScreen();
+            var navigation = new NavigationController(screen) { Activity = activity };
+            navigation.InvokeInit();
+            navigation.DoLoadView();
+            return (Switch)screen.View.FindViewById<ListView>(Resource.Id.item_list).GetChildAt(4);
+        }
+        bool before = SettingsManager.Instance.Settings.SaveDtcsToArchive;
+        SaveDtcs().PerformClick();
+        Assert.Equal(!before, DrareTo.Settings.Load().SaveDtcsToArchive);
+        Assert.Equal(!before, SaveDtcs().Checked);
+        SaveDtcs().PerformClick();
+        Assert.Equal(before, DrareTo.Settings.Load().SaveDtcsToArchive);
+    }
+
     [Fact]
     public void AnInputCounterStepsOnlyWithinItsLimitsAndASliderShowsItsShareOfTheRange()
     {
