@@ -418,13 +418,20 @@ internal abstract class VehicleInterfaceSessionBase<TSettings> where TSettings :
     public string[] ListConnectionItems() => ListItems();
 
     /// <summary>
-    /// Whether the interface still reaches the vehicle.
+    /// Whether the connected interface has a passcode (the passcode settings ask for the old one then,
+    /// and the passcode recovery has failed while it does).
     /// </summary>
-    public bool IsLinkActive() => HasInterface && vehicleInterface.CheckLink();
+    public bool IsLinkActive() => ((IDataChannel)loggingInterface.Inner).IsClosed();
 
-    public bool IsVehicleReachable() => IsLinkActive();
+    /// <summary>
+    /// Whether the interface still answers (the recovery's countdown waits for it to go).
+    /// </summary>
+    public bool IsVehicleReachable() => HasInterface && vehicleInterface.CheckLink();
 
-    public void ResetLink() => vehicleInterface.Reset2();
+    /// <summary>
+    /// Resets the interface (its reset command), as the passcode recovery asks once it is back.
+    /// </summary>
+    public void ResetLink() => vehicleInterface.Flush();
 
     /// <summary>
     /// Starts the traffic log (StartLog); the name the import screen gives it is not kept.

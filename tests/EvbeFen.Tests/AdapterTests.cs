@@ -39,6 +39,16 @@ public class AdapterTests
         public override void Write2(byte[] buffer, int offset, int count) => client.GetStream().Write(buffer, offset, count);
     }
 
+    static SettingsManager ConnectManager()
+    {
+        ActivityThread.Current.Bind(new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer));
+        var manager = SettingsManager.Instance;
+        manager.Transport = new DeviceConnector(new Android.App.Activity(), System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".json"));
+        AdapterName();
+        Assert.True(manager.ValidateAsync(null, name => name.StartsWith("USB:"), System.Threading.CancellationToken.None).Result);
+        return manager;
+    }
+
     static SecureChannel Connect()
     {
         var channel = new SecureChannel(new BluetoothSerialConnection(AdapterName()));
@@ -92,31 +102,38 @@ public class AdapterTests
         }
     }
 
-    // The interface's PIN: set while there is none, then a wrong one is refused, the right one unlocks,
-    // and three wrong ones in a row lock it out; generation A reads the same answers as ReadResult. (The stand-in
-    // keeps the PIN while it runs: this needs a fresh one, as .ci/run starts.)
+    // The interface's PIN through generation A's state manager: none at first, then set; a wrong one is
+    // refused and the right one unlocks; three wrong ones in a row lock it out, which generation B reads
+    // as LookupResult in the same order. (The stand-in keeps the PIN while it runs: this needs a fresh
+    // one, as .ci/run starts.)
     [Fact]
     public void WrongAdapterPinIsRefusedAndTheRightOneUnlocks()
     {
-        var channel = Connect();
+        var manager = ConnectManager();
         try
         {
-            IFileStore store = channel;
-            Assert.False(store.IsValid());
-            store.Select("4321");
-            Assert.True(store.IsValid());
-            Assert.Equal(ReadResult.Partial, ((IDataChannel)channel).Resolve("1234"));
-            Assert.False(store.IsConnected());
-            Assert.Equal(LookupResult.NotFound, store.FindLookup("4321"));
-            Assert.True(store.IsConnected());
-            Assert.Equal(LookupResult.Found, store.FindLookup("0000"));
-            Assert.Equal(LookupResult.Found, store.FindLookup("0001"));
-            Assert.Equal(LookupResult.Ambiguous, store.FindLookup("0002"));
-            Assert.Equal(ReadResult.Failed, ((IDataChannel)channel).Resolve("4321"));
+            Assert.False(manager.IsLinkActive());
+            manager.ChangePasscode("4321");
+            Assert.True(manager.IsLinkActive());
+            Assert.Equal(ReadResult.Partial, manager.CheckPasscode("1234"));
+            Assert.Equal(ReadResult.Success, manager.CheckPasscode("4321"));
         }
         finally
         {
-            channel.StartSession();
+            manager.Disconnect();
+        }
+        IFileStore store = Connect();
+        try
+        {
+            Assert.False(store.IsConnected());
+            Assert.Equal(LookupResult.Found, store.FindLookup("0000"));
+            Assert.Equal(LookupResult.Found, store.FindLookup("0001"));
+            Assert.Equal(LookupResult.Ambiguous, store.FindLookup("0002"));
+            Assert.Equal(LookupResult.Ambiguous, store.FindLookup("4321"));
+        }
+        finally
+        {
+            ((SecureChannel)store).StartSession();
         }
     }
 
@@ -187,20 +204,16 @@ public class AdapterTests
 
     // Generation A's state manager connects to the first interface its caller lets through (the USB
     // connect screen asks for the USB permission) over its transport (as the application host gives it),
-    // checks a PIN, hands out the link for the stress test and lets the interface go.
+    // hands out the link for the stress test and lets the interface go.
     [Fact]
-    public void GenerationAStateManagerConnectsChecksThePinAndReleasesTheInterface()
+    public void GenerationAStateManagerConnectsThroughTheUsbScreensPathAndReleasesTheInterface()
     {
-        ActivityThread.Current.Bind(new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer));
-        var manager = SettingsManager.Instance;
-        manager.Transport = new DeviceConnector(new Android.App.Activity(), System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".json"));
-        AdapterName();
-        Assert.True(manager.ValidateAsync(null, name => name.StartsWith("USB:"), System.Threading.CancellationToken.None).Result);
+        var manager = ConnectManager();
         try
         {
             Assert.True(manager.HasInterface);
             Assert.True(manager.CreateVehicleLink() != null);
-            Assert.NotEqual(ReadResult.Success, manager.CheckPasscode("9999"));
+            Assert.True(manager.IsVehicleReachable());
         }
         finally
         {
