@@ -5,6 +5,7 @@ namespace DrareTo {
 			public const int a_description = 2131230726;
 			public const int a_slider = 2131230727;
 			public const int a_value = 2131230728;
+			public const int about_label = 2131230976;
 			public const int AddImageButton = 2131165237;
 			public const int AlphaLabel = 2131165189;
 			public const int AlphaSeekBar = 2131165190;
@@ -26,6 +27,7 @@ namespace DrareTo {
 			public const int color_picker_button = 2131230898;
 			public const int ColourGrid = 2131165291;
 			public const int ColourPreview = 2131165246;
+			public const int comment_text = 2131230887;
 			public const int custom_color_button = 2131230801;
 			public const int custom_color_layout = 2131230899;
 			public const int CustomButton = 2131165259;
@@ -48,8 +50,11 @@ namespace DrareTo {
 			public const int InputUnits = 2131165331;
 			public const int InputValue = 2131165428;
 			public const int item_list = 2131230852;
+			public const int landscape_button = 2131230847;
 			public const int ListItems = 2131165303;
+			public const int menu_delete = 2131230809;
 			public const int menu_done = 2131230812;
+			public const int menu_share = 2131230954;
 			public const int no_image_text_view = 2131230890;
 			public const int NoImageText = 2131165339;
 			public const int OriginalColourLayout = 2131165263;
@@ -58,6 +63,7 @@ namespace DrareTo {
 			public const int PaletteButton = 2131165348;
 			public const int PaletteLayout = 2131165349;
 			public const int per_page_mode_button = 2131230830;
+			public const int portrait_button = 2131230904;
 			public const int preview_image_view = 2131230906;
 			public const int r_description = 2131230919;
 			public const int r_slider = 2131230920;
@@ -66,12 +72,14 @@ namespace DrareTo {
 			public const int RedSeekBar = 2131165369;
 			public const int RedValue = 2131165370;
 			public const int RemoveImageButton = 2131165371;
+			public const int save_button = 2131230798;
 			public const int single_mode_button = 2131230956;
 			public const int SingleImageButton = 2131165395;
 			public const int software_color = 2131230842;
 			public const int software_color_layout = 2131230802;
 		}
 		public partial class Layout {
+			public const int about_screen = 2131427526;
 			public const int background_image_activity = 2131296276;
 			public const int background_image_screen = 2131427373;
 			public const int color_picker_screen = 2131427364;
@@ -83,8 +91,10 @@ namespace DrareTo {
 			public const int list_activity = 2131296360;
 			public const int list_screen = 2131427528;
 			public const int settings_page = 2131427375;
+			public const int text_entry_screen = 2131427376;
 		}
 		public partial class Menu {
+			public const int file_actions = 2131558401;
 			public const int settings_page_options = 2131558413;
 		}
 	}
