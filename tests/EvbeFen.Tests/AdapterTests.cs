@@ -39,9 +39,12 @@ public class AdapterTests
         public override void Write2(byte[] buffer, int offset, int count) => client.GetStream().Write(buffer, offset, count);
     }
 
+    static ApplicationHost host;
+
     static SettingsManager ConnectManager()
     {
-        ActivityThread.Current.Bind(new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer));
+        host = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(host);
         var manager = SettingsManager.Instance;
         manager.Transport = new DeviceConnector(new Android.App.Activity(), System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".json"));
         AdapterName();
@@ -102,19 +105,38 @@ public class AdapterTests
         }
     }
 
-    // The interface's PIN through generation A's state manager: none at first, then set; a wrong one is
-    // refused and the right one unlocks; three wrong ones in a row lock it out, which generation B reads
-    // as LookupResult in the same order. (The stand-in keeps the PIN while it runs: this needs a fresh
-    // one, as .ci/run starts.)
+    // The interface's PIN from generation A's passcode settings: none at first, so a new one is asked and
+    // repeated, and set on the interface; then the old one is asked first, and a wrong one is refused. Three
+    // wrong ones in a row lock the interface out, which generation B reads as LookupResult in the same order.
+    // (The stand-in keeps the PIN while it runs: this needs a fresh one, as .ci/run starts.)
     [Fact]
     public void WrongAdapterPinIsRefusedAndTheRightOneUnlocks()
     {
         var manager = ConnectManager();
         try
         {
+            var activity = new AndroidX.AppCompat.App.AppCompatActivity();
+            activity.SetTheme(host.ViewtifulSettings.StyleResourceId);
+            var navigation = new EvbeFen.Android.Viewtiful.NavigationController(new PinEntryScreen()) { Activity = activity, ApplicationContext = host };
+            navigation.InvokeInit();
+            navigation.DoLoadView();
+            void Enter(string pin)
+            {
+                foreach (char digit in pin)
+                    navigation.TopViewController.View.FindViewById<Button>(DrareTo.Resource.Id.pin_key_0 + (digit == '0' ? 0 : digit - '0')).PerformClick();
+            }
+            bool changed = false;
+            var settings = new PasscodeSettingsScreen("USB:/dev/bus/usb/001/002", navigation);
+            settings.PasscodeChanged += (s, e) => changed = true;
             Assert.False(manager.IsLinkActive());
-            manager.ChangePasscode("4321");
+            settings.ShowPage(manager.IsLinkActive());
+            Enter("4321");
+            Enter("4321");
+            Assert.True(changed);
             Assert.True(manager.IsLinkActive());
+            new PasscodeSettingsScreen("USB:/dev/bus/usb/001/002", navigation).ShowPage(manager.IsLinkActive());
+            Enter("1234");
+            Assert.Equal(StringTable.GetString(117249), ((PinEntryScreen)navigation.TopViewController).StatusText);
             Assert.Equal(ReadResult.Partial, manager.CheckPasscode("1234"));
             Assert.Equal(ReadResult.Success, manager.CheckPasscode("4321"));
         }
