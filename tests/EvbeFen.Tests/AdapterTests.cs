@@ -244,4 +244,55 @@ public class AdapterTests
         Assert.False(manager.HasInterface);
         Assert.False(manager.Transport.IsReady);
     }
+
+    // Generation A's remote bridge relays a remote end's adapter requests to the interface picked from its list.
+    [Fact]
+    public void GenerationARemoteBridgeRelaysTheAdapterToARemoteEnd()
+    {
+        Looper.PrepareMainLooper();
+        host = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(host);
+        SettingsManager.Instance.Transport = new DeviceConnector(new Android.App.Activity(), System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".json"));
+        string adapter = "BT:" + AdapterName();
+        var remote = new TcpListener(IPAddress.Loopback, 0);
+        remote.Start();
+        var activity = new AndroidX.AppCompat.App.AppCompatActivity();
+        activity.SetTheme(host.ViewtifulSettings.StyleResourceId);
+        var bridge = new ConnectScreen();
+        var navigation = new EvbeFen.Android.Viewtiful.NavigationController(bridge) { Activity = activity, ApplicationContext = host };
+        navigation.InvokeInit();
+        navigation.DoLoadView();
+        bridge.View.FindViewById<EditText>(DrareTo.Resource.Id.bridge_address).Text = "127.0.0.1";
+        bridge.View.FindViewById<EditText>(DrareTo.Resource.Id.bridge_port).Text = ((IPEndPoint)remote.LocalEndpoint).Port.ToString();
+        var connect = bridge.View.FindViewById<Button>(DrareTo.Resource.Id.primary_button);
+        connect.PerformClick();
+        var picker = ViewsOf(ActivityThread.Current.TopDialog.Window.DecorView).OfType<ListView>().Single();
+        picker.PerformItemClick(null, Array.IndexOf(SettingsManager.Instance.ListItems(), adapter), 0);
+        for (int wait = 0; !remote.Pending() && wait < 100; wait++)
+        {
+            Looper.MainLooper.RunPending();
+            System.Threading.Thread.Sleep(20);
+        }
+        var far = new SecureChannel(new RemoteEnd(remote.AcceptTcpClient()));
+        try
+        {
+            far.Initialize();
+            Assert.Equal("2.6.0", far.GetVersion());
+        }
+        finally
+        {
+            connect.PerformClick();
+            far.StartSession();
+            remote.Stop();
+        }
+    }
+
+    static System.Collections.Generic.IEnumerable<Android.Views.View> ViewsOf(Android.Views.View view)
+    {
+        yield return view;
+        if (view is Android.Views.ViewGroup group)
+            for (int i = 0; i < group.ChildCount; i++)
+                foreach (var child in ViewsOf(group.GetChildAt(i)))
+                    yield return child;
+    }
 }
