@@ -220,6 +220,30 @@ Map("GET", new[] { Rt(23609) + "/{id?}" }, (HttpRequest request) =>
     }
 });
 
+// Generation A's list of the account's flash files, and one file's content by its id and hash.
+Map("GET", new[] { St(17042) }, (HttpRequest request) =>
+{
+    lock (store.Lock)
+    {
+        var account = Bearer(request);
+        if (account == null)
+            return Unauthorized();
+        return Results.Json(store.FlashFiles.Where(f => string.Equals(f.Owner, account.Email, StringComparison.OrdinalIgnoreCase))
+            .Select(f => new { f.Id, Created = f.Created.ToString("o"), f.Hash, EcuType = "Engine", Filename = f.Name }));
+    }
+});
+Map("GET", new[] { St(19018) }, (HttpRequest request) =>
+{
+    lock (store.Lock)
+    {
+        var account = Bearer(request);
+        if (account == null)
+            return Unauthorized();
+        var file = store.FlashFiles.FirstOrDefault(f => f.Id.ToString() == request.Query["StringTable_19099"] && f.Hash == request.Query["StringTable_19095"] && f.Owner == account.Email);
+        return file == null ? Error(404, "NotFound", "No such flash file") : Results.Bytes(file.Content);
+    }
+});
+
 // Telemetry: the body is kept as sent.
 Map("POST", new[] { "/v1/tracking", "/StringTable_21618StringTable_24395" }, async (HttpRequest request) =>
 {

@@ -195,6 +195,23 @@ public class CloudGenerationATests
     }
 
     [Fact]
+    public async Task FlashFilesAreSyncedFromTheCloud()
+    {
+        var api = new ApiClient3();
+        string token;
+        try { token = await api.refreshTokenApi("Dee Driver", "driver@example.com", "first-pass", default); }
+        catch (ApiException) { token = await api.refreshTokenusingPinApi("driver@example.com", "first-pass", default); }
+        string folder = Path.Combine(Path.GetTempPath(), "p8-flash-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "gone.flash"), "no longer on the server");
+        var syncer = new FileSyncer(folder, ".flash", token);
+        Assert.True(await syncer.SynchronizeAsync());
+        string file = Directory.GetFiles(folder).Single();
+        Assert.StartsWith("FLASH", File.ReadAllText(file));
+        Assert.False(await syncer.SynchronizeAsync());
+    }
+
+    [Fact]
     public async Task StoreMapCustomersAndLogosAreFetched()
     {
         var cache = new PageCache();
