@@ -190,6 +190,23 @@ public class LoggingTests
     }
 
     [Fact]
+    public void TraceLogOfThePreviousRunIsKeptBesideTheCurrentOne()
+    {
+        Dispatcher.Initialize(new Android.App.Application());
+        int listeners = System.Diagnostics.Trace.Listeners.Count;
+        LogFile.InitializeLogging();
+        System.Diagnostics.Trace.TraceInformation("first run");
+        LogFile.InitializeLogging();
+        System.Diagnostics.Trace.TraceInformation("second run");
+        Assert.StartsWith(Dispatcher.PackageDataDirectory, LogFile.GetCurrentLogPath());
+        Assert.Contains("first run", LogFile.ReadPreviousLog());
+        Assert.Contains("second run", LogFile.ReadCurrentLog());
+        Assert.DoesNotContain("first run", LogFile.ReadCurrentLog());
+        while (System.Diagnostics.Trace.Listeners.Count > listeners)
+            System.Diagnostics.Trace.Listeners.RemoveAt(listeners);
+    }
+
+    [Fact]
     public void ColourSavedByThePickerReadsBackInBothGenerations()
     {
         var color = new Android.Graphics.Color(0x12, 0x34, 0x56, 0x80);
