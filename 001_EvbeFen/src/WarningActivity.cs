@@ -20,11 +20,11 @@ internal class WarningActivity : PresenterActivity
 		ISpanned msg;
 
 		// The single-argument FromHtml is deprecated from API 24. ModeLegacy keeps the same
-		// parsing on newer devices.
+		// parsing on newer devices. The feature hub puts the message under ResourceText 850700.
 		if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
-			msg = Html.FromHtml(Intent.GetStringExtra("MESSAGE"), FromHtmlOptions.ModeLegacy);
+			msg = Html.FromHtml(Intent.GetStringExtra(ResourceText.GetString(850700)), FromHtmlOptions.ModeLegacy);
 		else
-			msg = Html.FromHtml(Intent.GetStringExtra("MESSAGE"));
+			msg = Html.FromHtml(Intent.GetStringExtra(ResourceText.GetString(850700)));
 
 		// Spannable keeps the HTML styling spans on the text.
 		FindViewById<TextView>(Resource.Id.tv_warning).SetText(msg, TextView.BufferType.Spannable);
