@@ -391,7 +391,9 @@ internal abstract class VehicleInterfaceSessionBase<TSettings> where TSettings :
     }
 
     /// <summary>
-    /// The interface's own settings (the twin of generation B's GetVehicleStateAsync).
+    /// The interface's own settings (the twin of generation B's GetVehicleStateAsync), in the slots the
+    /// interface settings screen shows them in: registered, the vehicle it is bound to (its label), its
+    /// calibration id, its burn count (counter) and its firmware version.
     /// </summary>
     public async Task<ConnectionSettings> ReadDiagnosticsAsync()
     {
@@ -399,8 +401,11 @@ internal abstract class VehicleInterfaceSessionBase<TSettings> where TSettings :
         return await Task.Run(() => new ConnectionSettings
         {
             Enabled = connection.IsAuthenticated(),
-            Label = connection.GetLabel(),
+            Label = connection.GetVersion(),
             Address = interfaceName,
+            Username = connection.GetLabel(),
+            Password = connection.GetCalibrationId(),
+            Token = connection.GetCounter().ToString(),
             Name = connection.DeviceName,
             Timeout = connection.Timeout
         });

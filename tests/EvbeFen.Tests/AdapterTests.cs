@@ -226,14 +226,18 @@ public class AdapterTests
 
     // Generation A's state manager connects to the first interface its caller lets through (the USB
     // connect screen asks for the USB permission) over its transport (as the application host gives it),
-    // hands out the link for the stress test and lets the interface go.
+    // reads the interface's details, hands out the link for the stress test and lets the interface go.
     [Fact]
-    public void GenerationAStateManagerConnectsThroughTheUsbScreensPathAndReleasesTheInterface()
+    public void GenerationAStateManagerConnectsReadsTheInterfaceAndReleasesIt()
     {
         var manager = ConnectManager();
         try
         {
             Assert.True(manager.HasInterface);
+            var details = manager.ReadDiagnosticsAsync().Result;
+            Assert.True(details.Enabled);
+            Assert.Equal("2.6.0", details.Label);
+            Assert.Equal("0", details.Token);
             Assert.True(manager.CreateVehicleLink() != null);
             Assert.True(manager.IsVehicleReachable());
         }
