@@ -195,6 +195,18 @@ public class CloudGenerationATests
     }
 
     [Fact]
+    public async Task LogAndDtcArchivesAreUploadedWithTheirNotes()
+    {
+        var api = new ApiClient3();
+        api.Token = await api.refreshTokenApi("Dee Driver", "gen-a-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com", "first-pass", default);
+        string archive = Path.GetTempFileName();
+        File.WriteAllBytes(archive, new byte[] { 0x50, 0x4B, 5, 6, 0, 0, 0, 0 });
+        await api.SendMessageAsync(archive, 1, "misfire at 3000 rpm", "WVWZZZ1JZXW000001", default);
+        await api.ImportBatchAsync(archive, 1, "P0301 after the tune", "WVWZZZ1JZXW000001", default);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => new ApiClient3().SendMessageAsync(archive, 1, "no account", "x", default));
+    }
+
+    [Fact]
     public async Task FlashFilesAreSyncedFromTheCloud()
     {
         var api = new ApiClient3();
