@@ -88,7 +88,9 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 	}
 
 	/// <summary>
-	/// What the interface reports of itself and the open link.
+	/// What the interface reports of itself and the open link, in the rows of the interface screen
+	/// (those of generation A's interface settings in the same order): registered, the vehicle it is
+	/// bound to (its label), its calibration id, burn count (counter) and firmware version.
 	/// </summary>
 	ConnectionOptions BuildSnapshot()
 	{
@@ -97,7 +99,10 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 			IsEnabled = ActiveSession.IsAuthenticated (),
 			Label = ActiveSession.GetLabel (),
 			Address = ActiveKey,
-			Description = ActiveSession.DeviceName,
+			Token = ActiveSession.GetLabel (),
+			Secret = ActiveSession.GetCalibrationId (),
+			Realm = ActiveSession.GetCounter ().ToString (),
+			Description = ActiveSession.GetVersion (),
 			Timeout = ActiveSession.Timeout
 		};
 	}
