@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -15,15 +16,35 @@ public class EcuConnectStartTests
         while (Looper.MainLooper.RunPending() > 0) { }
     }
 
+    static Application Start()
+    {
+        Looper.PrepareMainLooper();
+        if (ActivityThread.Current.Application is not MainApplication)
+            ActivityThread.Current.Bind(new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer));
+        return ActivityThread.Current.Application;
+    }
+
+    static void Launch(Application app)
+    {
+        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+        RunLoop();
+    }
+
+    static void FinishAll()
+    {
+        while (ActivityThread.Current.Top is Activity top)
+        {
+            top.Finish();
+            RunLoop();
+        }
+    }
+
     [Fact]
     public void MainApplicationStartsAndEcuConnectActivityShows()
     {
-        Looper.PrepareMainLooper();
-        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-        ActivityThread.Current.Bind(app);
+        var app = Start();
         LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
-        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
-        RunLoop();
+        Launch(app);
         var start = Assert.IsType<EcuConnectActivity>(ActivityThread.Current.Top);
         Assert.NotNull(start.FindViewById<Button>(DrareTo.Resource.Id.ButtonConnect));
 
@@ -38,9 +59,36 @@ public class EcuConnectStartTests
             Looper.MainLooper.WaitForPost(50);
             RunLoop();
         }
-        hub.Finish();
+        FinishAll();
+    }
+
+    [Fact]
+    public void TheFirstRunOpensTheTunerChoiceAloneAndSkippingItLeadsToTheAccountPrompt()
+    {
+        var app = Start();
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = true;
+        Launch(app);
+        var choice = Assert.IsType<TunerSelectionActivity>(ActivityThread.Current.Top);
+        Assert.DoesNotContain(ActivityThread.Current.Activities, a => a is EcuConnectActivity);
+        Assert.False(LoggingPreferencesManager.Instance.Settings.IsFirstRun);
+
+        choice.FindViewById<Button>(DrareTo.Resource.Id.skip_btn).PerformClick();
         RunLoop();
-        start.Finish();
+        Assert.IsType<AccountActivity2>(ActivityThread.Current.Top);
+        FinishAll();
+    }
+
+    [Fact]
+    public void TheWarningShowsTheMessageTheHubPutsInItsIntent()
+    {
+        var app = Start();
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        Launch(app);
+        var intent = new Intent(app, typeof(WarningActivity)).PutExtra(ResourceText.GetString(850700), "<b>Low</b> fuel");
+        app.StartActivity(intent);
         RunLoop();
+        var warning = Assert.IsType<WarningActivity>(ActivityThread.Current.Top);
+        Assert.Equal("Low fuel", warning.FindViewById<TextView>(DrareTo.Resource.Id.tv_warning).Text);
+        FinishAll();
     }
 }
