@@ -235,3 +235,50 @@ public class CloudGenerationATests
         Assert.Equal(0x89, (await cache.GetPageBytesAsync(101))[0]);
     }
 }
+
+// Generation B's dealer locator from its start, against the server.
+[Collection("Android device")]
+public class DealerLocatorStartTests
+{
+    static void RunUntil(Func<bool> done)
+    {
+        for (int i = 0; i < 200 && !done(); i++)
+        {
+            Android.OS.Looper.MainLooper.WaitForPost(50);
+            while (Android.OS.Looper.MainLooper.RunPending() > 0) { }
+        }
+    }
+
+    static Android.Widget.TextView[] Markers(Android.App.Activity activity)
+    {
+        var map = (Android.Views.ViewGroup)activity.FindViewById(DrareTo.Resource.Id.mapView);
+        var rows = (Android.Views.ViewGroup)map.GetChildAt(0);
+        return Enumerable.Range(0, rows.ChildCount).Select(i => (Android.Widget.TextView)rows.GetChildAt(i)).ToArray();
+    }
+
+    [Fact]
+    public void DealersShowOnTheMapAndADealersDetailsOpen()
+    {
+        Android.OS.Looper.PrepareMainLooper();
+        if (Android.App.ActivityThread.Current.Application is not MainApplication)
+            Android.App.ActivityThread.Current.Bind(new MainApplication(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer));
+        var app = Android.App.ActivityThread.Current.Application;
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        app.StartActivity(new Android.Content.Intent(app, typeof(EcuConnectActivity)).SetAction(Android.Content.Intent.ActionMain).AddCategory(Android.Content.Intent.CategoryLauncher));
+        RunUntil(() => Android.App.ActivityThread.Current.Top is EcuConnectActivity);
+        Android.App.ActivityThread.Current.Top.FindViewById<Android.Widget.Button>(DrareTo.Resource.Id.ButtonDealerLocator).PerformClick();
+        RunUntil(() => Android.App.ActivityThread.Current.Top is DealerLocatorActivity locator && Markers(locator).Length > 0);
+        var map = Assert.IsType<DealerLocatorActivity>(Android.App.ActivityThread.Current.Top);
+        Assert.Equal(new[] { "North Tuning Leeds: Dealer", "Harbour Performance Bristol: Tuner" }, Markers(map).Select(m => m.Text));
+        Markers(map)[0].PerformClick();
+        RunUntil(() => Android.App.ActivityThread.Current.Top is DealerDetailsActivity);
+        Assert.IsType<DealerDetailsActivity>(Android.App.ActivityThread.Current.Top);
+        Assert.Equal("North Tuning Leeds", DealerDetailsActivity.CurrentDealer.Name);
+        Assert.NotNull(DealerDetailsActivity.DealerLogo);
+        while (Android.App.ActivityThread.Current.Top is Android.App.Activity top)
+        {
+            top.Finish();
+            while (Android.OS.Looper.MainLooper.RunPending() > 0) { }
+        }
+    }
+}
