@@ -841,6 +841,8 @@ internal static class EndianBitConverter {
         return num2;
     }
 
+    public static bool IsActive(uint value, int bit) => IsBitSet(value, bit);
+
     public static bool IsBitSet(uint value, int bit) {
         // The bit index must be from 0 to 31, because the shift on an int uses only the low 5 bits
         // of the count.

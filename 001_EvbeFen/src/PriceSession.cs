@@ -52,6 +52,20 @@ internal class PriceSession : BackgroundDispatcher
         }, nameof(UpdateIndex));
     }
 
+    /// <summary>
+    /// Queues the write of one of the table's values (a max input of the extended table).
+    /// </summary>
+    public void UpdatePrice(decimal value, int index)
+    {
+        if (!IsActive)
+            throw new InvalidOperationException("Device isn't connected");
+        EnqueueUnique(() =>
+        {
+            reader.WriteCalibrationValue(value, index);
+            snapshot.Samples[index] = value;
+        }, nameof(UpdatePrice) + index);
+    }
+
     protected override void OnBeforeRun()
     {
         CalibrationData current = reader.ReadCalibration();
@@ -71,6 +85,8 @@ internal class PriceSession : BackgroundDispatcher
     }
 
     public static int ClampIndex(int value, int min, int max) => Math.Min(Math.Max(value, min), max);
+
+    public static decimal ClampPrice(decimal value, decimal min, decimal max) => Math.Min(Math.Max(value, min), max);
 }
 
 /// <summary>
@@ -84,4 +100,8 @@ internal class CalibrationData
     public int Revision { get; set; }
     public uint Mode { get; set; }
     public int Index { get; set; } = -1;
+    // The extended table's values with their lower (Offsets) and upper (Gains) bounds.
+    public decimal[] Samples { get; set; } = new decimal[0];
+    public decimal[] Offsets { get; set; } = new decimal[0];
+    public decimal[] Gains { get; set; } = new decimal[0];
 }

@@ -43,6 +43,8 @@ internal class RomPatchReader
 
     public void WriteCalibrationIndex(int index) => throw Unsupported("calibration table");
 
+    public void WriteCalibrationValue(decimal value, int index) => throw Unsupported("calibration table");
+
     NotSupportedException Unsupported(string what)
     {
         return new NotSupportedException("The " + what + " of " + ecu.Name + " cannot be read: its commands are not known");

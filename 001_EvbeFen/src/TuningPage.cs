@@ -41,7 +41,7 @@ internal class TuningPage : HudViewControllerBase, IColorPickerView
 		Session = (PriceSession)(object)SettingsManager.Instance.CurrentSession;
 		if (Session != null)
 		{
-			Session.DataChanged += OnDataChanged;
+			Session.CalibrationChanged += OnDataChanged;
 			Session.StateChanged += OnStateChanged;
 			Session.MessageReceived += OnMessageReceived;
 		}
@@ -53,7 +53,7 @@ internal class TuningPage : HudViewControllerBase, IColorPickerView
 		{
 			// Handlers are removed with the same references added in Init so the session does not
 			// keep this page alive.
-			Session.DataChanged -= OnDataChanged;
+			Session.CalibrationChanged -= OnDataChanged;
 			Session.StateChanged -= OnStateChanged;
 			Session.MessageReceived -= OnMessageReceived;
 		}
