@@ -17,8 +17,10 @@ internal class ApiClient2
 
     public ApiClient2()
     {
-        NetworkCredential primary = DownloaderBase.Credentials2.GetCredential(new Uri(BaseUrl + StringTable.GetString(24430)), StringTable.GetString(24508));
-        NetworkCredential secondary = DownloaderBase.Credentials2.GetCredential(new Uri(BaseUrl + StringTable.GetString(24430)), StringTable.GetString(24535));
+        // The tracking credentials, read where CredentialCacheBuilder stores them (as TrackingClient,
+        // its twin, reads them): user name and password under auth type 866964, the secret under 866841.
+        NetworkCredential primary = DownloaderBase.Credentials2.GetCredential(new Uri(WebFileClientBase.LansavexCollectorApiUrl), ResourceText.GetString(866964));
+        NetworkCredential secondary = DownloaderBase.Credentials2.GetCredential(new Uri(WebFileClientBase.LansavexCollectorApiUrl), ResourceText.GetString(866841));
         // The user name and password come from the first credential; only the password is taken
         // from the second.
         CompositeAuthenticator authenticator = new CompositeAuthenticator(primary.UserName, primary.Password, secondary.Password);

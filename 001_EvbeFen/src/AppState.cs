@@ -73,6 +73,12 @@ internal class AppState : BaseService
     /// Whether the tuner has the original ROM of this calibration (the ROM database): none is
     /// known, so a ROM dump is asked for.
     /// </summary>
+    public bool SupportsTable(EcuInfo2 ecu, string tableNames)
+    {
+        // The ROM database would tell which map tables can be flashed; it is not in the code.
+        return false;
+    }
+
     public bool HasOriginalRom(EcuInfo2 ecu, string calId)
     {
         return GetSoftwareVersions(ecu, calId).Length != 0;

@@ -55,7 +55,7 @@ class DealerDetailPage : HudViewControllerBase
         availabilityItemsList.Add(new QuickListHeader(StringTable.GetString(81978)));
 
         //Get the name
-        string name = CalibrationId.Type == CalibrationIdType.SSM ? Strings.title_reflash : Strings.title_re_rent;
+        string name = CalibrationId.CalibrationIdKind == CalibrationIdType.SSM ? Strings.title_reflash : Strings.title_re_rent;
         SettingsManager.Instance.ItemNames.TryGetValue(CalibrationId, out string realRomName);
 
         // Software title.

@@ -48,6 +48,7 @@ internal class DeviceProfile
         public string Description { get; set; }
         public uint EcuId { get; set; }
         public uint DealerId { get; set; }
+        public uint Checksum { get; set; }
     }
 
     public class CalibrationInfo { public int Setting { get; set; } public bool SupportsTuning { get; set; } }

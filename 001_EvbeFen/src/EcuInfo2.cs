@@ -20,6 +20,7 @@ internal abstract class EcuInfo2
     public virtual string Title => null;
 
     // Kind of module.
+    public virtual EcuType Kind => TargetEcuType;
     public virtual EcuType TargetEcuType => EcuType;
     public virtual EcuType EcuType => EcuKind;
     public virtual EcuType EcuKind => Family;
@@ -32,7 +33,10 @@ internal abstract class EcuInfo2
     public virtual string Alias => Label;
     public virtual string Label => null;
 
-    // The module is unlocked with a seed key (listed in the vehicle report and sent to the tuner).
+    // The module is unlocked with a seed key (listed in the vehicle report and sent to the tuner;
+    // its licence profile is read, its products are offered).
+    public virtual bool IsAvailable => HasProfile;
+    public virtual bool HasProfile => IsSelected;
     public virtual bool IsSelected => IsSupported;
     public virtual bool IsSupported => SupportsReadout;
     public virtual bool SupportsReadout => IsPrimary;

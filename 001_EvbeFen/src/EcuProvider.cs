@@ -19,6 +19,14 @@ internal abstract class EcuProvider
     // The names the flash screens read the entries by.
     public EcuInfo2[] Ecus => Entries;
     public EcuInfo2[] EcuInfos => Entries;
+    // The names the screens read the vehicle's name and ECM by.
+    public string Name => DisplayName;
+    public EcuInfo2? EcuInfo => EcmEntry;
+    /// <summary>
+    /// Whether the vehicle's product page is replaced by a choice among its variants; no vehicle in
+    /// the code says it is.
+    /// </summary>
+    public virtual bool RequiresSelection => false;
     /// <summary>
     /// Both lookups run a linear search on every access; a provider without a matching entry
     /// returns null.

@@ -556,7 +556,7 @@ internal abstract class EcuSessionBase
 
     protected static ArchiveEntry CreateRecord(ArchiveEntry previous, PackageArchive archive)
     {
-        ushort sequence = (ushort)(previous != null ? previous.Sequence + 1 : 1);
+        ushort sequence = (ushort)(previous != null ? previous.Kind + 1 : 1);
         DateTime now = DateTime.Now;
         string programGroup = GetProgramGroup(archive);
         uint version = GetBigEndianUInt(archive);

@@ -14,8 +14,8 @@ using EvbeFen.Android.Viewtiful;
 /// not on every reappearance, and again after a reset from the menu.
 /// </summary>
 internal class ItemListController : HudViewControllerBase
-  {protected override int LayoutId { get { return 2131427528; } }protected override int ToolbarId { get { return 2131230982; } }protected override int OptionsMenuId { get { return 2131558411; } }[Bind(2131230852)]ListView list { get; set; }QuickListItem[] items; EcuSession session { get; set; }public override void Init()
-    {base.Init();Title = "Measurement Variables";session = (EcuSession)SettingsManager.Instance.CurrentSession;}public override void ViewDidLoad()
+  {protected override int LayoutId { get { return 2131427528; } }protected override int ToolbarId { get { return 2131230982; } }protected override int OptionsMenuId { get { return 2131558411; } }[Bind(2131230852)]ListView list { get; set; }QuickListItem[] items; TcmAdaptationService session { get; set; }public override void Init()
+    {base.Init();Title = "Measurement Variables";session = (TcmAdaptationService)SettingsManager.Instance.CurrentSession;}public override void ViewDidLoad()
     {base.ViewDidLoad();InsetsExtensions.SetInsetsPadding(list, ViewFlags.Focusable | ViewFlags.Clickable | ViewFlags.Selectable);if (items != null)
       {
         // When the view is rebuilt after a load has finished, this reuses the cached items so the

@@ -87,4 +87,10 @@ internal class ModeModel : SyncChannel
             AppHost.RunOnMainThread(() => StateChanged?.Invoke(this, newState));
         }
     }
+
+    // The names the mode screen (ModeSelectFragment) uses.
+    public event EventHandler<EnableState> ModeChanged { add => StateChanged += value; remove => StateChanged -= value; }
+    public event EventHandler<string> ErrorOccurred { add => MessageReceived += value; remove => MessageReceived -= value; }
+    public EnableState GetMode() => GetState();
+    public void SetMode(EnableState state) => SetState(state);
 }

@@ -28,7 +28,7 @@ class NameListScreen : HudViewControllerBase
     [Bind(2131230852)]
     ListView ListView { get; set; }
 
-    EcuSession Session { get; set; }
+    TcmAdaptationService Session { get; set; }
 
     protected override int OptionsMenuId { get { return 2131558411; } }
 
@@ -37,7 +37,7 @@ class NameListScreen : HudViewControllerBase
         base.Init();
 
         Title = StringTable.GetString(109798);
-        Session = (EcuSession)SettingsManager.Instance.CurrentSession;
+        Session = (TcmAdaptationService)SettingsManager.Instance.CurrentSession;
     }
 
     public override void ViewDidLoad()

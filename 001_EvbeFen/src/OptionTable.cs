@@ -67,14 +67,14 @@ internal class OptionTable : ValueSourceBase
 
 	public override void ResetChannel(byte channel)
 	{
-		if (!IsInitialized)
+		if (!IsActive)
 		{
 			throw new InvalidOperationException(StringTable.GetString(34459));
 		}
 		// An out-of-range channel is ignored without error.
 		if (channel < EntryCount)
 		{
-			RunCommand(delegate
+			EnqueueUnique(delegate
 			{
 				reader.ResetValue(channel);
 			}, StringTable.GetString(34557));

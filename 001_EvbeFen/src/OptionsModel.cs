@@ -133,4 +133,11 @@ internal class OptionsModel : SyncChannel {
         public OptionsModel Owner;
         public KeyPair Status;
     }
+
+    // The names the log level and output screen (OptionsFragment) uses.
+    public event EventHandler<KeyPair> OptionsChanged { add => StatusChanged += value; remove => StatusChanged -= value; }
+    public event EventHandler<string> ErrorOccurred { add => MessageReceived += value; remove => MessageReceived -= value; }
+    public KeyPair GetOptions() => GetStatus();
+    public void SetLogLevel(LogLevel mode) => SetMode(mode);
+    public void SetEnableState(EnableState state) => SetOutputState(state);
 }

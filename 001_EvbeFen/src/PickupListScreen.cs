@@ -25,7 +25,7 @@ class PickupListScreen : HudViewControllerBase
     [Bind(2131230852)]
     ListView ListView { get; set; }
 
-    EcuSession Session { get; set; }
+    TcmAdaptationService Session { get; set; }
 
     protected override int OptionsMenuId { get { return 2131558411; } }
 
@@ -34,7 +34,7 @@ class PickupListScreen : HudViewControllerBase
         base.Init();
 
         Title = StringTable.GetString(109929);
-        Session = (EcuSession)SettingsManager.Instance.CurrentSession;
+        Session = (TcmAdaptationService)SettingsManager.Instance.CurrentSession;
     }
 
     public override void ViewDidLoad()

@@ -15,6 +15,13 @@ internal class PriceSession : BackgroundDispatcher
 
     public event EventHandler<CalibrationData> CalibrationChanged;
 
+    // The name the value sliders' screen (TuningPage) listens by.
+    public event EventHandler<CalibrationData> DataChanged
+    {
+        add => CalibrationChanged += value;
+        remove => CalibrationChanged -= value;
+    }
+
     public PriceSession(IEcuSession vehicleInterface, EcuProvider provider) : base(vehicleInterface, provider)
     {
         ecu = provider.EcmEntry;
@@ -91,7 +98,8 @@ internal class PriceSession : BackgroundDispatcher
 
 /// <summary>
 /// The ECM's calibration table (PriceSession): the set point (Major) with its bounds (Minor to
-/// Revision) and the active stage (Index, a bit of Mode; -1 is every stage); the twin of DataBlock.
+/// Revision), the active stage (Index, a bit of Mode; -1 is every stage) and the values with their
+/// lower and upper bounds (Samples, Offsets, Gains); the twin of DataBlock.
 /// </summary>
 internal class CalibrationData
 {

@@ -45,6 +45,22 @@ internal class RomPatchReader
 
     public void WriteCalibrationValue(decimal value, int index) => throw Unsupported("calibration table");
 
+    public uint[] ReadValues(int count) => throw Unsupported("option values");
+
+    public void ResetValue(byte channel) => throw Unsupported("option values");
+
+    public bool ReadSwitchState() => throw Unsupported("switch state");
+
+    public void WriteSwitchState(bool enabled) => throw Unsupported("switch state");
+
+    public float[] ReadChannelValues() => throw Unsupported("custom input channels");
+
+    public void WriteChannelValue(int index, float value) => throw Unsupported("custom input channels");
+
+    public System.Collections.Generic.IReadOnlyDictionary<int, float> ReadTableValues(FeatureDescriptor feature, uint page) => throw Unsupported("feature table");
+
+    public void WriteTableValue(int ordinal, float value) => throw Unsupported("feature table");
+
     NotSupportedException Unsupported(string what)
     {
         return new NotSupportedException("The " + what + " of " + ecu.Name + " cannot be read: its commands are not known");

@@ -2,15 +2,10 @@ using System;
 /// <summary>
 /// The session handlers SettingsManager registers (SessionFactory.RegisterAll) and that the code does
 /// not hold, one family in one file: sessions on BaseService, the base the other registered types
-/// share, made with its (IEcuSession, EcuProvider) constructor, with no behaviour beyond it.
+/// share, made with its (IEcuSession, EcuProvider) constructor, with no behaviour beyond it. The
+/// feature sessions whose screens read and write the ECM's tables (AbsStateSwitch, SampleProcessor,
+/// SensorValues) are in FeatureSessions.cs.
 /// </summary>
-internal class AbsStateSwitch : BaseService
-{
-    public AbsStateSwitch(IEcuSession session, EcuProvider provider) : base(session, provider)
-    {
-    }
-}
-
 internal class CaptureHandler : BaseService
 {
     public CaptureHandler(IEcuSession session, EcuProvider provider) : base(session, provider)
@@ -30,6 +25,12 @@ internal class DeviceConfigurator : BaseService
     public DeviceConfigurator(IEcuSession session, EcuProvider provider) : base(session, provider)
     {
     }
+
+    // The page list configuration screen's commands (PageListScreen); their names and what they
+    // send are not in the code.
+    public string[] GetCommandNames() => throw new NotSupportedException();
+    public System.Threading.Tasks.Task ConfigureDeviceAsync() => throw new NotSupportedException();
+    public System.Threading.Tasks.Task SendCommandAsync(int index) => throw new NotSupportedException();
 }
 
 internal class NetworkHandler : BaseService
@@ -42,20 +43,6 @@ internal class NetworkHandler : BaseService
 internal class QueueHandler : BaseService
 {
     public QueueHandler(IEcuSession session, EcuProvider provider) : base(session, provider)
-    {
-    }
-}
-
-internal class SampleProcessor : BaseService
-{
-    public SampleProcessor(IEcuSession session, EcuProvider provider) : base(session, provider)
-    {
-    }
-}
-
-internal class SensorValues : BaseService
-{
-    public SensorValues(IEcuSession session, EcuProvider provider) : base(session, provider)
     {
     }
 }
@@ -76,6 +63,9 @@ internal class SharedPortWriter : BaseService
     public SharedPortWriter(IEcuSession session, EcuProvider provider) : base(session, provider)
     {
     }
+
+    // The device setup screen's send (ActionScreen); what it sends is not in the code.
+    public System.Threading.Tasks.Task SendAsync() => throw new NotSupportedException();
 }
 
 internal class SyncHandler : BaseService

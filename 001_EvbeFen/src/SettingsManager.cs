@@ -106,6 +106,8 @@ internal class SettingsManager : VehicleInterfaceSessionBase<DrareTo.Settings>
 	// The names the screens read the current session's kinds and the licence record by.
 	public BaseService CurrentProcessor => CurrentSession;
 	public DeviceProfile CurrentProfile => ResultState;
+	// The ECUs' titles the calibration page shows in tester mode: nothing in the code reads them.
+	public IReadOnlyDictionary<EcuInfo2, string> ItemTitles { get; } = new Dictionary<EcuInfo2, string>();
 
 	public string DisplayVehicleName => ResultState?.Name ?? CurrentVehicle?.Summary;
 

@@ -1,8 +1,30 @@
+using System;
 using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using EvbeFen.Android.Viewtiful;
 using Xunit;
 
+[Collection("Android device")]
 public class GenerationAStartTests
 {
+    [Fact]
+    public void ApplicationHostStartsAndMainActivityShowsTheTunerChoiceOnTheFirstRun()
+    {
+        Looper.PrepareMainLooper();
+        var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        SettingsManager.Instance.Settings.IsFirstRun = true;
+        app.StartActivity(new Intent(app, typeof(DrareTo.MainActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+        while (Looper.MainLooper.RunPending() > 0) { }
+        var start = Assert.IsType<DrareTo.MainActivity>(ActivityThread.Current.Top);
+        var navigation = Assert.IsType<NavigationController>(start.ViewController);
+        Assert.IsType<MenuController>(navigation.TopViewController);
+        Assert.False(SettingsManager.Instance.Settings.IsFirstRun);
+    }
+
     [Fact]
     public void EveryRegisteredVehicleIsMadeByItsNameAndItsStepChainAddsEachModuleOnce()
     {
