@@ -17,12 +17,15 @@ public class GenerationAStartTests
         var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
         ActivityThread.Current.Bind(app);
         SettingsManager.Instance.Settings.IsFirstRun = true;
-        app.StartActivity(new Intent(app, typeof(DrareTo.MainActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+        // Started as the launcher does, but not marked the launch activity, which the other generation's tests take.
+        app.StartActivity(new Intent(app, typeof(DrareTo.MainActivity)));
         while (Looper.MainLooper.RunPending() > 0) { }
         var start = Assert.IsType<DrareTo.MainActivity>(ActivityThread.Current.Top);
         var navigation = Assert.IsType<NavigationController>(start.ViewController);
         Assert.IsType<MenuController>(navigation.TopViewController);
         Assert.False(SettingsManager.Instance.Settings.IsFirstRun);
+        start.Finish();
+        while (Looper.MainLooper.RunPending() > 0) { }
     }
 
     [Fact]
