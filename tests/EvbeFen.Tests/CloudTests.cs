@@ -13,7 +13,7 @@ using Xunit;
 // (EVBEFEN_SERVER; its output, with the reset codes it "mails", in EVBEFEN_CLOUD_LOG).
 public class CloudTests
 {
-    static CloudTests()
+    public CloudTests()
     {
         // As MainApplication does at start. CloudApiClient looks its credential up under ids the cache
         // builder does not use (README), so the tests give it the one the app's string store would.
@@ -170,10 +170,11 @@ public class CloudTests
 // Generation A's clients against the same server.
 public class CloudGenerationATests
 {
-    static CloudGenerationATests()
+    public CloudGenerationATests()
     {
-        // Nothing in the code fills DownloaderBase.Credentials2 (README); the tests give ApiClient3 the credential
-        // it looks up, as the app's string store would.
+        // As ApplicationHost does at start; ApiClient3 looks its credential up under ids the cache builder does
+        // not use (README), so the tests give it the one the app's string store would.
+        DownloaderBase.Credentials2 = CredentialCacheBuilder.BuildCredentialCache();
         DownloaderBase.Credentials2.Add(new Uri(StringTable.GetString(23207) + DownloaderBase.DefaultAccept + StringTable.GetString(23284) + StringTable.GetString(23274)), StringTable.GetString(23272), new System.Net.NetworkCredential("app", "app-secret"));
     }
 
