@@ -75,6 +75,8 @@ internal class SettingsManager : VehicleInterfaceSessionBase<DrareTo.Settings>
 			{StringTable.GetString(144194), typeof(PageImporter)},
 			{StringTable.GetString(144235), typeof(FrameLogger)},
 			{StringTable.GetString(144297), typeof(StoreAdapter)},
+			// The live log's handler, registered nowhere else: under the key its screen (LogListScreen) is opened with.
+			{StringTable.GetString(108148), typeof(ZReadings)},
 		};
 
 		// The ROM reader cache root is set before settings load and before handlers are

@@ -1,5 +1,5 @@
 // Names for the resource ids that generation B's dashboard creation, dashboard manager and parameter pick screens and
-// generation A's raw CAN capture and performance measurements screens use by number (the numbers stay as the code has them).
+// generation A's live log, parameter choice, raw CAN capture and performance measurements screens use by number (the numbers stay as the code has them).
 namespace DrareTo {
 	public partial class Resource {
 		public partial class Id {
@@ -15,16 +15,36 @@ namespace DrareTo {
 			public const int CreateDashboardOk = 2131165256;
 			public const int CreateDashboardPortrait = 2131165355;
 			public const int MenuCreateDashboard = 2131165257;
+			public const int LogAddMark = 2131230725;
+			public const int LogCount = 2131230854;
+			public const int LogFlush = 2131230786;
+			public const int LogFlushLayout = 2131230803;
+			public const int LogLoading = 2131230723;
+			public const int LogProfiles = 2131230782;
+			public const int LogRowMax = 2131230878;
+			public const int LogRowMin = 2131230882;
+			public const int LogRowName = 2131230886;
+			public const int LogRowUnit = 2131230993;
+			public const int LogRowValue = 2131230800;
+			public const int LogStartStop = 2131230962;
+			public const int ParamChoiceClear = 2131230925;
+			public const int ParamChoiceEcus = 2131230780;
 		}
 		public partial class Layout {
 			public const int can_capture = 2131427408;
 			public const int create_dashboard = 2131296279;
+			public const int live_log = 2131427381;
+			public const int live_log_row = 2131427384;
+			public const int param_choice = 2131427380;
+			public const int param_choice_row = 2131427379;
 			public const int parameter_select = 2131296282;
 			public const int parameter_select_row = 2131296283;
 			public const int perf_measurements = 2131427503;
 		}
 		public partial class Menu {
 			public const int dashboard_manager_menu = 2131361795;
+			public const int live_log_menu = 2131558405;
+			public const int param_choice_menu = 2131558406;
 		}
 	}
 }
