@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
 using Android.App;
+using Android.Content;
+using Android.OS;
 using Android.Runtime;
 using Android.Widget;
 using AndroidX.AppCompat.App;
@@ -36,6 +39,38 @@ public class ShellTests
         Assert.IsType<DarkGreenTheme>(second.AppTheme);
         Assert.IsType<NavyTheme>(first.AppTheme);
     }
+    // "Open with": a file's VIEW intent reaches generation A's launcher, which imports only dashboards (.edf):
+    // any other file is refused as unknown, and an .edf without its dashboard is refused with the reason.
+    [Fact]
+    public void OpeningAFileWithTheAppImportsOnlyADashboardPackage()
+    {
+        Looper.PrepareMainLooper();
+        var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        SettingsManager.Instance.Settings.IsFirstRun = false;
+        string Open(string name, byte[] content)
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + name);
+            System.IO.File.WriteAllBytes(path, content);
+            ActivityThread.Current.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(new Uri(path).AbsoluteUri)), null, -1);
+            while (Looper.MainLooper.RunPending() > 0) { }
+            System.IO.File.Delete(path);
+            var dialog = ActivityThread.Current.TopDialog;
+            dialog.Dismiss();
+            return First<TextView>(dialog.Window.DecorView).Text;
+        }
+        Assert.Equal("Unknown", Open(".elp", new byte[] { 1 }));
+        Assert.IsType<DrareTo.MainActivity>(ActivityThread.Current.Top);
+        var package = new System.IO.MemoryStream();
+        using (var zip = new System.IO.Compression.ZipArchive(package, System.IO.Compression.ZipArchiveMode.Create, true))
+            zip.CreateEntry("other.txt");
+        Assert.Equal("Tune file could not be found in the zip package.", Open(".edf", package.ToArray()));
+        ActivityThread.Current.Top.Finish();
+        while (Looper.MainLooper.RunPending() > 0) { }
+    }
+
+    static T First<T>(Android.Views.View view) where T : Android.Views.View =>
+        view as T ?? (view is Android.Views.ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(i => First<T>(group.GetChildAt(i))).FirstOrDefault(v => v != null) : null);
 }
 
 public class GenerationBSessionTests
