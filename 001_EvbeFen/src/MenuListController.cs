@@ -86,10 +86,9 @@ internal class MenuListController : HudViewControllerBase
             // only the root.
             controller.ItemSelected += OnResolvedSameClass;
 
-            NavigationController.PushViewController(controller, true);
-            // Page is set after the push, so a Page-dependent Init must not run before this
-            // assignment.
+            // The child's page is set before the push, so its Init shows that folder, not the root.
             controller.Page = Page.Children[folderPos];
+            NavigationController.PushViewController(controller, true);
         }
         else
         {
