@@ -283,3 +283,39 @@ public class DealerLocatorStartTests
         }
     }
 }
+
+// Generation A's store map from its start, against the server.
+[Collection("Android device")]
+public class StoreMapStartTests
+{
+    [Fact]
+    public void CustomersShowOnTheMapAndACustomersDetailsOpen()
+    {
+        void RunUntil(Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++)
+            {
+                Android.OS.Looper.MainLooper.WaitForPost(50);
+                while (Android.OS.Looper.MainLooper.RunPending() > 0) { }
+            }
+        }
+        Android.OS.Looper.PrepareMainLooper();
+        var app = new ApplicationHost(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
+        Android.App.ActivityThread.Current.Bind(app);
+        SettingsManager.Instance.Settings.IsFirstRun = false;
+        app.StartActivity(new Android.Content.Intent(app, typeof(DrareTo.MainActivity)));
+        RunUntil(() => Android.App.ActivityThread.Current.Top is DrareTo.MainActivity);
+        var start = (DrareTo.MainActivity)Android.App.ActivityThread.Current.Top;
+        var navigation = (EvbeFen.Android.Viewtiful.NavigationController)start.ViewController;
+        start.FindViewById(DrareTo.Resource.Id.store_map_button).PerformClick();
+        Android.Views.ViewGroup Rows() => (Android.Views.ViewGroup)((Android.Views.ViewGroup)start.FindViewById(DrareTo.Resource.Id.store_map_view)).GetChildAt(0);
+        RunUntil(() => navigation.TopViewController is StoreMapActivity && Rows().ChildCount > 0);
+        Assert.Equal(new[] { "North Tuning Leeds: Dealer", "Harbour Performance Bristol: Tuner" },
+            Enumerable.Range(0, Rows().ChildCount).Select(i => ((Android.Widget.TextView)Rows().GetChildAt(i)).Text));
+        Rows().GetChildAt(1).PerformClick();
+        RunUntil(() => navigation.TopViewController is CustomerDetailsView);
+        Assert.Equal("Harbour Performance Bristol", Assert.IsType<CustomerDetailsView>(navigation.TopViewController).Customer.Name);
+        start.Finish();
+        while (Android.OS.Looper.MainLooper.RunPending() > 0) { }
+    }
+}
