@@ -354,7 +354,8 @@ internal abstract class VehicleInterfaceSessionBase<TSettings> where TSettings :
     /// <summary>
     /// What must happen before the vehicle can be read (the twin of generation B's LoadVehicleAsync):
     /// an interface without a passcode has one set up first, then the passcode stored for it must be
-    /// the interface's. The demo vehicle's interface has none.
+    /// the interface's, and the interface must be authorised (access is denied otherwise, as generation B
+    /// asks for registering it). The demo vehicle's interface has none.
     /// </summary>
     public async Task<LoadResult> ReadStatusAsync()
     {
@@ -368,7 +369,11 @@ internal abstract class VehicleInterfaceSessionBase<TSettings> where TSettings :
             {
                 return LoadResult.PasscodeSetupRequired;
             }
-            return IsPasscodeAccepted() ? LoadResult.Ready : LoadResult.PasscodeRequired;
+            if (!IsPasscodeAccepted())
+            {
+                return LoadResult.PasscodeRequired;
+            }
+            return ((IEcuConnection)loggingInterface.Inner).IsAuthenticated() ? LoadResult.Ready : LoadResult.AccessDenied;
         });
     }
 
