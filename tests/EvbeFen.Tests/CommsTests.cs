@@ -164,6 +164,33 @@ public class CommsTests
         Assert.Throws<MissingDataException>(() => other.Exchange(new Request(0x3E)));
     }
 
+    class TimedModule : EcuInfo2
+    {
+        public override string DisplayName => StringTable.GetString(27842); // TypeRegistry's name of TimerRequestHandler
+        public override AddressRange2 GetAddressRange(ReadContext context) => new AddressRange2 { RequestId = 0x7E0, ResponseId = 0x7E8 };
+    }
+
+    class TimedVehicle : EcuProvider
+    {
+        public TimedVehicle() { AddEntry(new TimedModule()); }
+        public override string DisplayName => "";
+        public override string Summary => "";
+        public override string LookupKey => "";
+    }
+
+    // Generation A's demo link reaches its simulators, on EcuProtocol: routine 1 starts, tester present is answered.
+    [Fact]
+    public void GenerationADemoVehicleAnswersOverItsLink()
+    {
+        var provider = new TimedVehicle();
+        var link = new ProtocolChannel(provider);
+        link.Reset2();
+        var session = new SlotStore(link, 6, provider.Entries[0].GetAddressRange(ReadContext.Default));
+        session.Connect();
+        Assert.Equal(new byte[] { 0x01, 0x01 }, session.Exchange(new Request(0x31, new byte[] { 0x01, 0x00 })).Payload);
+        Assert.Empty(session.Exchange(new Request(0x3E)).Payload);
+    }
+
     class QueuedKlineSession : DeviceSession
     {
         public Queue<byte[]> Frames = new Queue<byte[]>();
