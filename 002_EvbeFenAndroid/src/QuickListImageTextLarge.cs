@@ -1,31 +1,16 @@
-using Android.Content;
-using Android.Views;
-
 namespace EvbeFen.Android
 {
     /// <summary>
-    /// An image and text row; the image is tinted with the colour of tintAttribute when one is given.
+    /// An image and text row, as QuickListImageText.
     /// </summary>
-    public class QuickListImageTextLarge : QuickListItem
+    public class QuickListImageTextLarge : QuickListImageText
     {
-        private readonly int imageResourceId;
-        private readonly int tintAttribute;
-        private readonly string text;
-
-        public QuickListImageTextLarge(int imageResourceId, string text, object tag) : this(imageResourceId, 0, text, tag)
+        public QuickListImageTextLarge(int imageResourceId, string text, object tag) : base(imageResourceId, text, tag)
         {
         }
 
-        public QuickListImageTextLarge(int imageResourceId, int tintAttribute, string text, object tag) : base(tag)
+        public QuickListImageTextLarge(int imageResourceId, int tintAttribute, string text, object tag) : base(imageResourceId, tintAttribute, text, tag)
         {
-            this.imageResourceId = imageResourceId;
-            this.tintAttribute = tintAttribute;
-            this.text = text;
-        }
-
-        public override View CreateView(Context context)
-        {
-            return CreateRow(context, CreateImageView(context, imageResourceId, tintAttribute), CreateTextView(context, text));
         }
     }
 }

@@ -1,20 +1,12 @@
-using Android.Content;
-using Android.Views;
-
 namespace EvbeFen.Android
 {
-    public class QuickListTextLarge : QuickListItem
+    /// <summary>
+    /// A text row, as QuickListText.
+    /// </summary>
+    public class QuickListTextLarge : QuickListText
     {
-        private readonly string text;
-
-        public QuickListTextLarge(string text, object tag) : base(tag)
+        public QuickListTextLarge(string text, object tag) : base(text, tag)
         {
-            this.text = text;
-        }
-
-        public override View CreateView(Context context)
-        {
-            return CreateTextView(context, text);
         }
     }
 }
