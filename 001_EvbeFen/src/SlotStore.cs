@@ -214,7 +214,7 @@ internal class SlotStore : ProtocolHandler2
             }
             else
             {
-                string text = EndianBitConverter.ReadNullTerminatedString(array, Encoding.ASCII, 0);
+                string text = EndianBitConverter.ReadZeroPaddedString(array, Encoding.ASCII, 0);
                 // Surrounding whitespace is removed first, then trailing dashes used as padding.
                 values[i] = text.Trim().TrimEnd(new char[]
                 {
