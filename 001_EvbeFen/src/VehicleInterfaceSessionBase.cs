@@ -870,7 +870,7 @@ internal abstract class VehicleInterfaceSessionBase<TSettings> where TSettings :
         isUpdating = true;
         try
         {
-            bool updated = await new ContentSynchronizer(AppHost.FilesDirectory, AppHost.AppVersion).SyncAsync(cancellationToken);
+            bool updated = await new SyncManager(AppHost.FilesDirectory, AppHost.AppVersion).SynchronizeAsync(cancellationToken);
             Settings.LastResourceUpdate = DateTime.Now;
             Settings.Save();
             return updated;

@@ -157,6 +157,34 @@ Map("POST", new[] { Rt(23707), St(23935) }, async (HttpRequest request) =>
     }
 });
 
+// Generation A's product codes (seed: Code, TunerId): the code's tuner, and the vehicle sent under it. The client
+// maps the error names (hidden strings) to its exceptions; a code the seed does not hold is not found (22886).
+JsonNode ProductCode(string code) => store.ProductCodes.FirstOrDefault(c => (string)c["Code"] == code);
+app.MapGet("/StringTable_21618StringTable_23284/vehicledata/{code}", (HttpRequest request, string code) =>
+{
+    if (Bearer(request) == null)
+        return Unauthorized();
+    if (ProductCode(code) is not { } found)
+        return Error(404, "StringTable_22886", "No such product code");
+    JsonNode tuner = store.Tuners.FirstOrDefault(t => (int)t["Id"] == (int)found["TunerId"]);
+    return Results.Json(new { Code = code, TunerId = (int)found["TunerId"], CompanyName = (string)tuner?["Company"], StatusCode = "Active", Redeemable = true });
+});
+app.MapPost("/StringTable_21618StringTable_23284/vehicledata/{code}", async (HttpRequest request, string code) =>
+{
+    JsonObject body = await Body(request);
+    lock (store.Lock)
+    {
+        var account = Bearer(request);
+        if (account == null)
+            return Unauthorized();
+        if (ProductCode(code) is not { } found)
+            return Error(404, "StringTable_22886", "No such product code");
+        found["Vehicle"] = body;
+        Console.WriteLine($"vehicle for product code {code} from {account.Email}: {body.ToJsonString()}");
+        return Results.Json(new { });
+    }
+});
+
 // Uploaded files: every form field is kept by its name, the file and its comment with them; the
 // hash the client sends, where it sends one, must be the file's.
 void Upload(string path, string kind, string fileField, string hashField, string nameField, string commentField) =>

@@ -207,6 +207,18 @@ public class CloudGenerationATests
         await Assert.ThrowsAsync<InvalidOperationException>(() => new ApiClient3().SendMessageAsync(archive, 1, "no account", "x", default));
     }
 
+    // The tuner support screen's typed (or scanned) product code: the code's tuner, then the vehicle sent under it.
+    [Fact]
+    public async Task VehicleIsSentUnderAProductCode()
+    {
+        var api = new ApiClient3();
+        api.Token = await api.refreshTokenApi("Dee Driver", "gen-a-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com", "first-pass", default);
+        ProductCode code = await api.FetchVehicleInfoAsync("NT0001", default);
+        Assert.Equal((1, "North Tuning Ltd"), (code.TunerId, code.CompanyName));
+        await api.UpdateVehicleInfoAsync("NT0001", new VehicleInfo { Vin = "WVWZZZ1JZXW000001" }, default);
+        await Assert.ThrowsAsync<ProductCodeNotFoundException>(() => api.FetchVehicleInfoAsync("XX0000", default));
+    }
+
     [Fact]
     public async Task FlashFilesAreSyncedFromTheCloud()
     {
@@ -317,5 +329,36 @@ public class StoreMapStartTests
         Assert.Equal("Harbour Performance Bristol", Assert.IsType<CustomerDetailsView>(navigation.TopViewController).Customer.Name);
         start.Finish();
         while (Android.OS.Looper.MainLooper.RunPending() > 0) { }
+    }
+}
+
+// The foreground services the logging screens start while a log is written (LocationTracker: generation B,
+// LocationLoggerBase: generation A), started as those start them: each posts its ongoing notification.
+[Collection("Android device")]
+public class ForegroundServiceTests
+{
+    [Fact]
+    public void LoggingServicesPostTheirOngoingNotification()
+    {
+        Android.OS.Looper.PrepareMainLooper();
+        if (Android.App.ActivityThread.Current.Application is not MainApplication)
+            Android.App.ActivityThread.Current.Bind(new MainApplication(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer));
+        var app = Android.App.ActivityThread.Current.Application;
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            app.StartService(new Android.Content.Intent(app, typeof(SilentForegroundService)));
+            app.StartService(new Android.Content.Intent(app.ApplicationContext, typeof(ForegroundNotificationService)));
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.Equal(new[] { "[notification] ResourceText_860975: ResourceText_860954", "[notification] DataTalk: Running in background" },
+            output.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd('\r')).Where(l => l.StartsWith("[notification]")));
+        Assert.True(app.StopService(new Android.Content.Intent(app, typeof(SilentForegroundService))));
+        Assert.True(app.StopService(new Android.Content.Intent(app.ApplicationContext, typeof(ForegroundNotificationService))));
     }
 }
