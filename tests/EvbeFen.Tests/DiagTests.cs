@@ -133,3 +133,75 @@ public class TroubleCodeServiceTests
         }
     }
 }
+
+public class ObdReadinessTests
+{
+    // OBD readiness (its screen's handler) polls the engine's monitors: the MIL is on with the stand-in's
+    // two stored codes, its three continuous monitors and four others are supported, the catalyst's incomplete.
+    [Fact]
+    public void ReadinessMonitorsArePolledFromTheEngine()
+    {
+        string setting = Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
+        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
+        Android.OS.Looper.PrepareMainLooper();
+        var channel = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        channel.Initialize();
+        try
+        {
+            channel.EndSession();
+            var monitor = new StatusMonitor(channel, new ExtendedProfile());
+            StatusMonitor.StatusChangedEventArgs status = null;
+            monitor.StatusChanged += (sender, e) => status = e;
+            monitor.Enable();
+            for (int i = 0; i < 50 && status == null; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+                Android.OS.Looper.MainLooper.RunPending();
+            }
+            monitor.Disable();
+            Assert.Equal((true, 2), (status.IsComplete, status.Level));
+            var active = StatusMonitor.ItemState.Active;
+            Assert.Equal(new[] { active, active, active, StatusMonitor.ItemState.Normal, active, active, active }, status.Items.Select(item => item.Primary));
+        }
+        finally
+        {
+            channel.StartSession();
+        }
+    }
+}
+
+public class TransmissionToolTests
+{
+    // Generation A's transmission tools (the quick tools' session) on the stand-in's transmission: oil
+    // temperature history, launch count and warnings from its records; the clutch counters are read and
+    // set back to 0; an offset past +-7 is refused before anything is sent.
+    [Fact]
+    public async System.Threading.Tasks.Task TransmissionHistoryWarningsAndClutchCountersAreReadAndTheCountersReset()
+    {
+        string setting = Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
+        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
+        IEcuSession link = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        link.Reset2();
+        try
+        {
+            var tools = new TcmAdaptationService(link, EcuProvider.Create(StringTable.GetString(41215)));
+            tools.Start();
+            TimingParams history = await tools.ReadEcuInfoAsync();
+            Assert.Equal((20, 120, 85, 3600, 600), (history.Min, history.Max, history.Step, history.Window, history.Offset));
+            Assert.Equal(12, await tools.ReadFlagAsync());
+            FlagSet warnings = await tools.ReadCalibrationAsync();
+            Assert.Equal((true, false, true, true, false), (warnings.Flag1, warnings.Flag2, warnings.Flag3, warnings.Flag9, warnings.Flag13));
+            RangeValues counters = await tools.ReadVersionAsync();
+            Assert.Equal((0, 1, -1, 0), (counters.Start, counters.End, counters.Low, counters.High));
+            await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => tools.WriteSegmentAsync(ProtocolCode.Uds, 8));
+            await tools.FlashFirmwareAsync();
+            counters = await tools.ReadVersionAsync();
+            Assert.Equal((0, 0, 0, 0), (counters.Start, counters.End, counters.Low, counters.High));
+            tools.Stop();
+        }
+        finally
+        {
+            link.Start();
+        }
+    }
+}
