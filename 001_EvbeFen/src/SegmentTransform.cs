@@ -1,17 +1,11 @@
-using System;
-
 /// <summary>
-/// A module's session entry given by two numbers (a profile's key transform, the status
-/// reporter's reply handling). What it sends is not in the code, so applying it is not supported.
+/// A module's session given by two numbers (a profile's session, the one the status reporter enters
+/// when the module refuses a request in its current session): the two bytes follow the session control
+/// service, as with generation A's RangeFrameValidator.
 /// </summary>
 internal class SegmentTransform : ByteTransform
 {
-    public SegmentTransform(int first, int second) : base(null)
+    public SegmentTransform(int first, int second) : base(new[] { (byte)first, (byte)second })
     {
-    }
-
-    public new void Apply(Session session)
-    {
-        throw new NotSupportedException("The session a segment transform enters is not known");
     }
 }
