@@ -28,7 +28,7 @@ internal class DashboardDetailsActivity : PresenterActivity
 			if (IsLaunchRedirected) return;
 			SetContentView (Resource.Layout.ListOfProperties);
 
-			FilePath = Intent.GetStringExtra ("LansavexFlash.Dashboard.Path");
+			FilePath = Intent.GetStringExtra (ResourceText.GetString(852460));
 			DashboardFile = DashboardFileStore.LoadDashboardFile (FilePath);
 			// A layout whose VehicleId matches the current profile name is applied directly. Any
 			// other layout must be copied for this vehicle first.
