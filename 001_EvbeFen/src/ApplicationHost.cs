@@ -30,6 +30,8 @@ partial class ApplicationHost : Application
         // AppHost comes first: the log and the settings read its folders.
         AppHost.Initialize(this);
         TraceLogger.Initialize();
+        // The file folders, as MainApplication makes generation B's.
+        LogFiles.EnsureDirectories();
         ApplySettingsTuner();
         StartSettingsManager();
     }

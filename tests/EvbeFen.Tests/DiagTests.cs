@@ -107,7 +107,7 @@ public class TractionControlTests
 public class TroubleCodeServiceTests
 {
     // Generation A's trouble codes on the stand-in's engine (its pending code, the profile reads
-    // mode 7), described from the profile's code table; after clearing they are gone.
+    // mode 7), described from the profile's code table and saved in the report; after clearing they are gone.
     [Fact]
     public async System.Threading.Tasks.Task CodesAreReadWithTheirTableThenGoneAfterClearing()
     {
@@ -123,6 +123,12 @@ public class TroubleCodeServiceTests
             Assert.Equal(TroubleCodeService.LoadStatus.Loaded, results[0].Status);
             Assert.Equal(new[] { (CodePrefix.Powertrain, 0x171u) }, results[0].Dtcs.Select(c => (c.Prefix, c.Number)));
             Assert.NotNull(service.DescribeCode(vehicle.Entries[0], results[0].Dtcs[0]));
+            // The trouble code report keeps each module's codes with their descriptions.
+            LogFiles.EnsureDirectories(); // as the application host does at start
+            LogFiles.WriteDtcsLog(new System.Collections.Generic.Dictionary<string, string>(), service, results);
+            var saved = new System.IO.DirectoryInfo(LogFiles.DtcsDirectory).GetFiles().OrderBy(file => file.LastWriteTimeUtc).Last();
+            EcuDtc savedCode = DtcsFile.Load(saved.FullName).EcusDtcs.Single().Dtcs.Single();
+            Assert.Equal((results[0].Dtcs[0].ToString(), service.DescribeCode(vehicle.Entries[0], results[0].Dtcs[0])), (savedCode.Code, savedCode.Description));
             await service.UnloadAsync(results);
             Assert.Equal(TroubleCodeService.UnloadResult.Unloaded, results[0].Outcome);
             Assert.Empty((await service.LoadAsync())[0].Dtcs);
