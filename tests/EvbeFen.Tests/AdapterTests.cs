@@ -226,7 +226,7 @@ public class AdapterTests
 
     // Generation A's state manager connects to the first interface its caller lets through (the USB
     // connect screen asks for the USB permission) over its transport (as the application host gives it),
-    // reads the interface's details, hands out the link for the stress test and lets the interface go.
+    // reads the interface's details, names it, hands out the link for the stress test and lets the interface go.
     [Fact]
     public void GenerationAStateManagerConnectsReadsTheInterfaceAndReleasesIt()
     {
@@ -238,6 +238,8 @@ public class AdapterTests
             Assert.True(details.Enabled);
             Assert.Equal("2.6.0", details.Label);
             Assert.Equal("0", details.Token);
+            manager.SetVehicleAsync("R2").Wait(); // the interface settings' new name, kept as its label
+            Assert.Equal("R2", manager.ReadDiagnosticsAsync().Result.Username);
             Assert.True(manager.CreateVehicleLink() != null);
             Assert.True(manager.IsVehicleReachable());
         }
@@ -247,6 +249,32 @@ public class AdapterTests
         }
         Assert.False(manager.HasInterface);
         Assert.False(manager.Transport.IsReady);
+    }
+
+    // Generation A's link test page runs the stress test over the connected interface (2250 echoed
+    // packets of 8 to 2048 bytes) and shows it passed.
+    [Fact]
+    public void GenerationALinkTestPassesOverTheConnectedInterface()
+    {
+        var manager = ConnectManager();
+        try
+        {
+            var activity = new AndroidX.AppCompat.App.AppCompatActivity();
+            activity.SetTheme(host.ViewtifulSettings.StyleResourceId);
+            var navigation = new EvbeFen.Android.Viewtiful.NavigationController(new PageStatusFragment()) { Activity = activity, ApplicationContext = host };
+            navigation.InvokeInit();
+            navigation.DoLoadView();
+            var page = navigation.TopViewController.View;
+            page.FindViewById<Button>(DrareTo.Resource.Id.retry_button).PerformClick();
+            for (int wait = 0; page.FindViewById(DrareTo.Resource.Id.result_layout).Visibility != Android.Views.ViewStates.Visible && wait < 1200; wait++)
+                System.Threading.Thread.Sleep(100);
+            Assert.Equal(StringTable.GetString(103371), page.FindViewById<TextView>(DrareTo.Resource.Id.result_text_view).Text);
+            Assert.False(manager.NeedsCompatibilityCheck);
+        }
+        finally
+        {
+            manager.Disconnect();
+        }
     }
 
     // Generation A's remote bridge relays a remote end's adapter requests to the interface picked from its list.
