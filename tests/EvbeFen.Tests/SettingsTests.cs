@@ -150,6 +150,32 @@ public class SettingsTests
         }
     }
 
+    // Generation B's tester mode page: its switch turns resource updates off; leaving tester mode turns them back
+    // on, saves both and closes the page.
+    [Fact]
+    public void LeavingTesterModeTurnsResourceUpdatesBackOnAndClosesThePage()
+    {
+        Looper.PrepareMainLooper();
+        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        LoggingPreferencesManager.Instance.Settings.TesterMode = true;
+        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+        RunLoop();
+        ActivityThread.Current.Top.StartActivity(new Intent(app, typeof(TesterModeActivity)));
+        RunLoop();
+        var list = ActivityThread.Current.Top.FindViewById<ListView>(Resource.Id.listview);
+        ((Switch)list.GetChildAt(0)).PerformClick();
+        Assert.False(DrareTo.Settings.Load().UseResourceUpdates);
+        Pick(Resource.Id.listview, 8);
+        var saved = DrareTo.Settings.Load();
+        Assert.True(saved.UseResourceUpdates);
+        Assert.False(saved.TesterMode);
+        Assert.IsType<EcuConnectActivity>(ActivityThread.Current.Top);
+        ActivityThread.Current.Top.Finish();
+        RunLoop();
+    }
+
     // The tuner the cloud gives names the app's theme (ModelParser's six tuners are the factory's six themes).
     [Fact]
     public void TheTunerChosenGivesTheAppItsThemeAndNoTunerTheDefault()
