@@ -169,7 +169,7 @@ class TesterModeActivity : PresenterActivity
                 throw new System.Exception("EvbeFen Cloud API Error: " + (int)result);
             }
 
-            LoggingPreferencesManager.Instance.LoadResource("Update Profile");
+            LoggingPreferencesManager.Instance.LoadResource("Evo_Combo_Map_2_0T_VF57");
             StartActivityOnce(typeof(CanSnifferActivity), 0);
         }
         catch (System.Exception e)
