@@ -34,6 +34,16 @@ partial class ApplicationHost : Application
         LogFiles.EnsureDirectories();
         ApplySettingsTuner();
         StartSettingsManager();
+        CreateNotificationChannel();
+    }
+
+    /// <summary>
+    /// The channel the logging service posts on (ChannelIds.DataLog), made as MainApplication makes it.
+    /// </summary>
+    void CreateNotificationChannel()
+    {
+        if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
+            ((NotificationManager)GetSystemService(NotificationService)).CreateNotificationChannel(new NotificationChannel(ChannelIds.DataLog, "General Notifications", NotificationImportance.Default));
     }
 
     /// <summary>

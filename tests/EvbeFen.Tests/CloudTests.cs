@@ -332,33 +332,34 @@ public class StoreMapStartTests
     }
 }
 
-// The foreground services the logging screens start while a log is written (LocationTracker: generation B,
-// LocationLoggerBase: generation A), started as those start them: each posts its ongoing notification.
+// The foreground services the logging screens start while a log is written (LocationLoggerBase: generation A,
+// LocationTracker: generation B), started as those start them under their generation's app: each posts its ongoing
+// notification on the channel its app makes at start.
 [Collection("Android device")]
 public class ForegroundServiceTests
 {
+    static string[] Posted(Action start)
+    {
+        var console = Console.Out;
+        var output = new StringWriter();
+        Console.SetOut(output);
+        try { start(); }
+        finally { Console.SetOut(console); }
+        return output.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd('\r')).Where(l => l.StartsWith("[notification]")).ToArray();
+    }
+
     [Fact]
     public void LoggingServicesPostTheirOngoingNotification()
     {
         Android.OS.Looper.PrepareMainLooper();
-        if (Android.App.ActivityThread.Current.Application is not MainApplication)
-            Android.App.ActivityThread.Current.Bind(new MainApplication(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer));
-        var app = Android.App.ActivityThread.Current.Application;
-        var console = Console.Out;
-        var output = new StringWriter();
-        Console.SetOut(output);
-        try
-        {
-            app.StartService(new Android.Content.Intent(app, typeof(SilentForegroundService)));
-            app.StartService(new Android.Content.Intent(app.ApplicationContext, typeof(ForegroundNotificationService)));
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        Assert.Equal(new[] { "[notification] ResourceText_860975: ResourceText_860954", "[notification] DataTalk: Running in background" },
-            output.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd('\r')).Where(l => l.StartsWith("[notification]")));
-        Assert.True(app.StopService(new Android.Content.Intent(app, typeof(SilentForegroundService))));
-        Assert.True(app.StopService(new Android.Content.Intent(app.ApplicationContext, typeof(ForegroundNotificationService))));
+        var thread = Android.App.ActivityThread.Current;
+        thread.Bind(new ApplicationHost(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer));
+        Assert.Equal(new[] { "[notification] DataTalk: Running in background" },
+            Posted(() => thread.Application.StartService(new Android.Content.Intent(thread.Application.ApplicationContext, typeof(ForegroundNotificationService)))));
+        Assert.True(thread.Application.StopService(new Android.Content.Intent(thread.Application.ApplicationContext, typeof(ForegroundNotificationService))));
+        thread.Bind(new MainApplication(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer));
+        Assert.Equal(new[] { "[notification] ResourceText_860975: ResourceText_860954" },
+            Posted(() => thread.Application.StartService(new Android.Content.Intent(thread.Application, typeof(SilentForegroundService)))));
+        Assert.True(thread.Application.StopService(new Android.Content.Intent(thread.Application, typeof(SilentForegroundService))));
     }
 }

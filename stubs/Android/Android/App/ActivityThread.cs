@@ -30,6 +30,7 @@ namespace Android.App
         public void Bind(Application application)
         {
             Application = application;
+            NotificationManager.Channels.Clear();
             application.OnCreate();
         }
 

@@ -5,6 +5,7 @@ namespace Android.App
     {
         public string Title { get; set; }
         public string Text { get; set; }
+        public string ChannelId { get; set; }
         public override string ToString() => Title + (Text != null ? ": " + Text : "");
     }
 }

@@ -14,7 +14,13 @@ namespace Android.App
         public virtual void OnCreate() { }
         public virtual StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
         public virtual void OnDestroy() { }
-        public void StartForeground(int id, Notification notification) => Console.WriteLine($"[notification] {notification}");
+        // As on API 26 and later, a foreground notification must go to a channel the app has made.
+        public void StartForeground(int id, Notification notification)
+        {
+            if (!NotificationManager.Channels.Contains(notification.ChannelId))
+                throw new InvalidOperationException("Bad notification for startForeground: no channel " + notification.ChannelId);
+            Console.WriteLine($"[notification] {notification}");
+        }
         public void StopForeground(bool removeNotification) { }
         public void StopSelf() => ActivityThread.Current.StopService(new Intent(this, GetType()));
     }

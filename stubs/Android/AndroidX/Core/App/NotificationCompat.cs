@@ -10,7 +10,7 @@ namespace AndroidX.Core.App
         {
             readonly Notification notification = new Notification();
 
-            public Builder(Context context, string channelId) { }
+            public Builder(Context context, string channelId) { notification.ChannelId = channelId; }
 
             public Builder SetContentTitle(string title) { notification.Title = title; return this; }
             public Builder SetContentText(string text) { notification.Text = text; return this; }
