@@ -216,6 +216,24 @@ public class LoggingTests
         Assert.Throws<System.ArgumentException>(() => DashboardColors2.ParseColor("12345", Android.Graphics.Color.Black));
     }
 
+    // A log profile (generation A) applies at once only when the vehicle logs each parameter it names, by ECU, name and unit.
+    [Fact]
+    public void LogProfileIsValidOnlyWhenTheVehicleLogsEachOfItsParameters()
+    {
+        var boost = new AnalogLogParam { Name = "Boost", EcuType = EcuType.Ecm, Scaling = new AnalogScaling { UnitName = "bar" } };
+        var validator = new ParamValidator(new LogParam[] { boost });
+        string path = Path.GetTempFileName();
+        var profile = new LogProfile { Name = "Track" };
+        profile.ParamRefs.Add(new ParamRef { Name = "Boost", Unit = "bar", EcuType = EcuType.Ecm });
+        profile.Save(path);
+        Assert.True(validator.ValidateFile(path));
+        profile.ParamRefs.Add(new ParamRef { Name = "Boost", Unit = "psi", EcuType = EcuType.Ecm });
+        profile.Save(path);
+        Assert.Equal("Track", LogProfile.Load(path).Name);
+        Assert.False(validator.ValidateFile(path));
+        File.Delete(path);
+    }
+
     class ObdEcu : ProtocolHandler2
     {
         byte[] request;

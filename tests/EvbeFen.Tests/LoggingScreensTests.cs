@@ -1,0 +1,133 @@
+using System;
+using System.IO;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+using DrareTo;
+using EvbeFen.Logging;
+using EvbeFen.XmlFiles;
+using Xunit;
+
+// Generation B's dashboard, units and measurement screens as the host runs them (those that need no vehicle).
+[Collection("Android device")]
+public class LoggingScreensTests
+{
+    static void RunLoop()
+    {
+        while (Looper.MainLooper.RunPending() > 0) { }
+    }
+
+    // The start: the launcher first (a screen opened first is sent back to it).
+    static Application Start()
+    {
+        Looper.PrepareMainLooper();
+        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+        RunLoop();
+        return app;
+    }
+
+    static Activity Open(Application app, Type activity)
+    {
+        app.StartActivity(new Intent(app, activity));
+        RunLoop();
+        return ActivityThread.Current.Top;
+    }
+
+    static void Pick(ListView list, int row)
+    {
+        list.PerformItemClick(list.GetChildAt(row), row, row);
+        RunLoop();
+    }
+
+    // The name of each row (its first text).
+    static System.Collections.Generic.List<string> Rows(ListView list) =>
+        Enumerable.Range(0, list.ChildCount).Select(i => ((TextView)((ViewGroup)list.GetChildAt(i)).GetChildAt(0)).Text).ToList();
+
+    static void Answer(DialogButtonType button)
+    {
+        ((Android.App.AlertDialog)ActivityThread.Current.TopDialog).GetButton((int)button).PerformClick();
+        RunLoop();
+    }
+
+    static void FinishAll()
+    {
+        while (ActivityThread.Current.Top is Activity top)
+        {
+            top.Finish();
+            RunLoop();
+        }
+    }
+
+    [Fact]
+    public void MyFilesListsADashboardOpensItsDetailsAndDeletesItOnlyOnConfirmation()
+    {
+        var app = Start();
+        string name = "Track day " + Guid.NewGuid().ToString("N");
+        string dir = DashboardFileStore.CreateDashboard(411, 731, 30, name, XmlDashboardOrientation.Portrait, EcuProfile.GetNames()[0], new LogParam[0]);
+        ActivityThread.Current.Top.FindViewById<Button>(Resource.Id.ButtonFiles).PerformClick();
+        RunLoop();
+
+        // My files' row 3 is the dashboards; the dashboard's row opens its details, which show its name.
+        Pick(ActivityThread.Current.Top.FindViewById<ListView>(Resource.Id.mainPage_listView), 3);
+        var list = ActivityThread.Current.Top.FindViewById<ListView>(Resource.Id.DashboardSelectScreen_DashboardList);
+        Pick(list, Rows(list).IndexOf(name));
+        var details = Assert.IsType<DashboardActivity3>(ActivityThread.Current.Top);
+        Assert.Equal(name, ((EvbeFen.Android.QuickListNameValue)((EvbeFen.Android.QuickListAdapter)details.FindViewById<ListView>(Resource.Id.ListItems).Adapter)[0]).Value);
+
+        // Delete asks first: the negative button keeps the folder, the positive one deletes it and the list drops it.
+        var delete = ActivityThread.Current.OptionsMenu(details).FindItem(Resource.Id.MenuDeleteFiles);
+        details.OnOptionsItemSelected(delete);
+        Answer(DialogButtonType.Negative);
+        Assert.True(Directory.Exists(dir));
+        details.OnOptionsItemSelected(delete);
+        Answer(DialogButtonType.Positive);
+        Assert.False(Directory.Exists(dir));
+        var manager = Assert.IsType<DashboardActivity2>(ActivityThread.Current.Top);
+        Assert.DoesNotContain(name, Rows(manager.FindViewById<ListView>(Resource.Id.DashboardSelectScreen_DashboardList)));
+        FinishAll();
+    }
+
+    [Fact]
+    public void ANewDashboardIsNotMadeWithoutAName()
+    {
+        var app = Start();
+        var create = Open(app, typeof(CreateDashboardActivity));
+        var ok = create.FindViewById<Button>(Resource.Id.CreateDashboardOk);
+        Assert.False(ok.Enabled);
+        create.FindViewById<EditText>(Resource.Id.CreateDashboardName).Text = "Track day";
+        Assert.True(ok.Enabled);
+        create.FindViewById<EditText>(Resource.Id.CreateDashboardName).Text = "";
+        Assert.False(ok.Enabled);
+        FinishAll();
+    }
+
+    [Fact]
+    public void AUnitPickedIsSavedAndShownWhenTheUnitsReopen()
+    {
+        var app = Start();
+        var before = LoggingPreferencesManager.Instance.Settings.Units.PressureUnit;
+        string Pressure(Activity units) =>
+            ((EvbeFen.Android.QuickListNameValue)((EvbeFen.Android.QuickListAdapter)units.FindViewById<ListView>(Resource.Id.quickSettingsFeatureList).Adapter)[1]).Value;
+
+        // Row 1 is the pressure unit; its dialog lists bar, psi, hPa.
+        var units = Open(app, typeof(UnitsActivity));
+        Pick(units.FindViewById<ListView>(Resource.Id.quickSettingsFeatureList), 1);
+        var choices = ((Android.App.AlertDialog)ActivityThread.Current.TopDialog).ListView;
+        choices.PerformItemClick(choices.GetChildAt(1), 1, 1);
+        RunLoop();
+        Assert.Equal(EvbeFen.Units.Unit.Psi, DrareTo.Settings.Load().Units.PressureUnit);
+        units.Finish();
+        RunLoop();
+        Assert.Equal("psi", Pressure(Open(app, typeof(UnitsActivity))));
+        LoggingPreferencesManager.Instance.Settings.Units.PressureUnit = before;
+        LoggingPreferencesManager.Instance.Settings.Save();
+        FinishAll();
+    }
+}
