@@ -130,4 +130,24 @@ public class LoggingScreensTests
         LoggingPreferencesManager.Instance.Settings.Save();
         FinishAll();
     }
+
+    // The chart editor hands its chart to the channel list (as WidgetConfigActivity2 does): a channel added and saved joins it.
+    [Fact]
+    public void AChannelAddedToAChartAndSavedIsKept()
+    {
+        var app = Start();
+        var chart = new XmlDashboardChartInstrument();
+        ChannelsActivity.Instrument = chart;
+        var channels = Open(app, typeof(ChannelsActivity));
+        Assert.Equal(ViewStates.Visible, channels.FindViewById<TextView>(Resource.Id.Message).Visibility);
+        channels.OnOptionsItemSelected(ActivityThread.Current.OptionsMenu(channels).FindItem(Resource.Id.action_add_channel));
+        RunLoop();
+        var channel = Assert.IsType<ChannelActivity>(ActivityThread.Current.Top);
+        channel.OnOptionsItemSelected(ActivityThread.Current.OptionsMenu(channel).FindItem(Resource.Id.action_save));
+        RunLoop();
+        Assert.Same(channels, ActivityThread.Current.Top);
+        Assert.Single(chart.Channels);
+        Assert.Equal(1, channels.FindViewById<ListView>(Resource.Id.ListView).ChildCount);
+        FinishAll();
+    }
 }
