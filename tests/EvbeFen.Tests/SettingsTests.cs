@@ -176,6 +176,20 @@ public class SettingsTests
         RunLoop();
     }
 
+    // Generation A's Bluetooth name (SettingsScreen2.OnInterfaceNameChanged): the interface's stored passcode follows it
+    // to its new name, and an older entry under that name gives way.
+    [Fact]
+    public void ARenamedInterfaceKeepsItsPasscodeUnderItsNewName()
+    {
+        var settings = new DrareTo.Settings();
+        settings.SetInterfacePasscode("BT:LANSAVEX-1", "1234");
+        settings.SetInterfacePasscode("BT:Garage", "9999");
+        settings.ChangeInterfaceName("BT:LANSAVEX-1", "BT:Garage");
+        Assert.Equal("1234", settings.PasscodeForInterface("BT:Garage"));
+        Assert.Null(settings.PasscodeForInterface("BT:LANSAVEX-1"));
+        Assert.Single(settings.Interfaces);
+    }
+
     // The tuner the cloud gives names the app's theme (ModelParser's six tuners are the factory's six themes).
     [Fact]
     public void TheTunerChosenGivesTheAppItsThemeAndNoTunerTheDefault()
