@@ -190,6 +190,46 @@ public class SettingsTests
         Assert.Single(settings.Interfaces);
     }
 
+    // Generation A's saved-file list of a kind (its My files rows are tagged and matched under two hidden ids): a
+    // performance result opens its details, and is deleted only once the question is answered yes.
+    [Fact]
+    public void GenerationAsFileListOpensAResultAndDeletesItOnlyOnConfirmation()
+    {
+        Looper.PrepareMainLooper();
+        var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        SettingsManager.Instance.Settings.IsFirstRun = false;
+        System.IO.Directory.CreateDirectory(LogFiles.PerfDirectory);
+        // The name the results folder lists (its search pattern: the hidden strings' placeholders).
+        string path = System.IO.Path.Combine(LogFiles.PerfDirectory, StringTable.GetString(140007) + StringTable.GetString(142143));
+        new PerformanceFile { Comment = "dry road" }.Save(path);
+        app.StartActivity(new Intent(app, typeof(DrareTo.MainActivity)));
+        RunLoop();
+        var start = (DrareTo.MainActivity)ActivityThread.Current.Top;
+        var navigation = (NavigationController)start.ViewController;
+        var files = new LogListController { LogType = FileKind.Perf };
+        navigation.PushViewController(files, false);
+        RunLoop();
+        var list = files.View.FindViewById<ListView>(Resource.Id.item_list);
+        Assert.Equal(1, list.Adapter.Count);
+        list.PerformItemClick(list.GetChildAt(0), 0, 0);
+        RunLoop();
+        var details = Assert.IsType<FileDetailsScreen>(navigation.TopViewController);
+        Assert.Contains("dry road", Enumerable.Range(0, details.View.FindViewById<ListView>(Resource.Id.item_list).ChildCount)
+            .Select(i => First<TextView>(details.View.FindViewById<ListView>(Resource.Id.item_list).GetChildAt(i))?.Text));
+        var delete = ActivityThread.Current.OptionsMenu(start).FindItem(Resource.Id.menu_delete);
+        start.OnOptionsItemSelected(delete);
+        Answer(DialogButtonType.Negative);
+        Assert.True(System.IO.File.Exists(path));
+        start.OnOptionsItemSelected(delete);
+        Answer(DialogButtonType.Positive);
+        Assert.False(System.IO.File.Exists(path));
+        Assert.Same(files, navigation.TopViewController);
+        Assert.Equal(0, files.View.FindViewById<ListView>(Resource.Id.item_list).Adapter.Count);
+        start.Finish();
+        RunLoop();
+    }
+
     // The tuner the cloud gives names the app's theme (ModelParser's six tuners are the factory's six themes).
     [Fact]
     public void TheTunerChosenGivesTheAppItsThemeAndNoTunerTheDefault()

@@ -51,6 +51,8 @@ namespace DrareTo {
 			public const int InputValue = 2131165428;
 			public const int item_list = 2131230852;
 			public const int landscape_button = 2131230847;
+			public const int list_progress_panel = 2131230909;
+			public const int list_status_text = 2131230910;
 			public const int ListItems = 2131165303;
 			public const int menu_delete = 2131230809;
 			public const int menu_done = 2131230812;
