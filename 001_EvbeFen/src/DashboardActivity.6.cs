@@ -111,6 +111,7 @@ partial class DashboardActivity : PresenterActivity {
 			Writer.Channels = gauges.Select<LogMessage, LogMessage>( ConvertLogParams ).ToArray<LogMessage>();
 			// Bindings are built from Writer.LogParams, so this must run after Channels is set.
 			RebuildInstrumentBindings();
+			base.StartLogging();
 		}
 
 		void RebuildInstrumentBindings() {

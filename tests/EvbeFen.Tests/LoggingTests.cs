@@ -1,3 +1,4 @@
+using System.Linq;
 using System.IO;
 using System.Collections.Generic;
 using EvbeFen;
@@ -344,6 +345,65 @@ public class LoggingOverAdapterTests
         }
         finally
         {
+            channel.StartSession();
+        }
+    }
+
+    static IEnumerable<Android.Views.View> ViewsOf(Android.Views.View view)
+    {
+        yield return view;
+        if (view is Android.Views.ViewGroup group)
+            for (int i = 0; i < group.ChildCount; i++)
+                foreach (var child in ViewsOf(group.GetChildAt(i)))
+                    yield return child;
+    }
+
+    // Generation B's live dashboard: its default dashboard gauges the engine speed and shows what the vehicle sends.
+    // The hub can't load the vehicle and its handler with the placeholders (see README), so they are set as its load leaves them.
+    [Fact]
+    public void LiveDashboardGaugeShowsTheEngineSpeedOfTheVehicle()
+    {
+        var channel = Connect();
+        Android.OS.Looper.PrepareMainLooper();
+        var app = new MainApplication(System.IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
+        Android.App.ActivityThread.Current.Bind(app);
+        var manager = LoggingPreferencesManager.Instance;
+        manager.Settings.IsFirstRun = false;
+        var session = typeof(LoggingPreferencesManager).BaseType;
+        void RunLoop() { while (Android.OS.Looper.MainLooper.RunPending() > 0) { } }
+        try
+        {
+            channel.EndSession();
+            app.StartActivity(new Android.Content.Intent(app, typeof(EcuConnectActivity)).SetAction(Android.Content.Intent.ActionMain).AddCategory(Android.Content.Intent.CategoryLauncher));
+            RunLoop();
+            var vehicle = new Vehicle();
+            var rpm = new AnalogLogParam { Name = "Rpm", EcuType = EcuType.Ecm, ReadMethod = ParameterNames.NameFor514, ReadAddress = 0x03F40C, DataType = DataType.UInt16,
+                Scaling = new AnalogScaling { UnitName = "rpm", Multiplier = 0.25f } };
+            session.GetProperty("Catalog").SetValue(manager, vehicle);
+            ((Dictionary<EcuDefinition, LogParam[]>)typeof(LoggingPreferencesManager).GetField("logParamsByEcu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(manager))[vehicle.Modules[0]] = new LogParam[] { rpm };
+            session.GetProperty("Device").SetValue(manager, new DashboardFileStore(channel, vehicle));
+            app.StartActivity(new Android.Content.Intent(app, typeof(DashboardActivity)));
+            RunLoop();
+            var gauge = ViewsOf(Android.App.ActivityThread.Current.Top.Window.DecorView).OfType<DrareTo.DashboardGaugeWidgetView>().Single(g => g.NameLabel.Text == "Rpm");
+            for (int i = 0; i < 50 && !int.TryParse(gauge.ValueLabel.Text, out _); i++)
+            {
+                Android.OS.Looper.MainLooper.WaitForPost(100);
+                RunLoop();
+            }
+            Assert.InRange(int.Parse(gauge.ValueLabel.Text), 800, 3200);
+        }
+        finally
+        {
+            while (Android.App.ActivityThread.Current.Top is Android.App.Activity top)
+            {
+                top.Finish();
+                RunLoop();
+            }
+            session.GetProperty("Device").SetValue(manager, null);
+            session.GetProperty("Catalog").SetValue(manager, null);
+            foreach (string dashboard in DashboardFileStore.GetDashboardDirectories())
+                if (DashboardFileStore.LoadDashboardFile(dashboard).VehicleId == "")
+                    DashboardFileStore.DeleteDirectory(dashboard);
             channel.StartSession();
         }
     }
