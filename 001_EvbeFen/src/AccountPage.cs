@@ -34,7 +34,7 @@ class AccountPage : HudViewControllerBase
     /// </summary>
     private bool isLoggedIn => Instance.Settings.Account.AccessToken != null;
 
-    public override void Init() { base.Init(); this.Title = GetString( 82020 ); }
+    public override void Init() { base.Init(); this.Title = StringTable.GetString( 82020 ); }
 
     public override void ViewDidLoad()
     {
@@ -114,7 +114,7 @@ class AccountPage : HudViewControllerBase
         }
         catch ( Exception ex )
         {
-            Trace.TraceError( GetString( 82132 ) + ex.Message );
+            Trace.TraceError( StringTable.GetString( 82132 ) + ex.Message );
         }
 
         // Clear and save run after the try block, so a network failure cannot leave a stale token

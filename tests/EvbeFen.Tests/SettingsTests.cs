@@ -230,6 +230,31 @@ public class SettingsTests
         RunLoop();
     }
 
+    // Generation A's help page (from the settings list's tester mode row, tagged and matched under two hidden ids): with no
+    // tuner e-mail it says so, and a link the device has no app for is told as a message.
+    [Fact]
+    public void HelpTellsWhenTheTunerHasNoEmailOrNoAppOpensTheLink()
+    {
+        var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        SettingsManager.Instance.Settings.Tuner.Email = null;
+        var activity = new AppCompatActivity();
+        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
+        var help = new SupportController();
+        var navigation = new NavigationController(help) { Activity = activity };
+        navigation.InvokeInit();
+        navigation.DoLoadView();
+        string Shown(int button)
+        {
+            help.View.FindViewById<Button>(button).PerformClick();
+            var dialog = (AndroidX.AppCompat.App.AlertDialog)ActivityThread.Current.TopDialog;
+            dialog.Dismiss();
+            return First<TextView>(dialog.Window.DecorView).Text;
+        }
+        Assert.Equal(StringTable.GetString(118382), Shown(Resource.Id.support_tuner_button));
+        Assert.Equal(StringTable.GetString(118321), Shown(Resource.Id.support_link_button));
+    }
+
     // The tuner the cloud gives names the app's theme (ModelParser's six tuners are the factory's six themes).
     [Fact]
     public void TheTunerChosenGivesTheAppItsThemeAndNoTunerTheDefault()

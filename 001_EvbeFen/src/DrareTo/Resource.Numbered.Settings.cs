@@ -79,6 +79,8 @@ namespace DrareTo {
 			public const int SingleImageButton = 2131165395;
 			public const int software_color = 2131230842;
 			public const int software_color_layout = 2131230802;
+			public const int support_link_button = 2131230816;
+			public const int support_tuner_button = 2131230991;
 		}
 		public partial class Layout {
 			public const int about_screen = 2131427526;
@@ -93,6 +95,7 @@ namespace DrareTo {
 			public const int list_activity = 2131296360;
 			public const int list_screen = 2131427528;
 			public const int settings_page = 2131427375;
+			public const int support_screen = 2131427412;
 			public const int text_entry_screen = 2131427376;
 		}
 		public partial class Menu {
