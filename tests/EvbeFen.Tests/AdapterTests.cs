@@ -105,14 +105,16 @@ public class AdapterTests
         }
     }
 
-    // The interface's PIN from generation A's passcode settings: none at first, so a new one is asked and
-    // repeated, and set on the interface; then the old one is asked first, and a wrong one is refused. Three
-    // wrong ones in a row lock the interface out, which generation B reads as LookupResult in the same order.
+    // The interface's PIN: connecting, generation A's hub finds none and has one set up (the new one
+    // entered twice), sets it on the interface and goes on with it stored; then the passcode settings ask
+    // for the old one first, and a wrong one is refused. Three wrong ones in a row lock the interface out,
+    // which generation B reads as LookupResult in the same order.
     // (The stand-in keeps the PIN while it runs: this needs a fresh one, as .ci/run starts.)
     [Fact]
     public void WrongAdapterPinIsRefusedAndTheRightOneUnlocks()
     {
         var manager = ConnectManager();
+        Looper.PrepareMainLooper();
         try
         {
             var activity = new AndroidX.AppCompat.App.AppCompatActivity();
@@ -120,20 +122,29 @@ public class AdapterTests
             var navigation = new EvbeFen.Android.Viewtiful.NavigationController(new PinEntryScreen()) { Activity = activity, ApplicationContext = host };
             navigation.InvokeInit();
             navigation.DoLoadView();
+            void Until(Func<bool> done)
+            {
+                for (int wait = 0; !done() && wait < 250; wait++)
+                {
+                    Looper.MainLooper.RunPending();
+                    System.Threading.Thread.Sleep(20);
+                }
+            }
             void Enter(string pin)
             {
                 foreach (char digit in pin)
                     navigation.TopViewController.View.FindViewById<Button>(DrareTo.Resource.Id.pin_key_0 + (digit == '0' ? 0 : digit - '0')).PerformClick();
             }
-            bool changed = false;
-            var settings = new PasscodeSettingsScreen("USB:/dev/bus/usb/001/002", navigation);
-            settings.PasscodeChanged += (s, e) => changed = true;
             Assert.False(manager.IsLinkActive());
-            settings.ShowPage(manager.IsLinkActive());
+            var hub = new MainViewController { AccountId = "USB:/dev/bus/usb/001/002" };
+            navigation.PushViewController(hub, false);
+            Until(() => navigation.TopViewController is MainViewController2);
+            navigation.TopViewController.View.FindViewById<Button>(DrareTo.Resource.Id.continue_button).PerformClick();
             Enter("4321");
             Enter("4321");
-            Assert.True(changed);
+            Until(() => navigation.TopViewController == hub && hub.View.FindViewById<TextView>(DrareTo.Resource.Id.error_text).Text == StringTable.GetString(88848)); // on to the vehicle
             Assert.True(manager.IsLinkActive());
+            Assert.Equal("4321", SettingsManager.Instance.Settings.PasscodeForInterface("USB:/dev/bus/usb/001/002"));
             new PasscodeSettingsScreen("USB:/dev/bus/usb/001/002", navigation).ShowPage(manager.IsLinkActive());
             Enter("1234");
             Assert.Equal(StringTable.GetString(117249), ((PinEntryScreen)navigation.TopViewController).StatusText);
