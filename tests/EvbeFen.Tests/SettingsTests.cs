@@ -255,6 +255,32 @@ public class SettingsTests
         Assert.Equal(StringTable.GetString(118321), Shown(Resource.Id.support_link_button));
     }
 
+    // Generation A's account page (from the settings list's account row, tagged and matched under two hidden ids): log out
+    // ends signed out here even when the server call fails, and the page shows the log-in buttons again.
+    [Fact]
+    public void LoggingOutClearsTheAccountEvenWhenTheServerCallFails()
+    {
+        Looper.PrepareMainLooper();
+        var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        SettingsManager.Instance.Settings.Account.Email = "driver@example.com";
+        SettingsManager.Instance.Settings.Account.AccessToken = "token";
+        var activity = new AppCompatActivity();
+        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
+        var account = new AccountPage();
+        var navigation = new NavigationController(account) { Activity = activity };
+        navigation.InvokeInit();
+        navigation.DoLoadView();
+        Assert.Equal(ViewStates.Gone, account.View.FindViewById<Button>(Resource.Id.login_button).Visibility);
+        account.View.FindViewById<Button>(Resource.Id.log_out_button).PerformClick();
+        for (int i = 0; i < 100 && DrareTo.Settings.Load().Account.AccessToken != null; i++)
+            Looper.MainLooper.WaitForPost(50);
+        RunLoop();
+        Assert.Null(DrareTo.Settings.Load().Account.AccessToken);
+        Assert.Equal(ViewStates.Visible, account.View.FindViewById<Button>(Resource.Id.login_button).Visibility);
+        Assert.Equal(ViewStates.Gone, account.View.FindViewById<Button>(Resource.Id.log_out_button).Visibility);
+    }
+
     // The tuner the cloud gives names the app's theme (ModelParser's six tuners are the factory's six themes).
     [Fact]
     public void TheTunerChosenGivesTheAppItsThemeAndNoTunerTheDefault()

@@ -6,6 +6,7 @@ namespace DrareTo {
 			public const int a_slider = 2131230727;
 			public const int a_value = 2131230728;
 			public const int about_label = 2131230976;
+			public const int account_email_label = 2131230721;
 			public const int AddImageButton = 2131165237;
 			public const int AlphaLabel = 2131165189;
 			public const int AlphaSeekBar = 2131165190;
@@ -13,6 +14,7 @@ namespace DrareTo {
 			public const int b_description = 2131230737;
 			public const int b_slider = 2131230738;
 			public const int b_value = 2131230739;
+			public const int choose_tuner_button = 2131230783;
 			public const int background_color_preview = 2131230788;
 			public const int background_color_type = 2131230946;
 			public const int BackgroundImageView = 2131165357;
@@ -54,6 +56,7 @@ namespace DrareTo {
 			public const int list_progress_panel = 2131230909;
 			public const int list_status_text = 2131230910;
 			public const int ListItems = 2131165303;
+			public const int log_out_button = 2131230857;
 			public const int menu_delete = 2131230809;
 			public const int menu_done = 2131230812;
 			public const int menu_share = 2131230954;
@@ -74,6 +77,7 @@ namespace DrareTo {
 			public const int RedSeekBar = 2131165369;
 			public const int RedValue = 2131165370;
 			public const int RemoveImageButton = 2131165371;
+			public const int remove_tuner_button = 2131230850;
 			public const int save_button = 2131230798;
 			public const int single_mode_button = 2131230956;
 			public const int SingleImageButton = 2131165395;
@@ -81,9 +85,11 @@ namespace DrareTo {
 			public const int software_color_layout = 2131230802;
 			public const int support_link_button = 2131230816;
 			public const int support_tuner_button = 2131230991;
+			public const int switch_account_button = 2131230807;
 		}
 		public partial class Layout {
 			public const int about_screen = 2131427526;
+			public const int account_screen = 2131427404;
 			public const int background_image_activity = 2131296276;
 			public const int background_image_screen = 2131427373;
 			public const int color_picker_screen = 2131427364;
@@ -97,6 +103,7 @@ namespace DrareTo {
 			public const int settings_page = 2131427375;
 			public const int support_screen = 2131427412;
 			public const int text_entry_screen = 2131427376;
+			public const int tuner_settings_screen = 2131427534;
 		}
 		public partial class Menu {
 			public const int file_actions = 2131558401;
