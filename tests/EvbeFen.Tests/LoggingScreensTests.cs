@@ -47,8 +47,11 @@ public class LoggingScreensTests
     }
 
     // The name of each row (its first text).
+    static string TextOf(View view) => view is TextView text ? text.Text :
+        view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(i => TextOf(group.GetChildAt(i))).FirstOrDefault(t => t != null) : null;
+
     static System.Collections.Generic.List<string> Rows(ListView list) =>
-        Enumerable.Range(0, list.ChildCount).Select(i => ((TextView)((ViewGroup)list.GetChildAt(i)).GetChildAt(0)).Text).ToList();
+        Enumerable.Range(0, list.ChildCount).Select(i => TextOf(list.GetChildAt(i))).ToList();
 
     static void Answer(DialogButtonType button)
     {
@@ -148,6 +151,22 @@ public class LoggingScreensTests
         Assert.Same(channels, ActivityThread.Current.Top);
         Assert.Single(chart.Channels);
         Assert.Equal(1, channels.FindViewById<ListView>(Resource.Id.ListView).ChildCount);
+        FinishAll();
+    }
+
+    // A widget kind picked (its row is tagged with its title) opens that kind's editor on a new widget.
+    [Fact]
+    public void AWidgetKindPickedOpensItsEditorOnANewWidget()
+    {
+        var app = Start();
+        var colours = new XmlDashboardColors();
+        AddWidgetActivity.Colors = colours;
+        var add = Open(app, typeof(AddWidgetActivity));
+        var kinds = add.FindViewById<ListView>(Resource.Id.instruments_listview);
+        Pick(kinds, Rows(kinds).IndexOf("Add mark button"));
+        Assert.IsType<WidgetConfigActivity4>(ActivityThread.Current.Top);
+        Assert.NotNull(WidgetConfigActivity4.AddMarkButtonWidget);
+        Assert.Same(colours, WidgetConfigActivity4.DashboardColors);
         FinishAll();
     }
 }
