@@ -208,8 +208,8 @@ public class AdapterTests
         }
     }
 
-    // The CAN sniffer's logger records the frames on the bus that its filter lets through (here all of
-    // them: the modules' broadcast values), 19 bytes a frame.
+    // The CAN sniffer's logger (the handler generation B's tester page loads) records the frames on the bus
+    // that its filter lets through (here all of them: the modules' broadcast values), 19 bytes a frame.
     [Fact]
     public void CanSnifferRecordsTheBusFramesItsFilterPasses()
     {
@@ -217,7 +217,9 @@ public class AdapterTests
         string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".can");
         try
         {
-            var sniffer = new DataLogger(channel, null) { RequestId = 0, ResponseId = 0 };
+            ActivityThread.Current.Bind(new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer));
+            var sniffer = (DataLogger)Activatable.Create("Evo_Combo_Map_2_0T_VF57", channel, LoggingPreferencesManager.Instance.Catalog);
+            sniffer.RequestId = sniffer.ResponseId = 0;
             int written = 0;
             sniffer.RecordWritten += (s, e) => written++;
             sniffer.StartLogging(path);
