@@ -168,7 +168,7 @@ public class LoggingTests
     }
 
     [Fact]
-    public void DefaultDashboardGaugesRpmAndBoostAndAnImportRescalesIt()
+    public void DefaultDashboardGaugesRpmAndBoostACopyDropsItsParametersAndAnImportRescalesIt()
     {
         Dispatcher.Initialize(new Android.App.Application());
         var rpm = new AnalogLogParam { Name = "Rpm", Scaling = new AnalogScaling { UnitName = "rpm" } };
@@ -177,6 +177,10 @@ public class LoggingTests
         var widgets = DashboardFileStore.LoadDashboardFile(dir).Pages[0].Widgets;
         Assert.Equal(new[] { "Rpm", "Boost Pressure" }, new[] { ((XmlDashboardGaugeInstrument)widgets[0]).ParamRef.Name, ((XmlDashboardGaugeInstrument)widgets[1]).ParamRef.Name });
         Assert.IsType<XmlDashboardStartStopButtonWidget>(widgets[2]);
+        // A copy for another vehicle drops the parameters the gauges name (they are this vehicle's) and keeps the rest.
+        var copy = DashboardFileStore.LoadDashboardFile(DashboardFileStore.CopyDashboardForVehicle(dir, "other"));
+        Assert.Equal(("other", null, "Rpm"), (copy.VehicleId, ((XmlDashboardGaugeInstrument)copy.Pages[0].Widgets[0]).ParamRef, ((XmlDashboardGaugeInstrument)widgets[0]).ParamRef.Name));
+        Assert.IsType<XmlDashboardStartStopButtonWidget>(copy.Pages[0].Widgets[2]);
 
         string zip = Path.GetTempFileName();
         File.Delete(zip);
@@ -185,8 +189,9 @@ public class LoggingTests
         var scaled = DashboardFileStore.LoadDashboardFile(imported);
         Assert.Equal((1200, 2000), (scaled.ScreenWidth, scaled.ScreenHeight));
         Assert.Equal(widgets[0].Width * 2, scaled.Pages[0].Widgets[0].Width);
-        DashboardFileStore.DeleteDirectory(dir);
-        DashboardFileStore.DeleteDirectory(imported);
+        foreach (string dashboard in DashboardFileStore.GetDashboardDirectories())
+            if (DashboardFileStore.LoadDashboardFile(dashboard).VehicleId is "car" or "other")
+                DashboardFileStore.DeleteDirectory(dashboard);
         File.Delete(zip);
     }
 
@@ -358,52 +363,122 @@ public class LoggingOverAdapterTests
                     yield return child;
     }
 
-    // Generation B's live dashboard: its default dashboard gauges the engine speed and shows what the vehicle sends.
-    // The hub can't load the vehicle and its handler with the placeholders (see README), so they are set as its load leaves them.
-    [Fact]
-    public void LiveDashboardGaugeShowsTheEngineSpeedOfTheVehicle()
+    static void RunLoop()
     {
-        var channel = Connect();
+        while (Android.OS.Looper.MainLooper.RunPending() > 0) { }
+    }
+
+    // Generation B's start, then a screen of the hub with the engine speed ("Rpm") to log. The hub can't load the vehicle and
+    // the screen's handler with the placeholders (see README), so they are set as its load leaves them.
+    static Android.App.Activity OpenLiveScreen(System.Type screen, System.Func<SecureChannel, EcuProfile, Activatable> handler, SecureChannel channel)
+    {
         Android.OS.Looper.PrepareMainLooper();
         var app = new MainApplication(System.IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
         Android.App.ActivityThread.Current.Bind(app);
         var manager = LoggingPreferencesManager.Instance;
         manager.Settings.IsFirstRun = false;
+        app.StartActivity(new Android.Content.Intent(app, typeof(EcuConnectActivity)).SetAction(Android.Content.Intent.ActionMain).AddCategory(Android.Content.Intent.CategoryLauncher));
+        RunLoop();
+        var vehicle = new Vehicle();
+        var rpm = new AnalogLogParam { Name = "Rpm", EcuType = EcuType.Ecm, ReadMethod = ParameterNames.NameFor514, ReadAddress = 0x03F40C, DataType = DataType.UInt16,
+            Scaling = new AnalogScaling { UnitName = "rpm", Multiplier = 0.25f } };
         var session = typeof(LoggingPreferencesManager).BaseType;
-        void RunLoop() { while (Android.OS.Looper.MainLooper.RunPending() > 0) { } }
+        session.GetProperty("Catalog").SetValue(manager, vehicle);
+        session.GetProperty("Records").SetValue(manager, new Dictionary<EcuDefinition, ImageDescriptor>());
+        session.GetProperty("Labels").SetValue(manager, new Dictionary<EcuDefinition, string>());
+        ((Dictionary<EcuDefinition, LogParam[]>)typeof(LoggingPreferencesManager).GetField("logParamsByEcu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(manager))[vehicle.Modules[0]] = new LogParam[] { rpm };
+        session.GetProperty("Device").SetValue(manager, handler(channel, vehicle));
+        app.StartActivity(new Android.Content.Intent(app, screen));
+        RunLoop();
+        return Android.App.ActivityThread.Current.Top;
+    }
+
+    static void CloseLiveScreens()
+    {
+        while (Android.App.ActivityThread.Current.Top is Android.App.Activity top)
+        {
+            top.Finish();
+            RunLoop();
+        }
+        var session = typeof(LoggingPreferencesManager).BaseType;
+        session.GetProperty("Device").SetValue(LoggingPreferencesManager.Instance, null);
+        session.GetProperty("Catalog").SetValue(LoggingPreferencesManager.Instance, null);
+    }
+
+    static void WaitFor(System.Func<bool> condition)
+    {
+        for (int i = 0; i < 50 && !condition(); i++)
+        {
+            Android.OS.Looper.MainLooper.WaitForPost(100);
+            RunLoop();
+        }
+    }
+
+    // Generation B's live dashboard: its default dashboard gauges the engine speed and shows what the vehicle sends.
+    [Fact]
+    public void LiveDashboardGaugeShowsTheEngineSpeedOfTheVehicle()
+    {
+        var channel = Connect();
         try
         {
             channel.EndSession();
-            app.StartActivity(new Android.Content.Intent(app, typeof(EcuConnectActivity)).SetAction(Android.Content.Intent.ActionMain).AddCategory(Android.Content.Intent.CategoryLauncher));
-            RunLoop();
-            var vehicle = new Vehicle();
-            var rpm = new AnalogLogParam { Name = "Rpm", EcuType = EcuType.Ecm, ReadMethod = ParameterNames.NameFor514, ReadAddress = 0x03F40C, DataType = DataType.UInt16,
-                Scaling = new AnalogScaling { UnitName = "rpm", Multiplier = 0.25f } };
-            session.GetProperty("Catalog").SetValue(manager, vehicle);
-            ((Dictionary<EcuDefinition, LogParam[]>)typeof(LoggingPreferencesManager).GetField("logParamsByEcu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(manager))[vehicle.Modules[0]] = new LogParam[] { rpm };
-            session.GetProperty("Device").SetValue(manager, new DashboardFileStore(channel, vehicle));
-            app.StartActivity(new Android.Content.Intent(app, typeof(DashboardActivity)));
-            RunLoop();
-            var gauge = ViewsOf(Android.App.ActivityThread.Current.Top.Window.DecorView).OfType<DrareTo.DashboardGaugeWidgetView>().Single(g => g.NameLabel.Text == "Rpm");
-            for (int i = 0; i < 50 && !int.TryParse(gauge.ValueLabel.Text, out _); i++)
-            {
-                Android.OS.Looper.MainLooper.WaitForPost(100);
-                RunLoop();
-            }
+            var dashboard = OpenLiveScreen(typeof(DashboardActivity), (link, vehicle) => new DashboardFileStore(link, vehicle), channel);
+            var gauge = ViewsOf(dashboard.Window.DecorView).OfType<DrareTo.DashboardGaugeWidgetView>().Single(g => g.NameLabel.Text == "Rpm");
+            WaitFor(() => int.TryParse(gauge.ValueLabel.Text, out _));
             Assert.InRange(int.Parse(gauge.ValueLabel.Text), 800, 3200);
         }
         finally
         {
-            while (Android.App.ActivityThread.Current.Top is Android.App.Activity top)
-            {
-                top.Finish();
-                RunLoop();
-            }
-            session.GetProperty("Device").SetValue(manager, null);
-            session.GetProperty("Catalog").SetValue(manager, null);
+            CloseLiveScreens();
             foreach (string dashboard in DashboardFileStore.GetDashboardDirectories())
                 if (DashboardFileStore.LoadDashboardFile(dashboard).VehicleId == "")
                     DashboardFileStore.DeleteDirectory(dashboard);
+            channel.StartSession();
+        }
+    }
+
+    // Generation B's data log: no parameter chosen is refused; the one chosen shows its live value, and a log started and
+    // stopped is written to a CSV of the files folder.
+    [Fact]
+    public void DataLogShowsTheChosenParameterLiveAndWritesItsCsv()
+    {
+        var channel = Connect();
+        Dispatcher.Initialize(new Android.App.Application());
+        string preferences = Path.Combine(LoggingPreferencesManager.PreferencesDirectory, ".configxml");
+        try
+        {
+            channel.EndSession();
+            File.Delete(preferences);
+            var log = OpenLiveScreen(typeof(DataLogActivity), (link, vehicle) => new GpsCsvLogger(link, vehicle), channel);
+            log.OnOptionsItemSelected(Android.App.ActivityThread.Current.OptionsMenu(log).FindItem(DrareTo.Resource.Id.logfiles_info));
+            RunLoop();
+            var choice = Assert.IsType<SelectParametersActivity>(Android.App.ActivityThread.Current.Top);
+            choice.OnBackPressed();
+            Assert.Same(choice, Android.App.ActivityThread.Current.Top);
+            Android.App.ActivityThread.Current.TopDialog.Dismiss();
+            var parameters = choice.FindViewById<Android.Widget.ListView>(DrareTo.Resource.Id.lvParameters);
+            parameters.PerformItemClick(parameters.GetChildAt(0), 0, 0);
+            choice.OnBackPressed();
+            RunLoop();
+
+            // The row (name, value, unit, ...) is made again with each sample.
+            string Row(int column) => ((Android.Widget.TextView)((Android.Views.ViewGroup)log.FindViewById<Android.Widget.ListView>(DrareTo.Resource.Id.log_list_view).GetChildAt(0)).GetChildAt(column)).Text;
+            WaitFor(() => int.TryParse(Row(1), out _));
+            Assert.Equal("Rpm", Row(0));
+            Assert.InRange(int.Parse(Row(1)), 800, 3200);
+            var startStop = log.FindViewById<Android.Widget.Button>(DrareTo.Resource.Id.download_button);
+            var before = Directory.GetFiles(Dispatcher.PackageDataDirectory, "*", SearchOption.AllDirectories);
+            startStop.PerformClick();
+            WaitFor(() => false);
+            startStop.PerformClick();
+            string csv = Directory.GetFiles(Dispatcher.PackageDataDirectory, "*", SearchOption.AllDirectories).Except(before).Single();
+            Assert.Contains(File.ReadAllLines(csv), line => line.EndsWith(",Rpm (rpm)"));
+            File.Delete(csv);
+        }
+        finally
+        {
+            CloseLiveScreens();
+            File.Delete(preferences);
             channel.StartSession();
         }
     }
