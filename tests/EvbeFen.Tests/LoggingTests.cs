@@ -445,6 +445,7 @@ public class LoggingOverAdapterTests
         var channel = Connect();
         Dispatcher.Initialize(new Android.App.Application());
         string preferences = Path.Combine(LoggingPreferencesManager.PreferencesDirectory, ".configxml");
+        Directory.CreateDirectory(LoggingPreferencesManager.PreferencesDirectory);
         try
         {
             channel.EndSession();
