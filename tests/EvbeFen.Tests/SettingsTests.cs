@@ -281,6 +281,27 @@ public class SettingsTests
         Assert.Equal(ViewStates.Gone, account.View.FindViewById<Button>(Resource.Id.log_out_button).Visibility);
     }
 
+    // Generation A's new dashboard name (from the live dashboard's list): an empty name cannot be saved.
+    [Fact]
+    public void ANewDashboardCannotBeSavedWithAnEmptyName()
+    {
+        var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        var activity = new AppCompatActivity();
+        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
+        var entry = new TextEntryController();
+        var navigation = new NavigationController(entry) { Activity = activity };
+        navigation.InvokeInit();
+        navigation.DoLoadView();
+        var name = entry.View.FindViewById<EditText>(Resource.Id.comment_text);
+        var save = entry.View.FindViewById<Button>(Resource.Id.save_button);
+        Assert.False(save.Enabled);
+        name.Text = "Track day";
+        Assert.True(save.Enabled);
+        name.Text = "";
+        Assert.False(save.Enabled);
+    }
+
     // The tuner the cloud gives names the app's theme (ModelParser's six tuners are the factory's six themes).
     [Fact]
     public void TheTunerChosenGivesTheAppItsThemeAndNoTunerTheDefault()
