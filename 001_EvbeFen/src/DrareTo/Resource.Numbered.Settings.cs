@@ -79,6 +79,7 @@ namespace DrareTo {
 			public const int PageButtonsScroll = 2131165347;
 			public const int PaletteButton = 2131165348;
 			public const int PaletteLayout = 2131165349;
+			public const int passcode_countdown_text = 2131165254;
 			public const int per_page_mode_button = 2131230830;
 			public const int portrait_button = 2131230904;
 			public const int preview_image_view = 2131230906;
@@ -124,6 +125,8 @@ namespace DrareTo {
 			public const int input_toggle_row = 2131296273;
 			public const int list_activity = 2131296360;
 			public const int list_screen = 2131427528;
+			public const int passcode_countdown_page = 2131296341;
+			public const int passcode_locked_page = 2131296340;
 			public const int range_value_settings = 2131427478;
 			public const int settings_page = 2131427375;
 			public const int slider_settings_page = 2131427361;
