@@ -530,4 +530,47 @@ public class LoggingOverAdapterTests
             File.Delete(path);
         }
     }
+
+    // Generation A's live log screen, pushed from the hub, logs the vehicle's default parameter and shows its value. The hub
+    // can't load the vehicle with the placeholders (see README), so it and the screen's session are set as its load leaves them.
+    [Fact]
+    public void GenerationALiveLogShowsTheEngineSpeedOfTheVehicle()
+    {
+        var channel = Connect();
+        Android.OS.Looper.PrepareMainLooper();
+        var app = new ApplicationHost(System.IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
+        Android.App.ActivityThread.Current.Bind(app);
+        var manager = SettingsManager.Instance;
+        var fields = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+        var session = typeof(SettingsManager).BaseType;
+        var screen = new LogListScreen();
+        try
+        {
+            channel.EndSession();
+            var vehicle = new VehicleA();
+            var rpm = new AnalogLogParam { Name = "Engine speed", ReadMethod = ErrorMessages.Message514, ReadAddress = 0x03F40C, DataType = DataType.UInt16, LogByDefault = true,
+                Scaling = new AnalogScaling { UnitName = "rpm", Multiplier = 0.25f } };
+            session.GetField("currentVehicle", fields).SetValue(manager, vehicle);
+            ((Dictionary<EcuInfo2, LogParam[]>)typeof(SettingsManager).GetField("cachedParams", fields).GetValue(manager))[vehicle.Entries[0]] = new LogParam[] { rpm };
+            session.GetField("currentSession", fields).SetValue(manager, new ZReadings(channel, vehicle));
+            var activity = new AndroidX.AppCompat.App.AppCompatActivity();
+            activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
+            var navigation = new EvbeFen.Android.Viewtiful.NavigationController(new AboutPage()) { Activity = activity, ApplicationContext = app };
+            navigation.InvokeInit();
+            navigation.DoLoadView();
+            navigation.PushViewController(screen, false);
+            // the header, then the parameter's row: name, value, minimum, maximum, unit
+            string Row(int column) => ((Android.Widget.TextView)((Android.Views.ViewGroup)screen.View.FindViewById<Android.Widget.ListView>(DrareTo.Resource.Id.item_list).GetChildAt(1)).GetChildAt(column)).Text;
+            WaitFor(() => int.TryParse(Row(1), out _));
+            Assert.Equal("Engine speed", Row(0));
+            Assert.InRange(int.Parse(Row(1)), 800, 3200);
+        }
+        finally
+        {
+            screen.DeInit();
+            session.GetField("currentSession", fields).SetValue(manager, null);
+            session.GetField("currentVehicle", fields).SetValue(manager, null);
+            channel.StartSession();
+        }
+    }
 }

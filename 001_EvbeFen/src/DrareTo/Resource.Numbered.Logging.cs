@@ -34,6 +34,8 @@ namespace DrareTo {
 			public const int can_capture = 2131427408;
 			public const int create_dashboard = 2131296279;
 			public const int live_log = 2131427381;
+			public const int live_log_footer = 2131427382;
+			public const int live_log_header = 2131427383;
 			public const int live_log_row = 2131427384;
 			public const int param_choice = 2131427380;
 			public const int param_choice_row = 2131427379;
