@@ -59,7 +59,12 @@ namespace DrareTo {
 			public const int InputSwitch = 2131165402;
 			public const int InputUnits = 2131165331;
 			public const int InputValue = 2131165428;
+			public const int item_decrease_button = 2131230805;
+			public const int item_description = 2131230877;
+			public const int item_increase_button = 2131230845;
 			public const int item_list = 2131230852;
+			public const int item_switch = 2131230965;
+			public const int item_unit = 2131230881;
 			public const int landscape_button = 2131230847;
 			public const int list_progress_panel = 2131230909;
 			public const int list_status_text = 2131230910;
@@ -123,6 +128,10 @@ namespace DrareTo {
 			public const int input_counter_row = 2131296271;
 			public const int input_slider_row = 2131296272;
 			public const int input_toggle_row = 2131296273;
+			public const int item_button_row = 2131427367;
+			public const int item_slider_row = 2131427370;
+			public const int item_stepper_row = 2131427369;
+			public const int item_switch_row = 2131427371;
 			public const int list_activity = 2131296360;
 			public const int list_screen = 2131427528;
 			public const int passcode_countdown_page = 2131296341;
