@@ -75,6 +75,8 @@ namespace DrareTo {
 			public const int low_value_label = 2131230985;
 			public const int menu_delete = 2131230809;
 			public const int menu_done = 2131230812;
+			public const int menu_reset = 2131230785;
+			public const int menu_scan = 2131230724;
 			public const int menu_share = 2131230954;
 			public const int multi_value_hint = 2131230931;
 			public const int no_image_text_view = 2131230890;
@@ -144,8 +146,10 @@ namespace DrareTo {
 			public const int tuner_settings_screen = 2131427534;
 		}
 		public partial class Menu {
+			public const int device_scan_menu = 2131558410;
 			public const int file_actions = 2131558401;
 			public const int settings_page_options = 2131558413;
+			public const int status_reset_menu = 2131558411;
 		}
 	}
 }
