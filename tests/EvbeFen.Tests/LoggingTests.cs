@@ -492,7 +492,7 @@ public class LoggingOverAdapterTests
     class VehicleA : EcuProvider
     {
         public VehicleA() { AddEntry(new EngineA()); }
-        public override string DisplayName => "";
+        public override string DisplayName => EcuProvider.GetNames()[0];
         public override string Summary => "";
         public override string LookupKey => "";
     }
@@ -531,45 +531,85 @@ public class LoggingOverAdapterTests
         }
     }
 
-    // Generation A's live log screen, pushed from the hub, logs the vehicle's default parameter and shows its value. The hub
-    // can't load the vehicle with the placeholders (see README), so it and the screen's session are set as its load leaves them.
-    [Fact]
-    public void GenerationALiveLogShowsTheEngineSpeedOfTheVehicle()
+    // Generation A's hub pushes a screen on the vehicle's session. The hub can't load the vehicle with the placeholders
+    // (see README), so the vehicle (its engine logs "Rpm" by default) and the session are set as its load leaves them.
+    static void PushLiveScreen(EvbeFen.Android.Viewtiful.ViewController screen, System.Func<SecureChannel, EcuProvider, BaseService> handler, SecureChannel channel)
     {
-        var channel = Connect();
         Android.OS.Looper.PrepareMainLooper();
         var app = new ApplicationHost(System.IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
         Android.App.ActivityThread.Current.Bind(app);
         var manager = SettingsManager.Instance;
         var fields = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-        var session = typeof(SettingsManager).BaseType;
+        var vehicle = new VehicleA();
+        var rpm = new AnalogLogParam { Name = "Rpm", ReadMethod = ErrorMessages.Message514, ReadAddress = 0x03F40C, DataType = DataType.UInt16, LogByDefault = true,
+            Scaling = new AnalogScaling { UnitName = "rpm", Multiplier = 0.25f } };
+        typeof(SettingsManager).BaseType.GetField("currentVehicle", fields).SetValue(manager, vehicle);
+        ((Dictionary<EcuInfo2, LogParam[]>)typeof(SettingsManager).GetField("cachedParams", fields).GetValue(manager))[vehicle.Entries[0]] = new LogParam[] { rpm };
+        typeof(SettingsManager).BaseType.GetField("currentSession", fields).SetValue(manager, handler(channel, vehicle));
+        var activity = new AndroidX.AppCompat.App.AppCompatActivity();
+        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
+        var navigation = new EvbeFen.Android.Viewtiful.NavigationController(new AboutPage()) { Activity = activity, ApplicationContext = app };
+        navigation.InvokeInit();
+        navigation.DoLoadView();
+        navigation.PushViewController(screen, false);
+    }
+
+    static void ReleaseLiveScreen(EvbeFen.Android.Viewtiful.ViewController screen)
+    {
+        screen.DeInit();
+        var fields = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+        typeof(SettingsManager).BaseType.GetField("currentSession", fields).SetValue(SettingsManager.Instance, null);
+        typeof(SettingsManager).BaseType.GetField("currentVehicle", fields).SetValue(SettingsManager.Instance, null);
+    }
+
+    // Generation A's live log shows the vehicle's default parameter live.
+    [Fact]
+    public void GenerationALiveLogShowsTheEngineSpeedOfTheVehicle()
+    {
+        var channel = Connect();
         var screen = new LogListScreen();
         try
         {
             channel.EndSession();
-            var vehicle = new VehicleA();
-            var rpm = new AnalogLogParam { Name = "Engine speed", ReadMethod = ErrorMessages.Message514, ReadAddress = 0x03F40C, DataType = DataType.UInt16, LogByDefault = true,
-                Scaling = new AnalogScaling { UnitName = "rpm", Multiplier = 0.25f } };
-            session.GetField("currentVehicle", fields).SetValue(manager, vehicle);
-            ((Dictionary<EcuInfo2, LogParam[]>)typeof(SettingsManager).GetField("cachedParams", fields).GetValue(manager))[vehicle.Entries[0]] = new LogParam[] { rpm };
-            session.GetField("currentSession", fields).SetValue(manager, new ZReadings(channel, vehicle));
-            var activity = new AndroidX.AppCompat.App.AppCompatActivity();
-            activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
-            var navigation = new EvbeFen.Android.Viewtiful.NavigationController(new AboutPage()) { Activity = activity, ApplicationContext = app };
-            navigation.InvokeInit();
-            navigation.DoLoadView();
-            navigation.PushViewController(screen, false);
+            PushLiveScreen(screen, (link, vehicle) => new ZReadings(link, vehicle), channel);
             // the header, then the parameter's row: name, value, minimum, maximum, unit
             string Row(int column) => ((Android.Widget.TextView)((Android.Views.ViewGroup)screen.View.FindViewById<Android.Widget.ListView>(DrareTo.Resource.Id.item_list).GetChildAt(1)).GetChildAt(column)).Text;
             WaitFor(() => int.TryParse(Row(1), out _));
-            Assert.Equal("Engine speed", Row(0));
+            Assert.Equal("Rpm", Row(0));
             Assert.InRange(int.Parse(Row(1)), 800, 3200);
         }
         finally
         {
-            screen.DeInit();
-            session.GetField("currentSession", fields).SetValue(manager, null);
-            session.GetField("currentVehicle", fields).SetValue(manager, null);
+            ReleaseLiveScreen(screen);
+            channel.StartSession();
+        }
+    }
+
+    // Generation A's dashboard (a vehicle's dashboard file, as the app keeps it) gauges the engine speed live.
+    [Fact]
+    public void GenerationADashboardGaugeShowsTheEngineSpeedOfTheVehicle()
+    {
+        var channel = Connect();
+        var screen = new DashboardController();
+        Dispatcher.Initialize(new Android.App.Application());
+        string folder = Path.Combine(BlockWriter.VehiclesRoot, "logging-test");
+        try
+        {
+            channel.EndSession();
+            Directory.CreateDirectory(folder);
+            var gauge = new GaugeInstrument { Width = 200, Height = 200, Min = 0, Max = 8000, ParamRef = new XmlLogParamRef { Name = "Rpm", DisplayUnitString = "rpm", ReadMethod = ErrorMessages.Message514 } };
+            BlockWriter.SaveVehicleData(folder, new DashboardFile { VehicleId = new VehicleA().DisplayName, ScreenWidth = 360, ScreenHeight = 640,
+                Pages = new[] { new DashboardPage { Widgets = new PositionedWidget[] { gauge } } } });
+            PushLiveScreen(screen, (link, vehicle) => new BlockWriter(link, vehicle), channel);
+            var view = ViewsOf(screen.View).OfType<DrareTo.DashboardGaugeWidgetView>().Single();
+            WaitFor(() => int.TryParse(view.ValueLabel.Text, out _));
+            Assert.Equal("Rpm", view.NameLabel.Text);
+            Assert.InRange(int.Parse(view.ValueLabel.Text), 800, 3200);
+        }
+        finally
+        {
+            ReleaseLiveScreen(screen);
+            Directory.Delete(folder, true);
             channel.StartSession();
         }
     }
