@@ -605,6 +605,9 @@ public class LoggingOverAdapterTests
             WaitFor(() => int.TryParse(view.ValueLabel.Text, out _));
             Assert.Equal("Rpm", view.NameLabel.Text);
             Assert.InRange(int.Parse(view.ValueLabel.Text), 800, 3200);
+            var menu = new Android.Views.MenuBuilder(Android.App.Application.Context);
+            Assert.True(screen.CreateOptionsMenu(menu) && screen.PrepareOptionsMenu(menu));
+            Assert.True(menu.FindItem(DrareTo.Resource.Id.DashboardEdit).IsVisible);
         }
         finally
         {

@@ -3,6 +3,9 @@
 namespace DrareTo {
 	public partial class Resource {
 		public partial class Id {
+			public const int DashboardEdit = 2131230817;
+			public const int DashboardProfile = 2131230896;
+			public const int DashboardSettings = 2131230865;
 			public const int CanBufferSize = 2131230736;
 			public const int CanFile = 2131230827;
 			public const int CanFrameCount = 2131230892;
@@ -45,6 +48,7 @@ namespace DrareTo {
 		}
 		public partial class Menu {
 			public const int dashboard_manager_menu = 2131361795;
+			public const int live_dashboard_menu = 2131558404;
 			public const int live_log_menu = 2131558405;
 			public const int param_choice_menu = 2131558406;
 		}
