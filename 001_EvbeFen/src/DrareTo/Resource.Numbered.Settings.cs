@@ -114,6 +114,8 @@ namespace DrareTo {
 			public const int start_decrease_button = 2131230763;
 			public const int start_increase_button = 2131230764;
 			public const int start_value_label = 2131230765;
+			public const int support_call_button = 2131230942;
+			public const int support_code_button = 2131230819;
 			public const int support_link_button = 2131230816;
 			public const int support_tuner_button = 2131230991;
 			public const int switch_account_button = 2131230807;
