@@ -181,7 +181,8 @@ public class TransmissionToolTests
 {
     // Generation A's transmission tools (the quick tools' session) on the stand-in's transmission: oil
     // temperature history, launch count and warnings from its records; the clutch counters are read and
-    // set back to 0; an offset past +-7 is refused before anything is sent.
+    // set back to 0; an offset past +-7 is refused before anything is sent. (The stand-in keeps the reset
+    // counters while it runs: this needs a fresh one, as .ci/run starts.)
     [Fact]
     public async System.Threading.Tasks.Task TransmissionHistoryWarningsAndClutchCountersAreReadAndTheCountersReset()
     {
