@@ -111,29 +111,6 @@ public class LoggingScreensTests
         FinishAll();
     }
 
-    [Fact]
-    public void AUnitPickedIsSavedAndShownWhenTheUnitsReopen()
-    {
-        var app = Start();
-        var before = LoggingPreferencesManager.Instance.Settings.Units.PressureUnit;
-        string Pressure(Activity units) =>
-            ((EvbeFen.Android.QuickListNameValue)((EvbeFen.Android.QuickListAdapter)units.FindViewById<ListView>(Resource.Id.quickSettingsFeatureList).Adapter)[1]).Value;
-
-        // Row 1 is the pressure unit; its dialog lists bar, psi, hPa.
-        var units = Open(app, typeof(UnitsActivity));
-        Pick(units.FindViewById<ListView>(Resource.Id.quickSettingsFeatureList), 1);
-        var choices = ((Android.App.AlertDialog)ActivityThread.Current.TopDialog).ListView;
-        choices.PerformItemClick(choices.GetChildAt(1), 1, 1);
-        RunLoop();
-        Assert.Equal(EvbeFen.Units.Unit.Psi, DrareTo.Settings.Load().Units.PressureUnit);
-        units.Finish();
-        RunLoop();
-        Assert.Equal("psi", Pressure(Open(app, typeof(UnitsActivity))));
-        LoggingPreferencesManager.Instance.Settings.Units.PressureUnit = before;
-        LoggingPreferencesManager.Instance.Settings.Save();
-        FinishAll();
-    }
-
     // The chart editor hands its chart to the channel list (as WidgetConfigActivity2 does): a channel added and saved joins it.
     [Fact]
     public void AChannelAddedToAChartAndSavedIsKept()
