@@ -616,4 +616,25 @@ public class LoggingOverAdapterTests
             channel.StartSession();
         }
     }
+
+    // Generation A's performance runner times a standing start to 100 kph on its speed parameter (named by a hidden prefix:
+    // the placeholder's text stands for it), the throttle read as raw - 20 kph as in the generation-B run above.
+    [Fact]
+    public async System.Threading.Tasks.Task GenerationAPerformanceRunTimesTheStandingStartTo100Kph()
+    {
+        var channel = Connect();
+        try
+        {
+            channel.EndSession();
+            var speed = new AnalogLogParam { Name = StringTable.GetString(39445) + " speed", ReadMethod = ErrorMessages.Message514, ReadAddress = 0x03F411, DataType = DataType.UInt8,
+                Scaling = new AnalogScaling { UnitName = "kph", Multiplier = 1, Offset = -20 } };
+            var runner = new AccelerationTestRunner(channel, new VehicleA()) { LogParams = new LogParam[] { speed } };
+            var results = await runner.MeasureAsync(new[] { PerfMeas.Time0To100kph }, new System.Threading.CancellationTokenSource(20000).Token);
+            Assert.InRange(results.Time0To100kph, 900, 1400);
+        }
+        finally
+        {
+            channel.StartSession();
+        }
+    }
 }

@@ -1,8 +1,13 @@
 // Names for the resource ids that generation B's dashboard creation, dashboard manager and parameter pick screens and
-// generation A's live log, parameter choice, raw CAN capture and performance measurements screens use by number (the numbers stay as the code has them).
+// generation A's live log, dashboard, parameter choice, raw CAN capture, performance results and measurements screens use by number (the numbers stay as the code has them).
 namespace DrareTo {
 	public partial class Resource {
 		public partial class Id {
+			public const int AccelSave = 2131230941;
+			public const int AccelSelected = 2131230978;
+			public const int AccelShare = 2131230953;
+			public const int AccelStatusDetails = 2131230972;
+			public const int AccelValues = 2131230979;
 			public const int DashboardEdit = 2131230817;
 			public const int DashboardProfile = 2131230896;
 			public const int DashboardSettings = 2131230865;
@@ -45,12 +50,14 @@ namespace DrareTo {
 			public const int parameter_select = 2131296282;
 			public const int parameter_select_row = 2131296283;
 			public const int perf_measurements = 2131427503;
+			public const int perf_results = 2131427502;
 		}
 		public partial class Menu {
 			public const int dashboard_manager_menu = 2131361795;
 			public const int live_dashboard_menu = 2131558404;
 			public const int live_log_menu = 2131558405;
 			public const int param_choice_menu = 2131558406;
+			public const int perf_results_menu = 2131558415;
 		}
 	}
 }
