@@ -117,6 +117,39 @@ public class SettingsTests
         }
     }
 
+    // Generation B's units screen: a unit picked in its dialog is saved, and shown again when the screen reopens.
+    [Fact]
+    public void AUnitPickedIsSavedAndShownAgainWhenTheUnitsScreenReopens()
+    {
+        Looper.PrepareMainLooper();
+        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        LoggingPreferencesManager.Instance.Settings.Units.PressureUnit = EvbeFen.Units.Unit.Bar;
+        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+        string Pressure()
+        {
+            app.StartActivity(new Intent(app, typeof(UnitsActivity)));
+            RunLoop();
+            var row = (ViewGroup)ActivityThread.Current.Top.FindViewById<ListView>(Resource.Id.quickSettingsFeatureList).GetChildAt(1);
+            return ((TextView)row.GetChildAt(1)).Text;
+        }
+        Assert.Equal(UnitSettingsConverter.GetUnitName(EvbeFen.Units.Unit.Bar), Pressure());
+        Pick(Resource.Id.quickSettingsFeatureList, 1);
+        var choices = ((Android.App.AlertDialog)ActivityThread.Current.TopDialog).ListView;
+        choices.PerformItemClick(choices.GetChildAt(1), 1, 1);
+        RunLoop();
+        Assert.Equal(EvbeFen.Units.Unit.Psi, DrareTo.Settings.Load().Units.PressureUnit);
+        ActivityThread.Current.Top.Finish();
+        RunLoop();
+        Assert.Equal(UnitSettingsConverter.GetUnitName(EvbeFen.Units.Unit.Psi), Pressure());
+        while (ActivityThread.Current.Top != null)
+        {
+            ActivityThread.Current.Top.Finish();
+            RunLoop();
+        }
+    }
+
     // Generation B's tester mode page: its switch turns resource updates off; leaving tester mode turns them back
     // on, saves both and closes the page.
     [Fact]
