@@ -1,5 +1,6 @@
 // Names for the resource ids that generation B's dashboard creation, dashboard manager and parameter pick screens and
-// generation A's live log, dashboard, parameter choice, raw CAN capture, performance results and measurements screens use by number (the numbers stay as the code has them).
+// generation A's live log, dashboard, parameter choice, raw CAN capture, performance results and measurements screens and
+// its shared port setup use by number (the numbers stay as the code has them).
 namespace DrareTo {
 	public partial class Resource {
 		public partial class Id {
@@ -51,6 +52,7 @@ namespace DrareTo {
 			public const int parameter_select_row = 2131296283;
 			public const int perf_measurements = 2131427503;
 			public const int perf_results = 2131427502;
+			public const int shared_port_setup = 2131427531;
 		}
 		public partial class Menu {
 			public const int dashboard_manager_menu = 2131361795;
