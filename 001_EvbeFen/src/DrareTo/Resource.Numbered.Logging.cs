@@ -1,6 +1,6 @@
 // Names for the resource ids that generation B's dashboard creation, dashboard manager and parameter pick screens and
-// generation A's live log, dashboard, parameter choice, raw CAN capture, performance results and measurements screens and
-// its shared port setup use by number (the numbers stay as the code has them).
+// generation A's live log, dashboard, parameter choice, raw CAN capture, performance results and measurements screens,
+// its dashboard list, file and log profile menus and its shared port setup use by number (the numbers stay as the code has them).
 namespace DrareTo {
 	public partial class Resource {
 		public partial class Id {
@@ -10,6 +10,7 @@ namespace DrareTo {
 			public const int AccelStatusDetails = 2131230972;
 			public const int AccelValues = 2131230979;
 			public const int DashboardEdit = 2131230817;
+			public const int DashboardNew = 2131230799;
 			public const int DashboardProfile = 2131230896;
 			public const int DashboardSettings = 2131230865;
 			public const int CanBufferSize = 2131230736;
@@ -55,7 +56,9 @@ namespace DrareTo {
 			public const int shared_port_setup = 2131427531;
 		}
 		public partial class Menu {
+			public const int dashboard_list_menu = 2131558403;
 			public const int dashboard_manager_menu = 2131361795;
+			public const int delete_action = 2131558400;
 			public const int live_dashboard_menu = 2131558404;
 			public const int live_log_menu = 2131558405;
 			public const int param_choice_menu = 2131558406;
