@@ -66,6 +66,40 @@ public class VehicleToolTests
             channel.StartSession();
         }
     }
+
+    // The fuel pump tool (its main screen's device) reads the engine's status byte, sets the data source and
+    // poll mode to others than it read, and a new session reads them back from the stand-in.
+    [Fact]
+    public void FuelPumpDataSourceAndPollModeAreSetOnTheEngine()
+    {
+        string setting = Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
+        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
+        var channel = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        channel.Initialize();
+        try
+        {
+            channel.EndSession();
+            var pump = new StatusReporter(channel, new ExtendedProfile());
+            pump.Enable();
+            StatusSnapshot read = pump.GetStatus();
+            Assert.Contains(read.PrimaryState, new[] { DataSource.Live, DataSource.Logged });
+            var source = read.PrimaryState == DataSource.Live ? DataSource.Logged : DataSource.Live;
+            var mode = read.SecondaryState == PollMode.Single ? PollMode.Continuous : PollMode.Single;
+            pump.SetPrimaryState(source);
+            pump.SetSecondaryState(mode);
+            for (int i = 0; i < 50 && !pump.GetStatus().Equals(new StatusSnapshot { PrimaryState = source, SecondaryState = mode }); i++)
+                System.Threading.Thread.Sleep(100);
+            pump.Disable();
+            var check = new StatusReporter(channel, new ExtendedProfile());
+            check.Enable();
+            Assert.Equal((source, mode), (check.GetStatus().PrimaryState, check.GetStatus().SecondaryState));
+            check.Disable();
+        }
+        finally
+        {
+            channel.StartSession();
+        }
+    }
 }
 
 public class TractionControlTests
