@@ -5,6 +5,13 @@ namespace DrareTo {
 			public const int ButtonDisableTraction = 2131165342;
 			public const int ButtonEnableTraction = 2131165344;
 			public const int DealerLogo = 2131165307;
+			public const int FuelPumpContent = 2131165252;
+			public const int ButtonSourceSimulated = 2131165310;
+			public const int ButtonSourceLive = 2131165312;
+			public const int ButtonSourceLogged = 2131165313;
+			public const int ButtonSourceUnknown = 2131165314;
+			public const int ButtonPollSingle = 2131165385;
+			public const int ButtonPollContinuous = 2131165386;
 			public const int InputLabel1 = 2131165201;
 			public const int InputLabel2 = 2131165203;
 			public const int InputLabel3 = 2131165205;
@@ -27,6 +34,8 @@ namespace DrareTo {
 			public const int dtc_screen = 2131296292;
 			public const int ecu_info = 2131296294;
 			public const int ecm_tool = 2131296314;
+			public const int fuel_pump_main = 2131296317;
+			public const int fuel_pump_settings = 2131296313;
 			public const int launch_control = 2131296305;
 			public const int launch_control2 = 2131296306;
 			public const int obd_readiness = 2131296333;
