@@ -4,6 +4,13 @@ namespace DrareTo {
 		public partial class Id {
 			public const int ButtonDisableTraction = 2131165342;
 			public const int ButtonEnableTraction = 2131165344;
+			public const int CanSnifferBufferSize = 2131165197;
+			public const int CanSnifferFile = 2131165279;
+			public const int CanSnifferRequestId = 2131165326;
+			public const int CanSnifferCount = 2131165341;
+			public const int CanSnifferResponseId = 2131165353;
+			public const int CanSnifferToggle = 2131165365;
+			public const int CanSnifferShare = 2131165388;
 			public const int DealerLogo = 2131165307;
 			public const int FuelPumpContent = 2131165252;
 			public const int ButtonSourceSimulated = 2131165310;
@@ -29,6 +36,7 @@ namespace DrareTo {
 		}
 		public partial class Layout {
 			public const int boost_controller = 2131296263;
+			public const int can_sniffer = 2131296302;
 			public const int custom_inputs = 2131296274;
 			public const int custom_inputs_footer = 2131296270;
 			public const int dtc_screen = 2131296292;
