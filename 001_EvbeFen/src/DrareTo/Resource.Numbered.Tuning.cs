@@ -21,6 +21,8 @@ namespace DrareTo {
 		}
 		public partial class Layout {
 			public const int cloud_change_password = 2131755005;
+			public const int flash_file_list = 2131296261;
+			public const int flash_file_list_loading = 2131296344;
 			public const int module_values = 2131296367;
 			public const int my_files = 2131296257;
 			public const int performance_analyser = 2131296342;
