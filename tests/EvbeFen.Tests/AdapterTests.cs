@@ -14,7 +14,8 @@ using Xunit;
 [Collection("Android device")]
 public class AdapterTests
 {
-    static string AdapterName()
+    // The stand-in adapter's Bluetooth name (the tests of other parts connect to it by it too).
+    internal static string AdapterName()
     {
         string setting = Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
         Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run, which starts the stand-in adapter");

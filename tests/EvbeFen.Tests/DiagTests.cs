@@ -48,9 +48,7 @@ public class VehicleToolTests
     [Fact]
     public async System.Threading.Tasks.Task EcuResetAndIdleLearningRunTheirRoutinesToTheEnd()
     {
-        string setting = Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
-        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
-        var channel = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        var channel = new SecureChannel(new BluetoothSerialConnection(AdapterTests.AdapterName()));
         channel.Initialize();
         try
         {
@@ -72,9 +70,7 @@ public class VehicleToolTests
     [Fact]
     public void FuelPumpDataSourceAndPollModeAreSetOnTheEngine()
     {
-        string setting = Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
-        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
-        var channel = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        var channel = new SecureChannel(new BluetoothSerialConnection(AdapterTests.AdapterName()));
         channel.Initialize();
         try
         {
@@ -109,9 +105,7 @@ public class TractionControlTests
     [Fact]
     public void TractionControlIsSwitchedOffAndOnOnTheBrakeModule()
     {
-        string setting = Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
-        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
-        var channel = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        var channel = new SecureChannel(new BluetoothSerialConnection(AdapterTests.AdapterName()));
         channel.Initialize();
         try
         {
@@ -145,9 +139,7 @@ public class TroubleCodeServiceTests
     [Fact]
     public async System.Threading.Tasks.Task CodesAreReadWithTheirTableThenGoneAfterClearing()
     {
-        string setting = Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
-        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
-        IEcuSession link = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        IEcuSession link = new SecureChannel(new BluetoothSerialConnection(AdapterTests.AdapterName()));
         link.Reset2();
         try
         {
@@ -182,10 +174,8 @@ public class ObdReadinessTests
     [Fact]
     public void ReadinessMonitorsArePolledFromTheEngine()
     {
-        string setting = Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
-        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
         Android.OS.Looper.PrepareMainLooper();
-        var channel = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        var channel = new SecureChannel(new BluetoothSerialConnection(AdapterTests.AdapterName()));
         channel.Initialize();
         try
         {
@@ -220,9 +210,7 @@ public class TransmissionToolTests
     [Fact]
     public async System.Threading.Tasks.Task TransmissionHistoryWarningsAndClutchCountersAreReadAndTheCountersReset()
     {
-        string setting = Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
-        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
-        IEcuSession link = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        IEcuSession link = new SecureChannel(new BluetoothSerialConnection(AdapterTests.AdapterName()));
         link.Reset2();
         try
         {

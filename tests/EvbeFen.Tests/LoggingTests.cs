@@ -284,9 +284,7 @@ public class LoggingOverAdapterTests
 
     static SecureChannel Connect()
     {
-        string setting = System.Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
-        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
-        var channel = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        var channel = new SecureChannel(new BluetoothSerialConnection(AdapterTests.AdapterName()));
         channel.Initialize();
         return channel;
     }

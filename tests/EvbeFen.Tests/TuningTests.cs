@@ -147,9 +147,7 @@ public class RomOverAdapterTests
     [Fact]
     public async System.Threading.Tasks.Task RomIsReadToAFileAndATuneFlashedStaysWritten()
     {
-        string setting = System.Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
-        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
-        var channel = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        var channel = new SecureChannel(new BluetoothSerialConnection(AdapterTests.AdapterName()));
         channel.Initialize();
         try
         {
@@ -186,9 +184,7 @@ public class RomSessionOverAdapterTests
     [Fact]
     public void ModuleMemoryReadsTheRomAndWritesATune()
     {
-        string setting = System.Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
-        Assert.False(string.IsNullOrEmpty(setting), "EVBEFEN_ADAPTER is not set: run the tests through .ci/run");
-        IEcuSession link = new SecureChannel(new BluetoothSerialConnection("LANSAVEX-" + setting.Substring(setting.LastIndexOf(':') + 1)));
+        IEcuSession link = new SecureChannel(new BluetoothSerialConnection(AdapterTests.AdapterName()));
         link.Reset2();
         try
         {
