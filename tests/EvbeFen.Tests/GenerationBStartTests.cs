@@ -11,7 +11,8 @@ using Xunit;
 [Collection("Android device")]
 public class EcuConnectStartTests
 {
-    static void RunLoop()
+    // The main loop run until nothing is posted (the other screen tests use it, and FinishAll, too).
+    internal static void RunLoop()
     {
         while (Looper.MainLooper.RunPending() > 0) { }
     }
@@ -30,7 +31,7 @@ public class EcuConnectStartTests
         RunLoop();
     }
 
-    static void FinishAll()
+    internal static void FinishAll()
     {
         while (ActivityThread.Current.Top is Activity top)
         {

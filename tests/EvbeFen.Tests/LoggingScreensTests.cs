@@ -11,16 +11,12 @@ using DrareTo;
 using EvbeFen.Logging;
 using EvbeFen.XmlFiles;
 using Xunit;
+using static EcuConnectStartTests;
 
 // Generation B's dashboard, units and measurement screens as the host runs them (those that need no vehicle).
 [Collection("Android device")]
 public class LoggingScreensTests
 {
-    static void RunLoop()
-    {
-        while (Looper.MainLooper.RunPending() > 0) { }
-    }
-
     // The start: the launcher first (a screen opened first is sent back to it).
     static Application Start()
     {
@@ -57,15 +53,6 @@ public class LoggingScreensTests
     {
         ((Android.App.AlertDialog)ActivityThread.Current.TopDialog).GetButton((int)button).PerformClick();
         RunLoop();
-    }
-
-    static void FinishAll()
-    {
-        while (ActivityThread.Current.Top is Activity top)
-        {
-            top.Finish();
-            RunLoop();
-        }
     }
 
     [Fact]

@@ -6,6 +6,7 @@ using EvbeFen.Logging;
 using EvbeFen.Units;
 using EvbeFen.XmlFiles;
 using Xunit;
+using static EcuConnectStartTests;
 
 [CollectionDefinition("LoggingFiles", DisableParallelization = true)]
 public class LoggingFilesCollection { }
@@ -359,11 +360,6 @@ public class LoggingOverAdapterTests
             for (int i = 0; i < group.ChildCount; i++)
                 foreach (var child in ViewsOf(group.GetChildAt(i)))
                     yield return child;
-    }
-
-    static void RunLoop()
-    {
-        while (Android.OS.Looper.MainLooper.RunPending() > 0) { }
     }
 
     // Generation B's start, then a screen of the hub with the engine speed ("Rpm") to log. The hub can't load the vehicle and

@@ -11,6 +11,7 @@ using AndroidX.AppCompat.App;
 using DrareTo;
 using EvbeFen.Android.Viewtiful;
 using Xunit;
+using static EcuConnectStartTests;
 
 [Collection("Android device")]
 public class SettingsTests
@@ -52,11 +53,6 @@ public class SettingsTests
         rows.PerformItemClick(rows.GetChildAt(0), 0, 0);
         picker = (ColorPickerScreen)navigation.TopViewController;
         Assert.Equal(ViewStates.Gone, picker.View.FindViewById<FrameLayout>(Resource.Id.color_panel).GetChildAt(0).Visibility);
-    }
-
-    static void RunLoop()
-    {
-        while (Looper.MainLooper.RunPending() > 0) { }
     }
 
     static void Pick(int list, int row)
