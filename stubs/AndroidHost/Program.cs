@@ -17,7 +17,11 @@ namespace AndroidHost
     {
         static readonly ActivityThread device = ActivityThread.Current;
 
-        public static int Main(string[] args)
+        // The process ends with the start's exit code whatever threads the app left running, as the system ends an
+        // app's process on a device.
+        public static int Main(string[] args) { Environment.Exit(Start(args)); return 0; }
+
+        static int Start(string[] args)
         {
             Looper.PrepareMainLooper();
             string launcher = args.Length > 0 ? args[0] : "DrareTo.MainActivity";
