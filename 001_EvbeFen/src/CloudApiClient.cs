@@ -160,7 +160,7 @@ internal class CloudApiClient
 	/// </summary>
 	public CloudApiClient()
 	{
-		System.Net.NetworkCredential credential = WebFileClientBase.Credentials.GetCredential(new Uri(ResourceText.GetString(24430)), ResourceText.GetString(24385));
+		System.Net.NetworkCredential credential = WebFileClientBase.Credentials.GetCredential(new Uri(ResourceText.GetString(24430)), ResourceText.GetString(866964));
 		RestSharp.Authenticators.HttpBasicAuthenticator basicAuthenticator = new RestSharp.Authenticators.HttpBasicAuthenticator(credential.UserName, credential.Password);
 		basicClient = new RestSharp.RestClient(ResourceText.GetString(24391))
 		{
