@@ -205,11 +205,11 @@ internal class SettingsActivity : PresenterActivity
         if (tag == null)
             return;
 
-        if (tag == ResourceText.GetString(845201))
+        if (tag == ResourceText.GetString(845046))
         {
             StartActivityOnce(typeof(CloudAccountActivity), REQUEST_ACCOUNT);
         }
-        else if (tag == ResourceText.GetString(845199))
+        else if (tag == ResourceText.GetString(845028))
         {
             StartActivityOnce(typeof(SecondaryScreenActivity), REQUEST_SECONDARY_SCREEN);
         }
@@ -217,11 +217,11 @@ internal class SettingsActivity : PresenterActivity
         {
             ChooseVehicleInterface();
         }
-        else if (tag == ResourceText.GetString(845172))
+        else if (tag == ResourceText.GetString(844998))
         {
             ChooseDemoVehicle();
         }
-        else if (tag == ResourceText.GetString(845152))
+        else if (tag == ResourceText.GetString(844840))
         {
             MaxLogSizeDialog();
         }

@@ -15,10 +15,8 @@ public class CloudTests
 {
     public CloudTests()
     {
-        // As MainApplication does at start. CloudApiClient looks its credential up under an address the cache
-        // builder does not use (README), so the tests give it the one the app's string store would.
+        // As MainApplication does at start.
         WebFileClientBase.Credentials = CredentialCacheBuilder.BuildCredentialCache();
-        WebFileClientBase.Credentials.Add(new Uri(ResourceText.GetString(24430)), ResourceText.GetString(866964), new System.Net.NetworkCredential("app", "app-secret"));
     }
 
     static string NewEmail() => "driver-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";

@@ -146,6 +146,61 @@ public class SettingsTests
         }
     }
 
+    static void OpenGenerationBsSettings()
+    {
+        Looper.PrepareMainLooper();
+        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+        RunLoop();
+        var start = ActivityThread.Current.Top;
+        start.OnOptionsItemSelected(ActivityThread.Current.OptionsMenu(start).FindItem(Resource.Id.MenuSettings));
+        RunLoop();
+    }
+
+    static string RowValue(int row) => ((TextView)((ViewGroup)ActivityThread.Current.Top.FindViewById<ListView>(Resource.Id.ListItems).GetChildAt(row)).GetChildAt(1)).Text;
+
+    // Generation B's settings list: the account row opens the account hub; the archive size picked is saved and shown.
+    [Fact]
+    public void GenerationBsAccountRowOpensTheHubAndTheArchiveSizePickedIsShown()
+    {
+        OpenGenerationBsSettings();
+        Pick(Resource.Id.ListItems, 0);
+        Assert.IsType<CloudAccountActivity>(ActivityThread.Current.Top);
+        ActivityThread.Current.Top.Finish();
+        RunLoop();
+        Pick(Resource.Id.ListItems, 6);
+        var sizes = ((Android.App.AlertDialog)ActivityThread.Current.TopDialog).ListView;
+        sizes.PerformItemClick(sizes.GetChildAt(4), 4, 4);
+        RunLoop();
+        Assert.Equal(20 * 1024 * 1024, DrareTo.Settings.Load().MaxLogFileSize);
+        Assert.Equal(SizeFormatter.Format(20 * 1024 * 1024), RowValue(6));
+        FinishAll();
+    }
+
+    // Generation B's tuner row: its page lists the cloud's tuners (EVBEFEN_SERVER); the one picked is shown on the page
+    // and in the settings list.
+    [Fact]
+    public void GenerationBsTunerRowListsTheCloudsTunersAndShowsTheOnePicked()
+    {
+        OpenGenerationBsSettings();
+        LoggingPreferencesManager.Instance.Settings.Tuner.Clear();
+        Pick(Resource.Id.ListItems, 1);
+        ActivityThread.Current.Top.FindViewById<Button>(Resource.Id.ClearButton).PerformClick();
+        RunLoop();
+        var tuners = ActivityThread.Current.Top.FindViewById<ListView>(Resource.Id.ListItems);
+        for (int i = 0; i < 100 && tuners.Count == 0; i++, RunLoop())
+            Looper.MainLooper.WaitForPost(50);
+        Pick(Resource.Id.ListItems, 0);
+        Assert.IsType<SecondaryScreenActivity>(ActivityThread.Current.Top);
+        Assert.Equal("North Tuning Ltd", ((TextView)((ViewGroup)ActivityThread.Current.Top.FindViewById<ListView>(Resource.Id.listView).GetChildAt(0)).GetChildAt(1)).Text);
+        ActivityThread.Current.Top.Finish();
+        RunLoop();
+        Assert.Equal("North Tuning Ltd", RowValue(1));
+        FinishAll();
+    }
+
     // Generation B's tester mode page: its switch turns resource updates off; leaving tester mode turns them back
     // on, saves both and closes the page.
     [Fact]
