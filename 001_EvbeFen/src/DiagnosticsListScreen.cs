@@ -72,21 +72,21 @@ internal class DiagnosticsListScreen : HudViewControllerBase
         string fab = (string)((Android.Widget.BaseAdapter<QuickListItem>)adpt)[e.Position].Tag;
         // Branches are matched by string equality, and a tag matching none of them does nothing.
         // Changing a string-table entry on either side can silently disable an item.
-        if (fab == StringTable.GetString(98004))
+        if (fab == StringTable.GetString(95459))
             OpenLogList(FileKind.Log, StringTable.GetString(97437));
-        else if (fab == StringTable.GetString(98000))
+        else if (fab == StringTable.GetString(97024))
             OpenLogList(FileKind.Perf, StringTable.GetString(97418));
-        else if (fab == StringTable.GetString(97989))
+        else if (fab == StringTable.GetString(97013))
             OpenLogList(FileKind.Dtcs, StringTable.GetString(97462));
-        else if (fab == StringTable.GetString(97581))
+        else if (fab == StringTable.GetString(96607))
             NavigationController.PushViewController(new FileListScreen(), true);
-        else if (fab == StringTable.GetString(97363))
+        else if (fab == StringTable.GetString(96327))
             OpenLogList(FileKind.Rom, StringTable.GetString(91025));
-        else if (fab == StringTable.GetString(97348))
+        else if (fab == StringTable.GetString(96463))
             OpenLogList(FileKind.Delete2, StringTable.GetString(91113));
-        else if (fab == StringTable.GetString(97404))
+        else if (fab == StringTable.GetString(98083))
             OpenLogList(FileKind.RomDump, StringTable.GetString(90676));
-        else if (fab == StringTable.GetString(97390))
+        else if (fab == StringTable.GetString(98198))
             OpenLogList(FileKind.LogProfile, StringTable.GetString(90843));
     }
 

@@ -241,8 +241,8 @@ public class SettingsTests
         Assert.Single(settings.Interfaces);
     }
 
-    // Generation A's saved-file list of a kind (its My files rows are tagged and matched under two hidden ids): a
-    // performance result opens its details, and is deleted only once the question is answered yes.
+    // Generation A's My files (the home screen's Diagnostics): the results row lists the results, one opens its details,
+    // and is deleted only once the question is answered yes.
     [Fact]
     public void GenerationAsFileListOpensAResultAndDeletesItOnlyOnConfirmation()
     {
@@ -258,9 +258,10 @@ public class SettingsTests
         RunLoop();
         var start = (DrareTo.MainActivity)ActivityThread.Current.Top;
         var navigation = (NavigationController)start.ViewController;
-        var files = new LogListController { LogType = FileKind.Perf };
-        navigation.PushViewController(files, false);
+        start.FindViewById<Button>(Resource.Id.diagnostics_button).PerformClick();
         RunLoop();
+        Pick(Resource.Id.item_list, 1);
+        var files = Assert.IsType<LogListController>(navigation.TopViewController);
         var list = files.View.FindViewById<ListView>(Resource.Id.item_list);
         Assert.Equal(1, list.Adapter.Count);
         list.PerformItemClick(list.GetChildAt(0), 0, 0);
