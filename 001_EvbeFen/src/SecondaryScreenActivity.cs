@@ -124,9 +124,9 @@ class SecondaryScreenActivity : PresenterActivity
 
       // Tags are matched by string equality against resource strings; a tag matching none of them
       // does nothing.
-      if (tag == ResourceText.GetString(872594))      SendMail();
-      else if (tag == ResourceText.GetString(872584)) Dial();
-      else if (tag == ResourceText.GetString(872590)) OpenPage(LoggingPreferencesManager.Instance.Settings.Tuner.Website);
+      if (tag == ResourceText.GetString(872622))      SendMail();
+      else if (tag == ResourceText.GetString(872612)) Dial();
+      else if (tag == ResourceText.GetString(872602)) OpenPage(LoggingPreferencesManager.Instance.Settings.Tuner.Website);
     }
 
     void OpenPage(string url)
