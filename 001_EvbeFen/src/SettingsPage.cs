@@ -124,7 +124,7 @@ class SettingsPage: BluetoothDeviceActivity
 				// distinguishable for the user.
 				throw new Exception(StringTable.GetString(92582) + (int)result);
 			}
-			SettingsManager.Instance.CreateSession(StringTable.GetString(92172));
+			SettingsManager.Instance.CreateSession(StringTable.GetString(144235));
 			NavigationController.PushViewController(new PollingScreen(), true);
 		}
 		catch(Exception ex) {

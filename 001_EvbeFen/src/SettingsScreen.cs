@@ -193,7 +193,7 @@ class SettingsScreen : HudViewControllerBase
             NavigationController.PushViewController(new UnitSettingsScreen(), true);
         else if (tag == StringTable.GetString(89547))
             NavigationController.PushViewController(new ResourceUpdateViewController(), true);
-        else if (tag == StringTable.GetString(89581))
+        else if (tag == StringTable.GetString(88793))
             {
             // A press held longer than 5 seconds on this row turns tester mode on instead of
             // opening a page. touchDuration comes from the last Up event in OnListTouch, which

@@ -180,7 +180,7 @@ class SettingsScreen2 : ScreenBase
 		// no action do nothing.
 		var item = (string)items[e.Position].Tag;
 
-		if (item == StringTable.GetString(93743)) {
+		if (item == StringTable.GetString(92517)) {
 			if (mCanChangeName) {
 				var vc = new CodeEntryFragment { PageKey = SelectedName };
 				vc.DeviceSelected += OnInterfaceNameChanged;

@@ -282,7 +282,7 @@ public class SettingsTests
         RunLoop();
     }
 
-    // Generation A's help page (from the settings list's tester mode row, tagged and matched under two hidden ids): with no
+    // Generation A's help page (the settings list's tester mode row, out of tester mode): with no
     // tuner e-mail it says so, and a link the device has no app for is told as a message.
     [Fact]
     public void HelpTellsWhenTheTunerHasNoEmailOrNoAppOpensTheLink()
