@@ -265,6 +265,37 @@ public class AdapterTests
         Assert.False(manager.Transport.IsReady);
     }
 
+    // Generation A's CAN capture (the tester page's, on the interface it connects to) opens FrameLogger under the session
+    // table's key; its screen records the bus frames its filter passes (here all of them) and then offers the log to share.
+    [Fact]
+    public void GenerationACanCaptureRecordsTheBusFramesItsFilterPasses()
+    {
+        var manager = ConnectManager();
+        try
+        {
+            var activity = new AndroidX.AppCompat.App.AppCompatActivity();
+            activity.SetTheme(host.ViewtifulSettings.StyleResourceId);
+            var navigation = new EvbeFen.Android.Viewtiful.NavigationController(new SettingsPage()) { Activity = activity, ApplicationContext = host };
+            navigation.InvokeInit();
+            navigation.DoLoadView();
+            manager.CreateSession(StringTable.GetString(144235));
+            navigation.PushViewController(new PollingScreen(), false);
+            var page = navigation.TopViewController.View;
+            page.FindViewById<EditText>(DrareTo.Resource.Id.CanTxId).Text = "000";
+            page.FindViewById<EditText>(DrareTo.Resource.Id.CanRxId).Text = "000";
+            var startStop = page.FindViewById<Button>(DrareTo.Resource.Id.CanStartStop);
+            startStop.PerformClick();
+            System.Threading.Thread.Sleep(400);
+            startStop.PerformClick();
+            Assert.True(page.FindViewById<Button>(DrareTo.Resource.Id.CanShare).Enabled);
+        }
+        finally
+        {
+            manager.ReleaseSession();
+            manager.Disconnect();
+        }
+    }
+
     // Generation A's link test page runs the stress test over the connected interface (2250 echoed
     // packets of 8 to 2048 bytes) and shows it passed.
     [Fact]

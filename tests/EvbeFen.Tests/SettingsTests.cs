@@ -290,12 +290,15 @@ public class SettingsTests
         var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
         ActivityThread.Current.Bind(app);
         SettingsManager.Instance.Settings.Tuner.Email = null;
+        SettingsManager.Instance.Settings.TesterMode = false;
         var activity = new AppCompatActivity();
         activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
-        var help = new SupportController();
-        var navigation = new NavigationController(help) { Activity = activity };
+        var list = new SettingsScreen();
+        var navigation = new NavigationController(list) { Activity = activity };
         navigation.InvokeInit();
         navigation.DoLoadView();
+        list.View.FindViewById<ListView>(Resource.Id.item_list).PerformItemClick(null, 8, 8);
+        var help = Assert.IsType<SupportController>(navigation.TopViewController);
         string Shown(int button)
         {
             help.View.FindViewById<Button>(button).PerformClick();
