@@ -64,7 +64,7 @@ internal class ConfigFile {
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
-                    if (!line.StartsWith(StringTable.GetString(30330), StringComparison.Ordinal))
+                    if (!line.StartsWith(StringTable.GetString(29986), StringComparison.Ordinal))
                     {
                         writer.WriteLine(line);
                     }
@@ -86,19 +86,19 @@ internal class ConfigFile {
         string line;
         while ((line = reader.ReadLine()) != null)
         {
-            if (!line.StartsWith(StringTable.GetString(30362), StringComparison.Ordinal))
+            if (!line.StartsWith(StringTable.GetString(29986), StringComparison.Ordinal))
             {
                 break;
             }
-            int separatorIndex = line.IndexOf(StringTable.GetString(30345), StringComparison.Ordinal);
+            int separatorIndex = line.IndexOf(StringTable.GetString(29984), StringComparison.Ordinal);
             if (separatorIndex == -1)
             {
                 continue;
             }
-            // The key skips the one-character prefix. For example, if the separator is at index 5,
-            // the key is characters 1 to 4 and the value starts at index 7.
-            string key = line.Substring(1, separatorIndex - 1);
-            string value = line.Substring(separatorIndex + 2);
+            // The key skips the prefix and the value the separator: with a one-character prefix and a
+            // two-character separator at index 5, the key is characters 1 to 4 and the value starts at index 7.
+            string key = line.Substring(StringTable.GetString(29986).Length, separatorIndex - StringTable.GetString(29986).Length);
+            string value = line.Substring(separatorIndex + StringTable.GetString(29984).Length);
             string existing;
             // A repeated key means a multi-line value. Each later line is appended to the earlier
             // text with a joiner.

@@ -138,7 +138,7 @@ class DtcDetailScreen : CloudUploadBase
 		// matches that entry opens the comment editor, so all other rows ignore taps.
 		var item = this.qlAdapter[e.Position];
 
-		if ((string)item.Tag == StringTable.GetString(97182))
+		if ((string)item.Tag == StringTable.GetString(95694))
 		{
 			EditComment();
 		}

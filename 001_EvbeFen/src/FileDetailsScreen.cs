@@ -162,7 +162,7 @@ class FileDetailsScreen : CloudUploadBase
 
 		// Only a row whose Tag matches this string opens the comment editor; other rows ignore
 		// taps.
-		if ((string)selectedItem.Tag == StringTable.GetString(97545))
+		if ((string)selectedItem.Tag == StringTable.GetString(98228))
 			EditDescription();
 	}
 

@@ -73,7 +73,7 @@ class NamedItemListController : HudViewControllerBase
     {
         var tag = (string)adapter[e.Position].Tag;
 
-        if (tag == StringTable.GetString(86643))
+        if (tag == StringTable.GetString(86964))
         {
             EditName();
         }

@@ -216,13 +216,14 @@ namespace AndroidHost
 
         static bool Matches(string text, string wanted) => text != null && string.Equals(text.Trim(), wanted, StringComparison.OrdinalIgnoreCase);
 
-        // A view by its id name, else by its text.
+        // A view by its id name, else by its text, else by its class (a dialog's field with no id).
         static View Find(string key)
         {
             var views = OnScreen().ToList();
             return views.FirstOrDefault(v => v.Id > 0 && IdName(v.Id) == key)
                 ?? views.OfType<TextView>().FirstOrDefault(v => v.Text == key)
                 ?? views.OfType<TextView>().FirstOrDefault(v => Matches(v.Text, key))
+                ?? views.FirstOrDefault(v => v.GetType().Name == key)
                 ?? throw new HostError($"nothing on screen is '{key}'");
         }
 

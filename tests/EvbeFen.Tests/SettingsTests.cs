@@ -241,45 +241,120 @@ public class SettingsTests
         Assert.Single(settings.Interfaces);
     }
 
-    // Generation A's My files (the home screen's Diagnostics): the results row lists the results, one opens its details,
-    // and is deleted only once the question is answered yes.
-    [Fact]
-    public void GenerationAsFileListOpensAResultAndDeletesItOnlyOnConfirmation()
+    // Generation A's start on its home screen, with a file made first, then the home screen's Diagnostics (My files) and its
+    // row of one kind: the navigation the file screens are on.
+    static NavigationController OpenMyFilesRow(int row, Action makeFile)
     {
         Looper.PrepareMainLooper();
         var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
         ActivityThread.Current.Bind(app);
         SettingsManager.Instance.Settings.IsFirstRun = false;
-        System.IO.Directory.CreateDirectory(LogFiles.PerfDirectory);
-        // The name the results folder lists (its search pattern: the hidden strings' placeholders).
-        string path = System.IO.Path.Combine(LogFiles.PerfDirectory, StringTable.GetString(140007) + StringTable.GetString(142143));
-        new PerformanceFile { Comment = "dry road" }.Save(path);
+        LogFiles.EnsureDirectories();
+        makeFile();
         app.StartActivity(new Intent(app, typeof(DrareTo.MainActivity)));
         RunLoop();
-        var start = (DrareTo.MainActivity)ActivityThread.Current.Top;
-        var navigation = (NavigationController)start.ViewController;
-        start.FindViewById<Button>(Resource.Id.diagnostics_button).PerformClick();
+        ActivityThread.Current.Top.FindViewById<Button>(Resource.Id.diagnostics_button).PerformClick();
         RunLoop();
-        Pick(Resource.Id.item_list, 1);
-        var files = Assert.IsType<LogListController>(navigation.TopViewController);
-        var list = files.View.FindViewById<ListView>(Resource.Id.item_list);
-        Assert.Equal(1, list.Adapter.Count);
-        list.PerformItemClick(list.GetChildAt(0), 0, 0);
-        RunLoop();
-        var details = Assert.IsType<FileDetailsScreen>(navigation.TopViewController);
-        Assert.Contains("dry road", Enumerable.Range(0, details.View.FindViewById<ListView>(Resource.Id.item_list).ChildCount)
-            .Select(i => First<TextView>(details.View.FindViewById<ListView>(Resource.Id.item_list).GetChildAt(i))?.Text));
-        var delete = ActivityThread.Current.OptionsMenu(start).FindItem(Resource.Id.menu_delete);
-        start.OnOptionsItemSelected(delete);
-        Answer(DialogButtonType.Negative);
-        Assert.True(System.IO.File.Exists(path));
-        start.OnOptionsItemSelected(delete);
+        Pick(Resource.Id.item_list, row);
+        return (NavigationController)((DrareTo.MainActivity)ActivityThread.Current.Top).ViewController;
+    }
+
+    static int RowShowing(int list, string text) => Enumerable.Range(0, ActivityThread.Current.Top.FindViewById<ListView>(list).ChildCount)
+        .Single(i => First<TextView>(ActivityThread.Current.Top.FindViewById<ListView>(list).GetChildAt(i))?.Text == text);
+
+    static void Type(string text)
+    {
+        First<EditText>(ActivityThread.Current.TopDialog.Window.DecorView).Text = text;
         Answer(DialogButtonType.Positive);
-        Assert.False(System.IO.File.Exists(path));
+    }
+
+    static void DeleteOnlyOnConfirmation(Func<bool> exists)
+    {
+        var top = ActivityThread.Current.Top;
+        var delete = ActivityThread.Current.OptionsMenu(top).FindItem(Resource.Id.menu_delete);
+        top.OnOptionsItemSelected(delete);
+        Answer(DialogButtonType.Negative);
+        Assert.True(exists());
+        top.OnOptionsItemSelected(delete);
+        Answer(DialogButtonType.Positive);
+        Assert.False(exists());
+    }
+
+    // Generation A's My files: the results row lists the results, one opens its details, keeps a new comment, and is
+    // deleted only once the question is answered yes.
+    [Fact]
+    public void GenerationAsFileListOpensAResultAndDeletesItOnlyOnConfirmation()
+    {
+        // The name the results folder lists (its search pattern: the hidden strings' placeholders).
+        string path = null;
+        var navigation = OpenMyFilesRow(1, () => new PerformanceFile { Comment = "dry road" }.Save(path =
+            System.IO.Path.Combine(LogFiles.PerfDirectory, StringTable.GetString(140007) + StringTable.GetString(142143))));
+        var files = Assert.IsType<LogListController>(navigation.TopViewController);
+        Assert.Equal(1, files.View.FindViewById<ListView>(Resource.Id.item_list).Adapter.Count);
+        Pick(Resource.Id.item_list, 0);
+        Assert.IsType<FileDetailsScreen>(navigation.TopViewController);
+        Pick(Resource.Id.item_list, RowShowing(Resource.Id.item_list, "dry road"));
+        Type("wet road");
+        Assert.Equal("wet road", PerformanceFile.Load(path).Comment);
+        DeleteOnlyOnConfirmation(() => System.IO.File.Exists(path));
         Assert.Same(files, navigation.TopViewController);
         Assert.Equal(0, files.View.FindViewById<ListView>(Resource.Id.item_list).Adapter.Count);
-        start.Finish();
+        FinishAll();
+    }
+
+    // Generation A's My files: a saved log's comment row takes a new comment, which the log shows again when reopened.
+    [Fact]
+    public void GenerationAsLogShowsItsNewCommentWhenReopened()
+    {
+        string path = null;
+        var navigation = OpenMyFilesRow(0, () => System.IO.File.WriteAllText(path =
+            System.IO.Path.Combine(LogFiles.LogDirectory, StringTable.GetString(140007) + StringTable.GetString(140526)), "time,rpm\n0,800\n"));
+        Pick(Resource.Id.item_list, 0);
+        Pick(Resource.Id.comment_list, 1);
+        Type("dry road");
+        navigation.PopViewController(false);
         RunLoop();
+        Pick(Resource.Id.item_list, 0);
+        // The saved file's lines end with a hidden line end (30227), so with its placeholder the rest of the file follows.
+        Assert.StartsWith("dry road", First<TextView>(ActivityThread.Current.Top.FindViewById<ListView>(Resource.Id.comment_list).GetChildAt(1)).Text);
+        System.IO.File.Delete(path);
+        FinishAll();
+    }
+
+    // Generation A's My files: a trouble code file's comment row takes a new comment, saved to the file.
+    [Fact]
+    public void GenerationAsTroubleCodeFileKeepsItsNewComment()
+    {
+        string path = null;
+        OpenMyFilesRow(2, () => new DtcsFile { Comment = "cold start", EcusDtcs = new EcuDtcGroup[0] }.Save(path =
+            System.IO.Path.Combine(LogFiles.DtcsDirectory, StringTable.GetString(140007) + StringTable.GetString(142143))));
+        Pick(Resource.Id.item_list, 0);
+        Pick(Resource.Id.item_list, RowShowing(Resource.Id.item_list, "cold start"));
+        Type("misfire");
+        Assert.Equal("misfire", DtcsFile.Load(path).Comment);
+        System.IO.File.Delete(path);
+        FinishAll();
+    }
+
+    // Generation A's My files: a dashboard file's details rename it, to an empty name too (the code checks none), and delete it
+    // only once the question is answered yes.
+    [Fact]
+    public void GenerationAsDashboardFileIsRenamedEvenToNothingAndDeletedOnlyOnConfirmation()
+    {
+        string folder = null;
+        var navigation = OpenMyFilesRow(3, () => BlockWriter.SaveVehicleData(System.IO.Directory.CreateDirectory(folder =
+            System.IO.Path.Combine(BlockWriter.VehiclesRoot, "settings-test")).FullName, new DashboardFile { Name = "Main", VehicleId = StringTable.GetString(41597) }));
+        var files = Assert.IsType<FileListScreen>(navigation.TopViewController);
+        Pick(Resource.Id.item_list, RowShowing(Resource.Id.item_list, "Main"));
+        foreach (string name in new[] { "Track day", "" })
+        {
+            Pick(Resource.Id.item_list, 0);
+            Type(name);
+            Assert.Equal(name, BlockWriter.Load(folder).Name);
+        }
+        DeleteOnlyOnConfirmation(() => System.IO.Directory.Exists(folder));
+        Assert.Same(files, navigation.TopViewController);
+        FinishAll();
     }
 
     // Generation A's help page (the settings list's tester mode row, out of tester mode): with no
