@@ -38,7 +38,7 @@ class DataLogActivity2 : PresenterActivity
             base.OnPreCreate();
 
             // Extract the log file path from the Intent.
-            LogFilePath = Activity.Intent.GetStringExtra(ResourceText.GetString(846252));
+            LogFilePath = Activity.Intent.GetStringExtra(ResourceText.GetString(845843));
         }
 
         override protected void OnCreateWithState(Bundle savedInstanceState)
@@ -129,7 +129,7 @@ class DataLogActivity2 : PresenterActivity
             // Any comment?
             string comment;
             // Missing and empty comments both fall through to the placeholder text below.
-            if (!_logFile.Values.TryGetValue(ResourceText.GetString(846160), out comment))
+            if (!_logFile.Values.TryGetValue(ResourceText.GetString(847607), out comment))
                 comment = String.Empty;
             if (comment == String.Empty)
                 comment = ResourceText.GetString(846152);
@@ -148,7 +148,7 @@ class DataLogActivity2 : PresenterActivity
             {
                 // Skip the comment.
                 if (!TuningFiles.IsPlaceholderValue(keyValuePair.Key) &&
-                     keyValuePair.Key != ResourceText.GetString(846160))
+                     keyValuePair.Key != ResourceText.GetString(847607))
                 {
                     // The key is passed so the formatter can decide per key whether to render the
                     // value as a date.
@@ -171,7 +171,7 @@ class DataLogActivity2 : PresenterActivity
         private void userSelectedComment(object sender, AdapterView.ItemClickEventArgs e)
         {
             // Only action this for the comment item.
-            if ((string)_quickListAdapter[e.Position].Tag == ResourceText.GetString(846130))
+            if ((string)_quickListAdapter[e.Position].Tag == ResourceText.GetString(846160))
             {
                 // We have selected the comment.  Let's edit it.
                 createCommentDialogue();
@@ -203,7 +203,7 @@ class DataLogActivity2 : PresenterActivity
             TuningFiles.DeleteFile(new LoaderSettings(ProcessingStep.Step0, LogFilePath, false));
 
             // Signal deletion to parent activity and terminate.
-            Activity.SetResult(Result.Ok);
+            Activity.SetResult(Result.FirstUser);
             // The result is set before finishing so the calling activity learns the file is gone
             // and can refresh.
             Activity.Finish();
@@ -230,7 +230,7 @@ class DataLogActivity2 : PresenterActivity
             string comment;
             // An absent comment opens the editor empty rather than with the placeholder shown in
             // the list.
-            if (!_logFile.Values.TryGetValue(ResourceText.GetString(846102), out comment))
+            if (!_logFile.Values.TryGetValue(ResourceText.GetString(847607), out comment))
                 comment = String.Empty;
 
             // Construct a comment text box.

@@ -81,8 +81,8 @@ class FlashFileActivity : PresenterActivity
             base.OnPreCreate();
             // Both extras are read before the content view is created, because LoadDetails and the
             // menu depend on them.
-            FilePath = ((Android.App.Activity)Activity).Intent.GetStringExtra(ResourceText.GetString(862068));
-            HideMenu = ((Android.App.Activity)Activity).Intent.GetBooleanExtra(ResourceText.GetString(862063), false);
+            FilePath = ((Android.App.Activity)Activity).Intent.GetStringExtra(ResourceText.GetString(845843));
+            HideMenu = ((Android.App.Activity)Activity).Intent.GetBooleanExtra(ResourceText.GetString(845834), false);
         }
 
         protected override void OnCreateWithState(Bundle savedInstanceState)

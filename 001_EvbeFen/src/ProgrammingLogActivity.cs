@@ -34,7 +34,7 @@ internal class ProgrammingLogActivity : PresenterActivity
 
 			// The file name comes from the launching intent and must be set before the view is
 			// built, because every list row and both menu actions read it.
-			m_filename = Activity.Intent.GetStringExtra(ResourceText.GetString(861340));
+			m_filename = Activity.Intent.GetStringExtra(ResourceText.GetString(845843));
 		}
 
 		protected override void OnCreateWithState(Bundle savedInstanceState)

@@ -113,6 +113,69 @@ public class SettingsTests
         }
     }
 
+    // A file of a kind My files lists (its folder's search pattern: the hidden strings' placeholders), opened from the start.
+    static string OpenFromMyFiles(int row, int extension, string text)
+    {
+        Looper.PrepareMainLooper();
+        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        string folder = row switch { 0 => TuningFiles.StockFilesDirectory, 2 => TuningFiles.DtcFilesDirectory, 4 => TuningFiles.MapFilesDirectory, _ => TuningFiles.BackupDirectory };
+        string path = System.IO.Path.Combine(folder, ResourceText.GetString(868511) + ResourceText.GetString(extension));
+        System.IO.File.WriteAllText(path, text);
+        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+        RunLoop();
+        ActivityThread.Current.Top.FindViewById<Button>(Resource.Id.ButtonFiles).PerformClick();
+        RunLoop();
+        Pick(Resource.Id.mainPage_listView, row);
+        Pick(Resource.Id.ListItems, 0);
+        return path;
+    }
+
+    static void Comment(int list, int row, string comment)
+    {
+        Pick(list, row);
+        First<EditText>(ActivityThread.Current.TopDialog.Window.DecorView).Text = comment;
+        Answer(DialogButtonType.Positive);
+    }
+
+    [Fact]
+    public void MyFilesOpensADataLogAndTroubleCodesAndKeepsTheirNewComments()
+    {
+        string log = OpenFromMyFiles(0, 870259, "\"" + ResourceText.GetString(847607) + "\":\"first\r\nTime,Speed\r\n0,10\r\n");
+        Comment(Resource.Id.listViewLogDetails, 1, "wet road");
+        Assert.Contains("\"" + ResourceText.GetString(847607) + "\":\"wet road", System.IO.File.ReadAllText(log));
+        Assert.Equal("wet road", ((TextView)ActivityThread.Current.Top.FindViewById<ListView>(Resource.Id.listViewLogDetails).GetChildAt(1)).Text);
+        FinishAll();
+
+        string codes = OpenFromMyFiles(2, 870263, "<XmlDtcsFile><Comment /><EcusDtcs><XmlEcuDtcs><EcuType>Engine</EcuType><Dtcs><XmlEcuDtc><Code>P0101</Code></XmlEcuDtc></Dtcs></XmlEcuDtcs></EcusDtcs></XmlDtcsFile>");
+        Comment(Resource.Id.dtcs_list, 3, "after rain");
+        Assert.Equal("after rain", EvbeFen.XmlFiles.XmlDtcsFile.Load(codes).Comment);
+        Assert.Equal("after rain", ((TextView)ActivityThread.Current.Top.FindViewById<ListView>(Resource.Id.dtcs_list).GetChildAt(3)).Text);
+        FinishAll();
+    }
+
+    // Each kind's details delete the file My files opened them on, only on "Yes", and its list is empty again.
+    [Theory]
+    [InlineData(0, 870259, Resource.Id.itemDelete)]
+    [InlineData(2, 870263, Resource.Id.delete_dtc_xml_file)]
+    [InlineData(4, 870251, Resource.Id.MenuDeleteFiles)]
+    [InlineData(5, 870233, Resource.Id.delete_file)]
+    public void MyFilesDetailsDeleteTheirFileOnlyOnConfirmation(int row, int extension, int menuDelete)
+    {
+        string path = OpenFromMyFiles(row, extension, "<XmlDtcsFile><Comment /><EcusDtcs /></XmlDtcsFile>");
+        var details = ActivityThread.Current.Top;
+        var delete = ActivityThread.Current.OptionsMenu(details).FindItem(menuDelete);
+        details.OnOptionsItemSelected(delete);
+        Answer(DialogButtonType.Negative);
+        Assert.True(System.IO.File.Exists(path));
+        details.OnOptionsItemSelected(delete);
+        Answer(DialogButtonType.Positive);
+        Assert.False(System.IO.File.Exists(path));
+        Assert.Equal(0, Assert.IsType<MyFilesActivity>(ActivityThread.Current.Top).FindViewById<ListView>(Resource.Id.ListItems).Adapter.Count);
+        FinishAll();
+    }
+
     // Generation B's units screen: a unit picked in its dialog is saved, and shown again when the screen reopens.
     [Fact]
     public void AUnitPickedIsSavedAndShownAgainWhenTheUnitsScreenReopens()

@@ -47,7 +47,7 @@ namespace DrareTo.Droid
                 base.OnPreCreate();
                 // The file path comes from the launching intent. It is read before the layout is
                 // built because every later step loads, saves or deletes this path.
-                FilePath = Activity.Intent.GetStringExtra(ResourceText.GetString(852586));
+                FilePath = Activity.Intent.GetStringExtra(ResourceText.GetString(845843));
             }
 
             protected override void OnCreateWithState(Bundle savedInstanceState)
@@ -189,7 +189,7 @@ namespace DrareTo.Droid
             {
                 // Only the row whose Tag matches this resource string opens the comment editor;
                 // every other row ignores clicks.
-                if ((string)adapter[e.Position].Tag == ResourceText.GetString(852979))
+                if ((string)adapter[e.Position].Tag == ResourceText.GetString(852490))
                 {
                     EditComment();
                 }
