@@ -104,31 +104,31 @@ class BarWidgetSettingsController : SettingsPageBase
 		// spacer or a header, does nothing when clicked.
 		var tag = (string)this.items[e.Position].Tag;
 
-		if (string.Equals(tag, StringTable.GetString(124516)))
+		if (string.Equals(tag, StringTable.GetString(123331)))
 		{
 			this.ShowTextInputDialog(StringTable.GetString(124320), this.Model.Title, this.OnTitleChanged);
 		}
-		else if (string.Equals(tag, StringTable.GetString(124592)))
+		else if (string.Equals(tag, StringTable.GetString(123389)))
 		{
 			this.ShowTextInputDialog(StringTable.GetString(124373), this.Model.Unit, this.OnUnitChanged);
 		}
-		else if (string.Equals(tag, StringTable.GetString(124186)))
+		else if (string.Equals(tag, StringTable.GetString(123005)))
 		{
 			this.ShowNumberInputDialog(StringTable.GetString(124363), this.Model.Min, this.OnMinChanged);
 		}
-		else if (string.Equals(tag, StringTable.GetString(124199)))
+		else if (string.Equals(tag, StringTable.GetString(123100)))
 		{
 			this.ShowNumberInputDialog(StringTable.GetString(125419), this.Model.Max, this.OnMaxChanged);
 		}
-		else if (string.Equals(tag, StringTable.GetString(124247)))
+		else if (string.Equals(tag, StringTable.GetString(124821)))
 		{
 			this.ShowThresholdSettings(StringTable.GetString(124939), this.Model.ThresholdHigh);
 		}
-		else if (string.Equals(tag, StringTable.GetString(124280)))
+		else if (string.Equals(tag, StringTable.GetString(124900)))
 		{
 			this.ShowThresholdSettings(StringTable.GetString(125050), this.Model.ThresholdLow);
 		}
-		else if (string.Equals(tag, StringTable.GetString(124532)))
+		else if (string.Equals(tag, StringTable.GetString(123254)))
 		{
 			var picker = new ParamPickerFragment
 			{

@@ -79,23 +79,23 @@ class ChartSettingsViewController : SettingsPageBase
 		// tag stored in the list matches that entry exactly.
 		string tagstr = (string)items[e.Position].Tag;
 
-		if (tagstr == StringTable.GetString(122640))
+		if (tagstr == StringTable.GetString(120926))
 		{
 			ShowTimeSpanDialog();
 		}
-		else if (tagstr == StringTable.GetString(120908))
+		else if (tagstr == StringTable.GetString(120858))
 		{
 			ShowTextInputDialog(StringTable.GetString(122674), Settings.Title, OnTitleChanged);
 		}
-		else if (tagstr == StringTable.GetString(120896))
+		else if (tagstr == StringTable.GetString(120876))
 		{
 			ShowNumberInputDialog(StringTable.GetString(122663), Settings.Min, OnMinChanged);
 		}
-		else if (tagstr == StringTable.GetString(122644))
+		else if (tagstr == StringTable.GetString(121290))
 		{
 			ShowNumberInputDialog(StringTable.GetString(122711), Settings.Max, OnMaxChanged);
 		}
-		else if (tagstr == StringTable.GetString(122631))
+		else if (tagstr == StringTable.GetString(121320))
 		{
 			ShowLineThicknessDialog();
 		}
@@ -109,7 +109,7 @@ class ChartSettingsViewController : SettingsPageBase
 
 			NavigationController.PushViewController(colorsPage, true);
 		}
-		else if (tagstr == StringTable.GetString(120917))
+		else if (tagstr == StringTable.GetString(121280))
 		{
 			// The channel page edits these settings directly, so its changes show up here after
 			// the next refresh.

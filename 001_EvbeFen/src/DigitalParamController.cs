@@ -77,9 +77,9 @@ class DigitalParamController : SettingsPageBase
         _quickListItems = new QuickListItem[]
         {
             new QuickListSpacer(),
-            new QuickListNameValue("Parameter", logParamRefStrVal, "Parameter"),
+            new QuickListNameValue("Parameter", logParamRefStrVal, StringTable.GetString(123801)),
             new QuickListHeader("Configuration"),
-            new QuickListNameValue("Display text", titleStrVal, "Display text"),
+            new QuickListNameValue("Display text", titleStrVal, StringTable.GetString(123783)),
             new QuickListText(StringTable.GetString(123672), StringTable.GetString(123657)),
         };
 

@@ -108,7 +108,7 @@ internal class ParameterDetailViewController : SettingsPageBase
 
         // Rows are told apart by their string Tag, so these lookups have to match the tags given
         // to the rows in SetupList.
-        if (tag == StringTable.GetString(130876))
+        if (tag == StringTable.GetString(129151))
         {
             // Push the picker
             var viewController = new ParamChangeHandler { owner = this, editor = new ParamPickerFragment { Filter = ParamPickerFragment.ParamFilter.Digital } };
@@ -122,7 +122,7 @@ internal class ParameterDetailViewController : SettingsPageBase
             viewController.editor.ParamSelected += viewController.OnParamChanged;
             NavigationController.PushViewController(viewController.editor, true);
         }
-        else if (tag == StringTable.GetString(130849))
+        else if (tag == StringTable.GetString(129245))
         {
             // Pop an input box
             this.ShowTextInputDialog(StringTable.GetString(130955),

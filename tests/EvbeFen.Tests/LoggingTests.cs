@@ -611,6 +611,28 @@ public class LoggingOverAdapterTests
         }
     }
 
+    // Generation A's chart editor (as the dashboard opens it on a chart of its page, the vehicle loaded): its rows open the
+    // editing their values show, the title's dialog renames the chart and the channel count's row opens its channel list.
+    [Fact]
+    public void GenerationAChartEditorRowsEditTheChart()
+    {
+        var chart = new DashboardChartInstrument();
+        var editor = new ChartSettingsViewController { Scheme = new DashboardFile().Colors, Settings = chart };
+        PushLiveScreen(editor, (link, vehicle) => null, null);
+        var rows = editor.View.FindViewById<Android.Widget.ListView>(DrareTo.Resource.Id.item_list);
+        // Row 3 shows the title: its dialog's text becomes the chart's title, shown in the row.
+        rows.PerformItemClick(rows.GetChildAt(3), 3, 3);
+        var dialog = (Android.App.AlertDialog)Android.App.ActivityThread.Current.TopDialog;
+        ViewsOf(dialog.Window.DecorView).OfType<Android.Widget.EditText>().Single().Text = "Boost";
+        dialog.GetButton((int)Android.Content.DialogButtonType.Positive).PerformClick();
+        Assert.Equal("Boost", chart.Title);
+        Assert.Contains("Boost", ViewsOf(rows.GetChildAt(3)).OfType<Android.Widget.TextView>().Select(t => t.Text));
+        // Row 1 shows the channel count: it opens the chart's channels.
+        rows.PerformItemClick(rows.GetChildAt(1), 1, 1);
+        Assert.Same(chart, Assert.IsType<ChannelListPage>(editor.NavigationController.TopViewController).Model);
+        ReleaseLiveScreen(editor);
+    }
+
     // Generation A's performance runner times a standing start to 100 kph on its speed parameter (named by a hidden prefix:
     // the placeholder's text stands for it), the throttle read as raw - 20 kph as in the generation-B run above.
     [Fact]
