@@ -63,7 +63,7 @@ internal class DashboardActivity3 : global::PresenterActivity
 		// Rows whose tag is null or differs from the expected key are ignored, so only the
 		// matching row opens the rename dialog.
 		string tag = (string)(object) listAdapter[e.Position].Tag;
-		if (tag != null && tag == ResourceText.GetString(865236)) {
+		if (tag != null && tag == ResourceText.GetString(865233)) {
 			ShowRenameDialog();
 		}
 	}

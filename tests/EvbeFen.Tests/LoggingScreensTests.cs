@@ -56,7 +56,7 @@ public class LoggingScreensTests
     }
 
     [Fact]
-    public void MyFilesListsADashboardOpensItsDetailsAndDeletesItOnlyOnConfirmation()
+    public void MyFilesListsADashboardOpensItsDetailsRenamesItAndDeletesItOnlyOnConfirmation()
     {
         var app = Start();
         string name = "Track day " + Guid.NewGuid().ToString("N");
@@ -70,6 +70,15 @@ public class LoggingScreensTests
         Pick(list, Rows(list).IndexOf(name));
         var details = Assert.IsType<DashboardActivity3>(ActivityThread.Current.Top);
         Assert.Equal(name, ((EvbeFen.Android.QuickListNameValue)((EvbeFen.Android.QuickListAdapter)details.FindViewById<ListView>(Resource.Id.ListItems).Adapter)[0]).Value);
+
+        // Its name row renames it, and an empty name is saved as typed (the code checks none).
+        foreach (string typed in new[] { name + " 2", "" })
+        {
+            Pick(details.FindViewById<ListView>(Resource.Id.ListItems), 0);
+            SettingsTests.First<EditText>(ActivityThread.Current.TopDialog.Window.DecorView).Text = typed;
+            Answer(DialogButtonType.Positive);
+            Assert.Equal(typed, DashboardFileStore.LoadDashboardFile(dir).Name);
+        }
 
         // Delete asks first: the negative button keeps the folder, the positive one deletes it and the list drops it.
         var delete = ActivityThread.Current.OptionsMenu(details).FindItem(Resource.Id.MenuDeleteFiles);

@@ -62,7 +62,7 @@ public class SettingsTests
         RunLoop();
     }
 
-    static T First<T>(View view) where T : View =>
+    internal static T First<T>(View view) where T : View =>
         view as T ?? (view is ViewGroup group ? Enumerable.Range(0, group.ChildCount).Select(i => First<T>(group.GetChildAt(i))).FirstOrDefault(v => v != null) : null);
 
     static void Answer(DialogButtonType button)
