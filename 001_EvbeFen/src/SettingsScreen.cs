@@ -179,15 +179,15 @@ class SettingsScreen : HudViewControllerBase
         QuickListItem item = items[e.Position];
         string tag = item.Tag as string;
 
-        if (tag == StringTable.GetString(90072))
+        if (tag == StringTable.GetString(87326))
             NavigationController.PushViewController(new AccountPage(), true);
-        else if (tag == StringTable.GetString(89641))
+        else if (tag == StringTable.GetString(87312))
             NavigationController.PushViewController(new TunerSettingsController(), true);
-        else if (tag == StringTable.GetString(89665))
+        else if (tag == StringTable.GetString(88896))
             ShowDemoVehicleDialog();
         else if (tag == StringTable.GetString(89750))
             NavigationController.PushViewController(new QuickListController2(), true);
-        else if (tag == StringTable.GetString(89396))
+        else if (tag == StringTable.GetString(89086))
             ShowLogSizeDialog();
         else if (tag == StringTable.GetString(89553))
             NavigationController.PushViewController(new UnitSettingsScreen(), true);

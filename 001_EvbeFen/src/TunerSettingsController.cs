@@ -95,15 +95,15 @@ class TunerSettingsController : HudViewControllerBase
         // finds an item at e.Position. Rows without a matching tag do nothing.
         var tag = (string)items[e.Position].Tag;
 
-        if (tag == StringTable.GetString(113586))
+        if (tag == StringTable.GetString(111747))
         {
             EmailTuner();
         }
-        else if (tag == StringTable.GetString(113164))
+        else if (tag == StringTable.GetString(111858))
         {
             CallTuner();
         }
-        else if (tag == StringTable.GetString(113158))
+        else if (tag == StringTable.GetString(113487))
         {
             NavigateToWebsite();
         }

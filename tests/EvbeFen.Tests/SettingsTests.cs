@@ -534,6 +534,47 @@ public class SettingsTests
         Assert.Equal(before, DrareTo.Settings.Load().SaveDtcsToArchive);
     }
 
+    static ListView SettingsList(out NavigationController navigation)
+    {
+        var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        var activity = new AppCompatActivity();
+        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
+        var screen = new SettingsScreen();
+        navigation = new NavigationController(screen) { Activity = activity };
+        navigation.InvokeInit();
+        navigation.DoLoadView();
+        return screen.View.FindViewById<ListView>(Resource.Id.item_list);
+    }
+
+    // Generation A's settings list: the log archive size picked in its row's dialog is saved and shown on the row.
+    [Fact]
+    public void TheLogArchiveSizePickedIsSavedAndShownOnItsRow()
+    {
+        var list = SettingsList(out _);
+        list.PerformItemClick(list.GetChildAt(5), 5, 5);
+        var sizes = ((Android.App.AlertDialog)ActivityThread.Current.TopDialog).ListView;
+        sizes.PerformItemClick(sizes.GetChildAt(3), 3, 3);
+        Assert.Equal(15728640, DrareTo.Settings.Load().MaxLogFileSize);
+        Assert.Equal("15 MB", ((TextView)((ViewGroup)list.GetChildAt(5)).GetChildAt(1)).Text);
+    }
+
+    // Generation A's tuner info page, from the settings list's tuner row: it lists the chosen tuner's details.
+    [Fact]
+    public void TheTunerRowOpensTheChosenTunersDetails()
+    {
+        var list = SettingsList(out var navigation);
+        SettingsManager.Instance.UpdateTunerInfo(new EvbeFen.WebApi.EvbeFenCloud.Tuner { Id = 1, Company = "North Tuning Ltd", Email = "shop@north.example" });
+        list.PerformItemClick(list.GetChildAt(1), 1, 1);
+        RunLoop();
+        var info = Assert.IsType<TunerSettingsController>(navigation.TopViewController);
+        var rows = info.View.FindViewById<ListView>(Resource.Id.item_list);
+        Assert.Equal("North Tuning Ltd", ((TextView)((ViewGroup)rows.GetChildAt(0)).GetChildAt(1)).Text);
+        Assert.Equal("shop@north.example", ((TextView)((ViewGroup)rows.GetChildAt(1)).GetChildAt(1)).Text);
+        Assert.Equal(ViewStates.Visible, info.View.FindViewById<Button>(Resource.Id.remove_tuner_button).Visibility);
+        SettingsManager.Instance.UpdateTunerInfo(null);
+    }
+
     [Fact]
     public void AnInputCounterStepsOnlyWithinItsLimitsAndASliderShowsItsShareOfTheRange()
     {
