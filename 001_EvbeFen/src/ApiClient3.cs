@@ -25,7 +25,7 @@ internal partial class ApiClient3
 	
 		public ApiClient3()
 		{	
-			var credential = DownloaderBase.Credentials2.GetCredential(new Uri(BaseUrl + StringTable.GetString(23274)), StringTable.GetString(23272));
+			var credential = DownloaderBase.Credentials2.GetCredential(new Uri(BaseUrl + StringTable.GetString(23274)), ResourceText.GetString(866964));
 			authenticator = new BearerTokenAuthenticator();
 			var basicAuthenticator1 = new HttpBasicAuthenticator(credential.UserName, credential.Password);
 			basicClient = new RestClient(BaseUrl) { Authenticator = basicAuthenticator1 };

@@ -16,9 +16,9 @@ class CodeEntryController : HudViewControllerBase
 	private const int CodeLength = 16;
 
 	/// <summary>
-	/// 16 characters plus one space between each group of four: 16 + 3 = 19.
+	/// 16 characters plus one separator between each group of four.
 	/// </summary>
-	private const int FormattedCodeLength = 19;
+	private static readonly int FormattedCodeLength = CodeLength + 3 * StringTable.GetString(118182).Length;
 
 	[Bind(Resource.Id.acgfdyrnvjyd)] private Android.Views.View ContentRoot { get; set; }
 
@@ -90,11 +90,11 @@ class CodeEntryController : HudViewControllerBase
 		StringBuilder builder = new StringBuilder();
 		for (int index = 0; index < code.Length; index++)
 		{
-			// Inserts a space before every fourth character after the first, e.g. index 4, 8 and
-			// 12.
+			// Inserts the separator before every fourth character after the first, e.g. index 4, 8
+			// and 12.
 			if (index > 0 && index % 4 == 0)
 			{
-				builder.Append(' ');
+				builder.Append(StringTable.GetString(118182));
 			}
 			builder.Append(code[index]);
 		}
@@ -109,7 +109,7 @@ class CodeEntryController : HudViewControllerBase
 		// and updates the submit button.
 		CodeEditText.Text = builder.ToString();
 		// Keeps the cursor at the end only when it was a bare caret at the end before
-		// reformatting, so typing continues after an inserted space.
+		// reformatting, so typing continues after an inserted separator.
 		if (selectionStart == previousText.Length && selectionStart == selectionEnd)
 		{
 			CodeEditText.SetSelection(CodeEditText.Text.Length);

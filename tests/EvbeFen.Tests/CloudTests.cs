@@ -170,10 +170,8 @@ public class CloudGenerationATests
 {
     public CloudGenerationATests()
     {
-        // As ApplicationHost does at start; ApiClient3 looks its credential up under ids the cache builder does
-        // not use (README), so the tests give it the one the app's string store would.
+        // As ApplicationHost does at start.
         DownloaderBase.Credentials2 = CredentialCacheBuilder.BuildCredentialCache();
-        DownloaderBase.Credentials2.Add(new Uri(StringTable.GetString(23207) + DownloaderBase.DefaultAccept + StringTable.GetString(23284) + StringTable.GetString(23274)), StringTable.GetString(23272), new System.Net.NetworkCredential("app", "app-secret"));
     }
 
     [Fact]

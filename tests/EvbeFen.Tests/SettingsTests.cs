@@ -466,9 +466,11 @@ public class SettingsTests
         navigation.DoLoadView();
         Assert.Equal(ViewStates.Gone, account.View.FindViewById<Button>(Resource.Id.login_button).Visibility);
         account.View.FindViewById<Button>(Resource.Id.log_out_button).PerformClick();
-        for (int i = 0; i < 100 && DrareTo.Settings.Load().Account.AccessToken != null; i++)
+        for (int i = 0; i < 100 && SettingsManager.Instance.Settings.Account.AccessToken != null; i++)
+        {
             Looper.MainLooper.WaitForPost(50);
-        RunLoop();
+            RunLoop();
+        }
         Assert.Null(DrareTo.Settings.Load().Account.AccessToken);
         Assert.Equal(ViewStates.Visible, account.View.FindViewById<Button>(Resource.Id.login_button).Visibility);
         Assert.Equal(ViewStates.Gone, account.View.FindViewById<Button>(Resource.Id.log_out_button).Visibility);
