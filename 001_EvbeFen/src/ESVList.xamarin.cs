@@ -74,7 +74,7 @@ class ParameterListPage : HudViewControllerBase
         // change which editor opens.
         var tag = (string)listItems[e.Position].Tag;
 
-        if (tag == StringTable.GetString(119874))
+        if (tag == StringTable.GetString(119837))
         {
             var vc = new ParamPickerFragment()
                     {
@@ -93,7 +93,7 @@ class ParameterListPage : HudViewControllerBase
             return;
         }
 
-        if (tag != StringTable.GetString(119922))
+        if (tag != StringTable.GetString(119880))
             return;
 
         var picker = new ColorPickerScreen() 

@@ -612,9 +612,10 @@ public class LoggingOverAdapterTests
     }
 
     // Generation A's chart editor (as the dashboard opens it on a chart of its page, the vehicle loaded): its rows open the
-    // editing their values show, the title's dialog renames the chart and the channel count's row opens its channel list.
+    // editing their values show, the title's dialog renames the chart and the channel count's row opens its channel list;
+    // a channel added there takes a colour picked on its colour row, shown again on that row and in the list.
     [Fact]
-    public void GenerationAChartEditorRowsEditTheChart()
+    public void GenerationAChartEditorRenamesTheChartAndItsNewChannelShowsThePickedColour()
     {
         var chart = new DashboardChartInstrument();
         var editor = new ChartSettingsViewController { Scheme = new DashboardFile().Colors, Settings = chart };
@@ -629,7 +630,23 @@ public class LoggingOverAdapterTests
         Assert.Contains("Boost", ViewsOf(rows.GetChildAt(3)).OfType<Android.Widget.TextView>().Select(t => t.Text));
         // Row 1 shows the channel count: it opens the chart's channels.
         rows.PerformItemClick(rows.GetChildAt(1), 1, 1);
-        Assert.Same(chart, Assert.IsType<ChannelListPage>(editor.NavigationController.TopViewController).Model);
+        var navigation = editor.NavigationController;
+        var channels = Assert.IsType<ChannelListPage>(navigation.TopViewController);
+        Assert.Same(chart, channels.Model);
+        var menu = new Android.Views.MenuBuilder(Android.App.Application.Context);
+        channels.CreateOptionsMenu(menu);
+        channels.OptionsItemSelected(menu.FindItem(DrareTo.Resource.Id.menu_add));
+        Android.Graphics.Color Swatch(int list, int row) => ((Android.Graphics.Drawables.ColorDrawable)ViewsOf(navigation.TopViewController.View
+            .FindViewById<Android.Widget.ListView>(list).GetChildAt(row)).Last().Background).Color;
+        // The channel's row 1 is its colour: the picker's first swatch colours the channel, and its row shows it.
+        navigation.TopViewController.View.FindViewById<Android.Widget.ListView>(DrareTo.Resource.Id.list).PerformItemClick(null, 1, 1);
+        var grid = Assert.IsType<ColorPickerScreen>(navigation.TopViewController).View.FindViewById<Android.Widget.GridView>(DrareTo.Resource.Id.color_grid);
+        grid.PerformItemClick(grid.GetChildAt(0), 0, 0);
+        Assert.Equal("#082938", chart.Channels.Single().Color);
+        navigation.PopViewController(false);
+        Assert.Equal(Android.Graphics.Color.ParseColor("#082938"), Swatch(DrareTo.Resource.Id.list, 1));
+        navigation.PopViewController(false);
+        Assert.Equal(Android.Graphics.Color.ParseColor("#082938"), Swatch(DrareTo.Resource.Id.channel_list, 0));
         ReleaseLiveScreen(editor);
     }
 
