@@ -306,7 +306,10 @@ public class LoggingOverAdapterTests
             logger.SampleLogged += (s, sample) => samples.Add(sample);
             logger.StartRecording();
             logger.OpenLogFile(path, new Dictionary<string, string> { ["Vehicle"] = "sample" });
-            for (int i = 0; i < 3; i++) Assert.True(samples.TryTake(out _, 5000));
+            // Samples relayed before the file opened are not in it (on a busy machine the open can come a few samples after
+            // the start), nor perhaps the one in flight as it opened: those after it are counted, one more.
+            while (samples.TryTake(out _)) { }
+            for (int i = 0; i < 4; i++) Assert.True(samples.TryTake(out _, 5000));
             logger.CloseFile();
             logger.StopRecording();
             // metadata, the header (time, marks, the parameter, latitude, longitude, altitude), then a row a sample
@@ -507,7 +510,9 @@ public class LoggingOverAdapterTests
             logger.SampleReceived += (s, sample) => samples.Add(sample);
             logger.Start3();
             logger.Open(path, new Dictionary<string, string> { ["Vehicle"] = "sample" });
-            for (int i = 0; i < 3; i++) Assert.True(samples.TryTake(out _, 5000));
+            // as in the generation-B logger's test: only samples relayed after the file opened are in it
+            while (samples.TryTake(out _)) { }
+            for (int i = 0; i < 4; i++) Assert.True(samples.TryTake(out _, 5000));
             logger.Close();
             logger.Stop3();
             // the header (time, marks, the parameter) and a row a sample: seconds ("N2"), marks, the value's text
