@@ -476,6 +476,47 @@ public class SettingsTests
         Assert.Equal(ViewStates.Gone, account.View.FindViewById<Button>(Resource.Id.log_out_button).Visibility);
     }
 
+    // Generation A's log in (from the account page), against the server: a wrong password is refused with the server's
+    // message, the right one stores the account's token and the page shows it logged in.
+    [Fact]
+    public void LoggingInRefusesAWrongPasswordAndStoresTheTokenOfTheRightOne()
+    {
+        Looper.PrepareMainLooper();
+        var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        string email = "gen-a-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+        System.Threading.Tasks.Task.Run(() => new ApiClient3().refreshTokenApi("Dee Driver", email, "first-pass", default)).Wait();
+        SettingsManager.Instance.Settings.Account.Clear();
+        var activity = new AppCompatActivity();
+        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
+        var account = new AccountPage();
+        var navigation = new NavigationController(account) { Activity = activity };
+        navigation.InvokeInit();
+        navigation.DoLoadView();
+        account.View.FindViewById<Button>(Resource.Id.login_button).PerformClick();
+        RunLoop();
+        var login = Assert.IsType<LoginScreen>(navigation.TopViewController);
+        var button = login.View.FindViewById<Button>(Resource.Id.login_button);
+        void LogIn(string password, Func<bool> done)
+        {
+            login.View.FindViewById<EditText>(Resource.Id.edit_card_entry_email).Text = email;
+            login.View.FindViewById<EditText>(Resource.Id.edit_card_entry_password).Text = password;
+            button.PerformClick();
+            for (int i = 0; i < 100 && !done(); i++)
+            {
+                Looper.MainLooper.WaitForPost(50);
+                RunLoop();
+            }
+        }
+        LogIn("wrong-pass", () => button.Enabled);
+        var refused = ActivityThread.Current.TopDialog;
+        Assert.Equal("Wrong e-mail or password", First<TextView>(refused.Window.DecorView).Text);
+        refused.Dismiss();
+        LogIn("first-pass", () => navigation.TopViewController == account);
+        Assert.NotNull(DrareTo.Settings.Load().Account.AccessToken);
+        Assert.Equal(ViewStates.Visible, account.View.FindViewById<Button>(Resource.Id.log_out_button).Visibility);
+    }
+
     // Generation A's new dashboard name (from the live dashboard's list): an empty name cannot be saved.
     [Fact]
     public void ANewDashboardCannotBeSavedWithAnEmptyName()

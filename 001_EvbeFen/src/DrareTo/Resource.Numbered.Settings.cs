@@ -70,6 +70,8 @@ namespace DrareTo {
 			public const int list_status_text = 2131230910;
 			public const int ListItems = 2131165303;
 			public const int log_out_button = 2131230857;
+			public const int login_cancel_button = 2131230833;
+			public const int login_hint_label = 2131230981;
 			public const int low_decrease_button = 2131230983;
 			public const int low_increase_button = 2131230984;
 			public const int low_value_label = 2131230985;
@@ -138,6 +140,7 @@ namespace DrareTo {
 			public const int item_switch_row = 2131427371;
 			public const int list_activity = 2131296360;
 			public const int list_screen = 2131427528;
+			public const int login_screen = 2131427405;
 			public const int passcode_countdown_page = 2131296341;
 			public const int passcode_locked_page = 2131296340;
 			public const int range_value_settings = 2131427478;
