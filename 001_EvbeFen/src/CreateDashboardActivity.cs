@@ -141,7 +141,7 @@ internal class CreateDashboardActivity : PresenterActivity
 
 		Intent data = new Intent();
 		// The caller receives the string returned by CreateDashboard under this extra key.
-		data.PutExtra("EvbeFen.File", dashboard);
+		data.PutExtra(ResourceText.GetString(852467), dashboard);
 
 		SetResult(Android.App.Result.Ok, data);
 

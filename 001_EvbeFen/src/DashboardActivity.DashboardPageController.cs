@@ -213,10 +213,11 @@ internal partial class DashboardActivity : PresenterActivity
             DashboardFileStore.SaveDashboardFile(dashboardName, dashboardFile);
         }
         /// <summary>
-        /// Reads the open dashboard's file again, as a widget's settings screen saved it.
+        /// Saves the open dashboard, whose widget a widget's settings screen changed in place, and reads its file again.
         /// </summary>
         private void ReloadDashboardFile()
         {
+            SaveDashboard();
             dashboardFile = DashboardFileStore.LoadDashboardFile(dashboardName);
         }
         /// <summary>

@@ -149,7 +149,7 @@ internal class DashboardDetailsActivity : PresenterActivity
 	void ApplyDashboard()
 	{
 		var intent = new Intent ();
-		intent.PutExtra ("LansavexFlash.Dashboard.Path", FilePath);
+		intent.PutExtra (ResourceText.GetString(852467), FilePath);
 		SetResult (Android.App.Result.FirstUser + 1, intent);
 		Finish ();
 	}
@@ -159,7 +159,7 @@ internal class DashboardDetailsActivity : PresenterActivity
 		// The caller receives the path of the new copy, not the original layout.
 		var fileName = DashboardFileStore.CopyDashboardForVehicle (FilePath, LoggingPreferencesManager.Instance.Catalog.ProfileName);
 		var intent2 = new Intent ();
-		intent2.PutExtra ("LansavexFlash.Dashboard.Path", fileName);
+		intent2.PutExtra (ResourceText.GetString(852467), fileName);
 		SetResult (Android.App.Result.FirstUser + 1, intent2);
 		Finish ();
 	}

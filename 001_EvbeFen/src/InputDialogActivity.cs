@@ -7,7 +7,7 @@ internal abstract class InputDialogActivity : PresenterActivity
 {
     public override bool OnCreateOptionsMenu(IMenu menu)
     {
-        if (Intent.GetBooleanExtra("closeButtonAvailable", false))
+        if (Intent.GetBooleanExtra(ResourceText.GetString(853939), false))
         {
             MenuInflater.Inflate(2131361805, menu);
         }

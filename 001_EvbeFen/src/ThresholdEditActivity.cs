@@ -56,12 +56,12 @@ class ThresholdEditActivity : PresenterActivity
     public static XmlDashboardThreshold ReadThresholdFromIntent(Intent intent)
     {
         XmlDashboardThreshold threshold = new XmlDashboardThreshold();
-        if (intent.HasExtra(ResourceText.GetString(855876)))
+        if (intent.HasExtra(ResourceText.GetString(855292)))
         {
-            threshold.Value = intent.GetFloatExtra(ResourceText.GetString(855876), 000);
+            threshold.Value = intent.GetFloatExtra(ResourceText.GetString(855292), 000);
         }
-        threshold.Type = (DashboardThresholdType)intent.GetIntExtra(ResourceText.GetString(855866), 0);
-        threshold.FlashScreen = intent.GetBooleanExtra(ResourceText.GetString(855857), false);
+        threshold.Type = (DashboardThresholdType)intent.GetIntExtra(ResourceText.GetString(855282), 0);
+        threshold.FlashScreen = intent.GetBooleanExtra(ResourceText.GetString(855273), false);
         return threshold;
     }
 
@@ -84,34 +84,34 @@ class ThresholdEditActivity : PresenterActivity
         // from the saved bundle instead, so edits are not lost.
         if (IsFreshStart)
         {
-            if (Intent.HasExtra(ResourceText.GetString(855853)))
+            if (Intent.HasExtra(ResourceText.GetString(855903)))
             {
-                _value = Intent.GetFloatExtra(ResourceText.GetString(855853), 000);
+                _value = Intent.GetFloatExtra(ResourceText.GetString(855903), 000);
             }
             else
             {
                 _value = null;
             }
-            _type = (DashboardThresholdType)Intent.GetIntExtra(ResourceText.GetString(855843), 0);
-            _audible = Intent.GetBooleanExtra(ResourceText.GetString(855846), false);
+            _type = (DashboardThresholdType)Intent.GetIntExtra(ResourceText.GetString(855893), 0);
+            _audible = Intent.GetBooleanExtra(ResourceText.GetString(855880), false);
         }
         else
         {
-            if (savedInstanceState.ContainsKey(ResourceText.GetString(855853)))
+            if (savedInstanceState.ContainsKey(ResourceText.GetString(855269)))
             {
-                _value = savedInstanceState.GetFloat(ResourceText.GetString(855853));
+                _value = savedInstanceState.GetFloat(ResourceText.GetString(855269));
             }
             else
             {
                 _value = null;
             }
-            _type = (DashboardThresholdType)savedInstanceState.GetInt(ResourceText.GetString(855843));
-            _audible = savedInstanceState.GetBoolean(ResourceText.GetString(855846));
+            _type = (DashboardThresholdType)savedInstanceState.GetInt(ResourceText.GetString(855259));
+            _audible = savedInstanceState.GetBoolean(ResourceText.GetString(855262));
         }
         // The colours are taken from the intent in both branches, because the launching intent
         // survives recreation. An unparsable or missing colour falls back to a theme colour.
-        _red = HexColorConverter.ParseColor(Intent.GetStringExtra(ResourceText.GetString(855826)), ThemeColors.AccentColor);
-        _green = HexColorConverter.ParseColor(Intent.GetStringExtra(ResourceText.GetString(855823)), ThemeColors.LinkColor);
+        _red = HexColorConverter.ParseColor(Intent.GetStringExtra(ResourceText.GetString(855925)), ThemeColors.AccentColor);
+        _green = HexColorConverter.ParseColor(Intent.GetStringExtra(ResourceText.GetString(855918)), ThemeColors.LinkColor);
         UpdateItems();
     }
 
@@ -201,11 +201,11 @@ class ThresholdEditActivity : PresenterActivity
         {
             return;
         }
-        if (tag == ResourceText.GetString(855152))
+        if (tag == ResourceText.GetString(855187))
         {
             SetValue(ResourceText.GetString(855149), _value, (value) => { _value = value; UpdateItems(); });
         }
-        else if (tag == ResourceText.GetString(855158))
+        else if (tag == ResourceText.GetString(855177))
         {
             SetType(ResourceText.GetString(855133), _type, (type) => { _type = type; UpdateItems(); });
         }

@@ -331,7 +331,8 @@ public class LoggingOverAdapterTests
     class Vehicle : EcuProfile
     {
         public Vehicle() { AddModule(new Engine()); }
-        public override string ProfileName => "";
+        // A registered vehicle's name: the dashboard manager makes each dashboard's vehicle by it.
+        public override string ProfileName => GetNames()[0];
         public override string ProfileTitle => "";
         public override string ProfileCode => "";
     }
@@ -428,8 +429,81 @@ public class LoggingOverAdapterTests
         {
             CloseLiveScreens();
             foreach (string dashboard in DashboardFileStore.GetDashboardDirectories())
-                if (DashboardFileStore.LoadDashboardFile(dashboard).VehicleId == "")
+                if (DashboardFileStore.LoadDashboardFile(dashboard).VehicleId == new Vehicle().ProfileName)
                     DashboardFileStore.DeleteDirectory(dashboard);
+            channel.StartSession();
+        }
+    }
+
+    static Android.App.Activity Menu(int item)
+    {
+        var top = Android.App.ActivityThread.Current.Top;
+        top.OnOptionsItemSelected(Android.App.ActivityThread.Current.OptionsMenu(top).FindItem(item));
+        RunLoop();
+        return Android.App.ActivityThread.Current.Top;
+    }
+
+    static void Pick(Android.App.Activity screen, int list, int row)
+    {
+        var view = screen.FindViewById<Android.Widget.ListView>(list);
+        view.PerformItemClick(view.GetChildAt(row), row, row);
+        RunLoop();
+    }
+
+    // Generation B's dashboard manager makes a new dashboard, which the live dashboard opens; a text widget added in edit mode
+    // (its editor closed) joins it, and its high threshold set in the threshold editor is kept.
+    [Fact]
+    public void ANewDashboardOpensAndAWidgetAddedToItKeepsItsEditedThreshold()
+    {
+        var channel = Connect();
+        string name = "Hill climb " + System.Guid.NewGuid().ToString("N");
+        try
+        {
+            channel.EndSession();
+            var dashboard = OpenLiveScreen(typeof(DashboardActivity), (link, vehicle) => new DashboardFileStore(link, vehicle), channel);
+            Menu(Resource.Id.mnu_list);
+            var create = Menu(Resource.Id.MenuCreateDashboard);
+            create.FindViewById<Android.Widget.EditText>(Resource.Id.CreateDashboardName).Text = name;
+            create.FindViewById<Android.Widget.Button>(Resource.Id.CreateDashboardOk).PerformClick();
+            RunLoop();
+            Assert.Same(dashboard, Android.App.ActivityThread.Current.Top);
+            Assert.Equal(name, DashboardFileStore.LoadDashboardFile(DashboardFileStore.FindDashboardByVehicle(new Vehicle().ProfileName, LoggingPreferencesManager.Instance.Settings.Dashboard.ActiveDashboards[new Vehicle().ProfileName])).Name);
+
+            // Edit mode: the bottom bar's first button adds a widget, its second edits the selected one.
+            Menu(Resource.Id.mnu_edit);
+            var buttons = ViewsOf(dashboard.Window.DecorView).OfType<Android.Widget.ImageButton>().ToArray();
+            buttons[0].PerformClick();
+            RunLoop();
+            Pick(Android.App.ActivityThread.Current.Top, Resource.Id.instruments_listview, 1);
+            Assert.IsType<WidgetConfigActivity>(Android.App.ActivityThread.Current.Top);
+            Assert.Same(dashboard, Menu(Resource.Id.WidgetEditorClose));
+            string folder = DashboardFileStore.FindDashboardByVehicle(new Vehicle().ProfileName, LoggingPreferencesManager.Instance.Settings.Dashboard.ActiveDashboards[new Vehicle().ProfileName]);
+            Assert.Single(DashboardFileStore.LoadDashboardFile(folder).Pages[0].Widgets.OfType<XmlDashboardTextInstrument>());
+
+            // The widget's editor: its high threshold row (7) opens the threshold editor, whose value row (0) takes 90.
+            buttons[1].PerformClick();
+            RunLoop();
+            var editor = Assert.IsType<WidgetConfigActivity>(Android.App.ActivityThread.Current.Top);
+            Pick(editor, Resource.Id.listView, 7);
+            var threshold = Assert.IsType<ThresholdEditActivity>(Android.App.ActivityThread.Current.Top);
+            Pick(threshold, Resource.Id.list, 0);
+            SettingsTests.First<Android.Widget.EditText>(Android.App.ActivityThread.Current.TopDialog.Window.DecorView).Text = "90";
+            ((Android.App.AlertDialog)Android.App.ActivityThread.Current.TopDialog).GetButton((int)Android.Content.DialogButtonType.Positive).PerformClick();
+            RunLoop();
+            threshold.OnBackPressed();
+            RunLoop();
+            Assert.Equal(90f, WidgetConfigActivity.TextInstrument.ThresholdHigh.Value);
+            editor.OnBackPressed();
+            RunLoop();
+            Menu(Resource.Id.mnu_Done);
+            Assert.Equal(90f, DashboardFileStore.LoadDashboardFile(folder).Pages[0].Widgets.OfType<XmlDashboardTextInstrument>().Single().ThresholdHigh.Value);
+        }
+        finally
+        {
+            CloseLiveScreens();
+            foreach (string folder in DashboardFileStore.GetDashboardDirectories())
+                if (DashboardFileStore.LoadDashboardFile(folder).VehicleId == new Vehicle().ProfileName)
+                    DashboardFileStore.DeleteDirectory(folder);
             channel.StartSession();
         }
     }

@@ -1,4 +1,4 @@
-// Names for the resource ids that generation B's dashboard creation, dashboard manager and parameter pick screens and
+// Names for the resource ids that generation B's dashboard creation, dashboard manager, widget editor and parameter pick screens and
 // generation A's live log, dashboard, parameter choice, raw CAN capture, performance results and measurements screens,
 // its dashboard list, file and log profile menus and its shared port setup use by number (the numbers stay as the code has them).
 namespace DrareTo {
@@ -39,6 +39,7 @@ namespace DrareTo {
 			public const int LogStartStop = 2131230962;
 			public const int ParamChoiceClear = 2131230925;
 			public const int ParamChoiceEcus = 2131230780;
+			public const int WidgetEditorClose = 2131165269;
 		}
 		public partial class Layout {
 			public const int can_capture = 2131427408;
@@ -63,6 +64,7 @@ namespace DrareTo {
 			public const int live_log_menu = 2131558405;
 			public const int param_choice_menu = 2131558406;
 			public const int perf_results_menu = 2131558415;
+			public const int widget_editor_menu = 2131361805;
 		}
 	}
 }
