@@ -602,19 +602,38 @@ public class SettingsTests
         Assert.Equal("15 MB", ((TextView)((ViewGroup)list.GetChildAt(5)).GetChildAt(1)).Text);
     }
 
-    // Generation A's tuner info page, from the settings list's tuner row: it lists the chosen tuner's details.
+    // Generation A's tuner page, from the settings list's tuner row, against the server: with no tuner its choice lists
+    // the cloud's tuners, and the one picked is stored and its details shown when the page opens again.
     [Fact]
-    public void TheTunerRowOpensTheChosenTunersDetails()
+    public void TheTunerPagePicksACloudTunerAndShowsItsDetails()
     {
+        Looper.PrepareMainLooper();
         var list = SettingsList(out var navigation);
-        SettingsManager.Instance.UpdateTunerInfo(new EvbeFen.WebApi.EvbeFenCloud.Tuner { Id = 1, Company = "North Tuning Ltd", Email = "shop@north.example" });
-        list.PerformItemClick(list.GetChildAt(1), 1, 1);
+        SettingsManager.Instance.UpdateTunerInfo(null);
+        TunerSettingsController Open()
+        {
+            list.PerformItemClick(list.GetChildAt(1), 1, 1);
+            RunLoop();
+            return Assert.IsType<TunerSettingsController>(navigation.TopViewController);
+        }
+        var info = Open();
+        var choose = info.View.FindViewById<Button>(Resource.Id.choose_tuner_button);
+        Assert.Equal(ViewStates.Visible, choose.Visibility);
+        choose.PerformClick();
         RunLoop();
-        var info = Assert.IsType<TunerSettingsController>(navigation.TopViewController);
-        var rows = info.View.FindViewById<ListView>(Resource.Id.item_list);
-        Assert.Equal("North Tuning Ltd", ((TextView)((ViewGroup)rows.GetChildAt(0)).GetChildAt(1)).Text);
-        Assert.Equal("shop@north.example", ((TextView)((ViewGroup)rows.GetChildAt(1)).GetChildAt(1)).Text);
-        Assert.Equal(ViewStates.Visible, info.View.FindViewById<Button>(Resource.Id.remove_tuner_button).Visibility);
+        var tuners = Assert.IsType<TunerListController>(navigation.TopViewController).View.FindViewById<ListView>(Resource.Id.item_list);
+        for (int i = 0; i < 100 && tuners.ChildCount == 0; i++)
+        {
+            Looper.MainLooper.WaitForPost(50);
+            RunLoop();
+        }
+        tuners.PerformItemClick(tuners.GetChildAt(1), 1, 1);
+        RunLoop();
+        Assert.Same(info, navigation.TopViewController);
+        Assert.Equal("Harbour Performance", DrareTo.Settings.Load().Tuner.Name);
+        navigation.PopViewController(false);
+        var rows = Open().View.FindViewById<ListView>(Resource.Id.item_list);
+        Assert.Equal("ben@harbour.example", ((TextView)((ViewGroup)rows.GetChildAt(1)).GetChildAt(1)).Text);
         SettingsManager.Instance.UpdateTunerInfo(null);
     }
 
