@@ -131,8 +131,8 @@ class ChannelActivity : PresenterActivity
                 break;
             case "Color":
                 Intent colorIntent = new Intent(this, typeof(ColourPickerActivity))
-                    .PutExtra("color", Channel.Color)
-                    .PutExtra("name", HexColorConverter.ToHex(ThemeColors.HighlightColor));
+                    .PutExtra(ResourceText.GetString(855604), Channel.Color)
+                    .PutExtra(ResourceText.GetString(855609), HexColorConverter.ToHex(ThemeColors.HighlightColor));
                 StartActivityOnce(colorIntent, RequestColor);
                 break;
         }

@@ -10,8 +10,8 @@ using Toolbar = Android.Widget.Toolbar;
 [Activity(Label = "Colours")]
 class ColourListActivity : PresenterActivity
 {
-    private const string IntentInstrumentName        = "InstrumentName";
-    private const string IntentValue                 = "Value";
+    private static readonly string IntentInstrumentName = ResourceText.GetString(855604);
+    private static readonly string IntentValue = ResourceText.GetString(855609);
 
     private const string TagIndex                    = "ActivityColours:Index";
 

@@ -120,8 +120,8 @@ internal class ColourListActivity2 : PresenterActivity
 			disabled = disabledTitleText;
 		}
 		Intent intent = new Intent (this, typeof(ColourPickerActivity));
-		intent.PutExtra("partColor", normal);
-		intent.PutExtra("colorBaseName", disabled);
+		intent.PutExtra(ResourceText.GetString(855604), normal);
+		intent.PutExtra(ResourceText.GetString(855609), disabled);
 		StartActivityOnce (intent, 0);
 	}
 }

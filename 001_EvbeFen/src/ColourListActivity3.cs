@@ -199,8 +199,8 @@ internal class ColourListActivity3 : PresenterActivity
 
 		var foeColourListActivity = new Intent(this, typeof(ColourPickerActivity));
 
-		foeColourListActivity.PutExtra("Name", sName);
-		foeColourListActivity.PutExtra("CurrentColourName", sCurrentColourName);
+		foeColourListActivity.PutExtra(ResourceText.GetString(855604), sName);
+		foeColourListActivity.PutExtra(ResourceText.GetString(855609), sCurrentColourName);
 		StartActivityOnce(foeColourListActivity, 0);
 	}
 }

@@ -80,7 +80,7 @@ internal class ColourListActivity4 : PresenterActivity
 
     protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
     {
-        var color = data.GetStringExtra(ResourceText.GetString(860357));
+        var color = data.GetStringExtra(ResourceText.GetString(856058));
         // Index 0 is the enabled colour and 1 the disabled one, matching the row order in
         // RefreshList. Any other index, such as -1, changes nothing, but the list is still
         // refreshed.

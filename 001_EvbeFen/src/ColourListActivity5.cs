@@ -162,8 +162,8 @@ internal class ColourListActivity5 : PresenterActivity
 		}
 
 		var intent = new Intent(this, typeof(ColourPickerActivity));
-		intent.PutExtra("COLOUR", col);
-		intent.PutExtra("DIALOGTITLE", defaultCol);
+		intent.PutExtra(ResourceText.GetString(855604), col);
+		intent.PutExtra(ResourceText.GetString(855609), defaultCol);
 		StartActivityOnce(intent, 0);
 	}
 }

@@ -379,8 +379,8 @@ internal class ColourPickerActivity : PresenterActivity
         {
             // After recreation, the selection and the mode come from the saved bundle instead of
             // the intent.
-            selectedColour = savedInstanceState.GetString(ResourceText.GetString(855604));
-            customMode = savedInstanceState.GetBoolean(ResourceText.GetString(855594));
+            selectedColour = savedInstanceState.GetString(ResourceText.GetString(855573));
+            customMode = savedInstanceState.GetBoolean(ResourceText.GetString(855563));
         }
         PaletteButton = FindViewById<Android.Widget.Button>(2131165348);
         PaletteLayout = FindViewById<Android.Widget.LinearLayout>(2131165349);

@@ -184,8 +184,8 @@ internal class ColourSelectionActivity : PresenterActivity
 		// inherits, so it can show what applies when no override is set.
 		Intent result = new Intent(this, typeof(ColourPickerActivity));
 
-		result.PutExtra("InitialColour", initialColour);
-		result.PutExtra("OverrideColour", overrideColour);
+		result.PutExtra(ResourceText.GetString(855604), initialColour);
+		result.PutExtra(ResourceText.GetString(855609), overrideColour);
 
 		StartActivityOnce(result, 0);
 	}

@@ -141,7 +141,7 @@ internal class ColourSettingsActivity : PresenterActivity
     /// </summary>
     protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
     {
-        string sData = data.GetStringExtra(ResourceText.GetString(854279));
+        string sData = data.GetStringExtra(ResourceText.GetString(856058));
 
         if (sIndex == 0)
             mBackgroundColour = sData;

@@ -78,7 +78,7 @@ internal class ColoursActivity : PresenterActivity
 
 	protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
 	{
-		string value = data.GetStringExtra(ResourceText.GetString(866183));
+		string value = data.GetStringExtra(ResourceText.GetString(856058));
 
 		// These case numbers are list positions and must match the item order built in
 		// RefreshList.

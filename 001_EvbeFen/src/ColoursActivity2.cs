@@ -178,8 +178,8 @@ class ColoursActivity2 : PresenterActivity
                 break;
         }
 
-        myIntent.PutExtra("currentColourName", currentcolourname);
-        myIntent.PutExtra("colourParameter", parameter);
+        myIntent.PutExtra(ResourceText.GetString(855609), currentcolourname);
+        myIntent.PutExtra(ResourceText.GetString(855604), parameter);
         // Request code 0 is never checked on return. The role is identified by selectedItemIndex
         // instead.
         StartActivityOnce(myIntent, 0);
