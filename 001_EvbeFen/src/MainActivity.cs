@@ -585,16 +585,16 @@ class MainActivity : PresenterActivity
 		void RequestEnginePasscode()
 		{
 			var intent = new Intent(Activity, typeof(PasscodeActivity));
-			intent.PutExtra(ResourceText.GetString(851629), SessionKey);
-			intent.PutExtra(ResourceText.GetString(851611), ResourceText.GetString(851602));
+			intent.PutExtra(ResourceText.GetString(856774), SessionKey);
+			intent.PutExtra(ResourceText.GetString(856756), ResourceText.GetString(856731));
 			Activity.StartActivityOnce(intent, RCI_PASSCODE_ENGINE);
 		}
 
 		void RequestTransmissionPasscode()
 		{
 			var intent = new Intent(Activity, typeof(PasscodeActivity));
-			intent.PutExtra(ResourceText.GetString(851598), SessionKey);
-			intent.PutExtra(ResourceText.GetString(851580), ResourceText.GetString(851575));
+			intent.PutExtra(ResourceText.GetString(856774), SessionKey);
+			intent.PutExtra(ResourceText.GetString(856756), ResourceText.GetString(856731));
 			Activity.StartActivityOnce(intent, RCI_PASSCODE_TRANSMISSION);
 		}
 

@@ -219,8 +219,8 @@ class VehicleInterfaceActivity : PresenterActivity
 				else
 				{
 					var intent = new Intent(Activity, typeof(PasscodeActivity));
-					intent.PutExtra(ResourceText.GetString(857461), interfaceName);
-					intent.PutExtra(ResourceText.GetString(857484), ResourceText.GetString(857479));
+					intent.PutExtra(ResourceText.GetString(856774), interfaceName);
+					intent.PutExtra(ResourceText.GetString(856756), ResourceText.GetString(856731));
 					Activity.StartActivityOnce(intent, PasscodeRequest);
 				}
 			}
@@ -289,8 +289,8 @@ class VehicleInterfaceActivity : PresenterActivity
 			else if (tag == ResourceText.GetString(857545))
 			{
 				var intent = new Intent(Activity, typeof(PasscodeActivity));
-				intent.PutExtra(ResourceText.GetString(857521), interfaceName);
-				intent.PutExtra(ResourceText.GetString(857542), ResourceText.GetString(857545));
+				intent.PutExtra(ResourceText.GetString(856774), interfaceName);
+				intent.PutExtra(ResourceText.GetString(856756), ResourceText.GetString(856713));
 				Activity.StartActivityOnce(intent);
 			}
 		}
