@@ -42,8 +42,8 @@ class ManualSelectionActivity : PresenterActivity
         if (resultCode != Result.Ok)
             return;
 
-        var result = data.GetStringExtra("result");
-        // The id chosen in VehicleListActivity is passed straight on under the same "result" key.
+        var result = data.GetStringExtra(ResourceText.GetString(850645));
+        // The id chosen in VehicleListActivity is passed straight on under the same key.
         ExitWithResult(result);
     }
 
@@ -61,7 +61,7 @@ class ManualSelectionActivity : PresenterActivity
     void ExitWithResult(string result)
     {
         var intent = new Intent();
-        intent.PutExtra("result", result);
+        intent.PutExtra(ResourceText.GetString(850645), result);
         SetResult(Result.Ok, intent);
         Finish();
     }

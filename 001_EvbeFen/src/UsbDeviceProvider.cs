@@ -137,13 +137,12 @@ class UsbDeviceProvider : ChannelBase
 
         Transport2 device;
 
-        // The id is expected in the form produced by GetNames. The 4 characters of the USB prefix
-        // and the 10 characters of the Bluetooth prefix are cut off to recover the device name. A
-        // null id throws here.
-        if (id.StartsWith (ResourceText.GetString (848470), StringComparison.Ordinal))
+        // The id is expected in the form produced by GetNames. The USB prefix and the Bluetooth
+        // prefix are cut off to recover the device name. A null id throws here.
+        if (id.StartsWith (ResourceText.GetString (838932), StringComparison.Ordinal))
         {
             // Extract the enumerated USB device information.
-            var deviceName = id.Substring (4);
+            var deviceName = id.Substring (ResourceText.GetString (838932).Length);
             var usbDevice = UsbDeviceSession.FindDevice (context, deviceName);
 
             // Create the object to trnsfer the data
@@ -153,9 +152,9 @@ class UsbDeviceProvider : ChannelBase
             usbConnection.ConnectionFailed += OnConnectionStateChanged;
             device = usbConnection;
         }
-        else if (id.StartsWith(ResourceText.GetString (848461), StringComparison.Ordinal))
+        else if (id.StartsWith(ResourceText.GetString (848621), StringComparison.Ordinal))
         {
-            var bluetoothConnection = new BluetoothSerialConnection(id.Substring(10));
+            var bluetoothConnection = new BluetoothSerialConnection(id.Substring(ResourceText.GetString (848621).Length));
             bluetoothConnection.Disconnected += OnConnectionStateChanged;
             device = bluetoothConnection;
         }

@@ -102,7 +102,7 @@ class VehicleListActivity : PresenterActivity
             var v = item.Entries[e.Position - item.Children.Length];
 
             var intent = new Intent();
-            intent.PutExtra("result", v.Value);
+            intent.PutExtra(ResourceText.GetString(850645), v.Value);
             SetResult(Result.Ok, intent);
             Finish();
         }

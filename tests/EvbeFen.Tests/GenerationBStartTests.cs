@@ -60,6 +60,8 @@ public class EcuConnectStartTests
             Looper.MainLooper.WaitForPost(50);
             RunLoop();
         }
+        // It read the vehicle over the link, which it does not recognise (its recognition list is not in the code).
+        Assert.Equal(ResourceText.GetString(844017), hub.FindViewById<TextView>(DrareTo.Resource.Id.LabelDetailsTitle).Text);
         FinishAll();
     }
 
