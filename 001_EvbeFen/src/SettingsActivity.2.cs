@@ -233,7 +233,7 @@ internal class SettingsActivity : PresenterActivity
         {
             StartActivityOnce(typeof(EcuDefinitionsActivity));
         }
-        else if (tag == ResourceText.GetString(845127))
+        else if (tag == ResourceText.GetString(845311))
         {
             // A press held longer than five seconds on this row turns tester mode on; downDuration
             // comes from the touch handler, which sees the Up event before the click fires.

@@ -67,6 +67,8 @@ class TesterModeActivity : PresenterActivity
             {
                 Color = manager.IsDirty ? Color.Transparent : Color.LightGray
             });
+            items.Add(new QuickListText("Remote connection", Tag: ResourceText.GetString(868090)));
+            items.Add(new QuickListText("CAN sniffer", Tag: "update"));
 
             items.Add(new QuickListSpacer());
             

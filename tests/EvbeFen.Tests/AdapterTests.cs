@@ -171,7 +171,8 @@ public class AdapterTests
         }
     }
 
-    // Generation B's remote bridge relays a remote end's adapter requests to the paired interface and back.
+    // Generation B's remote bridge (the tester page's row) relays a remote end's adapter requests to the paired
+    // interface and back.
     [Fact]
     public void RemoteBridgeRelaysTheAdapterToARemoteEnd()
     {
@@ -185,7 +186,11 @@ public class AdapterTests
         app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
         while (Looper.MainLooper.RunPending() > 0) { }
         var start = ActivityThread.Current.Top;
-        start.StartActivity(new Intent(start, typeof(RemoteConnectionActivity)));
+        start.StartActivity(new Intent(start, typeof(TesterModeActivity)));
+        while (Looper.MainLooper.RunPending() > 0) { }
+        var tester = ActivityThread.Current.Top;
+        var rows = tester.FindViewById<ListView>(DrareTo.Resource.Id.listview);
+        rows.PerformItemClick(rows.GetChildAt(4), 4, 4);
         while (Looper.MainLooper.RunPending() > 0) { }
         var screen = Assert.IsType<RemoteConnectionActivity>(ActivityThread.Current.Top);
         screen.FindViewById<EditText>(DrareTo.Resource.Id.remote_host).Text = "127.0.0.1";
@@ -203,6 +208,7 @@ public class AdapterTests
             far.StartSession();
             connect.PerformClick();
             screen.Finish();
+            tester.Finish();
             start.Finish();
             while (Looper.MainLooper.RunPending() > 0) { }
             remote.Stop();

@@ -264,30 +264,23 @@ public class SettingsTests
         FinishAll();
     }
 
-    // Generation B's tester mode page: its switch turns resource updates off; leaving tester mode turns them back
-    // on, saves both and closes the page.
+    // Generation B's tester mode row opens the tester page when tester mode is on: its switch turns resource updates
+    // off; leaving tester mode turns them back on, saves both and closes the page.
     [Fact]
     public void LeavingTesterModeTurnsResourceUpdatesBackOnAndClosesThePage()
     {
-        Looper.PrepareMainLooper();
-        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-        ActivityThread.Current.Bind(app);
-        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        OpenGenerationBsSettings();
         LoggingPreferencesManager.Instance.Settings.TesterMode = true;
-        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
-        RunLoop();
-        ActivityThread.Current.Top.StartActivity(new Intent(app, typeof(TesterModeActivity)));
-        RunLoop();
+        Pick(Resource.Id.ListItems, 11);
         var list = ActivityThread.Current.Top.FindViewById<ListView>(Resource.Id.listview);
         ((Switch)list.GetChildAt(0)).PerformClick();
         Assert.False(DrareTo.Settings.Load().UseResourceUpdates);
-        Pick(Resource.Id.listview, 8);
+        Pick(Resource.Id.listview, 10);
         var saved = DrareTo.Settings.Load();
         Assert.True(saved.UseResourceUpdates);
         Assert.False(saved.TesterMode);
-        Assert.IsType<EcuConnectActivity>(ActivityThread.Current.Top);
-        ActivityThread.Current.Top.Finish();
-        RunLoop();
+        Assert.IsType<SettingsActivity>(ActivityThread.Current.Top);
+        FinishAll();
     }
 
     // Generation A's Bluetooth name (SettingsScreen2.OnInterfaceNameChanged): the interface's stored passcode follows it
