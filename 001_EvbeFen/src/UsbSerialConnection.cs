@@ -133,9 +133,10 @@ class UsbSerialConnection : Transport2
       {
         int len = core.Read(buffer, 0, buffer.Length);
 
-        // A zero or negative length ends reading quietly, without raising ConnectionFailed.
+        // A read that timed out with nothing (zero) is tried again until Close sets stop; a
+        // failed read throws.
         if (len <= 0)
-          break;
+          continue;
 
         if (serialPortHandler != null)
         {

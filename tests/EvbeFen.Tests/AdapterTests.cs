@@ -215,6 +215,38 @@ public class AdapterTests
         }
     }
 
+    // Generation B's CAN sniffer, from the tester page's row: the page opens the interface over USB and loads the
+    // sniffer; after a quiet second on the link (longer than its read timeout) a capture of all frames records some.
+    [Fact]
+    public void CanSnifferRowCapturesOverUsbAfterTheLinkWasQuiet()
+    {
+        AdapterName();
+        Looper.PrepareMainLooper();
+        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+        EcuConnectStartTests.RunLoop();
+        ActivityThread.Current.Top.StartActivity(new Intent(app, typeof(TesterModeActivity)));
+        EcuConnectStartTests.RunLoop();
+        var rows = ActivityThread.Current.Top.FindViewById<ListView>(DrareTo.Resource.Id.listview);
+        rows.PerformItemClick(rows.GetChildAt(5), 5, 5);
+        for (int i = 0; i < 100 && ActivityThread.Current.Top is not CanSnifferActivity; i++, EcuConnectStartTests.RunLoop())
+            Looper.MainLooper.WaitForPost(50);
+        var sniffer = Assert.IsType<CanSnifferActivity>(ActivityThread.Current.Top);
+        int written = 0;
+        ((DataLogger)LoggingPreferencesManager.Instance.Device).RecordWritten += (s, e) => written++;
+        System.Threading.Thread.Sleep(1500);
+        sniffer.FindViewById<EditText>(DrareTo.Resource.Id.CanSnifferRequestId).Text = "000";
+        sniffer.FindViewById<EditText>(DrareTo.Resource.Id.CanSnifferResponseId).Text = "000";
+        var toggle = sniffer.FindViewById<Button>(DrareTo.Resource.Id.CanSnifferToggle);
+        toggle.PerformClick();
+        System.Threading.Thread.Sleep(400);
+        toggle.PerformClick();
+        Assert.True(written > 0);
+        EcuConnectStartTests.FinishAll();
+    }
+
     // The CAN sniffer's logger (the handler generation B's tester page loads) records the frames on the bus
     // that its filter lets through (here all of them: the modules' broadcast values), 19 bytes a frame.
     [Fact]
