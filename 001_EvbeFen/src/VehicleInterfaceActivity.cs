@@ -40,7 +40,7 @@ class VehicleInterfaceActivity : PresenterActivity
 		protected override void OnPreCreate()
 		{
 			base.OnPreCreate();
-			interfaceName = Activity.Intent.GetStringExtra(ResourceText.GetString(857865));
+			interfaceName = Activity.Intent.GetStringExtra(ResourceText.GetString(845932));
 		}
 
 		protected override void OnCreateWithState(Android.OS.Bundle savedInstanceState)

@@ -247,6 +247,40 @@ public class AdapterTests
         EcuConnectStartTests.FinishAll();
     }
 
+    // Generation B's interface details, opened from the settings list as it opens them for the interface picked from
+    // the adapter list (its name under 845932), read the interface over USB: its firmware version and counter.
+    [Fact]
+    public void InterfaceDetailsReadTheInterfacePickedOverUsb()
+    {
+        AdapterName();
+        Looper.PrepareMainLooper();
+        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+        EcuConnectStartTests.RunLoop();
+        var start = ActivityThread.Current.Top;
+        start.OnOptionsItemSelected(ActivityThread.Current.OptionsMenu(start).FindItem(DrareTo.Resource.Id.MenuSettings));
+        EcuConnectStartTests.RunLoop();
+        string name = LoggingPreferencesManager.Instance.ReadNames().Single();
+        ActivityThread.Current.Top.StartActivity(new Intent(app, typeof(VehicleInterfaceActivity)).PutExtra(ResourceText.GetString(845932), name));
+        EcuConnectStartTests.RunLoop();
+        var rows = ActivityThread.Current.Top.FindViewById<ListView>(DrareTo.Resource.Id.listView);
+        for (int i = 0; i < 100 && rows.Visibility != Android.Views.ViewStates.Visible; i++, EcuConnectStartTests.RunLoop())
+            Looper.MainLooper.WaitForPost(50);
+        string Value(int row) => ((TextView)((Android.Views.ViewGroup)rows.GetChildAt(row)).GetChildAt(1)).Text;
+        try
+        {
+            Assert.Equal(name, Value(0));
+            Assert.Equal("0", Value(3));
+            Assert.Equal("2.6.0", Value(6));
+        }
+        finally
+        {
+            EcuConnectStartTests.FinishAll();
+        }
+    }
+
     // The CAN sniffer's logger (the handler generation B's tester page loads) records the frames on the bus
     // that its filter lets through (here all of them: the modules' broadcast values), 19 bytes a frame.
     [Fact]
