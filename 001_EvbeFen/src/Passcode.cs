@@ -195,11 +195,11 @@ internal class PasscodeActivity : PresenterActivity
 			if (tag == null)
 				return;
 
-			if (tag == ResourceText.GetString(856630))
+			if (tag == ResourceText.GetString(857666))
 				HandleVerifyEntry(sender, passcode);
-			else if (tag == ResourceText.GetString(856602))
+			else if (tag == ResourceText.GetString(857768))
 				HandleCreateEntry(sender, passcode);
-			else if (tag == ResourceText.GetString(856588))
+			else if (tag == ResourceText.GetString(856643))
 				HandleChangeEntry(sender, passcode);
 		}
 
@@ -602,16 +602,16 @@ internal class PasscodeActivity : PresenterActivity
 			if (tag == null)
 				return;
 
-			if (tag == ResourceText.GetString(856108) || tag == ResourceText.GetString(856080))
+			if (tag == ResourceText.GetString(857666) || tag == ResourceText.GetString(856643))
 			{
 				((PinEntryFragment)Activity.SupportFragmentManager.FindFragmentByTag(tag)).DigitInputEnabled = true;
 				return;
 			}
 
-			if (tag == ResourceText.GetString(856071)
-				|| tag == ResourceText.GetString(856554)
-				|| tag == ResourceText.GetString(856529)
-				|| tag == ResourceText.GetString(856516))
+			if (tag == ResourceText.GetString(857604)
+				|| tag == ResourceText.GetString(856478)
+				|| tag == ResourceText.GetString(856453)
+				|| tag == ResourceText.GetString(856424))
 			{
 				TaskExtensions.Forget(ExitAsync(true));
 			}
@@ -627,7 +627,7 @@ internal class PasscodeActivity : PresenterActivity
 			if (tag == null)
 				return;
 
-			if (tag == ResourceText.GetString(856491))
+			if (tag == ResourceText.GetString(857604))
 			{
 				int seconds = millisecondsRemaining / 1000;
 				((TextStateFragment)Activity.SupportFragmentManager.FindFragmentByTag(tag)).DisplayText = seconds.ToString();

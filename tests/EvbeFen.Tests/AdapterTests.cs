@@ -171,6 +171,82 @@ public class AdapterTests
         }
     }
 
+    // Generation B's passcode pages (PasscodeActivity, with the extras its callers hand it) on an interface of their
+    // own (a stand-in started for this test, so the PIN it keeps is its own): the details' PIN row (reset mode) sets up a
+    // new PIN, entered twice; the unlock page (a refused passcode: the hub, the details) refuses a wrong PIN and stores
+    // the right one; the PIN row then asks for the old one before it changes it.
+    [Fact]
+    public void GenerationBsPasscodePagesSetUpUnlockAndChangeTheInterfacesPin()
+    {
+        string setting = Environment.GetEnvironmentVariable("EVBEFEN_ADAPTER");
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        string stubs = System.IO.Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/VehicleInterface/");
+        var standIn = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet", $"{stubs}bin/Debug/net10.0/VehicleInterface.dll {port} {stubs}sample-vehicle.json") { RedirectStandardOutput = true });
+        standIn.StandardOutput.ReadLine(); // listening
+        standIn.StandardOutput.BaseStream.CopyToAsync(System.IO.Stream.Null);
+        Environment.SetEnvironmentVariable("EVBEFEN_ADAPTER", "127.0.0.1:" + port);
+        Looper.PrepareMainLooper();
+        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        var manager = LoggingPreferencesManager.Instance;
+        manager.Settings.IsFirstRun = false;
+        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
+        EcuConnectStartTests.RunLoop();
+        var start = ActivityThread.Current.Top;
+        string name = manager.ReadNames().First();
+        try
+        {
+            PasscodeActivity page = null;
+            void Open(int mode)
+            {
+                if (mode == 856713 && !manager.HasSession)
+                    manager.SaveAsync(name).Wait(); // as the interface details have it
+                start.StartActivity(new Intent(start, typeof(PasscodeActivity)).PutExtra(ResourceText.GetString(856774), name).PutExtra(ResourceText.GetString(856756), ResourceText.GetString(mode)));
+                EcuConnectStartTests.RunLoop();
+                page = Assert.IsType<PasscodeActivity>(ActivityThread.Current.Top);
+            }
+            string Enter(int tag, string pin)
+            {
+                // The unlock page first opens the interface off the main thread.
+                for (int i = 0; i < 100 && page.SupportFragmentManager.FindFragmentByTag(ResourceText.GetString(tag)) == null; i++, EcuConnectStartTests.RunLoop())
+                    Looper.MainLooper.WaitForPost(50);
+                var entry = (PinEntryFragment)page.SupportFragmentManager.FindFragmentByTag(ResourceText.GetString(tag));
+                foreach (char digit in pin)
+                    ViewsOf(entry.View).OfType<Button>().Single(b => b.Text == digit.ToString()).PerformClick();
+                EcuConnectStartTests.RunLoop();
+                return entry.Subtitle;
+            }
+            Open(856713);
+            Enter(856643, "1234");
+            Enter(856643, "1234");
+            Assert.True(page.IsFinishing);
+            Assert.Equal("1234", manager.Settings.PasscodeForInterface(name));
+            Open(856731);
+            ViewsOf(page.SupportFragmentManager.FindFragmentByTag(ResourceText.GetString(856677)).View).OfType<Button>().Single().PerformClick();
+            EcuConnectStartTests.RunLoop();
+            Assert.Equal(ResourceText.GetString(857017), Enter(857666, "0000"));
+            Enter(857666, "1234");
+            Assert.True(page.IsFinishing);
+            Open(856713);
+            Assert.Equal(ResourceText.GetString(856274), Enter(856643, "1234"));
+            Enter(856643, "5678");
+            Enter(856643, "5678");
+            Assert.True(page.IsFinishing);
+            Assert.Equal("5678", manager.Settings.PasscodeForInterface(name));
+        }
+        finally
+        {
+            if (manager.HasSession)
+                manager.Disconnect();
+            EcuConnectStartTests.FinishAll();
+            Environment.SetEnvironmentVariable("EVBEFEN_ADAPTER", setting);
+            standIn.Kill();
+        }
+    }
+
     // Generation B's remote bridge (the tester page's row) relays a remote end's adapter requests to the paired
     // interface and back.
     [Fact]
