@@ -42,6 +42,17 @@ public class AdapterTests
 
     static ApplicationHost host;
 
+    // A generation A screen as its navigation controller shows it, on the connected app.
+    static EvbeFen.Android.Viewtiful.NavigationController Show(EvbeFen.Android.Viewtiful.ViewController first)
+    {
+        var activity = new AndroidX.AppCompat.App.AppCompatActivity();
+        activity.SetTheme(host.ViewtifulSettings.StyleResourceId);
+        var navigation = new EvbeFen.Android.Viewtiful.NavigationController(first) { Activity = activity, ApplicationContext = host };
+        navigation.InvokeInit();
+        navigation.DoLoadView();
+        return navigation;
+    }
+
     static SettingsManager ConnectManager()
     {
         host = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
@@ -118,11 +129,7 @@ public class AdapterTests
         Looper.PrepareMainLooper();
         try
         {
-            var activity = new AndroidX.AppCompat.App.AppCompatActivity();
-            activity.SetTheme(host.ViewtifulSettings.StyleResourceId);
-            var navigation = new EvbeFen.Android.Viewtiful.NavigationController(new PinEntryScreen()) { Activity = activity, ApplicationContext = host };
-            navigation.InvokeInit();
-            navigation.DoLoadView();
+            var navigation = Show(new PinEntryScreen());
             void Until(Func<bool> done)
             {
                 for (int wait = 0; !done() && wait < 250; wait++)
@@ -421,11 +428,7 @@ public class AdapterTests
         var manager = ConnectManager();
         try
         {
-            var activity = new AndroidX.AppCompat.App.AppCompatActivity();
-            activity.SetTheme(host.ViewtifulSettings.StyleResourceId);
-            var navigation = new EvbeFen.Android.Viewtiful.NavigationController(new SettingsPage()) { Activity = activity, ApplicationContext = host };
-            navigation.InvokeInit();
-            navigation.DoLoadView();
+            var navigation = Show(new SettingsPage());
             manager.CreateSession(StringTable.GetString(144235));
             navigation.PushViewController(new PollingScreen(), false);
             var page = navigation.TopViewController.View;
@@ -452,11 +455,7 @@ public class AdapterTests
         var manager = ConnectManager();
         try
         {
-            var activity = new AndroidX.AppCompat.App.AppCompatActivity();
-            activity.SetTheme(host.ViewtifulSettings.StyleResourceId);
-            var navigation = new EvbeFen.Android.Viewtiful.NavigationController(new PageStatusFragment()) { Activity = activity, ApplicationContext = host };
-            navigation.InvokeInit();
-            navigation.DoLoadView();
+            var navigation = Show(new PageStatusFragment());
             var page = navigation.TopViewController.View;
             page.FindViewById<Button>(DrareTo.Resource.Id.retry_button).PerformClick();
             for (int wait = 0; page.FindViewById(DrareTo.Resource.Id.result_layout).Visibility != Android.Views.ViewStates.Visible && wait < 1200; wait++)
@@ -481,12 +480,8 @@ public class AdapterTests
         string adapter = "BT:" + AdapterName();
         var remote = new TcpListener(IPAddress.Loopback, 0);
         remote.Start();
-        var activity = new AndroidX.AppCompat.App.AppCompatActivity();
-        activity.SetTheme(host.ViewtifulSettings.StyleResourceId);
         var bridge = new ConnectScreen();
-        var navigation = new EvbeFen.Android.Viewtiful.NavigationController(bridge) { Activity = activity, ApplicationContext = host };
-        navigation.InvokeInit();
-        navigation.DoLoadView();
+        var navigation = Show(bridge);
         bridge.View.FindViewById<EditText>(DrareTo.Resource.Id.bridge_address).Text = "127.0.0.1";
         bridge.View.FindViewById<EditText>(DrareTo.Resource.Id.bridge_port).Text = ((IPEndPoint)remote.LocalEndpoint).Port.ToString();
         var connect = bridge.View.FindViewById<Button>(DrareTo.Resource.Id.primary_button);

@@ -21,13 +21,9 @@ public class SettingsTests
     {
         var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
         ActivityThread.Current.Bind(app);
-        var activity = new AppCompatActivity();
-        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
         var colours = new EvbeFen.XmlFiles.XmlDashboardColors();
         var list = new ColorSettingsController { Theme2 = colours };
-        var navigation = new NavigationController(list) { Activity = activity };
-        navigation.InvokeInit();
-        navigation.DoLoadView();
+        var navigation = Show(app, list);
         var rows = list.View.FindViewById<ListView>(Resource.Id.ListView);
 
         // Row 1 is the title text: a typed code is stored as "#RRGGBB" (alpha only when not opaque).
@@ -422,12 +418,8 @@ public class SettingsTests
         ActivityThread.Current.Bind(app);
         SettingsManager.Instance.Settings.Tuner.Email = null;
         SettingsManager.Instance.Settings.TesterMode = false;
-        var activity = new AppCompatActivity();
-        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
         var list = new SettingsScreen();
-        var navigation = new NavigationController(list) { Activity = activity };
-        navigation.InvokeInit();
-        navigation.DoLoadView();
+        var navigation = Show(app, list);
         list.View.FindViewById<ListView>(Resource.Id.item_list).PerformItemClick(null, 8, 8);
         var help = Assert.IsType<SupportController>(navigation.TopViewController);
         string Shown(int button)
@@ -451,12 +443,8 @@ public class SettingsTests
         ActivityThread.Current.Bind(app);
         SettingsManager.Instance.Settings.Account.Email = "driver@example.com";
         SettingsManager.Instance.Settings.Account.AccessToken = "token";
-        var activity = new AppCompatActivity();
-        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
         var account = new AccountPage();
-        var navigation = new NavigationController(account) { Activity = activity };
-        navigation.InvokeInit();
-        navigation.DoLoadView();
+        var navigation = Show(app, account);
         Assert.Equal(ViewStates.Gone, account.View.FindViewById<Button>(Resource.Id.login_button).Visibility);
         account.View.FindViewById<Button>(Resource.Id.log_out_button).PerformClick();
         for (int i = 0; i < 100 && SettingsManager.Instance.Settings.Account.AccessToken != null; i++)
@@ -480,12 +468,8 @@ public class SettingsTests
         string email = "gen-a-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
         System.Threading.Tasks.Task.Run(() => new ApiClient3().refreshTokenApi("Dee Driver", email, "first-pass", default)).Wait();
         SettingsManager.Instance.Settings.Account.Clear();
-        var activity = new AppCompatActivity();
-        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
         var account = new AccountPage();
-        var navigation = new NavigationController(account) { Activity = activity };
-        navigation.InvokeInit();
-        navigation.DoLoadView();
+        var navigation = Show(app, account);
         account.View.FindViewById<Button>(Resource.Id.login_button).PerformClick();
         RunLoop();
         var login = Assert.IsType<LoginScreen>(navigation.TopViewController);
@@ -516,12 +500,8 @@ public class SettingsTests
     {
         var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
         ActivityThread.Current.Bind(app);
-        var activity = new AppCompatActivity();
-        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
         var entry = new TextEntryController();
-        var navigation = new NavigationController(entry) { Activity = activity };
-        navigation.InvokeInit();
-        navigation.DoLoadView();
+        var navigation = Show(app, entry);
         var name = entry.View.FindViewById<EditText>(Resource.Id.comment_text);
         var save = entry.View.FindViewById<Button>(Resource.Id.save_button);
         Assert.False(save.Enabled);
@@ -552,14 +532,10 @@ public class SettingsTests
     {
         var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
         ActivityThread.Current.Bind(app);
-        var activity = new AppCompatActivity();
-        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
         Switch SaveDtcs()
         {
             var screen = new SettingsScreen();
-            var navigation = new NavigationController(screen) { Activity = activity };
-            navigation.InvokeInit();
-            navigation.DoLoadView();
+            var navigation = Show(app, screen);
             return (Switch)screen.View.FindViewById<ListView>(Resource.Id.item_list).GetChildAt(4);
         }
         bool before = SettingsManager.Instance.Settings.SaveDtcsToArchive;
@@ -570,16 +546,23 @@ public class SettingsTests
         Assert.Equal(before, DrareTo.Settings.Load().SaveDtcsToArchive);
     }
 
+    // A generation A screen as its navigation controller shows it.
+    static NavigationController Show(ApplicationHost app, ViewController first)
+    {
+        var activity = new AppCompatActivity();
+        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
+        var navigation = new NavigationController(first) { Activity = activity };
+        navigation.InvokeInit();
+        navigation.DoLoadView();
+        return navigation;
+    }
+
     static ListView SettingsList(out NavigationController navigation)
     {
         var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
         ActivityThread.Current.Bind(app);
-        var activity = new AppCompatActivity();
-        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
         var screen = new SettingsScreen();
-        navigation = new NavigationController(screen) { Activity = activity };
-        navigation.InvokeInit();
-        navigation.DoLoadView();
+        navigation = Show(app, screen);
         return screen.View.FindViewById<ListView>(Resource.Id.item_list);
     }
 
