@@ -1,5 +1,5 @@
-// Names for the resource ids that generation B's log-in and dealer details screens and generation A's store map use by
-// number (the numbers stay as the code has them).
+// Names for the resource ids that generation B's log-in and dealer details screens and generation A's store map and custom
+// inputs screen (DealerListScreen) use by number (the numbers stay as the code has them).
 namespace DrareTo {
 	public partial class Resource {
 		public partial class Id {
@@ -14,6 +14,8 @@ namespace DrareTo {
 		}
 		public partial class Layout {
 			public const int dealer_details = 2131296291;
+			public const int dealer_list_screen = 2131427372;
+			public const int dealer_list_screen_footer = 2131427368;
 			public const int login = 2131296299;
 			public const int store_map = 2131427385;
 		}

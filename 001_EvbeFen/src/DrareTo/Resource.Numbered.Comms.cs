@@ -28,6 +28,7 @@ namespace DrareTo {
 			public const int pin_key_9 = 2131230760;
 			public const int pin_label = 2131230980;
 			public const int primary_button = 2131230750;
+			public const int remove_device_button = 2131230831;
 			public const int result_image_view = 2131230927;
 			public const int result_layout = 2131230929;
 			public const int result_text_view = 2131230930;
@@ -36,6 +37,8 @@ namespace DrareTo {
 			public const int status_text = 2131230963;
 		}
 		public partial class Layout {
+			public const int device_detail_controller_screen = 2131427359;
+			public const int device_scan_controller_screen = 2131427358;
 			public const int device_scan_screen = 2131427499;
 			public const int link_test_screen = 2131427365;
 			public const int pin_entry_screen = 2131427498;
