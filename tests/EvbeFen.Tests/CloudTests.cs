@@ -322,7 +322,15 @@ public class StoreMapStartTests
             Enumerable.Range(0, Rows().ChildCount).Select(i => ((Android.Widget.TextView)Rows().GetChildAt(i)).Text));
         Rows().GetChildAt(1).PerformClick();
         RunUntil(() => navigation.TopViewController is CustomerDetailsView);
-        Assert.Equal("Harbour Performance Bristol", Assert.IsType<CustomerDetailsView>(navigation.TopViewController).Customer.Name);
+        var details = Assert.IsType<CustomerDetailsView>(navigation.TopViewController);
+        Assert.Equal("Harbour Performance Bristol", details.Customer.Name);
+        // Its phone and e-mail rows (no logo: name, type, address, phone, e-mail) send the dial and mail intents, which
+        // no app on the device takes: the screen traces them.
+        var rows = details.View.FindViewById<Android.Widget.ListView>(DrareTo.Resource.Id.item_list);
+        rows.PerformItemClick(rows.GetChildAt(3), 3, 3);
+        rows.PerformItemClick(rows.GetChildAt(4), 4, 4);
+        Assert.Contains("act=android.intent.action.DIAL dat=tel:+44 117 496 0002", TraceLogger.ReadCurrentLog());
+        Assert.Contains("act=android.intent.action.SEND dat=mailto:", TraceLogger.ReadCurrentLog());
         start.Finish();
         while (Android.OS.Looper.MainLooper.RunPending() > 0) { }
     }
