@@ -151,6 +151,7 @@ public class AdapterTests
             Enter("4321");
             Enter("4321");
             Until(() => navigation.TopViewController == hub && hub.View.FindViewById<TextView>(DrareTo.Resource.Id.error_text).Text == StringTable.GetString(88848)); // on to the vehicle
+            Assert.False(hub.View.FindViewById<TextView>(DrareTo.Resource.Id.progress_text_2).IsShown); // its failure panel alone
             Assert.True(manager.IsLinkActive());
             Assert.Equal("4321", SettingsManager.Instance.Settings.PasscodeForInterface("USB:/dev/bus/usb/001/002"));
             new PasscodeSettingsScreen("USB:/dev/bus/usb/001/002", navigation).ShowPage(manager.IsLinkActive());
