@@ -5,6 +5,7 @@ namespace DrareTo {
 			public const int action_button = 2131230740;
 			public const int auto_view = 2131230891;
 			public const int btn_toggle = 2131230859;
+			public const int button_clear = 2131230731;
 			public const int button_read = 2131230923;
 			public const int check_card_entry_consent = 2131230793;
 			public const int check_card_entry_marketing = 2131230792;
@@ -59,6 +60,7 @@ namespace DrareTo {
 			public const int account_activity_screen = 2131427406;
 			public const int action_screen = 2131427530;
 			public const int bluetooth_start_controller_screen = 2131427493;
+			public const int diagnostics_controller_screen = 2131427477;
 			public const int help_screen = 2131427356;
 			public const int home_screen = 2131427492;
 			public const int html_detail_controller_screen = 2131427539;

@@ -50,5 +50,8 @@ namespace DrareTo {
 			public const int traction_control2 = 2131296361;
 			public const int warning_history = 2131296323;
 		}
+		public partial class Menu {
+			public const int dtc_menu = 2131361799;
+		}
 	}
 }
