@@ -533,8 +533,8 @@ public class LoggingOverAdapterTests
             choice.OnBackPressed();
             RunLoop();
 
-            // The row (name, value, unit, ...) is made again with each sample.
-            string Row(int column) => ((Android.Widget.TextView)((Android.Views.ViewGroup)log.FindViewById<Android.Widget.ListView>(DrareTo.Resource.Id.log_list_view).GetChildAt(0)).GetChildAt(column)).Text;
+            // The row (name, value, unit, ...), after the history header, is made again with each sample.
+            string Row(int column) => ((Android.Widget.TextView)((Android.Views.ViewGroup)log.FindViewById<Android.Widget.ListView>(DrareTo.Resource.Id.log_list_view).GetChildAt(1)).GetChildAt(column)).Text;
             WaitFor(() => int.TryParse(Row(1), out _));
             Assert.Equal("Rpm", Row(0));
             Assert.InRange(int.Parse(Row(1)), 800, 3200);
