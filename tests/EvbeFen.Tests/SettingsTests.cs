@@ -494,6 +494,42 @@ public class SettingsTests
         Assert.Equal(ViewStates.Visible, account.View.FindViewById<Button>(Resource.Id.log_out_button).Visibility);
     }
 
+    // Generation A's change password (from the account page, logged in), against the server: a repeat that differs is
+    // refused before any request, a matching one changes the password, and the new one logs in.
+    [Fact]
+    public void ChangePasswordRefusesARepeatThatDiffersAndTheNewPasswordLogsIn()
+    {
+        Looper.PrepareMainLooper();
+        var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        string email = "gen-a-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+        SettingsManager.Instance.Settings.Account.Email = email;
+        SettingsManager.Instance.Settings.Account.AccessToken =
+            System.Threading.Tasks.Task.Run(() => new ApiClient3().refreshTokenApi("Dee Driver", email, "first-pass", default)).Result;
+        var account = new AccountPage();
+        var navigation = Show(app, account);
+        account.View.FindViewById<Button>(Resource.Id.register_button).PerformClick();
+        RunLoop();
+        var change = Assert.IsType<ChangePasswordActivity>(navigation.TopViewController);
+        change.View.FindViewById<EditText>(Resource.Id.current_password_text).Text = "first-pass";
+        change.View.FindViewById<EditText>(Resource.Id.password_text).Text = "second-pass";
+        var repeat = change.View.FindViewById<EditText>(Resource.Id.edit_card_entry_password_retype);
+        var button = change.View.FindViewById<Button>(Resource.Id.register_button);
+        repeat.Text = "second-pasz";
+        button.PerformClick();
+        Assert.True(button.Enabled);
+        ActivityThread.Current.TopDialog.Dismiss();
+        repeat.Text = "second-pass";
+        button.PerformClick();
+        for (int i = 0; i < 100 && navigation.TopViewController != account; i++)
+        {
+            Looper.MainLooper.WaitForPost(50);
+            RunLoop();
+        }
+        Assert.Same(account, navigation.TopViewController);
+        Assert.False(string.IsNullOrEmpty(System.Threading.Tasks.Task.Run(() => new ApiClient3().refreshTokenusingPinApi(email, "second-pass", default)).Result));
+    }
+
     // Generation A's new dashboard name (from the live dashboard's list): an empty name cannot be saved.
     [Fact]
     public void ANewDashboardCannotBeSavedWithAnEmptyName()

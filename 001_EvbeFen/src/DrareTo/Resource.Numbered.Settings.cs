@@ -32,6 +32,7 @@ namespace DrareTo {
 			public const int ColourPreview = 2131165246;
 			public const int comment_text = 2131230887;
 			public const int connect_code_button = 2131230729;
+			public const int current_password_text = 2131230894;
 			public const int custom_color_button = 2131230801;
 			public const int custom_color_layout = 2131230899;
 			public const int CustomButton = 2131165259;
@@ -127,6 +128,7 @@ namespace DrareTo {
 			public const int account_screen = 2131427404;
 			public const int background_image_activity = 2131296276;
 			public const int background_image_screen = 2131427373;
+			public const int change_password_screen = 2131427401;
 			public const int code_entry_screen = 2131427407;
 			public const int color_picker_screen = 2131427364;
 			public const int colour_picker_activity = 2131296266;
