@@ -176,7 +176,7 @@ internal class MainActivity3 : PresenterActivity
 
         private void ShowMessage(string message)
         {
-            var scanFragment = (ToolPanelFragment)Activity.SupportFragmentManager.FindFragmentByTag(ResourceText.GetString(859254));
+            var scanFragment = (ToolPanelFragment)Activity.SupportFragmentManager.FindFragmentByTag(ResourceText.GetString(859250));
             scanFragment.SetStatusText(message);
         }
 
@@ -186,7 +186,7 @@ internal class MainActivity3 : PresenterActivity
         /// </summary>
         private void ApplyState(NavState newState, ToolPanelFragment fragment = null)
         {
-            var scanFragment = fragment ?? (ToolPanelFragment)Activity.SupportFragmentManager.FindFragmentByTag(ResourceText.GetString(859242));
+            var scanFragment = fragment ?? (ToolPanelFragment)Activity.SupportFragmentManager.FindFragmentByTag(ResourceText.GetString(859250));
             switch (newState)
             {
                 case NavState.Idle:
@@ -218,7 +218,7 @@ internal class MainActivity3 : PresenterActivity
 
         private void ApplyStep(StepKind step, ToolPanelFragment fragment = null)
         {
-            var scanFragment = fragment ?? (ToolPanelFragment)Activity.SupportFragmentManager.FindFragmentByTag(ResourceText.GetString(859177));
+            var scanFragment = fragment ?? (ToolPanelFragment)Activity.SupportFragmentManager.FindFragmentByTag(ResourceText.GetString(859250));
             switch (step)
             {
                 case StepKind.Prepare:

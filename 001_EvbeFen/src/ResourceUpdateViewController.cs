@@ -13,7 +13,7 @@ using EvbeFen.Android.Viewtiful;
 
 class ResourceUpdateViewController : HudViewControllerBase
 {
-	[ Bind( Resource.Id.progress_bar ) ] ProgressBar progressBar;
+	[ Bind( Resource.Id.progress_bar ) ] ProgressBar progressBar { get; set; }
 	[ Bind( 2131230794 ) ] View update_header { get; set; }
 	[ Bind( 2131230848 ) ] TextView ecu_last_update { get; set; }
 	[ Bind( 2131230963 ) ] TextView ecu_status { get; set; }

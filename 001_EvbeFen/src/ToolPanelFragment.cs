@@ -47,10 +47,10 @@ internal class ToolPanelFragment : Fragment
 		// which hides all four layouts.
 		if (savedInstanceState != null)
 		{
-			_buttonText = savedInstanceState.GetString(ResourceText.GetString(859457));
-			_buttonEnabled = savedInstanceState.GetBoolean(ResourceText.GetString(859447));
-			_statusText = savedInstanceState.GetString(ResourceText.GetString(859450));
-			_viewState = savedInstanceState.GetInt(ResourceText.GetString(859429));
+			_buttonText = savedInstanceState.GetString(ResourceText.GetString(852724));
+			_buttonEnabled = savedInstanceState.GetBoolean(ResourceText.GetString(859398));
+			_statusText = savedInstanceState.GetString(ResourceText.GetString(859409));
+			_viewState = savedInstanceState.GetInt(ResourceText.GetString(859402));
 		}
 
 		// Pushes the stored or restored values into the newly inflated widgets. Without this, a
