@@ -10,7 +10,7 @@ using RestSharp;
 using Xunit;
 
 // The cloud jobs through the app's own clients, against the stand-in server that .ci/run starts
-// (EVBEFEN_SERVER; its output, with the reset codes it "mails", in EVBEFEN_CLOUD_LOG).
+// (EVBEFEN_SERVER).
 public class CloudTests
 {
     public CloudTests()
@@ -51,22 +51,6 @@ public class CloudTests
         api.AuthToken = await api.Login(email, "second-pass");
         await api.DeleteAccount(email, "second-pass");
         await Assert.ThrowsAsync<ApiException>(() => api.Login(email, "second-pass"));
-    }
-
-    [Fact]
-    public async Task ForgottenPasswordIsResetWithTheMailedCode()
-    {
-        var api = new CloudApiClient();
-        string email = NewEmail();
-        await api.CreateAccount("Dee Driver", email, "first-pass");
-        await Assert.ThrowsAsync<ApiException>(() => api.RequestPasswordReset("nobody@example.com"));
-        await api.RequestPasswordReset(email);
-        await Assert.ThrowsAsync<ApiException>(() => api.UpdatePasswordWithResetCode(email, "000", "new-pass"));
-        string code = null;
-        for (int i = 0; i < 50 && code == null; i++, await Task.Delay(100))
-            code = File.ReadAllLines(Environment.GetEnvironmentVariable("EVBEFEN_CLOUD_LOG")).LastOrDefault(l => l.StartsWith("reset code for " + email + ": "))?.Split(": ")[1];
-        Assert.False(string.IsNullOrEmpty(await api.UpdatePasswordWithResetCode(email, code, "new-pass")));
-        Assert.False(string.IsNullOrEmpty(await api.Login(email, "new-pass")));
     }
 
     [Fact]

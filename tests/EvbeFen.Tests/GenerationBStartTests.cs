@@ -81,6 +81,46 @@ public class EcuConnectStartTests
         FinishAll();
     }
 
+    // The log-in page's forgotten password from the account prompt, against the server (EVBEFEN_SERVER): the e-mail typed, the code it "mails"
+    // (EVBEFEN_CLOUD_LOG) and a new password typed, a repeat that differs refused first; the change signs the user in.
+    [Fact]
+    public void AForgottenPasswordIsResetWithTheMailedCodeOnItsPage()
+    {
+        var app = Start();
+        string email = "driver-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+        System.Threading.Tasks.Task.Run(() => new CloudApiClient().CreateAccount("Dee Driver", email, "first-pass")).Wait();
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = true;
+        Launch(app);
+        // As the host does, only a view on screen is typed into or tapped, and a button only when enabled.
+        void Tap(int id) { var button = ActivityThread.Current.Top.FindViewById<Button>(id); Assert.True(button.IsShown && button.Enabled); button.PerformClick(); RunLoop(); }
+        void Type(int id, string text) { var field = ActivityThread.Current.Top.FindViewById<EditText>(id); Assert.True(field.IsShown); field.Text = text; }
+        void RunUntil(Func<bool> done) { for (int i = 0; i < 100 && !done(); i++, RunLoop()) Looper.MainLooper.WaitForPost(50); }
+        Tap(DrareTo.Resource.Id.skip_btn);
+        Tap(DrareTo.Resource.Id.login_btn);
+        Tap(DrareTo.Resource.Id.LoginForgotPassword);
+        var page = Assert.IsType<ResetPasswordActivity>(ActivityThread.Current.Top);
+        Type(DrareTo.Resource.Id.passwordReset_emailEditText, email);
+        Tap(DrareTo.Resource.Id.passwordReset_resetButton);
+        RunUntil(() => page.FindViewById(DrareTo.Resource.Id.reset_tokenEditText).IsShown);
+        string code = null;
+        RunUntil(() => (code = System.IO.File.ReadAllLines(Environment.GetEnvironmentVariable("EVBEFEN_CLOUD_LOG"))
+            .LastOrDefault(l => l.StartsWith("reset code for " + email + ": "))?.Split(": ")[1]) != null);
+        Type(DrareTo.Resource.Id.reset_tokenEditText, code);
+        Type(DrareTo.Resource.Id.reset_newPassword, "new-pass");
+        Type(DrareTo.Resource.Id.reset_newPasswordRepeat, "other-pass");
+        Tap(DrareTo.Resource.Id.reset_changeButton);
+        var refused = (AlertDialog)ActivityThread.Current.TopDialog;
+        Assert.Equal(ResourceText.GetString(873323), SettingsTests.First<TextView>(refused.Window.DecorView).Text);
+        refused.GetButton((int)DialogButtonType.Positive).PerformClick();
+        Type(DrareTo.Resource.Id.reset_newPasswordRepeat, "new-pass");
+        Tap(DrareTo.Resource.Id.reset_changeButton);
+        RunUntil(() => ActivityThread.Current.Top is EcuConnectActivity);
+        Assert.IsType<EcuConnectActivity>(ActivityThread.Current.Top);
+        Assert.Equal(email, LoggingPreferencesManager.Instance.Settings.Account.Email);
+        Assert.False(string.IsNullOrEmpty(System.Threading.Tasks.Task.Run(() => new CloudApiClient().Login(email, "new-pass")).Result));
+        FinishAll();
+    }
+
     [Fact]
     public void TheWarningShowsTheMessageTheHubPutsInItsIntent()
     {
