@@ -53,6 +53,17 @@ public class AdapterTests
         return navigation;
     }
 
+    // Generation B's start on an app bound anew, past its first run, as its launcher opens it.
+    static MainApplication StartGenerationB()
+    {
+        Looper.PrepareMainLooper();
+        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        EcuConnectStartTests.Launch(app);
+        return app;
+    }
+
     static SettingsManager ConnectManager()
     {
         host = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
@@ -196,13 +207,8 @@ public class AdapterTests
         standIn.StandardOutput.ReadLine(); // listening
         standIn.StandardOutput.BaseStream.CopyToAsync(System.IO.Stream.Null);
         Environment.SetEnvironmentVariable("EVBEFEN_ADAPTER", "127.0.0.1:" + port);
-        Looper.PrepareMainLooper();
-        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-        ActivityThread.Current.Bind(app);
+        var app = StartGenerationB();
         var manager = LoggingPreferencesManager.Instance;
-        manager.Settings.IsFirstRun = false;
-        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
-        EcuConnectStartTests.RunLoop();
         var start = ActivityThread.Current.Top;
         string name = manager.ReadNames().First();
         try
@@ -263,12 +269,7 @@ public class AdapterTests
         AdapterName();
         var remote = new TcpListener(IPAddress.Loopback, 0);
         remote.Start();
-        Looper.PrepareMainLooper();
-        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-        ActivityThread.Current.Bind(app);
-        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
-        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
-        while (Looper.MainLooper.RunPending() > 0) { }
+        var app = StartGenerationB();
         var start = ActivityThread.Current.Top;
         start.StartActivity(new Intent(start, typeof(TesterModeActivity)));
         while (Looper.MainLooper.RunPending() > 0) { }
@@ -305,12 +306,7 @@ public class AdapterTests
     public void CanSnifferRowCapturesOverUsbAfterTheLinkWasQuiet()
     {
         AdapterName();
-        Looper.PrepareMainLooper();
-        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-        ActivityThread.Current.Bind(app);
-        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
-        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
-        EcuConnectStartTests.RunLoop();
+        var app = StartGenerationB();
         ActivityThread.Current.Top.StartActivity(new Intent(app, typeof(TesterModeActivity)));
         EcuConnectStartTests.RunLoop();
         var rows = ActivityThread.Current.Top.FindViewById<ListView>(DrareTo.Resource.Id.listview);
@@ -337,12 +333,7 @@ public class AdapterTests
     public void InterfaceDetailsReadTheInterfacePickedOverUsb()
     {
         AdapterName();
-        Looper.PrepareMainLooper();
-        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-        ActivityThread.Current.Bind(app);
-        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
-        app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
-        EcuConnectStartTests.RunLoop();
+        var app = StartGenerationB();
         var start = ActivityThread.Current.Top;
         start.OnOptionsItemSelected(ActivityThread.Current.OptionsMenu(start).FindItem(DrareTo.Resource.Id.MenuSettings));
         EcuConnectStartTests.RunLoop();

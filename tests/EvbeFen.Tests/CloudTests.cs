@@ -233,15 +233,6 @@ public class CloudGenerationATests
 [Collection("Android device")]
 public class DealerLocatorStartTests
 {
-    static void RunUntil(Func<bool> done)
-    {
-        for (int i = 0; i < 200 && !done(); i++)
-        {
-            Android.OS.Looper.MainLooper.WaitForPost(50);
-            while (Android.OS.Looper.MainLooper.RunPending() > 0) { }
-        }
-    }
-
     static Android.Widget.TextView[] Markers(Android.App.Activity activity)
     {
         var map = (Android.Views.ViewGroup)activity.FindViewById(DrareTo.Resource.Id.mapView);
@@ -258,13 +249,13 @@ public class DealerLocatorStartTests
         var app = Android.App.ActivityThread.Current.Application;
         LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
         app.StartActivity(new Android.Content.Intent(app, typeof(EcuConnectActivity)).SetAction(Android.Content.Intent.ActionMain).AddCategory(Android.Content.Intent.CategoryLauncher));
-        RunUntil(() => Android.App.ActivityThread.Current.Top is EcuConnectActivity);
+        EcuConnectStartTests.RunUntil(() => Android.App.ActivityThread.Current.Top is EcuConnectActivity);
         Android.App.ActivityThread.Current.Top.FindViewById<Android.Widget.Button>(DrareTo.Resource.Id.ButtonDealerLocator).PerformClick();
-        RunUntil(() => Android.App.ActivityThread.Current.Top is DealerLocatorActivity locator && Markers(locator).Length > 0);
+        EcuConnectStartTests.RunUntil(() => Android.App.ActivityThread.Current.Top is DealerLocatorActivity locator && Markers(locator).Length > 0);
         var map = Assert.IsType<DealerLocatorActivity>(Android.App.ActivityThread.Current.Top);
         Assert.Equal(new[] { "North Tuning Leeds: Dealer", "Harbour Performance Bristol: Tuner" }, Markers(map).Select(m => m.Text));
         Markers(map)[0].PerformClick();
-        RunUntil(() => Android.App.ActivityThread.Current.Top is DealerDetailsActivity);
+        EcuConnectStartTests.RunUntil(() => Android.App.ActivityThread.Current.Top is DealerDetailsActivity);
         Assert.IsType<DealerDetailsActivity>(Android.App.ActivityThread.Current.Top);
         Assert.Equal("North Tuning Leeds", DealerDetailsActivity.CurrentDealer.Name);
         Assert.NotNull(DealerDetailsActivity.DealerLogo);
@@ -283,29 +274,21 @@ public class StoreMapStartTests
     [Fact]
     public void CustomersShowOnTheMapAndACustomersDetailsOpen()
     {
-        void RunUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 200 && !done(); i++)
-            {
-                Android.OS.Looper.MainLooper.WaitForPost(50);
-                while (Android.OS.Looper.MainLooper.RunPending() > 0) { }
-            }
-        }
         Android.OS.Looper.PrepareMainLooper();
         var app = new ApplicationHost(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
         Android.App.ActivityThread.Current.Bind(app);
         SettingsManager.Instance.Settings.IsFirstRun = false;
         app.StartActivity(new Android.Content.Intent(app, typeof(DrareTo.MainActivity)));
-        RunUntil(() => Android.App.ActivityThread.Current.Top is DrareTo.MainActivity);
+        EcuConnectStartTests.RunUntil(() => Android.App.ActivityThread.Current.Top is DrareTo.MainActivity);
         var start = (DrareTo.MainActivity)Android.App.ActivityThread.Current.Top;
         var navigation = (EvbeFen.Android.Viewtiful.NavigationController)start.ViewController;
         start.FindViewById(DrareTo.Resource.Id.store_map_button).PerformClick();
         Android.Views.ViewGroup Rows() => (Android.Views.ViewGroup)((Android.Views.ViewGroup)start.FindViewById(DrareTo.Resource.Id.store_map_view)).GetChildAt(0);
-        RunUntil(() => navigation.TopViewController is StoreMapActivity && Rows().ChildCount > 0);
+        EcuConnectStartTests.RunUntil(() => navigation.TopViewController is StoreMapActivity && Rows().ChildCount > 0);
         Assert.Equal(new[] { "North Tuning Leeds: Dealer", "Harbour Performance Bristol: Tuner" },
             Enumerable.Range(0, Rows().ChildCount).Select(i => ((Android.Widget.TextView)Rows().GetChildAt(i)).Text));
         Rows().GetChildAt(1).PerformClick();
-        RunUntil(() => navigation.TopViewController is CustomerDetailsView);
+        EcuConnectStartTests.RunUntil(() => navigation.TopViewController is CustomerDetailsView);
         var details = Assert.IsType<CustomerDetailsView>(navigation.TopViewController);
         Assert.Equal("Harbour Performance Bristol", details.Customer.Name);
         // Its phone and e-mail rows (no logo: name, type, address, phone, e-mail) send the dial and mail intents, which

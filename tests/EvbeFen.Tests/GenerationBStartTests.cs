@@ -17,6 +17,12 @@ public class EcuConnectStartTests
         while (Looper.MainLooper.RunPending() > 0) { }
     }
 
+    // The main loop run, waiting for posts, until done holds or ten seconds have passed.
+    internal static void RunUntil(Func<bool> done)
+    {
+        for (int i = 0; i < 200 && !done(); i++, RunLoop()) Looper.MainLooper.WaitForPost(50);
+    }
+
     static Application Start()
     {
         Looper.PrepareMainLooper();
@@ -25,7 +31,7 @@ public class EcuConnectStartTests
         return ActivityThread.Current.Application;
     }
 
-    static void Launch(Application app)
+    internal static void Launch(Application app)
     {
         app.StartActivity(new Intent(app, typeof(EcuConnectActivity)).SetAction(Intent.ActionMain).AddCategory(Intent.CategoryLauncher));
         RunLoop();
@@ -94,7 +100,6 @@ public class EcuConnectStartTests
         // As the host does, only a view on screen is typed into or tapped, and a button only when enabled.
         void Tap(int id) { var button = ActivityThread.Current.Top.FindViewById<Button>(id); Assert.True(button.IsShown && button.Enabled); button.PerformClick(); RunLoop(); }
         void Type(int id, string text) { var field = ActivityThread.Current.Top.FindViewById<EditText>(id); Assert.True(field.IsShown); field.Text = text; }
-        void RunUntil(Func<bool> done) { for (int i = 0; i < 100 && !done(); i++, RunLoop()) Looper.MainLooper.WaitForPost(50); }
         Tap(DrareTo.Resource.Id.skip_btn);
         Tap(DrareTo.Resource.Id.login_btn);
         Tap(DrareTo.Resource.Id.LoginForgotPassword);

@@ -447,11 +447,7 @@ public class SettingsTests
         var navigation = Show(app, account);
         Assert.Equal(ViewStates.Gone, account.View.FindViewById<Button>(Resource.Id.login_button).Visibility);
         account.View.FindViewById<Button>(Resource.Id.log_out_button).PerformClick();
-        for (int i = 0; i < 100 && SettingsManager.Instance.Settings.Account.AccessToken != null; i++)
-        {
-            Looper.MainLooper.WaitForPost(50);
-            RunLoop();
-        }
+        EcuConnectStartTests.RunUntil(() => SettingsManager.Instance.Settings.Account.AccessToken == null);
         Assert.Null(DrareTo.Settings.Load().Account.AccessToken);
         Assert.Equal(ViewStates.Visible, account.View.FindViewById<Button>(Resource.Id.login_button).Visibility);
         Assert.Equal(ViewStates.Gone, account.View.FindViewById<Button>(Resource.Id.log_out_button).Visibility);
@@ -479,11 +475,7 @@ public class SettingsTests
             login.View.FindViewById<EditText>(Resource.Id.edit_card_entry_email).Text = email;
             login.View.FindViewById<EditText>(Resource.Id.edit_card_entry_password).Text = password;
             button.PerformClick();
-            for (int i = 0; i < 100 && !done(); i++)
-            {
-                Looper.MainLooper.WaitForPost(50);
-                RunLoop();
-            }
+            EcuConnectStartTests.RunUntil(done);
         }
         LogIn("wrong-pass", () => button.Enabled);
         var refused = ActivityThread.Current.TopDialog;
@@ -521,11 +513,7 @@ public class SettingsTests
         ActivityThread.Current.TopDialog.Dismiss();
         repeat.Text = "second-pass";
         button.PerformClick();
-        for (int i = 0; i < 100 && navigation.TopViewController != account; i++)
-        {
-            Looper.MainLooper.WaitForPost(50);
-            RunLoop();
-        }
+        EcuConnectStartTests.RunUntil(() => navigation.TopViewController == account);
         Assert.Same(account, navigation.TopViewController);
         Assert.False(string.IsNullOrEmpty(System.Threading.Tasks.Task.Run(() => new ApiClient3().refreshTokenusingPinApi(email, "second-pass", default)).Result));
     }
