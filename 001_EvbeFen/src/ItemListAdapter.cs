@@ -6,14 +6,16 @@ using Android.Widget;
 internal abstract class ItemListAdapter<T> : BaseAdapter<T>
 {
     readonly Context context;
-    protected Context HostContext => context;
-
     List<T> items;
+
+    protected Context Context => context;
+
+    // The other copy's name for the context (ItemListAdapter.Repeat.cs), which its callers use.
+    protected Context HostContext => context;
 
     public ItemListAdapter(Context context)
     {
-        if (context == null)
-            throw new ArgumentNullException("context");
+        if (context == null) throw new ArgumentNullException(nameof(context));
 
         this.context = context;
         items = new List<T>();
@@ -21,61 +23,45 @@ internal abstract class ItemListAdapter<T> : BaseAdapter<T>
 
     public ItemListAdapter(Context context, IEnumerable<T> items)
     {
-        if (context == null)
-            throw new ArgumentNullException("context");
-
-        if (items == null)
-            throw new ArgumentNullException("items");
+        if (context == null) throw new ArgumentNullException(nameof(context));
+        if (items == null) throw new ArgumentNullException(nameof(items));
 
         this.context = context;
-        // Copies the sequence, so later changes to the caller's collection do not show in the
-        // list.
+        // The items are copied, so later changes to the caller's sequence are not shown.
         this.items = new List<T>(items);
     }
 
-    public override T this[int position]
-    {
-        get { return items[position]; }
-    }
+    public override T this[int position] => items[position];
 
-    public override int Count
-    {
-        get { return items.Count; }
-    }
+    public override int Count => items.Count;
 
     /// <summary>
-    /// The id is the position, so ids shift when earlier items are removed.
+    /// The id is the position, so ids shift after a removal and are not stable per item.
     /// </summary>
-    public override long GetItemId(int position)
-    {
-        return position;
-    }
+    public override long GetItemId(int position) => position;
 
-    /// <summary>
-    /// Every change notifies the list view, so call these from the UI thread.
-    /// </summary>
-    public void AddItem(T o)
+    public void Add(T item)
     {
-        items.Add(o);
+        items.Add(item);
         NotifyDataSetChanged();
     }
 
-    public void AddItems(IEnumerable<T> o)
+    public void AddRange(IEnumerable<T> range)
     {
-        items.AddRange(o);
+        items.AddRange(range);
         NotifyDataSetChanged();
     }
 
-    public void RemoveItem(T o)
+    public void Remove(T item)
     {
-        // Only the first equal item is removed. A missing item leaves the list unchanged but still
-        // notifies.
-        items.Remove(o);
+        // The list is refreshed even when the item was not found.
+        items.Remove(item);
         NotifyDataSetChanged();
     }
 
-    public void RemoveItemAt(int index)
+    public void RemoveAt(int index)
     {
+        // An invalid index throws before any refresh.
         items.RemoveAt(index);
         NotifyDataSetChanged();
     }

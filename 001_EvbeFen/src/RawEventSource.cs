@@ -1,11 +1,12 @@
 using EvbeFen.Telemetry.Internal;
 
-// The model base class for telemetry events sent to server
-
-abstract class RawEventSource
+/// <summary>
+/// Base for objects that turn their own state into a RawEvent ready to send.
+/// </summary>
+internal abstract class RawEventSource
 {
-	/// <summary>
-	/// Each call must return a new event, because the pipeline stamps and queues it.
-	/// </summary>
-	public abstract RawEvent CreateEvent();
+    protected RawEventSource() { }
+
+    public abstract RawEvent CreateEvent();
+
 }

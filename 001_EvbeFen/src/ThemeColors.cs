@@ -1,160 +1,83 @@
+using Android.Content;
 using Android.Graphics;
+using Android.Runtime;
 
-/// <summary>
-/// Colour set for one UI theme; each concrete theme supplies a style resource, an icon resource and
-/// an accent colour, and the rest derive from those.
-/// </summary>
-abstract class ThemeColorSet {
+internal static class ThemeColors
+{
+	public static readonly Color DefaultBackground;
 
-	public abstract int StyleResourceId { get; }
+	public static readonly Color HintTextColor;
 
-	public abstract Color BackgroundColor { get; }
-	public abstract Color MutedTextColor { get; }
-	public abstract Color StrongTextColor { get; }
-	public abstract Color SubtleTextColor { get; }
-	public abstract Color PanelColor { get; }
-	public abstract Color BrandColor { get; }
-	public abstract Color HighlightColor { get; }
-	public abstract Color LinkColor { get; }
-	public abstract Color SurfaceColor { get; }
-	public abstract Color DividerColor { get; }
-	public abstract Color ControlColor { get; }
-	public abstract Color InputBackgroundColor { get; }
-	public abstract Color SelectedColor { get; }
-	public abstract Color PlaceholderColor { get; }
-	public abstract Color FocusColor { get; }
-	public abstract Color HighlightAltColor { get; }
-	public abstract int IconResourceId { get; }
+	public static readonly Color PrimaryTextColor;
+
+	public static readonly Color SecondaryTextColor;
+
+	public static readonly Color PanelBackground;
+
+	public static readonly Color BorderColor;
+
+	public static readonly Color AccentColor;
+
+	public static readonly Color LinkColor;
+
+	public static readonly Color ContentBackground;
+
+	public static readonly Color DisabledTextColor;
+
+	public static readonly Color HighlightColor;
+
+	public static readonly Color ControlBackground;
+
+	public static readonly Color SelectionColor;
+
+	public static readonly Color DividerColor;
+
+	public static readonly Color ShadowColor;
+
+	public static readonly Color OverlayColor;
+
+	// The dashboard colour lists' defaults are the theme colours the text colour list (ColoursActivity)
+	// falls back to: title hint grey, value primary, unit secondary, alarm accent, warming-up link;
+	// the bar track is the panel background and the bar fill the highlight.
+	public static Color DefaultTitleColour => HintTextColor;
+
+	public static Color DefaultValueColour => PrimaryTextColor;
+
+	public static Color DefaultUnitColour => SecondaryTextColor;
+
+	public static Color DefaultAlarmColour => AccentColor;
+
+	public static Color DefaultWarmingUpColour => LinkColor;
+
+	public static Color DefaultBarTrackColour => PanelBackground;
+
+	public static Color DefaultBarFillColour => HighlightColor;
+
 	/// <summary>
-	/// Protected because it is only an input to the public brand, control, selected and focus
-	/// colours, which all return it.
+	/// Several entries take their value from ResultColors, so changing a colour there also changes
+	/// every entry here that copies it.
 	/// </summary>
-	protected abstract Color AccentColor { get; }
-
-	// The dashboard colours of this theme, under the names the dashboard screens use.
-	public Color Background => BackgroundColor;
-	public Color NormalTitleText => MutedTextColor;
-	public Color NormalValueText => StrongTextColor;
-	public Color NormalUnitText => SubtleTextColor;
-	public Color NormalBarTrack => PanelColor;
-	public Color NormalBarFill => BrandColor;
-	public Color Alarm => HighlightColor;
-	public Color WarmingUp => LinkColor;
-	public Color ChartAreaBackground => SurfaceColor;
-	public Color ChartAxes => DividerColor;
-	public Color DefaultChartColor => BrandColor;
-	public Color DefaultLineColor => BrandColor;
-	public Color LedBarMinColor => InputBackgroundColor;
-	public Color LedBarMaxColor => BrandColor;
-
-
-
-	/// <summary>
-	/// Construction goes through ThemeFactory, so callers never pick a concrete subclass
-	/// themselves.
-	/// </summary>
-	public static ThemeColorSet Create(ThemeKind theme) {
-		return ThemeFactory.CreateTheme(theme);
+	static ThemeColors()
+	{
+		DefaultBackground = Color.White;
+		HintTextColor = new Color(102, 102, 102);
+		PrimaryTextColor = new Color(51, 51, 51);
+		SecondaryTextColor = new Color(153, 153, 153);
+		PanelBackground = new Color(240, 240, 240);
+		// Border, highlight, selection and shadow all share one source colour, so they cannot be
+		// told apart on screen unless one is reassigned.
+		BorderColor = ResultColors.SuccessColor;
+		AccentColor = ResultColors.ErrorColor;
+		LinkColor = Color.Blue;
+		ContentBackground = Color.White;
+		// Disabled text uses the same grey as secondary text, and the control background matches
+		// the panel background.
+		DisabledTextColor = new Color(153, 153, 153);
+		HighlightColor = ResultColors.SuccessColor;
+		ControlBackground = new Color(240, 240, 240);
+		SelectionColor = ResultColors.SuccessColor;
+		DividerColor = Color.LightGray;
+		ShadowColor = ResultColors.SuccessColor;
+		OverlayColor = ResultColors.ErrorColor;
 	}
-}
-
-
-/// <summary>
-/// Greys are chosen for a white background: strong text is darkest (51), muted is 102, subtle and
-/// dividers are lightest (153).
-/// </summary>
-abstract class LightThemeColors : ThemeColorSet {
-	public override Color BackgroundColor => Color.White;
-	public override Color MutedTextColor => new Color(102, 102, 102);
-	public override Color StrongTextColor => new Color(51, 51, 51);
-	public override Color SubtleTextColor => new Color(153, 153, 153);
-	public override Color PanelColor => new Color(240, 240, 240);
-	/// <summary>
-	/// Brand, control, selected and focus all follow AccentColor, so a new theme changes all four
-	/// by overriding one property.
-	/// </summary>
-	public override Color BrandColor => AccentColor;
-	public override Color HighlightColor => StatusColors.ErrorColor;
-	public override Color LinkColor => Color.Blue;
-	public override Color SurfaceColor => Color.White;
-	public override Color DividerColor => new Color(153, 153, 153);
-	public override Color ControlColor => AccentColor;
-	public override Color InputBackgroundColor => new Color(240, 240, 240);
-	public override Color SelectedColor => AccentColor;
-	public override Color PlaceholderColor => Color.LightGray;
-	public override Color FocusColor => AccentColor;
-	public override Color HighlightAltColor => StatusColors.ErrorColor;
-}
-
-/// <summary>
-/// Greys here mirror the light theme: strong text 204 is lightest on black, and subtle 102 is
-/// dimmest, so the order of emphasis stays the same.
-/// </summary>
-abstract class DarkThemeColors : ThemeColorSet {
-	public override Color BackgroundColor => Color.Black;
-	public override Color MutedTextColor => new Color(153, 153, 153);
-	public override Color StrongTextColor => new Color(204, 204, 204);
-	public override Color SubtleTextColor => new Color(102, 102, 102);
-	public override Color PanelColor => new Color(32, 32, 32);
-	public override Color BrandColor => AccentColor;
-	public override Color HighlightColor => StatusColors.ErrorColor;
-	public override Color LinkColor => Color.Blue;
-	public override Color SurfaceColor => Color.Black;
-	public override Color DividerColor => new Color(102, 102, 102);
-	public override Color ControlColor => AccentColor;
-	public override Color InputBackgroundColor => new Color(32, 32, 32);
-	public override Color SelectedColor => AccentColor;
-	public override Color PlaceholderColor => Color.LightGray;
-	public override Color FocusColor => AccentColor;
-	public override Color HighlightAltColor => StatusColors.ErrorColor;
-}
-
-
-abstract class LightThemeBase : LightThemeColors {
-}
-
-class LightThemeDefault : LightThemeBase {
-	/// <summary>
-	/// Resource IDs are written as literal numbers, so they must be kept in step with the generated
-	/// resources whenever those are rebuilt.
-	/// </summary>
-	public override int StyleResourceId => 2131886091;
-	public override int IconResourceId => 2131165365;
-	protected override Color AccentColor => StatusColors.SuccessColor;
-}
-
-class DarkYellowTheme : DarkThemeColors {
-
-	public override int StyleResourceId => 2131886392;
-	public override int IconResourceId => 2131165397;
-	protected override Color AccentColor => Color.Yellow;
-
-}
-
-class DarkWhiteTheme : DarkThemeColors {
-
-	public override int StyleResourceId => 2131887186;
-	public override int IconResourceId => 2131165455;
-	/// <summary>
-	/// With a white accent, brand, control, selected and focus colours all match the light-theme
-	/// background colour.
-	/// </summary>
-	protected override Color AccentColor => Color.White;
-
-}
-
-class DarkGreenTheme : DarkThemeColors {
-
-	public override int StyleResourceId => 2131886407;
-	public override int IconResourceId => 2131165406;
-	protected override Color AccentColor => new Color(65, 177, 73);
-
-}
-
-class DarkBlueTheme : DarkThemeColors {
-
-	public override int StyleResourceId => 2131886480;
-	public override int IconResourceId => 2131165415;
-	protected override Color AccentColor => new Color(63, 93, 170);
-
 }

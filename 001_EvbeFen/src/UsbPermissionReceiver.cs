@@ -13,5 +13,5 @@ partial class UsbPermissionReceiver : BroadcastReceiver
 
 	#endregion
 
-	// OnReceive (in UsbPermissionReceiver.2.cs) raises PermissionReceived and PermissionResponse alike.
+	// OnReceive (in UsbPermissionReceiver.Receive.cs) raises PermissionReceived and PermissionResponse alike.
 }
