@@ -18,7 +18,7 @@ static class PasscodeFlow
     /// pending one.
     /// </summary>
     public static bool RequiresPasscode =>
-        ConnectScreen2.IsActive || MainViewController2.IsInitialized;
+        PasscodeEntryScreen.IsActive || PasscodeSetupScreen.IsInitialized;
 
     public static void PushPasscodeEntryFlow(ViewController controller, string interfaceName, Action<bool> callback)
     {
@@ -45,7 +45,7 @@ static class PasscodeFlow
 
         pendingInterfaceName = interfaceName;
 
-        var screen = new ConnectScreen2
+        var screen = new PasscodeEntryScreen
         {
             VehicleName = interfaceName
         };
@@ -81,7 +81,7 @@ static class PasscodeFlow
 
         pendingInterfaceName = interfaceName;
 
-        var screen = new MainViewController2();
+        var screen = new PasscodeSetupScreen();
         screen.ValueChanged += OnSetupValueChanged;
         controller.NavigationController.PushViewController(screen, true);
 
@@ -98,12 +98,12 @@ static class PasscodeFlow
 
         // Entry completion hands off to setup; the pending interface, controller and callback stay
         // set so setup's Finish reports to the original caller.
-        var screen = new MainViewController2();
+        var screen = new PasscodeSetupScreen();
         screen.ValueChanged += OnSetupValueChanged;
 
         // The entry screen must still be on the stack; if none is found the loop empties the list
         // and indexing throws.
-        while (!(controllers[controllers.Count - 1] is ConnectScreen2))
+        while (!(controllers[controllers.Count - 1] is PasscodeEntryScreen))
         {
             controllers.RemoveAt(controllers.Count - 1);
         }

@@ -157,7 +157,7 @@ public class AdapterTests
             Assert.False(manager.IsLinkActive());
             var hub = new MainViewController { AccountId = "USB:/dev/bus/usb/001/002" };
             navigation.PushViewController(hub, false);
-            Until(() => navigation.TopViewController is MainViewController2);
+            Until(() => navigation.TopViewController is PasscodeSetupScreen);
             navigation.TopViewController.View.FindViewById<Button>(DrareTo.Resource.Id.continue_button).PerformClick();
             Enter("4321");
             Enter("4321");

@@ -3,10 +3,10 @@ using System;
 /// <summary>
 /// The interface passcode entry screen PasscodeFlow pushes (not held by the code under this name):
 /// a PinEntryScreen that reports the entered passcode (StatusChanged) and is active between Init
-/// and DeInit, as the setup screen (MainViewController2) is. Completed, the hand-off to setting a
+/// and DeInit, as the setup screen (PasscodeSetupScreen) is. Completed, the hand-off to setting a
 /// new passcode, has no trigger in the code.
 /// </summary>
-internal class ConnectScreen2 : PinEntryScreen
+internal class PasscodeEntryScreen : PinEntryScreen
 {
     public static bool IsActive { get; private set; }
 

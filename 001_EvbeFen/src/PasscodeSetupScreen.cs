@@ -7,7 +7,7 @@ using EvbeFen.Android.Viewtiful;
 /// Drives a two-step PIN flow: the first entry is stored, the second must match it before
 /// ValueChanged reports the PIN.
 /// </summary>
-class MainViewController2 : HudViewControllerBase
+class PasscodeSetupScreen : HudViewControllerBase
 {
 	protected override int LayoutId => 2131427501;
 
