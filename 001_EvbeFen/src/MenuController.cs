@@ -72,7 +72,7 @@ class MenuController : NavigationActivity
         // the tuner list.
         ViewController[] viewControllers = new ViewController[]
         {
-                    new MainViewController3()
+                    new WelcomeScreen()
         };
         NavigationController.SetViewControllers(viewControllers, true);
     }
@@ -83,7 +83,7 @@ class MenuController : NavigationActivity
         // unlike selection, the main screen is pushed, so Back still returns here.
         SettingsManager.Instance.Settings.Tuner.Clear();
         SettingsManager.Instance.Settings.Save();
-        MainViewController3 mainViewController = new MainViewController3();
+        WelcomeScreen mainViewController = new WelcomeScreen();
         NavigationController.PushViewController(mainViewController, true);
     }
 }

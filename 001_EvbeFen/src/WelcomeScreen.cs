@@ -21,7 +21,7 @@ using static StringTable;
 /// Welcome screen offering sign-in, sign-up or going on without an account; every successful path
 /// ends on a HomeScreen.
 /// </summary>
-class MainViewController3 : NavigationActivity
+class WelcomeScreen : NavigationActivity
 {
     protected override int LayoutId => 2131427490;
 
