@@ -153,7 +153,7 @@ class BarWidgetSettingsController : SettingsPageBase
 		}
 		else if (string.Equals(tag, StringTable.GetString(124254)))
 		{
-			var colorSettings = new ColorSettingsController2
+			var colorSettings = new BarColorSettingsController
 			{
 				DefaultTheme = this.Scheme,
 				CustomTheme = this.Model.Colors

@@ -118,7 +118,7 @@ class DigitalParamController : SettingsPageBase
         }
         else if (tag == StringTable.GetString(123808))
         {
-            ColorSettingsController4 colorController = new ColorSettingsController4(){PrimarySource = Scheme, SecondarySource = Model.Colors};
+            LedColorSettingsController colorController = new LedColorSettingsController(){PrimarySource = Scheme, SecondarySource = Model.Colors};
             if (_currentLogParam != null)
             {
                 string[] stateNames = _currentLogParam.States.Select(x => x.Name).ToArray();

@@ -118,7 +118,7 @@ internal class ParameterSettingsController : SettingsPageBase
 		if (tag == DrareTo.Locale.GetText (Androidinator.Resource.String.Colours)) {
 			// Scheme supplies the default colours, and the widget's own Colors are passed in as
 			// the custom set to edit.
-			ColorSettingsController3 viewChoose = new ColorSettingsController3();
+			TextInstrumentColorSettingsController viewChoose = new TextInstrumentColorSettingsController();
 			viewChoose.DefaultColors = Scheme;
 			viewChoose.CustomColors = Parameter.Colors;
 

@@ -3,7 +3,7 @@ using Android.Widget;
 using EvbeFen.Android;
 using EvbeFen.Android.Viewtiful;
 
-class ColorSettingsController2 : HudViewControllerBase
+class BarColorSettingsController : HudViewControllerBase
 {
 	/// <summary>
 	/// -1 means no row tapped yet; set to the row position on each tap.

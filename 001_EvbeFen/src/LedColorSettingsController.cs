@@ -5,7 +5,7 @@ using EvbeFen.Android;
 using EvbeFen.Android.Viewtiful;
 using DrareTo;
 
-internal class ColorSettingsController4 : HudViewControllerBase
+internal class LedColorSettingsController : HudViewControllerBase
 {
 	private QuickListItem[] items;
 

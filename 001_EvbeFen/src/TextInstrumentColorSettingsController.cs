@@ -7,7 +7,7 @@ using EvbeFen.Android.Viewtiful;
 /// Lets the user set five gauge text colours; each falls back from the custom value to the stored
 /// default, then to a built-in colour.
 /// </summary>
-class ColorSettingsController3 : HudViewControllerBase
+class TextInstrumentColorSettingsController : HudViewControllerBase
 {
 	[Bind (2131230852)]
 	protected ListView ItemList {
