@@ -117,7 +117,7 @@ internal class FileListActivity : PresenterActivity
             case BuildConfig.sIdMyFilesDashboards:
                 if (id == BuildConfig.sIdMyFilesDashboards)
                 {
-                    StartActivityOnce(typeof(DashboardActivity2));
+                    StartActivityOnce(typeof(DashboardFilesActivity));
                 }
                 break;
 

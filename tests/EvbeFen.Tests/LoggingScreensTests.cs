@@ -68,7 +68,7 @@ public class LoggingScreensTests
         Pick(ActivityThread.Current.Top.FindViewById<ListView>(Resource.Id.mainPage_listView), 3);
         var list = ActivityThread.Current.Top.FindViewById<ListView>(Resource.Id.DashboardSelectScreen_DashboardList);
         Pick(list, Rows(list).IndexOf(name));
-        var details = Assert.IsType<DashboardActivity3>(ActivityThread.Current.Top);
+        var details = Assert.IsType<DashboardFileDetailsActivity>(ActivityThread.Current.Top);
         Assert.Equal(name, ((EvbeFen.Android.QuickListNameValue)((EvbeFen.Android.QuickListAdapter)details.FindViewById<ListView>(Resource.Id.ListItems).Adapter)[0]).Value);
 
         // Its name row renames it, and an empty name is saved as typed (the code checks none).
@@ -88,7 +88,7 @@ public class LoggingScreensTests
         details.OnOptionsItemSelected(delete);
         Answer(DialogButtonType.Positive);
         Assert.False(Directory.Exists(dir));
-        var manager = Assert.IsType<DashboardActivity2>(ActivityThread.Current.Top);
+        var manager = Assert.IsType<DashboardFilesActivity>(ActivityThread.Current.Top);
         Assert.DoesNotContain(name, Rows(manager.FindViewById<ListView>(Resource.Id.DashboardSelectScreen_DashboardList)));
         FinishAll();
     }

@@ -1,7 +1,7 @@
 #pragma warning disable 1591
 
 [global::Android.App.Activity (Label = "Dashboard")]
-internal class DashboardActivity3 : global::PresenterActivity
+internal class DashboardFileDetailsActivity : global::PresenterActivity
 {
 	private global::Android.Widget.ListView dashboardList;
 	private global::EvbeFen.Android.QuickListAdapter listAdapter;

@@ -17,7 +17,7 @@ using EvbeFen.XmlFiles;
 using DrareTo.Droid;
 
 [Activity(Label = "Dashboards")]
-class DashboardActivity2 : PresenterActivity
+class DashboardFilesActivity : PresenterActivity
 {
     ListView _dashboardList;
     QuickListAdapter _itemsAdapter;
@@ -57,7 +57,7 @@ class DashboardActivity2 : PresenterActivity
         UpdateListDisplay();
     }
 
-    public DashboardActivity2() : base() { }
+    public DashboardFilesActivity() : base() { }
 
     private void LoadDashboardList()
     {
@@ -119,7 +119,7 @@ class DashboardActivity2 : PresenterActivity
         // would fail to load again, so taps on them do nothing.
         if (tag.IsValid)
         {
-            var intent = new Intent(this, typeof(DashboardActivity3));
+            var intent = new Intent(this, typeof(DashboardFileDetailsActivity));
             intent.PutExtra("DASHBOARD_TYPE", tag.FileName);
             StartActivityOnce(intent, 0);
         }
@@ -127,11 +127,11 @@ class DashboardActivity2 : PresenterActivity
 
     class MultiChoiceModeListener : Java.Lang.Object, AbsListView.IMultiChoiceModeListener
     {
-        private readonly DashboardActivity2 _parent;
+        private readonly DashboardFilesActivity _parent;
 
-        private DashboardActivity2 Parent { get => _parent; }
+        private DashboardFilesActivity Parent { get => _parent; }
 
-        public MultiChoiceModeListener(DashboardActivity2 parent) => this._parent = parent;
+        public MultiChoiceModeListener(DashboardFilesActivity parent) => this._parent = parent;
 
 
         public bool OnActionItemClicked(ActionMode mode, IMenuItem item)
