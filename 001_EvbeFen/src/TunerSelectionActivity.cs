@@ -66,7 +66,7 @@ class TunerSelectionActivity : PresenterActivity
 
     private void CurrentROMLoaded() 
     {
-        Intent intent = new Intent(this, typeof(AccountActivity2));
+        Intent intent = new Intent(this, typeof(AccountPromptActivity));
         StartActivityOnce(intent, ActivityOptions.MakeCustomAnimation(this, Resource.Animation.slidein_right, Resource.Animation.slideout_left).ToBundle());
     }
 }

@@ -83,7 +83,7 @@ public class EcuConnectStartTests
 
         choice.FindViewById<Button>(DrareTo.Resource.Id.skip_btn).PerformClick();
         RunLoop();
-        Assert.IsType<AccountActivity2>(ActivityThread.Current.Top);
+        Assert.IsType<AccountPromptActivity>(ActivityThread.Current.Top);
         FinishAll();
     }
 

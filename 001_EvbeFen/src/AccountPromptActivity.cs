@@ -13,7 +13,7 @@ using System;
 /// Second onboarding screen: every path that succeeds ends at the vehicle connection screen.
 /// </summary>
 [Activity(Label = "EvbeFen Account")]
-class AccountActivity2 : PresenterActivity
+class AccountPromptActivity : PresenterActivity
 {
     /// <summary>
     /// Request codes must stay distinct, since OnActivityResult tells the three sign-in screens
