@@ -70,7 +70,7 @@ class OptionsController : HudViewControllerBase
 
 	void openTunerSettings (string tel)
 	{
-		var tunerVC = new TunerSettingsController2 () { ProductCode = tel };
+		var tunerVC = new SendVehicleInfoScreen () { ProductCode = tel };
 		// Drops this screen and everything above it, so Back from the tuner settings skips the
 		// options and scanner screens.
 		var vcs = NavigationController.ViewControllers.TakeWhile (vc => vc != this);

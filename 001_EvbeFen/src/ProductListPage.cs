@@ -158,7 +158,7 @@ class ProductListPage : HudViewControllerBase
             return;
         }
 
-        NavigationController.PushViewController(new TunerSettingsController2(), true);
+        NavigationController.PushViewController(new SendVehicleInfoScreen(), true);
     }
 
     private bool AllMapsLoaded()

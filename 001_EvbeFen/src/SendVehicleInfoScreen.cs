@@ -18,7 +18,7 @@ using Google.Android.Material.Button;
 /// cloud account. When ProductCode is set, it updates the vehicle linked to that code instead of
 /// submitting a new one.
 /// </summary>
-internal class TunerSettingsController2 : HudViewControllerBase
+internal class SendVehicleInfoScreen : HudViewControllerBase
 {
 
     /// <summary>
