@@ -22,7 +22,7 @@ internal class FileBackedQueue
     private int sequenceNumber;
     private readonly string storageFilePath;
     private readonly object syncRoot = new object();
-    private readonly ApiClient2 apiClient = new ApiClient2();
+    private readonly EventQueueClient apiClient = new EventQueueClient();
     private readonly JsonSerializerSettings serializerSettings;
     private readonly ManualResetEvent itemAvailable = new ManualResetEvent(false);
     private readonly ManualResetEvent stopSignal = new ManualResetEvent(false);

@@ -10,12 +10,12 @@ using RestSharp.Serializers.NewtonsoftJson;
 /// Client for one remote service: signs in with two stored credentials and turns failed replies
 /// into typed exceptions.
 /// </summary>
-internal class ApiClient2
+internal class EventQueueClient
 {
     private readonly RestClient client;
     private string BaseUrl => $"{StringTable.GetString(24408)}{DownloaderBase.DefaultAccept}{StringTable.GetString(24395)}";
 
-    public ApiClient2()
+    public EventQueueClient()
     {
         // The tracking credentials, read where CredentialCacheBuilder stores them (as TrackingClient,
         // its twin, reads them): user name and password under auth type 866964, the secret under 866841.
