@@ -87,7 +87,7 @@ internal class AddressMapper : LogReaderBase
     {
         for (int i = 0; i < bi.Count; i++)
         {
-            if (bi[i].Size + tz <= MaxBlockSize)
+            if (bi[i].Size + 1 + tz <= MaxBlockSize)
             {
                 return i;
             }
