@@ -12,7 +12,7 @@ internal partial class ApiClient3
 {
     public async Task<byte[]> DownloadFileAsync(String dataLogID, String secondValue, CancellationToken cancellationToken = default(CancellationToken)) {
         // The ID is concatenated into the path as given, so it must already be URL-safe.
-        byte[] localVarResponse = await ExecuteRequestAsync<byte[]>(RestClient, new RestRequest("download/datalogs/details/" + dataLogID + ".calib", Method.GET), Method.GET, cancellationToken);
+        byte[] localVarResponse = await ExecuteBytesAsync(RestClient, new RestRequest("download/datalogs/details/" + dataLogID + ".calib", Method.GET), cancellationToken);
         return localVarResponse;
     }
     public async Task<ProductCode> FetchVehicleInfoAsync(String vin, CancellationToken cancellationToken = default(CancellationToken)) {
