@@ -199,13 +199,13 @@ internal struct AddressRange
     public bool Contains(uint address) { return address >= Start && address < End; }
 
     /// <summary>
-    /// Each range's endpoints are tested against the other. Because End is exclusive, a test on End
-    /// alone does not match when ranges only touch.
+    /// Each range's Start is tested against the other. End is exclusive, so ranges that only touch
+    /// do not overlap.
     /// </summary>
     public bool Overlaps(AddressRange other)
     {
-        if(Contains(other.Start) || Contains(other.End)) return true;
-        if(other.Contains(Start) || other.Contains(End)) return true;
+        if(Contains(other.Start)) return true;
+        if(other.Contains(Start)) return true;
         return false;
     }
 
