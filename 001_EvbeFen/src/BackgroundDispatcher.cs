@@ -95,6 +95,8 @@ internal abstract class BackgroundDispatcher : BaseService {
             if (IsActive2) {
                 try {
                     item.Callback();
+                } catch (CodeReadException) {
+                    SetActive(active: false);
                 } catch (SlotFaultException ex) {
                     RaiseMessage(ex.Message);
                 }
