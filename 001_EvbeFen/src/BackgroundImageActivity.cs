@@ -69,16 +69,21 @@ internal class BackgroundImageActivity : PresenterActivity
 		}
 
 		/// <summary>
-		/// Only Canceled is filtered out, so any other result is treated as a picked image. The
-		/// request code is not checked because this screen starts only one kind of request.
+		/// Canceled and a result without data are filtered out, and so is a pick that does not decode
+		/// as an image. The request code is not checked because this screen starts only one kind of
+		/// request.
 		/// </summary>
 		protected override void OnActivityResult2(int requestCode, AndroidResult result, Intent data)
 		{
-			if (result == AndroidResult.Canceled)
+			if (result == AndroidResult.Canceled || data?.Data == null)
 			{
 				return;
 			}
 			var bitmap = BitmapFactory.DecodeStream(Activity.ContentResolver.OpenInputStream(data.Data));
+			if (bitmap == null)
+			{
+				return;
+			}
 			imageView.SetImageBitmap(bitmap);
 			imageView.Visibility = ViewStates.Visible;
 			noImageText.Visibility = ViewStates.Invisible;
