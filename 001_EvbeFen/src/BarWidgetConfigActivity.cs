@@ -21,6 +21,7 @@ class BarWidgetConfigActivity : InputDialogActivity
 	private LogParam selectedParam;
 	private LogParam displayParam;
 	private Action<XmlDashboardThreshold> popThresholdAction;
+	private string popThresholdTitle;
 
 	private ListView ListView { get { return modelListView; } set { modelListView = value; } }
 
@@ -68,7 +69,21 @@ class BarWidgetConfigActivity : InputDialogActivity
 		PopulateList();
 		UpdateWidget();
 
+		if (savedInstanceState != null) {
+			popThresholdTitle = savedInstanceState.GetString ("popThresholdTitle");
+			if (popThresholdTitle == "Danger Value")
+				popThresholdAction = (data) => { SharedInstrument.ThresholdHigh = data; RedrawWidget (); };
+			else if (popThresholdTitle == "Warning Value")
+				popThresholdAction = (data) => { SharedInstrument.ThresholdLow = data; RedrawWidget (); };
+		}
+
 		ListView.ItemClick += ListView_ItemClick;
+	}
+
+	protected override void OnSaveInstanceState (Bundle outState)
+	{
+		base.OnSaveInstanceState (outState);
+		outState.PutString ("popThresholdTitle", popThresholdTitle);
 	}
 
 	protected override void OnDestroy()
@@ -109,11 +124,12 @@ class BarWidgetConfigActivity : InputDialogActivity
 				// The threshold editor returns here without the callback, so the one stored by
 				// popThresholdListActivity is the only link back to which threshold (danger or
 				// warning) was being edited.
-				if (resultCode == Android.App.Result.Ok)
+				if (resultCode == Android.App.Result.Ok && popThresholdAction != null)
 					popThresholdAction (ThresholdEditActivity.ReadThresholdFromIntent (data));
 
 				// Cleared even on cancel so a later result can never apply to the wrong threshold.
 				popThresholdAction = null;
+				popThresholdTitle = null;
 				break;
 			}
 
@@ -208,6 +224,7 @@ class BarWidgetConfigActivity : InputDialogActivity
 		var warmingUp = SharedInstrument.Colors.WarmingUp ?? SharedColors.WarmingUp;
 
 		popThresholdAction = callback;
+		popThresholdTitle = title;
 		var intent = new Android.Content.Intent (this, typeof (ThresholdEditActivity));
 		ThresholdEditActivity.PutStringExtras (alarm, warmingUp, intent);
 		ThresholdEditActivity.WriteThresholdToIntent (threshold, intent);
