@@ -66,7 +66,7 @@ internal class BlockLayout : LogSource {
         for(int index = 0; index < groups.Count; index++) {
             // First fit: a block joins the earliest group it fits in. With data sizes 4 and 9 the
             // group size becomes 5 + 10 = 15, leaving room for one more block of up to 8 bytes.
-            if(groups[index].Size + size <= MaxGroupSize) {
+            if(groups[index].Size + 1 + size <= MaxGroupSize) {
                 return index;
             }
         }
