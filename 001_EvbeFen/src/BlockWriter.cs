@@ -544,7 +544,7 @@ internal class BlockWriter : LogSessionController
 
 				// Throwing here leaves the widgets already visited rescaled, so the DashboardFile
 				// object should not be reused after a failure.
-				if (newWidth < 100 || newHeight < 100)
+				if (newWidth < 1 || newHeight < 1)
 				{
 					throw new Exception("Widget far too small, aborting");
 				}
