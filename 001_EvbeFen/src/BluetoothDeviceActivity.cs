@@ -187,7 +187,7 @@ abstract class BluetoothDeviceActivity : HudViewControllerBase {
 	private void doConnectDriver(string driver) {
 		if (MessageParser.IsStatusMessage(driver)) {
 			string deviceName = MessageParser.StripShortPrefix(driver);
-			var pendingIntent = PendingIntent.GetBroadcast(Activity, 0, new Intent(StringTable.GetString(69596)), PendingIntentFlags.Immutable);
+			var pendingIntent = PendingIntent.GetBroadcast(Activity, 0, new Intent(StringTable.GetString(69596)), PendingIntentFlags.Mutable);
 			var usbManager = ApplicationContext.GetSystemService(StringTable.GetString(69607)).JavaCast<UsbManager>();
 			var usbDevice = UsbBulkChannel.FindDeviceByName(ApplicationContext, deviceName);
 			// A USB device needs user permission first; the answer arrives later by broadcast in
@@ -195,8 +195,8 @@ abstract class BluetoothDeviceActivity : HudViewControllerBase {
 			if (usbManager!.HasPermission(usbDevice)) {
 				doConnect(driver);
 			} else {
-				// The PendingIntent is immutable, as newer Android versions require a mutability
-				// flag.
+				// The PendingIntent is mutable so the system can add the device and grant extras;
+				// newer Android versions require an explicit mutability flag.
 				usbManager.RequestPermission(usbDevice, pendingIntent);
 			}
 		} else {
