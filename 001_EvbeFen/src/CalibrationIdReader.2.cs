@@ -399,9 +399,8 @@ class CalibrationIdReader
 			var calId = new EcuInfo2();
 
 			// Entries start at byte 17 and are 8 bytes each: a kind byte, a big-endian 32-bit id,
-			// then major, minor and patch bytes. A trailing partial entry would read past the end
-			// of the array.
-			for (int offset = 17; offset < data.Length; offset += 8)
+			// then major, minor and patch bytes. A trailing partial entry is ignored.
+			for (int offset = 17; offset + 8 <= data.Length; offset += 8)
 			{
 				byte kind = data[offset];
 				uint id = EndianConverter.ReadUInt32Alt(data, Endian.Big, offset + 1);
