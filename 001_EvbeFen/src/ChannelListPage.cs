@@ -48,8 +48,8 @@ internal class ChannelListPage : HudViewControllerBase
 
     void AddChannel()
     {
-        // The new channel is added to the model before the editor opens, so ChannelUpdated can
-        // find and remove it by reference like any existing channel.
+        // The new channel is added to the model before the editor opens, so it is kept and
+        // listed like any existing channel once saved.
         _chosenChannel = new ChartInstrumentChannel();
         Model.Channels = Model.Channels.Append(_chosenChannel).ToArray();
 
@@ -100,11 +100,10 @@ internal class ChannelListPage : HudViewControllerBase
 
     private void ChannelUpdated(object sender, EventArgs args)
     {
-        // Removes only the instance that was opened, matched by reference rather than equality, so
-        // another channel with the same values stays in the list.
-        Model.Channels = Model.Channels.Where(x => !ReferenceEquals(x, _chosenChannel)).ToArray();
+        // The edited instance is already in the model, so the list is rebuilt to show its new values.
+        Populate();
 
-        // Cleared so a later event cannot remove a channel by mistake.
+        // Cleared so a later event cannot act on a stale channel.
         _chosenChannel = null;
         NavigationController.PopToViewController(this, animated: true);
     }
