@@ -110,7 +110,7 @@ class ChannelsActivity : PresenterActivity
                 }
                 refresh();
             }
-            else if (requestCode == AddRequestCode)
+            else if (requestCode == AddRequestCode && resultCode != Result.Canceled)
             {
                 // Channels is replaced with a new array, so the previous array is never changed in
                 // place.
