@@ -71,7 +71,7 @@ class CodeEntryFragment : HudViewControllerBase {
     public override void ViewWillAppear (bool animated) {
 		base.ViewWillAppear (animated);
 
-		if (!IsMovingToParentViewController) {
+		if (IsMovingToParentViewController) {
 			var value = MessageParser.StripPrefix (PageKey);
 
 			// Removes the prefix, then drops as many leading characters as the string table entry
