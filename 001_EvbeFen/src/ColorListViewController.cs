@@ -158,6 +158,8 @@ internal class ColorListViewController : HudViewControllerBase
                 Palette.DisabledColor = colorString;
                 break;
         }
+
+        ReloadList();
     }
 
     #endregion
