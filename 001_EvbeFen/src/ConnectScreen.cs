@@ -177,6 +177,19 @@ internal class ConnectScreen : BluetoothDeviceActivity
         }
         catch (Exception ex)
         {
+            if (_client != null)
+            {
+                _client.Disconnected -= OnClientDisconnected;
+                _client = null;
+            }
+            if (_transport != null)
+            {
+                if (_transport.IsConnected)
+                    _transport.Close();
+                _transport = null;
+                SettingsManager.Instance.Transport.Flush();
+            }
+            IsConnected = false;
             ShowMessage(ex.Message);
         }
     }
