@@ -666,11 +666,11 @@ internal class DashboardFileStore : GpsCsvLogger
                 var y = widget.Y * toHeight / file.ScreenHeight;
                 var w = widget.Width * toWidth / file.ScreenWidth;
                 var h = widget.Height * toHeight / file.ScreenHeight;
-                // A widget smaller than 100 pixels in either scaled dimension aborts the import.
+                // A widget that scales to nothing in either dimension aborts the import.
                 // Widgets handled before it on this pass have already been rescaled in memory, but
                 // the file is not saved because ImportArchive calls this before it writes
                 // anything.
-                if (w < 100 || h < 100)
+                if (w < 1 || h < 1)
                     throw new Exception("There are dimensions that are too small.");
                 widget.X = x;
                 widget.Y = y;
