@@ -289,7 +289,7 @@ internal class UsbConnectFragment : HudViewControllerBase
                 return;
             }
 
-            var permissionIntent = PendingIntent.GetBroadcast(Owner.Activity, 0, new Intent(StringTable.GetString(87704)), PendingIntentFlags.Immutable);
+            var permissionIntent = PendingIntent.GetBroadcast(Owner.Activity, 0, new Intent(StringTable.GetString(87704)), PendingIntentFlags.Mutable);
             usbManager.RequestPermission(device, permissionIntent);
         }
     }
