@@ -197,6 +197,23 @@ public class LoggingTests
     }
 
     [Fact]
+    public void DashboardMadeWithTheAppsButtonSizeImportsOnASlightlyLargerScreen()
+    {
+        Dispatcher.Initialize(new Android.App.Application());
+        // The app's dashboards have 30-unit cells, so their buttons are 90 wide; ten percent more screen makes them 99.
+        string dir = DashboardFileStore.CreateDashboard(600, 1000, DashboardActivity.RequestCode, "Main", XmlDashboardOrientation.Portrait, "small", new LogParam[0]);
+        string zip = Path.GetTempFileName();
+        File.Delete(zip);
+        DashboardFileStore.ZipDirectory(dir, zip);
+        string imported = Path.Combine(DashboardFileStore.DashboardRoot, DashboardFileStore.ReadZippedDashboard(zip, 660, 1100));
+        Assert.Equal(99, DashboardFileStore.LoadDashboardFile(imported).Pages[0].Widgets[2].Width);
+        foreach (string dashboard in DashboardFileStore.GetDashboardDirectories())
+            if (DashboardFileStore.LoadDashboardFile(dashboard).VehicleId == "small")
+                DashboardFileStore.DeleteDirectory(dashboard);
+        File.Delete(zip);
+    }
+
+    [Fact]
     public void TraceLogOfThePreviousRunIsKeptBesideTheCurrentOne()
     {
         Dispatcher.Initialize(new Android.App.Application());
