@@ -746,6 +746,27 @@ public class LoggingOverAdapterTests
         ReleaseLiveScreen(editor);
     }
 
+    // Generation A's channel list: a channel added there and saved with Done in its editor stays in the chart and its list.
+    [Fact]
+    public void GenerationAChannelAddedToAChartAndSavedIsKept()
+    {
+        var chart = new DashboardChartInstrument();
+        var channels = new ChannelListPage { Model = chart };
+        PushLiveScreen(channels, (link, vehicle) => null, null);
+        var navigation = channels.NavigationController;
+        var menu = new Android.Views.MenuBuilder(Android.App.Application.Context);
+        channels.CreateOptionsMenu(menu);
+        channels.OptionsItemSelected(menu.FindItem(DrareTo.Resource.Id.menu_add));
+        var editor = Assert.IsType<ParameterListPage>(navigation.TopViewController);
+        var done = new Android.Views.MenuBuilder(Android.App.Application.Context);
+        editor.CreateOptionsMenu(done);
+        editor.OptionsItemSelected(done.FindItem(DrareTo.Resource.Id.action_done));
+        Assert.Same(channels, navigation.TopViewController);
+        Assert.Single(chart.Channels);
+        Assert.Equal(1, channels.View.FindViewById<Android.Widget.ListView>(DrareTo.Resource.Id.channel_list).ChildCount);
+        ReleaseLiveScreen(channels);
+    }
+
     // Generation A's performance runner times a standing start to 100 kph on its speed parameter (named by a hidden prefix:
     // the placeholder's text stands for it), the throttle read as raw - 20 kph as in the generation-B run above.
     [Fact]
