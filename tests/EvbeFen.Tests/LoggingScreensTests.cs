@@ -127,6 +127,23 @@ public class LoggingScreensTests
         FinishAll();
     }
 
+    // A channel added to a chart and left with back, unsaved, is not kept.
+    [Fact]
+    public void AChannelAddedToAChartAndLeftUnsavedIsNotKept()
+    {
+        var app = Start();
+        var chart = new XmlDashboardChartInstrument();
+        ChannelsActivity.Instrument = chart;
+        var channels = Open(app, typeof(ChannelsActivity));
+        channels.OnOptionsItemSelected(ActivityThread.Current.OptionsMenu(channels).FindItem(Resource.Id.action_add_channel));
+        RunLoop();
+        Assert.IsType<ChannelActivity>(ActivityThread.Current.Top).OnBackPressed();
+        RunLoop();
+        Assert.Same(channels, ActivityThread.Current.Top);
+        Assert.Empty(chart.Channels);
+        FinishAll();
+    }
+
     // A widget kind picked (its row is tagged with its title) opens that kind's editor on a new widget.
     [Fact]
     public void AWidgetKindPickedOpensItsEditorOnANewWidget()
