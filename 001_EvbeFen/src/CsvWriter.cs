@@ -106,6 +106,7 @@ internal class CsvWriter : IDisposable
             throw new ArgumentNullException("fields");
         }
         StringBuilder builder = new StringBuilder();
+        int written = 0;
         using (IEnumerator<string> enumerator = fields.GetEnumerator())
         {
             while (enumerator.MoveNext())
@@ -114,7 +115,7 @@ internal class CsvWriter : IDisposable
                 bool isNull = field == null;
                 if (!isNull)
                 {
-                    bool hasContent = builder.Length != 0;
+                    bool hasContent = written++ != 0;
                     if (hasContent)
                     {
                         builder.Append(',');
