@@ -157,6 +157,13 @@ class CustomInputsActivity : PresenterActivity
 
         protected override void OnStart()
         {
+            if (ViewModel != null)
+            {
+                ViewModel.ActiveChanged -= ActiveChangedEventHandler;
+                ViewModel.SamplesChanged -= AccelDataEventHandler;
+                ViewModel.ErrorRaised -= LogUSB;
+            }
+
             // A copy is taken first because RetrieveDealerLogo clears the field when it finishes.
             var tknSrc = loadLogoTokenSrc;
             if (tknSrc != null)
