@@ -153,7 +153,7 @@ class CustomerDetailsView : HudViewControllerBase
 	private void OpenInEmail()
 	{
 		var customer = Customer;
-		var intent = new Intent(Intent.ActionSend, Android.Net.Uri.FromParts("mailto", "", null));
+		var intent = new Intent(Intent.ActionSendto, Android.Net.Uri.FromParts("mailto", "", null));
 		// The recipient is formatted as "Name <address>".
 		intent.PutExtra(Intent.ExtraEmail, new string[] { customer.Name + " <" + customer.EmailAddress + ">" });
 

@@ -297,7 +297,7 @@ public class StoreMapStartTests
         rows.PerformItemClick(rows.GetChildAt(3), 3, 3);
         rows.PerformItemClick(rows.GetChildAt(4), 4, 4);
         Assert.Contains("act=android.intent.action.DIAL dat=tel:+44 117 496 0002", TraceLogger.ReadCurrentLog());
-        Assert.Contains("act=android.intent.action.SEND dat=mailto:", TraceLogger.ReadCurrentLog());
+        Assert.Contains("act=android.intent.action.SENDTO dat=mailto:", TraceLogger.ReadCurrentLog());
         start.Finish();
         while (Android.OS.Looper.MainLooper.RunPending() > 0) { }
     }

@@ -9,6 +9,7 @@ namespace Android.Content
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSend = "android.intent.action.SEND";
+        public const string ActionSendto = "android.intent.action.SENDTO";
         public const string ActionSendMultiple = "android.intent.action.SEND_MULTIPLE";
         public const string ActionPick = "android.intent.action.PICK";
         public const string ActionDial = "android.intent.action.DIAL";
