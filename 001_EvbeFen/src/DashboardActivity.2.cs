@@ -50,7 +50,7 @@ internal partial class DashboardActivity : PresenterActivity
 				hasSavedPage = false;
 				bool landscape = dashboardFile.ScreenOrientation == XmlDashboardOrientation.Landscape;
 				OrientationIcon.SetImageResource(landscape ? 2131099720 : 2131099721);
-				StatusLabel.Text = $"Please rotate your device to {(landscape ? "portrait" : "landscape")} mode!";
+				StatusLabel.Text = $"Please rotate your device to {(landscape ? "landscape" : "portrait")} mode!";
 				show = true;
 			}
 			else
