@@ -226,9 +226,9 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
 
         // Scans row by row from the top-left, so the first free slot found is the topmost, then
         // leftmost, on the grid step.
-        for (var y = 0; y <= maxY; y += DefaultInterval)
+        for (var y = 0; y <= maxY; y += ToPixels(DefaultInterval))
         {
-            for (var x = 0; x <= maxX; x += DefaultInterval)
+            for (var x = 0; x <= maxX; x += ToPixels(DefaultInterval))
             {
                 var candidate = new Rect(0, 0, size.Width(), size.Height());
                 candidate.Offset(x + area.Left, y + area.Top);
