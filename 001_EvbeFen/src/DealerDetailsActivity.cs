@@ -137,7 +137,7 @@ class DealerDetailsActivity : PresenterActivity
 	void sendEmail()
 	{
 		var dealer = _dealer;
-		var intent = new Intent(Intent.ActionSend, Android.Net.Uri.FromParts("mailto", "", null));
+		var intent = new Intent(Intent.ActionSendto, Android.Net.Uri.FromParts("mailto", "", null));
 		// Name and address in "Name <address>" form fill the recipient field.
 		intent.PutExtra(Android.Content.Intent.ExtraEmail, new string[] { dealer.Name + " <" + dealer.EmailAddress + ">" });
 		tryStartActivity(intent);
