@@ -53,6 +53,12 @@ class DealerListScreen : HudViewControllerBase
         // Stops a pending logo download so it does not touch the image view after the screen is
         // torn down.
         logoCancellation?.Cancel();
+        if (Processor != null)
+        {
+            Processor.SamplesChanged -= OnSamplesChanged;
+            Processor.ConnectionChanged -= OnConnectionChanged;
+            Processor.ErrorOccurred -= OnError;
+        }
         SetKeepScreenOn(false);
         base.DeInit();
     }
