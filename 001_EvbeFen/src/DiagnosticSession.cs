@@ -312,8 +312,8 @@ internal abstract class DiagnosticSession
 
 			header[0] = 0xD0;
 
-			// Each request asks for 0x200 (512) bytes.
-			EndianBitConverter.WriteUInt16(0x200, EvbeFen.Endian.Big, header, 5);
+			// Each request asks for up to 0x200 (512) bytes, never more than remain.
+			EndianBitConverter.WriteUInt16((ushort)Math.Min(length, 0x200u), EvbeFen.Endian.Big, header, 5);
 
 			EndianBitConverter.WriteUInt32(currentAddress, EvbeFen.Endian.Big, header, 1);
 
