@@ -7,8 +7,8 @@ using EvbeFen;
 internal abstract class EcmExtendedBase : EcmCommandSetBase {
     public override int BaudRate {
         get {
-            // 0x2890 is 10400 baud, used with connectionSettings.
-            return 0x2890;
+            // 0x28a0 is 10400 baud, used with connectionSettings.
+            return 0x28a0;
         }
     }
 
