@@ -52,8 +52,8 @@ class EcmToolActivity : PresenterActivity
 	{
 		_quickListItems = new QuickListItem[]
 		{
-			new QuickListText("Status Report", typeof(EcuResetActivity)),
-			new QuickListText("Event log", typeof(IdleLearningActivity)),
+			new QuickListText("ECU Reset", typeof(EcuResetActivity)),
+			new QuickListText("Idle Learning", typeof(IdleLearningActivity)),
 		};
 
 		_listView.Adapter = new QuickListAdapter(this, _quickListItems);
