@@ -957,7 +957,7 @@ internal class EcuCalibrationReader
         }
         if (!frame.IsComplete && frame.Offset == 1554u)
         {
-            // This source reads its check byte at index 1, not 0, so its payload layout is offset
+            // This source has its length byte at index 1, not 0, so its payload layout is offset
             // by one against the other three.
             return new ValueTuple<EcuCalibrationReader.IdSource, bool>(EcuCalibrationReader.IdSource.Special, EcuCalibrationReader.IsPositiveResponse(frame, 1, 1));
         }
@@ -965,14 +965,14 @@ internal class EcuCalibrationReader
     }
 
     /// <summary>
-    /// A reply counts as positive when the byte at startIndex equals 64 plus count. For count 1
-    /// that byte must be 65. A payload too short to hold that index is negative rather than an
-    /// index error.
+    /// A reply counts as positive when the byte after the length byte at startIndex equals 64 plus
+    /// count. For count 1 that byte must be 65. A payload too short to hold that index is negative
+    /// rather than an index error.
     /// </summary>
     private static bool IsPositiveResponse(Segment frame, int startIndex, byte count)
     {
-        bool flag = frame.Payload.Length <= startIndex;
-        return !flag && frame.Payload[startIndex] == 64 + count;
+        bool flag = frame.Payload.Length <= startIndex + 1;
+        return !flag && frame.Payload[startIndex + 1] == 64 + count;
     }
 
     private enum LookupMode
