@@ -112,6 +112,7 @@ internal class TableWriter : IDisposable {
         }
 
         StringBuilder builder = new ();
+        int written = 0;
         using (IEnumerator<string> enumerator = fields.GetEnumerator())
         {
             while ((!enumerator.MoveNext() ? 0 : 1) != 0)
@@ -122,7 +123,7 @@ internal class TableWriter : IDisposable {
                     throw new ArgumentException(StringTable.GetString(32745), StringTable.GetString(32699));
                 }
 
-                if (builder.Length != 0)
+                if (written++ != 0)
                 {
                     builder.Append(',');
                 }
