@@ -74,6 +74,20 @@ public class LoggingTests
         Assert.Null(reader.ReadRow());
     }
 
+    // A row whose first field is empty keeps its separator, in the logger's CSV and in the log export's table (its line end is a hidden string).
+    [Fact]
+    public void RowWithAnEmptyFirstFieldKeepsItsSeparator()
+    {
+        var stream = new MemoryStream();
+        using (var writer = new CsvWriter(stream))
+            writer.WriteRow(new[] { "", "800" });
+        var table = new MemoryStream();
+        using (var writer = new TableWriter(table))
+            writer.WriteRow(new[] { "", "800" });
+        Assert.Equal(",800", System.Text.Encoding.UTF8.GetString(stream.ToArray()).Trim());
+        Assert.StartsWith(",800", System.Text.Encoding.UTF8.GetString(table.ToArray()));
+    }
+
     [Fact]
     public void DashboardFileRoundTripsWidgetsAndRejectsNewerVersions()
     {
