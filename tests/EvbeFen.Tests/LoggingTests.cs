@@ -539,6 +539,34 @@ public class LoggingOverAdapterTests
         }
     }
 
+    // Generation B's live dashboard: a landscape dashboard made on the portrait screen asks to turn the device to landscape.
+    [Fact]
+    public void ALandscapeDashboardOnThePortraitScreenAsksToTurnToLandscape()
+    {
+        var channel = Connect();
+        try
+        {
+            channel.EndSession();
+            var dashboard = OpenLiveScreen(typeof(DashboardActivity), (link, vehicle) => new DashboardFileStore(link, vehicle), channel);
+            Menu(Resource.Id.mnu_list);
+            var create = Menu(Resource.Id.MenuCreateDashboard);
+            create.FindViewById<Android.Widget.EditText>(Resource.Id.CreateDashboardName).Text = "Track " + System.Guid.NewGuid().ToString("N");
+            create.FindViewById<Android.Widget.ImageButton>(2131165298).PerformClick();
+            create.FindViewById<Android.Widget.Button>(Resource.Id.CreateDashboardOk).PerformClick();
+            RunLoop();
+            Assert.Same(dashboard, Android.App.ActivityThread.Current.Top);
+            Assert.Contains("Please rotate your device to landscape mode!", ViewsOf(dashboard.Window.DecorView).OfType<Android.Widget.TextView>().Select(text => text.Text));
+        }
+        finally
+        {
+            CloseLiveScreens();
+            foreach (string folder in DashboardFileStore.GetDashboardDirectories())
+                if (DashboardFileStore.LoadDashboardFile(folder).VehicleId == new Vehicle().ProfileName)
+                    DashboardFileStore.DeleteDirectory(folder);
+            channel.StartSession();
+        }
+    }
+
     // Generation B's data log: no parameter chosen is refused; the one chosen shows its live value, and a log started and
     // stopped is written to a CSV of the files folder.
     [Fact]
