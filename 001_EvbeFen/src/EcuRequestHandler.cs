@@ -189,7 +189,7 @@ abstract class EcuRequestHandler : ChannelSession
         if (IsTwoByteIdentifier(identifier))
         {
             byte[] shortResponse = new byte[1 + data.Length];
-            shortResponse[0] = (byte)(identifier >> 16);
+            shortResponse[0] = (byte)(identifier & 0xFF);
             data.CopyTo(shortResponse, 1);
 
             SendPayload(request, shortResponse);
