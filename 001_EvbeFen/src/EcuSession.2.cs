@@ -29,8 +29,7 @@ internal class EcuSession : ProtocolSession
     {
         // Connected is set only after TryLock returns, so a throwing lock leaves the session
         // reported as disconnected.
-        Transport.TryLock(lockTimeout);
-        connected = true;
+        connected = Transport.TryLock(lockTimeout);
     }
 
     public override void Disconnect()
