@@ -239,8 +239,8 @@ class TcmAdaptationService : EcuService
         {
             Handler.SetValue16(192);
             var response = Handler.ExchangeByteCommand(33, 2);
-            // Unlike ReadFlag, only the 79 byte reply is accepted here.
-            if (response.Length != 79)
+            // As in ReadFlag, both 79 and 82 byte replies are accepted here.
+            if (response.Length != 82 && response.Length != 79)
             {
                 throw new Exception("Invalid Seed-to-Key Counter response length!");
             }
