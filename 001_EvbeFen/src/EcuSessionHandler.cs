@@ -419,6 +419,7 @@ internal class EcuSessionHandler : MessageHandlerBase
                         // Defining an existing identifier again appends the new fields to the old
                         // ones; it does not replace them. Only sub-function 0x03 clears a
                         // definition.
+                        lock (dynamicDefinitions)
                         if (dynamicDefinitions.TryGetValue(pid, out DataBlockEntry info))
                         {
                             DataBlockEntry packet = new DataBlockEntry
@@ -443,7 +444,7 @@ internal class EcuSessionHandler : MessageHandlerBase
                     {
                         if (request.Length == 4)
                         {
-                            dynamicDefinitions.Remove(pid);
+                            lock (dynamicDefinitions) dynamicDefinitions.Remove(pid);
                             // The positive reply echoes request bytes after the service byte.
                             // Removing an undefined identifier still succeeds.
                             SendPayload(request, ArrayExtensions.Slice<byte>(request, 1, 3));
@@ -480,7 +481,12 @@ internal class EcuSessionHandler : MessageHandlerBase
 
     private byte[] ReadDynamicIdentifier(ushort identifier)
     {
-        bool res = dynamicDefinitions.TryGetValue(identifier, out DataBlockEntry info);
+        DataBlockEntry info;
+        bool res;
+        lock (dynamicDefinitions)
+        {
+            res = dynamicDefinitions.TryGetValue(identifier, out info);
+        }
         if (res == false)
         {
             return null;
