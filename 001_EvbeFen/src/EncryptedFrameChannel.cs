@@ -7,7 +7,7 @@ internal class EncryptedFrameChannel {
     private const int EscapeFactor = 2;
     private const int MaxPayloadLength = 16384;
     private const int MaxBodyLength = 16387;
-    private const int MaxReceiveLength = 16385;
+    private const int MaxReceiveLength = MaxBodyLength + 1;
     private const int MaxFrameLength = 16391;
     private const int MaxEscapedLength = 32782;
     private const int BlockSize = 16;
