@@ -406,7 +406,7 @@ internal static class EndianBitConverter {
         // + 1) >> 1 rounds on that extra bit.
         num7 = num4 >> 12;
         num7 = (num7 + 1) >> 1;
-        num8 = (num2 << 15) | (num6 << 10) | num7;
+        num8 = (num2 << 15) + (num6 << 10) + num7;
         // Rounding can carry from the mantissa into the exponent field. If the carry spreads far
         // enough to change the sign bit, the value is written with exponent 31 and all mantissa
         // bits set instead.
@@ -662,7 +662,7 @@ internal static class EndianBitConverter {
 
     public static float ReadSingle(ReadOnlySpan<byte> source, EvbeFen.Endian endian) {
         // BitConverter.ToSingle reads only the first 4 bytes of the copy.
-        byte[] array = source.ToArray();
+        byte[] array = source.Slice(0, 4).ToArray();
         EvbeFen.Endian hostEndian = BitConverter.IsLittleEndian ? EvbeFen.Endian.Little : EvbeFen.Endian.Big;
         if (hostEndian != endian) {
             Array.Reverse(array);
@@ -682,7 +682,7 @@ internal static class EndianBitConverter {
     }
 
     public static double ReadDouble(ReadOnlySpan<byte> source, EvbeFen.Endian endian) {
-        byte[] array = source.ToArray();
+        byte[] array = source.Slice(0, 8).ToArray();
         EvbeFen.Endian hostEndian = BitConverter.IsLittleEndian ? EvbeFen.Endian.Little : EvbeFen.Endian.Big;
         if (hostEndian != endian) {
             Array.Reverse(array);
