@@ -446,7 +446,7 @@ internal static class EndianConverter
         // A rounding carry out of the mantissa spills into the exponent. At exponent 31 this can
         // carry into bit 15; the check below then compares bit 15 with the sign and clamps to the
         // maximum pattern.
-        half = (sign << 15) | (halfExponent << 10) | halfMantissa;
+        half = (sign << 15) + (halfExponent << 10) + halfMantissa;
         if ((half & 0x8000u) != sign << 15)
         {
             halfExponent = 31u;
@@ -833,7 +833,7 @@ internal static class EndianConverter
 
     public static DateTime ReadDateTime(byte[] buffer, Endian endian, int offset = 0)
     {
-        return ReadDateTimeSpan(buffer.AsSpan(offset), endian);
+        return ReadDateTimeSpan(buffer.AsSpan(offset, 8), endian);
     }
 
     public static DateTime ReadDateTimeSpan(ReadOnlySpan<byte> buffer, Endian endian)
