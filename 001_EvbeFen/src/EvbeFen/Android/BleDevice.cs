@@ -28,5 +28,9 @@ namespace EvbeFen.Android
         {
             return other.Address.Equals(Address, StringComparison.OrdinalIgnoreCase);
         }
+
+        public override bool Equals(object obj) => obj is BleDevice d && Equals(d);
+
+        public override int GetHashCode() => address == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(address);
     }
 }
