@@ -614,6 +614,7 @@ namespace EvbeFen.Android.Viewtiful
 				pushed.InvokeInit ();
 			}
 			newTopViewController.DoLoadView ();
+			if (isPushOperation == false) newTopViewController.InvokeRestoreViewState ();
 			newTopViewController.IsMovingToParentViewController = true;
 			m_ViewControllers.Clear ();
 			m_ViewControllers.AddRange (newViewControllers);
