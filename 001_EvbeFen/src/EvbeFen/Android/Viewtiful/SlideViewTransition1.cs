@@ -14,10 +14,11 @@ namespace EvbeFen.Android.Viewtiful
 
         public override void Start(ViewGroup container, View oldView, View newView, bool isPush, Action completion)
         {
-            // Cancelling a running set raises its AnimationEnd, so the previous shadow is removed
-            // and its completion runs before the new transition begins.
+            // Ending a running set jumps its views to their final positions and raises its
+            // AnimationEnd, so the previous shadow is removed and its completion runs before the
+            // new transition begins.
             if (_animatorSet is not null)
-                Cancel();
+                _animatorSet.End();
 
             _animatorSet = new AnimatorSet();
             _animatorSet.SetInterpolator(new AccelerateDecelerateInterpolator());
@@ -53,7 +54,7 @@ namespace EvbeFen.Android.Viewtiful
             _animatorSet.AnimationEnd += (sender, args) =>
             {
                 // Cleared before completion runs, so a Start called from inside completion sees no
-                // active set and does not cancel.
+                // active set and does not end it.
                 _animatorSet = null;
 
                 // Purge the shadow from the hierarchy.
