@@ -53,6 +53,8 @@ namespace EvbeFen.Android.Viewtiful
 			}
 			else
 			{
+				newView.Alpha = 1;
+				newView.TranslationX = 0;
 				var maskView = CreateMaskView(newView);
 				container.AddView(maskView);
 				oldView.BringToFront();
