@@ -197,10 +197,15 @@ namespace EvbeFen.App
         /// <summary>
         /// The target name is cleared first so the rename never leaves two entries sharing newName.
         /// If oldName is absent, any entry already named newName is still removed. If oldName
-        /// equals newName, every matching entry is deleted.
+        /// equals newName, nothing is changed.
         /// </summary>
         public void ChangeInterfaceName(string oldName, string newName)
         {
+            if (oldName == newName)
+            {
+                return;
+            }
+
             // Remove any with the new name - its a direct replacement
             Interfaces.RemoveAll(s => s.Name == newName);
 
