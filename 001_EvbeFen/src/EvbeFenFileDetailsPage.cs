@@ -107,7 +107,7 @@ internal class EvbeFenFileDetailsPage : HudViewControllerBase
 
     private void ShowDeleteConfirmation()
     {
-        AlertDialog.Builder builder = new AlertDialog.Builder(Activity).SetMessage("Are you sure you want to toggle the ROM signature validity?")
+        AlertDialog.Builder builder = new AlertDialog.Builder(Activity).SetMessage("Are you sure you want to delete this ROM file?")
             .SetPositiveButton("Yes", new EventHandler<DialogClickEventArgs>(OnDeleteConfirmed));
         string str = "No";
         // The empty handler only dismisses the dialog, and nothing is deleted.
