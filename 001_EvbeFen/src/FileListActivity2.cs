@@ -84,6 +84,18 @@ internal class FileListActivity2 : PresenterActivity {
             }
             base.OnDestroy2();
         }
+        /// <summary>
+        /// Runs only when the finishing activity is destroyed, so the cache's handlers, attached
+        /// once in OnPreCreate, stay attached while the activity is re-created.
+        /// </summary>
+        protected override void OnStart() {
+            if (Cache != null) {
+                Cache.ValuesChanged -= OnValuesChanged;
+                Cache.ActiveChanged -= OnActiveChanged;
+                Cache.ErrorRaised -= OnErrorRaised;
+            }
+            base.OnStart();
+        }
         private void OnErrorRaised(object sender, string message) {
             Activity.ShowErrorMessage(message);
         }
@@ -97,6 +109,9 @@ internal class FileListActivity2 : PresenterActivity {
         private void OnValuesChanged(object sender, IReadOnlyDictionary<int, float> newValues) {
             // The dictionary is refilled in place, so the adapter, which was given the same
             // instance, sees the new values.
+            if (values == null) {
+                return;
+            }
             values.Clear();
             var enumerator = newValues.GetEnumerator();
             try {
@@ -109,8 +124,8 @@ internal class FileListActivity2 : PresenterActivity {
             } finally {
                 enumerator?.Dispose();
             }
-            // This throws when no adapter was built because items was null.
-            adapter.NotifyDataSetChanged();
+            // No adapter exists when no items were loaded, or while the activity is re-created.
+            adapter?.NotifyDataSetChanged();
         }
         private void OnItemValueChanged(object sender, MaskedItem changed) {
             var val = (NumberedItem)changed;
