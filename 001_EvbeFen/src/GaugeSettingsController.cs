@@ -95,7 +95,13 @@ class GaugeSettingsController : SettingsPageBase
 				if (param != null)
 					picker.SelectedParam = new ParamReference(param);
 
-				picker.ParamSelected += (source, selected) => Gauge.ParamRef = picker.SelectedParam;
+				picker.ParamSelected += (source, selected) =>
+				{
+					Gauge.ParamRef = picker.SelectedParam;
+					param = LogParamHelpers.FindParamInGroups(paramBlocks, Gauge.ParamRef);
+					convertedParam = LogParamHelpers.ConvertParam(param, SettingsManager.Instance.Settings.Units);
+					Refresh();
+				};
 
 				NavigationController.PushViewController(picker, true);
 				break;
