@@ -25,6 +25,7 @@ internal class GaugeWidgetConfigActivity : InputDialogActivity
     private LogParam selectedParam;
     private LogParam LogParamOnUnits;
     private Action<XmlDashboardThreshold> onEditThresholdCallback;
+    private string editThresholdTag;
 
     public static XmlDashboardColors DashboardColors { get; set; }
     public static XmlDashboardGaugeInstrument GaugeInstrument { get; set; }
@@ -32,6 +33,9 @@ internal class GaugeWidgetConfigActivity : InputDialogActivity
     protected override void OnCreate(Bundle savedInstanceState)
     {
         base.OnCreate(savedInstanceState);
+
+        if (savedInstanceState != null)
+            editThresholdTag = savedInstanceState.GetString("edit_threshold_tag");
 
         // A redirected launch returns before the layout and views exist, so nothing below may be
         // relied on in that case.
@@ -79,6 +83,12 @@ internal class GaugeWidgetConfigActivity : InputDialogActivity
         base.OnDestroy();
     }
 
+    protected override void OnSaveInstanceState(Bundle outState)
+    {
+        outState.PutString("edit_threshold_tag", editThresholdTag);
+        base.OnSaveInstanceState(outState);
+    }
+
     protected override void OnActivityResult(int requestCode, [GeneratedEnum] Android.App.Result resultCode, Intent data)
     {
         switch (requestCode)
@@ -98,14 +108,17 @@ internal class GaugeWidgetConfigActivity : InputDialogActivity
             case OPERATION_REQUEST_EDIT_THRESHOLD:
                 if (resultCode == Result.Ok)
                 {
-                    // Runs only while onEditThresholdCallback is still set. It is held in an
-                    // instance field, so if the activity is recreated while the threshold editor
-                    // is open, this result arrives with a null callback.
-                    onEditThresholdCallback(ThresholdEditActivity.ReadThresholdFromIntent(data));
+                    // The callback is held in an instance field, so if the activity is recreated
+                    // while the threshold editor is open, it is rebuilt from the saved tag.
+                    if (onEditThresholdCallback == null)
+                        onEditThresholdCallback = CreateThresholdCallback(editThresholdTag);
+                    if (onEditThresholdCallback != null)
+                        onEditThresholdCallback(ThresholdEditActivity.ReadThresholdFromIntent(data));
                 }
                 // Cleared whatever the result, so a cancelled edit can't leave a stale callback
                 // that a later threshold result would invoke.
                 onEditThresholdCallback = null;
+                editThresholdTag = null;
                 break;
             case OPERATION_REQUEST_EDIT_WIDGET_COLORS:
                 if (resultCode == Result.Ok)
@@ -232,6 +245,7 @@ internal class GaugeWidgetConfigActivity : InputDialogActivity
                 StartActivityOnce(typeof(ColourListActivity), OPERATION_REQUEST_EDIT_WIDGET_COLORS);
                 break;
             case "tap_to_edit_high_threshold":
+                editThresholdTag = tag;
                 ShowEditThresholdActivity(AndroidHelper.GetString(Resource.String.edit_high_threshold), GaugeInstrument.ThresholdHigh, (tresholdValue) =>
                 {
                     GaugeInstrument.ThresholdHigh = tresholdValue;
@@ -240,6 +254,7 @@ internal class GaugeWidgetConfigActivity : InputDialogActivity
                 });
                 break;
             case "tap_to_edit_low_threshold":
+                editThresholdTag = tag;
                 ShowEditThresholdActivity(AndroidHelper.GetString(Resource.String.edit_low_threshold), GaugeInstrument.ThresholdLow, (tresholdValue) =>
                 {
                     GaugeInstrument.ThresholdLow = tresholdValue;
@@ -292,5 +307,14 @@ internal class GaugeWidgetConfigActivity : InputDialogActivity
         ThresholdEditActivity.PutStringExtras(colors, warmup, intent);
         ThresholdEditActivity.WriteThresholdToIntent(xmlDashboardThreshold, intent);
         StartActivityOnce(intent, OPERATION_REQUEST_EDIT_THRESHOLD);
+    }
+
+    private Action<XmlDashboardThreshold> CreateThresholdCallback(string tag)
+    {
+        if (tag == "tap_to_edit_high_threshold")
+            return (threshold) => { GaugeInstrument.ThresholdHigh = threshold; UpdateGaugeWidget(); Update(); };
+        if (tag == "tap_to_edit_low_threshold")
+            return (threshold) => { GaugeInstrument.ThresholdLow = threshold; UpdateGaugeWidget(); Update(); };
+        return null;
     }
 }
