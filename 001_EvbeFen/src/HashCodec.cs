@@ -18,13 +18,13 @@ internal static class HashCodec
 		byte current = 0;
 		byte bitCount = 0;
 		// Zero means the word has not been seen yet, so word indices start at 1.
-		ushort[] lastSeen = new ushort[65536];
+		int[] lastSeen = new int[65536];
 		int wordCount = data.Length / 2;
-		for (ushort index = 1; index <= wordCount; index++)
+		for (int index = 1; index <= wordCount; index++)
 		{
 			int position = 2 * (index - 1);
 			ushort word = (ushort)(data[position] << 8 | data[position + 1]);
-			ushort previous = lastSeen[word];
+			int previous = lastSeen[word];
 			// Only distances 1..64 fit the 6-bit field, as 0..63.
 			if (previous == 0 || index - previous > 64)
 			{
