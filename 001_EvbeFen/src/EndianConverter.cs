@@ -744,13 +744,11 @@ internal static class EndianConverter
     }
 
     /// <summary>
-    /// Copies the whole span; only its first 4 bytes are interpreted, so for the big-endian case on
-    /// a little-endian host the span must be exactly 4 bytes long, or the reversal moves other
-    /// bytes to the front.
+    /// Copies only the span's first 4 bytes, so a longer span is read the same in either byte order.
     /// </summary>
     public static float ReadSingleSpan(ReadOnlySpan<byte> buffer, Endian endian)
     {
-        byte[] bytes = buffer.ToArray();
+        byte[] bytes = buffer.Slice(0, 4).ToArray();
         if (HostEndian != endian)
         {
             Array.Reverse(bytes);
@@ -769,11 +767,11 @@ internal static class EndianConverter
     }
 
     /// <summary>
-    /// As in ReadSingleSpan, the span must be exactly 8 bytes long when a reversal happens.
+    /// As in ReadSingleSpan, only the span's first 8 bytes are copied.
     /// </summary>
     public static double ReadDoubleSpan(ReadOnlySpan<byte> buffer, Endian endian)
     {
-        byte[] bytes = buffer.ToArray();
+        byte[] bytes = buffer.Slice(0, 8).ToArray();
         if (HostEndian != endian)
         {
             Array.Reverse(bytes);
