@@ -12,9 +12,10 @@ namespace EvbeFen.Android.Viewtiful
 
         public override void Start(ViewGroup container, View oldView, View newView, bool isPush, Action completion)
         {
-            // Cancelling fires AnimationEnd, which removes the old placeholder and runs the
-            // earlier completion before a new set replaces it.
-            if (animation != null) Cancel();
+            // Ending a running set jumps its views to their final values and fires AnimationEnd,
+            // which removes the old placeholder and runs the earlier completion before a new set
+            // replaces it.
+            if (animation != null) animation.End();
 
             animation = new AnimatorSet();
             if (isPush)
