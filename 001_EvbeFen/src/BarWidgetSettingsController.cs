@@ -147,6 +147,9 @@ class BarWidgetSettingsController : SettingsPageBase
 			picker.ParamSelected += (pickerSender, selected) =>
 			{
 				this.Model.ParamRef = picker.SelectedParam;
+				this.param = LogParamHelpers.FindParamInGroups(this.logGroups, this.Model.ParamRef);
+				this.displayParam = LogParamHelpers.ConvertParam(this.param, SettingsManager.Instance.Settings.Units);
+				this.Refresh();
 			};
 
 			this.NavigationController.PushViewController(picker, true);
