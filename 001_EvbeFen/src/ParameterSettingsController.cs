@@ -37,8 +37,7 @@ internal class ParameterSettingsController : SettingsPageBase
 		(ButtonContainer as ViewGroup).AddView(textwidget);
 
 		LogParams = SettingsManager.Instance.GetEcuLogSelections();
-		// Both lookups run once when the view loads, so the preview reflects the parameter that
-		// was selected at that moment.
+		// Both lookups run again when another parameter is picked, so the preview follows it.
 		logParamRef = LogParamHelpers.FindParamInGroups(LogParams, Parameter.ParamRef);
 		logParamToPlot = LogParamHelpers.ConvertParam(logParamRef, SettingsManager.Instance.Settings.Units);
 
@@ -93,6 +92,9 @@ internal class ParameterSettingsController : SettingsPageBase
 			viewChoose.ParamSelected += delegate(object sender2, ParamReference e2) 
 				{
 					this.Parameter.ParamRef = viewChoose.SelectedParam;
+					logParamRef = LogParamHelpers.FindParamInGroups(LogParams, Parameter.ParamRef);
+					logParamToPlot = LogParamHelpers.ConvertParam(logParamRef, SettingsManager.Instance.Settings.Units);
+					this.UpdateAll();
 				};
 
 			this.NavigationController.PushViewController (viewChoose, true);
