@@ -86,6 +86,7 @@ class ParameterListPage : HudViewControllerBase
             {
                 // The assignment reads the picker's SelectedParam, not the event argument.
                 Parameter.ParamRef = vc.SelectedParam;
+                PopulateList();
             };
 
             NavigationController.PushViewController(vc, true);
