@@ -67,4 +67,30 @@ public class ViewtifulTests
         slider.Value = 7;
         Assert.Equal(new[] { 3f, 7f }, picker.Values);
     }
+
+    // A controller keeping its label's text in its view state, as the app's screens keep theirs.
+    class StatefulScreen : Screen
+    {
+        string saved;
+        public StatefulScreen(string name, List<string> log) : base(name, log) { }
+        public override void SaveViewState() { base.SaveViewState(); saved = Label.Text; }
+        public override void RestoreViewState() { base.RestoreViewState(); Label.Text = saved; }
+    }
+
+    // Setting the stack back to a controller that was covered (a pop-like change) brings back the state it saved when
+    // covered, as a pop does.
+    [Fact]
+    public void SettingTheStackBackToACoveredControllerRestoresItsViewState()
+    {
+        var log = new List<string>();
+        var root = new StatefulScreen("root", log);
+        var navigation = new NavigationController(root) { Activity = new AppCompatActivity() };
+        navigation.InvokeInit();
+        navigation.DoLoadView();
+        root.Label.Text = "typed";
+        navigation.PushViewController(new Screen("next", log), false);
+        navigation.SetViewControllers(new ViewController[] { root }, false);
+        Assert.Same(root, navigation.TopViewController);
+        Assert.Equal("typed", root.Label.Text);
+    }
 }
