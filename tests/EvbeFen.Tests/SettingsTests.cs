@@ -293,6 +293,16 @@ public class SettingsTests
         Assert.Single(settings.Interfaces);
     }
 
+    // A rename confirmed without a change keeps the interface and its stored passcode.
+    [Fact]
+    public void RenamingAnInterfaceToItsOwnNameKeepsItsPasscode()
+    {
+        var settings = new DrareTo.Settings();
+        settings.SetInterfacePasscode("BT:LANSAVEX-1", "1234");
+        settings.ChangeInterfaceName("BT:LANSAVEX-1", "BT:LANSAVEX-1");
+        Assert.Equal("1234", settings.PasscodeForInterface("BT:LANSAVEX-1"));
+    }
+
     // Generation A's start on its home screen, with a file made first, then the home screen's Diagnostics (My files) and its
     // row of one kind: the navigation the file screens are on.
     static NavigationController OpenMyFilesRow(int row, Action makeFile)
