@@ -282,6 +282,7 @@ class SendVehicleInfoActivity : PresenterActivity
         {
             // Once sent, the list is read-only.
             if (isSent) return;
+            if (e.Position >= items.Length) return;
 
             string tag = (string)items[e.Position].Tag;
             if (tag != null)
