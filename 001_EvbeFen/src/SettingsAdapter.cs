@@ -73,6 +73,7 @@ class SettingsAdapter : BaseAdapter<BoostEntry>
                 view = convertView ?? LayoutInflater.FromContext(context).Inflate(2131296273, null);
                 Switch t = view.FindViewById<Android.Widget.Switch>(2131165402);
                 t.Text = action.Label;
+                t.CheckedChange -= T_CheckedChange;
                 t.Checked = getIntValue(action) != 0;
                 t.Tag = position;
                 t.CheckedChange += T_CheckedChange;
@@ -189,6 +190,8 @@ class SettingsAdapter : BaseAdapter<BoostEntry>
 
     void Slider_ProgressChanged(object sender, SeekBar.ProgressChangedEventArgs e)
     {
+        if (!e.FromUser)
+            return;
         SeekBar slider = (SeekBar)sender;
         BoostEntry action = actions[(int)slider.Tag];
         float min = action.Owner.Minimum;
@@ -280,7 +283,7 @@ class SettingsAdapter : BaseAdapter<BoostEntry>
             action.Ratio = 1;
             OnActionClicked?.Invoke(this, action);
         }
-        else if (evAction == MotionEventActions.Up)
+        else if (evAction == MotionEventActions.Up || evAction == MotionEventActions.Cancel)
         {
             action.Ratio = 0;
             OnActionClicked?.Invoke(this, action);
