@@ -82,8 +82,8 @@ class SettingsAdapter2 : BaseAdapter<MaskedItem>
             swt.Text = VVSwitch.Text;
             // Setting Checked here can raise CheckedChange on a recycled switch, which writes the
             // same value back to the table and reports it through ValueChanged.
-            swt.Checked = VCLContextBoolValue(VVSwitch);
             swt.Tag = position;
+            swt.Checked = VCLContextBoolValue(VVSwitch);
 
             if (convertView == null)
             {
@@ -103,8 +103,8 @@ class SettingsAdapter2 : BaseAdapter<MaskedItem>
             // Setting Progress on a recycled seekbar can raise ProgressChanged, which writes the
             // value back through the 0..100 scale; a value between two steps is rounded down to a
             // step when written back.
-            seekbar.Progress = VCLContextSeekbarValue(VVSeekbar);
             seekbar.Tag = position;
+            seekbar.Progress = VCLContextSeekbarValue(VVSeekbar);
 
             if (convertView == null)
             {
@@ -317,11 +317,11 @@ class SettingsAdapter2 : BaseAdapter<MaskedItem>
         var action = e.Event.Action;
 
         // The value is 1 only while the finger is down, so the owner sees a press and a release.
-        // Moves and cancels are ignored, so a cancelled touch leaves the value at 1.
+        // Moves are ignored; a cancelled touch counts as a release.
         if (action == MotionEventActions.Down)
         {
             vclContext[VVLabelItem.Number] = 1f;
-        } else if (action == MotionEventActions.Up)
+        } else if (action == MotionEventActions.Up || action == MotionEventActions.Cancel)
         {
             vclContext[VVLabelItem.Number] = 0f;
         } else
