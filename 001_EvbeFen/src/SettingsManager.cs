@@ -173,8 +173,8 @@ internal class SettingsManager : VehicleInterfaceSessionBase<DrareTo.Settings>
 
 		Trace.TraceInformation(StringTable.GetString(147175) + this.DisplayVehicleModel);
 
-		// Demo vehicles send no recognition telemetry. This block dereferences ResultState without
-		// a null check.
+		// Demo vehicles send no recognition telemetry. A missing device profile leaves its fields
+		// empty.
 		if (!this.HasDemoVehicle)
 		{
 			var eventToLog = new Dictionary<string, string>
@@ -184,9 +184,9 @@ internal class SettingsManager : VehicleInterfaceSessionBase<DrareTo.Settings>
 					StringTable.GetString(146735),
 					this.ItemNames.Values.Where(it => it != null)
 				),
-				[StringTable.GetString(146733)] = this.ResultState.Enabled.ToString(),
-				[StringTable.GetString(146827)] = this.ResultState.HasCapabilities.ToString(),
-				[StringTable.GetString(146870)] = this.ResultState.Flags.ToString(),
+				[StringTable.GetString(146733)] = this.ResultState?.Enabled.ToString(),
+				[StringTable.GetString(146827)] = this.ResultState?.HasCapabilities.ToString(),
+				[StringTable.GetString(146870)] = this.ResultState?.Flags.ToString(),
 				[StringTable.GetString(146854)] = recognitionTime.TotalSeconds.ToString(StringTable.GetString(146908), CultureInfo.InvariantCulture)
 			};
 
@@ -461,7 +461,7 @@ internal class SettingsManager : VehicleInterfaceSessionBase<DrareTo.Settings>
 	{
 		// The UI extension row needs both the permission and the capability flag, as well as at
 		// least one extra.
-		if (!ResultState.HasPermission(ResponseCode.UiExt)) return false;
+		if (ResultState == null || !ResultState.HasPermission(ResponseCode.UiExt)) return false;
 		if (!HasFeature(FeatureFlags.UiExt)) return false;
 		return ResultState.Extras != null && ResultState.Extras.Length != 0;
 	}
