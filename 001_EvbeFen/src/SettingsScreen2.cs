@@ -320,7 +320,9 @@ class SettingsScreen2 : ScreenBase
 
 	void OnPasscodeEntered(bool accepted)
 	{
-		TaskExtensions.Forget(RefreshAsync());
+		if (accepted) {
+			TaskExtensions.Forget(RefreshAsync());
+		}
 	}
 
 	#endregion
