@@ -56,19 +56,32 @@ internal class SmartCardSession : DeviceCommandBase
   {
     this.Session.WriteValue16OrThrow((byte) 192);
     DeviceCommandBase.SendEnable(this.Session);
-    // Waits up to 15000 ms; if this throws, the disable and mode restore below are skipped.
-    DeviceCommandBase.WaitForReply(this.Session, (byte) 6, ShortTimeoutMs);
-    DeviceCommandBase.SendDisable(this.Session, (byte) 6);
-    this.Session.WriteValue16OrThrow((byte) 129);
+    try
+    {
+      // Waits up to 15000 ms; the disable and mode restore below run even if this throws.
+      DeviceCommandBase.WaitForReply(this.Session, (byte) 6, ShortTimeoutMs);
+    }
+    finally
+    {
+      DeviceCommandBase.SendDisable(this.Session, (byte) 6);
+      this.Session.WriteValue16OrThrow((byte) 129);
+    }
   }
 
   private void RunStopSequence()
   {
     this.Session.WriteValue16OrThrow((byte) 192);
     DeviceCommandBase.SendEnable(this.Session);
-    // Waits up to 45000 ms, three times the start timeout.
-    DeviceCommandBase.WaitForReply(this.Session, (byte) 3, LongTimeoutMs);
-    DeviceCommandBase.SendDisable(this.Session, (byte) 3);
-    this.Session.WriteValue16OrThrow((byte) 129);
+    try
+    {
+      // Waits up to 45000 ms, three times the start timeout; the disable and mode restore below run
+      // even if this throws.
+      DeviceCommandBase.WaitForReply(this.Session, (byte) 3, LongTimeoutMs);
+    }
+    finally
+    {
+      DeviceCommandBase.SendDisable(this.Session, (byte) 3);
+      this.Session.WriteValue16OrThrow((byte) 129);
+    }
   }
 }
