@@ -73,7 +73,16 @@ internal class SocketClient2 : Transport2
 
         if (!stream.CanRead) return;
 
-        var bytesRead = stream.EndRead(result);
+        int bytesRead;
+        try
+        {
+            bytesRead = stream.EndRead(result);
+        }
+        catch (System.IO.IOException)
+        {
+            // The connection was reset or failed; reading stops here and is not restarted.
+            return;
+        }
         // Zero bytes means the peer closed its end; reading stops here and is not restarted.
         if (bytesRead > 0)
         {
