@@ -200,8 +200,8 @@ internal class StoreMapActivity : HudViewControllerBase
 
     private async Task LoadMenuItemsAsync()
     {
-        // Each load gets its own source. Starting a new load replaces the field, so an older load
-        // can no longer be cancelled through it.
+        // Each load gets its own source. A filter's load cancels this one through the field before
+        // it replaces it.
         this.cancelTokenSource = new CancellationTokenSource();
 
         try
@@ -244,6 +244,7 @@ internal class StoreMapActivity : HudViewControllerBase
 
     private async Task LoadMarkersAsync(int customerTypeCodeId)
     {
+        this.cancelTokenSource?.Cancel();
         this.cancelTokenSource = new CancellationTokenSource();
 
         try
