@@ -93,8 +93,8 @@ class SyncManager
 
 		foreach (var directory in directories)
 		{
-			// With no backslash, LastIndexOf gives -1 and the whole string is kept.
-			var separatorIndex = directory.LastIndexOf('\\');
+			// With no forward slash, LastIndexOf gives -1 and the whole string is kept.
+			var separatorIndex = directory.LastIndexOf('/');
 			var directoryName = directory.Substring(separatorIndex + 1);
 
 			if (!directoryName.StartsWith(@"local_resources.", StringComparison.InvariantCulture))
