@@ -108,7 +108,10 @@ internal class TcpTransport : Transport2
         // After Close the stream can no longer read, so a late callback stops here without calling
         // EndRead.
         if (!_networkStream.CanRead) return;
-        var byteCount = _networkStream.EndRead(result);
+        int byteCount;
+        // A connection reset by the remote side ends receiving the same way as a closed connection.
+        try { byteCount = _networkStream.EndRead(result); }
+        catch (System.IO.IOException) { return; }
         // A count of zero means the remote end closed the connection; receiving stops and no event
         // is raised.
         if (byteCount <= 0) return;
