@@ -198,9 +198,18 @@ class TelemetryPipeline
 				return;
 			}
 			var events = new Queue<RawEvent>(obj.Events);
+			int lastNumber = 0;
+			foreach (var e in events)
+			{
+				if (e != null && e.SequenceNumber > lastNumber)
+				{
+					lastNumber = (int)e.SequenceNumber;
+				}
+			}
 			lock (_syncRoot)
 			{
 				_events = events;
+				_sequenceNumber = lastNumber;
 			}
 		}
 		catch (System.Exception ex)
