@@ -100,9 +100,9 @@ internal class TunerListController : HudViewControllerBase
     public override void ViewWillAppear(bool animated)
     {
         base.ViewWillAppear(animated);
-        // Loading only starts when the screen is first pushed, not when it reappears after a child
-        // screen is popped.
-        if (IsMovingToParentViewController)
+        // Loading starts when the screen is first pushed, or again when a load was interrupted by
+        // the screen disappearing, not when it reappears after a completed load.
+        if (IsMovingToParentViewController || cancellationSource != null)
         {
             ShowProgress();
             TaskExtensions.Forget(LoadTunersAsync());
@@ -113,7 +113,7 @@ internal class TunerListController : HudViewControllerBase
     {
         if (cancellationSource != null)
         {
-            // Null until the first load starts; cancelling stops an in-flight request so its
+            // Null when no load is pending; cancelling stops an in-flight request so its
             // result is not applied to a hidden view.
             cancellationSource.Cancel();
         }
@@ -158,6 +158,7 @@ internal class TunerListController : HudViewControllerBase
             }
             System.Diagnostics.Trace.TraceError($"{StringTable.GetString(112068)}{ex.Message}");
         }
+        cancellationSource = null;
         HideHud();
     }
 
