@@ -109,10 +109,11 @@ class ValueAdapter : BaseAdapter<FlaggedItem>, IColorPickerView
             view = convertView ?? LayoutInflater.FromContext(context).Inflate(Resource.Layout.settings_switch, null);
 
             MaterialSwitch materialSwitch = view.FindViewById<MaterialSwitch>(Resource.Id.materialSwitch);
-            materialSwitch.Checked = GetBooleanValue(labeledItem);
-            materialSwitch.CheckedChange += OnCheckedChange;
+            materialSwitch.CheckedChange -= OnCheckedChange;
             // The handler looks the setting up through this Tag.
             materialSwitch.Tag = position;
+            materialSwitch.Checked = GetBooleanValue(labeledItem);
+            materialSwitch.CheckedChange += OnCheckedChange;
             materialSwitch.Text = labeledItem.Label;
         }
 
