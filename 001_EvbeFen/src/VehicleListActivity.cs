@@ -48,7 +48,7 @@ class VehicleListActivity : PresenterActivity
     {
         // Only a real exit rewinds to the root; a rotation or other recreation keeps the current
         // level.
-        if (IsFinishing)
+        if (IsFinishing && m_stack != null)
         {
             while (m_stack.Count > 1)
                 m_stack.Pop();
