@@ -179,7 +179,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
           adapterInfo = new TcpTransport(name, port); }
 
         ActiveSession = await Connections.OpenAsync(connectionInfo);
-        ActiveSession.ResetAdapter();
+        ActiveSession.Initialize();
 
         Transport = new LoggingConnection(ActiveSession);
 
