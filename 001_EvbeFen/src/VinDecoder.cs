@@ -101,7 +101,7 @@ internal class VinDecoder
 		// code simply moves on to the fallback.
 		if (status == FaultCode.None)
 		{
-			string text = versions[0];
+			string text = versions.Length != 0 ? versions[0] : "";
 			if (!(text == ""))
 			{
 				return text;
@@ -122,6 +122,7 @@ internal class VinDecoder
 			handler.TrySetValue16(129);
 			return Fail(ProtocolHandler2.ToException(status));
 		}
+		handler.TrySetValue16(129);
 		// The check asks for 19 bytes, although only the first 17 (offsets 0 to 16) are sliced.
 		if (block.Length < 19)
 		{
