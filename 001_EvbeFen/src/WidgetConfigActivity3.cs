@@ -127,7 +127,7 @@ class WidgetConfigActivity3 : InputDialogActivity
 
         paramList.Add(new QuickListSpacer());
 
-        paramList.Add(new QuickListNameValue(GetString(Resource.String.Name), paramName, GetString(Resource.String.Name)));
+        paramList.Add(new QuickListNameValue(GetString(Resource.String.Name), paramName, "Select_parameter..."));
 
         paramList.Add(new QuickListHeader(GetString(Resource.String.Text)));
         paramList.Add(new QuickListNameValue(GetString(Resource.String.Name), name, GetString(Resource.String.Name)));
