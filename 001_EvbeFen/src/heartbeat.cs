@@ -298,7 +298,7 @@ internal class ExtendedProtocolHandler : MessageProcessor
 			var elapsed = System.DateTime.Now.Subtract (routineStartTime);
 			// Whole seconds divided by 3, capped at 4, index the table below. For example, 7.9 s
 			// gives 7 / 3 = 2, so 0xC0 is sent, and 12 s or more always gives 0xF0.
-			int count = (int)elapsed.TotalSeconds / 3;
+			int count = (int)Math.Min (elapsed.TotalSeconds, 12) / 3;
 			if (count > 4)
 			{
 				count = 4;
