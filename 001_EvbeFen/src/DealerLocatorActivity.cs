@@ -200,6 +200,7 @@ private class MapPresenter : ActivityHostBase<DealerLocatorActivity> {
     /// </summary>
     private async Task LoadDealersAsync(int productId) {
         try {
+            this.cancellation?.Cancel();
             this.cancellation = new CancellationTokenSource();
 
             this.Activity.ShowProgress(null, -1);
