@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -184,6 +185,8 @@ internal class FileBackedQueue
             lock (syncRoot)
             {
                 queue = loadedQueue;
+                // Numbering goes on after the highest number already queued.
+                sequenceNumber = loadedQueue.Max(message => message?.SequenceNumber) ?? 0;
             }
         }
         catch (Exception ex)
