@@ -667,4 +667,28 @@ public class SettingsTests
 
         Assert.Equal(25, adapter.GetView(1, null, null).FindViewById<SeekBar>(Resource.Id.InputSeekBar).Progress);
     }
+
+    // The inputs' rows recycled as the list scrolls: a row bound to another entry leaves the entry it showed before
+    // as it was, and a tap or a drag then sets, and reports once, the entry it shows now.
+    [Fact]
+    public void ARecycledInputRowChangesOnlyTheEntryItShows()
+    {
+        var on = new BoostEntry { Label = "On", Ratio = 1, Owner = new ProfileSettings { Kind = (int)ReadMode.Toggle } };
+        var off = new BoostEntry { Label = "Off", Ratio = 0, Owner = new ProfileSettings { Kind = (int)ReadMode.Toggle } };
+        var low = new BoostEntry { Label = "Low", Ratio = 15, Owner = new ProfileSettings { Kind = (int)ReadMode.Slider, Minimum = 10, Maximum = 30 } };
+        var high = new BoostEntry { Label = "High", Ratio = 25, Owner = new ProfileSettings { Kind = (int)ReadMode.Slider, Minimum = 10, Maximum = 30 } };
+        var adapter = new SettingsAdapter(new Application(), new[] { on, off, low, high });
+        var reported = new System.Collections.Generic.List<BoostEntry>();
+        adapter.ValueChanged += (sender, entry) => reported.Add(entry);
+
+        var toggle = adapter.GetView(1, adapter.GetView(0, null, null), null).FindViewById<Switch>(Resource.Id.InputSwitch);
+        Assert.False(toggle.Checked);
+        toggle.PerformClick();
+        var slider = adapter.GetView(3, adapter.GetView(2, null, null), null).FindViewById<SeekBar>(Resource.Id.InputSeekBar);
+        Assert.Equal(75, slider.Progress);
+        slider.DragTo(0);
+
+        Assert.Equal(new float[] { 1, 1, 15, 10 }, new[] { on.Ratio, off.Ratio, low.Ratio, high.Ratio });
+        Assert.Equal(new[] { off, high }, reported);
+    }
 }
