@@ -647,6 +647,27 @@ public class SettingsTests
         SettingsManager.Instance.UpdateTunerInfo(null);
     }
 
+    // Generation A's tuner list left while it loads (the app sent to the background) loads when it shows again.
+    [Fact]
+    public void TheTunerListLeftWhileLoadingLoadsWhenItShowsAgain()
+    {
+        Looper.PrepareMainLooper();
+        var list = SettingsList(out var navigation);
+        SettingsManager.Instance.UpdateTunerInfo(null);
+        list.PerformItemClick(list.GetChildAt(1), 1, 1);
+        RunLoop();
+        Assert.IsType<TunerSettingsController>(navigation.TopViewController).View.FindViewById<Button>(Resource.Id.choose_tuner_button).PerformClick();
+        RunLoop();
+        var tuners = Assert.IsType<TunerListController>(navigation.TopViewController).View.FindViewById<ListView>(Resource.Id.item_list);
+        navigation.ViewWillDisappear(false);
+        navigation.ViewDidDisappear(false);
+        RunLoop();
+        navigation.ViewWillAppear(false);
+        navigation.ViewDidAppear(false);
+        RunUntil(() => tuners.ChildCount > 0);
+        Assert.NotEqual(0, tuners.ChildCount);
+    }
+
     [Fact]
     public void AnInputCounterStepsOnlyWithinItsLimitsAndASliderShowsItsShareOfTheRange()
     {
