@@ -87,10 +87,10 @@ static class InsetsExtensions
             // The platform insets are wrapped in the compat type for the callback and converted
             // back for the platform call.
             WindowInsetsCompat windowInsets = WindowInsetsCompat.ToWindowInsetsCompat(insets);
-            callback(view, windowInsets);
-            // The insets are returned as they arrived, so the value the callback returns has no
-            // effect on dispatch to children.
-            return windowInsets.ToWindowInsets();
+            WindowInsetsCompat result = callback(view, windowInsets);
+            // The insets returned by the callback are passed on, so they control dispatch to
+            // children.
+            return result.ToWindowInsets();
         }
     }
 }
