@@ -221,6 +221,8 @@ internal class ItemListFragment : HudViewControllerBase
 
       {
 
+        this.SensorValues.ValuesChanged2 -= this.SensorValuesOnValuesChanged;
+
       }
 
     }
@@ -386,9 +388,9 @@ internal class ItemListFragment : HudViewControllerBase
 
 
 
-    // Runs only while adapter is set; it is nulled in ViewWillDetachFromActivity while this
+    // Skipped while adapter is null; it is nulled in ViewWillDetachFromActivity while this
     // handler stays subscribed until DeInit.
-    this.adapter.NotifyDataSetChanged();
+    this.adapter?.NotifyDataSetChanged();
 
   }
 
