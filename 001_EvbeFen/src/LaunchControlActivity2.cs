@@ -188,7 +188,7 @@ class LaunchControlActivity2 : PresenterActivity
     {
         // Uses Index both as the bit to test in Code and, below, as the max input slot to
         // highlight; when the bit is clear the trigger point controls are disabled and greyed.
-        bool active = EndianConverter.TestBit(LC.Code, LC.Index);
+        bool active = LC.Index < 0 || EndianConverter.TestBit(LC.Code, LC.Index);
         int inputCount;
 
         LCUpdateSeekBar(_lcsbTriggerPoint, LC.Rank, LC.Group, LC.Kind);
