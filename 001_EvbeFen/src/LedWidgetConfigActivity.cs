@@ -142,6 +142,7 @@ class LedWidgetConfigActivity : InputDialogActivity
 		items.Add(new QuickListHeader(Strings.ADDITIONAL_OPTIONS));
 
 		items.Add(new	QuickListNameValue(Strings.TITLE, title, Strings.TITLE));
+		items.Add(new	QuickListNameValue(Strings.COLOURS, string.Empty, Strings.COLOURS));
 		items.Add(new	QuickListText(Strings.THRESHOLDS_HELP, Strings.THRESHOLDS_HELP_LINK));
 
 		listItems = items.ToArray();
