@@ -41,7 +41,7 @@ class LogEntryItem
     private bool _getterCalled;
     private readonly LoaderSettings _item;
     /// <summary>
-    /// Set only when the extractor returns no timestamp, so it reads true for entries lacking one.
+    /// Set only when the extractor returns a timestamp, so it reads true for entries that have one.
     /// </summary>
     private bool _detailsExtracted;
     private string _title;
@@ -92,12 +92,12 @@ class LogEntryItem
 
         LoaderSettings item = this.Source;
         TuningFiles.ExtractFileInfo(item, out _title, out _timeStamp);
+        _detailsExtracted = _timeStamp != null;
         if (_timeStamp == null)
         {
             // A missing timestamp is replaced by fixed text, so Value never returns null after
             // extraction.
             _timeStamp = ResourceText.GetString(846264);
-            _detailsExtracted = true;
         }
         _getterCalled = true;
     }
