@@ -436,7 +436,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
 
             // An ECM still counts as loggable with no parameters, as long as the active record
             // carries log entries.
-            if (logParams.Length > 0 || (ecuType.EcuType == EcuType.Ecm && hasLogEntries))
+            if ((logParams != null && logParams.Length > 0) || (ecuType.EcuType == EcuType.Ecm && hasLogEntries))
                 autoLoggableEcms.Add(ecuType);
         }
 
