@@ -60,7 +60,7 @@ class LoginScreen : HudViewControllerBase
 
         InsetsExtensions.SetInsetsPadding (MainLayout, ViewFlags.Top | ViewFlags.Bottom | ViewFlags.Selectable);
 
-        if (HideHint) {
+        if (!HideHint) {
             TextViewHint.Visibility = ViewStates.Visible;
             EmailTextBox.Text = SettingsManager.Instance.Settings.Account.Email ?? "";
         } else {
