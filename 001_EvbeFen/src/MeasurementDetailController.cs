@@ -33,9 +33,9 @@ internal class MeasurementDetailController : HudViewControllerBase
     {
         base.ViewWillAppear(animated);
 
-        // Checks are restored only when the view reappears rather than on its first push; _names
+        // Checks are restored on the first push, and kept as they are when the view reappears; _names
         // is filled by SetupList in ViewDidLoad and must exist before this loop.
-        if (!IsMovingToParentViewController)
+        if (IsMovingToParentViewController)
         {
             var selected = SettingsManager.Instance.Settings.PerformanceAnalyzer.SelectedMeasurements;
             for (int i = 0; i < _names.Length; i++)
