@@ -11,8 +11,8 @@ using System.Text;
 class MemoryReadCommand : LogReaderBase
 {
     /// <summary>
-    /// Compared with chunk_cursor, which counts the distinct addresses placed in the current
-    /// request, not bytes.
+    /// Compared with chunk_cursor, which counts the addresses placed in the current request, one
+    /// per value byte.
     /// </summary>
     const int MaxChunkSize = 43;
 
@@ -45,8 +45,8 @@ class MemoryReadCommand : LogReaderBase
 
     void DetermineReadableParams()
     {
-        // if there are _any_ address over 0xFFFF, read all of them
-        if (HasExtendedAddress(LogParams) == false)
+        // if there are _any_ address over 0xFFFF, probe whether the unit can read them
+        if (HasExtendedAddress(LogParams) == true)
         {
             Response f;
             // A probe read. If the unit answers it without a fault, every parameter is enabled;
@@ -156,7 +156,7 @@ class MemoryReadCommand : LogReaderBase
             // Running byte offset in the reply; the next parameter's value starts here.
             data_cursor += param.DataSize;
 
-            chunk_cursor++;
+            chunk_cursor += size;
         }
 
         // A final request is sent only if it holds something. With nothing enabled no request is
