@@ -121,14 +121,14 @@ abstract class MessageProcessor : MessageHandlerBase {
                         dropInBuffer(bsl, new byte[]{0x81, 0x02});
                         break;
                     case 0x81:
-                        clearOutBuffer(RegionStart, RegionEnd);
+                        clearOutBuffer(RegionStart, RegionEnd - RegionStart);
                         dropInBuffer(bsl, new byte[]{0x81, 0x01});
                         break;
                     case 0x82:
                         // Routine 0x82 erases the primary region and then the alternate one, while
                         // 0x81 erases only the primary region.
-                        clearOutBuffer(RegionStart, RegionEnd);
-                        clearOutBuffer(AltRegionStart, AltRegionEnd);
+                        clearOutBuffer(RegionStart, RegionEnd - RegionStart);
+                        clearOutBuffer(AltRegionStart, AltRegionEnd - AltRegionStart);
                         dropInBuffer(bsl, new byte[]{0x81, 0x01});
                         break;
                     default:
