@@ -178,7 +178,7 @@ internal abstract class ChannelSession : EcuProtocol
         {
             throw new ProtocolException(StringTable.GetString(25764));
         }
-        uint start = EndianBitConverter.ToUInt32(request, EvbeFen.Endian.Big, 2);
+        uint start = EndianBitConverter.ToUInt24(request, EvbeFen.Endian.Big, 2);
         int count = request[5];
         if (start >= CalibrationData.Length || start + count > CalibrationData.Length)
         {
