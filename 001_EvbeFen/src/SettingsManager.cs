@@ -500,9 +500,9 @@ internal class SettingsManager : VehicleInterfaceSessionBase<DrareTo.Settings>
 		foreach (EcuInfo2 ecu in CurrentVehicle.Entries)
 		{
 			cachedParams.TryGetValue(ecu, out LogParam[] logParams);
-			// TryGetValue leaves logParams null for an ECU missing from the cache, so this line
-			// throws unless LoadEcuLogParams has run since the last session start.
-			bool hasLogParams = logParams.Length != 0;
+			// TryGetValue leaves logParams null for an ECU missing from the cache, as before
+			// LoadEcuLogParams has run since the last session start; it counts as having none.
+			bool hasLogParams = logParams != null && logParams.Length != 0;
 			// The ECM counts as active even with no cached parameters when the device profile
 			// carries its own logs, because GetLogParams later merges those logs in.
 			bool isEcmWithLogs = ecu.TargetEcuType == EcuType.Ecm & hasProfileLogs;
