@@ -127,6 +127,34 @@ public class CommsTests
         Assert.Equal((0x10, 0xF1), (reply.Flags, reply.Version));
     }
 
+    // A simulated unit's download request: the service byte, one byte, a 3-byte address, a byte count, the
+    // encrypted data and two trailing bytes; the data lands at that address, in both generations' simulators.
+    [Fact]
+    public void SimulatedModulesWriteADownloadAtItsAddress()
+    {
+        byte[] plain = { 1, 2, 3, 4, 5, 6, 7, 8 };
+        byte[] Download(uint key) =>
+            new byte[] { 0x34, 0x00, 0x00, 0x10, 0x00, 8 }.Concat(BlockCipher2.Encrypt(plain, key)).Concat(new byte[2]).ToArray();
+        var unit = new ImagedUnit();
+        unit.HandlePayload(Download(unit.Counter));
+        Assert.Equal(plain, unit.MemoryImage.Skip(0x1000).Take(8).ToArray());
+        var twin = new ImagedTwin();
+        twin.ProcessRequest(Download(twin.SequenceNumber));
+        Assert.Equal(plain, twin.CalibrationData.Skip(0x1000).Take(8).ToArray());
+    }
+
+    class ImagedUnit : ImageDecoder
+    {
+        readonly byte[] image = new byte[0x10000];
+        public override byte[] MemoryImage => image;
+    }
+
+    class ImagedTwin : ScoreHandler
+    {
+        readonly byte[] image = new byte[0x10000];
+        public override byte[] CalibrationData => image;
+    }
+
     class DemoModule : EcuDefinition
     {
         public override string DisplayName => ResourceText.GetString(10932); // a simulator's registry name
