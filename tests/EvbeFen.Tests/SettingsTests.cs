@@ -580,6 +580,24 @@ public class SettingsTests
         Assert.Equal(before, DrareTo.Settings.Load().SaveDtcsToArchive);
     }
 
+    // Generation A's measurement list (from the performance results' menu) opens with the saved measurements checked,
+    // so going back without a change keeps them.
+    [Fact]
+    public void TheMeasurementListOpensWithTheSavedChecksAndBackKeepsThem()
+    {
+        var app = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(app);
+        var saved = new[] { PerfMeas.Time0To60mph, PerfMeas.Time0To100kph };
+        SettingsManager.Instance.Settings.PerformanceAnalyzer.SelectedMeasurements = saved;
+        var navigation = Show(app, new SettingsScreen());
+        var measurements = new MeasurementDetailController();
+        navigation.PushViewController(measurements, false);
+        var rows = measurements.View.FindViewById<ListView>(Resource.Id.item_list);
+        Assert.Equal(new[] { 1, 6 }, Enumerable.Range(0, rows.Adapter.Count).Where(rows.IsItemChecked));
+        measurements.BackPressed();
+        Assert.Equal(saved, SettingsManager.Instance.Settings.PerformanceAnalyzer.SelectedMeasurements);
+    }
+
     // A generation A screen as its navigation controller shows it.
     static NavigationController Show(ApplicationHost app, ViewController first)
     {
