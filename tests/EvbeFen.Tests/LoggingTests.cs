@@ -627,6 +627,29 @@ public class LoggingOverAdapterTests
         public override string LookupKey => "";
     }
 
+    // Forty 4-byte values read by memory address (0xA8): each value byte takes a 3-byte address of its own, and a
+    // request holds at most 43 of them after its type byte, in both generations' readers.
+    [Fact]
+    public void MemoryReadsOfManyFourByteValuesHoldAtMostFortyThreeAddressesARequest()
+    {
+        AnalogLogParam Value(string method, int i) =>
+            new AnalogLogParam { ReadMethod = method, ReadAddress = (uint)(0x1000 + 4 * i), DataType = DataType.UInt32, Scaling = new AnalogScaling() };
+        var readerA = new MemoryReadCommand(new Message(new EngineA(), null));
+        var readerB = new SegmentedReadCommand(new Session(new Engine(), null));
+        for (int i = 0; i < 40; i++)
+        {
+            readerA.AddLogParam(Value(ErrorMessages.Message16900, i), new Measurement());
+            readerB.AddValue(Value(ParameterNames.NameFor16900, i), new Reading());
+        }
+        readerA.AttachToConnection();
+        readerB.Unsubscribe();
+        foreach (var requests in new[] { readerA.BuildRequests(), readerB.BuildRequests() })
+        {
+            Assert.All(requests, r => Assert.InRange(r.Data.Length, 1 + 3, 1 + 43 * 3));
+            Assert.Equal(requests.Length + 40 * 4 * 3, requests.Sum(r => r.Data.Length));
+        }
+    }
+
     [Fact]
     public void GenerationALoggerWritesTheChosenParameterToItsCsv()
     {
