@@ -114,6 +114,9 @@ internal class ModeSelectFragment : HudViewControllerBase
 
 	void SelectMode( EnableState value )
 	{
+		if (Model == null)
+			return;
+
 		// Buttons update before the session replies, so the choice shows at once.
 		UpdateButtons( value );
 
