@@ -58,7 +58,7 @@ internal class MyFilesActivity : PresenterActivity
         TextView LoadingStatus { get => loadingStatus; set => loadingStatus = value; }
         ProcessingStep MyFileType { get => myFileType; set => myFileType = value; }
         bool CanDelete { get => MyFileType != ProcessingStep.Step3; }
-        bool CanFlash { get => MyFileType != ProcessingStep.Step3; }
+        bool CanFlash { get => MyFileType == ProcessingStep.Step3; }
 
         protected override void OnPreCreate()
         {
@@ -202,8 +202,7 @@ internal class MyFilesActivity : PresenterActivity
         }
 
         /// <summary>
-        /// For Step3, CanDelete and CanFlash are both false, so flash image lists never enter
-        /// multi-select mode.
+        /// Multi-select mode is enabled when the file type allows deleting or flashing.
         /// </summary>
         private void SetUpListViewMultiselecting()
         {
