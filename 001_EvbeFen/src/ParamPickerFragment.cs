@@ -117,7 +117,7 @@ internal class ParamPickerFragment : HudViewControllerBase
 
         var handler = this.ParamSelected;
         if (handler != null)
-            handler(this, null);
+            handler(this, this.SelectedParam);
     }
 
     private bool MatchesFilter(LogParam param)
