@@ -28,7 +28,7 @@ class ParameterDetailAdapter : ItemListAdapter<ParameterItem>
          // A recycled view may come from the other layout, whose views differ from the ones looked
          // up here.
          View view = convertView;
-         if(view == null)
+         if(view == null || view.FindViewById<TextView>(Resource.Id.txt_by) == null)
          {
             view = LayoutInflater.FromContext(HostContext).Inflate(Resource.Layout.racerom_select_list_item2, null);
          }
