@@ -150,6 +150,7 @@ internal class ParameterProtocol : LogReaderBase {
 
 	private void DefineIdentifiers() {
 		valueOffsets = new int[LogParams.Count];
+		definedIdentifier = 0;
 		// Position is shared across both read methods so offsets keep counting through every
 		// identifier.
 		int position = 1;
@@ -178,18 +179,19 @@ internal class ParameterProtocol : LogReaderBase {
 				}
 
 				// Recording the identifier on the connection keeps later searches from reusing it.
+				byte previousIdentifier = definedIdentifier;
 				Connection.Bytes.Add(identifier);	// Track which identifiers are in use
 				definedIdentifier = identifier;
 
 				payload.Add(identifier);
 
 				// Include the previously defined identifier in the new one
-				if (identifier != FirstIdentifier) {
+				if (previousIdentifier != 0) {
 					entryCount++;
 					payload.Add(0x01);
 					payload.Add((byte)entryCount);
 					payload.Add(0x02);
-					payload.Add((byte)(identifier - 1));
+					payload.Add(previousIdentifier);
 					payload.Add(0x01);
 				}
 			}
