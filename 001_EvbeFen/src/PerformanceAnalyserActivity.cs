@@ -113,7 +113,7 @@ class PerformanceAnalyserActivity : PresenterActivity {
         }
 
         public override bool OnPrepareOptionsMenu( IMenu menu ) {
-            if ( IsInForeground ) {
+            if ( running ) {
                 return false;
             }
             return base.OnPrepareOptionsMenu( menu );
