@@ -54,10 +54,10 @@ class PinEntryFragment : Fragment
 
     public bool ActionButtonHidden
     {
-        get => performButtonConstraint;
+        get => !performButtonConstraint;
         set
         {
-            performButtonConstraint = value;
+            performButtonConstraint = !value;
             if (actionPerformButton != null)
                 UpdatePerformButtonConstraint();
         }
