@@ -198,9 +198,15 @@ internal abstract class PresenterActivity : FragmentActivity
         }
         else
         {
-            // Throws if re-created with a bundle but no stored presenter, for example after the
-            // process was restarted and the static map was emptied.
-            _presenter = _presenters[activityType];
+            // Creates a new presenter if re-created with a bundle but no stored presenter, for
+            // example after the process was restarted and the static map was emptied; it holds
+            // none of the old state, so it starts as on a fresh start.
+            if (!_presenters.TryGetValue(activityType, out _presenter))
+            {
+                _presenter = (IActivityLifecycle)Activator.CreateInstance(PresenterType);
+                _presenters.Add(activityType, _presenter);
+                IsFreshStart = true;
+            }
         }
 
         _presenter.OnAttachActivity(this);
@@ -562,12 +568,12 @@ internal abstract class PresenterActivity : FragmentActivity
         {
             // The remaining time is cast to int, which is enough for timers started from an int
             // duration.
-            _activity.HandleCountdownTick((int)millisUntilFinished);
+            _activity?.HandleCountdownTick((int)millisUntilFinished);
         }
 
         public override void OnFinish()
         {
-            _activity.HandleCountdownFinished();
+            _activity?.HandleCountdownFinished();
         }
     }
 
