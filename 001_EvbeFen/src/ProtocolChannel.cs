@@ -1007,10 +1007,13 @@ internal class ProtocolChannel : IEcuSession
                 eventHandler3(this, this.lastStatus);
             }
         }
-        // These run after either catch block as well. Dump and GetReadStatus rely on finishedEvent
-        // being set once the run ends.
-        this.isRunning = false;
-        this.finishedEvent.Set();
+        finally
+        {
+            // These run after either catch block as well. Dump and GetReadStatus rely on finishedEvent
+            // being set once the run ends.
+            this.isRunning = false;
+            this.finishedEvent.Set();
+        }
     }
 
     /// <summary>
