@@ -566,7 +566,7 @@ internal class ProtocolConstants
 		FaultCode.Fault3,
 		FaultCode.Fault3,
 		FaultCode.Fault3,
-		FaultCode.Fault3,
+		FaultCode.Fault38,
 		FaultCode.Fault39,
 		FaultCode.Fault39
 	};
