@@ -46,8 +46,8 @@ class QuickListActivity : PresenterActivity
 
         foreach (var file in flashableFiles)
         {
-            // FamilyName is the tag, so two modules with the same FamilyName make SingleOrDefault
-            // throw on click.
+            // FamilyName is the tag, so two modules with the same FamilyName resolve to the first
+            // of them on click.
             items.Add(new QuickListText(file.FamilyName, file.FamilyName));
         }
         listItems = items.ToArray();
@@ -89,7 +89,7 @@ class QuickListActivity : PresenterActivity
             return;
         }
 
-        EcuDefinition? selected = flashableFiles.SingleOrDefault(f => f.FamilyName == tag);
+        EcuDefinition? selected = flashableFiles.FirstOrDefault(f => f.FamilyName == tag);
         if (selected == null)
             return;
 
