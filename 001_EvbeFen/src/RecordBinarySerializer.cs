@@ -14,7 +14,7 @@ class RecordBinarySerializer : RecordSerializer
         // Checksum is big-endian, while the sequence number and timestamp are little-endian.
         EndianConverter.WriteUInt32(entry.Checksum, EvbeFen.Endian.Big, buffer, 10);
 
-        EndianConverter.WriteString(entry.Label, 18, buffer, 13);
+        EndianConverter.WriteString(entry.Label, 17, buffer, 14);
 
         return buffer;
     }
