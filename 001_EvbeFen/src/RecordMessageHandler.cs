@@ -102,9 +102,9 @@ class RecordMessageHandler : MessageHandlerBase
 
     private void HandleClearTroubleCodes(byte[] request)
     {
-        // Reads four bytes starting at index 1, so the request must be at least five bytes long;
+        // Reads three bytes starting at index 1 as a big-endian group value;
         // only that exact value clears the codes.
-        if (EndianConverter.ReadUInt32(request, Endian.Big, 1) == 0xffffffu)
+        if (((request[1] << 16) | (request[2] << 8) | request[3]) == 0xffffff)
         {
             troubleCodesCleared = true;
             // The positive response echoes everything after the service byte.
