@@ -84,9 +84,9 @@ internal static class LogFile
         {
             int startIndex = fileText.Length - maxLogLength;
 
-            // IndexOf finds the first divider in the whole text, and when one exists it replaces
-            // the 5000-character cutoff, so the result can exceed that limit.
-            int indexOfLastLogPageDivider = fileText.IndexOf(ResourceText.GetString(4951), StringComparison.InvariantCulture);
+            // IndexOf finds the first divider inside the last 5000 characters, and when one exists
+            // the result starts there, so it stays within that limit.
+            int indexOfLastLogPageDivider = fileText.IndexOf(ResourceText.GetString(4951), startIndex, StringComparison.InvariantCulture);
             if (indexOfLastLogPageDivider != -1)
                 startIndex = indexOfLastLogPageDivider + 1;
 
