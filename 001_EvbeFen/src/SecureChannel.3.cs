@@ -103,10 +103,9 @@ internal partial class SecureChannel : IEcuSession, IDataChannel
     private void OnRequestFrame(Frame frame)
     {
         byte b = frame.Payload[0];
-        // A request needs marker 16 and more than one byte. The header reads bytes 1..3 and the
-        // payload starts at offset 4, so a payload of 2 or 3 bytes would give a negative array
-        // length.
-        if (b != 16 || frame.Payload.Length <= 1)
+        // A request needs marker 16 and at least four bytes. The header reads bytes 1..3 and the
+        // payload starts at offset 4, so a shorter payload is ignored.
+        if (b != 16 || frame.Payload.Length < 4)
         {
             return;
         }
@@ -170,6 +169,13 @@ internal partial class SecureChannel : IEcuSession, IDataChannel
         if (status == default(StatusLevel))
         {
             this.CompleteBufferedFrame(num);
+        }
+        else
+        {
+            lock (this.receivedChunks)
+            {
+                this.receivedChunks.Clear();
+            }
         }
         // Buffering is cleared before disposeSignal is set, so a waiter woken by the signal sees
         // the finished state.
