@@ -141,7 +141,7 @@ class SegmentedReadCommand : LogSource
             outIndices[i] = resultIndex;
             outOffsets[i] = offset;
             offset += cur.DataSize;
-            paramCount++;
+            paramCount += dataSize;
         }
 
         // Nothing is added when no param was readable, which leaves requestCount at 0.
