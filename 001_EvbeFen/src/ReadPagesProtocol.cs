@@ -128,6 +128,7 @@ class ReadPagesProtocol : LogSource
     void DefineLocalIds()
     {
         offsets = new int[Params.Count];
+        lastLocalId = 0;
 
         int offset = 1;
         // Both read methods share one offset counter, so the values of the second method follow
@@ -158,18 +159,19 @@ class ReadPagesProtocol : LogSource
                     throw new Exception("Unable to generate new request to send - stopping");
 
                 Session.Bytes.Add(localId);
+                byte previousLocalId = lastLocalId;
                 lastLocalId = localId;
                 record.Add(localId);
-                // A record for any id after 0xE0 first adds one entry that names the previous id
-                // with length 1. This chains the records so the last id returns every value
-                // defined so far.
-                if (localId != 0xE0)
+                // A record after the first id defined here first adds one entry that names the
+                // previous id with length 1. This chains the records so the last id returns every
+                // value defined so far.
+                if (previousLocalId != 0)
                 {
                     stringInputIndex++;
                     record.Add(1);
                     record.Add((byte)stringInputIndex);
                     record.Add(2);
-                    record.Add((byte)(localId - 1));
+                    record.Add(previousLocalId);
                     record.Add(1);
                 }
             }
