@@ -838,10 +838,13 @@ internal class SerialLink : IEcuConnection
                 eventHandler3(this, this.lastStatus);
             }
         }
-        // These run after either catch block as well. Save and GetStatus rely on finishedEvent
-        // being set once the run ends.
-        this.isRunning = false;
-        this.finishedEvent.Set();
+        finally
+        {
+            // These run after either catch block as well. Save and GetStatus rely on finishedEvent
+            // being set once the run ends.
+            this.isRunning = false;
+            this.finishedEvent.Set();
+        }
     }
 
     /// <summary>
