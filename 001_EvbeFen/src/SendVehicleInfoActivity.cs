@@ -329,10 +329,9 @@ class SendVehicleInfoActivity : PresenterActivity
                 }
             }
 
-            // SingleOrDefault throws InvalidOperationException if two ECUs share a FamilyName, so
-            // family names must be unique among the listed ECUs. A tag matching no ECU gives null
-            // and the tap is ignored.
-            var selection = ecus.SingleOrDefault(x => x.Ecu.FamilyName == tag);
+            // Two ECUs sharing a FamilyName resolve to the first of them. A tag matching no ECU
+            // gives null and the tap is ignored.
+            var selection = ecus.FirstOrDefault(x => x.Ecu.FamilyName == tag);
             // Flashing starts only for an ECU that needs a dump, can be dumped, and has no
             // calibration file yet; taps on any other ECU row do nothing.
             if ((selection != null) && selection.RomDumpRequired && selection.CanDumpRom && (selection.Calibration == null))
