@@ -150,12 +150,11 @@ internal class OptionsFragment : HudViewControllerBase
 	}
 
 
-	/// <summary>
-	/// Without a session, Model is null here and SetLogLevel throws after the buttons have already
-	/// changed.
-	/// </summary>
 	void SelectLevel( LogLevel value )
 	{
+		if (Model == null)
+			return;
+
 		UpdateLevelButtons( value );
 
 		Model.SetLogLevel( value );
@@ -164,6 +163,9 @@ internal class OptionsFragment : HudViewControllerBase
 
 	void SelectState( EnableState value )
 	{
+		if (Model == null)
+			return;
+
 		UpdateStateButtons( value );
 
 		Model.SetEnableState( value );
