@@ -192,6 +192,20 @@ public class CommsTests
         Assert.Throws<MissingDataException>(() => other.Exchange(new Request(0x3E)));
     }
 
+    // A run on the demo link that meets an empty reply (tester present) ends: the read reports the end.
+    [Fact]
+    public void DemoRunEndsOnAnEmptyReply()
+    {
+        var profile = new DemoVehicle();
+        var link = new SerialLink(profile);
+        link.Initialize();
+        link.ApplyProfile(new ByteArrayCollection { Items = { profile.Modules[0].MemoryLayout, new byte[] { 0x3E } } });
+        link.SetEnabled(true);
+        var read = System.Threading.Tasks.Task.Run(() => link.GetStatus());
+        Assert.True(((System.IAsyncResult)read).AsyncWaitHandle.WaitOne(5000));
+        Assert.NotNull(read.Exception);
+    }
+
     class TimedModule : EcuInfo2
     {
         public override string DisplayName => StringTable.GetString(27842); // TypeRegistry's name of TimerRequestHandler
@@ -217,6 +231,20 @@ public class CommsTests
         session.Connect();
         Assert.Equal(new byte[] { 0x01, 0x01 }, session.Exchange(new Request(0x31, new byte[] { 0x01, 0x00 })).Payload);
         Assert.Empty(session.Exchange(new Request(0x3E)).Payload);
+    }
+
+    // A run on generation A's demo link that meets an empty reply (tester present) ends: the read reports the end.
+    [Fact]
+    public void GenerationADemoRunEndsOnAnEmptyReply()
+    {
+        var provider = new TimedVehicle();
+        var link = new ProtocolChannel(provider);
+        link.Reset2();
+        link.ApplyConfig(new ByteArrayCollection { Items = { provider.Entries[0].GetAddressRange(ReadContext.Default), new byte[] { 0x3E } } });
+        link.SetDebug(true);
+        var read = System.Threading.Tasks.Task.Run(() => link.GetReadStatus());
+        Assert.True(((System.IAsyncResult)read).AsyncWaitHandle.WaitOne(5000));
+        Assert.NotNull(read.Exception);
     }
 
     class QueuedKlineSession : DeviceSession
