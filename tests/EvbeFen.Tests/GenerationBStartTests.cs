@@ -139,4 +139,39 @@ public class EcuConnectStartTests
         Assert.Equal("Low fuel", warning.FindViewById<TextView>(DrareTo.Resource.Id.tv_warning).Text);
         FinishAll();
     }
+
+    // A screen restored with its saved state after the process was killed (its presenters gone with it) starts
+    // afresh: My files' flash files list their file again.
+    [Fact]
+    public void AScreenRestoredAfterTheProcessWasKilledStartsAfresh()
+    {
+        var app = Start();
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        Launch(app);
+        TuningFiles.EnsureDirectories();
+        string path = System.IO.Path.Combine(TuningFiles.MapFilesDirectory, ResourceText.GetString(868511) + ResourceText.GetString(870251));
+        System.IO.File.WriteAllText(path, "");
+        try
+        {
+            app.StartActivity(new Intent(app, typeof(MyFilesActivity)).PutExtra("listType", (int)ProcessingStep.Step3));
+            RunLoop();
+            var files = Assert.IsType<MyFilesActivity>(ActivityThread.Current.Top);
+            // With an account the list comes once the cloud's files are synchronised.
+            RunUntil(() => files.FindViewById<ListView>(DrareTo.Resource.Id.ListItems).Adapter != null);
+            ((System.Collections.IDictionary)typeof(PresenterActivity).GetField("_presenters", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+            files.Recreate();
+            RunLoop();
+            var restored = Assert.IsType<MyFilesActivity>(ActivityThread.Current.Top);
+            Assert.NotSame(files, restored);
+            var list = restored.FindViewById<ListView>(DrareTo.Resource.Id.ListItems);
+            RunUntil(() => list.Adapter != null);
+            var adapter = Assert.IsType<LogEntryAdapter>(list.Adapter);
+            Assert.Contains(Enumerable.Range(0, adapter.Count), i => adapter[i].Source.Name == path);
+        }
+        finally
+        {
+            FinishAll();
+            System.IO.File.Delete(path);
+        }
+    }
 }
