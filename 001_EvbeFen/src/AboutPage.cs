@@ -12,7 +12,7 @@ class AboutPage: HudViewControllerBase
 	protected override int LayoutId { get { return Resource.Layout.main_list_view; } }
 	protected override int ToolbarId { get { return Resource.Id.toolbar; } }
 
-	[EvbeFen.Android.Viewtiful.Bind(2131230852)]
+	[EvbeFen.Android.Viewtiful.Bind(Resource.Id.item_list)]
 	private ListView list { get; set; }
 
 	public override void Init()

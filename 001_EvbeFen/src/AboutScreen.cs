@@ -10,14 +10,14 @@ using EvbeFen.Android.Viewtiful;
 /// </summary>
 internal class AboutScreen : HudViewControllerBase
 {
-    protected override int LayoutId => 2131427526;
+    protected override int LayoutId => Resource.Layout.about_screen;
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     private View LowerLayout { get; set; }
 
-    [Bind(2131230976)]
+    [Bind(Resource.Id.about_label)]
     private TextView AboutLabel { get; set; }
 
     public override void Init()

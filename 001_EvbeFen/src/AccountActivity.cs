@@ -8,35 +8,35 @@ using System.Threading.Tasks;
 
 class AccountActivity : HudViewControllerBase
 {
-    protected override int LayoutId => 2131427406;
+    protected override int LayoutId => Resource.Layout.account_activity_screen;
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230794)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.content_view)]
     View ContentView { get; set; }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230951)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.login_container)]
     LinearLayout LoginContainer { get; set; }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230818)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.edit_card_entry_email)]
     EditText EmailText { get; set; }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230950)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.login_button_2)]
     Button LoginButton { get; set; }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230772)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.register_container)]
     LinearLayout RegisterContainer { get; set; }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230924)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.code_text)]
     EditText CodeText { get; set; }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230889)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.password_text)]
     EditText PasswordText { get; set; }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230789)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.edit_card_entry_password_retype)]
     EditText ConfirmPasswordText { get; set; }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230771)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.register_button)]
     Button RegisterButton { get; set; }
 
     bool codeSent;

@@ -17,17 +17,17 @@ using static SettingsManager;
 class AccountPage : HudViewControllerBase
 {
     protected override int LayoutId => 
-        2131427404;
+        Resource.Layout.account_screen;
     protected override int ToolbarId => 
-        2131230982;
+        Resource.Id.screen_toolbar;
 
-    [ Bind( 2131230794 ) ] private Android.Views.View contentView { get; set; } = null;
-    [ Bind( 2131230721 ) ] private Android.Widget.TextView emailLabel { get; set; } = null;
-    [ Bind( 2131230797 ) ] private Android.Widget.Button signUpButton { get; set; } = null;
-    [ Bind( 2131230855 ) ] private Android.Widget.Button loginButton { get; set; } = null;
-    [ Bind( 2131230771 ) ] private Android.Widget.Button changePasswordButton { get; set; } = null;
-    [ Bind( 2131230857 ) ] private Android.Widget.Button logOutButton { get; set; } = null;
-    [ Bind( 2131230807 ) ] private Android.Widget.Button switchAccountButton { get; set; } = null;
+    [ Bind( Resource.Id.content_view ) ] private Android.Views.View contentView { get; set; } = null;
+    [ Bind( Resource.Id.account_email_label ) ] private Android.Widget.TextView emailLabel { get; set; } = null;
+    [ Bind( Resource.Id.sign_up_button ) ] private Android.Widget.Button signUpButton { get; set; } = null;
+    [ Bind( Resource.Id.login_button ) ] private Android.Widget.Button loginButton { get; set; } = null;
+    [ Bind( Resource.Id.register_button ) ] private Android.Widget.Button changePasswordButton { get; set; } = null;
+    [ Bind( Resource.Id.log_out_button ) ] private Android.Widget.Button logOutButton { get; set; } = null;
+    [ Bind( Resource.Id.switch_account_button ) ] private Android.Widget.Button switchAccountButton { get; set; } = null;
     /// <summary>
     /// Login state depends only on a non-null access token; an account with an email but no token
     /// counts as logged out.

@@ -13,17 +13,17 @@ internal class ActionScreen : HudViewControllerBase
     /// <summary>
     /// Layout id for this acticity
     /// </summary>
-    protected override int LayoutId => 2131427530;
+    protected override int LayoutId => Resource.Layout.action_screen;
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230794)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.content_view)]
     private View buttonSetup { get; set; }
 
     /// <summary>
     /// Button for read setup the device
     /// </summary>
-    [EvbeFen.Android.Viewtiful.Bind(2131230923)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.button_read)]
     private Android.Widget.Button buttonRead { get; set; }
 
     /// <summary>

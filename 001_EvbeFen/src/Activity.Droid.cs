@@ -227,7 +227,7 @@ internal abstract class HudViewControllerBase : ViewController
             this.Toolbar.SetOnApplyWindowInsetsListener(new InsetsPaddingListener());
         }
 
-        this.PrimaryColor = ThemeResolver.ResolveColor(this.Theme, 2130903297);
+        this.PrimaryColor = ThemeResolver.ResolveColor(this.Theme, Resource.Attribute.warningTextColor);
         this.SecondaryColor = ThemeResolver.ResolveColor(this.Theme, Android.Resource.Attribute.TextColorPrimary);
         this.TertiaryColor = ThemeResolver.ResolveColor(this.Theme, Android.Resource.Attribute.TextColorSecondary);
     }

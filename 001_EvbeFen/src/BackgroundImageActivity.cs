@@ -46,15 +46,15 @@ internal class BackgroundImageActivity : PresenterActivity
 		protected override void OnCreateWithState(Bundle savedInstanceState)
 		{
 			base.OnCreateWithState(savedInstanceState);
-			Activity.SetContentView(2131296276);
-			Activity.SetActionBar(Activity.FindViewById<Toolbar>(2131165417));
-			singleButton = Activity.FindViewById<Button>(2131165395);
-			eachPageButton = Activity.FindViewById<Button>(2131165281);
-			horizontalScrollView = Activity.FindViewById<HorizontalScrollView>(2131165347);
-			addButton = Activity.FindViewById<Button>(2131165237);
-			removeButton = Activity.FindViewById<Button>(2131165371);
-			imageView = Activity.FindViewById<ImageView>(2131165357);
-			noImageText = Activity.FindViewById<TextView>(2131165339);
+			Activity.SetContentView(Resource.Layout.background_image_activity);
+			Activity.SetActionBar(Activity.FindViewById<Toolbar>(Resource.Id.ActionBarToolbar));
+			singleButton = Activity.FindViewById<Button>(Resource.Id.SingleImageButton);
+			eachPageButton = Activity.FindViewById<Button>(Resource.Id.EachPageButton);
+			horizontalScrollView = Activity.FindViewById<HorizontalScrollView>(Resource.Id.PageButtonsScroll);
+			addButton = Activity.FindViewById<Button>(Resource.Id.AddImageButton);
+			removeButton = Activity.FindViewById<Button>(Resource.Id.RemoveImageButton);
+			imageView = Activity.FindViewById<ImageView>(Resource.Id.BackgroundImageView);
+			noImageText = Activity.FindViewById<TextView>(Resource.Id.NoImageText);
 			// Order matters here. SetColorForCurrentIndex walks the buttons array, which
 			// SetPageListButtons creates.
 			SetColor();

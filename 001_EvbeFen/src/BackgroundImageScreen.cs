@@ -42,11 +42,11 @@ internal class BackgroundImageScreen : HudViewControllerBase
 
     private string storageKey;
 
-    protected override int LayoutId => 2131427373;
+    protected override int LayoutId => Resource.Layout.background_image_screen;
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     private View ContentView
     {
         get
@@ -60,7 +60,7 @@ internal class BackgroundImageScreen : HudViewControllerBase
         }
     }
 
-    [Bind(2131230946)]
+    [Bind(Resource.Id.background_color_type)]
     private MaterialButtonToggleGroup ModeToggleGroup
     {
         get
@@ -74,7 +74,7 @@ internal class BackgroundImageScreen : HudViewControllerBase
         }
     }
 
-    [Bind(2131230956)]
+    [Bind(Resource.Id.single_mode_button)]
     private Button SingleModeButton
     {
         get
@@ -88,7 +88,7 @@ internal class BackgroundImageScreen : HudViewControllerBase
         }
     }
 
-    [Bind(2131230830)]
+    [Bind(Resource.Id.per_page_mode_button)]
     private Button PerPageModeButton
     {
         get
@@ -102,7 +102,7 @@ internal class BackgroundImageScreen : HudViewControllerBase
         }
     }
 
-    [Bind(2131230897)]
+    [Bind(Resource.Id.page_scroll_view)]
     private HorizontalScrollView PageScrollView
     {
         get
@@ -116,7 +116,7 @@ internal class BackgroundImageScreen : HudViewControllerBase
         }
     }
 
-    [Bind(2131230779)]
+    [Bind(Resource.Id.choose_image_button)]
     private Button ChooseImageButton
     {
         get
@@ -130,7 +130,7 @@ internal class BackgroundImageScreen : HudViewControllerBase
         }
     }
 
-    [Bind(2131230922)]
+    [Bind(Resource.Id.clear_image_button)]
     private Button ClearImageButton
     {
         get
@@ -144,7 +144,7 @@ internal class BackgroundImageScreen : HudViewControllerBase
         }
     }
 
-    [Bind(2131230906)]
+    [Bind(Resource.Id.preview_image_view)]
     private ImageView PreviewImageView
     {
         get
@@ -158,7 +158,7 @@ internal class BackgroundImageScreen : HudViewControllerBase
         }
     }
 
-    [Bind(2131230890)]
+    [Bind(Resource.Id.no_image_text_view)]
     private TextView NoImageTextView
     {
         get
@@ -210,11 +210,11 @@ internal class BackgroundImageScreen : HudViewControllerBase
         InsetsExtensions.SetInsetsPadding(ContentView, ViewFlags.Left | ViewFlags.Right | ViewFlags.Selectable);
         if (Settings.BackgroundMode == BackgroundMode.Single)
         {
-            ModeToggleGroup.Check(2131230956);
+            ModeToggleGroup.Check(Resource.Id.single_mode_button);
         }
         else
         {
-            ModeToggleGroup.Check(2131230830);
+            ModeToggleGroup.Check(Resource.Id.per_page_mode_button);
         }
 
         // The page buttons must exist before the highlight step, because HighlightPageButton walks

@@ -13,25 +13,25 @@ internal class BluetoothStartController : NavigationActivity
     private string permissionState;
     protected override int LayoutId
     {
-        get { return 2131427493; }
+        get { return Resource.Layout.bluetooth_start_controller_screen; }
     }
     protected override int ToolbarId
     {
-        get { return 2131230982; }
+        get { return Resource.Id.screen_toolbar; }
     }
-    [EvbeFen.Android.Viewtiful.Bind(2131230794)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.content_view)]
     private Android.Views.View LayoutRoot
     {
         get { return layoutRoot; }
         set { layoutRoot = value; }
     }
-    [EvbeFen.Android.Viewtiful.Bind(2131230795)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.continue_button)]
     private Android.Widget.Button ConnectButton
     {
         get { return connectButton; }
         set { connectButton = value; }
     }
-    [EvbeFen.Android.Viewtiful.Bind(2131230762)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.cancel_button)]
     private Android.Widget.Button CancelButton
     {
         get { return cancelButton; }
@@ -195,21 +195,21 @@ internal class SetupController : NavigationActivity
     }
     protected override int ToolbarId
     {
-        get { return 2131230982; }
+        get { return Resource.Id.screen_toolbar; }
     }
-    [EvbeFen.Android.Viewtiful.Bind(2131230794)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.content_view)]
     private Android.Views.View LayoutRoot
     {
         get { return layoutRoot; }
         set { layoutRoot = value; }
     }
-    [EvbeFen.Android.Viewtiful.Bind(2131230740)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.action_button)]
     private Android.Widget.Button SettingsButton
     {
         get { return settingsButton; }
         set { settingsButton = value; }
     }
-    [EvbeFen.Android.Viewtiful.Bind(2131230762)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.cancel_button)]
     private Android.Widget.Button CancelButton
     {
         get { return cancelButton; }
@@ -275,15 +275,15 @@ internal class DeviceListController : NavigationActivity
     }
     protected override int ToolbarId
     {
-        get { return 2131230982; }
+        get { return Resource.Id.screen_toolbar; }
     }
-    [EvbeFen.Android.Viewtiful.Bind(2131230794)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.content_view)]
     private Android.Views.View LayoutRoot
     {
         get { return layoutRoot; }
         set { layoutRoot = value; }
     }
-    [EvbeFen.Android.Viewtiful.Bind(2131230852)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.item_list)]
     private Android.Widget.ListView DeviceListView
     {
         get { return deviceListView; }
@@ -388,15 +388,15 @@ internal class ScanPromptController : NavigationActivity
     }
     protected override int ToolbarId
     {
-        get { return 2131230982; }
+        get { return Resource.Id.screen_toolbar; }
     }
-    [EvbeFen.Android.Viewtiful.Bind(2131230794)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.content_view)]
     private Android.Views.View LayoutRoot
     {
         get { return layoutRoot; }
         set { layoutRoot = value; }
     }
-    [EvbeFen.Android.Viewtiful.Bind(2131230829)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.continue_button_2)]
     private Android.Widget.Button ContinueButton
     {
         get { return continueButton; }

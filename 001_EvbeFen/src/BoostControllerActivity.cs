@@ -45,26 +45,26 @@ class BoostControllerActivity : PresenterActivity
         {
             return;
         }
-        SetContentView(2131296263);
+        SetContentView(Resource.Layout.boost_controller);
         Android.Widget.SeekBar[] bars =
         {
-            FindViewById<Android.Widget.SeekBar>(2131165202),
-            FindViewById<Android.Widget.SeekBar>(2131165204),
-            FindViewById<Android.Widget.SeekBar>(2131165206),
-            FindViewById<Android.Widget.SeekBar>(2131165208)
+            FindViewById<Android.Widget.SeekBar>(Resource.Id.InputSeekBar1),
+            FindViewById<Android.Widget.SeekBar>(Resource.Id.InputSeekBar2),
+            FindViewById<Android.Widget.SeekBar>(Resource.Id.InputSeekBar3),
+            FindViewById<Android.Widget.SeekBar>(Resource.Id.InputSeekBar4)
         };
 
         seekBars = bars;
         Android.Widget.TextView[] captions =
         {
-            FindViewById<Android.Widget.TextView>(2131165201),
-            FindViewById<Android.Widget.TextView>(2131165203),
-            FindViewById<Android.Widget.TextView>(2131165205),
-            FindViewById<Android.Widget.TextView>(2131165207)
+            FindViewById<Android.Widget.TextView>(Resource.Id.InputLabel1),
+            FindViewById<Android.Widget.TextView>(Resource.Id.InputLabel2),
+            FindViewById<Android.Widget.TextView>(Resource.Id.InputLabel3),
+            FindViewById<Android.Widget.TextView>(Resource.Id.InputLabel4)
         };
 
         labels = captions;
-        SetActionBar(FindViewById<Android.Widget.Toolbar>(2131165417));
+        SetActionBar(FindViewById<Android.Widget.Toolbar>(Resource.Id.ActionBarToolbar));
         seekBars[0].ProgressChanged += OnStage1Changed;
         seekBars[1].ProgressChanged += OnStage2Changed;
         seekBars[3].ProgressChanged += OnStage4Changed;
@@ -175,7 +175,7 @@ class BoostControllerActivity : PresenterActivity
             }
         }
 
-        var extraView = FindViewById<Android.Views.View>(2131165379);
+        var extraView = FindViewById<Android.Views.View>(Resource.Id.LayoutMultiInput);
         if (extraView != null)
         {
             // The extra view appears only for three or more segments.
@@ -236,12 +236,12 @@ class BoostControllerActivity : PresenterActivity
 
     void ShowConnected()
     {
-        FindViewById<Android.Widget.TextView>(2131165276).Text = "";
+        FindViewById<Android.Widget.TextView>(Resource.Id.ModuleValuesStatus).Text = "";
     }
 
     void ShowDisconnected()
     {
-        FindViewById<Android.Widget.TextView>(2131165276).Text = ResourceText.GetString(858737);
+        FindViewById<Android.Widget.TextView>(Resource.Id.ModuleValuesStatus).Text = ResourceText.GetString(858737);
     }
 
     void ApplySeekBarValue(int stage, Android.Widget.SeekBar seekBar)

@@ -40,15 +40,15 @@ internal class CanSnifferActivity : PresenterActivity
 		protected override void OnCreateWithState(Bundle savedState)
 		{
 			base.OnCreateWithState(savedState);
-			Activity.SetContentView(2131296302);
-			Activity.SetActionBar(Activity.FindViewById<Android.Widget.Toolbar>(2131165417));
-			bufferSizeText = Activity.FindViewById<EditText>(2131165197);
-			requestIdText = Activity.FindViewById<EditText>(2131165326);
-			responseIdText = Activity.FindViewById<EditText>(2131165353);
-			toggleButton = Activity.FindViewById<Button>(2131165365);
-			fileLabel = Activity.FindViewById<TextView>(2131165279);
-			countLabel = Activity.FindViewById<TextView>(2131165341);
-			shareButton = Activity.FindViewById<Button>(2131165388);
+			Activity.SetContentView(Resource.Layout.can_sniffer);
+			Activity.SetActionBar(Activity.FindViewById<Android.Widget.Toolbar>(Resource.Id.ActionBarToolbar));
+			bufferSizeText = Activity.FindViewById<EditText>(Resource.Id.CanSnifferBufferSize);
+			requestIdText = Activity.FindViewById<EditText>(Resource.Id.CanSnifferRequestId);
+			responseIdText = Activity.FindViewById<EditText>(Resource.Id.CanSnifferResponseId);
+			toggleButton = Activity.FindViewById<Button>(Resource.Id.CanSnifferToggle);
+			fileLabel = Activity.FindViewById<TextView>(Resource.Id.CanSnifferFile);
+			countLabel = Activity.FindViewById<TextView>(Resource.Id.CanSnifferCount);
+			shareButton = Activity.FindViewById<Button>(Resource.Id.CanSnifferShare);
 			// The logger and the event subscription are set up only on a fresh start. This keeps
 			// the handler from being attached twice when the activity is recreated.
 			if (Activity.IsFreshStart)

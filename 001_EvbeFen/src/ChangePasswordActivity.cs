@@ -13,23 +13,23 @@ using EvbeFen.Android.Viewtiful;
 /// </summary>
 internal class ChangePasswordActivity : HudViewControllerBase
 {
-    protected override int LayoutId => 2131427401;
-    protected override int ToolbarId => 2131230982;
+    protected override int LayoutId => Resource.Layout.change_password_screen;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
     public override void Init()
     {
         base.Init();
         Title = StringTable.GetString(97140);
     }
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     private View activationLayout { get; set; }
-    [Bind(2131230894)]
+    [Bind(Resource.Id.current_password_text)]
     private EditText activationEdit { get; set; }
-    [Bind(2131230889)]
+    [Bind(Resource.Id.password_text)]
     private EditText passwordEdit { get; set; }
-    [Bind(2131230789)]
+    [Bind(Resource.Id.edit_card_entry_password_retype)]
     private EditText password2Edit { get; set; }
-    [Bind(2131230771)]
+    [Bind(Resource.Id.register_button)]
     private Button createButton { get; set; }
 
     public event EventHandler PasswordChanged;

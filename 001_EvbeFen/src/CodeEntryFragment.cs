@@ -24,14 +24,14 @@ class CodeEntryFragment : HudViewControllerBase {
 	bool savedStatusVisible, savedInputEnabled, savedSettingsVisible;
 	const string DevicePrefix = "LANSAVEX-";
 
-	protected override int LayoutId { get { return 2131427407; } }
-	protected override int ToolbarId { get { return 2131230982; } }
+	protected override int LayoutId { get { return Resource.Layout.code_entry_screen; } }
+	protected override int ToolbarId { get { return Resource.Id.screen_toolbar; } }
 
-	[Bind (2131230794)] Android.Views.View ContentRoot { get; set; }
-	[Bind (2131230885)] EditText CodeInput { get; set; }
-	[Bind (2131230729)] Button ConnectButton { get; set; }
-	[Bind (2131230880)] TextView StatusText { get; set; }
-	[Bind (2131230740)] Button SettingsButton { get; set; }
+	[Bind (Resource.Id.content_view)] Android.Views.View ContentRoot { get; set; }
+	[Bind (Resource.Id.code_input)] EditText CodeInput { get; set; }
+	[Bind (Resource.Id.connect_code_button)] Button ConnectButton { get; set; }
+	[Bind (Resource.Id.empty_text_view_2)] TextView StatusText { get; set; }
+	[Bind (Resource.Id.action_button)] Button SettingsButton { get; set; }
 
 	DeviceConnector Connector { get { return (DeviceConnector) SettingsManager.Instance.Transport; } }
 	public string PageKey { get { return pageKey; } set { pageKey = value; } }

@@ -14,7 +14,7 @@ internal class ColorListViewController : HudViewControllerBase
     {
         get
         {
-            return 2131427528;
+            return Resource.Layout.list_screen;
         }
     }
 
@@ -22,7 +22,7 @@ internal class ColorListViewController : HudViewControllerBase
     {
         get
         {
-            return 2131230982;
+            return Resource.Id.screen_toolbar;
         }
     }
 
@@ -32,7 +32,7 @@ internal class ColorListViewController : HudViewControllerBase
     /// <summary>
     /// List view
     /// </summary>
-    [Bind(2131230852)]
+    [Bind(Resource.Id.item_list)]
     protected ListView ColorListView { get; set; }
 
     /// <summary>

@@ -184,74 +184,74 @@ class ColorPickerScreen : HudViewControllerBase, IColorPickerView
 
     CheckableColorView transparentView;
 
-    protected override int LayoutId => 2131427364;
+    protected override int LayoutId => Resource.Layout.color_picker_screen;
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     View backgroundColorLayout { get; set; }
 
-    [Bind(2131230946)]
+    [Bind(Resource.Id.background_color_type)]
     MaterialButtonToggleGroup backgroundColorType { get; set; }
 
-    [Bind(2131230898)]
+    [Bind(Resource.Id.color_picker_button)]
     Button colorPicker { get; set; }
 
-    [Bind(2131230801)]
+    [Bind(Resource.Id.custom_color_button)]
     Button customColor { get; set; }
 
-    [Bind(2131230899)]
+    [Bind(Resource.Id.custom_color_layout)]
     LinearLayout customColorLayout { get; set; }
 
-    [Bind(2131230806)]
+    [Bind(Resource.Id.color_panel)]
     FrameLayout colorPanel { get; set; }
 
-    [Bind(2131230840)]
+    [Bind(Resource.Id.color_grid)]
     GridView colorGrid { get; set; }
 
-    [Bind(2131230802)]
+    [Bind(Resource.Id.software_color_layout)]
     LinearLayout softwareColorLayout { get; set; }
 
-    [Bind(2131230788)]
+    [Bind(Resource.Id.background_color_preview)]
     View backgroundColorPreview { get; set; }
 
-    [Bind(2131230919)]
+    [Bind(Resource.Id.r_description)]
     TextView rDescription { get; set; }
 
-    [Bind(2131230837)]
+    [Bind(Resource.Id.g_description)]
     TextView gDescription { get; set; }
 
-    [Bind(2131230737)]
+    [Bind(Resource.Id.b_description)]
     TextView bDescription { get; set; }
 
-    [Bind(2131230726)]
+    [Bind(Resource.Id.a_description)]
     TextView aDescription { get; set; }
 
-    [Bind(2131230920)]
+    [Bind(Resource.Id.r_slider)]
     Slider rSlider { get; set; }
 
-    [Bind(2131230838)]
+    [Bind(Resource.Id.g_slider)]
     Slider gSlider { get; set; }
 
-    [Bind(2131230738)]
+    [Bind(Resource.Id.b_slider)]
     Slider bSlider { get; set; }
 
-    [Bind(2131230727)]
+    [Bind(Resource.Id.a_slider)]
     Slider aSlider { get; set; }
 
-    [Bind(2131230921)]
+    [Bind(Resource.Id.r_value)]
     TextView rValue { get; set; }
 
-    [Bind(2131230839)]
+    [Bind(Resource.Id.g_value)]
     TextView gValue { get; set; }
 
-    [Bind(2131230739)]
+    [Bind(Resource.Id.b_value)]
     TextView bValue { get; set; }
 
-    [Bind(2131230728)]
+    [Bind(Resource.Id.a_value)]
     TextView aValue { get; set; }
 
-    [Bind(2131230842)]
+    [Bind(Resource.Id.software_color)]
     EditText softwareColor { get; set; }
 
     private bool HasSoftwareColor
@@ -301,9 +301,9 @@ class ColorPickerScreen : HudViewControllerBase, IColorPickerView
         }
 
         if (!_showFullBackgroundColor)
-            backgroundColorType.Check(2131230898);
+            backgroundColorType.Check(Resource.Id.color_picker_button);
         else
-            backgroundColorType.Check(2131230801);
+            backgroundColorType.Check(Resource.Id.custom_color_button);
         InitColorGrid();
 
         UpdateCustomColorSelection();

@@ -12,11 +12,11 @@ internal class ColorSchemeController : HudViewControllerBase
     /// </summary>
     private int selectedIndex = -1;
 
-    protected override int LayoutId => 2131427528;
+    protected override int LayoutId => Resource.Layout.list_screen;
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230852)]
+    [Bind(Resource.Id.item_list)]
     protected ListView ColorList { get; set; }
 
     public DashboardColors Settings { get; set; }

@@ -10,10 +10,10 @@ internal class ColorSettingsView : HudViewControllerBase
     private ListView itemList;
     private DashboardColors defaultTheme;
     private GaugeColors customTheme;
-    protected override int LayoutId => 2131427528;
-    protected override int ToolbarId => 2131230982;
+    protected override int LayoutId => Resource.Layout.list_screen;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230852)]
+    [Bind(Resource.Id.item_list)]
     protected ListView ItemList { get => itemList; set => itemList = value; }
     public DashboardColors DefaultTheme { get => defaultTheme; set => defaultTheme = value; }
     public GaugeColors CustomTheme { get => customTheme; set => customTheme = value; }

@@ -43,8 +43,8 @@ internal class ColourListActivity4 : PresenterActivity
         if (IsLaunchRedirected)
             return;
 
-        SetContentView(2131296360);
-        var toolbar = FindViewById<Toolbar>(2131165417);
+        SetContentView(Resource.Layout.list_activity);
+        var toolbar = FindViewById<Toolbar>(Resource.Id.ActionBarToolbar);
         SetActionBar(toolbar);
         // -1 means no entry has been picked yet. Otherwise the saved index is restored so a picker
         // result after recreation updates the right colour.
@@ -52,7 +52,7 @@ internal class ColourListActivity4 : PresenterActivity
             selectedIndex = -1;
         else
             selectedIndex = savedInstanceState.GetInt(ResourceText.GetString(860387));
-        ColourList = FindViewById<ListView>(2131165303);
+        ColourList = FindViewById<ListView>(Resource.Id.ListItems);
         ((AdapterView) ColourList).ItemClick += OnItemClick;
         // Ok is set up front, so the caller gets Ok however this screen is left.
         SetResult(Result.Ok);

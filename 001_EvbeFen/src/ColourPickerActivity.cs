@@ -351,8 +351,8 @@ internal class ColourPickerActivity : PresenterActivity
         {
             return;
         }
-        SetContentView(2131296266);
-        SetActionBar(FindViewById<Android.Widget.Toolbar>(2131165417));
+        SetContentView(Resource.Layout.colour_picker_activity);
+        SetActionBar(FindViewById<Android.Widget.Toolbar>(Resource.Id.ActionBarToolbar));
         // Alpha editing defaults to on when the caller does not pass the flag.
         alphaEnabled = Intent.Extras.GetBoolean(ResourceText.GetString(855628), true);
         string text = Intent.GetStringExtra(ResourceText.GetString(855609));
@@ -382,26 +382,26 @@ internal class ColourPickerActivity : PresenterActivity
             selectedColour = savedInstanceState.GetString(ResourceText.GetString(855573));
             customMode = savedInstanceState.GetBoolean(ResourceText.GetString(855563));
         }
-        PaletteButton = FindViewById<Android.Widget.Button>(2131165348);
-        PaletteLayout = FindViewById<Android.Widget.LinearLayout>(2131165349);
-        OriginalColourLayout = FindViewById<Android.Widget.FrameLayout>(2131165263);
-        ColourGrid = FindViewById<Android.Widget.GridView>(2131165291);
-        CustomLayout = FindViewById<Android.Widget.LinearLayout>(2131165260);
-        ColourPreview = FindViewById(2131165246);
-        RedLabel = FindViewById<Android.Widget.TextView>(2131165368);
-        GreenLabel = FindViewById<Android.Widget.TextView>(2131165288);
-        BlueLabel = FindViewById<Android.Widget.TextView>(2131165198);
-        AlphaLabel = FindViewById<Android.Widget.TextView>(2131165189);
-        RedSeekBar = FindViewById<Android.Widget.SeekBar>(2131165369);
-        GreenSeekBar = FindViewById<Android.Widget.SeekBar>(2131165289);
-        BlueSeekBar = FindViewById<Android.Widget.SeekBar>(2131165199);
-        AlphaSeekBar = FindViewById<Android.Widget.SeekBar>(2131165190);
-        RedValueText = FindViewById<Android.Widget.TextView>(2131165370);
-        GreenValueText = FindViewById<Android.Widget.TextView>(2131165290);
-        BlueValueText = FindViewById<Android.Widget.TextView>(2131165200);
-        AlphaValueText = FindViewById<Android.Widget.TextView>(2131165191);
-        HexEditText = FindViewById<Android.Widget.EditText>(2131165293);
-        CustomButton = FindViewById<Android.Widget.Button>(2131165259);
+        PaletteButton = FindViewById<Android.Widget.Button>(Resource.Id.PaletteButton);
+        PaletteLayout = FindViewById<Android.Widget.LinearLayout>(Resource.Id.PaletteLayout);
+        OriginalColourLayout = FindViewById<Android.Widget.FrameLayout>(Resource.Id.OriginalColourLayout);
+        ColourGrid = FindViewById<Android.Widget.GridView>(Resource.Id.ColourGrid);
+        CustomLayout = FindViewById<Android.Widget.LinearLayout>(Resource.Id.CustomLayout);
+        ColourPreview = FindViewById(Resource.Id.ColourPreview);
+        RedLabel = FindViewById<Android.Widget.TextView>(Resource.Id.RedLabel);
+        GreenLabel = FindViewById<Android.Widget.TextView>(Resource.Id.GreenLabel);
+        BlueLabel = FindViewById<Android.Widget.TextView>(Resource.Id.BlueLabel);
+        AlphaLabel = FindViewById<Android.Widget.TextView>(Resource.Id.AlphaLabel);
+        RedSeekBar = FindViewById<Android.Widget.SeekBar>(Resource.Id.RedSeekBar);
+        GreenSeekBar = FindViewById<Android.Widget.SeekBar>(Resource.Id.GreenSeekBar);
+        BlueSeekBar = FindViewById<Android.Widget.SeekBar>(Resource.Id.BlueSeekBar);
+        AlphaSeekBar = FindViewById<Android.Widget.SeekBar>(Resource.Id.AlphaSeekBar);
+        RedValueText = FindViewById<Android.Widget.TextView>(Resource.Id.RedValue);
+        GreenValueText = FindViewById<Android.Widget.TextView>(Resource.Id.GreenValue);
+        BlueValueText = FindViewById<Android.Widget.TextView>(Resource.Id.BlueValue);
+        AlphaValueText = FindViewById<Android.Widget.TextView>(Resource.Id.AlphaValue);
+        HexEditText = FindViewById<Android.Widget.EditText>(Resource.Id.HexText);
+        CustomButton = FindViewById<Android.Widget.Button>(Resource.Id.CustomButton);
         // The original tile fills its frame. It is added only when an original colour exists.
         if (hasOriginalColour)
         {

@@ -22,25 +22,25 @@ internal class ConnectScreen : BluetoothDeviceActivity
     private bool _isBusy;
     private bool _isConnected;
 
-    protected override int LayoutId => 2131427411;
-    protected override int ToolbarId => 2131230982;
+    protected override int LayoutId => Resource.Layout.remote_bridge_screen;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230794)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.content_view)]
     private View ConnectViewHolder { get => _connectViewHolder; set => _connectViewHolder = value; }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230843)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.bridge_address)]
     private EditText AddressBox { get => _addressBox; set => _addressBox = value; }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230903)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.bridge_port)]
     private EditText PortBox { get => _portBox; set => _portBox = value; }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230750)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.primary_button)]
     private Button ConnectButton { get => _connectButton; set => _connectButton = value; }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230992)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.bridge_sent)]
     private TextView SentText { get => _sentText; set => _sentText = value; }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230935)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.bridge_received)]
     private TextView ReceivedText { get => _receivedText; set => _receivedText = value; }
 
     /// <summary>

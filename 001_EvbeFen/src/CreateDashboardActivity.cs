@@ -24,8 +24,8 @@ internal class CreateDashboardActivity : PresenterActivity
 			return;
 		}
 
-		SetContentView(2131296279);
-		SetActionBar(FindViewById<Android.Widget.Toolbar>(2131165417));
+		SetContentView(Resource.Layout.create_dashboard);
+		SetActionBar(FindViewById<Android.Widget.Toolbar>(Resource.Id.ActionBarToolbar));
 
 		// Restores only the orientation choice; the name field's text is not restored here. With
 		// no saved state the field keeps its default enum value.
@@ -37,17 +37,17 @@ internal class CreateDashboardActivity : PresenterActivity
 
 		if ((int)Android.OS.Build.VERSION.SdkInt <= 21)
 		{
-			FindViewById<ImageButton>(2131165355).Background = new ColorDrawable(Color.LightGray);
-			FindViewById<ImageButton>(2131165298).Background = new ColorDrawable(Color.LightGray);
+			FindViewById<ImageButton>(Resource.Id.CreateDashboardPortrait).Background = new ColorDrawable(Color.LightGray);
+			FindViewById<ImageButton>(Resource.Id.CreateDashboardLandscape).Background = new ColorDrawable(Color.LightGray);
 		}
 
 		UpdateOrientationButtons();
 		UpdateOkButton();
 
-		FindViewById<ImageButton>(2131165298).Click += this.OnLandscapeClicked;
-		FindViewById<ImageButton>(2131165355).Click += this.OnPortraitClicked;
-		FindViewById<Button>(2131165256).Click += this.OnOkClicked;
-		FindViewById<TextView>(2131165336).TextChanged += this.OnNameTextChanged;
+		FindViewById<ImageButton>(Resource.Id.CreateDashboardLandscape).Click += this.OnLandscapeClicked;
+		FindViewById<ImageButton>(Resource.Id.CreateDashboardPortrait).Click += this.OnPortraitClicked;
+		FindViewById<Button>(Resource.Id.CreateDashboardOk).Click += this.OnOkClicked;
+		FindViewById<TextView>(Resource.Id.CreateDashboardName).TextChanged += this.OnNameTextChanged;
 	}
 
 	protected override void OnSaveInstanceState(Bundle outState)
@@ -75,8 +75,8 @@ internal class CreateDashboardActivity : PresenterActivity
 
 	void UpdateOrientationButtons()
 	{
-		ImageButton portrait = FindViewById<ImageButton>(2131165355);
-		ImageButton landscape = FindViewById<ImageButton>(2131165298);
+		ImageButton portrait = FindViewById<ImageButton>(Resource.Id.CreateDashboardPortrait);
+		ImageButton landscape = FindViewById<ImageButton>(Resource.Id.CreateDashboardLandscape);
 		Color selectedColour;
 		Color otherColour;
 
@@ -99,9 +99,9 @@ internal class CreateDashboardActivity : PresenterActivity
 
 	void UpdateOkButton()
 	{
-		TextView name_entry = FindViewById<TextView>(2131165336);
+		TextView name_entry = FindViewById<TextView>(Resource.Id.CreateDashboardName);
 		// OK stays disabled until the name has at least one character; whitespace alone counts.
-		FindViewById<Button>(2131165256).Enabled = name_entry.Text.Length > 0;
+		FindViewById<Button>(Resource.Id.CreateDashboardOk).Enabled = name_entry.Text.Length > 0;
 	}
 
 	private void OnOkClicked(object sender, EventArgs e)
@@ -117,7 +117,7 @@ internal class CreateDashboardActivity : PresenterActivity
 		int scaleOut = 30;
 		String name;
 
-		name = FindViewById<TextView>(2131165336).Text;
+		name = FindViewById<TextView>(Resource.Id.CreateDashboardName).Text;
 		var orientation = this.selectedOrientation;
 		string profileName;
 		EcuDefinition ecm;

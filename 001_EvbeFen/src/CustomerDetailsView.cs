@@ -16,15 +16,15 @@ class CustomerDetailsView : HudViewControllerBase
 
 	protected override int LayoutId
 	{
-		get { return 2131427528; }
+		get { return Resource.Layout.list_screen; }
 	}
 
 	protected override int ToolbarId
 	{
-		get { return 2131230982; }
+		get { return Resource.Id.screen_toolbar; }
 	}
 
-	[Bind(2131230852)]
+	[Bind(Resource.Id.item_list)]
 	private ListView ListView { get; set; }
 
 	public Dealer Customer { get; set; }

@@ -34,14 +34,14 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
         {
             LayoutParameters = new Toolbar.LayoutParams((int)GravityFlags.Center)
         };
-        MenuButton.SetImageResource(2131165342);
+        MenuButton.SetImageResource(Resource.Id.ButtonDisableTraction);
         MenuButton.Click += OpenWidgetPicker;
 
         BackButton = new AndroidX.AppCompat.Widget.AppCompatImageButton(Activity, null, 16843563)
         {
             LayoutParameters = new Toolbar.LayoutParams((int)GravityFlags.Center)
         };
-        BackButton.SetImageResource(2131165366);
+        BackButton.SetImageResource(Resource.Id.LayoutMainContent);
         BackButton.Click += OnDoneClicked;
 
         InfoButton = new AndroidX.AppCompat.Widget.AppCompatImageButton(Activity, null, 16843563)

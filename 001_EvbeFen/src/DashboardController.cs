@@ -19,12 +19,12 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
 {
     protected override int ToolbarId
     {
-        get { return 2131230982; }
+        get { return Resource.Id.screen_toolbar; }
     }
 
     protected override int OptionsMenuId
     {
-        get { return 2131558404; }
+        get { return Resource.Menu.live_dashboard_menu; }
     }
 
     #region Private/protected attributes
@@ -300,15 +300,15 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
     {
         // Edit and settings are offered outside the compact state, finish and profile only inside
         // it, so exactly one pair is visible.
-        menu.FindItem(2131230817).SetVisible(!this.IsCompact);
-        menu.FindItem(2131230865).SetVisible(!this.IsCompact);
-        menu.FindItem(2131230812).SetVisible(this.IsCompact);
-        menu.FindItem(2131230896).SetVisible(this.IsCompact);
+        menu.FindItem(Resource.Id.DashboardEdit).SetVisible(!this.IsCompact);
+        menu.FindItem(Resource.Id.DashboardSettings).SetVisible(!this.IsCompact);
+        menu.FindItem(Resource.Id.menu_done).SetVisible(this.IsCompact);
+        menu.FindItem(Resource.Id.DashboardProfile).SetVisible(this.IsCompact);
 
         // Edit and settings are disabled while the controller is busy; finish and profile stay
         // enabled.
-        menu.FindItem(2131230817).SetEnabled(!Controller.IsBusy);
-        menu.FindItem(2131230865).SetEnabled(!Controller.IsBusy);
+        menu.FindItem(Resource.Id.DashboardEdit).SetEnabled(!Controller.IsBusy);
+        menu.FindItem(Resource.Id.DashboardSettings).SetEnabled(!Controller.IsBusy);
 
         return true;
     }
@@ -319,16 +319,16 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
         var id = item.ItemId;
         switch (id)
         {
-            case 2131230817:
+            case Resource.Id.DashboardEdit:
                 BeginEdit();
                 break;
-            case 2131230812:
+            case Resource.Id.menu_done:
                 EndEdit();
                 break;
-            case 2131230865:
+            case Resource.Id.DashboardSettings:
                 OpenSettingsPage();
                 break;
-            case 2131230896:
+            case Resource.Id.DashboardProfile:
                 OpenProfileEditor();
                 break;
 

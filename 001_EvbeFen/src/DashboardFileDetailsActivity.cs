@@ -25,25 +25,25 @@ internal class DashboardFileDetailsActivity : global::PresenterActivity
 		if (IsLaunchRedirected) {
 			return;
 		}
-		this.SetContentView(2131296360);
-		this.SetActionBar(this.FindViewById<global::Android.Widget.Toolbar> (2131165417));
+		this.SetContentView(Resource.Layout.list_activity);
+		this.SetActionBar(this.FindViewById<global::Android.Widget.Toolbar> (Resource.Id.ActionBarToolbar));
 		DashboardPath = Intent.GetStringExtra("DASHBOARD_TYPE");
 		dashboardFile = DashboardFileStore.LoadDashboardFile(DashboardPath);
-		DashboardList = this.FindViewById<global::Android.Widget.ListView> (2131165303);
+		DashboardList = this.FindViewById<global::Android.Widget.ListView> (Resource.Id.ListItems);
 		DashboardList.ItemClick += OnItemClick;
 		FillList();
 	}
 
 	public override bool OnCreateOptionsMenu(global::Android.Views.IMenu menu) {
-		this.MenuInflater.Inflate(2131361793, menu);
+		this.MenuInflater.Inflate(Resource.Menu.files, menu);
 		return base.OnCreateOptionsMenu(menu);
 	}
 
 	public override bool OnOptionsItemSelected(global::Android.Views.IMenuItem item) {
 		int itemId = item.ItemId;
-		if (itemId == 2131165266) {
+		if (itemId == Resource.Id.MenuDeleteFiles) {
 			ShowDeleteDialog();
-		} else if (itemId == 2131165393) {
+		} else if (itemId == Resource.Id.MenuFlashFiles) {
 			ShareDashboard();
 		}
 		// Both handled items still pass through to the base class.

@@ -9,21 +9,21 @@ class DashboardListScreen : HudViewControllerBase
 {
 	protected override int LayoutId
 	{
-		get { return 2131427528; }
+		get { return Resource.Layout.list_screen; }
 	}
 
 	protected override int ToolbarId
 	{
-		get { return 2131230982; }
+		get { return Resource.Id.screen_toolbar; }
 	}
 
 	protected override int OptionsMenuId {
 		get {
-			return 2131558403;
+			return Resource.Menu.dashboard_list_menu;
 		}
 	}
 
-	[Bind(2131230852)]
+	[Bind(Resource.Id.item_list)]
 	ListView ListView { get; set; }
 
 	public event EventHandler SelectionChanged;
@@ -94,7 +94,7 @@ class DashboardListScreen : HudViewControllerBase
 		var id = item.ItemId;
 		var newDashboardFragment = new TextEntryController();
 
-		if (id == 2131230799)
+		if (id == Resource.Id.DashboardNew)
 		{
 			newDashboardFragment.ResultReady += OnNewDashboardNamed;
 

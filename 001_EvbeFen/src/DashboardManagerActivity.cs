@@ -33,14 +33,14 @@ internal class DashboardManagerActivity : PresenterActivity
             return;
         }
 
-        SetContentView(2131296281);
+        SetContentView(Resource.Layout.dashboard_manager);
 
-        var dashboardlist = FindViewById<ListView>(2131165303);
+        var dashboardlist = FindViewById<ListView>(Resource.Id.ListItems);
         dashboardlist.ItemClick += DashboardList_OnItemClick;
 
         UpdateDashboardList();
 
-        var toolbar = FindViewById<Toolbar>(2131165417);
+        var toolbar = FindViewById<Toolbar>(Resource.Id.ActionBarToolbar);
         SetActionBar(toolbar);
     }
 
@@ -97,12 +97,12 @@ internal class DashboardManagerActivity : PresenterActivity
 
         var dashboardListAdapter = new QuickListAdapter(this, _mDashboards);
 
-        FindViewById<ListView>(2131165303).Adapter = dashboardListAdapter;
+        FindViewById<ListView>(Resource.Id.ListItems).Adapter = dashboardListAdapter;
     }
 
     public override bool OnCreateOptionsMenu(IMenu menu)
     {
-        MenuInflater.Inflate(2131361795, menu);
+        MenuInflater.Inflate(Resource.Menu.dashboard_manager_menu, menu);
         return base.OnCreateOptionsMenu(menu);
     }
 
@@ -110,7 +110,7 @@ internal class DashboardManagerActivity : PresenterActivity
     {
         // Identify the chosen menu item
         var itemId = item.ItemId;
-        if (itemId == 2131165257)
+        if (itemId == Resource.Id.MenuCreateDashboard)
         {
             StartActivityOnce(typeof(CreateDashboardActivity), RequestCreateDashboard);
         }

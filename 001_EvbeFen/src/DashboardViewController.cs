@@ -18,38 +18,38 @@ internal class DashboardViewController : BluetoothDeviceActivity
     private static readonly int REQUEST_CODE_ASK_PERMISSIONS = ViewController.AllocateRequestCode();
 
 
-    protected override int LayoutId => 2131427424;
-    protected override int ToolbarId => 2131230982;
-    protected override int OptionsMenuId => 2131558409;
+    protected override int LayoutId => Resource.Layout.dashboard_screen;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
+    protected override int OptionsMenuId => Resource.Menu.dashboard_options;
 
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     private View statusMessageView { get; set; }
 
-    [Bind(2131230856)]
+    [Bind(Resource.Id.logo_image)]
     private ImageView teamLogo { get; set; }
 
-    [Bind(2131230810)]
+    [Bind(Resource.Id.demo_vehicle_text)]
     private TextView demoVehicleText { get; set; }
 
-    [Bind(2131230883)]
+    [Bind(Resource.Id.ecu_button)]
     private Button ecuButton { get; set; }
 
-    [Bind(2131230730)]
+    [Bind(Resource.Id.diagnostics_button)]
     private Button diagnosticsButton { get; set; }
 
-    [Bind(2131230804)]
+    [Bind(Resource.Id.store_map_button)]
     private Button storeMapButton { get; set; }
 
 
-    [Bind(2131230749)]
+    [Bind(Resource.Id.headline_text)]
     private TextView headLineText { get; set; }
 
 
-    [Bind(2131230916)]
+    [Bind(Resource.Id.logging_status)]
     private View loggingStatusView { get; set; }
 
-    [Bind(2131230917)]
+    [Bind(Resource.Id.logging_indicator)]
     private View loggingIndicatorView { get; set; }
 
 
@@ -129,7 +129,7 @@ internal class DashboardViewController : BluetoothDeviceActivity
 
     public override bool OptionsItemSelected(IMenuItem item)
     {
-        if (item.ItemId == 2131230952)
+        if (item.ItemId == Resource.Id.action_settings)
         {
             this.NavigationController.PushViewController(new SettingsScreen(), true);
             return true;

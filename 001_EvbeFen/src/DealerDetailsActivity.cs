@@ -43,12 +43,12 @@ class DealerDetailsActivity : PresenterActivity
 		if (IsLaunchRedirected)
 			return;
 
-		SetContentView(2131296291);
+		SetContentView(Resource.Layout.dealer_details);
 
-		_listView = FindViewById<ListView>(2131165303);
+		_listView = FindViewById<ListView>(Resource.Id.ListItems);
 		_listView.ItemClick += listView_ItemClick;
 
-		SetActionBar(FindViewById<Toolbar>(2131165417));
+		SetActionBar(FindViewById<Toolbar>(Resource.Id.ActionBarToolbar));
 
 		createQuickList();
 	}

@@ -19,12 +19,12 @@ class DealerListScreen : HudViewControllerBase
     private Bitmap dealerLogo;
     private bool isLoading;
 
-    protected override int LayoutId => 2131427372;
-    protected override int ToolbarId => 2131230982;
+    protected override int LayoutId => Resource.Layout.dealer_list_screen;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230852)] private ListView HistoryListView { get; set; }
-    [Bind(2131230856)] private ImageView DealerLogoImageView { get; set; }
-    [Bind(2131230821)] private TextView StatusTextView { get; set; }
+    [Bind(Resource.Id.item_list)] private ListView HistoryListView { get; set; }
+    [Bind(Resource.Id.logo_image)] private ImageView DealerLogoImageView { get; set; }
+    [Bind(Resource.Id.empty_label)] private TextView StatusTextView { get; set; }
     private SampleProcessor Processor { get; set; }
 
     public override void Init()
@@ -67,8 +67,8 @@ class DealerListScreen : HudViewControllerBase
     {
         base.LoadView();
 
-        var listView = (ListView) View.FindViewById<ListView>(2131230852);
-        var footerView = Activity.LayoutInflater.Inflate(2131427368, null);
+        var listView = (ListView) View.FindViewById<ListView>(Resource.Id.item_list);
+        var footerView = Activity.LayoutInflater.Inflate(Resource.Layout.dealer_list_screen_footer, null);
         listView.AddFooterView(footerView);
     }
 

@@ -12,24 +12,24 @@ class DeviceDetailController : HudViewControllerBase
 	private Button _cancelBtn;
 	private BleDevice _selectedDevice;
 
-	protected override int LayoutId => 2131427359;
-	protected override int ToolbarId => 2131230982;
+	protected override int LayoutId => Resource.Layout.device_detail_controller_screen;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-	[Bind(2131230794)]
+	[Bind(Resource.Id.content_view)]
 	private View OverlayLl
 	{
 		get { return _overlayLl; }
 		set { _overlayLl = value; }
 	}
 
-	[Bind(2131230852)]
+	[Bind(Resource.Id.item_list)]
 	private ListView MenuListView
 	{
 		get { return _menuListView; }
 		set { _menuListView = value; }
 	}
 
-	[Bind(2131230831)]
+	[Bind(Resource.Id.remove_device_button)]
 	private Button CancelBtn
 	{
 		get { return _cancelBtn; }

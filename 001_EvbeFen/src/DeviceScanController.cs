@@ -13,17 +13,17 @@ class DeviceScanController : HudViewControllerBase
 	private ListView _menuListView;
 
 
-	protected override int LayoutId => 2131427358;
-	protected override int ToolbarId => 2131230982;
+	protected override int LayoutId => Resource.Layout.device_scan_controller_screen;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-	[Bind(2131230794)]
+	[Bind(Resource.Id.content_view)]
 	private View OverlayLl
 	{
 		get { return _overlayLl; }
 		set { _overlayLl = value; }
 	}
 
-	[Bind(2131230852)]
+	[Bind(Resource.Id.item_list)]
 	private ListView MenuListView
 	{
 		get { return _menuListView; }

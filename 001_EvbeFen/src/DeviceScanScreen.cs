@@ -8,17 +8,17 @@ using EvbeFen.Android.Viewtiful;
 
 internal class DeviceScanScreen : HudViewControllerBase
 {
-    [Bind (2131230794)]
+    [Bind (Resource.Id.content_view)]
     View ActivateView { get; set; }
 
-    [Bind (2131230762)]
+    [Bind (Resource.Id.cancel_button)]
     Button CancelButton { get; set; }
 
     protected override int LayoutId
     {
         get {
             return
-                2131427499;
+                Resource.Layout.device_scan_screen;
         }
     }
 

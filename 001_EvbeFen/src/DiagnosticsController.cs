@@ -8,28 +8,28 @@ using Android.Content;
 
 internal class DiagnosticsController : HudViewControllerBase
 {
-    protected override int LayoutId { get { return 2131427477; } }
-    protected override int ToolbarId { get { return 2131230982; } }
+    protected override int LayoutId { get { return Resource.Layout.diagnostics_controller_screen; } }
+    protected override int ToolbarId { get { return Resource.Id.screen_toolbar; } }
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     private Android.Views.View ContentView { get; set; }
 
-    [Bind(2131230923)]
+    [Bind(Resource.Id.button_read)]
     private Button RefreshButton { get; set; }
 
-    [Bind(2131230731)]
+    [Bind(Resource.Id.button_clear)]
     private Button ClearButton { get; set; }
 
-    [Bind(2131230765)]
+    [Bind(Resource.Id.start_value_label)]
     private TextView StartText { get; set; }
 
-    [Bind(2131230768)]
+    [Bind(Resource.Id.end_value_label)]
     private TextView EndText { get; set; }
 
-    [Bind(2131230985)]
+    [Bind(Resource.Id.low_value_label)]
     private TextView LowText { get; set; }
 
-    [Bind(2131230988)]
+    [Bind(Resource.Id.high_value_label)]
     private TextView HighText { get; set; }
 
     private TcmAdaptationService Session { get; set; }

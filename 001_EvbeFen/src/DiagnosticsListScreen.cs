@@ -9,9 +9,9 @@ internal class DiagnosticsListScreen : HudViewControllerBase
     #endregion Somethingfield
 
     #region Somethingprop
-    protected override int LayoutId { get { return 2131427528; } }
-    protected override int ToolbarId { get { return 2131230982; } }
-    [Bind(2131230852)]
+    protected override int LayoutId { get { return Resource.Layout.list_screen; } }
+    protected override int ToolbarId { get { return Resource.Id.screen_toolbar; } }
+    [Bind(Resource.Id.item_list)]
     private Android.Widget.ListView ListView { get { return menu; } set { menu = value; } }
     #endregion Somethingprop
 
@@ -49,14 +49,14 @@ internal class DiagnosticsListScreen : HudViewControllerBase
         int color = 16842806;
 
         QuickListItem[] source = new[] {
-            new QuickListImageNameValue(2131165370, color, StringTable.GetString(95402), logs, (object)StringTable.GetString(95459)),
-            new QuickListImageNameValue(2131165372, color, StringTable.GetString(97055), perfs, (object)StringTable.GetString(97024)),
-            new QuickListImageNameValue(2131165369, color, StringTable.GetString(97198), dtcs, (object)StringTable.GetString(97013)),
-            new QuickListImageNameValue(2131165368, color, StringTable.GetString(97008), blocks, (object)StringTable.GetString(96607)),
+            new QuickListImageNameValue(Resource.Id.RedValue, color, StringTable.GetString(95402), logs, (object)StringTable.GetString(95459)),
+            new QuickListImageNameValue(Resource.Id.ButtonStart, color, StringTable.GetString(97055), perfs, (object)StringTable.GetString(97024)),
+            new QuickListImageNameValue(Resource.Id.RedSeekBar, color, StringTable.GetString(97198), dtcs, (object)StringTable.GetString(97013)),
+            new QuickListImageNameValue(Resource.Id.RedLabel, color, StringTable.GetString(97008), blocks, (object)StringTable.GetString(96607)),
             new QuickListImageNameValue(2131165374, color, StringTable.GetString(96339), roms, (object)StringTable.GetString(96327)),
             new QuickListImageNameValue(2131165373, color, StringTable.GetString(96323), deletes, (object)StringTable.GetString(96463)),
             new QuickListImageNameValue(2131165375, color, StringTable.GetString(98064), romDumps, (object)StringTable.GetString(98083)),
-            new QuickListImageNameValue(2131165371, color, StringTable.GetString(98162), profiles, (object)StringTable.GetString(98198)),
+            new QuickListImageNameValue(Resource.Id.RemoveImageButton, color, StringTable.GetString(98162), profiles, (object)StringTable.GetString(98198)),
         };
 
         // The adapter is kept in a field so ClickItem can look up the tapped item by position.

@@ -22,8 +22,8 @@ class DtcActivity : PresenterActivity
 		protected override void OnCreateWithState(Bundle savedState)
 		{
 			base.OnCreateWithState(savedState);
-			Activity.SetContentView(2131296292);
-			Activity.SetActionBar(Activity.FindViewById<Toolbar>(2131165417));
+			Activity.SetContentView(Resource.Layout.dtc_screen);
+			Activity.SetActionBar(Activity.FindViewById<Toolbar>(Resource.Id.ActionBarToolbar));
 			Activity.Title = DtcActivity.Session.Entry.FamilyName;
 			RefreshViews();
 		}
@@ -38,14 +38,14 @@ class DtcActivity : PresenterActivity
 
 		public override bool OnCreateOptionsMenu(IMenu menu)
 		{
-			Activity.MenuInflater.Inflate(2131361799, menu);
+			Activity.MenuInflater.Inflate(Resource.Menu.dtc_menu, menu);
 			var result = base.OnCreateOptionsMenu(menu);
 			return result;
 		}
 
 		public override bool OnOptionsItemSelected(IMenuItem item)
 		{
-			if (item.ItemId == 2131165242)
+			if (item.ItemId == Resource.Id.MenuClear)
 			{
 				StartLoading();
 				return true;
@@ -68,7 +68,7 @@ class DtcActivity : PresenterActivity
 				items[index] = new QuickListNameValue(name, description, null);
 			}
 
-			var listView = Activity.FindViewById<ListView>(2131165303);
+			var listView = Activity.FindViewById<ListView>(Resource.Id.ListItems);
 			listView.Adapter = new QuickListAdapter(Activity, items);
 		}
 
@@ -87,7 +87,7 @@ class DtcActivity : PresenterActivity
 				statusText = ResourceText.GetString(844054);
 			}
 
-			var statusView = Activity.FindViewById<TextView>(2131165410);
+			var statusView = Activity.FindViewById<TextView>(Resource.Id.LabelDtcStatus);
 			statusView.Text = (statusText ?? "");
 		}
 

@@ -17,21 +17,21 @@ class DtcDetailScreen : CloudUploadBase
 
 	protected override int LayoutId
 	{
-		get { return 2131427528; }
+		get { return Resource.Layout.list_screen; }
 	}
 
 	protected override int ToolbarId
 	{
-		get { return 2131230982; }
+		get { return Resource.Id.screen_toolbar; }
 	}
 
 	protected override int OptionsMenuId
 	{
-		get { return 2131558401; }
+		get { return Resource.Menu.file_actions; }
 	}
 
-	[EvbeFen.Android.Viewtiful.Bind(2131230852)] ListView mListView { get; set; }
-	[EvbeFen.Android.Viewtiful.Bind(2131230880)] TextView mEmptyView { get; set; }
+	[EvbeFen.Android.Viewtiful.Bind(Resource.Id.item_list)] ListView mListView { get; set; }
+	[EvbeFen.Android.Viewtiful.Bind(Resource.Id.empty_text_view_2)] TextView mEmptyView { get; set; }
 	
 	public override void Init()
 	{
@@ -72,7 +72,7 @@ class DtcDetailScreen : CloudUploadBase
 	public override bool PrepareOptionsMenu(IMenu menu)
 	{
 		// The file options item is hidden whenever the file did not load.
-		menu.FindItem(2131230954).SetVisible(this.dtcsFile != null);
+		menu.FindItem(Resource.Id.menu_share).SetVisible(this.dtcsFile != null);
 		return true;
 	}
 
@@ -80,11 +80,11 @@ class DtcDetailScreen : CloudUploadBase
 	{
 		int itemId = item.ItemId;
 		
-		if (itemId == 2131230954)
+		if (itemId == Resource.Id.menu_share)
 		{
 			ShowFileMenu();
 		}
-		else if (itemId == 2131230809)
+		else if (itemId == Resource.Id.menu_delete)
 		{
 			ConfirmDelete();
 		}

@@ -11,11 +11,11 @@ class DtcListViewController : HudViewControllerBase
 {
     TroubleCodeService.LoadResult[] results;
 
-    [Bind(2131230852)]
+    [Bind(Resource.Id.item_list)]
     ListView list { get; set; }
 
-    protected override int LayoutId => 2131427528;
-    protected override int ToolbarId => 2131230982;
+    protected override int LayoutId => Resource.Layout.list_screen;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
     protected override int OptionsMenuId => 2131558408;
 
     TroubleCodeService session => (TroubleCodeService)SettingsManager.Instance.CurrentSession;

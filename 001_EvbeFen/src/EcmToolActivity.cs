@@ -25,14 +25,14 @@ class EcmToolActivity : PresenterActivity
 		if (IsLaunchRedirected)
 			return;
 
-		SetContentView(2131296314);
+		SetContentView(Resource.Layout.ecm_tool);
 
-		_listView = FindViewById<ListView>(2131165303);
+		_listView = FindViewById<ListView>(Resource.Id.ListItems);
 		_listView.ItemClick += listView_ItemClick;
 
-		_instructionsTextView = FindViewById<TextView>(2131165276);
+		_instructionsTextView = FindViewById<TextView>(Resource.Id.ModuleValuesStatus);
 
-		SetActionBar(FindViewById<Toolbar>(2131165417));
+		SetActionBar(FindViewById<Toolbar>(Resource.Id.ActionBarToolbar));
 
 		var vehicle = LoggingPreferencesManager.Instance;
 

@@ -81,15 +81,15 @@ class EcuConnectActivity: PresenterActivity
 		}
 
 		// Set our view from the "main" layout resource
-		SetContentView (2131296311);
+		SetContentView (Resource.Layout.ecuconnectactivity);
 		
 		// Toolbar will now take on default actionbar characteristics
-		SetActionBar(FindViewById<Android.Widget.Toolbar>(2131165417));
-		LayoutMainContent= FindViewById<Android.Views.View>(2131165366);
-		LabelFirstStart = FindViewById<Android.Widget.TextView>(2131165367);
-		FindViewById<Android.Widget.Button>(2131165333).Click += ToButtonClick;
-		FindViewById<Android.Widget.Button>(2131165193).Click += OnFilesClick;
-		FindViewById<Android.Widget.Button>(2131165261).Click += OnDealerLocatorClick;
+		SetActionBar(FindViewById<Android.Widget.Toolbar>(Resource.Id.ActionBarToolbar));
+		LayoutMainContent= FindViewById<Android.Views.View>(Resource.Id.LayoutMainContent);
+		LabelFirstStart = FindViewById<Android.Widget.TextView>(Resource.Id.LabelFirstStart);
+		FindViewById<Android.Widget.Button>(Resource.Id.ButtonConnect).Click += ToButtonClick;
+		FindViewById<Android.Widget.Button>(Resource.Id.ButtonFiles).Click += OnFilesClick;
+		FindViewById<Android.Widget.Button>(Resource.Id.ButtonDealerLocator).Click += OnDealerLocatorClick;
 		CheckGooglePlayServices ();
 		LoggingPreferencesManager.Instance.Changed += OnSessionChanged;
 	}
@@ -98,7 +98,7 @@ class EcuConnectActivity: PresenterActivity
 		base.OnStart ();
 		// Invisible rather than Gone keeps the layout space reserved, so surrounding views do not
 		// shift when the demo state changes.
-		FindViewById(2131165267).Visibility = LoggingPreferencesManager.Instance.IsDemoVehicle ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Invisible;
+		FindViewById(Resource.Id.LabelDemoMode).Visibility = LoggingPreferencesManager.Instance.IsDemoVehicle ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Invisible;
 		// Returning to this screen releases any loaded device and open session, so every
 		// connection starts from this screen.
 		if(LoggingPreferencesManager.Instance.HasDevice) 
@@ -137,13 +137,13 @@ class EcuConnectActivity: PresenterActivity
 	} 
 	public override bool OnCreateOptionsMenu (Android.Views.IMenu menu)
 	{
-		MenuInflater.Inflate (2131361801, menu);
+		MenuInflater.Inflate (Resource.Menu.ecuconnectactivity, menu);
 		return base.OnCreateOptionsMenu (menu);
 	}
 
 	public override bool OnOptionsItemSelected (Android.Views.IMenuItem item)
 	{
-		if (item.ItemId == 2131165391) 
+		if (item.ItemId == Resource.Id.MenuSettings) 
 		{
 			StartActivityOnce (typeof(SettingsActivity));
 			return true;
@@ -266,7 +266,7 @@ class EcuConnectActivity: PresenterActivity
 	{
 		if (Android.Gms.Common.GoogleApiAvailability.Instance.IsGooglePlayServicesAvailable (this)!=Android.Gms.Common.ConnectionResult.Success) 
 		{
-			FindViewById (2131165261).Visibility = Android.Views.ViewStates.Gone;
+			FindViewById (Resource.Id.ButtonDealerLocator).Visibility = Android.Views.ViewStates.Gone;
 		}
 	}
 	void UpdateViews()

@@ -25,10 +25,10 @@ internal class EcuInfoActivity : PresenterActivity
         {
             return;
         }
-        SetContentView(2131296294);
+        SetContentView(Resource.Layout.ecu_info);
         // An index missing from the intent gives -1, which is passed to the catalog unchecked.
         Ecu = LoggingPreferencesManager.Instance.Catalog.Modules[Intent.GetIntExtra(ResourceText.GetString(843895), -1)];
-        SetActionBar(FindViewById<Android.Widget.Toolbar>(2131165417));
+        SetActionBar(FindViewById<Android.Widget.Toolbar>(Resource.Id.ActionBarToolbar));
         PopulateList();
     }
     protected override void OnStop()
@@ -86,7 +86,7 @@ internal class EcuInfoActivity : PresenterActivity
             }
         }
         items = list.ToArray();
-        FindViewById<Android.Widget.ListView>(2131165303).Adapter = new EvbeFen.Android.QuickListAdapter(this, items);
+        FindViewById<Android.Widget.ListView>(Resource.Id.ListItems).Adapter = new EvbeFen.Android.QuickListAdapter(this, items);
         if (loadDealer)
         {
             // Fire-and-forget: the list is shown at once with the cached rows, and the dealer rows
@@ -169,7 +169,7 @@ internal class EcuInfoActivity : PresenterActivity
             // rows always come after the image rows; a new adapter is set because the array is
             // replaced, not changed in place.
             items = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(items, list));
-            FindViewById<Android.Widget.ListView>(2131165303).Adapter = new EvbeFen.Android.QuickListAdapter(this, items);
+            FindViewById<Android.Widget.ListView>(Resource.Id.ListItems).Adapter = new EvbeFen.Android.QuickListAdapter(this, items);
         }
         catch (System.OperationCanceledException)
         {

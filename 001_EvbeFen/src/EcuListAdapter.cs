@@ -52,10 +52,10 @@ class EcuListAdapter : BaseAdapter<LogEntry2> {
 			view = LayoutInflater.FromContext(context).Inflate(layoutResourceId, null);
 		}
 		LogEntry2 entry = entries[position];
-		TextView ecuText = view.FindViewById<TextView>(2131165272);
+		TextView ecuText = view.FindViewById<TextView>(Resource.Id.paramEcuType);
 		ecuText.Text = entry.Source.EcuType.ToString().ToUpper();
 		ecuText.SetBackgroundColor(GetEcuColor(entry.Source.EcuType));
-		TextView nameText = view.FindViewById<TextView>(2131165350);
+		TextView nameText = view.FindViewById<TextView>(Resource.Id.paramName);
 		nameText.Text = entry.Parameter.Name;
 		// The colour is assigned in both cases because a recycled row may still carry the dark red
 		// of a RaceRom entry.

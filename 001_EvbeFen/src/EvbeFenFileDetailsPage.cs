@@ -16,12 +16,12 @@ internal class EvbeFenFileDetailsPage : HudViewControllerBase
     private TextView errorTextView;
     private string filePath;
     private bool hideOptionsMenu;
-    protected override int LayoutId => 2131427528;
-    protected override int ToolbarId => 2131230982;
-    protected override int OptionsMenuId => 2131558400;
-    [Bind(2131230852)]
+    protected override int LayoutId => Resource.Layout.list_screen;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
+    protected override int OptionsMenuId => Resource.Menu.delete_action;
+    [Bind(Resource.Id.item_list)]
     private ListView InfoListView { get => infoListView; set => infoListView = value; }
-    [Bind(2131230880)]
+    [Bind(Resource.Id.empty_text_view_2)]
     private TextView ErrorTextView { get => errorTextView; set => errorTextView = value; }
     public string FilePath { get => filePath; set => filePath = value; }
     public bool HideOptionsMenu { get => hideOptionsMenu; set => hideOptionsMenu = value; }
@@ -58,7 +58,7 @@ internal class EvbeFenFileDetailsPage : HudViewControllerBase
     public override bool OptionsItemSelected(IMenuItem item)
     {
         int itemId = item.ItemId;
-        if (itemId == 2131230809)
+        if (itemId == Resource.Id.menu_delete)
         {
             ShowDeleteConfirmation();
             return true;

@@ -16,23 +16,23 @@ internal class FileDetailsController : CloudUploadBase {
 
     protected override int LayoutId {
         get {
-            return 2131427528;
+            return Resource.Layout.list_screen;
         }
     }
 
     protected override int ToolbarId {
         get {
-            return 2131230982;
+            return Resource.Id.screen_toolbar;
         }
     }
 
     protected override int OptionsMenuId {
         get {
-            return 2131558401;
+            return Resource.Menu.file_actions;
         }
     }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230852)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.item_list)]
     private Android.Widget.ListView DetailsListView {
         get {
             return mListView;
@@ -43,7 +43,7 @@ internal class FileDetailsController : CloudUploadBase {
         }
     }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230880)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.empty_text_view_2)]
     private Android.Widget.TextView FolderTextView {
         get {
             return mFolderText;
@@ -105,12 +105,12 @@ internal class FileDetailsController : CloudUploadBase {
     public override bool OptionsItemSelected(Android.Views.IMenuItem item) {
         int id = item.ItemId;
 
-        if (id == 2131230809) {
+        if (id == Resource.Id.menu_delete) {
             ShowConfirmDialog();
             return true;
         }
 
-        if (id == 2131230954) {
+        if (id == Resource.Id.menu_share) {
             ShowOptions();
             return true;
         }

@@ -28,27 +28,27 @@ class FileDetailsScreen : CloudUploadBase
 
 	protected override int LayoutId
 	{
-		get { return 2131427528; }
+		get { return Resource.Layout.list_screen; }
 	}
 
 	protected override int ToolbarId
 	{
-		get { return 2131230982; }
+		get { return Resource.Id.screen_toolbar; }
 	}
 
 	protected override int OptionsMenuId
 	{
-		get { return 2131558401; }
+		get { return Resource.Menu.file_actions; }
 	}
 
-	[Bind(2131230852)]
+	[Bind(Resource.Id.item_list)]
 	ListView ListView
 	{
 		get { return listView; }
 		set { listView = value; }
 	}
 
-	[Bind(2131230880)]
+	[Bind(Resource.Id.empty_text_view_2)]
 	TextView TxtEmpty
 	{
 		get { return txtEmpty; }
@@ -92,7 +92,7 @@ class FileDetailsScreen : CloudUploadBase
 
 	public override bool PrepareOptionsMenu(IMenu menu)
 	{
-		menu.FindItem(2131230954).SetVisible(log != null);
+		menu.FindItem(Resource.Id.menu_share).SetVisible(log != null);
 		return true;
 	}
 
@@ -100,10 +100,10 @@ class FileDetailsScreen : CloudUploadBase
 	{
 		int id = item.ItemId;
 
-		if (id == 2131230954)
+		if (id == Resource.Id.menu_share)
 			OnEditLog();
 		else
-		if (id == 2131230809)
+		if (id == Resource.Id.menu_delete)
 			OnDelete();
 
 		return base.OptionsItemSelected(item);

@@ -40,15 +40,15 @@ internal class FileListActivity2 : PresenterActivity {
         }
         protected override void OnCreateWithState(global::Android.OS.Bundle savedInstanceState) {
             base.OnCreateWithState(savedInstanceState);
-            Activity.SetContentView(2131296367);
-            Activity.SetActionBar(Activity.FindViewById<global::Android.Widget.Toolbar>(2131165417));
+            Activity.SetContentView(Resource.Layout.module_values);
+            Activity.SetActionBar(Activity.FindViewById<global::Android.Widget.Toolbar>(Resource.Id.ActionBarToolbar));
             // This extra key differs from the one read in OnPreCreate; both fall back to module 0
             // when the extra is absent.
             var index = Activity.Intent.GetIntExtra(ResourceText.GetString(860176), 0);
             var module = LoggingPreferencesManager.Instance.ActiveRecord.Entries[index];
             Activity.Title = module.Name;
-            listView = Activity.FindViewById<global::Android.Widget.ListView>(2131165303);
-            statusText = Activity.FindViewById<global::Android.Widget.TextView>(2131165276);
+            listView = Activity.FindViewById<global::Android.Widget.ListView>(Resource.Id.ListItems);
+            statusText = Activity.FindViewById<global::Android.Widget.TextView>(Resource.Id.ModuleValuesStatus);
             // Without items there is no adapter, so later value changes and teardown must tolerate
             // a null adapter.
             if (items == null) {

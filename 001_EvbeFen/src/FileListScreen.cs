@@ -23,14 +23,14 @@ internal class FileListScreen : HudViewControllerBase
     /// <summary>
     ///     Gets the layout defined in XML
     /// </summary>
-    protected override int LayoutId => 2131427528;
+    protected override int LayoutId => Resource.Layout.list_screen;
 
     /// <summary>
     ///     Gets the identifier used for the toolbar, if one is in use
     /// </summary>
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230852)]
+    [Bind(Resource.Id.item_list)]
     protected ListView FileList
     {
         get
@@ -44,7 +44,7 @@ internal class FileListScreen : HudViewControllerBase
         }
     }
 
-    [Bind(2131230880)]
+    [Bind(Resource.Id.empty_text_view_2)]
     private TextView EmptyLabel
     {
         get
@@ -58,7 +58,7 @@ internal class FileListScreen : HudViewControllerBase
         }
     }
 
-    [Bind(2131230909)]
+    [Bind(Resource.Id.list_progress_panel)]
     private LinearLayout StatusLayout
     {
         get
@@ -72,7 +72,7 @@ internal class FileListScreen : HudViewControllerBase
         }
     }
 
-    [Bind(2131230910)]
+    [Bind(Resource.Id.list_status_text)]
     private TextView StatusLabel
     {
         get
@@ -121,11 +121,11 @@ internal class FileListScreen : HudViewControllerBase
         public bool OnActionItemClicked(global::Android.Views.ActionMode mode, global::Android.Views.IMenuItem item)
         {
             int itemId = item.ItemId;
-            if (itemId == 2131230809)
+            if (itemId == Resource.Id.menu_delete)
             {
                 this.DeleteCheckedItems();
             }
-            else if (itemId == 2131230954)
+            else if (itemId == Resource.Id.menu_share)
             {
                 this.ShareCheckedItems();
             }
@@ -138,7 +138,7 @@ internal class FileListScreen : HudViewControllerBase
 
         public bool OnCreateActionMode(global::Android.Views.ActionMode mode, global::Android.Views.IMenu menu)
         {
-            mode.MenuInflater.Inflate(2131558401, menu);
+            mode.MenuInflater.Inflate(Resource.Menu.file_actions, menu);
             this.UpdateTitle(mode);
             return true;
         }

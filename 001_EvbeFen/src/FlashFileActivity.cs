@@ -88,10 +88,10 @@ class FlashFileActivity : PresenterActivity
         protected override void OnCreateWithState(Bundle savedInstanceState)
         {
             base.OnCreateWithState(savedInstanceState);
-            ((Android.App.Activity)Activity).SetContentView(2131296261);
-            ((Android.App.Activity)Activity).SetActionBar(((Android.App.Activity)Activity).FindViewById<Toolbar>(2131165417));
-            DetailsList = ((Android.App.Activity)Activity).FindViewById<ListView>(2131165303);
-            MessageView = ((Android.App.Activity)Activity).FindViewById<TextView>(2131165330);
+            ((Android.App.Activity)Activity).SetContentView(Resource.Layout.flash_file_list);
+            ((Android.App.Activity)Activity).SetActionBar(((Android.App.Activity)Activity).FindViewById<Toolbar>(Resource.Id.ActionBarToolbar));
+            DetailsList = ((Android.App.Activity)Activity).FindViewById<ListView>(Resource.Id.ListItems);
+            MessageView = ((Android.App.Activity)Activity).FindViewById<TextView>(Resource.Id.ContentMessage);
             // Any exception while opening or reading the archive switches the screen to the error
             // message; the list is hidden and the message stays visible, so the two views never
             // show together.
@@ -115,7 +115,7 @@ class FlashFileActivity : PresenterActivity
             // When the caller asks to hide the menu, no delete action is offered.
             if (!HideMenu)
             {
-                ((Android.App.Activity)Activity).MenuInflater.Inflate(2131361792, menu);
+                ((Android.App.Activity)Activity).MenuInflater.Inflate(Resource.Menu.flash_files, menu);
             }
             return base.OnCreateOptionsMenu(menu);
         }
@@ -124,7 +124,7 @@ class FlashFileActivity : PresenterActivity
         {
             switch (item.ItemId)
             {
-                case 2131165266:
+                case Resource.Id.MenuDeleteFiles:
                     ConfirmDelete();
                     break;
             }

@@ -118,18 +118,18 @@ class FlashFileActivity2 : PresenterActivity
         {
             base.OnCreateWithState(savedInstanceState);
 
-            Activity.SetContentView(2131296344);
+            Activity.SetContentView(Resource.Layout.flash_file_list_loading);
 
-            Activity.SetActionBar(Activity.FindViewById<Toolbar>(2131165417));
+            Activity.SetActionBar(Activity.FindViewById<Toolbar>(Resource.Id.ActionBarToolbar));
 
             EcuType = (EcuType)Activity.Intent.GetIntExtra(ResourceText.GetString(862348), 0);
 
-            StatusTextView = Activity.FindViewById<TextView>(2131165330);
-            ListView = Activity.FindViewById<ListView>(2131165303);
+            StatusTextView = Activity.FindViewById<TextView>(Resource.Id.ContentMessage);
+            ListView = Activity.FindViewById<ListView>(Resource.Id.ListItems);
 
             //Progress dialog style for showing progress
-            ProgressLinearLayout = Activity.FindViewById<LinearLayout>(2131165360);
-            ProgressTextView = Activity.FindViewById<TextView>(2131165401);
+            ProgressLinearLayout = Activity.FindViewById<LinearLayout>(Resource.Id.LoadingLayout);
+            ProgressTextView = Activity.FindViewById<TextView>(Resource.Id.ProgressStatus);
 
             if (Activity.IsFreshStart)
             {

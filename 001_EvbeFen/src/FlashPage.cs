@@ -27,25 +27,25 @@ class FlashPage : HudViewControllerBase
     bool warningHidden;
     PromptDialog pendingPrompt;
 
-    protected override int LayoutId => 2131427504;
-    protected override int ToolbarId => 2131230982;
+    protected override int LayoutId => Resource.Layout.flash_page;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     View BoundsView { get; set; }
 
-    [Bind(2131230963)]
+    [Bind(Resource.Id.status_text)]
     TextView StatusText { get; set; }
 
-    [Bind(2131230908)]
+    [Bind(Resource.Id.status_progress)]
     CircularProgressBar ProgressRing { get; set; }
 
-    [Bind(2131230907)]
+    [Bind(Resource.Id.flash_button)]
     Button CancelButton { get; set; }
 
-    [Bind(2131230836)]
+    [Bind(Resource.Id.flash_description_text)]
     TextView DescriptionText { get; set; }
 
-    [Bind(2131230813)]
+    [Bind(Resource.Id.flash_warning_text)]
     TextView WarningText { get; set; }
 
     bool isUpdateMode;
@@ -86,7 +86,7 @@ class FlashPage : HudViewControllerBase
         InsetsExtensions.SetInsetsPadding(BoundsView, ViewFlags.Left | ViewFlags.Right | ViewFlags.Selectable);
 
         CancelButton.Text = IsUpdateMode ? StringTable.GetString(110229) : StringTable.GetString(110536);
-        ProgressRing.BarTrackColor = ThemeResolver.ResolveColor(Theme, 2130903328);
+        ProgressRing.BarTrackColor = ThemeResolver.ResolveColor(Theme, Resource.Attribute.progressTrackColor);
         ProgressRing.Value = 0;
         ProgressRing.IsIndeterminate = true;
         StatusText.Text = StringTable.GetString(110254);

@@ -40,13 +40,13 @@ class FuelPumpMainActivity : PresenterActivity
         {
             base.OnCreateWithState(savedInstanceState);
 
-            Activity.SetContentView(2131296317);
-            singlePollButton = Activity.FindViewById<Button>(2131165385);
-            continuousPollButton = Activity.FindViewById<Button>(2131165386);
-            unknownSourceButton = Activity.FindViewById<Button>(2131165314);
-            liveSourceButton = Activity.FindViewById<Button>(2131165312);
-            loggedSourceButton = Activity.FindViewById<Button>(2131165313);
-            simulatedSourceButton = Activity.FindViewById<Button>(2131165310);
+            Activity.SetContentView(Resource.Layout.fuel_pump_main);
+            singlePollButton = Activity.FindViewById<Button>(Resource.Id.ButtonPollSingle);
+            continuousPollButton = Activity.FindViewById<Button>(Resource.Id.ButtonPollContinuous);
+            unknownSourceButton = Activity.FindViewById<Button>(Resource.Id.ButtonSourceUnknown);
+            liveSourceButton = Activity.FindViewById<Button>(Resource.Id.ButtonSourceLive);
+            loggedSourceButton = Activity.FindViewById<Button>(Resource.Id.ButtonSourceLogged);
+            simulatedSourceButton = Activity.FindViewById<Button>(Resource.Id.ButtonSourceSimulated);
 
             singlePollButton.Click += OnSinglePollClick;
             continuousPollButton.Click += OnContinuousPollClick;
@@ -55,7 +55,7 @@ class FuelPumpMainActivity : PresenterActivity
             loggedSourceButton.Click += OnLoggedSourceClick;
             simulatedSourceButton.Click += OnSimulatedSourceClick;
 
-            Activity.SetActionBar(Activity.FindViewById<global::Android.Widget.Toolbar>(2131165417));
+            Activity.SetActionBar(Activity.FindViewById<global::Android.Widget.Toolbar>(Resource.Id.ActionBarToolbar));
 
             // A null device casts to null and takes the placeholder branch below. A device of
             // another type makes this cast throw.
@@ -74,8 +74,8 @@ class FuelPumpMainActivity : PresenterActivity
             {
                 // No device: the main content is hidden and the placeholder view is shown in its
                 // place.
-                Activity.FindViewById(2131165252).Visibility = global::Android.Views.ViewStates.Gone;
-                Activity.FindViewById(2131165276).Visibility = global::Android.Views.ViewStates.Visible;
+                Activity.FindViewById(Resource.Id.FuelPumpContent).Visibility = global::Android.Views.ViewStates.Gone;
+                Activity.FindViewById(Resource.Id.ModuleValuesStatus).Visibility = global::Android.Views.ViewStates.Visible;
             }
         }
 

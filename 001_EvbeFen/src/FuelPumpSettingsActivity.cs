@@ -31,14 +31,14 @@ class FuelPumpSettingsActivity : PresenterActivity
         {
             base.OnCreateWithState(savedInstanceState);
 
-            Activity.SetContentView(2131296313);
-            singlePollButton = Activity.FindViewById<Button>(2131165342);
-            continuousPollButton = Activity.FindViewById<Button>(2131165344);
+            Activity.SetContentView(Resource.Layout.fuel_pump_settings);
+            singlePollButton = Activity.FindViewById<Button>(Resource.Id.ButtonDisableTraction);
+            continuousPollButton = Activity.FindViewById<Button>(Resource.Id.ButtonEnableTraction);
 
             singlePollButton.Click += OnSinglePollClick;
             continuousPollButton.Click += OnContinuousPollClick;
 
-            Activity.SetActionBar(Activity.FindViewById<global::Android.Widget.Toolbar>(2131165417));
+            Activity.SetActionBar(Activity.FindViewById<global::Android.Widget.Toolbar>(Resource.Id.ActionBarToolbar));
 
             // A null device casts to null and shows the placeholder. A device that is not a
             // ValueMonitor makes this cast throw.
@@ -56,8 +56,8 @@ class FuelPumpSettingsActivity : PresenterActivity
             else
             {
                 // No device: the main content is hidden and the placeholder view is shown.
-                Activity.FindViewById(2131165252).Visibility = global::Android.Views.ViewStates.Gone;
-                Activity.FindViewById(2131165276).Visibility = global::Android.Views.ViewStates.Visible;
+                Activity.FindViewById(Resource.Id.FuelPumpContent).Visibility = global::Android.Views.ViewStates.Gone;
+                Activity.FindViewById(Resource.Id.ModuleValuesStatus).Visibility = global::Android.Views.ViewStates.Visible;
             }
         }
 

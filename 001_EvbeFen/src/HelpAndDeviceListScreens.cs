@@ -17,11 +17,11 @@ internal class HelpScreen : HudViewControllerBase
 	private Android.Views.View contentView;
 	private Android.Widget.Button actionButton;
 
-	protected override int LayoutId => 2131427356;
+	protected override int LayoutId => Resource.Layout.help_screen;
 
-	protected override int ToolbarId => 2131230982;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-	[Bind(2131230794)]
+	[Bind(Resource.Id.content_view)]
 	private Android.Views.View ContentView
 	{
 		get
@@ -34,7 +34,7 @@ internal class HelpScreen : HudViewControllerBase
 		}
 	}
 
-	[Bind(2131230740)]
+	[Bind(Resource.Id.action_button)]
 	private Android.Widget.Button ActionButton
 	{
 		get
@@ -129,13 +129,13 @@ internal class DeviceListScreen : HudViewControllerBase
 	private Android.Widget.ListView deviceListView;
 	private Android.Widget.TextView emptyTextView;
 
-	protected override int LayoutId => 2131427528;
+	protected override int LayoutId => Resource.Layout.list_screen;
 
-	protected override int ToolbarId => 2131230982;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-	protected override int OptionsMenuId => 2131558410;
+	protected override int OptionsMenuId => Resource.Menu.device_scan_menu;
 
-	[Bind(2131230852)]
+	[Bind(Resource.Id.item_list)]
 	private Android.Widget.ListView DeviceListView
 	{
 		get
@@ -148,7 +148,7 @@ internal class DeviceListScreen : HudViewControllerBase
 		}
 	}
 
-	[Bind(2131230880)]
+	[Bind(Resource.Id.empty_text_view_2)]
 	private Android.Widget.TextView EmptyTextView
 	{
 		get
@@ -244,7 +244,7 @@ internal class DeviceListScreen : HudViewControllerBase
 
 	public override bool PrepareOptionsMenu(IMenu menu)
 	{
-		menu.FindItem(2131230724).SetVisible(this.SupportsDeviceList);
+		menu.FindItem(Resource.Id.menu_scan).SetVisible(this.SupportsDeviceList);
 		return true;
 	}
 
@@ -254,7 +254,7 @@ internal class DeviceListScreen : HudViewControllerBase
 		// RequestScan runs before the item id is checked, so it starts for every selected menu
 		// item.
 		this.RequestScan();
-		if (itemId != 2131230724)
+		if (itemId != Resource.Id.menu_scan)
 		{
 			return base.OptionsItemSelected(item);
 		}

@@ -43,20 +43,20 @@ class HomeScreen : NavigationActivity
     string pendingMode;
     bool requestingPermissions;
 
-    protected override int LayoutId => 2131427492;
+    protected override int LayoutId => Resource.Layout.home_screen;
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     View ContentView { get; set; }
 
-    [Bind(2131230825)]
+    [Bind(Resource.Id.primary_mode_button)]
     Button PrimaryModeButton { get; set; }
 
-    [Bind(2131230824)]
+    [Bind(Resource.Id.secondary_mode_button)]
     Button SecondaryModeButton { get; set; }
 
-    [Bind(2131230762)]
+    [Bind(Resource.Id.cancel_button)]
     Button NavigationButton { get; set; }
 
     public override void ViewDidLoad()

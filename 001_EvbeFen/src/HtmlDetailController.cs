@@ -15,21 +15,21 @@ class HtmlDetailController : HudViewControllerBase
 
     protected override int LayoutId
     {
-        get { return 2131427539; }
+        get { return Resource.Layout.html_detail_controller_screen; }
     }
 
     protected override int ToolbarId
     {
-        get { return 2131230982; }
+        get { return Resource.Id.screen_toolbar; }
     }
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     Android.Views.View Tabletop { get; set; }
 
-    [Bind(2131230976)]
+    [Bind(Resource.Id.about_label)]
     TextView DisclaimerText { get; set; }
 
-    [Bind(2131230811)]
+    [Bind(Resource.Id.disclaimer_ok_button)]
     Button DisclaimerOkButton { get; set; }
 
     public string HtmlContent { get; set; }

@@ -9,14 +9,14 @@ internal abstract class InputDialogActivity : PresenterActivity
     {
         if (Intent.GetBooleanExtra(ResourceText.GetString(853939), false))
         {
-            MenuInflater.Inflate(2131361805, menu);
+            MenuInflater.Inflate(Resource.Menu.widget_editor_menu, menu);
         }
         return base.OnCreateOptionsMenu(menu);
     }
 
     public override bool OnOptionsItemSelected(IMenuItem item)
     {
-        if (item.ItemId == 2131165269)
+        if (item.ItemId == Resource.Id.WidgetEditorClose)
         {
             // The opener receives Ok whenever this close button is used.
             SetResult(Result.Ok);

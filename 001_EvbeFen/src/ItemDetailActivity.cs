@@ -54,9 +54,9 @@ class ItemDetailActivity : PresenterActivity
 			return;
 		}
 
-		SetContentView(2131296360);
+		SetContentView(Resource.Layout.list_activity);
 
-		SetActionBar(FindViewById<Android.Widget.Toolbar>(2131165417));
+		SetActionBar(FindViewById<Android.Widget.Toolbar>(Resource.Id.ActionBarToolbar));
 
 		// Title text comes from the intent extra; a missing extra leaves the title null.
 		Title = Intent.GetStringExtra(ResourceText.GetString(867592));
@@ -64,9 +64,9 @@ class ItemDetailActivity : PresenterActivity
 		// Falls back to 0 when the extra is absent.
 		Indicator = (Severity)(byte)Intent.GetIntExtra(ResourceText.GetString(867614), 0);
 
-		main_listview = FindViewById<ListView>(2131165303);
+		main_listview = FindViewById<ListView>(Resource.Id.ListItems);
 
-		status_text = FindViewById<Android.Widget.TextView>(2131165330);
+		status_text = FindViewById<Android.Widget.TextView>(Resource.Id.ContentMessage);
 
 		Connection = (MalfunctionIndicatorMonitor)LoggingPreferencesManager.Instance.Device;
 		// Without a device, empty results and the inactive state show the disconnected message.
@@ -109,14 +109,14 @@ class ItemDetailActivity : PresenterActivity
 		// Button_ClearFaultsClicked.
 		if (!MalfunctionIndicatorMonitor.IsStatusOnly(Indicator) && Connection != null)
 		{
-			MenuInflater.Inflate(2131361803, menu);
+			MenuInflater.Inflate(Resource.Menu.clear_menu, menu);
 		}
 		return base.OnCreateOptionsMenu(menu);
 	}
 
 	public override bool OnOptionsItemSelected(IMenuItem item)
 	{
-		if (item.ItemId == 2131165242)
+		if (item.ItemId == Resource.Id.MenuClear)
 		{
 			Button_ClearFaultsClicked();
 			return true;

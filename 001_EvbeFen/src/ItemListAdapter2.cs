@@ -60,10 +60,10 @@ internal class ItemListAdapter2 : Android.Widget.BaseAdapter<LogParamEntry>, ICo
                 Android.Views.View v = convertView;
                 if (convertView == null)
                 {
-                    v = Android.Views.LayoutInflater.FromContext(this.context).Inflate(2131427371, null);
+                    v = Android.Views.LayoutInflater.FromContext(this.context).Inflate(Resource.Layout.item_switch_row, null);
                 }
                 view = v;
-                Google.Android.Material.MaterialSwitch.MaterialSwitch materialSwitch = view.FindViewById<Google.Android.Material.MaterialSwitch.MaterialSwitch>(2131230965);
+                Google.Android.Material.MaterialSwitch.MaterialSwitch materialSwitch = view.FindViewById<Google.Android.Material.MaterialSwitch.MaterialSwitch>(Resource.Id.item_switch);
                 materialSwitch.Text = datum.Name;
                 // Unhook before setting Checked, so setting the state of a recycled switch does
                 // not fire the handler and overwrite the entry with the old row's value.
@@ -78,15 +78,15 @@ internal class ItemListAdapter2 : Android.Widget.BaseAdapter<LogParamEntry>, ICo
                 Android.Views.View v2 = convertView;
                 if (convertView == null)
                 {
-                    v2 = Android.Views.LayoutInflater.FromContext(this.context).Inflate(2131427370, null);
+                    v2 = Android.Views.LayoutInflater.FromContext(this.context).Inflate(Resource.Layout.item_slider_row, null);
                 }
                 view = v2;
-                view.FindViewById<Android.Widget.TextView>(2131230877).Text = datum.Descriptor.Description;
-                Google.Android.Material.Slider.Slider slider = view.FindViewById<Google.Android.Material.Slider.Slider>(2131230958);
+                view.FindViewById<Android.Widget.TextView>(Resource.Id.item_description).Text = datum.Descriptor.Description;
+                Google.Android.Material.Slider.Slider slider = view.FindViewById<Google.Android.Material.Slider.Slider>(Resource.Id.value_slider);
                 slider.ValueFrom = datum.Descriptor.RangeFrom;
                 slider.ValueTo = datum.Descriptor.RangeTo;
-                view.FindViewById<Android.Widget.TextView>(2131230886).Text = datum.Name;
-                view.FindViewById<Android.Widget.TextView>(2131230881).Text = datum.Descriptor.Unit;
+                view.FindViewById<Android.Widget.TextView>(Resource.Id.LogRowName).Text = datum.Name;
+                view.FindViewById<Android.Widget.TextView>(Resource.Id.item_unit).Text = datum.Descriptor.Unit;
                 // Clamps Scale into the descriptor range before assigning it. For example, with
                 // range 0 to 100, a Scale of 120 shows as 100 and -5 shows as 0. The entry itself
                 // keeps its stored value until the user moves the slider.
@@ -118,13 +118,13 @@ internal class ItemListAdapter2 : Android.Widget.BaseAdapter<LogParamEntry>, ICo
                 Android.Views.View v3 = convertView;
                 if (convertView == null)
                 {
-                    v3 = Android.Views.LayoutInflater.FromContext(this.context).Inflate(2131427369, null);
+                    v3 = Android.Views.LayoutInflater.FromContext(this.context).Inflate(Resource.Layout.item_stepper_row, null);
                 }
                 view = v3;
-                Android.Widget.Button increaseButton = view.FindViewById<Android.Widget.Button>(2131230845);
-                Android.Widget.Button decreaseButton = view.FindViewById<Android.Widget.Button>(2131230805);
-                view.FindViewById<Android.Widget.TextView>(2131230994).Text = ((int)datum.Scale).ToString();
-                view.FindViewById<Android.Widget.TextView>(2131230886).Text = datum.Name;
+                Android.Widget.Button increaseButton = view.FindViewById<Android.Widget.Button>(Resource.Id.item_increase_button);
+                Android.Widget.Button decreaseButton = view.FindViewById<Android.Widget.Button>(Resource.Id.item_decrease_button);
+                view.FindViewById<Android.Widget.TextView>(Resource.Id.value_label).Text = ((int)datum.Scale).ToString();
+                view.FindViewById<Android.Widget.TextView>(Resource.Id.LogRowName).Text = datum.Name;
                 increaseButton.Tag = position;
                 decreaseButton.Tag = position;
                 // As with the slider, click handlers are attached once per inflated row and find
@@ -154,10 +154,10 @@ internal class ItemListAdapter2 : Android.Widget.BaseAdapter<LogParamEntry>, ICo
                 Android.Views.View v6 = convertView;
                 if (convertView == null)
                 {
-                    v6 = Android.Views.LayoutInflater.FromContext(this.context).Inflate(2131427367, null);
+                    v6 = Android.Views.LayoutInflater.FromContext(this.context).Inflate(Resource.Layout.item_button_row, null);
                 }
                 view = v6;
-                var textView = view.FindViewById<Android.Widget.Button>(2131230750);
+                var textView = view.FindViewById<Android.Widget.Button>(Resource.Id.primary_button);
                 textView.Text = datum.Name;
                 textView.Tag = position;
                 if (convertView == null)
@@ -274,7 +274,7 @@ internal class ItemListAdapter2 : Android.Widget.BaseAdapter<LogParamEntry>, ICo
         // Updates the label in place instead of rebinding the list. This relies on the button's
         // parent being the view that holds the value label.
         Android.Views.View row = (Android.Views.View)button.Parent;
-        row.FindViewById<Android.Widget.TextView>(2131230994).Text = value.ToString();
+        row.FindViewById<Android.Widget.TextView>(Resource.Id.value_label).Text = value.ToString();
     }
     private void OnDecreaseClick(object sender, System.EventArgs e)
     {
@@ -297,7 +297,7 @@ internal class ItemListAdapter2 : Android.Widget.BaseAdapter<LogParamEntry>, ICo
             handler(this, entry);
         }
         Android.Views.View row = (Android.Views.View)button.Parent;
-        row.FindViewById<Android.Widget.TextView>(2131230994).Text = value.ToString();
+        row.FindViewById<Android.Widget.TextView>(Resource.Id.value_label).Text = value.ToString();
     }
     private void OnButtonTouch(object sender, Android.Views.View.TouchEventArgs e)
     {

@@ -14,7 +14,7 @@ using EvbeFen.Android.Viewtiful;
 /// not on every reappearance, and again after a reset from the menu.
 /// </summary>
 internal class ItemListController : HudViewControllerBase
-  {protected override int LayoutId { get { return 2131427528; } }protected override int ToolbarId { get { return 2131230982; } }protected override int OptionsMenuId { get { return 2131558411; } }[Bind(2131230852)]ListView list { get; set; }QuickListItem[] items; TcmAdaptationService session { get; set; }public override void Init()
+  {protected override int LayoutId { get { return Resource.Layout.list_screen; } }protected override int ToolbarId { get { return Resource.Id.screen_toolbar; } }protected override int OptionsMenuId { get { return Resource.Menu.status_reset_menu; } }[Bind(Resource.Id.item_list)]ListView list { get; set; }QuickListItem[] items; TcmAdaptationService session { get; set; }public override void Init()
     {base.Init();Title = "Measurement Variables";session = (TcmAdaptationService)SettingsManager.Instance.CurrentSession;}public override void ViewDidLoad()
     {base.ViewDidLoad();InsetsExtensions.SetInsetsPadding(list, ViewFlags.Focusable | ViewFlags.Clickable | ViewFlags.Selectable);if (items != null)
       {
@@ -49,7 +49,7 @@ internal class ItemListController : HudViewControllerBase
         // items keeps whatever the last good read left in it.
         HideHud();}catch (Exception e)
       {ShowError(e.Message);}}public override bool OptionsItemSelected(IMenuItem menuItem)
-    {if (menuItem.ItemId == 2131230785)
+    {if (menuItem.ItemId == Resource.Id.menu_reset)
       {TaskExtensions.Forget(confirmSettings());return true;
       }return base.OptionsItemSelected(menuItem);
     }async Task confirmSettings()

@@ -68,7 +68,7 @@ internal class ItemListFragment : HudViewControllerBase
 
   /// </value>
 
-  protected override int LayoutId => 2131427536;
+  protected override int LayoutId => Resource.Layout.item_list_fragment_screen;
 
 
 
@@ -84,7 +84,7 @@ internal class ItemListFragment : HudViewControllerBase
 
   /// </value>
 
-  protected override int ToolbarId => 2131230982;
+  protected override int ToolbarId => Resource.Id.screen_toolbar;
 
 
 
@@ -100,7 +100,7 @@ internal class ItemListFragment : HudViewControllerBase
 
   /// </value>
 
-  [Bind(2131230852)]
+  [Bind(Resource.Id.item_list)]
 
   private ListView TablesListView
   {
@@ -125,7 +125,7 @@ internal class ItemListFragment : HudViewControllerBase
 
   /// </value>
 
-  [Bind(2131230821)]
+  [Bind(Resource.Id.empty_label)]
 
   private TextView NoDataView
   {

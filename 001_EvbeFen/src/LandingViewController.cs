@@ -4,12 +4,12 @@ using EvbeFen.Android.Viewtiful;
 
 class LandingViewController : HudViewControllerBase
 {
-	[Bind(2131230794)]
+	[Bind(Resource.Id.content_view)]
 	View introImage { get; set; }
-	[Bind(2131230795)]
+	[Bind(Resource.Id.continue_button)]
 	Button continueButton { get; set; }
-	protected override int LayoutId => 2131427480;
-	protected override int ToolbarId => 2131230982;
+	protected override int LayoutId => Resource.Layout.landing_view_controller_screen;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
 
 	public override void Init()
 	{

@@ -50,23 +50,23 @@ class LaunchControlActivity2 : PresenterActivity
         // events are subscribed.
         if (IsLaunchRedirected) { return; }
 
-        SetContentView(2131296306);
+        SetContentView(Resource.Layout.launch_control2);
 
         // init all views in layout
-        SetActionBar(FindViewById<Toolbar>(2131165417));
-        _lctvTriggerPoint = FindViewById <TextView> (2131165380);
-        _lcsbTriggerPoint = FindViewById<SeekBar>(2131165381);
+        SetActionBar(FindViewById<Toolbar>(Resource.Id.ActionBarToolbar));
+        _lctvTriggerPoint = FindViewById <TextView> (Resource.Id.TriggerLabel);
+        _lcsbTriggerPoint = FindViewById<SeekBar>(Resource.Id.TriggerSeekBar);
         _lcsbMaxInput = new SeekBar[] {
-            FindViewById<SeekBar>(2131165202),
-            FindViewById<SeekBar>(2131165204),
-            FindViewById<SeekBar>(2131165206),
-            FindViewById<SeekBar>(2131165208),
+            FindViewById<SeekBar>(Resource.Id.InputSeekBar1),
+            FindViewById<SeekBar>(Resource.Id.InputSeekBar2),
+            FindViewById<SeekBar>(Resource.Id.InputSeekBar3),
+            FindViewById<SeekBar>(Resource.Id.InputSeekBar4),
         };
         _lctvMaxInput = new TextView[] {
-            FindViewById<TextView>(2131165201),
-            FindViewById<TextView>(2131165203),
-            FindViewById<TextView>(2131165205),
-            FindViewById<TextView>(2131165207),
+            FindViewById<TextView>(Resource.Id.InputLabel1),
+            FindViewById<TextView>(Resource.Id.InputLabel2),
+            FindViewById<TextView>(Resource.Id.InputLabel3),
+            FindViewById<TextView>(Resource.Id.InputLabel4),
         };
 
         // init value change callback
@@ -226,7 +226,7 @@ class LaunchControlActivity2 : PresenterActivity
             LCUpdateSeekBar(tv, selected);
         }
 
-        Android.Views.View multiInputView = FindViewById<Android.Views.View>(2131165379);
+        Android.Views.View multiInputView = FindViewById<Android.Views.View>(Resource.Id.LayoutMultiInput);
         if (multiInputView != null)
         {
             // The container with id 2131165379 is only shown for three or more inputs; the null
@@ -301,7 +301,7 @@ class LaunchControlActivity2 : PresenterActivity
     /// </summary>
     void UpdateGUI_OnDeviceConnected()
     {
-        FindViewById<TextView>(2131165276).Text = "";
+        FindViewById<TextView>(Resource.Id.ModuleValuesStatus).Text = "";
     }
 
     /// <summary>
@@ -309,7 +309,7 @@ class LaunchControlActivity2 : PresenterActivity
     /// </summary>
     void UpdateGUI_OnDeviceUnavailable()
     {
-        FindViewById<TextView>(2131165276).Text = ResourceText.GetString(844184);
+        FindViewById<TextView>(Resource.Id.ModuleValuesStatus).Text = ResourceText.GetString(844184);
     }
 
     void ControlMaxInputValue(int position, SeekBar sb)

@@ -8,15 +8,15 @@ internal class LoadPageView : BluetoothDeviceActivity {
     private Android.Widget.Button exportButton;
     protected override int LayoutId {
         get {
-            return 2131427538;
+            return Resource.Layout.load_page_view;
         }
     }
     protected override int ToolbarId {
         get {
-            return 2131230982;
+            return Resource.Id.screen_toolbar;
         }
     }
-    [EvbeFen.Android.Viewtiful.Bind(2131230794)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.content_view)]
     private Android.Views.View ProgressLayout {
         get {
             return progressLayout;
@@ -25,7 +25,7 @@ internal class LoadPageView : BluetoothDeviceActivity {
             progressLayout = value;
         }
     }
-    [EvbeFen.Android.Viewtiful.Bind(2131230928)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.message_view)]
     private Android.Widget.TextView MessageView {
         get {
             return messageView;
@@ -34,7 +34,7 @@ internal class LoadPageView : BluetoothDeviceActivity {
             messageView = value;
         }
     }
-    [EvbeFen.Android.Viewtiful.Bind(2131230934)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.load_button)]
     private Android.Widget.Button LoadButton {
         get {
             return loadButton;
@@ -43,7 +43,7 @@ internal class LoadPageView : BluetoothDeviceActivity {
             loadButton = value;
         }
     }
-    [EvbeFen.Android.Viewtiful.Bind(2131230949)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.export_button)]
     private Android.Widget.Button ExportButton {
         get {
             return exportButton;

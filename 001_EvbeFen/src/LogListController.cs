@@ -31,13 +31,13 @@ internal class LogListController : CloudUploadBase {
 
   protected override int LayoutId {
     get {
-      return 2131427528;
+      return Resource.Layout.list_screen;
     }
   }
 
   protected override int ToolbarId {
     get {
-      return 2131230982;
+      return Resource.Id.screen_toolbar;
     }
   }
 
@@ -50,7 +50,7 @@ internal class LogListController : CloudUploadBase {
     }
   }
 
-  [Bind(2131230852)]
+  [Bind(Resource.Id.item_list)]
   private ListView LogListView {
     get {
       return logListView;
@@ -60,7 +60,7 @@ internal class LogListController : CloudUploadBase {
     }
   }
 
-  [Bind(2131230880)]
+  [Bind(Resource.Id.empty_text_view_2)]
   private TextView EmptyTextView {
     get {
       return emptyTextView;
@@ -70,7 +70,7 @@ internal class LogListController : CloudUploadBase {
     }
   }
 
-  [Bind(2131230909)]
+  [Bind(Resource.Id.list_progress_panel)]
   private LinearLayout ProgressLayout {
     get {
       return progressLayout;
@@ -80,7 +80,7 @@ internal class LogListController : CloudUploadBase {
     }
   }
 
-  [Bind(2131230910)]
+  [Bind(Resource.Id.list_status_text)]
   private TextView StatusTextView {
     get {
       return statusTextView;
@@ -192,7 +192,7 @@ internal class LogListController : CloudUploadBase {
 
   private void SetSubtitle(string text, bool isError = false)
   {
-    Color color = ThemeResolver.ResolveColor(Theme, isError ? 2130903297 : 16842808);
+    Color color = ThemeResolver.ResolveColor(Theme, isError ? Resource.Attribute.warningTextColor : 16842808);
     SpannableString subtitle = new SpannableString(text);
     // The span covers the whole text. An empty text gives a zero-length span.
     subtitle.SetSpan(new ForegroundColorSpan(color), 0, text.Length, 0);
@@ -344,10 +344,10 @@ internal class LogListController : CloudUploadBase {
 
       switch (itemId)
       {
-        case 2131230954:
+        case Resource.Id.menu_share:
           ShareSelected();
           break;
-        case 2131230809:
+        case Resource.Id.menu_delete:
           DeleteSelected();
           break;
       }
@@ -364,14 +364,14 @@ internal class LogListController : CloudUploadBase {
       {
         case FileKind.Rom:
         case FileKind.LogProfile:
-          mode.MenuInflater.Inflate(2131558400, menu);
+          mode.MenuInflater.Inflate(Resource.Menu.delete_action, menu);
           break;
         case FileKind.Log:
         case FileKind.Perf:
         case FileKind.Dtcs:
         case FileKind.RomDump:
         case FileKind.Delete2:
-          mode.MenuInflater.Inflate(2131558401, menu);
+          mode.MenuInflater.Inflate(Resource.Menu.file_actions, menu);
           break;
       }
       UpdateTitle(mode);

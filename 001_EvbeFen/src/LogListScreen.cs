@@ -36,13 +36,13 @@ internal class LogListScreen : LocationLoggerBase<LogSessionController>
 
 	private Android.Widget.Button flushButton;
 
-	protected override int LayoutId => 2131427381;
+	protected override int LayoutId => Resource.Layout.live_log;
 
-	protected override int ToolbarId => 2131230982;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-	protected override int OptionsMenuId => 2131558405;
+	protected override int OptionsMenuId => Resource.Menu.live_log_menu;
 
-	[Bind(2131230852)]
+	[Bind(Resource.Id.item_list)]
 	private Android.Widget.ListView ParamList
 	{
 		get
@@ -55,7 +55,7 @@ internal class LogListScreen : LocationLoggerBase<LogSessionController>
 		}
 	}
 
-	[Bind(2131230803)]
+	[Bind(Resource.Id.LogFlushLayout)]
 	private Android.Widget.LinearLayout FlushLayout
 	{
 		get
@@ -68,7 +68,7 @@ internal class LogListScreen : LocationLoggerBase<LogSessionController>
 		}
 	}
 
-	[Bind(2131230723)]
+	[Bind(Resource.Id.LogLoading)]
 	private Android.Widget.ProgressBar LoadingProgress
 	{
 		get
@@ -81,7 +81,7 @@ internal class LogListScreen : LocationLoggerBase<LogSessionController>
 		}
 	}
 
-	[Bind(2131230963)]
+	[Bind(Resource.Id.status_text)]
 	private Android.Widget.TextView GpsStatusText
 	{
 		get
@@ -94,7 +94,7 @@ internal class LogListScreen : LocationLoggerBase<LogSessionController>
 		}
 	}
 
-	[Bind(2131230854)]
+	[Bind(Resource.Id.LogCount)]
 	private Android.Widget.TextView CountText
 	{
 		get
@@ -107,7 +107,7 @@ internal class LogListScreen : LocationLoggerBase<LogSessionController>
 		}
 	}
 
-	[Bind(2131230962)]
+	[Bind(Resource.Id.LogStartStop)]
 	private Android.Widget.Button StartStopButton
 	{
 		get
@@ -120,7 +120,7 @@ internal class LogListScreen : LocationLoggerBase<LogSessionController>
 		}
 	}
 
-	[Bind(2131230725)]
+	[Bind(Resource.Id.LogAddMark)]
 	private Android.Widget.Button AddMarkButton
 	{
 		get
@@ -133,7 +133,7 @@ internal class LogListScreen : LocationLoggerBase<LogSessionController>
 		}
 	}
 
-	[Bind(2131230786)]
+	[Bind(Resource.Id.LogFlush)]
 	private Android.Widget.Button FlushButton
 	{
 		get
@@ -156,9 +156,9 @@ internal class LogListScreen : LocationLoggerBase<LogSessionController>
 	public override void LoadView()
 	{
 		base.LoadView();
-		Android.Widget.ListView listView = base.View.FindViewById<Android.Widget.ListView>(2131230852);
-		listView.AddFooterView(((Android.App.Activity)Activity).LayoutInflater.Inflate(2131427382, null));
-		listView.AddHeaderView(((Android.App.Activity)Activity).LayoutInflater.Inflate(2131427383, null));
+		Android.Widget.ListView listView = base.View.FindViewById<Android.Widget.ListView>(Resource.Id.item_list);
+		listView.AddFooterView(((Android.App.Activity)Activity).LayoutInflater.Inflate(Resource.Layout.live_log_footer, null));
+		listView.AddHeaderView(((Android.App.Activity)Activity).LayoutInflater.Inflate(Resource.Layout.live_log_header, null));
 	}
 
 	public override void ViewDidLoad()
@@ -232,16 +232,16 @@ internal class LogListScreen : LocationLoggerBase<LogSessionController>
 		}
 		bool result = base.CreateOptionsMenu(menu);
 		// Parameter selection is offered only when no log profile is active.
-		menu.FindItem(2131230952).SetVisible(SettingsManager.Instance.GetProfilePath() == null);
+		menu.FindItem(Resource.Id.action_settings).SetVisible(SettingsManager.Instance.GetProfilePath() == null);
 		return result;
 	}
 
 	public override bool OptionsItemSelected(Android.Views.IMenuItem item)
 	{
 		int itemId = item.ItemId;
-		if (itemId != 2131230782)
+		if (itemId != Resource.Id.LogProfiles)
 		{
-			if (itemId == 2131230952)
+			if (itemId == Resource.Id.action_settings)
 			{
 				LogParamSelectionActivity selectionActivity = new LogParamSelectionActivity();
 				NavigationController.PushViewController(selectionActivity, animated: true);

@@ -41,13 +41,13 @@ internal class LogParamAdapter : Android.Widget.BaseAdapter {
         if (convertView == null) {
             // A recycled row is reused as is, and every field below is overwritten, so no stale
             // values remain.
-            view = Android.Views.LayoutInflater.FromContext(context).Inflate(2131427384, (Android.Views.ViewGroup)null);
+            view = Android.Views.LayoutInflater.FromContext(context).Inflate(Resource.Layout.live_log_row, (Android.Views.ViewGroup)null);
         }
-        Android.Widget.TextView nameView = (Android.Widget.TextView)view.FindViewById(2131230886);
-        Android.Widget.TextView primaryView = (Android.Widget.TextView)view.FindViewById(2131230800);
-        Android.Widget.TextView secondaryView = (Android.Widget.TextView)view.FindViewById(2131230882);
-        Android.Widget.TextView tertiaryView = (Android.Widget.TextView)view.FindViewById(2131230878);
-        Android.Widget.TextView unitView = (Android.Widget.TextView)view.FindViewById(2131230993);
+        Android.Widget.TextView nameView = (Android.Widget.TextView)view.FindViewById(Resource.Id.LogRowName);
+        Android.Widget.TextView primaryView = (Android.Widget.TextView)view.FindViewById(Resource.Id.LogRowValue);
+        Android.Widget.TextView secondaryView = (Android.Widget.TextView)view.FindViewById(Resource.Id.LogRowMin);
+        Android.Widget.TextView tertiaryView = (Android.Widget.TextView)view.FindViewById(Resource.Id.LogRowMax);
+        Android.Widget.TextView unitView = (Android.Widget.TextView)view.FindViewById(Resource.Id.LogRowUnit);
         EvbeFen.Logging.LogParam param = parameters[position];
         ChannelConfig config = channels;
         nameView.Text = param.Name;

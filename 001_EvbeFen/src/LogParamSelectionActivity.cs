@@ -19,13 +19,13 @@ class LogParamSelectionActivity:HudViewControllerBase
     private ListView paramListView;
     public event EventHandler SelectionChanged;
     protected override int LayoutId =>
-2131427380;
+Resource.Layout.param_choice;
     protected override int ToolbarId =>
-2131230982;
+Resource.Id.screen_toolbar;
     protected override int OptionsMenuId =>
-2131558406;
+Resource.Menu.param_choice_menu;
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230852)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.item_list)]
     private ListView ParamList { get => paramListView; set => paramListView = value; }
 
     public override void Init()
@@ -59,7 +59,7 @@ class LogParamSelectionActivity:HudViewControllerBase
     {
         var result = base.PrepareOptionsMenu(menu);
         // The unit picker only makes sense with more than one unit to choose from.
-        menu.FindItem(2131230780).SetVisible(availableEcus.Length > 1);
+        menu.FindItem(Resource.Id.ParamChoiceEcus).SetVisible(availableEcus.Length > 1);
         return result;
     }
 
@@ -69,11 +69,11 @@ class LogParamSelectionActivity:HudViewControllerBase
 item.ItemId;
         switch (itemId)
         {
-            case 2131230925:
+            case Resource.Id.ParamChoiceClear:
                 ShowResetOptions();
                 break;
 
-            case 2131230780:
+            case Resource.Id.ParamChoiceEcus:
                 {
                     ShowEcuPicker();
                     break;
@@ -153,7 +153,7 @@ new List<LogParam>(blocks.SelectMany(y => y.Parameters));
 
     private void BindList()
     {
-ParamList.Adapter = new ParameterListAdapter(Activity, choices, 2131427379);
+ParamList.Adapter = new ParameterListAdapter(Activity, choices, Resource.Layout.param_choice_row);
         ParamList.ClearChoices();
         var param = default(LogParam);
         for (var index = 0; index < choices.Length; index++)

@@ -36,10 +36,10 @@ internal class LoginActivity : PresenterActivity
         protected override void OnCreateWithState(Bundle savedInstanceState)
         {
             base.OnCreateWithState(savedInstanceState);
-            Activity.SetContentView(2131296299);
+            Activity.SetContentView(Resource.Layout.login);
 
-            Toolbar toolbar = Activity.FindViewById<Toolbar>(2131165417);
-            Toolbar otherToolbar = Activity.FindViewById<Toolbar>(2131165345);
+            Toolbar toolbar = Activity.FindViewById<Toolbar>(Resource.Id.ActionBarToolbar);
+            Toolbar otherToolbar = Activity.FindViewById<Toolbar>(Resource.Id.LoginToolbarNoActionBar);
             // Only one of the two toolbars is shown; the other is hidden so both never appear
             // together.
             if (Activity.Intent.GetBooleanExtra(ResourceText.GetString(862544), false))
@@ -54,11 +54,11 @@ internal class LoginActivity : PresenterActivity
                 otherToolbar.Visibility = ViewStates.Gone;
             }
 
-            title = Activity.FindViewById<TextView>(2131165416);
-            Username = Activity.FindViewById<EditText>(2131165274);
-            Password = Activity.FindViewById<EditText>(2131165352);
-            LogIn = Activity.FindViewById<Button>(2131165306);
-            logOut = Activity.FindViewById<Button>(2131165283);
+            title = Activity.FindViewById<TextView>(Resource.Id.LoginTitle);
+            Username = Activity.FindViewById<EditText>(Resource.Id.LoginEmail);
+            Password = Activity.FindViewById<EditText>(Resource.Id.LoginPassword);
+            LogIn = Activity.FindViewById<Button>(Resource.Id.LoginButton);
+            logOut = Activity.FindViewById<Button>(Resource.Id.LoginForgotPassword);
 
             if (Activity.Intent.GetBooleanExtra(ResourceText.GetString(862541), false))
             {

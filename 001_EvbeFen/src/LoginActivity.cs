@@ -18,33 +18,33 @@ class LoginScreen : HudViewControllerBase
     protected override int LayoutId
     {
         get {
-            return 2131427405;
+            return Resource.Layout.login_screen;
         }
     }
 
     protected override int ToolbarId
     {
         get {
-            return 2131230982;
+            return Resource.Id.screen_toolbar;
         }
     }
 
-    [Bind (2131230794)]
+    [Bind (Resource.Id.content_view)]
     View MainLayout { get; set; }
 
-    [Bind (2131230981)]
+    [Bind (Resource.Id.login_hint_label)]
     TextView TextViewHint { get; set; }
 
-    [Bind (2131230818)]
+    [Bind (Resource.Id.edit_card_entry_email)]
     EditText EmailTextBox { get; set; }
 
-    [Bind (2131230901)]
+    [Bind (Resource.Id.edit_card_entry_password)]
     EditText PasswordTextBox { get; set; }
 
-    [Bind (2131230855)]
+    [Bind (Resource.Id.login_button)]
     Button LoginButton { get; set; }
 
-    [Bind (2131230833)]
+    [Bind (Resource.Id.login_cancel_button)]
     Button ButtonCancel { get; set; }
 
     public override void Init ()

@@ -44,17 +44,17 @@ class MainActivity : PresenterActivity
 			RCI_MANUAL_SELECTION = 3,
 			RCI_VEHICLE_LIST = 4;
 
-		const Int32 MainLayoutId = 2131296265;
-		const Int32 ToolbarId = 2131165417;
-		const Int32 FeatureListId = 2131165303;
-		const Int32 ManualButtonId = 2131165316;
-		const Int32 RetryButtonId = 2131165425;
-		const Int32 CancelButtonId = 2131165220;
-		const Int32 MessagePanelId = 2131165304;
-		const Int32 MessageTextId = 2131165399;
-		const Int32 DetailsPanelId = 2131165277;
-		const Int32 DetailsTextId = 2131165275;
-		const Int32 DetailsTitleId = 2131165278;
+		const Int32 MainLayoutId = Resource.Layout.mainactivity;
+		const Int32 ToolbarId = Resource.Id.ActionBarToolbar;
+		const Int32 FeatureListId = Resource.Id.ListItems;
+		const Int32 ManualButtonId = Resource.Id.ButtonManual;
+		const Int32 RetryButtonId = Resource.Id.ButtonRetry;
+		const Int32 CancelButtonId = Resource.Id.ButtonCancel;
+		const Int32 MessagePanelId = Resource.Id.LayoutMessage;
+		const Int32 MessageTextId = Resource.Id.LabelMessage;
+		const Int32 DetailsPanelId = Resource.Id.LayoutDetails;
+		const Int32 DetailsTextId = Resource.Id.LabelDetailsText;
+		const Int32 DetailsTitleId = Resource.Id.LabelDetailsTitle;
 
 		/// <summary>
 		/// Several features share an icon, and defaultIcon reuses one of these values. Index

@@ -29,14 +29,14 @@ class MainActivity2 : PresenterActivity
         {
             base.OnCreateWithState(bundle);
 
-            Activity.SetContentView(2131296319);
-            Activity.SetActionBar(Activity.FindViewById<Toolbar>(2131165417));
-            startButton = Activity.FindViewById<Button>(2131165372);
-            resetButton = Activity.FindViewById<Button>(2131165194);
-            clutchCountText = Activity.FindViewById<TextView>(2131165244);
-            soCloseCountText = Activity.FindViewById<TextView>(2131165245);
-            successCountText = Activity.FindViewById<TextView>(2131165420);
-            totalCountText = Activity.FindViewById<TextView>(2131165423);
+            Activity.SetContentView(Resource.Layout.mainactivity2);
+            Activity.SetActionBar(Activity.FindViewById<Toolbar>(Resource.Id.ActionBarToolbar));
+            startButton = Activity.FindViewById<Button>(Resource.Id.ButtonStart);
+            resetButton = Activity.FindViewById<Button>(Resource.Id.ButtonReset);
+            clutchCountText = Activity.FindViewById<TextView>(Resource.Id.LabelClutchCount);
+            soCloseCountText = Activity.FindViewById<TextView>(Resource.Id.LabelSoCloseCount);
+            successCountText = Activity.FindViewById<TextView>(Resource.Id.LabelSuccessCount);
+            totalCountText = Activity.FindViewById<TextView>(Resource.Id.LabelTotalCount);
             // The buttons stay disabled until counters are loaded, because EndWorkout reads the
             // counters field.
             startButton.Enabled = false;

@@ -18,11 +18,11 @@ internal class MainMenuController : HudViewControllerBase
 	/// </summary>
 	private static PositionedWidget sWidget;
 
-	protected override int LayoutId => 2131427528;
+	protected override int LayoutId => Resource.Layout.list_screen;
 
-	protected override int ToolbarId => 2131230982;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-	[Bind(2131230852)]
+	[Bind(Resource.Id.item_list)]
 	private ListView list { get => mList; set => mList = value; }
 
 	public DashboardColors Session { get; set; }
@@ -58,18 +58,18 @@ internal class MainMenuController : HudViewControllerBase
 
 		items.Add(new QuickListHeader(StringTable.GetString(127344)));
 		items.Add(new QuickListImageTextLarge(2131165359, iconColor, StringTable.GetString(101508), (object)StringTable.GetString(101581)));
-		items.Add(new QuickListImageTextLarge(2131165353, iconColor, StringTable.GetString(127737), (object)StringTable.GetString(127306)));
-		items.Add(new QuickListImageTextLarge(2131165360, iconColor, StringTable.GetString(101453), (object)StringTable.GetString(101440)));
-		items.Add(new QuickListImageTextLarge(2131165355, iconColor, StringTable.GetString(127026), (object)StringTable.GetString(127020)));
-		items.Add(new QuickListImageTextLarge(2131165354, iconColor, StringTable.GetString(127368), (object)StringTable.GetString(127039)));
+		items.Add(new QuickListImageTextLarge(Resource.Id.CanSnifferResponseId, iconColor, StringTable.GetString(127737), (object)StringTable.GetString(127306)));
+		items.Add(new QuickListImageTextLarge(Resource.Id.LoadingLayout, iconColor, StringTable.GetString(101453), (object)StringTable.GetString(101440)));
+		items.Add(new QuickListImageTextLarge(Resource.Id.CreateDashboardPortrait, iconColor, StringTable.GetString(127026), (object)StringTable.GetString(127020)));
+		items.Add(new QuickListImageTextLarge(Resource.Id.remote_port, iconColor, StringTable.GetString(127368), (object)StringTable.GetString(127039)));
 
 		items.Add(new QuickListHeader(StringTable.GetString(127328)));
 		items.Add(new QuickListImageTextLarge(2131165358, iconColor, StringTable.GetString(101508), (object)StringTable.GetString(127071)));
 		items.Add(new QuickListImageTextLarge(2131165356, iconColor, StringTable.GetString(127359), (object)StringTable.GetString(127355)));
 
 		items.Add(new QuickListHeader(StringTable.GetString(127375)));
-		items.Add(new QuickListImageTextLarge(2131165357, iconColor, StringTable.GetString(127806), (object)StringTable.GetString(127784)));
-		items.Add(new QuickListImageTextLarge(2131165352, iconColor, StringTable.GetString(127647), (object)StringTable.GetString(127693)));
+		items.Add(new QuickListImageTextLarge(Resource.Id.BackgroundImageView, iconColor, StringTable.GetString(127806), (object)StringTable.GetString(127784)));
+		items.Add(new QuickListImageTextLarge(Resource.Id.LoginPassword, iconColor, StringTable.GetString(127647), (object)StringTable.GetString(127693)));
 
 		// ItemClicked reads mItems by e.Position, so this array must stay in the adapter's order.
 		mItems = items.ToArray();

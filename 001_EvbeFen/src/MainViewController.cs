@@ -21,10 +21,10 @@ internal class MainViewController : HudViewControllerBase
 	/// </summary>
 	private static readonly IReadOnlyDictionary<string, int> statusIcons = new Dictionary<string, int>
 	{
-		[StringTable.GetString(100316)] = 2131165425,
+		[StringTable.GetString(100316)] = Resource.Id.ButtonRetry,
 		[StringTable.GetString(100350)] = 2131165421,
-		[StringTable.GetString(99887)] = 2131165428,
-		[StringTable.GetString(99877)] = 2131165426,
+		[StringTable.GetString(99887)] = Resource.Id.InputValue,
+		[StringTable.GetString(99877)] = Resource.Id.remote_sent_count,
 		[StringTable.GetString(99927)] = 2131165434,
 		[StringTable.GetString(99354)] = 2131165418,
 		[StringTable.GetString(99457)] = 2131165435,
@@ -34,24 +34,24 @@ internal class MainViewController : HudViewControllerBase
 		[StringTable.GetString(99544)] = 2131165427,
 		[StringTable.GetString(99525)] = 2131165427,
 		[StringTable.GetString(99570)] = 2131165430,
-		[StringTable.GetString(101158)] = 2131165420,
-		[StringTable.GetString(101307)] = 2131165423,
-		[StringTable.GetString(100453)] = 2131165423,
-		[StringTable.GetString(100504)] = 2131165423,
+		[StringTable.GetString(101158)] = Resource.Id.LabelSuccessCount,
+		[StringTable.GetString(101307)] = Resource.Id.LabelTotalCount,
+		[StringTable.GetString(100453)] = Resource.Id.LabelTotalCount,
+		[StringTable.GetString(100504)] = Resource.Id.LabelTotalCount,
 		[StringTable.GetString(100516)] = 2131165424,
 		[StringTable.GetString(100586)] = 2131165432,
 		[StringTable.GetString(102242)] = 2131165433,
 		[StringTable.GetString(102275)] = 2131165424,
 		[StringTable.GetString(102321)] = 2131165434,
-		[StringTable.GetString(102360)] = 2131165423,
-		[StringTable.GetString(101961)] = 2131165423,
+		[StringTable.GetString(102360)] = Resource.Id.LabelTotalCount,
+		[StringTable.GetString(101961)] = Resource.Id.LabelTotalCount,
 		[StringTable.GetString(102006)] = 2131165431
 	};
 
 	/// <summary>
 	/// Used for labeled rows whose label is empty or has no product icon.
 	/// </summary>
-	private static readonly int defaultIcon = 2131165423;
+	private static readonly int defaultIcon = Resource.Id.LabelTotalCount;
 
 	private static readonly IReadOnlyDictionary<string, int> productIcons = new Dictionary<string, int>
 	{
@@ -99,7 +99,7 @@ internal class MainViewController : HudViewControllerBase
 	{
 		get
 		{
-			return 2131427363;
+			return Resource.Layout.main_view_controller_screen;
 		}
 	}
 
@@ -107,31 +107,31 @@ internal class MainViewController : HudViewControllerBase
 	{
 		get
 		{
-			return 2131230982;
+			return Resource.Id.screen_toolbar;
 		}
 	}
 
-	[Bind(2131230794)] private View RootView { get; set; }
+	[Bind(Resource.Id.content_view)] private View RootView { get; set; }
 
-	[Bind(2131230852)] private ListView ItemList { get; set; }
+	[Bind(Resource.Id.item_list)] private ListView ItemList { get; set; }
 
-	[Bind(2131230853)] private RelativeLayout ProgressPanel { get; set; }
+	[Bind(Resource.Id.progress_panel)] private RelativeLayout ProgressPanel { get; set; }
 
-	[Bind(2131230959)] private ProgressBar ProgressIndicator { get; set; }
+	[Bind(Resource.Id.progress_indicator)] private ProgressBar ProgressIndicator { get; set; }
 
-	[Bind(2131230960)] private TextView ProgressText { get; set; }
+	[Bind(Resource.Id.progress_text_2)] private TextView ProgressText { get; set; }
 
-	[Bind(2131230762)] private Button CancelButton { get; set; }
+	[Bind(Resource.Id.cancel_button)] private Button CancelButton { get; set; }
 
-	[Bind(2131230822)] private RelativeLayout ErrorPanel { get; set; }
+	[Bind(Resource.Id.error_panel)] private RelativeLayout ErrorPanel { get; set; }
 
-	[Bind(2131230990)] private Button RetryButton { get; set; }
+	[Bind(Resource.Id.retry_button_2)] private Button RetryButton { get; set; }
 
-	[Bind(2131230866)] private Button SelectVehicleButton { get; set; }
+	[Bind(Resource.Id.select_vehicle_button)] private Button SelectVehicleButton { get; set; }
 
-	[Bind(2131230823)] private TextView ErrorText { get; set; }
+	[Bind(Resource.Id.error_text)] private TextView ErrorText { get; set; }
 
-	[Bind(2131230820)] private TextView ErrorDetailText { get; set; }
+	[Bind(Resource.Id.error_detail_text)] private TextView ErrorDetailText { get; set; }
 
 	/// <summary>
 	/// This is true between Init and DeInit, so other code can check whether this screen exists.

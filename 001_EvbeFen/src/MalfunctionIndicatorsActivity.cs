@@ -24,11 +24,11 @@ class MalfunctionIndicatorsActivity : PresenterActivity
 			return;
 		}
 
-		SetContentView(2131296360);
+		SetContentView(Resource.Layout.list_activity);
 
-		main_listview = FindViewById<ListView>(2131165303);
+		main_listview = FindViewById<ListView>(Resource.Id.ListItems);
 
-		SetActionBar(FindViewById<Android.Widget.Toolbar>(2131165417));
+		SetActionBar(FindViewById<Android.Widget.Toolbar>(Resource.Id.ActionBarToolbar));
 		UpdateDisplay();
 
 		main_listview.ItemClick += Main_listview_ItemClick;

@@ -11,10 +11,10 @@ using DrareTo.Droid.Resources;
 
 internal class MeasurementDetailController : HudViewControllerBase
 {
-    protected override int LayoutId => 2131427503;
-    protected override int ToolbarId => 2131230982;
+    protected override int LayoutId => Resource.Layout.perf_measurements;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230852)]
+    [Bind(Resource.Id.item_list)]
     private ListView _perfMeasList { get; set; }
     private string[] _names;
     public override void Init()

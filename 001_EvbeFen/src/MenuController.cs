@@ -17,7 +17,7 @@ class MenuController : NavigationActivity
     {
         get
         {
-            return 2131427496;
+            return Resource.Layout.tuner_menu;
         }
     }
 
@@ -25,25 +25,25 @@ class MenuController : NavigationActivity
     {
         get
         {
-            return 2131230982;
+            return Resource.Id.screen_toolbar;
         }
     }
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     private View ContentView
     {
         get { return contentView; }
         set { contentView = value; }
     }
 
-    [Bind(2131230947)]
+    [Bind(Resource.Id.select_tuner_button)]
     private Button SelectTunerButton
     {
         get { return selectTunerButton; }
         set { selectTunerButton = value; }
     }
 
-    [Bind(2131230957)]
+    [Bind(Resource.Id.skip_button)]
     private Button SkipTunerButton
     {
         get { return skipTunerButton; }

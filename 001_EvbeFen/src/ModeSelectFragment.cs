@@ -11,28 +11,28 @@ using EvbeFen.Android.Viewtiful;
 /// </summary>
 internal class ModeSelectFragment : HudViewControllerBase
 {
-	[Bind( 2131230794 )]
+	[Bind( Resource.Id.content_view )]
 	View MainContent { get; set; }
 
-	[Bind( 2131230893 )]
+	[Bind( Resource.Id.disabled_button )]
 	Button DisabledButton { get; set; }
 
-	[Bind( 2131230895 )]
+	[Bind( Resource.Id.enabled_button )]
 	Button EnabledButton { get; set; }
 
-	[Bind( 2131230861 )]
+	[Bind( Resource.Id.progress )]
 	View Progress { get; set; }
 
-	[Bind( 2131230821 )]
+	[Bind( Resource.Id.empty_label )]
 	TextView ErrorLabel { get; set; }
 
 	ModeModel Model { get; set; }
 
 
-	protected override int LayoutId => 2131427472;
+	protected override int LayoutId => Resource.Layout.mode_select_fragment_screen;
 
 
-	protected override int ToolbarId => 2131230982;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
 
 
 	public override void Init()

@@ -5,25 +5,25 @@ using EvbeFen.Android.Viewtiful;
 
 internal class ModeSwitchPage : HudViewControllerBase
 {
-	protected override int LayoutId => 2131427533;
-	protected override int ToolbarId => 2131230982;
+	protected override int LayoutId => Resource.Layout.mode_switch_page;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-	[Bind(2131230794)]
+	[Bind(Resource.Id.content_view)]
 	private View beginAndResume { get; set; }
 
-	[Bind(2131230893)]
+	[Bind(Resource.Id.disabled_button)]
 	private Button selectAuto { get; set; }
 
-	[Bind(2131230895)]
+	[Bind(Resource.Id.enabled_button)]
 	private Button selectManual { get; set; }
 
-	[Bind(2131230989)]
+	[Bind(Resource.Id.manual_view)]
 	private View manualView { get; set; }
 
-	[Bind(2131230891)]
+	[Bind(Resource.Id.auto_view)]
 	private View autoView { get; set; }
 
-	[Bind(2131230821)]
+	[Bind(Resource.Id.empty_label)]
 	private TextView state { get; set; }
 
 	private SyncedItemHost? obdControlService;

@@ -14,12 +14,12 @@ class NamedItemListController : HudViewControllerBase
     DashboardFile item;
     QuickListAdapter adapter;
     EditText nameEditText;
-    [Bind(2131230852)] protected ListView ItemListView { get; set; }
+    [Bind(Resource.Id.item_list)] protected ListView ItemListView { get; set; }
     public string ItemKey { get; set; }
 
-    protected override int LayoutId => 2131427528;
-    protected override int ToolbarId => 2131230982;
-    protected override int OptionsMenuId => 2131558401;
+    protected override int LayoutId => Resource.Layout.list_screen;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
+    protected override int OptionsMenuId => Resource.Menu.file_actions;
     public override void Init()
     {
         base.Init();
@@ -42,12 +42,12 @@ class NamedItemListController : HudViewControllerBase
     {
         var id = item.ItemId;
 
-        if (id == 2131230954)
+        if (id == Resource.Id.menu_share)
         {
             ShareItem();
             return true;
         }
-        if (id == 2131230809)
+        if (id == Resource.Id.menu_delete)
         {
             DeleteServer();
             return true;

@@ -8,11 +8,11 @@ class OptionListView : HudViewControllerBase
     private byte[] options;
     private QuickListItem[] items;
 
-    protected override int LayoutId => 2131427528;
-    protected override int ToolbarId => 2131230982;
-    [Bind(2131230852)]
+    protected override int LayoutId => Resource.Layout.list_screen;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
+    [Bind(Resource.Id.item_list)]
     private ListView List { get; set; }
-    [Bind(2131230880)]
+    [Bind(Resource.Id.empty_text_view_2)]
     private TextView MessageText { get; set; }
 
     private ValueSourceBase Source { get; set; }

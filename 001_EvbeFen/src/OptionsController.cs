@@ -8,11 +8,11 @@ using EvbeFen.Android.Viewtiful;
 
 class OptionsController : HudViewControllerBase
 {
-	protected override int LayoutId => 2131427521;
-	protected override int ToolbarId => 2131230982;
-	[Bind (2131230794)] View _listFrame { get; set; }
-	[Bind (2131230942)] Button _call { get; set; }
-	[Bind (2131230819)] Button _email { get; set; }
+	protected override int LayoutId => Resource.Layout.options_controller_screen;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
+	[Bind (Resource.Id.content_view)] View _listFrame { get; set; }
+	[Bind (Resource.Id.support_call_button)] Button _call { get; set; }
+	[Bind (Resource.Id.support_code_button)] Button _email { get; set; }
 
 	public override void ViewDidLoad ()
 	{

@@ -11,40 +11,40 @@ using EvbeFen.Android.Viewtiful;
 /// </summary>
 internal class OptionsFragment : HudViewControllerBase
 {
-	[Bind( 2131230794 )]
+	[Bind( Resource.Id.content_view )]
 	View MainContent { get; set; }
 
-	[Bind( 2131230864 )]
+	[Bind( Resource.Id.debug_button )]
 	Button DebugButton { get; set; }
 
-	[Bind( 2131230862 )]
+	[Bind( Resource.Id.info_button )]
 	Button InfoButton { get; set; }
 
-	[Bind( 2131230863 )]
+	[Bind( Resource.Id.warning_button )]
 	Button WarningButton { get; set; }
 
-	[Bind( 2131230860 )]
+	[Bind( Resource.Id.error_button )]
 	Button ErrorButton { get; set; }
 
-	[Bind( 2131230944 )]
+	[Bind( Resource.Id.disabled_button_2 )]
 	Button DisabledButton { get; set; }
 
-	[Bind( 2131230945 )]
+	[Bind( Resource.Id.enabled_button_2 )]
 	Button EnabledButton { get; set; }
 
-	[Bind( 2131230861 )]
+	[Bind( Resource.Id.progress )]
 	View Progress { get; set; }
 
-	[Bind( 2131230821 )]
+	[Bind( Resource.Id.empty_label )]
 	TextView ErrorLabel { get; set; }
 
 	OptionsModel Model { get; set; }
 
 
-	protected override int LayoutId => 2131427476;
+	protected override int LayoutId => Resource.Layout.options_fragment_screen;
 
 
-	protected override int ToolbarId => 2131230982;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
 
 
 	public override void Init()

@@ -5,12 +5,12 @@ using EvbeFen.Android.Viewtiful;
 
 class PageListScreen : HudViewControllerBase
 {
-    protected override int LayoutId => 2131427528;
-    protected override int ToolbarId => 2131230982;
+    protected override int LayoutId => Resource.Layout.list_screen;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind (2131230852)]
+    [Bind (Resource.Id.item_list)]
     private ListView ModificationsList { get; set; }
-    [Bind (2131230880)]
+    [Bind (Resource.Id.empty_text_view_2)]
     private TextView EmptyModificationsText { get; set; }
 
     private DeviceConfigurator Configurator { get; set; }

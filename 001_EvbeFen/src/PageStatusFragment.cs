@@ -22,34 +22,34 @@ using EvbeFen.Android.Viewtiful;
 /// </summary>
 class PageStatusFragment : HudViewControllerBase
 {
-    protected override int LayoutId => 2131427365;
-    protected override int ToolbarId => 2131230982;
+    protected override int LayoutId => Resource.Layout.link_test_screen;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     View rootLayout { get; set; }
 
-    [Bind(2131230973)]
+    [Bind(Resource.Id.info_layout)]
     ViewGroup infoLayout { get; set; }
 
-    [Bind(2131230963)]
+    [Bind(Resource.Id.status_text)]
     TextView statusTextView { get; set; }
 
-    [Bind(2131230908)]
+    [Bind(Resource.Id.status_progress)]
     ProgressBar progressBar { get; set; }
 
-    [Bind(2131230814)]
+    [Bind(Resource.Id.hint_text)]
     TextView hintTextView { get; set; }
 
-    [Bind(2131230722)]
+    [Bind(Resource.Id.retry_button)]
     Button retryButton { get; set; }
 
-    [Bind(2131230929)]
+    [Bind(Resource.Id.result_layout)]
     ViewGroup resultLayout { get; set; }
 
-    [Bind(2131230927)]
+    [Bind(Resource.Id.result_image_view)]
     ImageView resultImageView { get; set; }
 
-    [Bind(2131230930)]
+    [Bind(Resource.Id.result_text_view)]
     TextView resultTextView { get; set; }
 
     bool infoLayoutVisible;
@@ -163,12 +163,12 @@ class PageStatusFragment : HudViewControllerBase
     {
         if (success)
         {
-            resultImageView.SetImageResource(2131165413);
+            resultImageView.SetImageResource(Resource.Id.PerfMeasNames);
             resultTextView.Text = StringTable.GetString(103371);
         }
         else
         {
-            resultImageView.SetImageResource(2131165414);
+            resultImageView.SetImageResource(Resource.Id.PerfResults);
             resultTextView.Text = StringTable.GetString(103016);
         }
     }

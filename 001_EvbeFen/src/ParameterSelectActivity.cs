@@ -27,8 +27,8 @@ internal class ParameterSelectActivity : PresenterActivity {
         if (IsLaunchRedirected) {
             return;
         }
-        SetContentView(2131296282);
-        SetActionBar(FindViewById<Toolbar>(2131165417));
+        SetContentView(Resource.Layout.parameter_select);
+        SetActionBar(FindViewById<Toolbar>(Resource.Id.ActionBarToolbar));
         paramRef = ParseParamRef(Intent);
         // A missing extra reads as 0, which is All. A value outside the enum makes IsIncluded
         // throw while the list is built.
@@ -68,8 +68,8 @@ internal class ParameterSelectActivity : PresenterActivity {
     }
 
     private void SetupListView() {
-        ListView listView = FindViewById<ListView>(2131165303);
-        listView.Adapter = new EcuListAdapter(this, items, 2131296283);
+        ListView listView = FindViewById<ListView>(Resource.Id.ListItems);
+        listView.Adapter = new EcuListAdapter(this, items, Resource.Layout.parameter_select_row);
         if (selectedIndex != -1) {
             listView.SetItemChecked(selectedIndex, true);
         }

@@ -124,7 +124,7 @@ internal class PasscodeActivity : PresenterActivity
 		{
 			base.OnCreateWithState(savedInstanceState);
 
-			Activity.SetContentView(2131296336);
+			Activity.SetContentView(Resource.Layout.passcode);
 
 			// On a recreated activity the fragment manager restores the previous fragments, so
 			// showing the first page again would stack a duplicate.
@@ -448,13 +448,13 @@ internal class PasscodeActivity : PresenterActivity
 				Activity.SupportFragmentManager.PopBackStackImmediate(name, AndroidX.Fragment.App.FragmentManager.PopBackStackInclusive);
 			}
 
-			Activity.SupportFragmentManager.BeginTransaction().Replace(2131165284, fragment, tag).Commit();
+			Activity.SupportFragmentManager.BeginTransaction().Replace(Resource.Id.FragmentContainer, fragment, tag).Commit();
 			_tag = tag;
 		}
 
 		private void PushFragment(AndroidX.Fragment.App.Fragment fragment, string tag)
 		{
-			Activity.SupportFragmentManager.BeginTransaction().Replace(2131165284, fragment, tag).AddToBackStack(tag).Commit();
+			Activity.SupportFragmentManager.BeginTransaction().Replace(Resource.Id.FragmentContainer, fragment, tag).AddToBackStack(tag).Commit();
 		}
 
 		private void PopToRoot()

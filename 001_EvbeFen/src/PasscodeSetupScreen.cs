@@ -9,11 +9,11 @@ using EvbeFen.Android.Viewtiful;
 /// </summary>
 class PasscodeSetupScreen : HudViewControllerBase
 {
-	protected override int LayoutId => 2131427501;
+	protected override int LayoutId => Resource.Layout.main_view_controller2_screen;
 
-	[Bind(2131230794)]
+	[Bind(Resource.Id.content_view)]
 	View pinRowView { get; set; }
-	[Bind(2131230795)]
+	[Bind(Resource.Id.continue_button)]
 	Button setPinButton { get; set; }
 
 	private PinEntryScreen pinEntryScreen;

@@ -34,36 +34,36 @@ internal class PerformanceResultsViewController : HudViewControllerBase
 	bool options_menu_active;
 
 	protected override int LayoutId
-		=> 2131427502;
+		=> Resource.Layout.perf_results;
 
 	protected override int ToolbarId
-		=> 2131230982;
+		=> Resource.Id.screen_toolbar;
 
 	protected override int OptionsMenuId
-		=> 2131558415;
+		=> Resource.Menu.perf_results_menu;
 
-	[Bind(2131230794)]
+	[Bind(Resource.Id.content_view)]
 	View compare_view { get; set; }
 
-	[Bind(2131230941)]
+	[Bind(Resource.Id.AccelSave)]
 	Button save_button { get; set; }
 
-	[Bind(2131230953)]
+	[Bind(Resource.Id.AccelShare)]
 	Button share_button { get; set; }
 
-	[Bind(2131230722)]
+	[Bind(Resource.Id.retry_button)]
 	Button compare_button { get; set; }
 
-	[Bind(2131230972)]
+	[Bind(Resource.Id.AccelStatusDetails)]
 	TextView status_details_textview { get; set; }
 
-	[Bind(2131230963)]
+	[Bind(Resource.Id.status_text)]
 	TextView status_textview { get; set; }
 
-	[Bind(2131230978)]
+	[Bind(Resource.Id.AccelSelected)]
 	TextView selected_graphs_tv { get; set; }
 
-	[Bind(2131230979)]
+	[Bind(Resource.Id.AccelValues)]
 	TextView calc_graphs_tv { get; set; }
 
 	AccelerationTestRunner Runner { get; set; }
@@ -136,7 +136,7 @@ internal class PerformanceResultsViewController : HudViewControllerBase
 
 	public override bool OptionsItemSelected(IMenuItem item)
 	{
-		if (item.ItemId == 2131230952)
+		if (item.ItemId == Resource.Id.action_settings)
 		{
 			MeasurementDetailController pvc = new MeasurementDetailController ();
 

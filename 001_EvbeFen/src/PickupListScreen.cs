@@ -18,16 +18,16 @@ class PickupListScreen : HudViewControllerBase
 {
     QuickListItem[] items;
 
-    protected override int LayoutId { get { return 2131427528; } }
-    protected override int ToolbarId { get { return 2131230982; } }
+    protected override int LayoutId { get { return Resource.Layout.list_screen; } }
+    protected override int ToolbarId { get { return Resource.Id.screen_toolbar; } }
 
 
-    [Bind(2131230852)]
+    [Bind(Resource.Id.item_list)]
     ListView ListView { get; set; }
 
     TcmAdaptationService Session { get; set; }
 
-    protected override int OptionsMenuId { get { return 2131558411; } }
+    protected override int OptionsMenuId { get { return Resource.Menu.status_reset_menu; } }
 
     public override void Init()
     {

@@ -9,7 +9,7 @@ internal class PinEntryScreen : HudViewControllerBase
 	public event EventHandler<string> PinEntered;
 	public event EventHandler Cancelled;
 
-	protected override int LayoutId => 2131427498;
+	protected override int LayoutId => Resource.Layout.pin_entry_screen;
 
 	string code = "";
 	string strLabel = "";
@@ -17,43 +17,43 @@ internal class PinEntryScreen : HudViewControllerBase
 	bool blnEnabled = true;
 	bool blnCancelVisible;
 
-	[Viewtiful.Bind(2131230794)]
+	[Viewtiful.Bind(Resource.Id.content_view)]
 	View pinNumberContainer { get; set; }
-	[Viewtiful.Bind(2131230980)]
+	[Viewtiful.Bind(Resource.Id.pin_label)]
 	TextView labelTextView { get; set; }
-	[Viewtiful.Bind(2131230911)]
+	[Viewtiful.Bind(Resource.Id.pin_error)]
 	TextView errorTextView { get; set; }
-	[Viewtiful.Bind(2131230751)]
+	[Viewtiful.Bind(Resource.Id.pin_key_0)]
 	Button button_pin_zero { get; set; }
-	[Viewtiful.Bind(2131230752)]
+	[Viewtiful.Bind(Resource.Id.pin_key_1)]
 	Button button_pin_one { get; set; }
-	[Viewtiful.Bind(2131230753)]
+	[Viewtiful.Bind(Resource.Id.pin_key_2)]
 	Button button_pin_two { get; set; }
-	[Viewtiful.Bind(2131230754)]
+	[Viewtiful.Bind(Resource.Id.pin_key_3)]
 	Button button_pin_three { get; set; }
-	[Viewtiful.Bind(2131230755)]
+	[Viewtiful.Bind(Resource.Id.pin_key_4)]
 	Button button_pin_four { get; set; }
-	[Viewtiful.Bind(2131230756)]
+	[Viewtiful.Bind(Resource.Id.pin_key_5)]
 	Button button_pin_five { get; set; }
-	[Viewtiful.Bind(2131230757)]
+	[Viewtiful.Bind(Resource.Id.pin_key_6)]
 	Button button_pin_six { get; set; }
-	[Viewtiful.Bind(2131230758)]
+	[Viewtiful.Bind(Resource.Id.pin_key_7)]
 	Button button_pin_seven { get; set; }
-	[Viewtiful.Bind(2131230759)]
+	[Viewtiful.Bind(Resource.Id.pin_key_8)]
 	Button button_pin_eight { get; set; }
-	[Viewtiful.Bind(2131230760)]
+	[Viewtiful.Bind(Resource.Id.pin_key_9)]
 	Button button_pin_nine { get; set; }
-	[Viewtiful.Bind(2131230735)]
+	[Viewtiful.Bind(Resource.Id.pin_clear)]
 	Button button_pin_clear { get; set; }
-	[Viewtiful.Bind(2131230832)]
+	[Viewtiful.Bind(Resource.Id.pin_back)]
 	Button button_back { get; set; }
-	[Viewtiful.Bind(2131230774)]
+	[Viewtiful.Bind(Resource.Id.pin_digit_1)]
 	CheckBox checkBoxDigit1 { get; set; }
-	[Viewtiful.Bind(2131230775)]
+	[Viewtiful.Bind(Resource.Id.pin_digit_2)]
 	CheckBox checkBoxDigit2 { get; set; }
-	[Viewtiful.Bind(2131230776)]
+	[Viewtiful.Bind(Resource.Id.pin_digit_3)]
 	CheckBox checkBoxDigit3 { get; set; }
-	[Viewtiful.Bind(2131230777)]
+	[Viewtiful.Bind(Resource.Id.pin_digit_4)]
 	CheckBox checkBoxDigit4 { get; set; }
 
 	Button[] buttons;

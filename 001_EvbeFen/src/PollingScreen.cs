@@ -31,7 +31,7 @@ internal class PollingScreen : HudViewControllerBase
 
 	private FrameLogger _logger;
 
-	[Bind(2131230794)]
+	[Bind(Resource.Id.content_view)]
 	private View RootView
 	{
 		get
@@ -44,7 +44,7 @@ internal class PollingScreen : HudViewControllerBase
 		}
 	}
 
-	[Bind(2131230736)]
+	[Bind(Resource.Id.CanBufferSize)]
 	private EditText BufferSizeEdit
 	{
 		get
@@ -57,7 +57,7 @@ internal class PollingScreen : HudViewControllerBase
 		}
 	}
 
-	[Bind(2131230876)]
+	[Bind(Resource.Id.CanTxId)]
 	private EditText TxIdEdit
 	{
 		get
@@ -70,7 +70,7 @@ internal class PollingScreen : HudViewControllerBase
 		}
 	}
 
-	[Bind(2131230902)]
+	[Bind(Resource.Id.CanRxId)]
 	private EditText RxIdEdit
 	{
 		get
@@ -83,7 +83,7 @@ internal class PollingScreen : HudViewControllerBase
 		}
 	}
 
-	[Bind(2131230915)]
+	[Bind(Resource.Id.CanStartStop)]
 	private Button StartStopButton
 	{
 		get
@@ -96,7 +96,7 @@ internal class PollingScreen : HudViewControllerBase
 		}
 	}
 
-	[Bind(2131230827)]
+	[Bind(Resource.Id.CanFile)]
 	private TextView FileLabel
 	{
 		get
@@ -109,7 +109,7 @@ internal class PollingScreen : HudViewControllerBase
 		}
 	}
 
-	[Bind(2131230892)]
+	[Bind(Resource.Id.CanFrameCount)]
 	private TextView FrameCountLabel
 	{
 		get
@@ -122,7 +122,7 @@ internal class PollingScreen : HudViewControllerBase
 		}
 	}
 
-	[Bind(2131230948)]
+	[Bind(Resource.Id.CanShare)]
 	private Button ShareButton
 	{
 		get
@@ -147,9 +147,9 @@ internal class PollingScreen : HudViewControllerBase
 		}
 	}
 
-	protected override int LayoutId => 2131427408;
+	protected override int LayoutId => Resource.Layout.can_capture;
 
-	protected override int ToolbarId => 2131230982;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
 
 	public override void Init()
 	{

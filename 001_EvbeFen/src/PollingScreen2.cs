@@ -13,21 +13,21 @@ internal class PollingScreen2 : HudViewControllerBase
     /// <summary>
     /// Layout id for this acticity
     /// </summary>
-    protected override int LayoutId => 2131427531;
+    protected override int LayoutId => Resource.Layout.shared_port_setup;
 
     /// <summary>
     /// Toolbar id for this acticity
     /// </summary>
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230794)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.content_view)]
     private View buttonSetup { get; set; }
 
     /// <summary>
     /// Button that starts the setup of the device
     /// </summary>
-    [EvbeFen.Android.Viewtiful.Bind(2131230923)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.button_read)]
     private Android.Widget.Button scalingTextBrowse { get; set; }
 
     /// <summary>

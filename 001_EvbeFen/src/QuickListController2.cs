@@ -8,10 +8,10 @@ using EvbeFen.Android.Viewtiful;
 
 class QuickListController2 : BluetoothDeviceActivity
 {
-	protected override int LayoutId => 2131427528;
-	protected override int ToolbarId => 2131230982;
+	protected override int LayoutId => Resource.Layout.list_screen;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
 	QuickListItem[] _listItems;
-	[Bind (2131230852)] ListView _listView { get; set; }
+	[Bind (Resource.Id.item_list)] ListView _listView { get; set; }
 
 	public override void Init ()
 	{

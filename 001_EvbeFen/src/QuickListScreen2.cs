@@ -12,13 +12,13 @@ using EvbeFen.Android;
 /// </summary>
 internal class QuickListScreen2 : HudViewControllerBase
     {
-        protected override int LayoutId { get { return 2131427528; } }
+        protected override int LayoutId { get { return Resource.Layout.list_screen; } }
 
 
-        protected override int ToolbarId { get { return 2131230982; } }
+        protected override int ToolbarId { get { return Resource.Id.screen_toolbar; } }
 
 
-        protected override int OptionsMenuId { get { return 2131558411; } }
+        protected override int OptionsMenuId { get { return Resource.Menu.status_reset_menu; } }
 
 
         private string[] dtcs = { };
@@ -30,11 +30,11 @@ internal class QuickListScreen2 : HudViewControllerBase
         private QuickListItem[] quickListItems = { };
 
 
-        [Bind(2131230852)]
+        [Bind(Resource.Id.item_list)]
         private ListView dtcList { get; set; }
 
 
-        [Bind(2131230880)]
+        [Bind(Resource.Id.empty_text_view_2)]
         private TextView dtcWarning { get; set; }
 
 
@@ -133,7 +133,7 @@ internal class QuickListScreen2 : HudViewControllerBase
         {
             switch (item.ItemId)
             {
-            case 2131230785:
+            case Resource.Id.menu_reset:
                 {
                     ClearDtcs();
                     

@@ -8,15 +8,15 @@ class QuickMenuController : HudViewControllerBase
 {
 	UiLists.QuickListItem[] Items = null;
 
-	[Viewtiful.Bind(2131230852)]
+	[Viewtiful.Bind(Resource.Id.item_list)]
 	ListView ListView { get; set; }
 
-	[Viewtiful.Bind(2131230821)]
+	[Viewtiful.Bind(Resource.Id.empty_label)]
 	TextView EmptyLabel { get; set; }
 
-	protected override int LayoutId { get { return 2131427479; } }
+	protected override int LayoutId { get { return Resource.Layout.quick_menu_controller_screen; } }
 
-	protected override int ToolbarId { get { return 2131230982; }  }
+	protected override int ToolbarId { get { return Resource.Id.screen_toolbar; }  }
 
 	public override void Init()
 	{

@@ -15,53 +15,53 @@ internal class RangeValueSettingsController
     /// <summary>
     /// Gets the LayoutId.
     /// </summary>
-    protected override int LayoutId => 2131427478;
+    protected override int LayoutId => Resource.Layout.range_value_settings;
 
     /// <summary>
     /// Gets the ToolbarId.
     /// </summary>
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     private View ContainerView { get; set; }
 
-    [Bind(2131230765)]
+    [Bind(Resource.Id.start_value_label)]
     private TextView StartValueLabel { get; set; }
 
-    [Bind(2131230768)]
+    [Bind(Resource.Id.end_value_label)]
     private TextView EndValueLabel { get; set; }
 
-    [Bind(2131230985)]
+    [Bind(Resource.Id.low_value_label)]
     private TextView LowValueLabel { get; set; }
 
-    [Bind(2131230988)]
+    [Bind(Resource.Id.high_value_label)]
     private TextView HighValueLabel { get; set; }
 
-    [Bind(2131230923)]
+    [Bind(Resource.Id.button_read)]
     private Button ResetButton { get; set; }
 
-    [Bind(2131230764)]
+    [Bind(Resource.Id.start_increase_button)]
     private Button StartIncreaseButton { get; set; }
 
-    [Bind(2131230763)]
+    [Bind(Resource.Id.start_decrease_button)]
     private Button StartDecreaseButton { get; set; }
 
-    [Bind(2131230767)]
+    [Bind(Resource.Id.end_increase_button)]
     private Button EndIncreaseButton { get; set; }
 
-    [Bind(2131230766)]
+    [Bind(Resource.Id.end_decrease_button)]
     private Button EndDecreaseButton { get; set; }
 
-    [Bind(2131230984)]
+    [Bind(Resource.Id.low_increase_button)]
     private Button LowIncreaseButton { get; set; }
 
-    [Bind(2131230983)]
+    [Bind(Resource.Id.low_decrease_button)]
     private Button LowDecreaseButton { get; set; }
 
-    [Bind(2131230987)]
+    [Bind(Resource.Id.high_increase_button)]
     private Button HighIncreaseButton { get; set; }
 
-    [Bind(2131230986)]
+    [Bind(Resource.Id.high_decrease_button)]
     private Button HighDecreaseButton { get; set; }
 
     private TcmAdaptationService Session { get; set; }

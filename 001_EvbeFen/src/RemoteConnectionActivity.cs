@@ -3,11 +3,11 @@ using Android.App;
 [Activity(Label = "Remote connection")]
 internal class RemoteConnectionActivity : BluetoothChatActivityBase
 {
-    protected override int LayoutId => 2131296304;
-    protected override int ToolbarId => 2131165417;
-    protected override int AddressInputId => 2131165294;
-    protected override int PortInputId => 2131165354;
+    protected override int LayoutId => Resource.Layout.remote_connection;
+    protected override int ToolbarId => Resource.Id.ActionBarToolbar;
+    protected override int AddressInputId => Resource.Id.remote_host;
+    protected override int PortInputId => Resource.Id.remote_port;
     protected override int ConnectButtonId => 2131165209;
-    protected override int SentCountViewId => 2131165426;
-    protected override int ReceivedCountViewId => 2131165382;
+    protected override int SentCountViewId => Resource.Id.remote_sent_count;
+    protected override int ReceivedCountViewId => Resource.Id.remote_received_count;
 }

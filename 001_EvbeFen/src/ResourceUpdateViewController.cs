@@ -14,10 +14,10 @@ using EvbeFen.Android.Viewtiful;
 class ResourceUpdateViewController : HudViewControllerBase
 {
 	[ Bind( Resource.Id.progress_bar ) ] ProgressBar progressBar { get; set; }
-	[ Bind( 2131230794 ) ] View update_header { get; set; }
-	[ Bind( 2131230848 ) ] TextView ecu_last_update { get; set; }
-	[ Bind( 2131230963 ) ] TextView ecu_status { get; set; }
-	[ Bind( 2131230722 ) ] Button updateButton { get; set; }
+	[ Bind( Resource.Id.content_view ) ] View update_header { get; set; }
+	[ Bind( Resource.Id.ecu_last_update_text ) ] TextView ecu_last_update { get; set; }
+	[ Bind( Resource.Id.status_text ) ] TextView ecu_status { get; set; }
+	[ Bind( Resource.Id.retry_button ) ] Button updateButton { get; set; }
 
 	CancellationTokenSource cancellationTokenSource;
 

@@ -15,16 +15,16 @@ class RomFileInfoPage : CloudUploadBase
 {
     private QuickListAdapter _viewModel;
 
-    protected override int LayoutId => 2131427528;
+    protected override int LayoutId => Resource.Layout.list_screen;
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    protected override int OptionsMenuId => 2131558401;
+    protected override int OptionsMenuId => Resource.Menu.file_actions;
 
-    [Bind(2131230852)]
+    [Bind(Resource.Id.item_list)]
     private ListView ListView { get; set; }
 
-    [Bind(2131230880)]
+    [Bind(Resource.Id.empty_text_view_2)]
     private TextView Message { get; set; }
 
     public string FilePath { get; set; }
@@ -63,11 +63,11 @@ class RomFileInfoPage : CloudUploadBase
     {
         switch (item.ItemId)
         {
-            case 2131230809:
+            case Resource.Id.menu_delete:
                 Delete();
                 return true;
 
-            case 2131230954:
+            case Resource.Id.menu_share:
                 ShowOptions();
                 return true;
 

@@ -7,20 +7,20 @@ using EvbeFen.Android.Viewtiful;
 /// </summary>
 internal abstract class ScreenBase : HudViewControllerBase
 {
-    [Bind(2131230880)]
+    [Bind(Resource.Id.empty_text_view_2)]
     protected TextView TitleText { get; set; }
 
-    [Bind(2131230852)]
+    [Bind(Resource.Id.item_list)]
     protected ListView ResultList { get; set; }
 
-    [Bind(2131230909)]
+    [Bind(Resource.Id.list_progress_panel)]
     protected LinearLayout ProgressPanel { get; set; }
 
-    [Bind(2131230910)]
+    [Bind(Resource.Id.list_status_text)]
     protected TextView StatusText { get; set; }
 
-    protected override int LayoutId => 2131427528;
-    protected override int ToolbarId => 2131230982;
+    protected override int LayoutId => Resource.Layout.list_screen;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
     public override void ViewDidLoad()
     {

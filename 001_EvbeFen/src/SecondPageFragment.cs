@@ -9,8 +9,8 @@ SecondPageFragment : AndroidX.Fragment.App.Fragment
         Android.OS.Bundle savedInstanceState)
     {
         // Passes false because the fragment manager attaches the returned view itself.
-        Android.Views.View root = inflater.Inflate(2131296338, container, false);
-        root.FindViewById<Android.Widget.Button>(2131165253).Click += this.OnButtonClick;
+        Android.Views.View root = inflater.Inflate(Resource.Layout.passcode_second_page, container, false);
+        root.FindViewById<Android.Widget.Button>(Resource.Id.ButtonContinue).Click += this.OnButtonClick;
         return root;
     }
 

@@ -73,10 +73,10 @@ internal class SendVehicleInfoScreen : HudViewControllerBase
     Button _readWriteButton;
     string _productCode;
 
-    protected override int LayoutId => 2131427528;
-    protected override int ToolbarId => 2131230982;
+    protected override int LayoutId => Resource.Layout.list_screen;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230852)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.item_list)]
     ListView _listView
     {
         get => _list;

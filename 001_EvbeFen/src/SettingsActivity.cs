@@ -44,12 +44,12 @@ internal class SettingsActivity : PresenterActivity
         if (IsLaunchRedirected)
             return;
 
-		SetContentView(2131296360);
+		SetContentView(Resource.Layout.list_activity);
 
-		var toolbar = FindViewById<Toolbar>(2131165417);
+		var toolbar = FindViewById<Toolbar>(Resource.Id.ActionBarToolbar);
         SetActionBar(toolbar);
 
-        clickLog = FindViewById<ListView>(2131165303);
+        clickLog = FindViewById<ListView>(Resource.Id.ListItems);
 		clickLog.ItemClick += ClicklogOnItemClick;
         clickLog.Touch += new EventHandler<View.TouchEventArgs>(SettingsActivity_Touch);
 

@@ -70,8 +70,8 @@ class SettingsAdapter : BaseAdapter<BoostEntry>
         switch (type)
         {
             case ReadMode.Toggle:
-                view = convertView ?? LayoutInflater.FromContext(context).Inflate(2131296273, null);
-                Switch t = view.FindViewById<Android.Widget.Switch>(2131165402);
+                view = convertView ?? LayoutInflater.FromContext(context).Inflate(Resource.Layout.input_toggle_row, null);
+                Switch t = view.FindViewById<Android.Widget.Switch>(Resource.Id.InputSwitch);
                 t.Text = action.Label;
                 t.CheckedChange -= T_CheckedChange;
                 t.Checked = getIntValue(action) != 0;
@@ -79,12 +79,12 @@ class SettingsAdapter : BaseAdapter<BoostEntry>
                 t.CheckedChange += T_CheckedChange;
                 break;
             case ReadMode.Slider:
-                view = convertView ?? LayoutInflater.FromContext(context).Inflate(2131296272, null);
-                view.FindViewById<TextView>(2131165335).Text = action.Label;
-                view.FindViewById<TextView>(2131165327).Text = action.Owner.Description;
-                SeekBar slider = view.FindViewById<Android.Widget.SeekBar>(2131165397);
+                view = convertView ?? LayoutInflater.FromContext(context).Inflate(Resource.Layout.input_slider_row, null);
+                view.FindViewById<TextView>(Resource.Id.InputLabel).Text = action.Label;
+                view.FindViewById<TextView>(Resource.Id.InputDescription).Text = action.Owner.Description;
+                SeekBar slider = view.FindViewById<Android.Widget.SeekBar>(Resource.Id.InputSeekBar);
                 slider.Progress = getSliderValue(action);
-                view.FindViewById<TextView>(2131165331).Text = action.Owner.Units;
+                view.FindViewById<TextView>(Resource.Id.InputUnits).Text = action.Owner.Units;
                 slider.Tag = position;
                 // Handlers are attached only when the row view is first inflated; a recycled view
                 // already carries them, and because Tag is rewritten on every bind they act on the
@@ -95,13 +95,13 @@ class SettingsAdapter : BaseAdapter<BoostEntry>
                 }
                 break;
             case ReadMode.Counter:
-                view = convertView ?? LayoutInflater.FromContext(context).Inflate(2131296271, null);
-                view.FindViewById<TextView>(2131165335).Text = action.Label;
-                Android.Widget.Button adder = view.FindViewById<Android.Widget.Button>(2131165296);
-                Android.Widget.Button subber = view.FindViewById<Android.Widget.Button>(2131165262);
+                view = convertView ?? LayoutInflater.FromContext(context).Inflate(Resource.Layout.input_counter_row, null);
+                view.FindViewById<TextView>(Resource.Id.InputLabel).Text = action.Label;
+                Android.Widget.Button adder = view.FindViewById<Android.Widget.Button>(Resource.Id.InputAddButton);
+                Android.Widget.Button subber = view.FindViewById<Android.Widget.Button>(Resource.Id.InputSubtractButton);
                 subber.Tag = position;
                 adder.Tag = position;
-                view.FindViewById<TextView>(2131165428).Text = getIntValue(action) + "";
+                view.FindViewById<TextView>(Resource.Id.InputValue).Text = getIntValue(action) + "";
                 if (convertView == null)
                 {
                     subber.Click += Subber_Click;
@@ -121,7 +121,7 @@ class SettingsAdapter : BaseAdapter<BoostEntry>
                 }
                 break;
             case ReadMode.Button:
-                view = convertView ?? LayoutInflater.FromContext(context).Inflate(2131296269, null);
+                view = convertView ?? LayoutInflater.FromContext(context).Inflate(Resource.Layout.input_button_row, null);
                 Android.Widget.Button button = view.FindViewById<Android.Widget.Button>(2131165209);
                 button.Text = action.Label;
                 button.Tag = position;
@@ -243,7 +243,7 @@ class SettingsAdapter : BaseAdapter<BoostEntry>
 
         action.Ratio = value;
         OnActionClicked?.Invoke(this, action);
-        ((View)btn.Parent).FindViewById<TextView>(2131165428).Text = value + "";
+        ((View)btn.Parent).FindViewById<TextView>(Resource.Id.InputValue).Text = value + "";
     }
 
     void Adder_Click(object sender, EventArgs e)
@@ -265,7 +265,7 @@ class SettingsAdapter : BaseAdapter<BoostEntry>
 
         action.Ratio = value;
         OnActionClicked?.Invoke(this, action);
-        ((View)btn.Parent).FindViewById<TextView>(2131165428).Text = value + "";
+        ((View)btn.Parent).FindViewById<TextView>(Resource.Id.InputValue).Text = value + "";
     }
 
     void Button_Touch(object sender, View.TouchEventArgs e)

@@ -14,15 +14,15 @@ internal class SettingsFragment : HudViewControllerBase {
     private Android.Graphics.Color secondaryColor2;
     protected override int LayoutId {
         get {
-            return 2131427528;
+            return Resource.Layout.list_screen;
         }
     }
     protected override int ToolbarId {
         get {
-            return 2131230982;
+            return Resource.Id.screen_toolbar;
         }
     }
-    [EvbeFen.Android.Viewtiful.Bind(2131230852)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.item_list)]
     private Android.Widget.ListView ItemListView {
         get {
             return itemListView;

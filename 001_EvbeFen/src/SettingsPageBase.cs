@@ -10,9 +10,9 @@ abstract class SettingsPageBase : HudViewControllerBase
 {
     public event EventHandler ActionSelected;
 
-    protected override int LayoutId => 2131427375;
+    protected override int LayoutId => Resource.Layout.settings_page;
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
     protected override int OptionsMenuId
     {
@@ -23,17 +23,17 @@ abstract class SettingsPageBase : HudViewControllerBase
                 return -1;
             }
 
-            return 2131558413;
+            return Resource.Menu.settings_page_options;
         }
     }
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     protected View ContentView { get; set; }
 
-    [Bind(2131230852)]
+    [Bind(Resource.Id.item_list)]
     protected ListView ItemList { get; set; }
 
-    [Bind(2131230905)]
+    [Bind(Resource.Id.button_container)]
     protected FrameLayout ButtonContainer { get; set; }
 
     protected virtual int RefreshIntervalMs => -1;
@@ -86,7 +86,7 @@ abstract class SettingsPageBase : HudViewControllerBase
     /// <param name="item"></param>
     public override bool OptionsItemSelected(IMenuItem item)
     {
-        if (item.ItemId == 2131230812)
+        if (item.ItemId == Resource.Id.menu_done)
         {
             var refresh = ActionSelected;
 

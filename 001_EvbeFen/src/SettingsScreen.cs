@@ -21,12 +21,12 @@ class SettingsScreen : HudViewControllerBase
     DateTime touchStart = DateTime.MinValue;
     TimeSpan touchDuration;
 
-    protected override int LayoutId => 2131427528;
-    protected override int ToolbarId => 2131230982;
+    protected override int LayoutId => Resource.Layout.list_screen;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
     #region Bindings
 
-    [Bind(2131230852)]
+    [Bind(Resource.Id.item_list)]
     ListView SettingsList
         {
         get { return settingsList; }

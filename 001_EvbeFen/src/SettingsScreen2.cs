@@ -12,7 +12,7 @@ class SettingsScreen2 : ScreenBase
 	{
 		get
 		{
-			return 2131427528;
+			return Resource.Layout.list_screen;
 		}
 	}
 
@@ -20,7 +20,7 @@ class SettingsScreen2 : ScreenBase
 	{
 		get
 		{
-			return 2131230982;
+			return Resource.Id.screen_toolbar;
 		}
 	}
 

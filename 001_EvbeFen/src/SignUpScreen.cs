@@ -16,20 +16,20 @@ class SignUpScreen : HudViewControllerBase
 
 	public event EventHandler SubmitCompleted;
 
-	protected override int LayoutId => 2131427402;
-	protected override int ToolbarId => 2131230982;
+	protected override int LayoutId => Resource.Layout.sign_up_screen;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-	[Bind(2131230794)] Android.Views.View frameCardEntryNewAccount { get; set; }
+	[Bind(Resource.Id.content_view)] Android.Views.View frameCardEntryNewAccount { get; set; }
 
-	[Bind(2131230888)] EditText editCardEntryCardNumber { get; set; }
-	[Bind(2131230818)] EditText editCardEntryEmail { get; set; }
-	[Bind(2131230901)] EditText editCardEntryPassword { get; set; }
-	[Bind(2131230789)] EditText editCardEntryPasswordRetype { get; set; }
-	[Bind(2131230790)] CheckBox checkCardEntryTOS { get; set; }
-	[Bind(2131230791)] CheckBox checkCardEntryPrivacy { get; set; }
-	[Bind(2131230792)] CheckBox checkCardEntryMarketing { get; set; }
-	[Bind(2131230793)] CheckBox checkCardEntryConsent { get; set; }
-	[Bind(2131230798)] Button buttonCardEntryPay { get; set; }
+	[Bind(Resource.Id.edit_card_entry_card_number)] EditText editCardEntryCardNumber { get; set; }
+	[Bind(Resource.Id.edit_card_entry_email)] EditText editCardEntryEmail { get; set; }
+	[Bind(Resource.Id.edit_card_entry_password)] EditText editCardEntryPassword { get; set; }
+	[Bind(Resource.Id.edit_card_entry_password_retype)] EditText editCardEntryPasswordRetype { get; set; }
+	[Bind(Resource.Id.check_card_entry_t_o_s)] CheckBox checkCardEntryTOS { get; set; }
+	[Bind(Resource.Id.check_card_entry_privacy)] CheckBox checkCardEntryPrivacy { get; set; }
+	[Bind(Resource.Id.check_card_entry_marketing)] CheckBox checkCardEntryMarketing { get; set; }
+	[Bind(Resource.Id.check_card_entry_consent)] CheckBox checkCardEntryConsent { get; set; }
+	[Bind(Resource.Id.save_button)] Button buttonCardEntryPay { get; set; }
 
 	public override void Init()
 	{

@@ -10,20 +10,20 @@ internal class SliderScreen : HudViewControllerBase, IColorPickerView
 {
     private CalibrationData _current;
 
-    protected override int LayoutId => 2131427413;
+    protected override int LayoutId => Resource.Layout.slider_screen;
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     private View Container { get; set; }
 
-    [Bind(2131230958)]
+    [Bind(Resource.Id.value_slider)]
     private Slider ValueSlider { get; set; }
 
-    [Bind(2131230994)]
+    [Bind(Resource.Id.value_label)]
     private TextView ValueLabel { get; set; }
 
-    [Bind(2131230821)]
+    [Bind(Resource.Id.empty_label)]
     private TextView StatusLabel { get; set; }
 
     private PriceSession Session { get; set; }

@@ -10,40 +10,40 @@ class SliderSettingsPage : HudViewControllerBase, IColorPickerView
     Slider[] sliders;
     TextView[] valueLabels;
 
-    protected override int LayoutId => 2131427361;
-    protected override int ToolbarId => 2131230982;
+    protected override int LayoutId => Resource.Layout.slider_settings_page;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     View ContentView { get; set; }
 
-    [Bind(2131230742)]
+    [Bind(Resource.Id.slider_1)]
     Slider Slider1 { get; set; }
 
-    [Bind(2131230744)]
+    [Bind(Resource.Id.slider_2)]
     Slider Slider2 { get; set; }
 
-    [Bind(2131230746)]
+    [Bind(Resource.Id.slider_3)]
     Slider Slider3 { get; set; }
 
-    [Bind(2131230748)]
+    [Bind(Resource.Id.slider_4)]
     Slider Slider4 { get; set; }
 
-    [Bind(2131230741)]
+    [Bind(Resource.Id.slider_value_1)]
     TextView ValueLabel1 { get; set; }
 
-    [Bind(2131230743)]
+    [Bind(Resource.Id.slider_value_2)]
     TextView ValueLabel2 { get; set; }
 
-    [Bind(2131230745)]
+    [Bind(Resource.Id.slider_value_3)]
     TextView ValueLabel3 { get; set; }
 
-    [Bind(2131230747)]
+    [Bind(Resource.Id.slider_value_4)]
     TextView ValueLabel4 { get; set; }
 
-    [Bind(2131230821)]
+    [Bind(Resource.Id.empty_label)]
     TextView StatusText { get; set; }
 
-    [Bind(2131230931)]
+    [Bind(Resource.Id.multi_value_hint)]
     View MultiValueHint { get; set; }
 
     ValueModel Model { get; set; }

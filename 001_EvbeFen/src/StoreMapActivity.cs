@@ -28,14 +28,14 @@ internal class StoreMapActivity : HudViewControllerBase
     /// </summary>
     private int selectedCustomerTypeCodeIndex = -1;
 
-    [Bind(2131230875)]
+    [Bind(Resource.Id.store_map_view)]
     private MapView MapView { get; set; }
 
-    protected override int LayoutId => 2131427385;
+    protected override int LayoutId => Resource.Layout.store_map;
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    protected override int OptionsMenuId => 2131558407;
+    protected override int OptionsMenuId => Resource.Menu.store_map;
 
     public override void Init()
     {
@@ -124,7 +124,7 @@ internal class StoreMapActivity : HudViewControllerBase
 
     public override bool OptionsItemSelected(IMenuItem item)
     {
-        if (item.ItemId == 2131230828)
+        if (item.ItemId == Resource.Id.store_map_filter)
         {
             this.ShowChoiceMenu();
             return true;
@@ -340,7 +340,7 @@ internal class StoreMapActivity : HudViewControllerBase
         markerOptions.SetPosition(new LatLng(customer.Address.Latitude, customer.Address.Longitude));
         markerOptions.SetTitle(customer.Name);
         markerOptions.SetSnippet(customer.CustomerType);
-        markerOptions.SetIcon(BitmapDescriptorFactory.FromResource(isDealer ? 2131165393 : 2131165392));
+        markerOptions.SetIcon(BitmapDescriptorFactory.FromResource(isDealer ? Resource.Id.MenuFlashFiles : Resource.Id.PerfSave));
 
         return markerOptions;
     }

@@ -6,11 +6,11 @@ using EvbeFen.Android.Viewtiful;
 
 class SupportController : HudViewControllerBase
 {
-	protected override int LayoutId => 2131427412;
-	protected override int ToolbarId => 2131230982;
-	[Bind (2131230794)] View _listFrame { get; set; }
-	[Bind (2131230991)] Button _tunerButton { get; set; }
-	[Bind (2131230816)] Button _linkButton { get; set; }
+	protected override int LayoutId => Resource.Layout.support_screen;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
+	[Bind (Resource.Id.content_view)] View _listFrame { get; set; }
+	[Bind (Resource.Id.support_tuner_button)] Button _tunerButton { get; set; }
+	[Bind (Resource.Id.support_link_button)] Button _linkButton { get; set; }
 
 	public override void ViewDidLoad ()
 	{

@@ -15,31 +15,31 @@ internal class SwitchScreen : HudViewControllerBase
     private Button _btnToggle;
     private TextView _serverStatus;
     private SessionHost _session;
-    protected override int LayoutId => 2131427537;
-    protected override int ToolbarId => 2131230982;
+    protected override int LayoutId => Resource.Layout.switch_screen;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     private View MainView
     {
         get => _mainView;
         set => _mainView = value;
     }
 
-    [Bind(2131230963)]
+    [Bind(Resource.Id.status_text)]
     private TextView Description
     {
         get => _description;
         set => _description = value;
     }
 
-    [Bind(2131230859)]
+    [Bind(Resource.Id.btn_toggle)]
     private Button BtnToggle
     {
         get => _btnToggle;
         set => _btnToggle = value;
     }
 
-    [Bind(2131230821)]
+    [Bind(Resource.Id.empty_label)]
     private TextView ServerStatus
     {
         get => _serverStatus;

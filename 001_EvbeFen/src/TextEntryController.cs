@@ -25,7 +25,7 @@ class TextEntryController : HudViewControllerBase
     {
         get
         {
-            return 2131427376;
+            return Resource.Layout.text_entry_screen;
         }
     }
 
@@ -33,39 +33,39 @@ class TextEntryController : HudViewControllerBase
     {
         get
         {
-            return 2131230982;
+            return Resource.Id.screen_toolbar;
         }
     }
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     private View ContentView
     {
         get { return contentView; }
         set { contentView = value; }
     }
 
-    [Bind(2131230887)]
+    [Bind(Resource.Id.comment_text)]
     private TextView CommentText
     {
         get { return commentText; }
         set { commentText = value; }
     }
 
-    [Bind(2131230904)]
+    [Bind(Resource.Id.portrait_button)]
     private ImageButton PortraitButton
     {
         get { return portraitButton; }
         set { portraitButton = value; }
     }
 
-    [Bind(2131230847)]
+    [Bind(Resource.Id.landscape_button)]
     private ImageButton LandscapeButton
     {
         get { return landscapeButton; }
         set { landscapeButton = value; }
     }
 
-    [Bind(2131230798)]
+    [Bind(Resource.Id.save_button)]
     private Button SaveButton
     {
         get { return saveButton; }

@@ -9,17 +9,17 @@ using EvbeFen.Android.Viewtiful;
 /// </summary>
 class TextInstrumentColorSettingsController : HudViewControllerBase
 {
-	[Bind (2131230852)]
+	[Bind (Resource.Id.item_list)]
 	protected ListView ItemList {
 		get;
 		set;
 	}
 
 	protected override int LayoutId {
-		get { return 2131427528; }
+		get { return Resource.Layout.list_screen; }
 	}
 	protected override int ToolbarId {
-		get { return 2131230982; }
+		get { return Resource.Id.screen_toolbar; }
 	}
 	public DashboardColors DefaultColors {
 		get;

@@ -36,11 +36,11 @@ TextStateFragment : AndroidX.Fragment.App.Fragment
         Android.Views.ViewGroup container,
         Android.OS.Bundle savedInstanceState)
     {
-        Android.Views.View root = inflater.Inflate(2131296341, container, false);
-        this.textView = root.FindViewById<Android.Widget.TextView>(2131165254);
+        Android.Views.View root = inflater.Inflate(Resource.Layout.passcode_countdown_page, container, false);
+        this.textView = root.FindViewById<Android.Widget.TextView>(Resource.Id.passcode_countdown_text);
         // Applies text that was set before the view existed.
         this.textView.Text = this.text;
-        root.FindViewById<Android.Widget.Button>(2131165220).Click += this.OnButtonClick;
+        root.FindViewById<Android.Widget.Button>(Resource.Id.ButtonCancel).Click += this.OnButtonClick;
         return root;
     }
 

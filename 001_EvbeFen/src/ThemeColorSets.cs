@@ -118,22 +118,22 @@ class LightThemeDefault : LightThemeBase {
 	/// Resource IDs are written as literal numbers, so they must be kept in step with the generated
 	/// resources whenever those are rebuilt.
 	/// </summary>
-	public override int StyleResourceId => 2131886091;
-	public override int IconResourceId => 2131165365;
+	public override int StyleResourceId => Resource.Style.LightThemeDefault;
+	public override int IconResourceId => Resource.Id.CanSnifferToggle;
 	protected override Color AccentColor => StatusColors.SuccessColor;
 }
 
 class DarkYellowTheme : DarkThemeColors {
 
-	public override int StyleResourceId => 2131886392;
-	public override int IconResourceId => 2131165397;
+	public override int StyleResourceId => Resource.Style.DarkYellowTheme;
+	public override int IconResourceId => Resource.Id.InputSeekBar;
 	protected override Color AccentColor => Color.Yellow;
 
 }
 
 class DarkWhiteTheme : DarkThemeColors {
 
-	public override int StyleResourceId => 2131887186;
+	public override int StyleResourceId => Resource.Style.DarkWhiteTheme;
 	public override int IconResourceId => 2131165455;
 	/// <summary>
 	/// With a white accent, brand, control, selected and focus colours all match the light-theme
@@ -145,7 +145,7 @@ class DarkWhiteTheme : DarkThemeColors {
 
 class DarkGreenTheme : DarkThemeColors {
 
-	public override int StyleResourceId => 2131886407;
+	public override int StyleResourceId => Resource.Style.DarkGreenTheme;
 	public override int IconResourceId => 2131165406;
 	protected override Color AccentColor => new Color(65, 177, 73);
 
@@ -153,7 +153,7 @@ class DarkGreenTheme : DarkThemeColors {
 
 class DarkBlueTheme : DarkThemeColors {
 
-	public override int StyleResourceId => 2131886480;
+	public override int StyleResourceId => Resource.Style.DarkBlueTheme;
 	public override int IconResourceId => 2131165415;
 	protected override Color AccentColor => new Color(63, 93, 170);
 

@@ -1,6 +1,6 @@
 class BlueTheme : LightThemeColors
 {
-    public override int StyleResourceId => 2131886081;
+    public override int StyleResourceId => Resource.Style.BlueTheme;
     public override int IconResourceId => 2131165343;
 
     protected override Android.Graphics.Color AccentColor => new Android.Graphics.Color(0, 127, 254);
@@ -8,8 +8,8 @@ class BlueTheme : LightThemeColors
 
 class NavyTheme : LightThemeColors
 {
-    public override int StyleResourceId => 2131886371;
-    public override int IconResourceId => 2131165386;
+    public override int StyleResourceId => Resource.Style.NavyTheme;
+    public override int IconResourceId => Resource.Id.ButtonPollContinuous;
 
     protected override Android.Graphics.Color AccentColor => new Android.Graphics.Color(20, 56, 109);
 }

@@ -9,8 +9,8 @@ ThirdPageFragment : AndroidX.Fragment.App.Fragment
         Android.OS.Bundle savedInstanceState)
     {
         // Passes false because the fragment manager attaches the returned view itself.
-        Android.Views.View root = inflater.Inflate(2131296340, container, false);
-        root.FindViewById<Android.Widget.Button>(2131165220).Click += this.OnButtonClick;
+        Android.Views.View root = inflater.Inflate(Resource.Layout.passcode_locked_page, container, false);
+        root.FindViewById<Android.Widget.Button>(Resource.Id.ButtonCancel).Click += this.OnButtonClick;
         return root;
     }
 

@@ -12,7 +12,7 @@ internal class ToggleScreen : HudViewControllerBase
 	{
 		get
 		{
-			return 2131427529;
+			return Resource.Layout.toggle_screen;
 		}
 	}
 
@@ -20,20 +20,20 @@ internal class ToggleScreen : HudViewControllerBase
 	{
 		get
 		{
-			return 2131230982;
+			return Resource.Id.screen_toolbar;
 		}
 	}
 
-	[Bind(2131230794)]
+	[Bind(Resource.Id.content_view)]
 	private View MainView { get; set; }
 
-	[Bind(2131230893)]
+	[Bind(Resource.Id.disabled_button)]
 	private Button OffButton { get; set; }
 
-	[Bind(2131230895)]
+	[Bind(Resource.Id.enabled_button)]
 	private Button OnButton { get; set; }
 
-	[Bind(2131230821)]
+	[Bind(Resource.Id.empty_label)]
 	private TextView StatusText { get; set; }
 
 	private AbsStateSwitch StateSwitch { get; set; }

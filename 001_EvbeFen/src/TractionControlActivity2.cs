@@ -22,15 +22,15 @@ internal class TractionControlActivity2 : PresenterActivity
         if (IsLaunchRedirected)
             return;
 
-        SetContentView(2131296361);
+        SetContentView(Resource.Layout.traction_control2);
 
-        var toolbar = FindViewById<Toolbar>(2131165417);
+        var toolbar = FindViewById<Toolbar>(Resource.Id.ActionBarToolbar);
         SetActionBar(toolbar);
 
-        mDisableTraction = FindViewById<Button>(2131165342);
+        mDisableTraction = FindViewById<Button>(Resource.Id.ButtonDisableTraction);
         mDisableTraction.Click += DisableTraction;
 
-        mEnableTraction = FindViewById<Button>(2131165344);
+        mEnableTraction = FindViewById<Button>(Resource.Id.ButtonEnableTraction);
         mEnableTraction.Click += EnableTraction;
 
         // The device is cast, so a connection of another type throws here; only null leaves the
@@ -112,12 +112,12 @@ internal class TractionControlActivity2 : PresenterActivity
     void IsTractionEnabled()
     {
         // An empty string hides the disabled notice while the connection is active.
-        FindViewById<TextView>(2131165276).Text = "";
+        FindViewById<TextView>(Resource.Id.ModuleValuesStatus).Text = "";
     }
 
     void IsTractionDisabled()
     {
-        FindViewById<TextView>(2131165276).Text = GetText(Resource.String.text_disabletraction);
+        FindViewById<TextView>(Resource.Id.ModuleValuesStatus).Text = GetText(Resource.String.text_disabletraction);
     }
 
     void DisableTraction(object sender, EventArgs e)

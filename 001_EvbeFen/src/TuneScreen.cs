@@ -11,60 +11,60 @@ internal class TuneScreen : HudViewControllerBase {
 
 	#region Views
 
-	[Bind(2131230794)]
+	[Bind(Resource.Id.content_view)]
 	private View mContainer { get; set; }
 
-	[Bind(2131230966)]
+	[Bind(Resource.Id.level_1_row)]
 	private View mLevel1 { get; set; }
 
-	[Bind(2131230967)]
+	[Bind(Resource.Id.level_2_row)]
 	private View mLevel2 { get; set; }
 
-	[Bind(2131230968)]
+	[Bind(Resource.Id.level_3_row)]
 	private View mLevel3 { get; set; }
 
-	[Bind(2131230969)]
+	[Bind(Resource.Id.level_4_row)]
 	private View mLevel4 { get; set; }
 
-	[Bind(2131230868)]
+	[Bind(Resource.Id.level_1_label)]
 	private TextView mLabel1 { get; set; }
 
-	[Bind(2131230870)]
+	[Bind(Resource.Id.level_2_label)]
 	private TextView mLabel2 { get; set; }
 
-	[Bind(2131230872)]
+	[Bind(Resource.Id.level_3_label)]
 	private TextView mLabel3 { get; set; }
 
-	[Bind(2131230874)]
+	[Bind(Resource.Id.level_4_label)]
 	private TextView mLabel4 { get; set; }
 
-	[Bind(2131230867)]
+	[Bind(Resource.Id.level_1_button)]
 	private Button mButton1 { get; set; }
 
-	[Bind(2131230869)]
+	[Bind(Resource.Id.level_2_button)]
 	private Button mButton2 { get; set; }
 
-	[Bind(2131230871)]
+	[Bind(Resource.Id.level_3_button)]
 	private Button mButton3 { get; set; }
 
-	[Bind(2131230873)]
+	[Bind(Resource.Id.level_4_button)]
 	private Button mButton4 { get; set; }
 
-	[Bind(2131230821)]
+	[Bind(Resource.Id.empty_label)]
 	private TextView mMessage { get; set; }
 
-	[Bind(2131230851)]
+	[Bind(Resource.Id.level_labels)]
 	private LinearLayout mLabels { get; set; }
 
-	[Bind(2131230931)]
+	[Bind(Resource.Id.multi_value_hint)]
 	private LinearLayout mLabels2 { get; set; }
 
 	#endregion Views
 
 	#region Properties
 
-	protected override int LayoutId => 2131427425;
-	protected override int ToolbarId => 2131230982;
+	protected override int LayoutId => Resource.Layout.tune_screen;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
 
 	#endregion Properties
 

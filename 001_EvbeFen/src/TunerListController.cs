@@ -18,39 +18,39 @@ internal class TunerListController : HudViewControllerBase
 
     private bool isTitleHidden;
 
-    protected override int LayoutId => 2131427535;
+    protected override int LayoutId => Resource.Layout.tuner_list_controller_screen;
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230794)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.content_view)]
     private Android.Views.View RootView
     {
         get => rootView;
         set => rootView = value;
     }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230861)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.progress)]
     private Android.Widget.LinearLayout LoadingLayout
     {
         get => loadingLayout;
         set => loadingLayout = value;
     }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230943)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.search_view)]
     private Android.Widget.SearchView SearchView
     {
         get => searchView;
         set => searchView = value;
     }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230852)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.item_list)]
     private Android.Widget.ListView TunerListView
     {
         get => tunerListView;
         set => tunerListView = value;
     }
 
-    [EvbeFen.Android.Viewtiful.Bind(2131230821)]
+    [EvbeFen.Android.Viewtiful.Bind(Resource.Id.empty_label)]
     private Android.Widget.TextView ErrorTextView
     {
         get => errorTextView;

@@ -12,21 +12,21 @@ using Uri = Android.Net.Uri;
 class TunerSettingsController : HudViewControllerBase
 {
     protected override int LayoutId
-        => 2131427534;
+        => Resource.Layout.tuner_settings_screen;
 
     protected override int ToolbarId
-        => 2131230982;
+        => Resource.Id.screen_toolbar;
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     View noTunerActionsView { get; set; }
 
-    [Bind(2131230852)]
+    [Bind(Resource.Id.item_list)]
     ListView list { get; set; }
 
-    [Bind(2131230783)]
+    [Bind(Resource.Id.choose_tuner_button)]
     Button selectTunerButton { get; set; }
 
-    [Bind(2131230850)]
+    [Bind(Resource.Id.remove_tuner_button)]
     Button removeTunerButton { get; set; }
 
     QuickListItem[] items;

@@ -9,26 +9,26 @@ using EvbeFen.Android.Viewtiful;
 /// </summary>
 internal class TuningPage : HudViewControllerBase, IColorPickerView
 {
-	protected override int LayoutId => 2131427414;
-	protected override int ToolbarId => 2131230982;
+	protected override int LayoutId => Resource.Layout.tuning_page;
+	protected override int ToolbarId => Resource.Id.screen_toolbar;
 
 	private CalibrationData _data;
 	private Slider[] _sliders;
 	private TextView[] _labels;
 
-	[Bind(2131230794)] private View PadShadow { get; set; }
-	[Bind(2131230933)] private Slider MainSlider { get; set; }
-	[Bind(2131230932)] private TextView MainLabel { get; set; }
-	[Bind(2131230742)] private Slider Slider1 { get; set; }
-	[Bind(2131230744)] private Slider Slider2 { get; set; }
-	[Bind(2131230746)] private Slider Slider3 { get; set; }
-	[Bind(2131230748)] private Slider Slider4 { get; set; }
-	[Bind(2131230741)] private TextView Label1 { get; set; }
-	[Bind(2131230743)] private TextView Label2 { get; set; }
-	[Bind(2131230745)] private TextView Label3 { get; set; }
-	[Bind(2131230747)] private TextView Label4 { get; set; }
-	[Bind(2131230821)] private TextView EnabledText { get; set; }
-	[Bind(2131230931)] private LinearLayout Separator { get; set; }
+	[Bind(Resource.Id.content_view)] private View PadShadow { get; set; }
+	[Bind(Resource.Id.main_slider)] private Slider MainSlider { get; set; }
+	[Bind(Resource.Id.main_value_label)] private TextView MainLabel { get; set; }
+	[Bind(Resource.Id.slider_1)] private Slider Slider1 { get; set; }
+	[Bind(Resource.Id.slider_2)] private Slider Slider2 { get; set; }
+	[Bind(Resource.Id.slider_3)] private Slider Slider3 { get; set; }
+	[Bind(Resource.Id.slider_4)] private Slider Slider4 { get; set; }
+	[Bind(Resource.Id.slider_value_1)] private TextView Label1 { get; set; }
+	[Bind(Resource.Id.slider_value_2)] private TextView Label2 { get; set; }
+	[Bind(Resource.Id.slider_value_3)] private TextView Label3 { get; set; }
+	[Bind(Resource.Id.slider_value_4)] private TextView Label4 { get; set; }
+	[Bind(Resource.Id.empty_label)] private TextView EnabledText { get; set; }
+	[Bind(Resource.Id.multi_value_hint)] private LinearLayout Separator { get; set; }
 
 	private PriceSession Session { get; set; }
 

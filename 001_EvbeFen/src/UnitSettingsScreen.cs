@@ -13,11 +13,11 @@ using EvbeFen.Units;
 /// </summary>
 internal class UnitSettingsScreen : HudViewControllerBase
 {
-    protected override int LayoutId => 2131427528;
+    protected override int LayoutId => Resource.Layout.list_screen;
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230852)]
+    [Bind(Resource.Id.item_list)]
     private ListView UnitListView { get; set; }
 
     private QuickListItem[] listItems;

@@ -23,20 +23,20 @@ internal class UsbConnectFragment : HudViewControllerBase
     private ViewStates primaryButtonVisibility;
     private string primaryButtonText;
 
-    protected override int LayoutId => 2131427410;
+    protected override int LayoutId => Resource.Layout.usb_connect_screen;
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     View connectProgressDrawing { get; set; }
 
-    [Bind(2131230908)]
+    [Bind(Resource.Id.status_progress)]
     ProgressBar connectProgressBar { get; set; }
 
-    [Bind(2131230963)]
+    [Bind(Resource.Id.status_text)]
     TextView connectProgressDescription { get; set; }
 
-    [Bind(2131230750)]
+    [Bind(Resource.Id.primary_button)]
     Button connectProgressButtonPrimary { get; set; }
 
     Color defaultTextColour { get; set; }

@@ -26,7 +26,7 @@ internal class VehicleDetailActivity : HudViewControllerBase {
 
     protected override int ToolbarId {
         get {
-            return 2131230982;
+            return Resource.Id.screen_toolbar;
         }
     }
 
@@ -36,7 +36,7 @@ internal class VehicleDetailActivity : HudViewControllerBase {
         }
     }
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     private View RootView {
         get {
             return rootView;
@@ -46,7 +46,7 @@ internal class VehicleDetailActivity : HudViewControllerBase {
         }
     }
 
-    [Bind(2131230852)]
+    [Bind(Resource.Id.item_list)]
     private ListView VehicleListView {
         get {
             return vehicleListView;
@@ -56,7 +56,7 @@ internal class VehicleDetailActivity : HudViewControllerBase {
         }
     }
 
-    [Bind(2131230722)]
+    [Bind(Resource.Id.retry_button)]
     private Button SelectButton {
         get {
             return selectButton;
@@ -66,7 +66,7 @@ internal class VehicleDetailActivity : HudViewControllerBase {
         }
     }
 
-    [Bind(2131230880)]
+    [Bind(Resource.Id.empty_text_view_2)]
     private TextView MessageTextView {
         get {
             return messageTextView;
@@ -120,12 +120,12 @@ internal class VehicleDetailActivity : HudViewControllerBase {
 
     public override bool OptionsItemSelected(IMenuItem item) {
         var itemId = item.ItemId;
-        if (itemId == 2131230809)
+        if (itemId == Resource.Id.menu_delete)
          {
             ConfirmDelete();
             return true;
         }
-        if (itemId == 2131230954)
+        if (itemId == Resource.Id.menu_share)
          {
             ShareVehicle();
             return true;

@@ -17,15 +17,15 @@ internal class WarningHistoryActivity : PresenterActivity
         protected override void OnCreateWithState(Bundle hik)
         {
             base.OnCreateWithState(hik);
-            Activity.SetActionBar(Activity.FindViewById<Toolbar>(2131165417));
+            Activity.SetActionBar(Activity.FindViewById<Toolbar>(Resource.Id.ActionBarToolbar));
             // This cast throws if the current device is not an TcmDataReader.
             EcuReader = (TcmDataReader)LoggingPreferencesManager.Instance.Device;
             // Only a fresh start sets the layout and reads the controller. On recreation the rows
             // already read are reused, so the controller is not queried again.
             if (Activity.IsFreshStart)
             {
-                Activity.SetContentView(2131296323);
-                listView = Activity.FindViewById<ListView>(2131165303);
+                Activity.SetContentView(Resource.Layout.warning_history);
+                listView = Activity.FindViewById<ListView>(Resource.Id.ListItems);
                 // Fire-and-forget is used because LoadWarningsAsync catches its own exceptions and
                 // reports them to the user.
                 TaskExtensions.Forget(LoadWarningsAsync());
@@ -41,7 +41,7 @@ internal class WarningHistoryActivity : PresenterActivity
 
         public override bool OnCreateOptionsMenu(IMenu hkj)
         {
-            ((Android.App.Activity)Activity).MenuInflater.Inflate(2131361803, hkj);
+            ((Android.App.Activity)Activity).MenuInflater.Inflate(Resource.Menu.clear_menu, hkj);
             return base.OnCreateOptionsMenu(hkj);
         }
 
@@ -49,7 +49,7 @@ internal class WarningHistoryActivity : PresenterActivity
         {
             int itemId = hlg.ItemId;
 
-            int num = 2131165242;
+            int num = Resource.Id.MenuClear;
 
             if (itemId == num)
             {

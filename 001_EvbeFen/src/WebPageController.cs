@@ -4,17 +4,17 @@ using EvbeFen.Android.Viewtiful;
 
 internal class WebPageController : HudViewControllerBase
 {
-    protected override int LayoutId => 2131427540;
+    protected override int LayoutId => Resource.Layout.web_page_controller_screen;
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     private View progressView { get; set; }
 
-    [Bind(2131230996)]
+    [Bind(Resource.Id.web_view)]
     private WebView webView { get; set; }
 
     public string PageUrl { get; set; }
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
     public override void ViewDidLoad()
     {

@@ -23,20 +23,20 @@ using static StringTable;
 /// </summary>
 class WelcomeScreen : NavigationActivity
 {
-    protected override int LayoutId => 2131427490;
+    protected override int LayoutId => Resource.Layout.main_view_controller3_screen;
 
-    protected override int ToolbarId => 2131230982;
+    protected override int ToolbarId => Resource.Id.screen_toolbar;
 
-    [Bind(2131230794)]
+    [Bind(Resource.Id.content_view)]
     View ContentView { get; set; }
 
-    [Bind(2131230797)] 
+    [Bind(Resource.Id.sign_up_button)] 
 	Button SignUpButton { get; set; }
 
-    [Bind(2131230855)]
+    [Bind(Resource.Id.login_button)]
 	Button LoginButton { get; set; }
 
-    [Bind(2131230957)]
+    [Bind(Resource.Id.skip_button)]
     Button SkipButton { get; set; }
 
     public override void ViewDidLoad()
