@@ -3,153 +3,170 @@ using System.Diagnostics;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
+using Android.App;
+using Android.OS;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using EvbeFen.Android.Viewtiful;
 
-class LoginScreen : HudViewControllerBase
+[Activity(Label = "Log in")]
+internal class LoginActivity : PresenterActivity
 {
-    public event EventHandler Authenticated;
-    public event EventHandler Cancelled;
-    public bool HideTitle { get; set; }
-    public bool HideHint { get; set; }
+    protected override Type PresenterType => typeof(LoginView);
 
-    protected override int LayoutId
+    public override void Finish()
     {
-        get {
-            return Resource.Layout.login_screen;
+        base.Finish();
+        // The transition is overridden after base.Finish() so it applies to the closing animation,
+        // and only when the caller asked for it through the intent extra.
+        if (Intent.GetBooleanExtra(ResourceText.GetString(862567), false))
+        {
+            OverridePendingTransition(2130771968, 2130771971);
         }
     }
 
-    protected override int ToolbarId
+    private class LoginView : ActivityHostBase<LoginActivity>
     {
-        get {
-            return Resource.Id.screen_toolbar;
-        }
-    }
+        private TextView title;
+        private EditText Username;
+        private EditText Password;
+        private Button LogIn;
+        private Button logOut;
 
-    [Bind (Resource.Id.content_view)]
-    View MainLayout { get; set; }
+        protected override void OnCreateWithState(Bundle savedInstanceState)
+        {
+            base.OnCreateWithState(savedInstanceState);
+            Activity.SetContentView(Resource.Layout.login);
 
-    [Bind (Resource.Id.login_hint_label)]
-    TextView TextViewHint { get; set; }
-
-    [Bind (Resource.Id.edit_card_entry_email)]
-    EditText EmailTextBox { get; set; }
-
-    [Bind (Resource.Id.edit_card_entry_password)]
-    EditText PasswordTextBox { get; set; }
-
-    [Bind (Resource.Id.login_button)]
-    Button LoginButton { get; set; }
-
-    [Bind (Resource.Id.login_cancel_button)]
-    Button ButtonCancel { get; set; }
-
-    public override void Init ()
-    {
-        base.Init ();
-
-        Title = HideTitle ? "" : StringTable.GetString (95651);
-    }
-
-    public override void ViewDidLoad ()
-    {
-        base.ViewDidLoad ();
-
-        InsetsExtensions.SetInsetsPadding (MainLayout, ViewFlags.Top | ViewFlags.Bottom | ViewFlags.Selectable);
-
-        if (!HideHint) {
-            TextViewHint.Visibility = ViewStates.Visible;
-            EmailTextBox.Text = SettingsManager.Instance.Settings.Account.Email ?? "";
-        } else {
-            TextViewHint.Visibility = ViewStates.Gone;
-        }
-
-        EmailTextBox.TextChanged += OnFieldTextChange;
-
-        ButtonCancel.Click += (sender, e) => Cancelled?.Invoke (this, null);
-
-        PasswordTextBox.TextChanged += OnFieldTextChange;
-
-        // Run once now so the button state matches any e-mail filled in above.
-        ValidateForm ();
-
-        LoginButton.Click += (sender, e) => TaskExtensions.Forget (Login ());
-    }
-
-    /// <summary>
-    /// Read both fields before disabling them, so the request uses exactly what was shown when the
-    /// button was pressed.
-    /// </summary>
-    async Task Login ()
-    {
-        var email = EmailTextBox.Text;
-        var password = PasswordTextBox.Text;
-
-        EnableLoginButton (false);
-        ShowLoading ();
-        // Back navigation stays blocked until the request finishes, so the screen cannot close
-        // while the token is still being fetched.
-        IsBackBlocked = true;
-        bool succeeded = false;
-
-        try {
-            var client = new ApiClient3 ();
-
-            var token = await client.refreshTokenusingPinApi (email, password, default (CancellationToken));
-
-            // If Save throws, this counts as a failed sign-in, although the e-mail and token may
-            // already be set in memory.
-            SettingsManager.Instance.Settings.Account.Email = email;
-            SettingsManager.Instance.Settings.Account.AccessToken = token;
-            SettingsManager.Instance.Settings.Save ();
-            succeeded = true;
-        } catch (Exception ex) {
-            // Network and service errors get a message for the user. Only unexpected exceptions
-            // are also passed to Diagnostics2.
-            if (ex is WebException) {
-                ShowMessage (StringTable.GetString (95232));
-            } else if (ex is ApiException) {
-                ShowMessage (ex.Message);
-            } else {
-                ShowMessage (StringTable.GetString (95349));
-                Diagnostics2.ReportException (ex);
+            Toolbar toolbar = Activity.FindViewById<Toolbar>(Resource.Id.ActionBarToolbar);
+            Toolbar otherToolbar = Activity.FindViewById<Toolbar>(Resource.Id.LoginToolbarNoActionBar);
+            // Only one of the two toolbars is shown; the other is hidden so both never appear
+            // together.
+            if (Activity.Intent.GetBooleanExtra(ResourceText.GetString(862544), false))
+            {
+                Activity.SetActionBar(otherToolbar);
+                toolbar.Visibility = ViewStates.Gone;
+                Activity.Title = "";
             }
-            Trace.TraceError (StringTable.GetString (95384) + ex.Message);
+            else
+            {
+                Activity.SetActionBar(toolbar);
+                otherToolbar.Visibility = ViewStates.Gone;
+            }
 
-            // The fields are re-enabled only after a failure. After a success they stay disabled
-            // while Authenticated runs.
-            EnableLoginButton (true);
+            title = Activity.FindViewById<TextView>(Resource.Id.LoginTitle);
+            Username = Activity.FindViewById<EditText>(Resource.Id.LoginEmail);
+            Password = Activity.FindViewById<EditText>(Resource.Id.LoginPassword);
+            LogIn = Activity.FindViewById<Button>(Resource.Id.LoginButton);
+            logOut = Activity.FindViewById<Button>(Resource.Id.LoginForgotPassword);
+
+            if (Activity.Intent.GetBooleanExtra(ResourceText.GetString(862541), false))
+            {
+                title.Visibility = ViewStates.Visible;
+                string email = LoggingPreferencesManager.Instance.Settings.Account.Email;
+                // The stored e-mail may be null; substituting "" keeps UpdateLogInEnabled's
+                // comparison with "" working.
+                if (email == null)
+                {
+                    email = "";
+                }
+                Username.Text = email;
+            }
+            else
+            {
+                title.Visibility = ViewStates.Gone;
+            }
+
+            Username.TextChanged += Credentials_TextChanged;
+            Password.TextChanged += Credentials_TextChanged;
+            UpdateLogInEnabled();
+            LogIn.Click += LogIn_Click;
+            logOut.Click += LogOut_Click;
+            // The result starts as Canceled, so leaving by back or any path other than the two
+            // buttons reports a cancel; only a successful log-in or the log-out button overwrite
+            // it.
+            Activity.SetResult(Result.Canceled);
         }
 
-        HideHud ();
-        IsBackBlocked = false;
-
-        // Authenticated fires only after the HUD is hidden and back is unblocked, so handlers may
-        // close or replace this screen.
-        if (succeeded) {
-            Authenticated?.Invoke (this, null);
+        private void LogIn_Click(object sender, EventArgs e)
+        {
+            // The task is not awaited here, so LogInAsync handles all its own exceptions.
+            TaskExtensions.Forget(LogInAsync());
         }
-    }
 
-    void EnableLoginButton (bool enabled)
-    {
-        EmailTextBox.Enabled = enabled;
-        PasswordTextBox.Enabled = enabled;
-        LoginButton.Enabled = enabled;
-    }
+        private void LogOut_Click(object sender, EventArgs e)
+        {
+            // This result is distinct from Ok and Canceled, so the caller can tell a log-out from
+            // a completed or abandoned log-in.
+            Activity.SetResult(Result.FirstUser + 2);
+            Activity.Finish();
+        }
 
-    void OnFieldTextChange (object sender, TextChangedEventArgs e)
-    {
-        ValidateForm ();
-    }
+        private void Credentials_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            UpdateLogInEnabled();
+        }
 
-    void ValidateForm ()
-    {
-        bool valid = EmailTextBox.Text != "" &&
-                            PasswordTextBox.Text != "";
-        LoginButton.Enabled = valid;
+        private async Task LogInAsync()
+        {
+            string email = Username.Text;
+            string password = Password.Text;
+            SetInputsEnabled(false);
+            Activity.ShowProgress(null, -1);
+            IsInForeground = true;
+            bool success = false;
+            try
+            {
+                // The token is stored only after Login returns; if it throws, neither the e-mail
+                // nor the token is saved.
+                string token = await new CloudApiClient().Login(email, password, default(CancellationToken));
+                LoggingPreferencesManager.Instance.Settings.Account.Email = email;
+                LoggingPreferencesManager.Instance.Settings.Account.AccessToken = token;
+                LoggingPreferencesManager.Instance.Settings.Save();
+                success = true;
+            }
+            catch (Exception ex)
+            {
+                if (ex is WebException)
+                {
+                    Activity.ShowAlert(ResourceText.GetString(862523));
+                }
+                else if (ex is ApiException)
+                {
+                    Activity.ShowAlert(ex.Message);
+                }
+                else
+                {
+                    Activity.ShowAlert(ResourceText.GetString(863988));
+                    Diagnostics2.ReportException(ex, null);
+                }
+                // Every failure is traced, but only exceptions that are neither WebException nor
+                // ApiException are also reported to diagnostics.
+                Trace.TraceError(ResourceText.GetString(863955) + ex.Message);
+                // Inputs are re-enabled only on failure; on success they stay disabled while the
+                // activity finishes, so a second log-in cannot start.
+                SetInputsEnabled(true);
+            }
+            Activity.HideProgress();
+            IsInForeground = false;
+            if (success)
+            {
+                Activity.SetResult(Result.Ok);
+                Activity.Finish();
+            }
+        }
+
+        private void SetInputsEnabled(bool enabled)
+        {
+            Username.Enabled = enabled;
+            Password.Enabled = enabled;
+            LogIn.Enabled = enabled;
+        }
+
+        private void UpdateLogInEnabled()
+        {
+            // Log-in is enabled only when both fields are non-empty; whitespace counts as content.
+            LogIn.Enabled = Username.Text != "" && Password.Text != "";
+        }
     }
 }
