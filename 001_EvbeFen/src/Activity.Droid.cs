@@ -51,9 +51,9 @@ internal abstract class HudViewControllerBase : ViewController
     private int hudAnimation;
 
     /// <summary>
-    /// Access to the app's global data.
+    /// The colour set of the current tuner's theme.
     /// </summary>
-    private ThemeColorSet appStore;
+    private ThemeColorSet currentTheme;
 
     /// <summary>
     /// Whether a progress HUD has been requested, or not.
@@ -84,16 +84,16 @@ internal abstract class HudViewControllerBase : ViewController
     /// Gets or sets <see cref="ThemeColorSet"/>.
     /// </summary>
     /// <value>Default value is <see langword="null"/>.</value>
-    protected ThemeColorSet AppStore
+    protected ThemeColorSet CurrentTheme
     {
         get
         {
-            return this.appStore;
+            return this.currentTheme;
         }
 
         set
         {
-            this.appStore = value;
+            this.currentTheme = value;
         }
     }
 
@@ -212,7 +212,7 @@ internal abstract class HudViewControllerBase : ViewController
     public override void Init()
     {
         base.Init();
-        this.AppStore = ((ApplicationHost)((Android.App.Activity)this.Activity).Application).rlcngrkkfsho;
+        this.CurrentTheme = ((ApplicationHost)((Android.App.Activity)this.Activity).Application).CurrentTheme;
     }
 
     /// <summary>

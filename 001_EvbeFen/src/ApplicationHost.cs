@@ -14,14 +14,9 @@ partial class ApplicationHost : Application
     }
 
     /// <summary>
-    /// The colour set of the current tuner's theme; the screens read it under the other names below.
+    /// The colour set of the current tuner's theme.
     /// </summary>
     public ThemeColorSet CurrentTheme { get; private set; } = ThemeFactory.CreateTheme(ThemeKind.Default);
-
-    public ThemeColorSet ViewtifulSettings => CurrentTheme;
-    public ThemeColorSet rlcngrkkfsho => CurrentTheme;
-    public ThemeColorSet AppStore => CurrentTheme;
-    public ThemeColorSet EvoTabGoldTheme => CurrentTheme;
 
     public override void OnCreate()
     {
@@ -53,8 +48,6 @@ partial class ApplicationHost : Application
     {
         CurrentTheme = ThemeFactory.CreateTheme(tuner);
     }
-
-    public void ForegroundActivityCount(ThemeKind tuner) => ApplyTuner(tuner);
 
     /// <summary>
     /// Applies the saved tuner's theme at start-up (ApplicationHost.Settings.cs).

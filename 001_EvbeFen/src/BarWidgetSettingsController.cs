@@ -178,7 +178,7 @@ class BarWidgetSettingsController : SettingsPageBase
 
 	private void UpdatePreview()
 	{
-		DashboardColors2.ApplyBarWidgetColors(this.barView, this.Model.Colors, this.Scheme, this.AppStore);
+		DashboardColors2.ApplyBarWidgetColors(this.barView, this.Model.Colors, this.Scheme, this.CurrentTheme);
 		
 		this.barView.NameLabel.Text = LogParamHelpers.GetDisplayTitle(this.Model, this.displayParam);
 		this.barView.UnitLabel.Text = LogParamHelpers.GetDisplayUnit(this.Model, this.displayParam);

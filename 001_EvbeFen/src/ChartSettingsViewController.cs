@@ -147,7 +147,7 @@ class ChartSettingsViewController : SettingsPageBase
 		float minval = ranges.Length > 0 ? ranges.Min(c => c.Min) : 0f;
 		float maxval = ranges.Length > 0 ? ranges.Max(c => c.Max) : 100f;
 
-		DashboardColors2.ApplyChartWidgetColors(chartView, Settings.Colors, Scheme, AppStore);
+		DashboardColors2.ApplyChartWidgetColors(chartView, Settings.Colors, Scheme, CurrentTheme);
 
 		chartView.NameLabel.Text = LogParamHelpers.GetWidgetTitle(Settings, logParams);
 
@@ -162,7 +162,7 @@ class ChartSettingsViewController : SettingsPageBase
 		for (int i = 0; i < Settings.Channels.Length; i++)
 		{
 			var c = Settings.Channels[i];
-			chartView.AddChannel(DashboardColors2.ParseColor(c.Color, AppStore.DefaultChartColor));
+			chartView.AddChannel(DashboardColors2.ParseColor(c.Color, CurrentTheme.DefaultChartColor));
 		}
 
 		float min = Settings.Min ?? minval;

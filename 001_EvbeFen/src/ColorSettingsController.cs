@@ -24,8 +24,8 @@ internal class ColorSettingsController : HudViewControllerBase
 
         Title = "";
 
-        // AppStore supplies the default colours used wherever Theme2 has no stored value.
-        AppStore = ((ApplicationHost)Activity.Application).EvoTabGoldTheme;
+        // CurrentTheme supplies the default colours used wherever Theme2 has no stored value.
+        CurrentTheme = ((ApplicationHost)Activity.Application).CurrentTheme;
     }
 
     #region View Controller
@@ -52,21 +52,21 @@ internal class ColorSettingsController : HudViewControllerBase
     #endregion
 
     /// <summary>
-    /// Each row shows the stored theme colour, or the AppStore default when the theme has none. Row
+    /// Each row shows the stored theme colour, or the CurrentTheme default when the theme has none. Row
     /// order sets the positions that ShowColorEditor and HandleColorSelected switch on.
     /// </summary>
     void LoadTheme()
     {
-        var selectColor = DashboardColors2.ParseColor(Theme2.Background, AppStore.Background);
-        var normaltitlecolor = DashboardColors2.ParseColor(Theme2.NormalTitleText, AppStore.NormalTitleText);
-        var normalvaluecolor = DashboardColors2.ParseColor(Theme2.NormalValueText, AppStore.NormalValueText);
-        var normalunittextcolor = DashboardColors2.ParseColor(Theme2.NormalUnitText, AppStore.NormalUnitText);
-        var normalbartrackcolor = DashboardColors2.ParseColor(Theme2.NormalBarTrack, AppStore.NormalBarTrack);
-        var normalbarfillcolor = DashboardColors2.ParseColor(Theme2.NormalBarFill, AppStore.NormalBarFill);
-        var alarmcolor = DashboardColors2.ParseColor(Theme2.Alarm, AppStore.Alarm);
-        var warmingcolor = DashboardColors2.ParseColor(Theme2.WarmingUp, AppStore.WarmingUp);
-        var chartareabackgroundcolor = DashboardColors2.ParseColor(Theme2.ChartAreaBackground, AppStore.ChartAreaBackground);
-        var chartaxescolor = DashboardColors2.ParseColor(Theme2.ChartAxes, AppStore.ChartAxes);
+        var selectColor = DashboardColors2.ParseColor(Theme2.Background, CurrentTheme.Background);
+        var normaltitlecolor = DashboardColors2.ParseColor(Theme2.NormalTitleText, CurrentTheme.NormalTitleText);
+        var normalvaluecolor = DashboardColors2.ParseColor(Theme2.NormalValueText, CurrentTheme.NormalValueText);
+        var normalunittextcolor = DashboardColors2.ParseColor(Theme2.NormalUnitText, CurrentTheme.NormalUnitText);
+        var normalbartrackcolor = DashboardColors2.ParseColor(Theme2.NormalBarTrack, CurrentTheme.NormalBarTrack);
+        var normalbarfillcolor = DashboardColors2.ParseColor(Theme2.NormalBarFill, CurrentTheme.NormalBarFill);
+        var alarmcolor = DashboardColors2.ParseColor(Theme2.Alarm, CurrentTheme.Alarm);
+        var warmingcolor = DashboardColors2.ParseColor(Theme2.WarmingUp, CurrentTheme.WarmingUp);
+        var chartareabackgroundcolor = DashboardColors2.ParseColor(Theme2.ChartAreaBackground, CurrentTheme.ChartAreaBackground);
+        var chartaxescolor = DashboardColors2.ParseColor(Theme2.ChartAxes, CurrentTheme.ChartAxes);
 
         _items = new QuickListItem[]
         {
@@ -98,51 +98,51 @@ internal class ColorSettingsController : HudViewControllerBase
         {
             case 0:
                 defaultKey = Theme2.Background;
-                defaultColor = AppStore.Background;
+                defaultColor = CurrentTheme.Background;
                 // The background row cannot be cleared. The other rows can drop their stored
-                // colour and fall back to the AppStore default.
+                // colour and fall back to the CurrentTheme default.
                 removable = false;
                 break;
             case 1:
                 defaultKey = Theme2.NormalTitleText;
-                defaultColor = AppStore.NormalTitleText;
+                defaultColor = CurrentTheme.NormalTitleText;
                 break;
             case 2:
                 defaultKey = Theme2.NormalValueText;
-                defaultColor = AppStore.NormalValueText;
+                defaultColor = CurrentTheme.NormalValueText;
                 break;
             case 3:
                 defaultKey = Theme2.NormalUnitText;
-                defaultColor = AppStore.NormalUnitText;
+                defaultColor = CurrentTheme.NormalUnitText;
                 break;
             case 4:
                 defaultKey = Theme2.NormalBarTrack;
-                defaultColor = AppStore.NormalBarTrack;
+                defaultColor = CurrentTheme.NormalBarTrack;
                 break;
             case 5:
                 defaultKey = Theme2.NormalBarFill;
-                defaultColor = AppStore.NormalBarFill;
+                defaultColor = CurrentTheme.NormalBarFill;
                 break;
             case 6:
                 defaultKey = Theme2.Alarm;
-                defaultColor = AppStore.Alarm;
+                defaultColor = CurrentTheme.Alarm;
                 break;
             case 7:
                 defaultKey = Theme2.WarmingUp;
-                defaultColor = AppStore.WarmingUp;
+                defaultColor = CurrentTheme.WarmingUp;
                 break;
             case 8:
                 defaultKey = Theme2.ChartAreaBackground;
-                defaultColor = AppStore.ChartAreaBackground;
+                defaultColor = CurrentTheme.ChartAreaBackground;
                 break;
             case 9:
                 defaultKey = Theme2.ChartAxes;
-                defaultColor = AppStore.ChartAxes;
+                defaultColor = CurrentTheme.ChartAxes;
                 break;
         }
 
         // SelectedColor is the stored theme value, which is null when none is set. InitialColor is
-        // the AppStore default the picker starts from.
+        // the CurrentTheme default the picker starts from.
         var screen = new ColorPickerScreen
         {
             SelectedColor = DashboardColors2.ParseOptionalColor(defaultKey),
@@ -158,7 +158,7 @@ internal class ColorSettingsController : HudViewControllerBase
         void HandleColorSelected(object? sender, Color? newColor)
         {
             var picker = (ColorPickerScreen)sender!;
-            // A cleared picker stores null in the theme. LoadTheme then shows the AppStore default
+            // A cleared picker stores null in the theme. LoadTheme then shows the CurrentTheme default
             // for that entry.
             var hexKey = !picker.SelectedColor.HasValue ? null : DashboardColors2.FormatColor(picker.SelectedColor.Value);
 

@@ -102,7 +102,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
       // than one; the label and range helpers receive that null.
       var pidInfo = GetParamsOf(textWidgetData).SingleOrDefault();
 
-      DashboardColors2.ApplyTextWidgetColors(textWidget, textWidgetData.Colors, globalColors, AppStore);
+      DashboardColors2.ApplyTextWidgetColors(textWidget, textWidgetData.Colors, globalColors, CurrentTheme);
       textWidget.NameLabel.Text = LogParamHelpers.GetDisplayTitle(textWidgetData, pidInfo);
       textWidget.UnitLabel.Text = LogParamHelpers.GetDisplayUnit(textWidgetData, pidInfo);
       // Placeholder shown until the first value arrives.
@@ -118,7 +118,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
       var barWidget = new DashboardBarWidgetView(Activity) { BarOrientation = DashboardBarWidgetView.Orientation.Vertical };
       var pidInfo = GetParamsOf(standardBarWidget).SingleOrDefault();
 
-      DashboardColors2.ApplyBarWidgetColors(barWidget, standardBarWidget.Colors, globalColors, AppStore);
+      DashboardColors2.ApplyBarWidgetColors(barWidget, standardBarWidget.Colors, globalColors, CurrentTheme);
       barWidget.NameLabel.Text = LogParamHelpers.GetDisplayTitle(standardBarWidget, pidInfo);
       barWidget.UnitLabel.Text = LogParamHelpers.GetDisplayUnit(standardBarWidget, pidInfo);
       barWidget.ValueLabel.Text = "--";
@@ -139,7 +139,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
       var barWidget = new DashboardBarWidgetView(Activity) { BarOrientation = DashboardBarWidgetView.Orientation.Horizontal };
       var pidInfo = GetParamsOf(horizontalBarWidget).SingleOrDefault();
 
-      DashboardColors2.ApplyBarWidgetColors(barWidget, horizontalBarWidget.Colors, globalColors, AppStore);
+      DashboardColors2.ApplyBarWidgetColors(barWidget, horizontalBarWidget.Colors, globalColors, CurrentTheme);
       barWidget.NameLabel.Text = LogParamHelpers.GetDisplayTitle(horizontalBarWidget, pidInfo);
       barWidget.UnitLabel.Text = LogParamHelpers.GetDisplayUnit(horizontalBarWidget, pidInfo);
       barWidget.ValueLabel.Text = "--";
@@ -158,7 +158,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
       var guageWidgetView = new DashboardGaugeWidgetView(Activity);
       var pidInfo = GetParamsOf(gaugeWidget).SingleOrDefault();
 
-      DashboardColors2.ApplyGaugeWidgetColors(guageWidgetView, gaugeWidget.Colors, globalColors, AppStore);
+      DashboardColors2.ApplyGaugeWidgetColors(guageWidgetView, gaugeWidget.Colors, globalColors, CurrentTheme);
       guageWidgetView.NameLabel.Text = LogParamHelpers.GetDisplayTitle(gaugeWidget, pidInfo);
       guageWidgetView.UnitLabel.Text = LogParamHelpers.GetDisplayUnit(gaugeWidget, pidInfo);
       guageWidgetView.ValueLabel.Text = "--";
@@ -179,7 +179,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
       // than a single entry.
       var pidInfo = GetParamsOf(chartWidgetData);
 
-      DashboardColors2.ApplyChartWidgetColors(chartWidgetView, chartWidgetData.Colors, globalColors, AppStore);
+      DashboardColors2.ApplyChartWidgetColors(chartWidgetView, chartWidgetData.Colors, globalColors, CurrentTheme);
       chartWidgetView.NameLabel.Text = LogParamHelpers.GetWidgetTitle(chartWidgetData, pidInfo);
       // A missing Min or Max becomes NaN instead of zero.
       chartWidgetView.Min = chartWidgetData.Min ?? float.NaN;
@@ -189,7 +189,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
       chartWidgetView.LineThickness = chartWidgetData.LineThickness;
 
       foreach (var channel in chartWidgetData.Channels)
-        chartWidgetView.AddChannel(DashboardColors2.ParseColor(channel.Color, AppStore.DefaultLineColor));
+        chartWidgetView.AddChannel(DashboardColors2.ParseColor(channel.Color, CurrentTheme.DefaultLineColor));
 
       return AddToCanvas(chartWidgetView, rect, data, viewIndex);
     }
@@ -201,7 +201,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
 
       var pidInfo = GetParamsOf(textDigWidget).SingleOrDefault();
 
-      DashboardColors2.ApplySecondaryTextWidgetColors(textWidget, textDigWidget.Colors, globalColors, AppStore);
+      DashboardColors2.ApplySecondaryTextWidgetColors(textWidget, textDigWidget.Colors, globalColors, CurrentTheme);
       textWidget.NameLabel.Text = LogParamHelpers.GetDisplayTitle(textDigWidget, pidInfo);
       textWidget.ValueLabel.Text = "--";
 
@@ -214,7 +214,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
       var ledWidgetView = new DashboardLedWidgetView(Activity);
       var pidInfo = GetParamsOf(ledWidgetData).SingleOrDefault();
 
-      DashboardColors2.ApplyLedWidgetColors(ledWidgetView, ledWidgetData.Colors, globalColors, AppStore);
+      DashboardColors2.ApplyLedWidgetColors(ledWidgetView, ledWidgetData.Colors, globalColors, CurrentTheme);
       ledWidgetView.NameLabel.Text = LogParamHelpers.GetDisplayTitle(ledWidgetData, pidInfo);
       // Color.ParseColor throws on any state colour string it cannot parse, which aborts building
       // this widget.
@@ -228,7 +228,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
     {
       var buttonWidget = new DashboardButtonWidgetView(Activity) { Text = StringTable.GetString(111193) };
 
-      DashboardColors2.ApplyButtonWidgetColors(buttonWidget, startStopButton.Colors, globalColors, AppStore);
+      DashboardColors2.ApplyButtonWidgetColors(buttonWidget, startStopButton.Colors, globalColors, CurrentTheme);
       buttonWidget.Click += OnConfirmClicked;
 
       return AddToCanvas(buttonWidget, rect, data, viewIndex);
@@ -238,7 +238,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
     if (addMarkButton != null)
     {
       var buttonWidget = new DashboardButtonWidgetView(Activity) { Text = StringTable.GetString(111245) };
-      DashboardColors2.ApplyButtonWidgetStateColors(buttonWidget, addMarkButton.Colors, globalColors, AppStore);
+      DashboardColors2.ApplyButtonWidgetStateColors(buttonWidget, addMarkButton.Colors, globalColors, CurrentTheme);
       buttonWidget.Click += OnResetClicked;
 
       return AddToCanvas(buttonWidget, rect, data, viewIndex);

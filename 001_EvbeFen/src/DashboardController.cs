@@ -104,7 +104,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
         base.Init();
 
         Title = StringTable.GetString(85272);
-        AppStore = ((ApplicationHost)Activity.Application).AppStore;
+        CurrentTheme = ((ApplicationHost)Activity.Application).CurrentTheme;
     }
 
     public override void DeInit()

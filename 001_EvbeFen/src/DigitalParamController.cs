@@ -146,7 +146,7 @@ class DigitalParamController : SettingsPageBase
         // The preview is pinned to value 0, so it shows the first state's colour.
         _widget.Value = 0;
 
-        DashboardColors2.ApplyLedWidgetColors(_widget, Model.Colors, Scheme, AppStore);
+        DashboardColors2.ApplyLedWidgetColors(_widget, Model.Colors, Scheme, CurrentTheme);
 
         _widget.NameLabel.Text = LogParamHelpers.GetDisplayTitle(Model, _currentLogParam);
 
@@ -159,8 +159,8 @@ class DigitalParamController : SettingsPageBase
     {
         // The configured end colours are formatted to strings because the state colours are stored
         // as strings.
-        var min = DashboardColors2.FormatColor(AppStore.LedBarMinColor);
-        var max = DashboardColors2.FormatColor(AppStore.LedBarMaxColor);
+        var min = DashboardColors2.FormatColor(CurrentTheme.LedBarMinColor);
+        var max = DashboardColors2.FormatColor(CurrentTheme.LedBarMaxColor);
         return LogParamHelpers.BuildStateLabels(states, min, max);
     }
 }

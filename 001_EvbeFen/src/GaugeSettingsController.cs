@@ -155,7 +155,7 @@ class GaugeSettingsController : SettingsPageBase
 	{
 		Estimate range = default;
 
-		DashboardColors2.ApplyGaugeWidgetColors(gaugeView, Gauge.Colors, Scheme, AppStore);
+		DashboardColors2.ApplyGaugeWidgetColors(gaugeView, Gauge.Colors, Scheme, CurrentTheme);
 
 		gaugeView.NameLabel.Text = LogParamHelpers.GetDisplayTitle(Gauge, convertedParam);
 		gaugeView.UnitLabel.Text = LogParamHelpers.GetDisplayUnit(Gauge, convertedParam);

@@ -14,7 +14,7 @@ internal abstract class NavigationActivity : HudViewControllerBase
     {
         ViewController[] newViewControllers;
 
-        ((ApplicationHost)(Activity.Application)).ForegroundActivityCount(SettingsManager.Instance.Tuner);
+        ((ApplicationHost)(Activity.Application)).ApplyTuner(SettingsManager.Instance.Tuner);
 
         // Show the dashboard
         newViewControllers = new ViewController[] { new DashboardViewController() };

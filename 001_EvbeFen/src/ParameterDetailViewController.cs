@@ -162,7 +162,7 @@ internal class ParameterDetailViewController : SettingsPageBase
         DashboardColors2.ApplySecondaryTextWidgetColors(previewWidget,
             Model.Colors,
             Scheme,
-            AppStore);
+            CurrentTheme);
 
         // Set the label
         previewWidget.NameLabel.Text = LogParamHelpers.GetDisplayTitle(Model, convertedParam);

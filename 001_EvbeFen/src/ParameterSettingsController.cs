@@ -175,7 +175,7 @@ internal class ParameterSettingsController : SettingsPageBase
 
 	void UpdateValues() {
 		Estimate options;
-		DashboardColors2.ApplyTextWidgetColors (textwidget, Parameter.Colors, Scheme, AppStore);
+		DashboardColors2.ApplyTextWidgetColors (textwidget, Parameter.Colors, Scheme, CurrentTheme);
 
 		textwidget.NameLabel.Text = LogParamHelpers.GetDisplayTitle (Parameter, logParamToPlot);
 		textwidget.UnitLabel.Text = LogParamHelpers.GetDisplayUnit (Parameter, logParamToPlot);

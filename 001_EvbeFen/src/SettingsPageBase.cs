@@ -63,7 +63,7 @@ abstract class SettingsPageBase : HudViewControllerBase
 
         InsetsExtensions.SetWindowInsetsListener(ContentView, new ApplyWindowInsetsCompat(OnApplyWindowInsets));
 
-        DashboardColors2.ApplyBackgroundColor(ButtonContainer, Scheme, AppStore);
+        DashboardColors2.ApplyBackgroundColor(ButtonContainer, Scheme, CurrentTheme);
     }
 
     public override void ViewDidAppear(bool animated)

@@ -46,7 +46,7 @@ public class AdapterTests
     static EvbeFen.Android.Viewtiful.NavigationController Show(EvbeFen.Android.Viewtiful.ViewController first)
     {
         var activity = new AndroidX.AppCompat.App.AppCompatActivity();
-        activity.SetTheme(host.ViewtifulSettings.StyleResourceId);
+        activity.SetTheme(host.CurrentTheme.StyleResourceId);
         var navigation = new EvbeFen.Android.Viewtiful.NavigationController(first) { Activity = activity, ApplicationContext = host };
         navigation.InvokeInit();
         navigation.DoLoadView();

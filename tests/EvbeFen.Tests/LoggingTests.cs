@@ -702,7 +702,7 @@ public class LoggingOverAdapterTests
         ((Dictionary<EcuInfo2, LogParam[]>)typeof(SettingsManager).GetField("cachedParams", fields).GetValue(manager))[vehicle.Entries[0]] = new LogParam[] { rpm };
         typeof(SettingsManager).BaseType.GetField("currentSession", fields).SetValue(manager, handler(channel, vehicle));
         var activity = new AndroidX.AppCompat.App.AppCompatActivity();
-        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
+        activity.SetTheme(app.CurrentTheme.StyleResourceId);
         var navigation = new EvbeFen.Android.Viewtiful.NavigationController(new AboutPage()) { Activity = activity, ApplicationContext = app };
         navigation.InvokeInit();
         navigation.DoLoadView();

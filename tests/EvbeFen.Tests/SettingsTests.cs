@@ -554,10 +554,10 @@ public class SettingsTests
         var manager = SettingsManager.Instance;
         manager.UpdateTunerInfo(new EvbeFen.WebApi.EvbeFenCloud.Tuner { Company = StringTable.GetString(120668) });
         app.ApplyTuner(manager.Tuner);
-        Assert.IsType<NavyTheme>(app.ViewtifulSettings);
+        Assert.IsType<NavyTheme>(app.CurrentTheme);
         manager.UpdateTunerInfo(null);
         app.ApplyTuner(manager.Tuner);
-        Assert.IsType<LightThemeDefault>(app.ViewtifulSettings);
+        Assert.IsType<LightThemeDefault>(app.CurrentTheme);
     }
 
     // Generation A's settings list: the "save trouble codes" switch is saved, and shown again when the list reopens.
@@ -602,7 +602,7 @@ public class SettingsTests
     static NavigationController Show(ApplicationHost app, ViewController first)
     {
         var activity = new AppCompatActivity();
-        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
+        activity.SetTheme(app.CurrentTheme.StyleResourceId);
         var navigation = new NavigationController(first) { Activity = activity };
         navigation.InvokeInit();
         navigation.DoLoadView();

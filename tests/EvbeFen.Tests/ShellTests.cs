@@ -15,7 +15,7 @@ public class ShellTests
 {
     class Screen : HudViewControllerBase
     {
-        public ThemeColorSet AppTheme => AppStore;
+        public ThemeColorSet AppTheme => CurrentTheme;
         public override void LoadView() => View = new FrameLayout(Activity);
     }
 
@@ -27,13 +27,13 @@ public class ShellTests
         app.ApplyTuner(ThemeKind.Navy);
         var first = new Screen();
         var activity = new AppCompatActivity();
-        activity.SetTheme(app.ViewtifulSettings.StyleResourceId);
+        activity.SetTheme(app.CurrentTheme.StyleResourceId);
         var navigation = new NavigationController(first) { Activity = activity };
         navigation.InvokeInit();
         navigation.DoLoadView();
         Assert.IsType<NavyTheme>(first.AppTheme);
 
-        app.ForegroundActivityCount(ThemeKind.DarkGreen);
+        app.ApplyTuner(ThemeKind.DarkGreen);
         var second = new Screen();
         navigation.PushViewController(second, false);
         Assert.IsType<DarkGreenTheme>(second.AppTheme);

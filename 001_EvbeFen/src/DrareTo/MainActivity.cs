@@ -52,7 +52,7 @@ namespace DrareTo
         protected override void OnCreate(Bundle savedInstanceState)
         {
             var viewtifulApp = (ApplicationHost)Application;
-            SetTheme(viewtifulApp.ViewtifulSettings.StyleResourceId);
+            SetTheme(viewtifulApp.CurrentTheme.StyleResourceId);
 
             // With saved state and a live controller, the existing controller is reused and the
             // intent is not handled again. This avoids importing the same file twice after a
