@@ -57,8 +57,8 @@ namespace EvbeFen.Android.Viewtiful
 		// Flag indicating whether we have received a resume event.
 		Boolean m_HasResumed;
 		
-		// Our inner transition.
-		readonly ViewTransition m_InnerTransition = new SlideViewTransition2();
+		// Our default transition: pushes and pops play it, and sets that are given none.
+		readonly ViewTransition m_DefaultTransition = new SlideFadeViewTransition();
 		
 		ViewGroup ContainerGroup
 		{
@@ -237,10 +237,10 @@ namespace EvbeFen.Android.Viewtiful
 		/// <summary>
 		/// Called to cancel any pending view transition.
 		/// </summary>
-		internal override void OnAttachHook ()
+		internal override void CancelPendingTransition ()
 		{
-			base.OnAttachHook ();
-			// Attaching cancels any transition still running, which presumably clears
+			base.CancelPendingTransition ();
+			// Destroying the activity cancels any transition still running, which presumably clears
 			// m_CurrentTransition through the transition's callback.
 			var ct = m_CurrentTransition;
 			if (ct == null) return;
@@ -450,9 +450,9 @@ namespace EvbeFen.Android.Viewtiful
 			viewController.InvokeCompatActivityOnCreate ();
 			viewController.InvokeViewDidAttachToActivity ();
 			viewController.InvokeViewWillAppear (animated);
-			// Pushes always use the inner slide transition. Only SetViewControllers accepts a
+			// Pushes always use the default slide transition. Only SetViewControllers accepts a
 			// caller-supplied one.
-			var transition = m_InnerTransition;
+			var transition = m_DefaultTransition;
 			PerformTransition (topViewController.ContainerView, viewController.ContainerView, true, animated, transition, delegate
 			{
 				ContainerGroup.RemoveView (topViewController.ContainerView);
@@ -508,7 +508,7 @@ namespace EvbeFen.Android.Viewtiful
 			newViewController.InvokeCompatActivityOnCreate ();
 			newViewController.InvokeViewDidAttachToActivity ();
 			newViewController.InvokeViewWillAppear (animated);
-			var transition = m_InnerTransition;
+			var transition = m_DefaultTransition;
 			PerformTransition (topViewController.ContainerView, newViewController.ContainerView, false, animated, transition, delegate
 			{
 				ContainerGroup.RemoveView (topViewController.ContainerView);
@@ -624,7 +624,7 @@ namespace EvbeFen.Android.Viewtiful
 			newTopViewController.InvokeCompatActivityOnCreate ();
 			newTopViewController.InvokeViewDidAttachToActivity ();
 			newTopViewController.InvokeViewWillAppear (animated);
-			if (transition == null) transition = m_InnerTransition;
+			if (transition == null) transition = m_DefaultTransition;
 			PerformTransition (oldTopViewController.ContainerView, newTopViewController.ContainerView, isPushOperation, animated, transition, delegate
 			{
 				ContainerGroup.RemoveView (oldTopViewController.ContainerView);
@@ -725,7 +725,7 @@ namespace EvbeFen.Android.Viewtiful
 			// animated as a pop.
 			var vcs = m_ViewControllers.ToArray ();
 			vcs[vcs.Length - 1] = viewController;
-			SetViewControllers (vcs, animated, m_InnerTransition, completion);
+			SetViewControllers (vcs, animated, m_DefaultTransition, completion);
 		}
 		
 		/// <summary>

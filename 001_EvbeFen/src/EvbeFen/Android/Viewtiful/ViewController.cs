@@ -146,7 +146,7 @@ namespace EvbeFen.Android.Viewtiful
         public virtual void CompatActivityOnRestart() { }
         public virtual void CompatActivityOnPause() { }
         public virtual void CompatActivityOnResume() { }
-        internal virtual void OnAttachHook() { }
+        internal virtual void CancelPendingTransition() { }
         public virtual void WindowFocusChanged(bool hasFocus) { }
         public virtual void DidReceiveMemoryWarning() { }
         public virtual bool BackPressed() { return false; }

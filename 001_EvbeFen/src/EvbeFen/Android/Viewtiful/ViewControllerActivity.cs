@@ -75,7 +75,7 @@ namespace EvbeFen.Android.Viewtiful
 					_loaded[ActivityId] = false;
 				}
 				
-				ViewController.OnAttachHook ();
+				ViewController.CancelPendingTransition ();
 				
 				if (IsFinishing)
 				{

@@ -8,7 +8,7 @@ using Android.Views.Animations;
 
 namespace EvbeFen.Android.Viewtiful
 {
-    public class SlideViewTransition1 : ViewTransition
+    public class SlideViewTransition : ViewTransition
     {
         private AnimatorSet? _animatorSet;
 

@@ -7,7 +7,7 @@ using Android.Views.Animations;
 
 namespace EvbeFen.Android.Viewtiful
 {
-	public class SlideViewTransition2 : ViewTransition
+	public class SlideFadeViewTransition : ViewTransition
 	{
 		public override void Start(
 			ViewGroup container,
