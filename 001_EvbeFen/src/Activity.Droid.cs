@@ -212,7 +212,7 @@ internal abstract class HudViewControllerBase : ViewController
     public override void Init()
     {
         base.Init();
-        this.CurrentTheme = ((ApplicationHost)((Android.App.Activity)this.Activity).Application).CurrentTheme;
+        this.CurrentTheme = ((ApplicationHost)this.Activity.Application).CurrentTheme;
     }
 
     /// <summary>
@@ -270,7 +270,7 @@ internal abstract class HudViewControllerBase : ViewController
               StringTable.GetString(83540)
             + this.Title
             + StringTable.GetString(83582)
-            + ((MemberInfo)this.GetType()).Name
+            + this.GetType().Name
             + StringTable.GetString(83564));
     }
 
@@ -569,8 +569,8 @@ internal abstract class HudViewControllerBase : ViewController
         Vibrator vibrator;
         // On Android 12 (S) and later, the vibrator comes from VibratorManager. Earlier versions
         // get the service directly.
-        if ((int)Build.VERSION.SdkInt
-            >= (int)BuildVersionCodes.S)
+        if (Build.VERSION.SdkInt
+            >= BuildVersionCodes.S)
         {
             vibrator =
                 ((VibratorManager)this.ApplicationContext.GetSystemService(
@@ -584,8 +584,8 @@ internal abstract class HudViewControllerBase : ViewController
                     StringTable.GetString(83066));
         }
 
-        if ((int)Build.VERSION.SdkInt
-            >= (int)BuildVersionCodes.O)
+        if (Build.VERSION.SdkInt
+            >= BuildVersionCodes.O)
         {
             // -1 asks for the device's default amplitude.
             vibrator.Vibrate(
@@ -813,8 +813,8 @@ internal abstract class HudViewControllerBase : ViewController
             // padding in place.
             if (v.Resources.Configuration.Orientation == Android.Content.Res.Orientation.Landscape)
             {
-                if ((int)Build.VERSION.SdkInt
-                    >= (int)BuildVersionCodes.R)
+                if (Build.VERSION.SdkInt
+                    >= BuildVersionCodes.R)
                 {
                     var statusBarInsets =
                         insets.GetInsets(

@@ -241,7 +241,6 @@ internal abstract class LocationLoggerBase<TController> : HudViewControllerBase 
     private void OnSampleReceived(object sender, ChannelConfig data)
     {
         bool proceed = true;
-        var args = data;
         // The sample count is read when the sample arrives, not when the main thread runs, so the
         // index passed on matches this sample.
         var tStart = Controller.SampleCount;
@@ -281,7 +280,7 @@ internal abstract class LocationLoggerBase<TController> : HudViewControllerBase 
                         return;
                     }
 
-                    OnDataReceived(args, Convert.ToInt32(tStart));
+                    OnDataReceived(data, Convert.ToInt32(tStart));
                 }
 
                 // The timestamp and flag are reset even when delivery is skipped. Otherwise a

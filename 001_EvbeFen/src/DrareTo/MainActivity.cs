@@ -51,8 +51,7 @@ namespace DrareTo
         // effect.
         protected override void OnCreate(Bundle savedInstanceState)
         {
-            var viewtifulApp = (ApplicationHost)Application;
-            SetTheme(viewtifulApp.CurrentTheme.StyleResourceId);
+            SetTheme(((ApplicationHost)Application).CurrentTheme.StyleResourceId);
 
             // With saved state and a live controller, the existing controller is reused and the
             // intent is not handled again. This avoids importing the same file twice after a
@@ -67,7 +66,7 @@ namespace DrareTo
                 System.Diagnostics.Trace.TraceInformation($"Default launch intent for package would be {this.PackageManager.GetLaunchIntentForPackage(this.PackageName)}");
                 // Referrer exists only from API 22 onward, so reading it on older devices would
                 // fail.
-                if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.LollipopMr1)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.LollipopMr1)
                     System.Diagnostics.Trace.TraceInformation($"Launch referrer is {this.Referrer}");
                 System.Diagnostics.Trace.TraceInformation($"TaskId is {TaskId}");
                 System.Diagnostics.Trace.TraceInformation(string.Format(StringTable.GetString(73561), savedInstanceState));
