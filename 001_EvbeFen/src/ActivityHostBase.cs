@@ -6,7 +6,7 @@ using Android.Views;
 
 /// <summary>
 /// Adapts host-screen events onto overridable hooks for one attached host of type TActivity. Attach
-/// must precede use, and OnInitialize releases the host again.
+/// must precede use, and OnDetachActivity releases the host again.
 /// </summary>
 internal abstract class ActivityHostBase<TActivity> : IActivityLifecycle where TActivity : Activity
 {
@@ -37,7 +37,7 @@ internal abstract class ActivityHostBase<TActivity> : IActivityLifecycle where T
         Activity = validatedHost;
     }
 
-    public void OnInitialize()
+    public void OnDetachActivity()
     {
         // Releasing requires an attached host, so calling this twice in a row throws on the second
         // call.
@@ -47,11 +47,11 @@ internal abstract class ActivityHostBase<TActivity> : IActivityLifecycle where T
         Activity = null;
     }
 
-    protected virtual void OnPreCreate()
+    protected virtual void OnFirstCreate()
     {
     }
 
-    protected virtual void OnStart()
+    protected virtual void OnFinalDestroy()
     {
     }
 
@@ -59,27 +59,27 @@ internal abstract class ActivityHostBase<TActivity> : IActivityLifecycle where T
     {
     }
 
-    protected virtual void OnResume2()
+    protected virtual void OnStarted()
     {
     }
 
-    protected virtual void OnPause2()
+    protected virtual void OnResumed()
     {
     }
 
-    protected virtual void OnStop2()
+    protected virtual void OnPaused()
     {
     }
 
-    protected virtual void OnRestart()
+    protected virtual void OnStopped()
     {
     }
 
-    protected virtual void OnDestroy2()
+    protected virtual void OnDestroyed()
     {
     }
 
-    protected virtual void OnSaveState2(Bundle outState)
+    protected virtual void OnSaveState(Bundle outState)
     {
     }
 
@@ -98,15 +98,15 @@ internal abstract class ActivityHostBase<TActivity> : IActivityLifecycle where T
         return false;
     }
 
-    protected virtual void OnActivityResult2(int requestCode, Result resultCode, Intent data)
+    protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data)
     {
     }
 
-    protected virtual void OnTrimMemory2(int level)
+    protected virtual void OnCountdownTick(int millisUntilFinished)
     {
     }
 
-    protected virtual void OnLowMemory2()
+    protected virtual void OnCountdownFinished()
     {
     }
 
@@ -115,60 +115,55 @@ internal abstract class ActivityHostBase<TActivity> : IActivityLifecycle where T
         return false;
     }
 
-    public virtual void OnCleanup()
+    public virtual void OnLowMemoryWarning()
     {
     }
 
     #region Android Lifecycle Methods Calls
 
-    /// <summary>
-    /// Each public entry point forwards to exactly one hook, and the hook names do not match the
-    /// entry names. Overriding OnPreCreate, for example, runs on OnResume, so check this mapping
-    /// before choosing a hook.
-    /// </summary>
-    public void OnResume()
+    void IActivityLifecycle.OnFirstCreate()
     {
-        OnPreCreate();
+        OnFirstCreate();
     }
 
-    public void OnPause()
+    void IActivityLifecycle.OnFinalDestroy()
     {
-        OnStart();
+        OnFinalDestroy();
     }
 
-    public void OnRestoreState(Bundle savedInstanceState)
+    void IActivityLifecycle.OnCreateWithState(Bundle savedInstanceState)
     {
         OnCreateWithState(savedInstanceState);
     }
 
-    public void OnStop()
+    void IActivityLifecycle.OnStarted()
     {
-        OnResume2();
+        OnStarted();
     }
 
-    public void OnDestroy()
+    void IActivityLifecycle.OnResumed()
     {
-        OnPause2();
+        OnResumed();
     }
 
-    public void OnLowMemory()
+    void IActivityLifecycle.OnPaused()
     {
-        OnStop2();
+        OnPaused();
     }
 
-    public void OnDetach()
+    void IActivityLifecycle.OnStopped()
     {
-        OnRestart();
+        OnStopped();
     }
 
-    public void OnPrepare()
+    void IActivityLifecycle.OnDestroyed()
     {
-        OnDestroy2();
+        OnDestroyed();
     }
 
-    public void OnSaveState(Bundle outState)
+    void IActivityLifecycle.OnSaveState(Bundle outState)
     {
-        OnSaveState2(outState);
+        OnSaveState(outState);
     }
 
     public bool OnCreateMenu(IMenu menu)
@@ -186,19 +181,19 @@ internal abstract class ActivityHostBase<TActivity> : IActivityLifecycle where T
         return OnOptionsItemSelected(item);
     }
 
-    public void OnActivityResult(int requestCode, Result resultCode, Intent data)
+    void IActivityLifecycle.OnActivityResult(int requestCode, Result resultCode, Intent data)
     {
-        OnActivityResult2(requestCode, resultCode, data);
+        OnActivityResult(requestCode, resultCode, data);
     }
 
-    public void OnTrimMemory(int level)
+    void IActivityLifecycle.OnCountdownTick(int millisUntilFinished)
     {
-        OnTrimMemory2(level);
+        OnCountdownTick(millisUntilFinished);
     }
 
-    public void OnUserLeave()
+    void IActivityLifecycle.OnCountdownFinished()
     {
-        OnLowMemory2();
+        OnCountdownFinished();
     }
 
     public bool OnBackPressed()
@@ -206,9 +201,9 @@ internal abstract class ActivityHostBase<TActivity> : IActivityLifecycle where T
         return HandleBackPressed();
     }
 
-    public void OnConfigurationChanged()
+    void IActivityLifecycle.OnLowMemoryWarning()
     {
-        OnCleanup();
+        OnLowMemoryWarning();
     }
     #endregion
 }

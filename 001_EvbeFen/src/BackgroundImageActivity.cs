@@ -73,7 +73,7 @@ internal class BackgroundImageActivity : PresenterActivity
 		/// as an image. The request code is not checked because this screen starts only one kind of
 		/// request.
 		/// </summary>
-		protected override void OnActivityResult2(int requestCode, AndroidResult result, Intent data)
+		protected override void OnActivityResult(int requestCode, AndroidResult result, Intent data)
 		{
 			if (result == AndroidResult.Canceled || data?.Data == null)
 			{
@@ -108,11 +108,11 @@ internal class BackgroundImageActivity : PresenterActivity
 			}
 		}
 
-		protected override void OnStart()
+		protected override void OnFinalDestroy()
 		{
 			Dashboard = null;
 			BackgroundPath = null;
-			base.OnStart();
+			base.OnFinalDestroy();
 		}
 
 		private void SetPageListButtons()

@@ -73,22 +73,22 @@ internal abstract class BluetoothChatActivityBase : PresenterActivity
             UpdateCounters();
         }
 
-        protected override void OnPause2()
+        protected override void OnResumed()
         {
-            base.OnPause2();
+            base.OnResumed();
 
             // Counter refresh every 0.2 s runs while the screen is paused and is cancelled in
-            // OnStop2.
+            // OnPaused.
             _updateTimer = HandlerTimer.StartRepeating(TimeSpan.FromSeconds(0.2), Update);
         }
 
-        protected override void OnStop2()
+        protected override void OnPaused()
         {
-            // Relies on OnPause2 having started the timer.
+            // Relies on OnResumed having started the timer.
             _updateTimer.Cancel();
             _updateTimer = null;
 
-            base.OnStop2();
+            base.OnPaused();
         }
 
         private void ConnectClick(object sender, EventArgs e)

@@ -36,9 +36,9 @@ class BluetoothNameActivity : PresenterActivity
 		Button applyButton;
 		TextView messageText;
 
-		protected override void OnPreCreate()
+		protected override void OnFirstCreate()
 		{
-			base.OnPreCreate();
+			base.OnFirstCreate();
 
 			deviceReceiver.DeviceFound += OnDeviceFound;
 		}
@@ -83,16 +83,16 @@ class BluetoothNameActivity : PresenterActivity
 			Activity.RegisterReceiver(deviceReceiver, filter);
 		}
 
-		protected override void OnDestroy2()
+		protected override void OnDestroyed()
 		{
 			Activity.UnregisterReceiver(deviceReceiver);
 
-			base.OnDestroy2();
+			base.OnDestroyed();
 		}
 
-		protected override void OnSaveState2(Bundle outState)
+		protected override void OnSaveState(Bundle outState)
 		{
-			base.OnSaveState2(outState);
+			base.OnSaveState(outState);
 
 			// Captures the current UI state so OnCreateWithState can restore it when the screen is
 			// rebuilt.

@@ -66,20 +66,20 @@ internal class CanSnifferActivity : PresenterActivity
 			toggleButton.Click += OnToggleClick;
 		}
 
-		protected override void OnPause2()
+		protected override void OnResumed()
 		{
-			base.OnPause2();
+			base.OnResumed();
 			captureTimer = HandlerTimer.StartRepeating(TimeSpan.FromSeconds(0.2), OnTimerTick);
 		}
 
-		protected override void OnStop2()
+		protected override void OnPaused()
 		{
 			captureTimer.Cancel();
 			captureTimer = null;
-			base.OnStop2();
+			base.OnPaused();
 		}
 
-		protected override void OnDestroy2()
+		protected override void OnDestroyed()
 		{
 			// The capture file is deleted and the handler detached only when the activity is
 			// really finishing, not during a configuration change.
@@ -88,7 +88,7 @@ internal class CanSnifferActivity : PresenterActivity
 				logger.RecordWritten -= OnRecordWritten;
 				DeleteCaptureFile();
 			}
-			base.OnDestroy2();
+			base.OnDestroyed();
 		}
 
 		/// <summary>

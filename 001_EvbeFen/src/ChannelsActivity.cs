@@ -36,7 +36,7 @@ class ChannelsActivity : PresenterActivity
         /// </summary>
         private XmlDashboardChartInstrumentChannel channel;
         /// <summary>
-        /// The request codes tell OnActivityResult2 whether the result comes from an edit or an
+        /// The request codes tell OnActivityResult whether the result comes from an edit or an
         /// add.
         /// </summary>
         const int EditRequestCode = 0;
@@ -54,9 +54,9 @@ class ChannelsActivity : PresenterActivity
             ListView.ItemClick += itemClick;
         }
 
-        protected override void OnStart()
+        protected override void OnFinalDestroy()
         {
-            base.OnStart();
+            base.OnFinalDestroy();
             ChannelsActivity.Instrument = null;
         }
 
@@ -96,7 +96,7 @@ class ChannelsActivity : PresenterActivity
             Activity.StartActivityOnce(typeof(ChannelActivity), EditRequestCode);
         }
 
-        protected override void OnActivityResult2(int requestCode, Result resultCode, Intent data)
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             if (requestCode == EditRequestCode)
             {

@@ -11,7 +11,7 @@ using Android.Widget;
 class CloudAccountActivity : PresenterActivity
 {
     /// <summary>
-    /// Request codes must stay distinct; OnActivityResult2 routes on them.
+    /// Request codes must stay distinct; OnActivityResult routes on them.
     /// </summary>
     private const int RequestCodeCreateAccount = 0;
     private const int RequestCodeLogin = 1;
@@ -64,7 +64,7 @@ class CloudAccountActivity : PresenterActivity
             deleteAccountButton.Click += DeleteAccountButton_OnClick;
         }
 
-        protected override void OnActivityResult2(int requestCode, Result resultCode, Intent data)
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             switch (requestCode)
             {

@@ -56,7 +56,7 @@ internal class CommunicationTestActivity : PresenterActivity
 			}
 			else
 			{
-				// Restored flags come in pairs with the keys written in OnSaveState2; renaming a
+				// Restored flags come in pairs with the keys written in OnSaveState; renaming a
 				// key on one side makes it read false, which hides that view after recreation.
 				layoutInputFields.Visibility = savedInstanceState.GetBoolean("InfoLayout") ? ViewStates.Visible : ViewStates.Invisible;
 				laebelInputInfo.Visibility = savedInstanceState.GetBoolean("LabelInfo") ? ViewStates.Visible : ViewStates.Invisible;
@@ -72,9 +72,9 @@ internal class CommunicationTestActivity : PresenterActivity
 			}
 		}
 
-		protected override void OnSaveState2(Bundle outState)
+		protected override void OnSaveState(Bundle outState)
 		{
-			base.OnSaveState2(outState);
+			base.OnSaveState(outState);
 
 			outState.PutBoolean("InfoLayout", layoutInputFields.Visibility == ViewStates.Visible);
 			outState.PutBoolean("LabelInfo", laebelInputInfo.Visibility == ViewStates.Visible);

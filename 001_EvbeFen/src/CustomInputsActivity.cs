@@ -46,9 +46,9 @@ class CustomInputsActivity : PresenterActivity
 
         #endregion
 
-        protected override void OnPreCreate()
+        protected override void OnFirstCreate()
         {
-            base.OnPreCreate();
+            base.OnFirstCreate();
             ViewModel = (PageProcessor)LoggingPreferencesManager.Instance.Device;
             if (ViewModel != null)
             {
@@ -132,30 +132,30 @@ class CustomInputsActivity : PresenterActivity
             }
         }
 
-        protected override void OnResume2()
+        protected override void OnStarted()
         {
-            base.OnResume2();
+            base.OnStarted();
             // Set on every resume so the screen stays awake while the inputs are displayed.
             Activity.Window.AddFlags(WindowManagerFlags.KeepScreenOn);
         }
 
-        protected override void OnRestart()
+        protected override void OnStopped()
         {
             Activity.Window.ClearFlags(WindowManagerFlags.KeepScreenOn);
-            base.OnRestart();
+            base.OnStopped();
         }
 
-        protected override void OnDestroy2()
+        protected override void OnDestroyed()
         {
             ((AdapterView<IListAdapter>)inputListView).Adapter = null;
 
             adapter.ValueChanged -= InputValueChangedEventHandler;
             adapter = null;
 
-            base.OnDestroy2();
+            base.OnDestroyed();
         }
 
-        protected override void OnStart()
+        protected override void OnFinalDestroy()
         {
             if (ViewModel != null)
             {
@@ -169,7 +169,7 @@ class CustomInputsActivity : PresenterActivity
             if (tknSrc != null)
                 tknSrc.Cancel();
 
-            base.OnStart();
+            base.OnFinalDestroy();
         }
 
         private bool TryGetDealerLogo(uint userDongleId)
@@ -198,7 +198,7 @@ class CustomInputsActivity : PresenterActivity
 
         private async Task RetrieveDealerLogo(uint userDongleId)
         {
-            // The source is stored in the field so OnStart can cancel a fetch still in flight.
+            // The source is stored in the field so OnFinalDestroy can cancel a fetch still in flight.
             loadLogoTokenSrc = new CancellationTokenSource();
             try
             {
@@ -234,7 +234,7 @@ class CustomInputsActivity : PresenterActivity
             }
 
             // Reached on every path except an early return, so after an early return the finished
-            // source remains and a later OnStart cancels it harmlessly.
+            // source remains and a later OnFinalDestroy cancels it harmlessly.
             loadLogoTokenSrc = null;
         }
 

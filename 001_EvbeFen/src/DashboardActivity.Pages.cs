@@ -268,7 +268,7 @@ internal partial class DashboardActivity : PresenterActivity
             Activity.StartCountdown(5000, 1000);
         }
 
-        protected override void OnLowMemory2()
+        protected override void OnCountdownFinished()
         {
             UpdateImmersiveLayout();
         }

@@ -113,9 +113,9 @@ partial class DashboardActivity : PresenterActivity
 			new Android.OS.Handler(Looper.MainLooper).Post(ScrollToInitialPage);
 		}
 
-		protected override void OnPause2()
+		protected override void OnResumed()
 		{
-			base.OnPause2();
+			base.OnResumed();
 
 			if (!isLocked)
 			{
@@ -125,7 +125,7 @@ partial class DashboardActivity : PresenterActivity
 			}
 		}
 
-		protected override void OnDestroy2()
+		protected override void OnDestroyed()
 		{
 			Gestures.SingleTapConfirmed -= onClickHandler;
 			Gestures = null;
@@ -141,7 +141,7 @@ partial class DashboardActivity : PresenterActivity
 					PauseLocationUpdates();
 			}
 
-			base.OnDestroy2();
+			base.OnDestroyed();
 		}
 
 		public override bool OnCreateOptionsMenu(IMenu menu)
@@ -206,7 +206,7 @@ partial class DashboardActivity : PresenterActivity
 			Activity.StartActivityOnce(typeof(OptionsActivity), 2);
 		}
 
-		protected override void OnActivityResult2(int requestCode, Result resultCode, Intent data)
+		protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
 		{
 			switch (requestCode)
 			{

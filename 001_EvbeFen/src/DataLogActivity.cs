@@ -27,8 +27,8 @@ class DataLogActivity : PresenterActivity
         LogParamReadingAdapter adapter;
         Boolean isLoading;
 
-        protected override void OnPreCreate() {
-            base.OnPreCreate();
+        protected override void OnFirstCreate() {
+            base.OnFirstCreate();
             LoadLogParams();
         }
 
@@ -96,7 +96,7 @@ class DataLogActivity : PresenterActivity
             }
         }
 
-        protected override void OnDestroy2() {
+        protected override void OnDestroyed() {
             // Logging and location updates stop only when the activity is really finishing. A
             // configuration-change teardown leaves the running logger untouched so that it can
             // carry on into the recreated activity.
@@ -111,7 +111,7 @@ class DataLogActivity : PresenterActivity
             // The adapter is detached before the base teardown, so the list view no longer refers
             // to this adapter once the activity is destroyed.
             Activity.FindViewById<ListView>(Resource.Id.log_list_view).Adapter = null;
-            base.OnDestroy2();
+            base.OnDestroyed();
         }
 
         public override Boolean OnCreateOptionsMenu(IMenu menu) {
@@ -140,7 +140,7 @@ class DataLogActivity : PresenterActivity
             }
         }
 
-        protected override void OnActivityResult2(int requestCode, Result resultCode, Intent data) {
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data) {
             if (resultCode != Result.Ok) {
                 return;
             }
@@ -196,7 +196,7 @@ class DataLogActivity : PresenterActivity
         }
 
         /// <summary>
-        /// This runs in OnPreCreate, before the view exists, so logParams is ready when
+        /// This runs in OnFirstCreate, before the view exists, so logParams is ready when
         /// OnCreateWithState builds the adapter.
         /// </summary>
         void LoadLogParams() {

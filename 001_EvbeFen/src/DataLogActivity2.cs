@@ -33,9 +33,9 @@ class DataLogActivity2 : PresenterActivity
         // Additional properties.
         private string LogFilePath { get { return _filePath; } set { _filePath = value; } }
 
-        override protected void OnPreCreate()
+        override protected void OnFirstCreate()
         {
-            base.OnPreCreate();
+            base.OnFirstCreate();
 
             // Extract the log file path from the Intent.
             LogFilePath = Activity.Intent.GetStringExtra(ResourceText.GetString(845843));

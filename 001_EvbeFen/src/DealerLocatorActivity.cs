@@ -56,41 +56,41 @@ private class MapPresenter : ActivityHostBase<DealerLocatorActivity> {
         // The saved state is forwarded so the MapView can restore its own camera and view state.
         this.mapView.OnCreate(savedInstanceState);
     }
-    protected override void OnResume2() {
-        base.OnResume2();
+    protected override void OnStarted() {
+        base.OnStarted();
         this.mapView.OnStart();
     }
-    protected override void OnPause2() {
-        base.OnPause2();
+    protected override void OnResumed() {
+        base.OnResumed();
         this.mapView.OnResume();
     }
-    protected override void OnStop2() {
+    protected override void OnPaused() {
         this.mapView.OnPause();
-        base.OnStop2();
+        base.OnPaused();
     }
-    protected override void OnRestart() {
+    protected override void OnStopped() {
         this.mapView.OnStop();
-        base.OnRestart();
+        base.OnStopped();
     }
-    protected override void OnDestroy2() {
+    protected override void OnDestroyed() {
         this.mapView.OnDestroy();
-        base.OnDestroy2();
+        base.OnDestroyed();
     }
-    protected override void OnStart() {
+    protected override void OnFinalDestroy() {
         // Cancels any load still in flight. Its catch then hides the progress indicator instead of
         // reporting an error.
         this.cancellation?.Cancel();
-        base.OnStart();
+        base.OnFinalDestroy();
     }
-    protected override void OnSaveState2(Bundle outState) {
-        base.OnSaveState2(outState);
+    protected override void OnSaveState(Bundle outState) {
+        base.OnSaveState(outState);
 
         // Lets the MapView write its state into the same bundle that comes back in
         // OnCreateWithState.
         this.mapView.OnSaveInstanceState(outState);
     }
-    public override void OnCleanup() {
-        base.OnCleanup();
+    public override void OnLowMemoryWarning() {
+        base.OnLowMemoryWarning();
 
         this.mapView.OnLowMemory();
     }

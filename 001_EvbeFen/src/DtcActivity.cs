@@ -28,12 +28,12 @@ class DtcActivity : PresenterActivity
 			RefreshViews();
 		}
 
-		protected override void OnStart()
+		protected override void OnFinalDestroy()
 		{
 			// Session is cleared on every start, so the views built from it in OnCreateWithState
 			// must be populated before this runs; a later read then needs Session set again.
 			DtcActivity.Session = null;
-			base.OnStart();
+			base.OnFinalDestroy();
 		}
 
 		public override bool OnCreateOptionsMenu(IMenu menu)

@@ -124,9 +124,9 @@ internal class DtcToolActivity : PresenterActivity
 			CreateAdapter();
 		}
 
-		protected override void OnResume2()
+		protected override void OnStarted()
 		{
-			base.OnResume2();
+			base.OnStarted();
 
 			// Results are loaded only once per screen; later resumes just rebuild the list from
 			// the cached array.

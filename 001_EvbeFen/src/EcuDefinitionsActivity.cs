@@ -61,9 +61,9 @@ class EcuDefinitionsActivity : PresenterActivity
         /// Keeps the progress and message visibility, message text and button label in fields,
         /// which OnCreateWithState reapplies when the screen is not a fresh start.
         /// </summary>
-        protected override void OnSaveState2(Bundle bundle)
+        protected override void OnSaveState(Bundle bundle)
         {
-            base.OnSaveState2(bundle);
+            base.OnSaveState(bundle);
             prevProgressViewState = progressBar.Visibility;
             prevRefreshText = refreshBtn.Text;
             prevMessageText = msgBox.Text;

@@ -13,8 +13,8 @@ internal class FileListActivity2 : PresenterActivity {
         private MaskedItem[] items;
         private Dictionary<int, float> values;
         private PageCache3 Cache { get; set; }
-        protected override void OnPreCreate() {
-            base.OnPreCreate();
+        protected override void OnFirstCreate() {
+            base.OnFirstCreate();
             // The device is cast to PageCache3; when it is null the handlers stay unsubscribed and
             // items stays null, so the screen shows the waiting message.
             Cache = (PageCache3)LoggingPreferencesManager.Instance.Device;
@@ -42,7 +42,7 @@ internal class FileListActivity2 : PresenterActivity {
             base.OnCreateWithState(savedInstanceState);
             Activity.SetContentView(Resource.Layout.module_values);
             Activity.SetActionBar(Activity.FindViewById<global::Android.Widget.Toolbar>(Resource.Id.ActionBarToolbar));
-            // This extra key differs from the one read in OnPreCreate; both fall back to module 0
+            // This extra key differs from the one read in OnFirstCreate; both fall back to module 0
             // when the extra is absent.
             var index = Activity.Intent.GetIntExtra(ResourceText.GetString(860176), 0);
             var module = LoggingPreferencesManager.Instance.ActiveRecord.Entries[index];
@@ -60,41 +60,41 @@ internal class FileListActivity2 : PresenterActivity {
             listView.Adapter = adapter;
             ShowList();
         }
-        protected override void OnResume2() {
-            base.OnResume2();
+        protected override void OnStarted() {
+            base.OnStarted();
             Activity.Window.AddFlags(global::Android.Views.WindowManagerFlags.KeepScreenOn);
         }
         /// <summary>
-        /// The keep-screen-on flag is cleared on restart and set again in OnResume2, which runs
+        /// The keep-screen-on flag is cleared on restart and set again in OnStarted, which runs
         /// afterwards.
         /// </summary>
-        protected override void OnRestart() {
+        protected override void OnStopped() {
             Activity.Window.ClearFlags(global::Android.Views.WindowManagerFlags.KeepScreenOn);
-            base.OnRestart();
+            base.OnStopped();
         }
         /// <summary>
         /// The list's adapter is detached and its handler removed before the base teardown runs.
         /// </summary>
-        protected override void OnDestroy2() {
+        protected override void OnDestroyed() {
             var current = adapter;
             if (current != null) {
                 listView.Adapter = null;
                 adapter.ValueChanged -= OnItemValueChanged;
                 adapter = null;
             }
-            base.OnDestroy2();
+            base.OnDestroyed();
         }
         /// <summary>
         /// Runs only when the finishing activity is destroyed, so the cache's handlers, attached
-        /// once in OnPreCreate, stay attached while the activity is re-created.
+        /// once in OnFirstCreate, stay attached while the activity is re-created.
         /// </summary>
-        protected override void OnStart() {
+        protected override void OnFinalDestroy() {
             if (Cache != null) {
                 Cache.ValuesChanged -= OnValuesChanged;
                 Cache.ActiveChanged -= OnActiveChanged;
                 Cache.ErrorRaised -= OnErrorRaised;
             }
-            base.OnStart();
+            base.OnFinalDestroy();
         }
         private void OnErrorRaised(object sender, string message) {
             Activity.ShowErrorMessage(message);

@@ -52,7 +52,7 @@ internal class FirmwareUpdateActivity : PresenterActivity
             ) ;
 
             // On a recreated screen the update is not started again. Only the view state captured
-            // in OnSaveState2 is restored.
+            // in OnSaveState is restored.
             if (!Activity.IsFreshStart)
             {
                 txtStatus.Text = savedStatusText;
@@ -73,7 +73,7 @@ internal class FirmwareUpdateActivity : PresenterActivity
         /// Unregisters the receiver and detaches the handler so the destroyed screen gets no more
         /// permission broadcasts.
         /// </summary>
-        protected override void OnDestroy2()
+        protected override void OnDestroyed()
         {
             if (usbPermissionReceiver != null)
             {
@@ -81,27 +81,27 @@ internal class FirmwareUpdateActivity : PresenterActivity
                 usbPermissionReceiver.PermissionResponse -= OnPermissionResponse;
                 usbPermissionReceiver = null;
             }
-            base.OnDestroy2();
+            base.OnDestroyed();
         }
 
         /// <summary>
         /// Keeps the display on while the screen is in front, so it does not sleep during flashing.
         /// </summary>
-        protected override void OnResume2()
+        protected override void OnStarted()
         {
-            base.OnResume2();
+            base.OnStarted();
             ((Activity)Activity).Window.AddFlags(Android.Views.WindowManagerFlags.KeepScreenOn);
         }
 
-        protected override void OnRestart()
+        protected override void OnStopped()
         {
             ((Activity)Activity).Window.ClearFlags(Android.Views.WindowManagerFlags.KeepScreenOn);
-            base.OnRestart();
+            base.OnStopped();
         }
 
-        protected override void OnSaveState2(Android.OS.Bundle outState)
+        protected override void OnSaveState(Android.OS.Bundle outState)
         {
-            base.OnSaveState2(outState);
+            base.OnSaveState(outState);
             savedStatusText = txtStatus.Text;
             savedStatusTextColor = new Android.Graphics.Color(txtStatus.TextColors.DefaultColor);
             savedProgressBarVisibility = progressBar.Visibility;

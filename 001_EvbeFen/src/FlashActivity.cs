@@ -115,9 +115,9 @@ internal class FlashActivity : PresenterActivity
         {
         }
 
-        protected override void OnPreCreate()
+        protected override void OnFirstCreate()
         {
-            base.OnPreCreate();
+            base.OnFirstCreate();
             // These extras default to read mode and EcuType 0. If no path is given, FilePath is
             // null.
             WriteMode = Activity.Intent.GetBooleanExtra("writeMode", false);
@@ -141,7 +141,7 @@ internal class FlashActivity : PresenterActivity
             Activity.Title = WriteMode ? Activity.GetString(Resource.String.titleConnectWrite) : Activity.GetString(Resource.String.titleConnectRead);
             ActionButton.Text = WriteMode ? Activity.Resources.GetText(Resource.String.cancelWrite) : Activity.Resources.GetText(Resource.String.cancelRead);
 
-            // A fresh start shows the idle screen; otherwise the state saved by OnSaveState2 is
+            // A fresh start shows the idle screen; otherwise the state saved by OnSaveState is
             // restored, including keeping the screen on if an operation is still running.
             if (Activity.IsFreshStart)
             {
@@ -180,9 +180,9 @@ internal class FlashActivity : PresenterActivity
         /// Copies the visible view state into properties so that a non-fresh create can restore it
         /// from them.
         /// </summary>
-        protected override void OnSaveState2(Bundle savedInstanceState)
+        protected override void OnSaveState(Bundle savedInstanceState)
         {
-            base.OnSaveState2(savedInstanceState);
+            base.OnSaveState(savedInstanceState);
 
             Message = MessageView.Text;
             // Only the default text colour is kept, so a red error message comes back red.

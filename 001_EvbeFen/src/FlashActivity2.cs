@@ -19,14 +19,14 @@ internal abstract class FlashActivity2<T> : ActivityHostBase<T> where T : Presen
 {
     private const int RequestUploadFlashFile = 10000;
     /// <summary>
-    /// These three fields hold a pending upload between the login screen and OnActivityResult2;
+    /// These three fields hold a pending upload between the login screen and OnActivityResult;
     /// they are set only when the cloud call throws UnauthorizedException.
     /// </summary>
     private string namePreview;
     private LoaderSettings[] flashFilesPreview;
     private string commentPreview;
 
-    protected override void OnActivityResult2(int requestCode, Result resultCode, Intent data)
+    protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
     {
         switch (requestCode)
         {

@@ -76,9 +76,9 @@ class FlashFileActivity : PresenterActivity
             }
         }
 
-        protected override void OnPreCreate()
+        protected override void OnFirstCreate()
         {
-            base.OnPreCreate();
+            base.OnFirstCreate();
             // Both extras are read before the content view is created, because LoadDetails and the
             // menu depend on them.
             FilePath = ((Android.App.Activity)Activity).Intent.GetStringExtra(ResourceText.GetString(845843));

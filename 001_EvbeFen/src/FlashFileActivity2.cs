@@ -142,7 +142,7 @@ class FlashFileActivity2 : PresenterActivity
             }
             else
             {
-                // On recreation the view state captured in OnSaveState2 and SetCloudState is
+                // On recreation the view state captured in OnSaveState and SetCloudState is
                 // reapplied to the new views.
                 SetCloudState(m_CloudStatus, m_CloudWorking);
                 ListView.Visibility = m_ShowingFiles ? ViewStates.Visible : ViewStates.Invisible;
@@ -173,9 +173,9 @@ class FlashFileActivity2 : PresenterActivity
             }
         }
 
-        protected override void OnSaveState2(Bundle outState)
+        protected override void OnSaveState(Bundle outState)
         {
-            base.OnSaveState2(outState);
+            base.OnSaveState(outState);
 
             m_ShowingFiles = (ListView.Visibility == ViewStates.Visible);
             m_ShowingStatus = (StatusTextView.Visibility == ViewStates.Visible);
@@ -183,7 +183,7 @@ class FlashFileActivity2 : PresenterActivity
             m_ProgressMessage = ProgressTextView.Text;
         }
 
-        protected override void OnStart()
+        protected override void OnFinalDestroy()
         {
             // Any running sync is cancelled each time the screen starts. The cancelled sync still
             // falls through to hide the progress panel and rebuild the list.
@@ -193,10 +193,10 @@ class FlashFileActivity2 : PresenterActivity
                 cancellationTokenSource.Cancel();
             }
 
-            base.OnStart();
+            base.OnFinalDestroy();
         }
 
-        protected override void OnActivityResult2(int requestCode, Result resultCode, Intent data)
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             if (requestCode == RequestFlash)
             {
@@ -216,7 +216,7 @@ class FlashFileActivity2 : PresenterActivity
                 }
             }
 
-            base.OnActivityResult2(requestCode, resultCode, data);
+            base.OnActivityResult(requestCode, resultCode, data);
         }
 
         private void SetCloudState(string state, bool showProgress = false)

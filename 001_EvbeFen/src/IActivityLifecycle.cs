@@ -9,16 +9,16 @@ using Android.Views;
 internal interface IActivityLifecycle
 {
     bool IsInForeground { get; }
-    void OnInitialize();
+    void OnDetachActivity();
     void OnAttachActivity(Activity activity);
-    void OnResume();
-    void OnPause();
-    void OnRestoreState(Bundle state);
-    void OnStop();
-    void OnDestroy();
-    void OnLowMemory();
-    void OnDetach();
-    void OnPrepare();
+    void OnFirstCreate();
+    void OnFinalDestroy();
+    void OnCreateWithState(Bundle state);
+    void OnStarted();
+    void OnResumed();
+    void OnPaused();
+    void OnStopped();
+    void OnDestroyed();
     void OnSaveState(Bundle state);
     /// <summary>
     /// The menu hooks return a bool, which the activity can pass back to Android.
@@ -30,11 +30,11 @@ internal interface IActivityLifecycle
     /// Result is the Android activity result code.
     /// </summary>
     void OnActivityResult(int requestCode, Result resultCode, Intent data);
-    void OnTrimMemory(int level);
-    void OnUserLeave();
+    void OnCountdownTick(int millisUntilFinished);
+    void OnCountdownFinished();
     /// <summary>
     /// Returns whether the component handled the back press.
     /// </summary>
     bool OnBackPressed();
-    void OnConfigurationChanged();
+    void OnLowMemoryWarning();
 }

@@ -66,9 +66,9 @@ internal class LocationTracker<TLogger, TActivity> : ActivityHostBase<TActivity>
     #endregion
 
     #region Internal methods
-    protected override void OnPreCreate()
+    protected override void OnFirstCreate()
     {
-        base.OnPreCreate();
+        base.OnFirstCreate();
         // The writer is the shared device instance from the preferences manager, so event
         // subscriptions must be balanced to avoid duplicate handlers.
         this.Writer = (TLogger)(object)LoggingPreferencesManager.Instance.Device;
@@ -83,14 +83,14 @@ internal class LocationTracker<TLogger, TActivity> : ActivityHostBase<TActivity>
         if (this.LogGpsCoordinates)
             this.Writer.GpsSource = GetCurrentFix;
     }
-    protected override void OnStart()
+    protected override void OnFinalDestroy()
     {
-        // Unsubscribes the handlers attached in OnPreCreate before the base start runs, so they
+        // Unsubscribes the handlers attached in OnFirstCreate before the base start runs, so they
         // are not left attached to the shared writer.
         this.Writer.ErrorOccurred -= OnErrorOccurred;
         this.Writer.RecordingChanged -= OnRecordingChanged;
         this.Writer.SampleLogged -= OnSampleLogged;
-        base.OnStart();
+        base.OnFinalDestroy();
     }
     #endregion
 

@@ -36,7 +36,7 @@ class MainActivity : PresenterActivity
 		}
 
 		/// <summary>
-		/// Each request code picks a branch in OnActivityResult2, so the values must stay distinct.
+		/// Each request code picks a branch in OnActivityResult, so the values must stay distinct.
 		/// </summary>
 		const Int32 RCI_PASSCODE_ENGINE = 0,
 			RCI_PASSCODE_TRANSMISSION = 1,
@@ -138,9 +138,9 @@ class MainActivity : PresenterActivity
 			}
 		}
 
-		protected override void OnPreCreate()
+		protected override void OnFirstCreate()
 		{
-			base.OnPreCreate();
+			base.OnFirstCreate();
 			// The session key comes from the launching intent, where EcuConnectActivity puts the chosen
 			// device. It is reused for SaveAsync and is sent to both passcode screens.
 			SessionKey = Activity.Intent.GetStringExtra(ResourceText.GetString(849193));
@@ -175,13 +175,13 @@ class MainActivity : PresenterActivity
 			}
 		}
 
-		protected override void OnStart()
+		protected override void OnFinalDestroy()
 		{
 			MainActivity.IsForeground = false;
-			base.OnStart();
+			base.OnFinalDestroy();
 		}
 
-		protected override void OnActivityResult2(Int32 requestCode, Result resultCode, Intent data)
+		protected override void OnActivityResult(Int32 requestCode, Result resultCode, Intent data)
 		{
 			switch (requestCode)
 			{
@@ -309,7 +309,7 @@ class MainActivity : PresenterActivity
 			var intent = new Intent(Activity, typeof(WarningActivity));
 			intent.PutExtra(ResourceText.GetString(850700), text.ToString());
 			// StartActivityOnce is given no request code here, so closing the warning produces no
-			// result in OnActivityResult2.
+			// result in OnActivityResult.
 			Activity.StartActivityOnce(intent);
 		}
 

@@ -49,9 +49,9 @@ internal class MainActivity3 : PresenterActivity
             }
         }
 
-        protected override void OnPreCreate()
+        protected override void OnFirstCreate()
         {
-            base.OnPreCreate();
+            base.OnFirstCreate();
             Sensor = (TpmsReader)LoggingPreferencesManager.Instance.Device;
         }
 

@@ -60,9 +60,9 @@ internal class MyFilesActivity : PresenterActivity
         bool CanDelete { get => MyFileType != ProcessingStep.Step3; }
         bool CanFlash { get => MyFileType == ProcessingStep.Step3; }
 
-        protected override void OnPreCreate()
+        protected override void OnFirstCreate()
         {
-            base.OnPreCreate();
+            base.OnFirstCreate();
 
             // The file category comes from the launching intent and defaults to Step0 when the
             // extra is absent.
@@ -83,7 +83,7 @@ internal class MyFilesActivity : PresenterActivity
             LoadingStatus = Activity.FindViewById<TextView>(loading_status_id);
 
             // A fresh start shows an empty list area and blank subtitle; otherwise the visibility
-            // flags and texts captured in OnSaveState2 are restored.
+            // flags and texts captured in OnSaveState are restored.
             if (Activity.IsFreshStart)
             {
                 SetToolbarTitle("", false);
@@ -136,9 +136,9 @@ internal class MyFilesActivity : PresenterActivity
         /// Captures view state into fields, not into the bundle, so restoring it depends on this
         /// fragment instance surviving recreation.
         /// </summary>
-        protected override void OnSaveState2(Bundle outState)
+        protected override void OnSaveState(Bundle outState)
         {
-            base.OnSaveState2(outState);
+            base.OnSaveState(outState);
 
             isListViewVisible = ListView.Visibility == ViewStates.Visible;
             isEmptyViewVisible = EmptyView.Visibility == ViewStates.Visible;
@@ -146,15 +146,15 @@ internal class MyFilesActivity : PresenterActivity
             lastLoadingStatus = LoadingStatus.Text;
         }
 
-        protected override void OnStart()
+        protected override void OnFinalDestroy()
         {
             // Any sync still running is cancelled whenever the screen starts again; the cancelled
             // task then reaches the shared cleanup below and rebuilds the list.
             _cts?.Cancel();
-            base.OnStart();
+            base.OnFinalDestroy();
         }
 
-        protected override void OnActivityResult2(int requestCode, Result resultCode, Intent data)
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             // Request code 0 comes from opening a file viewer; only a FirstUser result triggers a
             // rebuild of the list.
@@ -170,7 +170,7 @@ internal class MyFilesActivity : PresenterActivity
                 TaskExtensions.Forget(getFiles());
             }
 
-            base.OnActivityResult2(requestCode, resultCode, data);
+            base.OnActivityResult(requestCode, resultCode, data);
         }
 
         /// <summary>
@@ -259,7 +259,7 @@ internal class MyFilesActivity : PresenterActivity
             var intent = new Intent(Activity, targetActivity);
             intent.PutExtra(ResourceText.GetString(845843), item.Source.Name);
             intent.PutExtra(ResourceText.GetString(845834), item.Source.IsReadOnly);
-            // Request code 0 routes the viewer's result to OnActivityResult2.
+            // Request code 0 routes the viewer's result to OnActivityResult.
             Activity.StartActivityOnce(intent, 0);
         }
 
@@ -291,7 +291,7 @@ internal class MyFilesActivity : PresenterActivity
             {
                 SetToolbarTitle(ResourceText.GetString(846308), true);
 
-                // Request code 1 ties the login result back to this screen; OnActivityResult2
+                // Request code 1 ties the login result back to this screen; OnActivityResult
                 // restarts the sync only when that login returns Ok.
                 Intent intent = new Intent(Activity, typeof(LoginActivity));
                 intent.PutExtra(ResourceText.GetString(846282), true);

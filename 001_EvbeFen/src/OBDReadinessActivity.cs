@@ -75,14 +75,14 @@ internal class ObdReadinessActivity : PresenterActivity
             btnTabConfirmedTests.Click += onTabConfirmedTestsClick;
         }
 
-        protected override void OnDestroy2()
+        protected override void OnDestroyed()
         {
             // Unsubscribe only when the activity is really finishing, matching the
             // fresh-start-only subscription.
             if (Activity.IsFinishing && Monitor != null)
                 Monitor.StatusChanged -= OnReadinessStatesUpdated;
 
-            base.OnDestroy2();
+            base.OnDestroyed();
         }
 
         private void OnTabInititalPageClick(object sender, EventArgs e)

@@ -13,8 +13,8 @@ using Trace = System.Diagnostics.Trace;
 internal class PasscodeActivity : PresenterActivity
 {
 	/// <summary>
-	/// Static, so every activity sees one flag; it is set true in OnPreCreate and false again in
-	/// OnStart.
+	/// Static, so every activity sees one flag; it is set true in OnFirstCreate and false again in
+	/// OnFinalDestroy.
 	/// </summary>
 	private static bool _isUnlocked;
 
@@ -99,9 +99,9 @@ internal class PasscodeActivity : PresenterActivity
 			}
 		}
 
-		protected override void OnPreCreate()
+		protected override void OnFirstCreate()
 		{
-			base.OnPreCreate();
+			base.OnFirstCreate();
 
 			// Both extras must be present, and the mode must match one of three values, or
 			// creation throws.
@@ -145,10 +145,10 @@ internal class PasscodeActivity : PresenterActivity
 			}
 		}
 
-		protected override void OnStart()
+		protected override void OnFinalDestroy()
 		{
 			PasscodeActivity.IsUnlocked = false;
-			base.OnStart();
+			base.OnFinalDestroy();
 		}
 
 		/// <summary>
@@ -274,7 +274,7 @@ internal class PasscodeActivity : PresenterActivity
 						fragment.Subtitle = ResourceText.GetString(857017);
 						fragment.ResetPin();
 						break;
-					// Digit input stays off for a 10 s countdown ticking each 1 s; OnLowMemory2
+					// Digit input stays off for a 10 s countdown ticking each 1 s; OnCountdownFinished
 					// turns input back on when it ends.
 					case LookupResult.Ambiguous:
 						VibrateDevice();
@@ -349,7 +349,7 @@ internal class PasscodeActivity : PresenterActivity
 				DisplayText = ResourceText.GetString(858091)
 			};
 			PushFragment(fragment, ResourceText.GetString(857604));
-			// This is a 30 s confirmation window in 1 s ticks, and OnTrimMemory2 updates the text
+			// This is a 30 s confirmation window in 1 s ticks, and OnCountdownTick updates the text
 			// on each tick.
 			Activity.StartCountdown(30000, 1000);
 		}
@@ -596,7 +596,7 @@ internal class PasscodeActivity : PresenterActivity
 		/// This is called when a countdown ends. On the entry pages it turns digits back on; on the
 		/// timed pages it forces an exit.
 		/// </summary>
-		protected override void OnLowMemory2()
+		protected override void OnCountdownFinished()
 		{
 			string tag = CurrentFragmentTag;
 			if (tag == null)
@@ -621,7 +621,7 @@ internal class PasscodeActivity : PresenterActivity
 		/// This is called on each countdown tick. For example, 29 400 ms remaining shows as 29
 		/// because integer division truncates.
 		/// </summary>
-		protected override void OnTrimMemory2(int millisecondsRemaining)
+		protected override void OnCountdownTick(int millisecondsRemaining)
 		{
 			string tag = CurrentFragmentTag;
 			if (tag == null)

@@ -60,8 +60,8 @@ class PerformanceAnalyserActivity : PresenterActivity {
         /// Reads the selected measurements and subscribes to the shared runner before the views
         /// exist, so UpdateState can run as soon as the layout is set.
         /// </summary>
-        protected override void OnPreCreate() {
-            base.OnPreCreate();
+        protected override void OnFirstCreate() {
+            base.OnFirstCreate();
             selectedMeasurements = LoggingPreferencesManager.Instance.Settings.PerformanceAnalyzer.SelectedMeasurements;
             startPlayer = MediaPlayer.Create( Activity, RawResultsStart );
             finishPlayer = MediaPlayer.Create( Activity, RawResultsFinish );
@@ -88,23 +88,23 @@ class PerformanceAnalyserActivity : PresenterActivity {
         /// <summary>
         /// Keeps the screen on while the screen is visible, since measurements run while driving.
         /// </summary>
-        protected override void OnResume2() {
-            base.OnResume2();
+        protected override void OnStarted() {
+            base.OnStarted();
             Activity.Window.AddFlags( WindowManagerFlags.KeepScreenOn );
         }
 
-        protected override void OnRestart() {
+        protected override void OnStopped() {
             Activity.Window.ClearFlags( WindowManagerFlags.KeepScreenOn );
-            base.OnRestart();
+            base.OnStopped();
         }
 
-        protected override void OnStart() {
+        protected override void OnFinalDestroy() {
             Runner.StateChanged -= OnRunnerStateChanged;
             startPlayer.Release();
             startPlayer = null;
             finishPlayer.Release();
             finishPlayer = null;
-            base.OnStart();
+            base.OnFinalDestroy();
         }
 
         public override bool OnCreateOptionsMenu( IMenu menu ) {
@@ -130,8 +130,8 @@ class PerformanceAnalyserActivity : PresenterActivity {
             return base.OnOptionsItemSelected( item );
         }
 
-        protected override void OnActivityResult2( int requestCode, Result res, Intent data ) {
-            base.OnActivityResult2( requestCode, res, data );
+        protected override void OnActivityResult( int requestCode, Result res, Intent data ) {
+            base.OnActivityResult( requestCode, res, data );
 
             // Only a confirmed result from the measurements screen reloads the selection; a
             // cancelled one leaves the current results in place.

@@ -37,9 +37,9 @@ internal class PerformanceResultsActivity : PresenterActivity
         ListView Lst;
         TextView lblEmpty;
 
-        protected override void OnPreCreate()
+        protected override void OnFirstCreate()
         {
-            base.OnPreCreate();
+            base.OnFirstCreate();
             
             // The path of the run file comes from the intent. Every later load, save, delete and
             // upload uses it.

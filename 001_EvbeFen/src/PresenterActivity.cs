@@ -211,8 +211,8 @@ internal abstract class PresenterActivity : FragmentActivity
 
         _presenter.OnAttachActivity(this);
         if (IsFreshStart)
-            _presenter.OnResume();
-        _presenter.OnRestoreState(savedInstanceState);
+            _presenter.OnFirstCreate();
+        _presenter.OnCreateWithState(savedInstanceState);
     }
 
     protected override void OnDestroy()
@@ -223,12 +223,12 @@ internal abstract class PresenterActivity : FragmentActivity
 
         if (_presenter != null)
         {
-            _presenter.OnPrepare();
+            _presenter.OnDestroyed();
             // Only a finishing activity drops its presenter; a destroy caused by re-creation keeps
             // it in the map for the next instance.
             if (IsFinishing)
-                _presenter.OnPause();
-            _presenter.OnInitialize();
+                _presenter.OnFinalDestroy();
+            _presenter.OnDetachActivity();
             if (IsFinishing)
                 _presenters.Remove(activityType);
         }
@@ -258,19 +258,19 @@ internal abstract class PresenterActivity : FragmentActivity
             ActionBar?.SetDisplayHomeAsUpEnabled(true);
         }
 
-        _presenter?.OnStop();
+        _presenter?.OnStarted();
     }
 
     protected override void OnStop()
     {
-        _presenter?.OnDetach();
+        _presenter?.OnStopped();
         base.OnStop();
     }
 
     protected override void OnResume()
     {
         base.OnResume();
-        _presenter?.OnDestroy();
+        _presenter?.OnResumed();
     }
 
     protected override void OnPause()
@@ -278,13 +278,13 @@ internal abstract class PresenterActivity : FragmentActivity
         base.OnPause();
         if (_isStartingActivity)
             _isStartingActivity = false;
-        _presenter?.OnLowMemory();
+        _presenter?.OnPaused();
     }
 
     public override void OnLowMemory()
     {
         base.OnLowMemory();
-        _presenter?.OnConfigurationChanged();
+        _presenter?.OnLowMemoryWarning();
     }
 
     public override bool OnCreateOptionsMenu(IMenu menu)
@@ -461,12 +461,12 @@ internal abstract class PresenterActivity : FragmentActivity
 
     protected virtual void OnCountdownTick(int millisUntilFinished)
     {
-        _presenter?.OnTrimMemory(millisUntilFinished);
+        _presenter?.OnCountdownTick(millisUntilFinished);
     }
 
     protected virtual void OnCountdownFinished()
     {
-        _presenter?.OnUserLeave();
+        _presenter?.OnCountdownFinished();
     }
 
     protected Color ResolveThemeColor(int attribute, Android.Content.Res.Resources.Theme theme)

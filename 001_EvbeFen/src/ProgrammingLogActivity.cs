@@ -28,9 +28,9 @@ internal class ProgrammingLogActivity : PresenterActivity
 
 		string m_filename;
 
-		protected override void OnPreCreate()
+		protected override void OnFirstCreate()
 		{
-			base.OnPreCreate();
+			base.OnFirstCreate();
 
 			// The file name comes from the launching intent and must be set before the view is
 			// built, because every list row and both menu actions read it.

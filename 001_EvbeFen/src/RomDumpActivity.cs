@@ -27,9 +27,9 @@ class RomDumpActivity : PresenterActivity
         TextView _warningText;
         string _path;
 
-        protected override void OnPreCreate()
+        protected override void OnFirstCreate()
         {
-            base.OnPreCreate();
+            base.OnFirstCreate();
 
             _path = Activity.Intent.GetStringExtra(ResourceText.GetString(845843));
         }

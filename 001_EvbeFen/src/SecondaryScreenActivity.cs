@@ -68,7 +68,7 @@ class SecondaryScreenActivity : PresenterActivity
       };
     }
 
-    protected override void OnActivityResult2(int requestCode, Result resultCode, Intent data)
+    protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
     {
       switch (requestCode)
       {

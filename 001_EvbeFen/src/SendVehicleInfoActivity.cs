@@ -154,7 +154,7 @@ class SendVehicleInfoActivity : PresenterActivity
         /// <summary>
         /// Request codes tell the flash and login results apart.
         /// </summary>
-        protected override void OnActivityResult2(int requestCode, Result resultCode, Intent data)
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             switch (requestCode)
             {
@@ -529,7 +529,7 @@ class SendVehicleInfoActivity : PresenterActivity
                 else if (ex is UnauthorizedException)
                 {
                     // An expired token opens the login screen; the upload is rerun from
-                    // OnActivityResult2 after a successful login.
+                    // OnActivityResult after a successful login.
                     Android.Content.Intent intent = new Android.Content.Intent(Activity, typeof(LoginActivity));
                     intent.PutExtra(ResourceText.GetString(875149), true);
                     Activity.StartActivityOnce(intent, LoginRequestCode);

@@ -17,7 +17,7 @@ class VehicleInterfaceActivity : PresenterActivity
 	class InterfaceView : ActivityHostBase<VehicleInterfaceActivity>
 	{
 		/// <summary>
-		/// Request codes tell OnActivityResult2 which child screen returned.
+		/// Request codes tell OnActivityResult which child screen returned.
 		/// </summary>
 		const int PasscodeRequest = 0;
 		const int FirmwareUpdateRequest = 1;
@@ -37,9 +37,9 @@ class VehicleInterfaceActivity : PresenterActivity
 		string description;
 		bool canRenameInterface;
 
-		protected override void OnPreCreate()
+		protected override void OnFirstCreate()
 		{
-			base.OnPreCreate();
+			base.OnFirstCreate();
 			interfaceName = Activity.Intent.GetStringExtra(ResourceText.GetString(845932));
 		}
 
@@ -82,7 +82,7 @@ class VehicleInterfaceActivity : PresenterActivity
 			listView.ItemClick += OnItemClick;
 		}
 
-		protected override void OnStart()
+		protected override void OnFinalDestroy()
 		{
 			// Without an active session any leftover connection is dropped before the screen
 			// becomes visible.
@@ -91,10 +91,10 @@ class VehicleInterfaceActivity : PresenterActivity
 				LoggingPreferencesManager.Instance.Disconnect();
 			}
 
-			base.OnStart();
+			base.OnFinalDestroy();
 		}
 
-		protected override void OnActivityResult2(int requestCode, Result resultCode, Intent data)
+		protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
 		{
 			switch (requestCode)
 			{

@@ -42,9 +42,9 @@ namespace DrareTo.Droid
             private string FilePath { get { return filePath; } set { filePath = value; } }
 
 
-            protected override void OnPreCreate()
+            protected override void OnFirstCreate()
             {
-                base.OnPreCreate();
+                base.OnFirstCreate();
                 // The file path comes from the launching intent. It is read before the layout is
                 // built because every later step loads, saves or deletes this path.
                 FilePath = Activity.Intent.GetStringExtra(ResourceText.GetString(845843));
