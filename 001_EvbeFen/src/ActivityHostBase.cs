@@ -10,7 +10,7 @@ using Android.Views;
 /// </summary>
 internal abstract class ActivityHostBase<TActivity> : IActivityLifecycle where TActivity : Activity
 {
-    public bool IsInForeground { get; protected set; }
+    public bool IsBusy { get; protected set; }
 
     protected TActivity Activity
     {

@@ -157,7 +157,7 @@ internal abstract class BluetoothChatActivityBase : PresenterActivity
             // The mask limits the change to KeepScreenOn, so the screen stays on only while
             // connected and other window flags are kept.
             Activity.Window.SetFlags(_running ? WindowManagerFlags.KeepScreenOn : 0, WindowManagerFlags.KeepScreenOn);
-            IsInForeground = _running;
+            IsBusy = _running;
         }
 
         private void UpdateCounters()

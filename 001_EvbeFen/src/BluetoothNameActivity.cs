@@ -122,7 +122,7 @@ class BluetoothNameActivity : PresenterActivity
 		{
 			LoggingPreferencesManager.Instance.BeginBatch();
 
-			this.IsInForeground = true;
+			this.IsBusy = true;
 			nameEdit.Enabled = false;
 
 			string newBleName = nameEdit.Text;
@@ -195,7 +195,7 @@ class BluetoothNameActivity : PresenterActivity
 				}
 			}
 
-			IsInForeground = false;
+			IsBusy = false;
 
 			LoggingPreferencesManager.Instance.EndBatch();
 		}

@@ -242,7 +242,7 @@ internal class CanSnifferActivity : PresenterActivity
 			{
 				Activity.Window.ClearFlags(WindowManagerFlags.KeepScreenOn);
 			}
-			IsInForeground = isCapturing;
+			IsBusy = isCapturing;
 		}
 
 		private void UpdateRecordCount()

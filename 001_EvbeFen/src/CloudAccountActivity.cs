@@ -109,7 +109,7 @@ class CloudAccountActivity : PresenterActivity
         async Task Logout()
         {
             Activity.ShowProgress(null, -1);
-            IsInForeground = true;
+            IsBusy = true;
 
             try
             {
@@ -128,7 +128,7 @@ class CloudAccountActivity : PresenterActivity
             LoggingPreferencesManager.Instance.Settings.Save();
             UpdateUi();
             Activity.HideProgress();
-            IsInForeground = false;
+            IsBusy = false;
         }
 
         /// <summary>

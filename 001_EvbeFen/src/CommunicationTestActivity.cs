@@ -94,7 +94,7 @@ internal class CommunicationTestActivity : PresenterActivity
 
 		async Task StartTest()
 		{
-			IsInForeground = true;
+			IsBusy = true;
 			laebelInputInfo.Visibility = ViewStates.Visible;
 			progressBar.Visibility = ViewStates.Visible;
 			progressText.Visibility = ViewStates.Visible;
@@ -136,7 +136,7 @@ internal class CommunicationTestActivity : PresenterActivity
 			// Reached after both the success and the error path because the catch does not
 			// rethrow, so the screen-on flag is always cleared once the test ends.
 			Activity.Window.ClearFlags(WindowManagerFlags.KeepScreenOn);
-			IsInForeground = false;
+			IsBusy = false;
 		}
 
 		void UpdateProgrssBar(int progress)

@@ -178,7 +178,7 @@ class CreateAccountActivity : PresenterActivity
             SetInputsEnabled(false);
 
             Activity.ShowProgress(null, -1);
-            IsInForeground = true;
+            IsBusy = true;
 
             bool accountCreated = false;
 
@@ -223,7 +223,7 @@ class CreateAccountActivity : PresenterActivity
             // dismissed.
             Activity.HideProgress();
 
-            IsInForeground = false;
+            IsBusy = false;
 
             if (accountCreated)
             {

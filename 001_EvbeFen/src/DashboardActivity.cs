@@ -269,13 +269,13 @@ partial class DashboardActivity : PresenterActivity
 		protected override void OnServiceStarted()
 		{
 			UpdateLoggingChanged();
-			IsInForeground = true;
+			IsBusy = true;
 		}
 
 		protected override void OnServiceStopped()
 		{
 			UpdateLoggingChanged();
-			IsInForeground = false;
+			IsBusy = false;
 		}
 
 		protected override void OnSampleAvailable(TimingProfile profile, int index)

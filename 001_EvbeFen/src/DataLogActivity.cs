@@ -120,10 +120,10 @@ class DataLogActivity : PresenterActivity
         }
 
         public override Boolean OnPrepareOptionsMenu(IMenu menu) {
-            // The menu is shown only while IsInForeground is false. The iflspomatefh and
+            // The menu is shown only while IsBusy is false. The iflspomatefh and
             // iflspomatefi overrides toggle that flag and invalidate the menu so that this check
             // runs again.
-            if (base.OnPrepareOptionsMenu(menu) && !IsInForeground) {
+            if (base.OnPrepareOptionsMenu(menu) && !IsBusy) {
                 return true;
             }
 
@@ -178,13 +178,13 @@ class DataLogActivity : PresenterActivity
 
         protected override void OnServiceStarted() {
             UpdateButtons();
-            IsInForeground = true;
+            IsBusy = true;
             Activity.InvalidateOptionsMenu();
         }
 
         protected override void OnServiceStopped() {
             UpdateButtons();
-            IsInForeground = false;
+            IsBusy = false;
             Activity.InvalidateOptionsMenu();
         }
 

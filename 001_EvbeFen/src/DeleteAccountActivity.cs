@@ -64,7 +64,7 @@ class DeleteAccountActivity : PresenterActivity
             // while this one is pending.
             this.SetControlsEnabled(false);
             this.Activity.ShowProgress(null, -1);
-            this.IsInForeground = true;
+            this.IsBusy = true;
             bool suceeded = false;
             try
             {
@@ -106,7 +106,7 @@ class DeleteAccountActivity : PresenterActivity
 
             // Progress is hidden on both paths, since the catch block swallows the exception.
             this.Activity.HideProgress();
-            this.IsInForeground = false;
+            this.IsBusy = false;
 
             if (suceeded)
             {

@@ -99,7 +99,7 @@ class DtcActivity : PresenterActivity
 
 		public void StartLoading()
 		{
-			if (!IsInForeground)
+			if (!IsBusy)
 			{
 				TaskExtensions.Forget(ReadDtcsAsync());
 			}
@@ -107,13 +107,13 @@ class DtcActivity : PresenterActivity
 
 		private async Task ReadDtcsAsync()
 		{
-			IsInForeground = true;
+			IsBusy = true;
 			try
 			{
 				Activity.ShowProgress(null, -1);
 				try
 				{
-					// IsInForeground doubles as a busy flag: it is set here and cleared in the
+					// IsBusy is set here and cleared in the
 					// finally, so StartLoading ignores the menu action while a read is running.
 					await Loader.ProcessEntryAsync(DtcActivity.Session.Entry);
 					// A non-default status after the read resets Chunks to an empty array, so the
@@ -149,7 +149,7 @@ class DtcActivity : PresenterActivity
 			}
 			finally
 			{
-				IsInForeground = false;
+				IsBusy = false;
 			}
 		}
 

@@ -134,7 +134,7 @@ internal class DtcToolActivity : PresenterActivity
 			{
 				UpdateList();
 			}
-			else if (!IsInForeground)
+			else if (!IsBusy)
 			{
 				TaskExtensions.Forget(RunEcuDtcs());
 			}
@@ -147,7 +147,7 @@ internal class DtcToolActivity : PresenterActivity
 		{
 			// Does nothing until a first load has produced results, or while another operation is
 			// still running.
-			if (dtcs != null && !IsInForeground)
+			if (dtcs != null && !IsBusy)
 			{
 				TaskExtensions.Forget(ClearEcuDtcsAsync());
 			}
@@ -160,7 +160,7 @@ internal class DtcToolActivity : PresenterActivity
 		async Task RunEcuDtcs()
 		{
 			// The flag is set before the first await so overlapping calls see it immediately.
-			IsInForeground = true;
+			IsBusy = true;
 			try
 			{
 				Activity.ShowProgress(null, -1);
@@ -186,13 +186,13 @@ internal class DtcToolActivity : PresenterActivity
 			}
 			finally
 			{
-				IsInForeground = false;
+				IsBusy = false;
 			}
 		}
 
 		async Task ClearEcuDtcsAsync()
 		{
-			IsInForeground = true;
+			IsBusy = true;
 			try
 			{
 				Activity.ShowProgress(null, -1);
@@ -225,7 +225,7 @@ internal class DtcToolActivity : PresenterActivity
 			}
 			finally
 			{
-				IsInForeground = false;
+				IsBusy = false;
 			}
 		}
 

@@ -87,7 +87,7 @@ class EcuDefinitionsActivity : PresenterActivity
             try
             {
                 isRefresing = true;
-                IsInForeground = true;
+                IsBusy = true;
 
                 tokenSource = new CancellationTokenSource();
                 progressBar.Visibility = ViewStates.Visible;
@@ -121,7 +121,7 @@ class EcuDefinitionsActivity : PresenterActivity
                 progressBar.Visibility = ViewStates.Invisible;
                 refreshBtn.Text = AppResources.btn_check_for_update;
                 isRefresing = false;
-                IsInForeground = false;
+                IsBusy = false;
             }
         }
         private void UpdateVersionInfo()

@@ -41,7 +41,7 @@ class EcuResetActivity : PresenterActivity
         /// </summary>
         async Task ResetAsync()
         {
-            IsInForeground = true;
+            IsBusy = true;
             Activity.Window.AddFlags(WindowManagerFlags.KeepScreenOn);
             // The progress text is filled with 15, and -1 is passed as the progress value.
             Activity.ShowProgress(string.Format(ResourceText.GetString(858278), 15), -1);
@@ -59,7 +59,7 @@ class EcuResetActivity : PresenterActivity
             }
 
             Activity.Window.ClearFlags(WindowManagerFlags.KeepScreenOn);
-            IsInForeground = false;
+            IsBusy = false;
         }
     }
 }

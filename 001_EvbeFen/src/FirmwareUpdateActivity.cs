@@ -112,7 +112,7 @@ internal class FirmwareUpdateActivity : PresenterActivity
 
         private async Task RunUpdateAsync()
         {
-            IsInForeground = true;
+            IsBusy = true;
             isUpdating = true;
             cancellationSource = new CancellationTokenSource();
             LoggingPreferencesManager.Instance.BeginBatch();
@@ -140,7 +140,7 @@ internal class FirmwareUpdateActivity : PresenterActivity
             LoggingPreferencesManager.Instance.EndBatch();
 
             isUpdating = false;
-            IsInForeground = false;
+            IsBusy = false;
             // On error or cancel the screen stays open so the message can be read and the Close
             // button used.
             if (!finished)

@@ -164,7 +164,7 @@ internal class FlashActivity : PresenterActivity
                 StatusView.Visibility = StatusHidden ? ViewStates.Invisible : ViewStates.Visible;
                 TitleView.Visibility = TitleHidden ? ViewStates.Invisible : ViewStates.Visible;
 
-                if (IsInForeground)
+                if (IsBusy)
                     Activity.Window.AddFlags(WindowManagerFlags.KeepScreenOn);
             }
 
@@ -329,9 +329,9 @@ internal class FlashActivity : PresenterActivity
 
         private void BeginOperation()
         {
-            // IsInForeground tells a rebuilt view that an operation is running and the screen must
+            // IsBusy tells a rebuilt view that an operation is running and the screen must
             // stay on.
-            IsInForeground = true;
+            IsBusy = true;
             StatusView.Visibility = ViewStates.Invisible;
             MessageView.Text = "";
             // This resets any red left from an earlier failure.
@@ -349,7 +349,7 @@ internal class FlashActivity : PresenterActivity
             Activity.Window.ClearFlags(WindowManagerFlags.KeepScreenOn);
             ProgressView.Visibility = ViewStates.Invisible;
             TitleView.Visibility = ViewStates.Invisible;
-            IsInForeground = false;
+            IsBusy = false;
         }
 
         private void ProgressUpdated(NamedValue report)

@@ -8,7 +8,7 @@ using Android.Views;
 /// </summary>
 internal interface IActivityLifecycle
 {
-    bool IsInForeground { get; }
+    bool IsBusy { get; }
     void OnDetachActivity();
     void OnAttachActivity(Activity activity);
     void OnFirstCreate();

@@ -40,7 +40,7 @@ class IdleLearningActivity : PresenterActivity
         /// </summary>
         async Task IdleLearningAsync()
         {
-            IsInForeground = true;
+            IsBusy = true;
             Activity.Window.AddFlags(WindowManagerFlags.KeepScreenOn);
             // The progress text is filled with 45, and -1 is passed as the progress value.
             Activity.ShowProgress(string.Format(ResourceText.GetString(858187), 45), -1);
@@ -58,7 +58,7 @@ class IdleLearningActivity : PresenterActivity
             }
 
             Activity.Window.ClearFlags(WindowManagerFlags.KeepScreenOn);
-            IsInForeground = false;
+            IsBusy = false;
         }
     }
 }

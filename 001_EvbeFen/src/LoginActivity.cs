@@ -113,7 +113,7 @@ internal class LoginActivity : PresenterActivity
             string password = Password.Text;
             SetInputsEnabled(false);
             Activity.ShowProgress(null, -1);
-            IsInForeground = true;
+            IsBusy = true;
             bool success = false;
             try
             {
@@ -148,7 +148,7 @@ internal class LoginActivity : PresenterActivity
                 SetInputsEnabled(true);
             }
             Activity.HideProgress();
-            IsInForeground = false;
+            IsBusy = false;
             if (success)
             {
                 Activity.SetResult(Result.Ok);

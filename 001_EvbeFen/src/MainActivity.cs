@@ -435,14 +435,14 @@ class MainActivity : PresenterActivity
 
 		async Task RunAsync()
 		{
-			IsInForeground = true;
+			IsBusy = true;
 			// The batch brackets the whole connect sequence. EndBatch runs after every return path
 			// in ConnectAsync, because ConnectAsync catches its own exceptions.
 			LoggingPreferencesManager.Instance.BeginBatch();
 			Activity.FindViewById<Button>(CancelButtonId).Enabled = true;
 			await ConnectAsync();
 			LoggingPreferencesManager.Instance.EndBatch();
-			IsInForeground = false;
+			IsBusy = false;
 		}
 
 		async Task ConnectAsync()

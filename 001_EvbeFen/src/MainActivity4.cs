@@ -50,7 +50,7 @@ internal class MainActivity4 : PresenterActivity
 
         private async System.Threading.Tasks.Task RunConnectionCheckAsync()
         {
-            IsInForeground = true;
+            IsBusy = true;
             // Keeps the display awake through the reset and the disconnect wait. The flag is
             // cleared at the end on both the success and error paths.
             Activity.Window.AddFlags(Android.Views.WindowManagerFlags.KeepScreenOn);
@@ -91,7 +91,7 @@ internal class MainActivity4 : PresenterActivity
             }
 
             Activity.Window.ClearFlags(Android.Views.WindowManagerFlags.KeepScreenOn);
-            IsInForeground = false;
+            IsBusy = false;
         }
     }
 }

@@ -47,7 +47,7 @@ internal class MainActivity5 : PresenterActivity
 
         async Task submitRequest()
         {
-            IsInForeground = true;
+            IsBusy = true;
             Activity.Window.AddFlags(WindowManagerFlags.KeepScreenOn);
             try
             {
@@ -65,7 +65,7 @@ internal class MainActivity5 : PresenterActivity
             // the screen-on flag is always cleared, and the foreground flag reset, unless showing
             // the message itself throws.
             Activity.Window.ClearFlags(WindowManagerFlags.KeepScreenOn);
-            IsInForeground = false;
+            IsBusy = false;
         }
 
     }

@@ -336,8 +336,8 @@ internal abstract class PresenterActivity : FragmentActivity
     {
         if (_presenter != null)
         {
-            // While the presenter reports IsInForeground, back presses are ignored.
-            if (_presenter.IsInForeground)
+            // While the presenter reports IsBusy, back presses are ignored.
+            if (_presenter.IsBusy)
                 return;
             if (_presenter.OnBackPressed())
                 return;

@@ -158,7 +158,7 @@ class ResetPasswordActivity : PresenterActivity
             SetRequestControlsEnabled(false);
 
             Activity.ShowProgress(null, -1);
-            IsInForeground = true;
+            IsBusy = true;
 
             var succeeded = false;
 
@@ -195,7 +195,7 @@ class ResetPasswordActivity : PresenterActivity
             // Progress is hidden and the foreground flag cleared on both paths, since every
             // exception is caught above and execution always reaches here.
             Activity.HideProgress();
-            IsInForeground = false;
+            IsBusy = false;
 
             if (succeeded)
             {
@@ -223,7 +223,7 @@ class ResetPasswordActivity : PresenterActivity
             SetChangeControlsEnabled(false);
 
             Activity.ShowProgress(null, -1);
-            IsInForeground = true;
+            IsBusy = true;
 
             var succeeded = false;
 
@@ -264,7 +264,7 @@ class ResetPasswordActivity : PresenterActivity
             }
 
             Activity.HideProgress();
-            IsInForeground = false;
+            IsBusy = false;
 
             if (succeeded)
             {

@@ -484,7 +484,7 @@ class SendVehicleInfoActivity : PresenterActivity
             }
 
             // Held true for the whole upload, including the awaited network calls.
-            IsInForeground = true;
+            IsBusy = true;
 
             try
             {
@@ -551,7 +551,7 @@ class SendVehicleInfoActivity : PresenterActivity
             // Runs after both the success and the caught-error paths, so the progress dialog never
             // stays up after a handled failure.
             Activity.HideProgress();
-            IsInForeground = false;
+            IsBusy = false;
         }
 
         private VehicleInfo CreateVehicleInfo()

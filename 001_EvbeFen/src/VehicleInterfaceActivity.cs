@@ -187,7 +187,7 @@ class VehicleInterfaceActivity : PresenterActivity
 
 		async Task LoadDataAsync()
 		{
-			IsInForeground = true;
+			IsBusy = true;
 			Activity.ShowProgress(null, -1);
 			LoggingPreferencesManager.Instance.BeginBatch();
 
@@ -234,7 +234,7 @@ class VehicleInterfaceActivity : PresenterActivity
 			// always closed and the progress indicator hidden.
 			LoggingPreferencesManager.Instance.EndBatch();
 			Activity.HideProgress();
-			IsInForeground = false;
+			IsBusy = false;
 		}
 
 		/// <summary>
