@@ -102,7 +102,7 @@ internal class CommunicationTestActivity : PresenterActivity
 			// The screen is kept on only while the test runs, so the device does not sleep in the
 			// middle of the test.
 			Activity.Window.AddFlags(WindowManagerFlags.KeepScreenOn);
-			var stressTest = LoggingPreferencesManager.Instance.CreateViewModel();
+			var stressTest = LoggingPreferencesManager.Instance.CreateStressTest();
 
 			try
 			{

@@ -19,7 +19,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
 {
     public static LoggingPreferencesManager Instance { get; } = new LoggingPreferencesManager();
 
-    public static readonly string[] StatusMessages = new[]
+    public static readonly string[] DemoVehicles = new[]
     {
         null,
 
@@ -30,8 +30,8 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
         "com.google.earth"
     };
 
-    public string FaqUrl => ActiveRecord?.Name ?? Catalog?.ProfileTitle;
-    public string PrivacyUrl => ActiveRecord?.Name ?? Catalog?.ProfileCode;
+    public string VehicleName => ActiveRecord?.Name ?? Catalog?.ProfileTitle;
+    public string VehicleShortName => ActiveRecord?.Name ?? Catalog?.ProfileCode;
     public static string PreferencesDirectory => Path.Combine(Dispatcher.FolderPath, "Android/data/com.evbefen.drareto/Files");
 
     private TelemetryPipeline telemetryPipeline;
@@ -104,7 +104,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
         telemetryPipeline.Start();
     }
 
-    public StressTest CreateViewModel()
+    public StressTest CreateStressTest()
     {
         return new StressTest((SecureChannel)ActiveSession);
     }
@@ -138,14 +138,14 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
         progress?.Invoke("Configuring DrareTo.", -1, false);
         await Task.Run(() => ResolveHandles());
 
-        Trace.TraceInformation("Backup Token: " + PrivacyUrl);
+        Trace.TraceInformation("Backup Token: " + VehicleShortName);
 
         // Demo vehicles are not reported.
         if (!IsDemoVehicle)
         {
             Dictionary<string, string> ecuInfo = new Dictionary<string, string>
             {
-                ["EcuId"] = FaqUrl,
+                ["EcuId"] = VehicleName,
                 ["EthernetIps"] = string.Join(";", Labels.Values.Where(a => a != null)),
                 ["AutoLoggingEnabled"] = ActiveRecord.IsCompressed.ToString(),
                 ["FlasherModule"] = ActiveRecord.HasPrimaryKey.ToString(),
@@ -210,7 +210,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
         }
     }
 
-    public StringPair[] GetCompatibilityIssues()
+    public StringPair[] GetFeatureList()
     {
         if (!HasSession)
             return new StringPair[0];

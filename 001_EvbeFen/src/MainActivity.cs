@@ -259,7 +259,7 @@ class MainActivity : PresenterActivity
 			Activity.Title = LoggingPreferencesManager.Instance.Catalog.ProfileName;
 			// The items array backs the adapter built from it. OnFeatureItemClick indexes it by
 			// list position, so it must only be replaced together with the adapter.
-			items = LoggingPreferencesManager.Instance.GetCompatibilityIssues();
+			items = LoggingPreferencesManager.Instance.GetFeatureList();
 			QuickListItem[] listItems = items.Select(CreateListItem).ToArray();
 			Activity.FindViewById<ListView>(FeatureListId).Adapter = new QuickListAdapter(Activity, listItems);
 			LineWatcher.StartLineWatch();

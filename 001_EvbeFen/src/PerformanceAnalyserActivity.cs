@@ -286,7 +286,7 @@ class PerformanceAnalyserActivity : PresenterActivity {
                 LoggingPreferencesManager     prefs = LoggingPreferencesManager.Instance;
                 Dictionary<string, string>    fields = TuningFiles.BuildMetadata( prefs.Catalog, prefs.Records, prefs.SelectedName, prefs.Labels, prefs.IsDemoVehicle );
 
-                TuningFiles.SavePerfFile( LoggingPreferencesManager.Instance.PrivacyUrl, fields, displayResults );
+                TuningFiles.SavePerfFile( LoggingPreferencesManager.Instance.VehicleShortName, fields, displayResults );
                 savedOnce = true;
                 UpdateState();
                 Activity.ShowSuccessMessage( ResourceText.GetString( 847540 ) );

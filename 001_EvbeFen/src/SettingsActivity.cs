@@ -258,16 +258,16 @@ internal class SettingsActivity : PresenterActivity
 
     private void ChooseDemoVehicle()
     {
-        var vehicles = LoggingPreferencesManager.StatusMessages.Select((t) => { return GetVehicleName(t); }).ToArray();
+        var vehicles = LoggingPreferencesManager.DemoVehicles.Select((t) => { return GetVehicleName(t); }).ToArray();
         // IndexOf returns -1 when the stored demo vehicle is not in the list, so no row starts
         // checked.
-        var selectedItem = Array.IndexOf(LoggingPreferencesManager.StatusMessages, LoggingPreferencesManager.Instance.Settings.DemoVehicle);
+        var selectedItem = Array.IndexOf(LoggingPreferencesManager.DemoVehicles, LoggingPreferencesManager.Instance.Settings.DemoVehicle);
 
         new AlertDialog.Builder(this)
             .SetTitle("Select a virtual vehicle")
             .SetSingleChoiceItems(vehicles, selectedItem, (s, e) =>
             {
-                LoggingPreferencesManager.Instance.Settings.DemoVehicle = LoggingPreferencesManager.StatusMessages[e.Which];
+                LoggingPreferencesManager.Instance.Settings.DemoVehicle = LoggingPreferencesManager.DemoVehicles[e.Which];
                 LoggingPreferencesManager.Instance.Settings.Save();
                 PopulateList();
                 ((AlertDialog)s).Dismiss();

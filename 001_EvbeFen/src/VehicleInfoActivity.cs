@@ -76,7 +76,7 @@ class VehicleInfoActivity : PresenterActivity
 	{
 		var menuItems = new List<QuickListItem>();
 
-		menuItems.Add(new QuickListNameValue(GetString(Resource.String.LabelItemDistributor), LoggingPreferencesManager.Instance.FaqUrl, null));
+		menuItems.Add(new QuickListNameValue(GetString(Resource.String.LabelItemDistributor), LoggingPreferencesManager.Instance.VehicleName, null));
 
 		// The serial row appears only once a selection exists, so list positions shift by one
 		// without it.
