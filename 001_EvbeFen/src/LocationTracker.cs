@@ -190,8 +190,8 @@ internal class LocationTracker<TLogger, TActivity> : ActivityHostBase<TActivity>
         bool deliver = true;
 
         // At most one sample is delivered to the UI at a time and at most one per 100 ms; later
-        // samples are discarded rather than queued. Nothing is delivered while connected.
-        if (LoggingPreferencesManager.Instance.IsConnected) deliver = false;
+        // samples are discarded rather than queued. Nothing is delivered in the background.
+        if (LoggingPreferencesManager.Instance.IsInBackground) deliver = false;
         if (this.sampleInFlight) deliver = false;
         if (deliver) { if ((System.DateTime.Now - this.lastSampleTime).TotalMilliseconds < 100d) deliver = false; }
 
@@ -226,7 +226,7 @@ internal class LocationTracker<TLogger, TActivity> : ActivityHostBase<TActivity>
 				this.StopLogging();
 			}
 
-			if (LoggingPreferencesManager.Instance.IsConnected) this.ShowNotification(ResourceText.GetString(861052), ResourceText.GetString(861024));
+			if (LoggingPreferencesManager.Instance.IsInBackground) this.ShowNotification(ResourceText.GetString(861052), ResourceText.GetString(861024));
 
 			string titleString = ResourceText.GetString(860969);
 			string messageString = error.Message;

@@ -129,7 +129,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
         progress?.Invoke("Reading ECU parameters", -1, false);
         // Each of these steps depends on the previous one: LoadLogParams needs the indexed labels,
         // and later feature checks need logParamsByEcu.
-        await Task.Run(() => ExecuteRequest());
+        await Task.Run(() => ReadInterfaceInfo());
 
         await Task.Run(() => IndexEntries());
 
@@ -691,14 +691,14 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
     {
         get
         {
-            // Needs a connected session because BackupPath comes from the interface.
+            // Needs a connected session because the Bluetooth version comes from the interface.
             if (!HasSession)
                 throw new InvalidOperationException("App not set to Connected Mode");
 
             var lansavexVersion = Dispatcher.OsVersion;
-            var lansavexBtVersion = BackupPath;
+            var lansavexBtVersion = InterfaceBluetoothVersion;
             // A changed OS version always counts. The interface version counts only when
-            // BackupPath is non-null, so a missing interface version never triggers a retest.
+            // its Bluetooth version is non-null, so a missing interface version never triggers a retest.
             if (lansavexVersion != Settings.LastTestedOsVersion
                 || (lansavexBtVersion != null
                     && lansavexBtVersion != Settings.LastTestedLansavexBluetoothVersion))
@@ -719,7 +719,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
         // until one of them changes.
         Settings.LastTestedOsVersion = Dispatcher.OsVersion;
 
-        Settings.LastTestedLansavexBluetoothVersion = BackupPath;
+        Settings.LastTestedLansavexBluetoothVersion = InterfaceBluetoothVersion;
 
         Settings.Save();
     }
@@ -746,10 +746,10 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
             EcuName = settings.Category,
             VehicleInterface = new EvbeFen.Telemetry.VehicleInterfaceInfo()
             {
-                Description = PrimaryPath,
-                Version = SecondaryPath,
-                BluetoothVersion = BackupPath,
-                SerialNumber = TempPath
+                Description = InterfaceName,
+                Version = InterfaceVersion,
+                BluetoothVersion = InterfaceBluetoothVersion,
+                SerialNumber = InterfaceSerialNumber
             }
         };
 

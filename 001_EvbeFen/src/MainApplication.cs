@@ -142,13 +142,13 @@ class MainApplication : Application
             // never reset the session.
             idlecheck();
 
-            // Reset runs only once per background episode, after a completed timeout has set the
+            // This runs only once per background episode, after a completed timeout has set the
             // flag.
             if (inBackground)
             {
 
                 inBackground = false;
-                LoggingPreferencesManager.Instance.Reset();
+                LoggingPreferencesManager.Instance.LeaveBackground();
             }
 
         }
@@ -169,7 +169,7 @@ class MainApplication : Application
             this.idledown = null;
 
             inBackground = true;
-            LoggingPreferencesManager.Instance.Initialize();
+            LoggingPreferencesManager.Instance.EnterBackground();
 
         }
 

@@ -80,11 +80,11 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 	/// <summary>
 	/// Reads what the interface tells about itself: name, firmware version and serial number.
 	/// </summary>
-	protected void ExecuteRequest()
+	protected void ReadInterfaceInfo()
 	{
-		PrimaryPath = ActiveSession.DeviceName;
-		SecondaryPath = ActiveSession.GetVersion ();
-		TempPath = ActiveSession.GetSerialNumber ();
+		InterfaceName = ActiveSession.DeviceName;
+		InterfaceVersion = ActiveSession.GetVersion ();
+		InterfaceSerialNumber = ActiveSession.GetSerialNumber ();
 	}
 
 	/// <summary>

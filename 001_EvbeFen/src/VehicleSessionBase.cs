@@ -32,7 +32,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 
     ChannelBase vehicleLink;
 
-    bool isConnected;
+    bool isInBackground;
 
     IEcuConnection session;
 
@@ -56,13 +56,13 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 
     Activatable device;
 
-    string primaryPath;
+    string interfaceName;
 
-    string secondaryPath;
+    string interfaceVersion;
 
-    string backupPath;
+    string interfaceBluetoothVersion;
 
-    string tempPath;
+    string interfaceSerialNumber;
 
     EventHandler StatusChanged;
 
@@ -110,13 +110,13 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
         }
     }
 
-    public bool IsConnected {
+    public bool IsInBackground {
         get {
-            return isConnected;
+            return isInBackground;
         }
 
         private set {
-            isConnected = value;
+            isInBackground = value;
         }
     }
 
@@ -261,43 +261,43 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
         }
     }
 
-    public string PrimaryPath {
+    public string InterfaceName {
         get {
-            return primaryPath;
+            return interfaceName;
         }
 
         private set {
-            primaryPath = value;
+            interfaceName = value;
         }
     }
 
-    public string SecondaryPath {
+    public string InterfaceVersion {
         get {
-            return secondaryPath;
+            return interfaceVersion;
         }
 
         private set {
-            secondaryPath = value;
+            interfaceVersion = value;
         }
     }
 
-    public string BackupPath {
+    public string InterfaceBluetoothVersion {
         get {
-            return backupPath;
+            return interfaceBluetoothVersion;
         }
 
         private set {
-            backupPath = value;
+            interfaceBluetoothVersion = value;
         }
     }
 
-    public string TempPath {
+    public string InterfaceSerialNumber {
         get {
-            return tempPath;
+            return interfaceSerialNumber;
         }
 
         private set {
-            tempPath = value;
+            interfaceSerialNumber = value;
         }
     }
 

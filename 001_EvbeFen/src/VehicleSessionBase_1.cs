@@ -66,7 +66,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
         // request does not stop indexing.
         try
         {
-            await Task.Run(new Action(ExecuteRequest));
+            await Task.Run(new Action(ReadInterfaceInfo));
         }
         catch (Exception value)
         {

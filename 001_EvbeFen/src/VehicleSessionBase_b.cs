@@ -68,7 +68,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
     /// close the communication channel
     /// </summary>
     public void Disconnect()
-    { if (IsConnected)
+    { if (IsInBackground)
       { throw new InvalidOperationException(ResourceText.GetString(15928)); }
 
       // The public path passes false so the adapter reset below can run when isClosed is set.
@@ -124,10 +124,10 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
             SelectedName = null;
             Records = null;
             ActiveRecord = null;
-            PrimaryPath = null;
-            SecondaryPath = null;
-            BackupPath = null;
-            TempPath = null;
+            InterfaceName = null;
+            InterfaceVersion = null;
+            InterfaceBluetoothVersion = null;
+            InterfaceSerialNumber = null;
             CalibrationIdReader.ClearCache();
             OnInitialized();
         }
@@ -214,12 +214,12 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
     }
 
     /// <summary>
-    /// monitor connection status
+    /// the app has been in the background for a while (MainApplication)
     /// </summary>
-    public void Initialize()
+    public void EnterBackground()
     { System.Diagnostics.Trace.TraceInformation(ResourceText.GetString(16314));
 
-      IsConnected = true;
+      IsInBackground = true;
 
       // With retries outstanding the lost link is only marked for reload; Flush is skipped.
       if (retryCount > 0)
@@ -252,12 +252,12 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
         hasPendingLoad = true; } }
 
     /// <summary>
-    /// monitor re-connection status
+    /// the app is back from the background (MainApplication)
     /// </summary>
-    public void Reset()
+    public void LeaveBackground()
     { System.Diagnostics.Trace.TraceInformation(ResourceText.GetString(16226));
 
-      IsConnected = false;
+      IsInBackground = false;
 
       // A pending reload consumes the restore; otherwise the deferred changes are committed.
       if (reloadPending)
