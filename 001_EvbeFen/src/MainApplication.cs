@@ -66,7 +66,7 @@ class MainApplication : Application
         WebFileClientBase.UserAgent = "Beta_" + Dispatcher.Version;
         WebFileClientBase.Credentials = CredentialCacheBuilder.BuildCredentialCache();
 
-        RegisterActivityLifecycleCallbacks(new MyApplicationCallbackAndroid());
+        RegisterActivityLifecycleCallbacks(new BackgroundWatcher());
 
         (this).CreateNotificationChannels();
 
@@ -97,10 +97,10 @@ class MainApplication : Application
 
     }
 
-    sealed class MyApplicationCallbackAndroid : Java.Lang.Object, IActivityLifecycleCallbacks
+    sealed class BackgroundWatcher : Java.Lang.Object, IActivityLifecycleCallbacks
     {
-        int count = 0;
-        CountDownTimer idledown;
+        int startedActivities = 0;
+        CountDownTimer backgroundTimer;
         bool inBackground = false;
 
 
@@ -136,11 +136,11 @@ class MainApplication : Application
         {
             // Start is counted before the stop of the previous activity arrives during a
             // transition, so the count stays above zero and no background timer begins.
-            count++;
+            startedActivities++;
 
             // Returning within the timer window cancels the pending timeout, so quick switches
             // never reset the session.
-            idlecheck();
+            CancelBackgroundTimer();
 
             // This runs only once per background episode, after a completed timeout has set the
             // flag.
@@ -159,40 +159,40 @@ class MainApplication : Application
         /// </summary>
         public void OnActivityStopped(Activity activity)
         {
-            count--;
-            if (count == 0)
-                backgroundcheck();
+            startedActivities--;
+            if (startedActivities == 0)
+                StartBackgroundTimer();
         }
 
         public void OnBackgroundTimeout()
         {
-            this.idledown = null;
+            this.backgroundTimer = null;
 
             inBackground = true;
             LoggingPreferencesManager.Instance.EnterBackground();
 
         }
 
-        void backgroundcheck()
+        void StartBackgroundTimer()
         {
-            this.idledown = new BackgroundTimer(this);
-            this.idledown.Start();
+            this.backgroundTimer = new BackgroundTimer(this);
+            this.backgroundTimer.Start();
 
         }
 
-        void idlecheck()
+        void CancelBackgroundTimer()
         {
-            if (this.idledown != null)
+            if (this.backgroundTimer != null)
             {
-                this.idledown.Cancel();
-                this.idledown = null;
+                this.backgroundTimer.Cancel();
+                this.backgroundTimer = null;
             }
         }
 
 
         sealed class BackgroundTimer : CountDownTimer
         {
-            MyApplicationCallbackAndroid bsCallback;
+            BackgroundWatcher watcher;
 
 
 
@@ -200,15 +200,15 @@ class MainApplication : Application
             /// Counts down 2000 ms with a 1000 ms tick interval; the ticks are ignored and only the
             /// finish matters.
             /// </summary>
-            public BackgroundTimer(MyApplicationCallbackAndroid bsCallback) : base(2000, 1000)
+            public BackgroundTimer(BackgroundWatcher watcher) : base(2000, 1000)
             {
-                this.bsCallback = bsCallback;
+                this.watcher = watcher;
             }
 
 
             public override void OnFinish()
             {
-                this.bsCallback.OnBackgroundTimeout();
+                this.watcher.OnBackgroundTimeout();
             }
 
             public override void OnTick(long millisUntilFinished)
