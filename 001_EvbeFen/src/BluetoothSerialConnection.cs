@@ -146,7 +146,7 @@ internal class BluetoothSerialConnection : Transport2
                 // unsubscribe.
                 var handler = Disconnected;
                 if (handler != null)
-                    Dispatcher.BeginInvoke(() => handler(this, null));
+                    Dispatcher.Post(() => handler(this, null));
             }
         }
     }

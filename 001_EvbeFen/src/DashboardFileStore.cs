@@ -14,7 +14,7 @@ internal class DashboardFileStore : GpsCsvLogger
     /// <summary>
     /// Gets the root directory used for storing all archived dashboard files.
     /// </summary>
-    public static string DashboardRoot => Path.Combine(Dispatcher.ExternalStoragePath, "DashboardFiles");
+    public static string DashboardRoot => Path.Combine(Dispatcher.FolderPath, "DashboardFiles");
 
     #region Private Constants
 

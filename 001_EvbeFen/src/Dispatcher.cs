@@ -17,38 +17,29 @@ internal static class Dispatcher
     }
 
     public static string Version { get { return appContext.PackageManager.GetPackageInfo(appContext.PackageName, 0).VersionName; } }
-    public static string AppVersion { get { return Version; } }
-    public static string ApplicationVersion { get { return Version; } }
-    public static string ClientVersion { get { return Version; } }
     public static string OsVersion { get { return AppHost.OsVersion; } }
     public static string AppName { get { return AppHost.AppLabel; } }
-    public static string ApplicationName { get { return AppHost.AppLabel; } }
 
     /// <summary>
-    /// The telemetry source names: the package and its version.
+    /// The telemetry source names: the package name and the version.
     /// </summary>
-    public static string ServerUrl { get { return appContext.PackageName; } }
-    public static string PmiUrl { get { return Version; } }
+    public static string PackageName { get { return appContext.PackageName; } }
 
     /// <summary>
     /// The resource-update flag: downloaded resources in the local folder override the bundled ones.
     /// </summary>
     public static bool UseResourceUpdates { get { return AppHost.IsEnabled; } set { AppHost.IsEnabled = value; } }
-    public static bool UseDownloads { get { return UseResourceUpdates; } set { UseResourceUpdates = value; } }
 
     /// <summary>
-    /// The local resource folder and the version the resource update is matched against.
+    /// The local resource folder; the resource update is matched against Version.
     /// </summary>
-    public static string PrimaryChannel { get { return AppHost.FilesDirectory; } }
-    public static string SecondaryChannel { get { return Version; } }
+    public static string ResourceDirectory { get { return AppHost.FilesDirectory; } }
 
     /// <summary>
     /// The device's storage root; the app's own folders sit under it.
     /// </summary>
     public static string FolderPath { get { return Path.GetDirectoryName(appContext.FilesDir.AbsolutePath); } }
-    public static string ExternalStoragePath { get { return FolderPath; } }
     public static string RootDirectory { get { return appContext.FilesDir.AbsolutePath; } }
-    public static string PackageDataDirectory { get { return appContext.FilesDir.AbsolutePath; } }
     public static string CacheDirectory { get { return AppHost.CacheDirectory; } }
     public static string TemporaryDir { get { string path = Path.Combine(CacheDirectory, "temp"); Directory.CreateDirectory(path); return path; } }
 
@@ -59,13 +50,9 @@ internal static class Dispatcher
     /// Opens a bundled resource, or its downloaded replacement while resource updates are on.
     /// </summary>
     public static Stream OpenRead(string fileName) { return AppHost.OpenFile(fileName); }
-    public static Stream qukkgqmryulh(string fileName) { return OpenRead(fileName); }
 
     /// <summary>
-    /// Each runs the action later on the main looper.
+    /// Runs the action later on the main looper.
     /// </summary>
     public static void Post(Action action) { AppHost.RunOnMainThread(action); }
-    public static void RunOnUiThread(Action action) { Post(action); }
-    public static void BeginInvoke(Action action) { Post(action); }
-    public static void qukkgqmryuli(Action action) { Post(action); }
 }

@@ -61,7 +61,7 @@ internal class EcuCalibrationReader
         }
         this.connection = connection;
         XmlSerializer xmlSerializer = new XmlSerializer(typeof(XmlVehicleRecognition));
-        Stream stream = new ByteStream(Dispatcher.qukkgqmryulh(ResourceText.GetString(11841)));
+        Stream stream = new ByteStream(Dispatcher.OpenRead(ResourceText.GetString(11841)));
         this.recognition = (XmlVehicleRecognition)xmlSerializer.Deserialize(stream);
     }
 

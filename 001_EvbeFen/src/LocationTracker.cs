@@ -203,7 +203,7 @@ internal class LocationTracker<TLogger, TActivity> : ActivityHostBase<TActivity>
         // The delegate captures index and generation from when the sample arrived; if logging was
         // stopped or restarted before it runs, the sample is dropped instead of being shown
         // against the wrong run.
-        Dispatcher.RunOnUiThread(delegate
+        Dispatcher.Post(delegate
         {
             if (!this.Writer.IsRunning) return;
             if (generation != this.loggingGeneration) return;
@@ -216,7 +216,7 @@ internal class LocationTracker<TLogger, TActivity> : ActivityHostBase<TActivity>
     }
 	private void OnErrorOccurred(object sender, Exception error)
 	{
-        Dispatcher.RunOnUiThread(delegate
+        Dispatcher.Post(delegate
         {
 			// On an error the file is closed first (if open) and then recording stops, mirroring
 			// the normal shutdown order.
@@ -235,7 +235,7 @@ internal class LocationTracker<TLogger, TActivity> : ActivityHostBase<TActivity>
 	}
 	private void OnRecordingChanged(object sender, bool isLogging)
 	{
-        Dispatcher.RunOnUiThread(delegate
+        Dispatcher.Post(delegate
 		{
 			if (LoggingPreferencesManager.Instance.HasDevice) this.OnLoggingToggled(isLogging);
 		});

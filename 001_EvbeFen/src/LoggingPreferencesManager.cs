@@ -77,7 +77,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
 
         // Settings must be loaded before UseDownloads is copied from them.
         Settings = DrareTo.Settings.Load();
-        Dispatcher.UseDownloads = Settings.UseResourceUpdates;
+        Dispatcher.UseResourceUpdates = Settings.UseResourceUpdates;
 
         HandlerRegistry.RegisterAll(handlerTypes);
     }
@@ -98,9 +98,9 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
         var pmi = Path.Combine(tempDir, "Pmi.xml");
 
         // The client version is appended directly after the file name, with no separator.
-        string apkSavePath = Dispatcher.ServerUrl + "/EcuConnectLansavex.apk" + Dispatcher.ClientVersion;
+        string apkSavePath = Dispatcher.PackageName + "/EcuConnectLansavex.apk" + Dispatcher.Version;
 
-        telemetryPipeline = new TelemetryPipeline(apkSavePath, Dispatcher.PmiUrl, pmi);
+        telemetryPipeline = new TelemetryPipeline(apkSavePath, Dispatcher.Version, pmi);
         telemetryPipeline.Start();
     }
 

@@ -78,7 +78,7 @@ internal class PageProcessor: QueuedWorker
             this.samples = values;
             // The handler runs later on the UI thread and reads the field then, so it may get a
             // newer table.
-            Dispatcher.RunOnUiThread(() => RaiseSamplesChanged());
+            Dispatcher.Post(() => RaiseSamplesChanged());
         }
     }
 

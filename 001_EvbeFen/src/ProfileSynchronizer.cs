@@ -68,7 +68,7 @@ class ProfileSynchronizer : QueuedWorker
             isActive = value;
             // The event is raised through the dispatcher because polling runs on the worker, while
             // handlers expect the main thread.
-            Dispatcher.qukkgqmryuli(() =>
+            Dispatcher.Post(() =>
             {
                 var eventHandler = StateChanged;
                 if (eventHandler == null) return;

@@ -16,7 +16,7 @@ internal static class LogFile
     /// </summary>
     public static void InitializeLogging()
     {
-        var logDirPath = Path.Combine(Dispatcher.PackageDataDirectory, ResourceText.GetString(5007));
+        var logDirPath = Path.Combine(Dispatcher.RootDirectory, ResourceText.GetString(5007));
 
         if (!Directory.Exists(logDirPath))
         {

@@ -188,7 +188,7 @@ internal class SettingsActivity : PresenterActivity
                 
         list.Add(new QuickListSpacer());
 
-		list.Add(new QuickListNameValue("Version", Dispatcher.AppVersion, null));
+		list.Add(new QuickListNameValue("Version", Dispatcher.Version, null));
 
 		// The array is kept so clicks can read each row's Tag by position; it must be replaced
 		// together with the adapter.
@@ -371,7 +371,7 @@ internal class SettingsActivity : PresenterActivity
     {
         var device = Build.Manufacturer + ResourceText.GetString(846387) + Build.Model;
         var os = ResourceText.GetString(846826) + Build.VERSION.Release;
-        var app = Dispatcher.AppName + ResourceText.GetString(846387) + Dispatcher.AppVersion;
+        var app = Dispatcher.AppName + ResourceText.GetString(846387) + Dispatcher.Version;
         var body = ResourceText.GetString(846389) + device
             + ResourceText.GetString(846358) + os
             + ResourceText.GetString(846348) + app

@@ -551,8 +551,8 @@ static class TuningFiles
         EcuDefinition[] modules = profile.Modules.Where(ecu => ecu.EcuType == default(EcuType) || ecu.EcuType == EcuType.Tcm).ToArray();
 
         metadata.Add(ResourceText.GetString(870099), ResourceText.GetString(870090));
-        metadata.Add(ResourceText.GetString(870112), Dispatcher.ApplicationVersion);
-        metadata.Add(ResourceText.GetString(870080), Dispatcher.ApplicationName);
+        metadata.Add(ResourceText.GetString(870112), Dispatcher.Version);
+        metadata.Add(ResourceText.GetString(870080), Dispatcher.AppName);
         metadata.Add(ResourceText.GetString(870107), profileName);
 
         if (comment != null)

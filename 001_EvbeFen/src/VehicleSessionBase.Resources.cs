@@ -8,7 +8,7 @@ using EvbeFen.App;
 
 internal abstract partial class VehicleSessionBase <TSettings> where TSettings : SettingsBase
 {
-	private ContentSynchronizer resourceKey = new ContentSynchronizer(Dispatcher.PrimaryChannel, Dispatcher.SecondaryChannel);
+	private ContentSynchronizer resourceKey = new ContentSynchronizer(Dispatcher.ResourceDirectory, Dispatcher.Version);
 
 	protected void IndexEntries()
 	{

@@ -236,7 +236,7 @@ public class LoggingTests
         System.Diagnostics.Trace.TraceInformation("first run");
         LogFile.InitializeLogging();
         System.Diagnostics.Trace.TraceInformation("second run");
-        Assert.StartsWith(Dispatcher.PackageDataDirectory, LogFile.GetCurrentLogPath());
+        Assert.StartsWith(Dispatcher.RootDirectory, LogFile.GetCurrentLogPath());
         Assert.Contains("first run", LogFile.ReadPreviousLog());
         Assert.Contains("second run", LogFile.ReadCurrentLog());
         Assert.DoesNotContain("first run", LogFile.ReadCurrentLog());
@@ -598,11 +598,11 @@ public class LoggingOverAdapterTests
             Assert.Equal("Rpm", Row(0));
             Assert.InRange(int.Parse(Row(1)), 800, 3200);
             var startStop = log.FindViewById<Android.Widget.Button>(DrareTo.Resource.Id.download_button);
-            var before = Directory.GetFiles(Dispatcher.PackageDataDirectory, "*", SearchOption.AllDirectories);
+            var before = Directory.GetFiles(Dispatcher.RootDirectory, "*", SearchOption.AllDirectories);
             startStop.PerformClick();
             WaitFor(() => false);
             startStop.PerformClick();
-            string csv = Directory.GetFiles(Dispatcher.PackageDataDirectory, "*", SearchOption.AllDirectories).Except(before).Single();
+            string csv = Directory.GetFiles(Dispatcher.RootDirectory, "*", SearchOption.AllDirectories).Except(before).Single();
             Assert.Contains(File.ReadAllLines(csv), line => line.EndsWith(",Rpm (rpm)"));
             File.Delete(csv);
         }
