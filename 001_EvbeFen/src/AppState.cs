@@ -95,14 +95,14 @@ internal class AppState : BaseService
     private void OnModule(EcuInfo2 ecu, Action<ModuleMemory> work)
     {
         ProtocolHandler2 handler = CreateRequest(ecu);
-        ExecuteOrRollback(ecu, handler);
+        OpenConnection(ecu, handler);
         try
         {
             work(new ModuleMemory(handler));
         }
         finally
         {
-            CloseRequest(ecu, handler);
+            CloseConnection(ecu, handler);
         }
     }
 

@@ -28,10 +28,10 @@ internal abstract class AsyncChannel : EcuService
         EcuProvider provider)
         : base(session, provider)
     {
-        // Session must be assigned before this line, because CreateHandler reads it through the
+        // Session must be assigned before this line, because CreateRequest reads it through the
         // Session property.
         _session = provider.EcmEntry;
-        _errors = CreateHandler(Session);
+        _errors = CreateRequest(Session);
     }
 
     /// <inheritdoc />
@@ -40,14 +40,14 @@ internal abstract class AsyncChannel : EcuService
         base.OnStart();
         // Registers only after the base start has finished, and OnStop undoes it in the reverse
         // order.
-        ExecuteOrRollback(Session, Errors);
+        OpenConnection(Session, Errors);
     }
 
     /// <inheritdoc />
     protected override void OnStop()
     {
         // Unregisters before the base stop, mirroring the order in OnStart.
-        RemoveHandler(Session, Errors);
+        CloseConnection(Session, Errors);
         base.OnStop();
     }
 }

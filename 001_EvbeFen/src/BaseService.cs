@@ -4,16 +4,16 @@ abstract class BaseService
 {
     private readonly IEcuSession vehicleInterface;
     private readonly EcuProvider dataSource;
-    private readonly bool supported;
+    private readonly bool isReadOnly;
     private bool enabled;
 
     protected IEcuSession VehicleInterface { get { return vehicleInterface; } }
     protected EcuProvider DataSource { get { return dataSource; } }
     /// <summary>
-    /// IsReadOnly reports the supported field, which no constructor shown here sets, so it stays
+    /// IsReadOnly reports a field that no constructor shown here sets, so it stays
     /// false unless overridden.
     /// </summary>
-    public virtual bool IsReadOnly { get { return supported; } }
+    public virtual bool IsReadOnly { get { return isReadOnly; } }
     public bool IsActive { get { return enabled; } private set { enabled = value; } }
 
 
@@ -65,9 +65,9 @@ abstract class BaseService
 
     /// <summary>
     /// Connects and replays the success group, disconnecting only on failure; on success the
-    /// connection is left open for the caller, normally closed later by AtomicVIAction.
+    /// connection is left open for the caller, normally closed later by CloseConnection.
     /// </summary>
-    protected void ExecuteOrRollback(EcuInfo2 op, ProtocolHandler2 runner)
+    protected void OpenConnection(EcuInfo2 op, ProtocolHandler2 runner)
     {
         runner.Connect();
         try
@@ -84,9 +84,9 @@ abstract class BaseService
 
     /// <summary>
     /// Always disconnects, even when the completion replay throws, so it must follow a successful
-    /// ExecuteOrRollback on the same runner.
+    /// OpenConnection on the same runner.
     /// </summary>
-    protected void AtomicVIAction(EcuInfo2 op, ProtocolHandler2 runner)
+    protected void CloseConnection(EcuInfo2 op, ProtocolHandler2 runner)
     {
         try
         {
@@ -99,13 +99,6 @@ abstract class BaseService
         }
     }
 
-    // The names the services call these by.
-    protected ProtocolHandler2 CreateHandler(EcuInfo2 op) => CreateRequest(op);
-    protected void RemoveHandler(EcuInfo2 op, ProtocolHandler2 runner) => AtomicVIAction(op, runner);
-    protected void ReleaseRequest(EcuInfo2 op, ProtocolHandler2 runner) => AtomicVIAction(op, runner);
-    protected void CloseRequest(EcuInfo2 op, ProtocolHandler2 runner) => AtomicVIAction(op, runner);
-    protected ProtocolHandler2 CreateProtocolHandler(EcuInfo2 op) => CreateRequest(op);
-    protected void RestoreState(EcuInfo2 op, ProtocolHandler2 runner) => AtomicVIAction(op, runner);
 
     protected ProtocolHandler2 CreateRequest(EcuInfo2 op)
     {

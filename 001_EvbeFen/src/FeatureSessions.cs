@@ -17,7 +17,7 @@ internal abstract class FeatureSession<T> : BackgroundDispatcher
     protected FeatureSession(IEcuSession session, EcuProvider provider) : base(session, provider)
     {
         ecu = provider.EcmEntry;
-        handler = CreateProtocolHandler(ecu);
+        handler = CreateRequest(ecu);
     }
 
     protected RomPatchReader Reader { get; private set; }
@@ -31,7 +31,7 @@ internal abstract class FeatureSession<T> : BackgroundDispatcher
     protected override void OnStart()
     {
         base.OnStart();
-        ExecuteOrRollback(ecu, handler);
+        OpenConnection(ecu, handler);
         Reader = new RomPatchReader(ecu, handler);
         state = Read();
         Raise(state);
@@ -42,7 +42,7 @@ internal abstract class FeatureSession<T> : BackgroundDispatcher
     {
         Stop2();
         base.OnStop();
-        RestoreState(ecu, handler);
+        CloseConnection(ecu, handler);
         Reader = null;
     }
 

@@ -48,7 +48,7 @@ internal class ItemEditor : BackgroundDispatcher
       : base(session, provider)
     {
       this.ecuInfo = provider.EcmEntry;
-      this.protocolHandler = this.CreateProtocolHandler(this.EcuInfo);
+      this.protocolHandler = this.CreateRequest(this.EcuInfo);
     }
 
     protected override void OnStart()
@@ -56,7 +56,7 @@ internal class ItemEditor : BackgroundDispatcher
       base.OnStart();
       this.reader = new RomPatchReader(this.EcuInfo, this.ProtocolHandler);
       // Must run before GetMapSize so the first size read reflects the state this call sets up.
-      this.ExecuteOrRollback(this.EcuInfo, this.ProtocolHandler);
+      this.OpenConnection(this.EcuInfo, this.ProtocolHandler);
       this.dimensions = this.reader.GetMapSize();
       EventHandler<Dimensions> itemChanged = this.itemChanged;
       if (itemChanged != null)
@@ -70,7 +70,7 @@ internal class ItemEditor : BackgroundDispatcher
       base.OnStop();
       // Restores ECU state only after the worker loop and base teardown have stopped, so no queued
       // action touches the device during the restore.
-      this.RestoreState(this.EcuInfo, this.ProtocolHandler);
+      this.CloseConnection(this.EcuInfo, this.ProtocolHandler);
       this.reader = (RomPatchReader) null;
     }
 

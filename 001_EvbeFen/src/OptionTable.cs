@@ -36,7 +36,7 @@ internal class OptionTable : ValueSourceBase
 		{
 			throw new InvalidOperationException(StringTable.GetString(34377));
 		}
-		ExecuteOrRollback(Secondary, Primary);
+		OpenConnection(Secondary, Primary);
 		reader = new RomPatchReader(Secondary, Primary);
 		values = reader.ReadValues(EntryCount);
 		Start2();
@@ -51,7 +51,7 @@ internal class OptionTable : ValueSourceBase
 		Stop2();
 		base.OnStop();
 		reader = null;
-		AtomicVIAction(Secondary, Primary);
+		CloseConnection(Secondary, Primary);
 	}
 
 	public override byte[] ReadBytes()

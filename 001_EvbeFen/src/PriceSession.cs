@@ -25,13 +25,13 @@ internal class PriceSession : BackgroundDispatcher
     public PriceSession(IEcuSession vehicleInterface, EcuProvider provider) : base(vehicleInterface, provider)
     {
         ecu = provider.EcmEntry;
-        handler = CreateProtocolHandler(ecu);
+        handler = CreateRequest(ecu);
     }
 
     protected override void OnStart()
     {
         base.OnStart();
-        ExecuteOrRollback(ecu, handler);
+        OpenConnection(ecu, handler);
         reader = new RomPatchReader(ecu, handler);
         snapshot = reader.ReadCalibration();
         CalibrationChanged?.Invoke(this, snapshot);
@@ -42,7 +42,7 @@ internal class PriceSession : BackgroundDispatcher
     {
         Stop2();
         base.OnStop();
-        RestoreState(ecu, handler);
+        CloseConnection(ecu, handler);
         reader = null;
     }
 

@@ -50,7 +50,7 @@ internal class ReadinessMonitor : BackgroundDispatcher
 
         // The readiness request must be set up before probing, because the probe sends its
         // commands through Handler.
-        ExecuteOrRollback(Ecu, Handler);
+        OpenConnection(Ecu, Handler);
 
         ProbeSupportedPids();
 
@@ -62,7 +62,7 @@ internal class ReadinessMonitor : BackgroundDispatcher
         // Teardown runs in reverse start order, releasing the request only after Stop2.
         Stop2();
 
-        ReleaseRequest(Ecu, Handler);
+        CloseConnection(Ecu, Handler);
 
         base.OnStop();
     }

@@ -49,7 +49,7 @@ internal class SessionHost : BackgroundDispatcher {
     protected override void OnStart() {
         base.OnStart();
 
-        ExecuteOrRollback(EcuInfo, ProtocolHandler);
+        OpenConnection(EcuInfo, ProtocolHandler);
         reader = new RomPatchReader(EcuInfo, ProtocolHandler);
         currentArgs = reader.sppitgeanjdd();
         // The first state goes to listeners on the calling thread, before Start2 begins polling.
@@ -62,7 +62,7 @@ internal class SessionHost : BackgroundDispatcher {
         Stop2();
 
         reader = null;
-        AtomicVIAction(EcuInfo, ProtocolHandler);
+        CloseConnection(EcuInfo, ProtocolHandler);
         base.OnStop();
     }
 

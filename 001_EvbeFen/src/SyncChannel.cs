@@ -28,13 +28,13 @@ internal abstract class SyncChannel : BackgroundDispatcher
     protected override void OnStart()
     {
         base.OnStart();
-        ExecuteOrRollback(Session, Errors);
+        OpenConnection(Session, Errors);
     }
 
     /// <inheritdoc />
     protected override void OnStop()
     {
-        AtomicVIAction(Session, Errors);
+        CloseConnection(Session, Errors);
         base.OnStop();
     }
 

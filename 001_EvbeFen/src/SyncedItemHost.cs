@@ -71,10 +71,10 @@ internal class SyncedItemHost : BackgroundDispatcher
     {
         base.OnStart();
         reader = new RomPatchReader(EcuInfo, Handler);
-        // The state is read before ExecuteOrRollback so subscribers get the control unit's value
+        // The state is read before OpenConnection so subscribers get the control unit's value
         // as it was at start.
         currentFlags = reader.sppitgeanjda();
-        ExecuteOrRollback(EcuInfo, Handler);
+        OpenConnection(EcuInfo, Handler);
 
         // Copied to a local so a concurrent unsubscribe cannot null the field between the check
         // and the call.
@@ -91,7 +91,7 @@ internal class SyncedItemHost : BackgroundDispatcher
     {
         Stop2();
         reader = null;
-        AtomicVIAction(EcuInfo, Handler);
+        CloseConnection(EcuInfo, Handler);
         base.OnStop();
     }
     

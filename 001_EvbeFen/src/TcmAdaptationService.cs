@@ -26,14 +26,14 @@ class TcmAdaptationService : EcuService
     {
         // The base activation runs before the handler is registered.
         base.OnStart();
-        ExecuteOrRollback(EcuInfo, Handler);
+        OpenConnection(EcuInfo, Handler);
     }
 
     protected override void OnStop()
     {
         // This step is the reverse of OnActivated: the handler is released before the base
         // deactivates.
-        AtomicVIAction(EcuInfo, Handler);
+        CloseConnection(EcuInfo, Handler);
         base.OnStop();
     }
 

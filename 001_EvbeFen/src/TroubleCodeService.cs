@@ -43,7 +43,7 @@ internal class TroubleCodeService : BaseService
         }
 
         ProtocolHandler2 handler = CreateRequest(ecu, ReadContext.Diagnostic);
-        ExecuteOrRollback(ecu, handler);
+        OpenConnection(ecu, handler);
         try
         {
             EcuClient client = new EcuClient(handler, ecu);
@@ -90,7 +90,7 @@ internal class TroubleCodeService : BaseService
         }
         finally
         {
-            CloseRequest(ecu, handler);
+            CloseConnection(ecu, handler);
         }
     }
 
@@ -107,7 +107,7 @@ internal class TroubleCodeService : BaseService
         }
 
         ProtocolHandler2 handler = CreateRequest(ecu, ReadContext.Standard);
-        ExecuteOrRollback(ecu, handler);
+        OpenConnection(ecu, handler);
         try
         {
             EcuClient client = new EcuClient(handler, ecu);
@@ -115,7 +115,7 @@ internal class TroubleCodeService : BaseService
         }
         finally
         {
-            CloseRequest(ecu, handler);
+            CloseConnection(ecu, handler);
         }
     }
 

@@ -66,7 +66,7 @@ internal class ValueModel : BackgroundDispatcher
     {
         base.OnStart();
         // This must run before the reader is built, since the reader uses the same protocol.
-        ExecuteOrRollback(EcuInfo, Protocol);
+        OpenConnection(EcuInfo, Protocol);
         romReader = new RomPatchReader(EcuInfo, Protocol);
         currentBlock = romReader.sppitgeanjct();
         values = new decimal[currentBlock.Subkeys.Length];
@@ -80,7 +80,7 @@ internal class ValueModel : BackgroundDispatcher
     {
         Stop2();
         romReader = null;
-        AtomicVIAction(EcuInfo, Protocol);
+        CloseConnection(EcuInfo, Protocol);
         base.OnStop();
     }
 
