@@ -173,7 +173,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
             {
                 var toExclude = ecuType.AdditionalNames;
 
-                var session = CreateLegacyRequest(ecuType);
+                var session = CreateRequest(ecuType);
                 session.Connect();
                 try
                 {

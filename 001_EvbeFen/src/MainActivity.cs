@@ -142,7 +142,7 @@ class MainActivity : PresenterActivity
 		{
 			base.OnFirstCreate();
 			// The session key comes from the launching intent, where EcuConnectActivity puts the chosen
-			// device. It is reused for SaveAsync and is sent to both passcode screens.
+			// device. It is reused for OpenAsync and is sent to both passcode screens.
 			SessionKey = Activity.Intent.GetStringExtra(ResourceText.GetString(849193));
 			MainActivity.IsForeground = true;
 		}
@@ -454,7 +454,7 @@ class MainActivity : PresenterActivity
 				if (!LoggingPreferencesManager.Instance.HasSession)
 				{
 					ShowMessage(ResourceText.GetString(844435), false);
-					await LoggingPreferencesManager.Instance.SaveAsync(SessionKey);
+					await LoggingPreferencesManager.Instance.OpenAsync(SessionKey);
 				}
 			}
 			catch

@@ -501,7 +501,7 @@ internal class PasscodeActivity : PresenterActivity
 				LoggingPreferencesManager.Instance.BeginBatch();
 				try
 				{
-					await LoggingPreferencesManager.Instance.SaveAsync(_interfaceName);
+					await LoggingPreferencesManager.Instance.OpenAsync(_interfaceName);
 				}
 				finally
 				{
@@ -542,7 +542,7 @@ internal class PasscodeActivity : PresenterActivity
 				try
 				{
 					await Task.Delay(5000, _delayCancellation.Token);
-					await LoggingPreferencesManager.Instance.SaveAsync(_interfaceName);
+					await LoggingPreferencesManager.Instance.OpenAsync(_interfaceName);
 					_delayCompleted = true;
 					break;
 				}

@@ -160,7 +160,7 @@ class TesterModeActivity : PresenterActivity
 
         try
         {
-            await LoggingPreferencesManager.Instance.SaveAsync(profile);
+            await LoggingPreferencesManager.Instance.OpenAsync(profile);
 
             ModuleKind result = await LoggingPreferencesManager.Instance.LoadVehicleAsync();
 

@@ -195,7 +195,7 @@ class VehicleInterfaceActivity : PresenterActivity
 			{
 				if (!LoggingPreferencesManager.Instance.HasSession)
 				{
-					await LoggingPreferencesManager.Instance.SaveAsync(interfaceName);
+					await LoggingPreferencesManager.Instance.OpenAsync(interfaceName);
 				}
 
 				// A failed version check opens the passcode screen; its result comes back under
@@ -303,7 +303,7 @@ class VehicleInterfaceActivity : PresenterActivity
 				// starts with a connection.
 				if (!LoggingPreferencesManager.Instance.HasSession)
 				{
-					await LoggingPreferencesManager.Instance.SaveAsync(interfaceName);
+					await LoggingPreferencesManager.Instance.OpenAsync(interfaceName);
 				}
 
 				Activity.StartActivityOnce(typeof(FirmwareUpdateActivity), FirmwareUpdateRequest);

@@ -20,9 +20,9 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 	/// </summary>
 	void HandleStatusChanged(object sender, EventArgs e)
 	{
-		if (retryCount > 0)
+		if (batchDepth > 0)
 		{
-			flushPending = true;
+			linkLossPending = true;
 			return;
 		}
 		RaiseStateChanged ();
@@ -47,14 +47,6 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 		if (definition.ConnectionSettings != null)
 			return new EcuSession (Transport, definition.BaudRate, definition.ConnectionSettings);
 		throw new Exception (string.Format (ResourceText.GetString (24784), definition.ShortName));
-	}
-
-	/// <summary>
-	/// The request sessions of the log-parameter filters: the module's own protocol session.
-	/// </summary>
-	protected ProtocolSession CreateLegacyRequest(EcuDefinition definition)
-	{
-		return CreateRequest (definition);
 	}
 
 	/// <summary>

@@ -10,13 +10,13 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 {
     public const string DemoVehicleName = "DEMO";
 
-    bool hasPendingLoad;
+    bool connectionsStarted;
 
-    int retryCount;
+    int batchDepth;
 
-    bool reloadPending;
+    bool suspendPending;
 
-    bool flushPending;
+    bool linkLossPending;
 
     bool isLoaded;
 
@@ -24,7 +24,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 
     bool isClosed;
 
-    bool hasFailed;
+    bool deviceDisabled;
 
     MemoryStream buffer;
 
@@ -391,44 +391,44 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
     {
         // Batches nest: each BeginBatch needs exactly one EndBatch, and deferred work only runs
         // when the count returns to zero.
-        ++retryCount;
+        ++batchDepth;
     }
 
     public void EndBatch()
     {
         // An EndBatch without a matching BeginBatch throws here instead of letting the nesting
         // count wrap below zero.
-        if (retryCount == 0)
+        if (batchDepth == 0)
         {
             throw new InvalidOperationException(ResourceText.GetString(14617));
         }
         // The counter is decremented only after the zero check, so it can never go negative; the
         // rest of this method runs only when the outermost batch closes.
-        retryCount = retryCount - 1;
-        if (retryCount != 0)
+        batchDepth = batchDepth - 1;
+        if (batchDepth != 0)
         {
             return;
         }
         // A state change recorded during the batch is raised once here, on the outermost EndBatch,
         // before any pending reload is flushed.
-        if (flushPending)
+        if (linkLossPending)
         {
-            flushPending = false;
+            linkLossPending = false;
             System.Diagnostics.Trace.TraceInformation(ResourceText.GetString(16114));
             RaiseStateChanged();
         }
-        // The reload flag is cleared before Flush runs, so a Flush that opens and closes its own
+        // The pending flag is cleared before the suspension runs, so one that opens and closes its own
         // batch does not see the same request again.
-        if (reloadPending == false)
+        if (suspendPending == false)
         {
             return;
         }
-        reloadPending = false;
+        suspendPending = false;
         System.Diagnostics.Trace.TraceInformation(ResourceText.GetString(16076));
-        Flush();
+        SuspendForBackground();
     }
 
-    public Task SaveAsync(string path){
+    public Task OpenAsync(string path){
         // Opens the link named by path off the calling thread.
         return Task.Run(() => Open(path));
     }

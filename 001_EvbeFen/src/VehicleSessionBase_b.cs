@@ -221,35 +221,35 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 
       IsInBackground = true;
 
-      // With retries outstanding the lost link is only marked for reload; Flush is skipped.
-      if (retryCount > 0)
+      // Inside a batch this is only marked pending, for the outermost EndBatch.
+      if (batchDepth > 0)
       { System.Diagnostics.Trace.TraceInformation(ResourceText.GetString(16290));
 
-        reloadPending = true;
+        suspendPending = true;
         return; }
 
-      Flush(); }
+      SuspendForBackground(); }
 
     /// <summary>
-    /// handle lost communication
+    /// disable the device and start the connections while the app is in the background
     /// </summary>
-    private void Flush()
+    private void SuspendForBackground()
     { if (HasDevice)
       { if (Device.IsFixed == false)
         { Device.Disable();
 
-          // These flags tell CommitChanges which steps to undo once the link returns.
-          hasFailed = true;
+          // These flags tell ResumeFromBackground which steps to undo once the app is back.
+          deviceDisabled = true;
 
           if (Connections.IsActive)
           { Connections.Start();
-            hasPendingLoad = true; } }
+            connectionsStarted = true; } }
 
         return; }
 
       if (HasSession && Connections.IsActive)
       { Connections.Start();
-        hasPendingLoad = true; } }
+        connectionsStarted = true; } }
 
     /// <summary>
     /// the app is back from the background (MainApplication)
@@ -260,24 +260,24 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
       IsInBackground = false;
 
       // A pending reload consumes the restore; otherwise the deferred changes are committed.
-      if (reloadPending)
+      if (suspendPending)
       { System.Diagnostics.Trace.TraceInformation(ResourceText.GetString(16202));
 
-        reloadPending = false; }
+        suspendPending = false; }
       else
-      { CommitChanges(); }
+      { ResumeFromBackground(); }
 
       RefreshIfStale(); }
 
     /// <summary>
-    /// monitor communication
+    /// undo SuspendForBackground
     /// </summary>
-    private void CommitChanges()
+    private void ResumeFromBackground()
     { try
-      { if (hasPendingLoad)
+      { if (connectionsStarted)
         { Connections.Stop(); }
 
-        if (hasFailed)
+        if (deviceDisabled)
         { Device.Enable(); } }
       catch (Exception e)
       { System.Diagnostics.Trace.TraceError(e.Message);
@@ -293,8 +293,8 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 
       // The flags are cleared on both success and failure so a later restore does not repeat the
       // work.
-      hasFailed = false;
-      hasPendingLoad = false; }
+      deviceDisabled = false;
+      connectionsStarted = false; }
 
     /// <summary>
     /// release the session and notify listeners
@@ -307,8 +307,8 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
       if (HasSession)
       { ReleaseResources(true); }
 
-      hasFailed = false;
-      hasPendingLoad = false;
+      deviceDisabled = false;
+      connectionsStarted = false;
 
       StatusChanged?.Invoke(this, null); }
 

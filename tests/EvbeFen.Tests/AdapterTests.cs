@@ -217,7 +217,7 @@ public class AdapterTests
             void Open(int mode)
             {
                 if (mode == 856713 && !manager.HasSession)
-                    manager.SaveAsync(name).Wait(); // as the interface details have it
+                    manager.OpenAsync(name).Wait(); // as the interface details have it
                 start.StartActivity(new Intent(start, typeof(PasscodeActivity)).PutExtra(ResourceText.GetString(856774), name).PutExtra(ResourceText.GetString(856756), ResourceText.GetString(mode)));
                 EcuConnectStartTests.RunLoop();
                 page = Assert.IsType<PasscodeActivity>(ActivityThread.Current.Top);
