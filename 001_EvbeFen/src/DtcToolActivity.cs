@@ -235,7 +235,7 @@ internal class DtcToolActivity : PresenterActivity
 		void SaveDtcsToFile(ResourceLoader.LoadResult[] dtcResult)
 		{
 			var prefs = LoggingPreferencesManager.Instance;
-			TuningFiles.SaveDtcFile(TuningFiles.BuildMetadata(prefs.Catalog, prefs.Records, prefs.SelectedName, prefs.Labels, prefs.IsDemoVehicle), Eco, dtcResult);
+			TuningFiles.SaveDtcFile(TuningFiles.BuildMetadata(prefs.Catalog, prefs.Records, prefs.SelectedName, prefs.CalibrationIds, prefs.IsDemoVehicle), Eco, dtcResult);
 		}
 	}
 }

@@ -45,7 +45,7 @@ internal class EcuInfoActivity : PresenterActivity
         var list = new System.Collections.Generic.List<EvbeFen.Android.QuickListItem>();
         list.Add(new EvbeFen.Android.QuickListHeader(ResourceText.GetString(843878)));
         var label = Ecu.CalibrationIdFormat == EvbeFen.CalibrationIdType.SSM ? ResourceText.GetString(843860) : ResourceText.GetString(843870);
-        LoggingPreferencesManager.Instance.Labels.TryGetValue(Ecu, out var value);
+        LoggingPreferencesManager.Instance.CalibrationIds.TryGetValue(Ecu, out var value);
         list.Add(new EvbeFen.Android.QuickListNameValue(label, value ?? ResourceText.GetString(843853), null));
         if (Ecu.RequiresVinMatch)
         {

@@ -242,7 +242,7 @@ class FlashFileActivity2 : PresenterActivity
 
             string label;
             // label stays null when the definition has no entry.
-            LoggingPreferencesManager.Instance.Labels.TryGetValue(foundDefinition, out label);
+            LoggingPreferencesManager.Instance.CalibrationIds.TryGetValue(foundDefinition, out label);
 
             QuickListItem[] quickList = TuningFiles.ListMatchingFiles(Runner.Search(foundDefinition, label), LoggingPreferencesManager.Instance.SelectedName).Select(x => ConvertFlashFileInfoToQuickListItem(x)).ToArray();
 

@@ -169,7 +169,7 @@ internal class LocationTracker<TLogger, TActivity> : ActivityHostBase<TActivity>
         Dictionary<string, string> metadata = TuningFiles.BuildMetadata
             (
             LoggingPreferencesManager.Instance.Catalog, LoggingPreferencesManager.Instance.Records,
-            LoggingPreferencesManager.Instance.SelectedName, LoggingPreferencesManager.Instance.Labels,
+            LoggingPreferencesManager.Instance.SelectedName, LoggingPreferencesManager.Instance.CalibrationIds,
             LoggingPreferencesManager.Instance.IsDemoVehicle
             );
         // The log file is opened before the service starts, and closed only after the service is

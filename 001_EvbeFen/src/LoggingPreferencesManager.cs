@@ -127,16 +127,16 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
         var ecuConversationElapsed = sw.Elapsed;
 
         progress?.Invoke("Reading ECU parameters", -1, false);
-        // Each of these steps depends on the previous one: LoadLogParams needs the indexed labels,
+        // Each of these steps depends on the previous one: LoadLogParams needs the calibration IDs,
         // and later feature checks need logParamsByEcu.
         await Task.Run(() => ReadInterfaceInfo());
 
-        await Task.Run(() => IndexEntries());
+        await Task.Run(() => ReadCalibrationIds());
 
         await Task.Run(() => LoadLogParams());
 
         progress?.Invoke("Configuring DrareTo.", -1, false);
-        await Task.Run(() => ResolveHandles());
+        await Task.Run(() => ReadImages());
 
         Trace.TraceInformation("Backup Token: " + VehicleShortName);
 
@@ -146,7 +146,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
             Dictionary<string, string> ecuInfo = new Dictionary<string, string>
             {
                 ["EcuId"] = VehicleName,
-                ["EthernetIps"] = string.Join(";", Labels.Values.Where(a => a != null)),
+                ["EthernetIps"] = string.Join(";", CalibrationIds.Values.Where(a => a != null)),
                 ["AutoLoggingEnabled"] = ActiveRecord.IsCompressed.ToString(),
                 ["FlasherModule"] = ActiveRecord.HasPrimaryKey.ToString(),
                 ["ProtocolID"] = ActiveRecord.Size.ToString(),
@@ -160,12 +160,12 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
     {
         foreach (var ecuType in Catalog.Modules)
         {
-            string ecuName;
-            // A missing label is passed as null to GetCachedLogParams.
-            if (!Labels.TryGetValue(ecuType, out ecuName))
-                ecuName = null;
+            string calibrationId;
+            // A missing calibration ID is passed as null to GetCachedLogParams.
+            if (!CalibrationIds.TryGetValue(ecuType, out calibrationId))
+                calibrationId = null;
 
-            var allLogParams = ecuType.GetCachedLogParams(ecuName);
+            var allLogParams = ecuType.GetCachedLogParams(calibrationId);
 
             IEnumerable<LogParam> resultingParams = allLogParams;
 

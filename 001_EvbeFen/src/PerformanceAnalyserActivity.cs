@@ -284,7 +284,7 @@ class PerformanceAnalyserActivity : PresenterActivity {
         void OnSendClick( object o, EventArgs e ) {
             try {
                 LoggingPreferencesManager     prefs = LoggingPreferencesManager.Instance;
-                Dictionary<string, string>    fields = TuningFiles.BuildMetadata( prefs.Catalog, prefs.Records, prefs.SelectedName, prefs.Labels, prefs.IsDemoVehicle );
+                Dictionary<string, string>    fields = TuningFiles.BuildMetadata( prefs.Catalog, prefs.Records, prefs.SelectedName, prefs.CalibrationIds, prefs.IsDemoVehicle );
 
                 TuningFiles.SavePerfFile( LoggingPreferencesManager.Instance.VehicleShortName, fields, displayResults );
                 savedOnce = true;

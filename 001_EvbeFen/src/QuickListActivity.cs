@@ -135,7 +135,7 @@ class QuickListActivity : PresenterActivity
     private bool HasAllOriginalFiles()
     {
         // True for an empty module list, so with no flashable modules this check always passes.
-        return flashableFiles.All(f => LoggingPreferencesManager.Instance.Labels.ContainsKey(f));
+        return flashableFiles.All(f => LoggingPreferencesManager.Instance.CalibrationIds.ContainsKey(f));
     }
 
     private void HandleMissingOriginalFiles()

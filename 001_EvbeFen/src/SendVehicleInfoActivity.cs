@@ -120,7 +120,7 @@ class SendVehicleInfoActivity : PresenterActivity
             {
                 EcuSelection selection = ecus[idx];
                 var ecu = selection.Ecu;
-                var calId = LoggingPreferencesManager.Instance.Labels[ecu];
+                var calId = LoggingPreferencesManager.Instance.CalibrationIds[ecu];
                 // A ROM dump is needed only when the ECU has a label and the runner finds no match
                 // for it; an ECU with a null label never needs one.
                 selection.RomDumpRequired = (calId != null && !Runner.HasMatches(ecu, calId));
@@ -250,7 +250,7 @@ class SendVehicleInfoActivity : PresenterActivity
             {
                 EcuSelection selection = selections[i];
                 EcuDefinition ecu = selection.Ecu;
-                string label = LoggingPreferencesManager.Instance.Labels[ecu] ?? ResourceText.GetString(873669);
+                string label = LoggingPreferencesManager.Instance.CalibrationIds[ecu] ?? ResourceText.GetString(873669);
 
                 string value;
                 if (!selection.RomDumpRequired)
@@ -463,7 +463,7 @@ class SendVehicleInfoActivity : PresenterActivity
             {
                 var selection = selections[i];
                 EcuDefinition ecu = selection.Ecu;
-                string calId = LoggingPreferencesManager.Instance.Labels[ecu];
+                string calId = LoggingPreferencesManager.Instance.CalibrationIds[ecu];
                 if (calId != null)
                 {
                     // The result may be null when no file matches. ECUs without a label keep
@@ -477,7 +477,7 @@ class SendVehicleInfoActivity : PresenterActivity
         private async System.Threading.Tasks.Task Submit()
         {
             // Any ECU without a label stops the upload before the network is touched.
-            if (LoggingPreferencesManager.Instance.Labels.Any(x => x.Value == null))
+            if (LoggingPreferencesManager.Instance.CalibrationIds.Any(x => x.Value == null))
             {
                 ShowError(ResourceText.GetString(873831));
                 return;
@@ -506,7 +506,7 @@ class SendVehicleInfoActivity : PresenterActivity
                     if (selection.Calibration == null) continue;
 
                     var ecu = selection.Ecu;
-                    string calId = LoggingPreferencesManager.Instance.Labels[ecu];
+                    string calId = LoggingPreferencesManager.Instance.CalibrationIds[ecu];
 
                     Activity.ShowProgress(ResourceText.GetString(875247) + calId + ResourceText.GetString(875228), -1);
 
@@ -582,7 +582,7 @@ class SendVehicleInfoActivity : PresenterActivity
             EcuType ecuType = ecu.EcuType;
             string typeName = ecuType.ToString().ToUpper();
 
-            string calId = LoggingPreferencesManager.Instance.Labels[ecu];
+            string calId = LoggingPreferencesManager.Instance.CalibrationIds[ecu];
 
             var ecuInfo = new EcuInfo
             {

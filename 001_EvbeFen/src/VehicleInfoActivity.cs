@@ -64,7 +64,7 @@ class VehicleInfoActivity : PresenterActivity
 		{
 			case Resource.Id.action_help:
 				var session = LoggingPreferencesManager.Instance;
-				var report = ReportFormatter.BuildReport(session.Catalog, session.SelectedName, session.Labels, session.Records);
+				var report = ReportFormatter.BuildReport(session.Catalog, session.SelectedName, session.CalibrationIds, session.Records);
 				FileShareHelper.ShareText(this, ResourceText.GetString(843954), report);
 				return true;
 		}

@@ -10,9 +10,9 @@ internal abstract partial class VehicleSessionBase <TSettings> where TSettings :
 {
 	private ContentSynchronizer resourceKey = new ContentSynchronizer(Dispatcher.ResourceDirectory, Dispatcher.Version);
 
-	protected void IndexEntries()
+	protected void ReadCalibrationIds()
 	{
-		Dictionary<EcuDefinition, string> labels = new Dictionary<EcuDefinition, string> ();
+		Dictionary<EcuDefinition, string> calibrationIds = new Dictionary<EcuDefinition, string> ();
 
 		EcuDefinition[] modules = Catalog.Modules;
 
@@ -30,7 +30,7 @@ internal abstract partial class VehicleSessionBase <TSettings> where TSettings :
 			string calibrationId = reader.LookupCachedId (module.CalibrationIdFormat);
 			if (calibrationId != null)
 			{
-				labels.Add (module, calibrationId);
+				calibrationIds.Add (module, calibrationId);
 				continue;
 			}
 
@@ -45,7 +45,7 @@ internal abstract partial class VehicleSessionBase <TSettings> where TSettings :
 				{
 					calibrationId = reader.GetAsString (module.CalibrationIdFormat);
 					// Add throws on a duplicate module in the catalog.
-					labels.Add (module, calibrationId);
+					calibrationIds.Add (module, calibrationId);
 				}
 				finally
 				{
@@ -63,10 +63,10 @@ internal abstract partial class VehicleSessionBase <TSettings> where TSettings :
 			}
 		}
 
-		Labels = labels;
+		CalibrationIds = calibrationIds;
 	}
 
-	protected void ResolveHandles()
+	protected void ReadImages()
 	{
 		Dictionary<EcuDefinition, ImageDescriptor> records = new Dictionary<EcuDefinition, ImageDescriptor> ();
 

@@ -46,7 +46,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 
     bool isInitialized;
 
-    IReadOnlyDictionary<EcuDefinition, string> labels;
+    IReadOnlyDictionary<EcuDefinition, string> calibrationIds;
 
     string selectedName;
 
@@ -211,13 +211,13 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
         }
     }
 
-    public IReadOnlyDictionary<EcuDefinition, string> Labels {
+    public IReadOnlyDictionary<EcuDefinition, string> CalibrationIds {
         get {
-            return labels;
+            return calibrationIds;
         }
 
         private set {
-            labels = value;
+            calibrationIds = value;
         }
     }
 

@@ -75,7 +75,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
         
         try
         {
-            await Task.Run(new Action(IndexEntries));
+            await Task.Run(new Action(ReadCalibrationIds));
         }
         catch (Exception value2)
         {

@@ -120,7 +120,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
             // OnInitialized runs last, after the clearing.
             Catalog = null;
             IsInitialized = false;
-            Labels = null;
+            CalibrationIds = null;
             SelectedName = null;
             Records = null;
             ActiveRecord = null;
@@ -183,8 +183,8 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 
         Transport = new LoggingConnection(ActiveSession);
 
-        // Listeners are notified only when labels already exist from an earlier session.
-        if (Labels != null) { OnInitialized(); }
+        // Listeners are notified only when calibration IDs already exist from an earlier session.
+        if (CalibrationIds != null) { OnInitialized(); }
 
         if (IsLoading && isDemoVehicle == false && connectionInfo != ResourceText.GetString(15986))
         { Transport.BeginLogging(buffer, false); }

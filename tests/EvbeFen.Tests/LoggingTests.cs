@@ -414,7 +414,7 @@ public class LoggingOverAdapterTests
         var session = typeof(LoggingPreferencesManager).BaseType;
         session.GetProperty("Catalog").SetValue(manager, vehicle);
         session.GetProperty("Records").SetValue(manager, new Dictionary<EcuDefinition, ImageDescriptor>());
-        session.GetProperty("Labels").SetValue(manager, new Dictionary<EcuDefinition, string>());
+        session.GetProperty("CalibrationIds").SetValue(manager, new Dictionary<EcuDefinition, string>());
         ((Dictionary<EcuDefinition, LogParam[]>)typeof(LoggingPreferencesManager).GetField("logParamsByEcu", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(manager))[vehicle.Modules[0]] = new LogParam[] { rpm };
         session.GetProperty("Device").SetValue(manager, handler(channel, vehicle));
         app.StartActivity(new Android.Content.Intent(app, screen));
