@@ -7,7 +7,7 @@ using Android.Content;
 /// </summary>
 internal static class DialogHelper
 {
-    public static void ShowFirstDialog(Activity activity)
+    public static void ShowNoTunerDialog(Activity activity)
     {
         string title = ResourceText.GetString(875047);
         string message = ResourceText.GetString(875073);
@@ -21,12 +21,12 @@ internal static class DialogHelper
             .Show();
     }
 
-    public static void ShowSecondDialog(Activity activity)
+    public static void ShowNotLoggedInDialog(Activity activity)
     {
         string title = ResourceText.GetString(875506);
         string message = ResourceText.GetString(875482);
 
-        // Same layout as the first prompt, but confirming opens CloudAccountActivity.
+        // Same layout as the tuner prompt, but confirming opens CloudAccountActivity.
         new AlertDialog.Builder(activity)
             .SetTitle(title)
             .SetMessage(message)

@@ -121,13 +121,13 @@ internal abstract class FlashActivity2<T> : ActivityHostBase<T> where T : Presen
         // not logged in; both stop the flow before the comment dialog.
         if (settings.Tuner.Id == -1)
         {
-            DialogHelper.ShowFirstDialog(this.Activity);
+            DialogHelper.ShowNoTunerDialog(this.Activity);
             return;
         }
 
         if (settings.Account.AccessToken == null)
         {
-            DialogHelper.ShowSecondDialog(this.Activity);
+            DialogHelper.ShowNotLoggedInDialog(this.Activity);
             return;
         }
 

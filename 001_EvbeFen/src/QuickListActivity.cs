@@ -119,13 +119,13 @@ class QuickListActivity : PresenterActivity
         // A tuner id of -1 counts as no tuner chosen.
         if (LoggingPreferencesManager.Instance.Settings.Tuner.Id == -1)
         {
-            DialogHelper.ShowFirstDialog(this);
+            DialogHelper.ShowNoTunerDialog(this);
             return;
         }
 
         if (LoggingPreferencesManager.Instance.Settings.Account.AccessToken == null)
         {
-            DialogHelper.ShowSecondDialog(this);
+            DialogHelper.ShowNotLoggedInDialog(this);
             return;
         }
 
