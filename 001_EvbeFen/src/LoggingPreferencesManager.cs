@@ -215,7 +215,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
         if (!HasSession)
             return new StringPair[0];
 
-        var traceCapableList = new List<StringPair>();
+        var features = new List<StringPair>();
 
         // Once initialized, only the KWP diagnostics entry is reported and the feature probes
         // below are skipped.
@@ -223,93 +223,93 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
         {
             if (HasKwpDiagnostics())
             {
-                traceCapableList.Add(new StringPair(
+                features.Add(new StringPair(
                     "KWP Diagnsotics", "DIAG"
                     ));
             }
 
-            return traceCapableList.ToArray();
+            return features.ToArray();
         }
 
         // Listed unconditionally on the uninitialized path.
-        traceCapableList.Add(new StringPair(
+        features.Add(new StringPair(
             "KWP Diagnostics", "KWP"
             ));
 
         if (HasAutoLogging())
         {
-            traceCapableList.Add(new StringPair(
+            features.Add(new StringPair(
                 "Auto Logging", "Auto Logging"
                 ));
-            traceCapableList.Add(new StringPair(
+            features.Add(new StringPair(
                 "Manual Logging", "MAN"
                 ));
         }
 
         if (HasTriggerLogging())
         {
-            traceCapableList.Add(new StringPair(
+            features.Add(new StringPair(
                 "Auto Logging (Trigger)", "AUTOLOGTRIGGER"
                 ));
         }
 
         if (HasFreezeFrame())
         {
-            traceCapableList.Add(new StringPair(
+            features.Add(new StringPair(
                 "Freeze Frame", "FF"));
         }
 
         if (HasKeyEvents())
         {
-            traceCapableList.Add(new StringPair(
+            features.Add(new StringPair(
             "Key Events", "KEY"));
         }
 
         if (HasSmartTrace())
         {
-            traceCapableList.Add(new StringPair(
+            features.Add(new StringPair(
             "Smart Trace", "SMART"));
         }
 
         if (HasMaximaTables())
         {
-            traceCapableList.Add(new StringPair(
+            features.Add(new StringPair(
                 "Maxima Tables", "MAXIMA"));
         }
 
         if (HasChartPages())
         {
-            traceCapableList.Add(new StringPair(
+            features.Add(new StringPair(
                 "Chart Pages", "CHARTPAGES"));
         }
 
         if (HasPrecondition())
         {
-            traceCapableList.Add(new StringPair(
+            features.Add(new StringPair(
                 "Precondition", "PRECOND"));
         }
 
         if (HasCvnRequest())
         {
-            traceCapableList.Add(new StringPair(
+            features.Add(new StringPair(
                 "CVN Request", "CVN"));
         }
 
         if (HasVinRequest())
         {
-            traceCapableList.Add(new StringPair(
+            features.Add(new StringPair(
                 "VIN Request", "VIN"));
         }
 
         if (HasTestModes())
         {
-            traceCapableList.Add(new StringPair(
+            features.Add(new StringPair(
                 "Test Modes", "TESTMODES"));
         }
 
         if (HasKwpDiagnostics())
         {
-            traceCapableList.Add(new StringPair(
+            features.Add(new StringPair(
                 "KWP Diagnsotics", "DIAG"));
         }
 
@@ -324,7 +324,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
                 var module = ActiveRecord.Entries[i];
 
                 if (module.Matches(checksum))
-                    traceCapableList.Add(new TaggedStringPair("CDL", module.Name, module.Description, i));
+                    features.Add(new TaggedStringPair("CDL", module.Name, module.Description, i));
             }
         }
 
@@ -332,15 +332,15 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
 
         for (var i = 0; i < ecuTypes.Length; i++)
         {
-            var allowedResponses = ecuTypes[i].AliasNames;
+            var aliasNames = ecuTypes[i].AliasNames;
 
-            for (var j = 0; j < allowedResponses.Length; j++)
+            for (var j = 0; j < aliasNames.Length; j++)
             {
-                var allowedResponse = allowedResponses[j];
+                var aliasName = aliasNames[j];
 
                 string description;
                 // Alias names with no mapping are still listed, labelled "Unknown".
-                switch (allowedResponse)
+                switch (aliasName)
                 {
                     case "DC":
                     case "DCCL":
@@ -358,11 +358,11 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
                     default: description = "Unknown"; break;
                 }
 
-                traceCapableList.Add(new StringPair(allowedResponse, description));
+                features.Add(new StringPair(aliasName, description));
             }
         }
 
-        return traceCapableList.ToArray();
+        return features.ToArray();
     }
 
     /// <summary>
@@ -523,58 +523,58 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
 
     public LogMessage[] LoadSelectionsFromPreferences()
     {
-        var loggingPreferencesXml = LoadPreferences(Catalog);
-        if (loggingPreferencesXml != null)
+        var savedPreferences = LoadPreferences(Catalog);
+        if (savedPreferences != null)
         {
-            var selectedEcuTypes = loggingPreferencesXml.SelectedEcuTypes;
-            var logParamsRefs = loggingPreferencesXml.LogParamsRefs;
+            var selectedEcuTypes = savedPreferences.SelectedEcuTypes;
+            var logParamsRefs = savedPreferences.LogParamsRefs;
 
-            bool FilterMode(LogMessage cmd)
+            bool IsSavedEcu(LogMessage selection)
             {
-                return selectedEcuTypes.Contains(cmd.Header.EcuType);
+                return selectedEcuTypes.Contains(selection.Header.EcuType);
             }
 
-            LogMessage ConfigureMode(LogMessage cmd)
+            LogMessage KeepSavedParams(LogMessage selection)
             {
-                bool Filter(LogParam param) => MatchesAnyRef(cmd.Header, param, logParamsRefs);
+                bool Filter(LogParam param) => MatchesAnyRef(selection.Header, param, logParamsRefs);
 
-                return new LogMessage(cmd.Header, cmd.Parameters.Where(Filter).ToArray());
+                return new LogMessage(selection.Header, selection.Parameters.Where(Filter).ToArray());
             }
 
             // With a saved file, only ECUs whose EcuType was saved are returned, and each keeps
             // only the parameters that match a saved reference. Saved parameters the ECU no longer
             // offers are silently dropped.
-            return GetLogParamSelections().Where(FilterMode).Select(ConfigureMode).ToArray();
+            return GetLogParamSelections().Where(IsSavedEcu).Select(KeepSavedParams).ToArray();
         }
 
         // With no saved file, the default is the ECM, or the TCM if there is no ECM, with only its
         // LogByDefault parameters. A profile with neither throws.
-        var csmi = Catalog.Ecm;
-        if (csmi == null)
-            csmi = Catalog.Tcm;
+        var defaultEcu = Catalog.Ecm;
+        if (defaultEcu == null)
+            defaultEcu = Catalog.Tcm;
 
-        if (csmi == null)
+        if (defaultEcu == null)
             throw new Exception("No EcmInfo found for " + Catalog.ProfileTitle);
 
-        var csmiLogParams = GetDefaultLogParams(csmi);
+        var defaultParams = GetDefaultLogParams(defaultEcu);
 
         return new[]
         {
-            new LogMessage(csmi, csmiLogParams)
+            new LogMessage(defaultEcu, defaultParams)
         };
     }
 
     public void GetSelectionState(out IEnumerable<EcuDefinition> ecus, out IEnumerable<LogMessage> selections)
     {
-        var mode = LoadPreferences(Catalog);
-        var cmds = GetLogParamSelections();
+        var preferences = LoadPreferences(Catalog);
+        var allSelections = GetLogParamSelections();
 
-        if (mode != null)
+        if (preferences != null)
         {
-            ecus = Catalog.Modules.Where(a => mode.SelectedEcuTypes.Contains(a.EcuType));
+            ecus = Catalog.Modules.Where(a => preferences.SelectedEcuTypes.Contains(a.EcuType));
 
-            selections = cmds.Select(a => new LogMessage(a.Header,
-                a.Parameters.Where(param => MatchesAnyRef(a.Header, param, mode.LogParamsRefs)).ToArray()));
+            selections = allSelections.Select(a => new LogMessage(a.Header,
+                a.Parameters.Where(param => MatchesAnyRef(a.Header, param, preferences.LogParamsRefs)).ToArray()));
             return;
         }
 
@@ -588,22 +588,21 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
         // Only one ECU is marked selected here, but selections still carry default parameters for
         // every loggable ECU.
         ecus = new[] { ecmType };
-        selections = cmds.Select(a => new LogMessage(a.Header,
+        selections = allSelections.Select(a => new LogMessage(a.Header,
             GetDefaultLogParams(a.Header)));
     }
 
     public void SaveSelections(IEnumerable<EcuDefinition> ecus, IEnumerable<LogMessage> selections)
     {
-        var mode = new XmlLoggingPreferencesFile();
+        var preferences = new XmlLoggingPreferencesFile();
 
         // ECUs are stored by EcuType and parameters as references, so a saved file can be matched
         // against freshly built definitions on a later load.
-        mode.SelectedEcuTypes = ecus.Select(a => a.EcuType).ToArray();
-        mode.LogParamsRefs = selections.SelectMany(a => a.Parameters
+        preferences.SelectedEcuTypes = ecus.Select(a => a.EcuType).ToArray();
+        preferences.LogParamsRefs = selections.SelectMany(a => a.Parameters
             .Select(param => new XmlLogParamRef(param))).ToArray();
-        var modeToWrite = mode;
 
-        SavePreferences(Catalog, modeToWrite);
+        SavePreferences(Catalog, preferences);
     }
 
     static private bool MatchesAnyRef(EcuDefinition ecu, LogParam param, IEnumerable<XmlLogParamRef> paramRefs)
@@ -726,7 +725,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
 
     public void SendTelemetry(SessionSettings settings)
     {
-        var logParamNames = new Dictionary<string, string>
+        var properties = new Dictionary<string, string>
         {
             ["Number of Auto Logs"] = settings.IsEnabled.ToString(),
             ["WithFiredDtcs"] = settings.Owner,
@@ -734,7 +733,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
             ["Tag"] = settings.Tag
         };
 
-        Diagnostics2.ReportMessage("AutoLogsWithCodes", logParamNames);
+        Diagnostics2.ReportMessage("AutoLogsWithCodes", properties);
 
         var rawEvent = new RawEventBuilder
         {
