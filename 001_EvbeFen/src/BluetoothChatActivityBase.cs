@@ -77,7 +77,7 @@ internal abstract class BluetoothChatActivityBase : PresenterActivity
         {
             base.OnResumed();
 
-            // Counter refresh every 0.2 s runs while the screen is paused and is cancelled in
+            // Counter refresh every 0.2 s runs while the screen is resumed and is cancelled in
             // OnPaused.
             _updateTimer = HandlerTimer.StartRepeating(TimeSpan.FromSeconds(0.2), Update);
         }

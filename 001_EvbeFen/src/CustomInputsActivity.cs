@@ -135,7 +135,7 @@ class CustomInputsActivity : PresenterActivity
         protected override void OnStarted()
         {
             base.OnStarted();
-            // Set on every resume so the screen stays awake while the inputs are displayed.
+            // Set on every start so the screen stays awake while the inputs are displayed.
             Activity.Window.AddFlags(WindowManagerFlags.KeepScreenOn);
         }
 

@@ -30,7 +30,7 @@ class DtcActivity : PresenterActivity
 
 		protected override void OnFinalDestroy()
 		{
-			// Session is cleared on every start, so the views built from it in OnCreateWithState
+			// Session is cleared at the finish, so the views built from it in OnCreateWithState
 			// must be populated before this runs; a later read then needs Session set again.
 			DtcActivity.Session = null;
 			base.OnFinalDestroy();

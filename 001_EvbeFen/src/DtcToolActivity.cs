@@ -128,7 +128,7 @@ internal class DtcToolActivity : PresenterActivity
 		{
 			base.OnStarted();
 
-			// Results are loaded only once per screen; later resumes just rebuild the list from
+			// Results are loaded only once per screen; later starts just rebuild the list from
 			// the cached array.
 			if (dtcs != null)
 			{

@@ -65,7 +65,7 @@ internal class FileListActivity2 : PresenterActivity {
             Activity.Window.AddFlags(global::Android.Views.WindowManagerFlags.KeepScreenOn);
         }
         /// <summary>
-        /// The keep-screen-on flag is cleared on restart and set again in OnStarted, which runs
+        /// The keep-screen-on flag is cleared on stop and set again in OnStarted, which runs
         /// afterwards.
         /// </summary>
         protected override void OnStopped() {

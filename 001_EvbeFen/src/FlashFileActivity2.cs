@@ -185,7 +185,7 @@ class FlashFileActivity2 : PresenterActivity
 
         protected override void OnFinalDestroy()
         {
-            // Any running sync is cancelled each time the screen starts. The cancelled sync still
+            // Any running sync is cancelled when the screen finishes. The cancelled sync still
             // falls through to hide the progress panel and rebuild the list.
             var cancellationTokenSource = m_Hud;
             if (cancellationTokenSource != null)

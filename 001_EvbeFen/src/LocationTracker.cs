@@ -85,7 +85,7 @@ internal class LocationTracker<TLogger, TActivity> : ActivityHostBase<TActivity>
     }
     protected override void OnFinalDestroy()
     {
-        // Unsubscribes the handlers attached in OnFirstCreate before the base start runs, so they
+        // Unsubscribes the handlers attached in OnFirstCreate before the base method runs, so they
         // are not left attached to the shared writer.
         this.Writer.ErrorOccurred -= OnErrorOccurred;
         this.Writer.RecordingChanged -= OnRecordingChanged;

@@ -148,7 +148,7 @@ internal class MyFilesActivity : PresenterActivity
 
         protected override void OnFinalDestroy()
         {
-            // Any sync still running is cancelled whenever the screen starts again; the cancelled
+            // Any sync still running is cancelled when the screen finishes; the cancelled
             // task then reaches the shared cleanup below and rebuilds the list.
             _cts?.Cancel();
             base.OnFinalDestroy();

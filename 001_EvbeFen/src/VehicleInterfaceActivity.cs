@@ -84,8 +84,8 @@ class VehicleInterfaceActivity : PresenterActivity
 
 		protected override void OnFinalDestroy()
 		{
-			// Without an active session any leftover connection is dropped before the screen
-			// becomes visible.
+			// Without an active session any leftover connection is dropped when the screen
+			// finishes.
 			if (!LoggingPreferencesManager.Instance.HasSession)
 			{
 				LoggingPreferencesManager.Instance.Disconnect();
