@@ -764,7 +764,7 @@ class LoggingPreferencesManager : VehicleSessionBase<DrareTo.Settings>
         logParamsByEcu.Clear();
     }
 
-    protected override IEcuConnection CreateProcessor(EcuProfile profile)
+    protected override IEcuConnection CreateDemoConnection(EcuProfile profile)
     {
         return new SerialLink(profile);
     }

@@ -12,7 +12,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
 	/// <summary>
 	/// The link of the demo vehicle, which runs in-process.
 	/// </summary>
-	protected abstract IEcuConnection CreateProcessor(EcuProfile profile);
+	protected abstract IEcuConnection CreateDemoConnection(EcuProfile profile);
 
 	/// <summary>
 	/// A lost link releases the session and tells listeners; inside a batch this waits for the

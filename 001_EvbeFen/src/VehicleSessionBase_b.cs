@@ -25,7 +25,7 @@ internal abstract partial class VehicleSessionBase<TSettings> where TSettings : 
         TcpTransport adapterInfo = null;
         if (isDemoVehicle)
         { var demoVehicle = EcuProfile.Create(Settings.DemoVehicle);
-          ActiveSession = CreateProcessor(demoVehicle);
+          ActiveSession = CreateDemoConnection(demoVehicle);
         }
         else if (connectionInfo.StartsWith(ResourceText.GetString(15977), StringComparison.InvariantCulture))
         { var splitAdapter = connectionInfo.Substring(7).Split(':');

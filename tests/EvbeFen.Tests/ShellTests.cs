@@ -78,7 +78,7 @@ public class GenerationBSessionTests
     class Session : VehicleSessionBase<DrareTo.Settings>
     {
         public Session() { Settings = new DrareTo.Settings(); }
-        protected override IEcuConnection CreateProcessor(EcuProfile profile) => null;
+        protected override IEcuConnection CreateDemoConnection(EcuProfile profile) => null;
     }
 
     class Link : ChannelBase
