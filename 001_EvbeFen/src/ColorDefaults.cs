@@ -33,9 +33,4 @@ internal static class ColorDefaults
     public static Color DisabledButton => DisabledColor;
     public static Color Disabled => DisabledColor;
     public static Color Enabled => EnabledColor;
-    public static Color yphvvwqgidcb => TitleText;
-    public static Color yphvvwqgidcc => ValueText;
-    public static Color yphvvwqgidcd => UnitText;
-    public static Color yphvvwqgidcg => Alarm;
-    public static Color yphvvwqgidch => WarmingUp;
 }

@@ -49,15 +49,15 @@ class TextInstrumentColorSettingsController : HudViewControllerBase
 		// Custom text wins over the stored default; if neither parses, the built-in ColorDefaults
 		// colour is shown.
 		Color normalTitle = 
-			DashboardColors2.ParseColor (CustomColors.NormalTitleText ?? DefaultColors.NormalTitleText, ColorDefaults.yphvvwqgidcb);
+			DashboardColors2.ParseColor (CustomColors.NormalTitleText ?? DefaultColors.NormalTitleText, ColorDefaults.TitleText);
 		Color normalValue = 
-			DashboardColors2.ParseColor (CustomColors.NormalValueText ?? DefaultColors.NormalValueText, ColorDefaults.yphvvwqgidcc);
+			DashboardColors2.ParseColor (CustomColors.NormalValueText ?? DefaultColors.NormalValueText, ColorDefaults.ValueText);
 		Color normalUnit = 
-			DashboardColors2.ParseColor (CustomColors.NormalUnitText ?? DefaultColors.NormalUnitText, ColorDefaults.yphvvwqgidcd);
+			DashboardColors2.ParseColor (CustomColors.NormalUnitText ?? DefaultColors.NormalUnitText, ColorDefaults.UnitText);
 		Color normalAlarm = 
-			DashboardColors2.ParseColor (CustomColors.Alarm ?? DefaultColors.Alarm, ColorDefaults.yphvvwqgidcg);
+			DashboardColors2.ParseColor (CustomColors.Alarm ?? DefaultColors.Alarm, ColorDefaults.Alarm);
 		Color normalWarming = 
-			DashboardColors2.ParseColor (CustomColors.WarmingUp ?? DefaultColors.WarmingUp, ColorDefaults.yphvvwqgidch);
+			DashboardColors2.ParseColor (CustomColors.WarmingUp ?? DefaultColors.WarmingUp, ColorDefaults.WarmingUp);
 
 		// Order must match the switch cases in OnItemClick and OnColorChanged: 0 title, 1 value, 2
 		// unit, 3 alarm, 4 warming-up.
@@ -89,27 +89,27 @@ class TextInstrumentColorSettingsController : HudViewControllerBase
 			// The picker's initial colour ignores the custom value, so it reflects what the item
 			// would fall back to.
 			color = DashboardColors2.ParseOptionalColor (DefaultColors.NormalTitleText) 
-				?? ColorDefaults.yphvvwqgidcb;
+				?? ColorDefaults.TitleText;
 			break;
 		case 1:
 			text = CustomColors.NormalValueText;
 			color = DashboardColors2.ParseOptionalColor (DefaultColors.NormalValueText) 
-				?? ColorDefaults.yphvvwqgidcc;
+				?? ColorDefaults.ValueText;
 			break;
 		case 2:
 			text = CustomColors.NormalUnitText;
 			color = DashboardColors2.ParseOptionalColor (DefaultColors.NormalUnitText) 
-				?? ColorDefaults.yphvvwqgidcd;
+				?? ColorDefaults.UnitText;
 			break;
 		case 3:
 			text = CustomColors.Alarm;
 			color = DashboardColors2.ParseOptionalColor (DefaultColors.Alarm) 
-				?? ColorDefaults.yphvvwqgidcg;
+				?? ColorDefaults.Alarm;
 			break;
 		case 4:
 			text = CustomColors.WarmingUp;
 			color = DashboardColors2.ParseOptionalColor (DefaultColors.WarmingUp) 
-				?? ColorDefaults.yphvvwqgidch;
+				?? ColorDefaults.WarmingUp;
 			break;
 		}
 

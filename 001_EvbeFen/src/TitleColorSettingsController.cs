@@ -54,7 +54,7 @@ class TitleColorSettingsController : HudViewControllerBase
 	void AddItems()
 	{
 		var titleText = CustomColors.NormalTitleText ?? DefaultColors.NormalTitleText;
-		Color normalTitle = DashboardColors2.ParseColor (titleText,ColorDefaults.yphvvwqgidcb);
+		Color normalTitle = DashboardColors2.ParseColor (titleText,ColorDefaults.TitleText);
 
 		var items = new QuickListItem [] { 
 			new QuickListColor(StringTable.GetString (129046),normalTitle,null)
@@ -74,7 +74,7 @@ class TitleColorSettingsController : HudViewControllerBase
 		if (mTitleColorIndex == 0) {
 			text = CustomColors.NormalTitleText;
 			color = DashboardColors2.ParseOptionalColor (DefaultColors.NormalTitleText)
-				??ColorDefaults.yphvvwqgidcb;
+				??ColorDefaults.TitleText;
 		}
 
 		var viewController = new ColorPickerScreen {
