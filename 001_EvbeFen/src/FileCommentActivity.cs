@@ -144,7 +144,7 @@ class FileCommentActivity : CloudUploadBase
 
         var file = new Java.IO.File(FilePath);
 
-        sizeText = SizeFormatter.ljarmmwejfhg((ulong)file.Length());
+        sizeText = SizeFormatter.FormatByteSize((ulong)file.Length());
 
         items.Add(new QuickListNameValue("Size", sizeText, null));
 

@@ -31,7 +31,6 @@ internal static class SizeFormatter
     public static string FormatSize(ulong bytes) => FormatByteSize(bytes);
     public static string FormatFileSizeNumbers(ulong bytes) => FormatByteSize(bytes);
     public static string FormatBytes(ulong bytes) => FormatByteSize(bytes);
-    public static string ljarmmwejfhg(ulong bytes) => FormatByteSize(bytes);
     public static string Normal(ulong bytes) => FormatByteSize(bytes);
     public static string ToHumanReadableSize(ulong bytes) => FormatByteSize(bytes);
     public static string Format(string text, int count) => AppendSuffix(text, count);
