@@ -106,7 +106,7 @@ internal class AddressMapper : LogReaderBase
             {
                 if (i == blockIndices[j])
                 {
-                    DecodeValues(j, response.evmvgpjssnsf, blockOffsets[j], EvbeFen.Endian.Big);
+                    DecodeValues(j, response.Data, blockOffsets[j], EvbeFen.Endian.Big);
                 }
             }
         }

@@ -58,11 +58,11 @@ internal class ModeModel : SyncChannel
         }
         // Byte index 2 is read below, so anything shorter than three bytes is rejected instead of
         // failing with an index error.
-        if (response.evmvgpjssnsf.Length < 3)
+        if (response.Data.Length < 3)
         {
             throw new Exception(StringTable.GetString(36998));
         }
-        byte flags = response.evmvgpjssnsf[2];
+        byte flags = response.Data[2];
         if (EndianBitConverter.IsBitSet(flags, 3))
         {
             return EnableState.Enabled;

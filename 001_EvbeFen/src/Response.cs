@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// A positive reply as ProtocolHandler2 hands it on: Id is the first byte less 0x40 (the service it
 /// answers), Data the bytes after it. Readers of the other generation call Data Payload; some call
-/// it data or evmvgpjssnsf.
+/// it data.
 /// </summary>
 internal class Response
 {
@@ -11,7 +11,6 @@ internal class Response
     public byte[] Data { get; private set; }
     public byte[] Payload => Data;
     public byte[] data => Data;
-    public byte[] evmvgpjssnsf => Data;
 
     public Response(byte[] response)
     {

@@ -67,11 +67,11 @@ internal class VinDecoder
 			return Fail(ProtocolHandler2.ToException(status));
 		}
 		// The 17 VIN bytes start at offset 2, so the response needs at least 2 + 17 = 19 bytes.
-		if (response.evmvgpjssnsf.Length < 19)
+		if (response.Data.Length < 19)
 		{
 			return Fail(StringTable.GetString(27073));
 		}
-		byte[] bytes = ArrayExtensions.Slice(response.evmvgpjssnsf, 2, 17);
+		byte[] bytes = ArrayExtensions.Slice(response.Data, 2, 17);
 		return DecodeVin(bytes);
 	}
 
@@ -84,11 +84,11 @@ internal class VinDecoder
 		}
 		// This response carries one more leading byte, so the VIN starts at offset 3 and needs 3 +
 		// 17 = 20 bytes.
-		if (response.evmvgpjssnsf.Length < 20)
+		if (response.Data.Length < 20)
 		{
 			return Fail(StringTable.GetString(26685));
 		}
-		byte[] bytes = ArrayExtensions.Slice(response.evmvgpjssnsf, 3, 17);
+		byte[] bytes = ArrayExtensions.Slice(response.Data, 3, 17);
 		return DecodeVin(bytes);
 	}
 
