@@ -33,11 +33,4 @@ internal class AddressRange2 : TransferOptions
     public bool AddSubaruBroadcast { get => IsAuthenticated; set => IsAuthenticated = value; }
     public uint AddSubaruDID { get => Timeout; set => Timeout = value; }
     public uint AddSubaruResponse { get => MaxSize; set => MaxSize = value; }
-
-    public bool xyexcscgrpmf { get => IsEnabled; set => IsEnabled = value; }
-    public bool xyexcscgrpmg { get => IsAuthenticated; set => IsAuthenticated = value; }
-    public uint xyexcscgrpmi { get => Timeout; set => Timeout = value; }
-    public uint xyexcscgrpmk { get => MaxSize; set => MaxSize = value; }
-    public byte xyexcscgrpmj { get => Priority; set => Priority = value; }
-    public byte xyexcscgrpml { get => Retries; set => Retries = value; }
 }

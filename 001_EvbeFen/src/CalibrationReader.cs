@@ -179,9 +179,9 @@ internal class CalibrationReader
   {
     AddressRange2 range = new AddressRange2()
     {
-      xyexcscgrpmf = true,
-      xyexcscgrpmi = requestId,
-      xyexcscgrpmk = responseId
+      IsExtendedId = true,
+      RequestId = requestId,
+      ResponseId = responseId
     };
     ProtocolHandler2 parameters = new SlotStore(this.connectionParameters, VcuBaudRate, range);
     parameters.Connect();
@@ -206,12 +206,12 @@ internal class CalibrationReader
   {
     AddressRange2 range = new AddressRange2()
     {
-      xyexcscgrpmf = false,
-      xyexcscgrpmg = true,
-      xyexcscgrpmi = 1777U,
-      xyexcscgrpmk = 1554U,
-      xyexcscgrpmj = 18,
-      xyexcscgrpml = 241
+      IsExtendedId = false,
+      UseExtendedAddressing = true,
+      RequestId = 1777U,
+      ResponseId = 1554U,
+      Priority = 18,
+      Retries = 241
     };
     ProtocolHandler2 parameters = new SlotStore(this.connectionParameters, VcuBaudRate, range);
     parameters.Connect();

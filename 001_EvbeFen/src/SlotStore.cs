@@ -19,10 +19,10 @@ internal class SlotStore : ProtocolHandler2
     /// </summary>
     public SlotStore(IEcuSession session, int slotIndex, ushort rangeStart, ushort rangeEnd) : this(session, slotIndex, new AddressRange2
     {
-        xyexcscgrpmf = false,
-        xyexcscgrpmg = false,
-        xyexcscgrpmi = rangeStart,
-        xyexcscgrpmk = rangeEnd
+        IsExtendedId = false,
+        UseExtendedAddressing = false,
+        RequestId = rangeStart,
+        ResponseId = rangeEnd
     })
     {
     }
@@ -83,10 +83,10 @@ internal class SlotStore : ProtocolHandler2
         AddressRange2 previous = this.settings;
         this.settings = new AddressRange2
         {
-            xyexcscgrpmf = false,
-            xyexcscgrpmg = false,
-            xyexcscgrpmi = rangeStart,
-            xyexcscgrpmk = rangeEnd
+            IsExtendedId = false,
+            UseExtendedAddressing = false,
+            RequestId = rangeStart,
+            ResponseId = rangeEnd
         };
         this.settingsApplied = false;
         return previous;

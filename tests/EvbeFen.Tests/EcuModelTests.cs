@@ -27,7 +27,7 @@ public class EcuModelTests
     [Fact]
     public void AddressingRecordsMatchByValueWhateverNamesSetThem()
     {
-        var range = new AddressRange2 { xyexcscgrpmg = true, xyexcscgrpmi = 1777u, xyexcscgrpmk = 1554u, xyexcscgrpmj = 18, xyexcscgrpml = 241 };
+        var range = new AddressRange2 { UseExtendedAddressing = true, RequestId = 1777u, ResponseId = 1554u, Priority = 18, Retries = 241 };
         var options = new TransferOptions { IsAuthenticated = true, Timeout = 1777u, MaxSize = 1554u, Priority = 18, Retries = 241 };
         Assert.True(range.Equals(options));
         options.Retries = 240;
