@@ -55,7 +55,7 @@ class FileCommentActivity : CloudUploadBase
     {
         base.ViewDidLoad();
 
-        InsetsExtensions.SetInsetsPadding(CommentList, ViewFlags.rlgelyplidgx | ViewFlags.rlgelyplidgy | ViewFlags.Selectable);
+        InsetsExtensions.SetInsetsPadding(CommentList, ViewFlags.Top | ViewFlags.Bottom | ViewFlags.Selectable);
 
         // When the config file could not be read, the list stays hidden and the edit and options
         // actions are unavailable, since LoadItems and EditComment both need configFile.

@@ -56,7 +56,7 @@ internal class HelpScreen : HudViewControllerBase
 	public override void ViewDidLoad()
 	{
 		base.ViewDidLoad();
-		InsetsExtensions.SetInsetsPadding(this.ContentView, ViewFlags.rlgelyplidgx | ViewFlags.rlgelyplidgy | ViewFlags.Selectable);
+		InsetsExtensions.SetInsetsPadding(this.ContentView, ViewFlags.Top | ViewFlags.Bottom | ViewFlags.Selectable);
 		((Android.Views.View)this.ActionButton).Click += new EventHandler(this.OnActionButtonClick);
 	}
 
@@ -184,7 +184,7 @@ internal class DeviceListScreen : HudViewControllerBase
 	public override void ViewDidLoad()
 	{
 		base.ViewDidLoad();
-		InsetsExtensions.SetInsetsPadding(this.DeviceListView, ViewFlags.rlgelyplidgx | ViewFlags.rlgelyplidgy | ViewFlags.Selectable);
+		InsetsExtensions.SetInsetsPadding(this.DeviceListView, ViewFlags.Top | ViewFlags.Bottom | ViewFlags.Selectable);
 		if (this.SupportsDeviceList)
 		{
 			this.LoadDevices();

@@ -42,7 +42,7 @@ class TextInstrumentColorSettingsController : HudViewControllerBase
 
 		ItemList.ItemClick += OnItemClick;
 		AddItems ();
-		InsetsExtensions.SetInsetsPadding (ItemList, ViewFlags.rlgelyplidgx | ViewFlags.rlgelyplidgy | ViewFlags.Selectable);
+		InsetsExtensions.SetInsetsPadding (ItemList, ViewFlags.Top | ViewFlags.Bottom | ViewFlags.Selectable);
 	}
 	void AddItems()
 	{

@@ -22,8 +22,6 @@ enum ViewFlags
     // Top and bottom: status and navigation bars.
     Clickable = Top,
     Focusable = Bottom,
-    rlgelyplidgx = Top,
-    rlgelyplidgy = Bottom,
     MainBackground = Top,
     NavigationBarBackground = Bottom,
     PadTop = Top,

@@ -22,7 +22,7 @@ internal class WebPageController : HudViewControllerBase
 
         // Padding keeps the progress view clear of the system bars and toolbar; the flags select
         // which insets apply.
-        InsetsExtensions.SetInsetsPadding(progressView, ViewFlags.rlgelyplidgx | ViewFlags.rlgelyplidgy |
+        InsetsExtensions.SetInsetsPadding(progressView, ViewFlags.Top | ViewFlags.Bottom |
                     ViewFlags.Selectable);
 
         // A null PageUrl leaves the web view empty instead of loading anything.
