@@ -7,7 +7,7 @@ using System.IO;
 /// </summary>
 internal static class CryptoHelper
 {
-    public static void gsrwqaylrthb(Stream input, Stream output)
+    public static void Decompress(Stream input, Stream output)
     {
         var properties = new byte[5];
         if (input.Read(properties, 0, 5) != 5)

@@ -201,7 +201,7 @@ internal class StreamCrypto {
                 CryptoStreamMode.Read))
             {
                 if (compress) {
-                    CryptoHelper.gsrwqaylrthb(cryptoStream, output);
+                    CryptoHelper.Decompress(cryptoStream, output);
                 }
                 else {
                     CopyStream(cryptoStream, output);
@@ -209,7 +209,7 @@ internal class StreamCrypto {
             }
         }
         else if (compress) {
-            CryptoHelper.gsrwqaylrthb(input, output);
+            CryptoHelper.Decompress(input, output);
         }
         else {
             CopyStream(input, output);
