@@ -22,16 +22,16 @@ internal class RomPatchReader
 
     public string ReadMapName() => throw Unsupported("map name");
 
-    // The feature tables the sessions read and write, by the names they call.
-    public FlagPair sppitgeanjdd() => throw Unsupported("feature switch");
+    // The feature tables the sessions read and write.
+    public FlagPair ReadFeatureSwitch() => throw Unsupported("feature switch");
 
-    public void sppitgeanjdf(bool enabled) => throw Unsupported("feature switch");
+    public void WriteFeatureSwitch(bool enabled) => throw Unsupported("feature switch");
 
-    public StatusFlags sppitgeanjda() => throw Unsupported("status flags");
+    public StatusFlags ReadStatusFlags() => throw Unsupported("status flags");
 
-    public void sppitgeanjdc(bool enabled) => throw Unsupported("status flags");
+    public void WriteStatusFlag(bool enabled) => throw Unsupported("status flags");
 
-    public KeyBlock sppitgeanjct() => throw Unsupported("value table");
+    public KeyBlock ReadValueTable() => throw Unsupported("value table");
 
     public void WriteScaledValue(decimal value, int index) => throw Unsupported("value table");
 

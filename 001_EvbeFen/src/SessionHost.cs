@@ -51,7 +51,7 @@ internal class SessionHost : BackgroundDispatcher {
 
         OpenConnection(EcuInfo, ProtocolHandler);
         reader = new RomPatchReader(EcuInfo, ProtocolHandler);
-        currentArgs = reader.sppitgeanjdd();
+        currentArgs = reader.ReadFeatureSwitch();
         // The first state goes to listeners on the calling thread, before Start2 begins polling.
         changed?.Invoke(this, currentArgs);
         Start2();
@@ -75,7 +75,7 @@ internal class SessionHost : BackgroundDispatcher {
             throw new InvalidOperationException(StringTable.GetString(39273));
         }
         lock (reader) {
-            reader.sppitgeanjdf(true);
+            reader.WriteFeatureSwitch(true);
         }
     }
 
@@ -84,7 +84,7 @@ internal class SessionHost : BackgroundDispatcher {
             throw new InvalidOperationException(StringTable.GetString(39355));
         }
         lock (reader) {
-            reader.sppitgeanjdf(false);
+            reader.WriteFeatureSwitch(false);
         }
     }
 
@@ -94,7 +94,7 @@ internal class SessionHost : BackgroundDispatcher {
         RomPatchReader currentReader = reader;
         FlagPair newArgs;
         lock (currentReader) {
-            newArgs = reader.sppitgeanjdd();
+            newArgs = reader.ReadFeatureSwitch();
         }
 
         // An unchanged value is still published while IsActive2 is false.

@@ -73,7 +73,7 @@ internal class SyncedItemHost : BackgroundDispatcher
         reader = new RomPatchReader(EcuInfo, Handler);
         // The state is read before OpenConnection so subscribers get the control unit's value
         // as it was at start.
-        currentFlags = reader.sppitgeanjda();
+        currentFlags = reader.ReadStatusFlags();
         OpenConnection(EcuInfo, Handler);
 
         // Copied to a local so a concurrent unsubscribe cannot null the field between the check
@@ -108,7 +108,7 @@ internal class SyncedItemHost : BackgroundDispatcher
         }
         EnqueueUnique(() =>
         {
-            reader.sppitgeanjdc(enabled);
+            reader.WriteStatusFlag(enabled);
             // The cached flag is updated only after the write call returns, so a throwing write
             // leaves currentFlags unchanged.
             currentFlags.Flag = enabled;
@@ -117,7 +117,7 @@ internal class SyncedItemHost : BackgroundDispatcher
     
     protected override void OnBeforeRun()
     {
-        StatusFlags flags = reader.sppitgeanjda();
+        StatusFlags flags = reader.ReadStatusFlags();
         // A notification is also raised when IsActive2 is false, even if the flags match the
         // cache.
         if (!flags.Equals(currentFlags) || !IsActive2)

@@ -68,7 +68,7 @@ internal class ValueModel : BackgroundDispatcher
         // This must run before the reader is built, since the reader uses the same protocol.
         OpenConnection(EcuInfo, Protocol);
         romReader = new RomPatchReader(EcuInfo, Protocol);
-        currentBlock = romReader.sppitgeanjct();
+        currentBlock = romReader.ReadValueTable();
         values = new decimal[currentBlock.Subkeys.Length];
 
         // Subscribers get the freshly loaded block before background work starts.
@@ -115,7 +115,7 @@ internal class ValueModel : BackgroundDispatcher
     {
         var raiser = new ChangeRaiser();
         raiser.Owner = this;
-        raiser.Args = romReader.sppitgeanjct();
+        raiser.Args = romReader.ReadValueTable();
         bool changed = !raiser.Args.Equals(currentBlock);
         // The event is also raised while IsActive2 is false, even when the block is unchanged.
         if (changed || !IsActive2)
