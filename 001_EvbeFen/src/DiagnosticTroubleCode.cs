@@ -141,24 +141,24 @@ internal struct DiagnosticTroubleCode
 
     public override string ToString()
     {
-        string xaqxywwelz
+        string text
         ;
         if (isRawNumber)
         {
-            xaqxywwelz = string.Format(ResourceText.GetString(41106), Code);
-            return xaqxywwelz;
+            text = string.Format(ResourceText.GetString(41106), Code);
+            return text;
         }
 
         // The category's numeric value indexes Prefixes. A value of 4 or more would throw
         // IndexOutOfRangeException.
         char c = Prefixes[(int)Category];
-        xaqxywwelz = string.Format(ResourceText.GetString(41099), c, Code);
+        text = string.Format(ResourceText.GetString(41099), c, Code);
         if (FailureType.HasValue)
         {
-            xaqxywwelz += string.Format(ResourceText.GetString(41093), FailureType.Value);
+            text += string.Format(ResourceText.GetString(41093), FailureType.Value);
         }
 
-        return xaqxywwelz;
+        return text;
     }
 
     private static bool TryParseText(string text, out DiagLevel system, out uint number)
