@@ -4,5 +4,5 @@
 /// </summary>
 internal static class ProtocolCodes
 {
-    public static readonly RegisterId[] wgonvasypuph = System.Array.ConvertAll(ProtocolConstants.ResultCodes, code => (RegisterId)code);
+    public static readonly RegisterId[] ResultCodes = System.Array.ConvertAll(ProtocolConstants.ResultCodes, code => (RegisterId)code);
 }
