@@ -120,8 +120,8 @@ class DataLogActivity : PresenterActivity
         }
 
         public override Boolean OnPrepareOptionsMenu(IMenu menu) {
-            // The menu is shown only while IsBusy is false. The iflspomatefh and
-            // iflspomatefi overrides toggle that flag and invalidate the menu so that this check
+            // The menu is shown only while IsBusy is false. The OnServiceStarted and
+            // OnServiceStopped overrides toggle that flag and invalidate the menu so that this check
             // runs again.
             if (base.OnPrepareOptionsMenu(menu) && !IsBusy) {
                 return true;
@@ -234,7 +234,7 @@ class DataLogActivity : PresenterActivity
             }
 
             // While the writer is not running, the error note shows a fixed text in place of the
-            // error count that iflspomatefj writes.
+            // error count that OnSampleAvailable writes.
             if (!enabled) {
                 Activity.FindViewById<TextView>(Resource.Id.errorOverviewNote).Text = ResourceText.GetString(845821);
             }
