@@ -11,7 +11,7 @@ internal partial class ConnectFileService
     {
         try
         {
-            return await signalGate.tdrnlwvicteo(url, fileName, token, progressChanged);
+            return await signalGate.DownloadFileAsync(url, fileName, token, progressChanged);
         }
         catch (WebException)
         {
@@ -23,7 +23,7 @@ internal partial class ConnectFileService
     {
         // Matching is a case-insensitive prefix test, so an empty fileName matches every listed
         // file and only succeeds if the list holds exactly one.
-        var files = (await loadGate.qiqddhsbabqh(ResourceText.GetString(32251), token)).Where(col => col.FileName.StartsWith(fileName, StringComparison.InvariantCultureIgnoreCase)).ToArray();
+        var files = (await loadGate.GetFileInfosAsync(ResourceText.GetString(32251), token)).Where(col => col.FileName.StartsWith(fileName, StringComparison.InvariantCultureIgnoreCase)).ToArray();
         if (files.Length == 0)
             throw new Exception(ResourceText.GetString(32238));
         // Several prefix matches are rejected rather than picking one, so a short name never
@@ -43,7 +43,7 @@ internal partial class ConnectFileService
             // These three steps run in order and stop at the first failure, so the closing step is
             // skipped if the upload throws.
             await Task.Run(wtqcdsrkufis);
-            await currentHandle.rhevwpwsxcep(data, progressChanged);
+            await currentHandle.SendDataAsync(data, progressChanged);
             await Task.Run(wtqcdsrkufit);
         }
         catch (UnauthorizedAccessException)
@@ -73,6 +73,6 @@ internal partial class ConnectFileService
 
     public async Task SendFileAsync(string path, byte[] data, Action<int> progressChanged = null)
     {
-        await currentHandle.rhevwpwsxceu(path, data, progressChanged);
+        await currentHandle.UploadFileAsync(path, data, progressChanged);
     }
 }

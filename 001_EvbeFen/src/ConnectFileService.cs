@@ -135,7 +135,7 @@ partial class ConnectFileService
             this.LoadEntry(names[0]);
             return;
         }
-        ConnectFileService.ConnectionMode mode = this.wtqcdsrkufio(name);
+        ConnectFileService.ConnectionMode mode = this.GetConnectionMode(name);
         string path = null;
         // Only the Downloading and Finished modes need a translated path; without a translator, or
         // with a null translation, loading fails before any listener is asked.
@@ -173,7 +173,7 @@ partial class ConnectFileService
         for (int num = 0; num < names.Length; num++)
         {
             string text = names[num];
-            if (this.wtqcdsrkufio(text) != default(ConnectFileService.ConnectionMode))
+            if (this.GetConnectionMode(text) != default(ConnectFileService.ConnectionMode))
             {
                 continue;
             }
