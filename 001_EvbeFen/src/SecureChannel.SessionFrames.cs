@@ -44,7 +44,7 @@ internal partial class SecureChannel : IEcuSession, IDataChannel
         // is non-zero and a handshake is pending.
         if (b == 32 && frame.Payload.Length == 2)
         {
-            bool flag = this.knrtinbrerzy(frame.Payload, 1) != 0;
+            bool flag = this.ReadByte(frame.Payload, 1) != 0;
             if (flag && this.isHandshaking)
             {
                 this.Opened?.Invoke(this, null);
@@ -92,7 +92,7 @@ internal partial class SecureChannel : IEcuSession, IDataChannel
         // awaited.
         if ((b == 32 || b == 33) && frame.Payload.Length == 2)
         {
-            bool flag = this.knrtinbrerzy(frame.Payload, 1) != 0;
+            bool flag = this.ReadByte(frame.Payload, 1) != 0;
             if (flag && this.isAwaitingReply)
             {
                 this.Stopped?.Invoke(this, null);
@@ -110,9 +110,9 @@ internal partial class SecureChannel : IEcuSession, IDataChannel
             return;
         }
         Packet header = default(Packet);
-        header.Kind = (ChannelKind)this.knrtinbrerzy(frame.Payload, 1);
-        header.Version = this.knrtinbrerzy(frame.Payload, 2);
-        header.Flags = this.knrtinbrerzy(frame.Payload, 3);
+        header.Kind = (ChannelKind)this.ReadByte(frame.Payload, 1);
+        header.Version = this.ReadByte(frame.Payload, 2);
+        header.Flags = this.ReadByte(frame.Payload, 3);
         header.Payload = new byte[frame.Payload.Length - 4];
         Array.Copy(frame.Payload, 4, header.Payload, 0, header.Payload.Length);
         this.RequestReceived?.Invoke(this, header);
@@ -151,7 +151,7 @@ internal partial class SecureChannel : IEcuSession, IDataChannel
         case 5:
             if (frame.Payload.Length == 5)
             {
-                uint value = this.knrtinbresaa(frame.Payload, 1);
+                uint value = this.ReadUInt32(frame.Payload, 1);
                 this.CompleteBufferedFrame(value);
             }
             return;
@@ -162,8 +162,8 @@ internal partial class SecureChannel : IEcuSession, IDataChannel
             }
             break;
         }
-        uint num = this.knrtinbresaa(frame.Payload, 1);
-        StatusLevel status = (StatusLevel)this.knrtinbrerzy(frame.Payload, 5);
+        uint num = this.ReadUInt32(frame.Payload, 1);
+        StatusLevel status = (StatusLevel)this.ReadByte(frame.Payload, 5);
         // A batch is only emitted when the status level is the default value. Buffering is turned
         // off either way, which throws away any chunks still collected.
         if (status == default(StatusLevel))
@@ -234,7 +234,7 @@ internal partial class SecureChannel : IEcuSession, IDataChannel
         // payload in total.
         byte[] array = new byte[5];
         this.WriteByte(array, 0, command);
-        this.knrtinbrerzx(array, 1, value);
+        this.WriteUInt32(array, 1, value);
         return new Frame
         {
             Kind = kind,
@@ -268,7 +268,7 @@ internal partial class SecureChannel : IEcuSession, IDataChannel
     private byte ReadByteValue(byte kind, byte command, int timeout, ToggleState state)
     {
         Frame request = this.CreateFrame(kind, command, state);
-        return this.knrtinbrerzr(request, timeout);
+        return this.ReadByteValue(request, timeout);
     }
 
     private bool ReadBoolValue(byte kind, byte command, int timeout, ToggleState state)
