@@ -373,7 +373,7 @@ class MainActivity : PresenterActivity
 			else if (key == ResourceText.GetString(850390))
 				OpenFeatureActivity(key, typeof(TcmToolActivity));
 			else if (key == ResourceText.GetString(850373))
-				OpenFeatureActivity(key, typeof(MainActivity3));
+				OpenFeatureActivity(key, typeof(TpmsToolActivity));
 			else if (key == ResourceText.GetString(850355))
 				OpenFeatureActivity(key, typeof(FuelPumpMainActivity));
 			else if (key == ResourceText.GetString(850341))

@@ -47,7 +47,7 @@ class TcmToolActivity : PresenterActivity
         {
             new QuickListText(ResourceText.GetString(858620), typeof(WarningHistoryActivity)),
             new QuickListText(ResourceText.GetString(858604), typeof(OilTemperatureHistoryActivity)),
-            new QuickListText(ResourceText.GetString(858580), typeof(MainActivity2)),
+            new QuickListText(ResourceText.GetString(858580), typeof(ClutchLearningActivity)),
             new QuickListText(ResourceText.GetString(858564), typeof(ClutchAdjustmentActivity)),
             new QuickListText(ResourceText.GetString(858543), typeof(LaunchStatisticsActivity)),
         };

@@ -138,11 +138,11 @@ internal class ToolPanelFragment : Fragment
 	}
 
 	/// <summary>
-	/// The cast expects the host activity to be MainActivity3. Any other host throws
+	/// The cast expects the host activity to be TpmsToolActivity. Any other host throws
 	/// InvalidCastException.
 	/// </summary>
 	private void OnButtonClick(System.Object sender, System.EventArgs e)
 	{
-		((MainActivity3) Activity).StopMonitoring();
+		((TpmsToolActivity) Activity).StopMonitoring();
 	}
 }

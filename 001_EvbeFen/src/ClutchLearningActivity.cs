@@ -7,11 +7,11 @@ using System;
 using System.Threading.Tasks;
 
 [Activity(Label = "Clutch learning")]
-class MainActivity2 : PresenterActivity
+class ClutchLearningActivity : PresenterActivity
 {
     protected override Type PresenterType => typeof(MainScreen);
 
-    class MainScreen : ActivityHostBase<MainActivity2>
+    class MainScreen : ActivityHostBase<ClutchLearningActivity>
     {
         CounterBlock counters;
         bool countersLoaded;

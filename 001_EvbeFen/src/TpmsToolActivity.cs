@@ -8,7 +8,7 @@ using AndroidX.Fragment.App;
 using DrareTo.Droid;
 
 [Activity(Label = "TPMS Tool")]
-internal class MainActivity3 : PresenterActivity
+internal class TpmsToolActivity : PresenterActivity
 {
     protected override Type PresenterType => typeof(MainNavigator);
 
@@ -22,7 +22,7 @@ internal class MainActivity3 : PresenterActivity
         ((MainNavigator)Presenter).HandleStateChange();
     }
 
-    private class MainNavigator : ActivityHostBase<MainActivity3>
+    private class MainNavigator : ActivityHostBase<TpmsToolActivity>
     {
         private enum NavState
         {
@@ -281,6 +281,6 @@ internal class HomeFragment : AndroidX.Fragment.App.Fragment
 
     private void OnScanClick(object sender, EventArgs e)
     {
-        ((MainActivity3)base.Activity).StartMonitoring();
+        ((TpmsToolActivity)base.Activity).StartMonitoring();
     }
 }
