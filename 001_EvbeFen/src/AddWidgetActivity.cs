@@ -100,10 +100,10 @@ class AddWidgetActivity : PresenterActivity
                 case "Graphical instruments (chart)":
                     {
                         XmlDashboardChartInstrument widget = new XmlDashboardChartInstrument();
-                        WidgetConfigActivity2.DashboardColors = Colors;
-                        WidgetConfigActivity2.ChartInstrument = widget;
+                        ChartWidgetConfigActivity.DashboardColors = Colors;
+                        ChartWidgetConfigActivity.ChartInstrument = widget;
                         ActiveWidget = widget;
-                        launchInstrumentActivity(typeof(WidgetConfigActivity2));
+                        launchInstrumentActivity(typeof(ChartWidgetConfigActivity));
                         break;
                     }
 
@@ -120,10 +120,10 @@ class AddWidgetActivity : PresenterActivity
                 case "Digital text instrument":
                     {
                         EvbeFen.XmlFiles.XmlDashboardTextDigInstrument widget = new EvbeFen.XmlFiles.XmlDashboardTextDigInstrument();
-                        WidgetConfigActivity3.SharedColors = Colors;
-                        WidgetConfigActivity3.Widget = widget;
+                        DigitalTextWidgetConfigActivity.SharedColors = Colors;
+                        DigitalTextWidgetConfigActivity.Widget = widget;
                         ActiveWidget = widget;
-                        launchInstrumentActivity(typeof(WidgetConfigActivity3));
+                        launchInstrumentActivity(typeof(DigitalTextWidgetConfigActivity));
                         break;
                     }
 
@@ -140,20 +140,20 @@ class AddWidgetActivity : PresenterActivity
                 case "Start/stop button":
                     {
                         EvbeFen.XmlFiles.XmlDashboardStartStopButtonWidget widget = new EvbeFen.XmlFiles.XmlDashboardStartStopButtonWidget();
-                        WidgetConfigActivity5.DashboardColors = Colors;
-                        WidgetConfigActivity5.StartStopButtonWidget = widget;
+                        StartStopButtonWidgetConfigActivity.DashboardColors = Colors;
+                        StartStopButtonWidgetConfigActivity.StartStopButtonWidget = widget;
                         ActiveWidget = widget;
-                        launchInstrumentActivity(typeof(WidgetConfigActivity5));
+                        launchInstrumentActivity(typeof(StartStopButtonWidgetConfigActivity));
                         break;
                     }
 
                 case "Add mark button":
                     {
                         EvbeFen.XmlFiles.XmlDashboardAddMarkButtonWidget widget = new EvbeFen.XmlFiles.XmlDashboardAddMarkButtonWidget();
-                        WidgetConfigActivity4.DashboardColors = Colors;
-                        WidgetConfigActivity4.AddMarkButtonWidget = widget;
+                        MarkButtonWidgetConfigActivity.DashboardColors = Colors;
+                        MarkButtonWidgetConfigActivity.AddMarkButtonWidget = widget;
                         ActiveWidget = widget;
-                        launchInstrumentActivity(typeof(WidgetConfigActivity4));
+                        launchInstrumentActivity(typeof(MarkButtonWidgetConfigActivity));
                         break;
                     }
 

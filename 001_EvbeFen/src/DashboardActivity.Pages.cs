@@ -205,15 +205,15 @@ internal partial class DashboardActivity : PresenterActivity
             }
             else if (widget is XmlDashboardChartInstrument chartInstrument)
             {
-                WidgetConfigActivity2.ChartInstrument = chartInstrument;
-                WidgetConfigActivity2.DashboardColors = dashboardFile.Colors;
-                Activity.StartActivityOnce(typeof(WidgetConfigActivity2), 1);
+                ChartWidgetConfigActivity.ChartInstrument = chartInstrument;
+                ChartWidgetConfigActivity.DashboardColors = dashboardFile.Colors;
+                Activity.StartActivityOnce(typeof(ChartWidgetConfigActivity), 1);
             }
             else if (widget is XmlDashboardTextDigInstrument digInstrument)
             {
-                WidgetConfigActivity3.Widget = digInstrument;
-                WidgetConfigActivity3.SharedColors = dashboardFile.Colors;
-                Activity.StartActivityOnce(typeof(WidgetConfigActivity3), 1);
+                DigitalTextWidgetConfigActivity.Widget = digInstrument;
+                DigitalTextWidgetConfigActivity.SharedColors = dashboardFile.Colors;
+                Activity.StartActivityOnce(typeof(DigitalTextWidgetConfigActivity), 1);
             }
             else if (widget is XmlDashboardLedInstrument ledInstrument)
             {
@@ -223,15 +223,15 @@ internal partial class DashboardActivity : PresenterActivity
             }
             else if (widget is XmlDashboardStartStopButtonWidget startStopButtonWidget)
             {
-                WidgetConfigActivity5.StartStopButtonWidget = startStopButtonWidget;
-                WidgetConfigActivity5.DashboardColors = dashboardFile.Colors;
-                Activity.StartActivityOnce(typeof(WidgetConfigActivity5), 1);
+                StartStopButtonWidgetConfigActivity.StartStopButtonWidget = startStopButtonWidget;
+                StartStopButtonWidgetConfigActivity.DashboardColors = dashboardFile.Colors;
+                Activity.StartActivityOnce(typeof(StartStopButtonWidgetConfigActivity), 1);
             }
             else if (widget is XmlDashboardAddMarkButtonWidget markButtonWidget)
             {
-                WidgetConfigActivity4.AddMarkButtonWidget = markButtonWidget;
-                WidgetConfigActivity4.DashboardColors = dashboardFile.Colors;
-                Activity.StartActivityOnce(typeof(WidgetConfigActivity4), 1);
+                MarkButtonWidgetConfigActivity.AddMarkButtonWidget = markButtonWidget;
+                MarkButtonWidgetConfigActivity.DashboardColors = dashboardFile.Colors;
+                Activity.StartActivityOnce(typeof(MarkButtonWidgetConfigActivity), 1);
             }
             else
             {

@@ -107,7 +107,7 @@ public class LoggingScreensTests
         FinishAll();
     }
 
-    // The chart editor hands its chart to the channel list (as WidgetConfigActivity2 does): a channel added and saved joins it.
+    // The chart editor hands its chart to the channel list (as ChartWidgetConfigActivity does): a channel added and saved joins it.
     [Fact]
     public void AChannelAddedToAChartAndSavedIsKept()
     {
@@ -154,9 +154,9 @@ public class LoggingScreensTests
         var add = Open(app, typeof(AddWidgetActivity));
         var kinds = add.FindViewById<ListView>(Resource.Id.instruments_listview);
         Pick(kinds, Rows(kinds).IndexOf("Add mark button"));
-        Assert.IsType<WidgetConfigActivity4>(ActivityThread.Current.Top);
-        Assert.NotNull(WidgetConfigActivity4.AddMarkButtonWidget);
-        Assert.Same(colours, WidgetConfigActivity4.DashboardColors);
+        Assert.IsType<MarkButtonWidgetConfigActivity>(ActivityThread.Current.Top);
+        Assert.NotNull(MarkButtonWidgetConfigActivity.AddMarkButtonWidget);
+        Assert.Same(colours, MarkButtonWidgetConfigActivity.DashboardColors);
         FinishAll();
     }
 }

@@ -17,7 +17,7 @@ using DrareTo.Droid;
 /// Configure the widget.
 /// </summary>
 [Activity(Label = "Configure widget")]
-class WidgetConfigActivity3 : InputDialogActivity
+class DigitalTextWidgetConfigActivity : InputDialogActivity
 {
     private QuickListItem[] mListItems;
     private ListView mListView;

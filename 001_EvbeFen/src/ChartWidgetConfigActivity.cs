@@ -14,7 +14,7 @@ using EvbeFen.XmlFiles;
 using DrareTo;
 
 [Activity (Label = "Configure widget")]
-class WidgetConfigActivity2 : InputDialogActivity
+class ChartWidgetConfigActivity : InputDialogActivity
 {
     /// <summary>
     /// These request codes tell the results apart in OnActivityResult.

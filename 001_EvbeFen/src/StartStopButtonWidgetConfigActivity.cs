@@ -20,7 +20,7 @@ using FrameLayout = Android.Widget.FrameLayout;
 using Toolbar = Android.Widget.Toolbar;
 
 [Activity(Label = "Configure widget")]
-internal class WidgetConfigActivity5 : InputDialogActivity
+internal class StartStopButtonWidgetConfigActivity : InputDialogActivity
 {
     const int REQUEST_COLOURS = 0;
     const int DELAY = 1500;

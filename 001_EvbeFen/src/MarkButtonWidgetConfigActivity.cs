@@ -11,7 +11,7 @@ using DrareTo;
 using DrareTo.Droid;
 
 [Activity(Label = "Configure widget")]
-class WidgetConfigActivity4 : InputDialogActivity
+class MarkButtonWidgetConfigActivity : InputDialogActivity
 {
 	const int
 		ActivityCreateButton = 0;
