@@ -210,9 +210,9 @@ class BarWidgetConfigActivity : InputDialogActivity
 			popThresholdListActivity ("Warning Value", SharedInstrument.ThresholdLow, (data) => { SharedInstrument.ThresholdLow = data; RedrawWidget (); });
 		}
 		else if (tag == ResourceText.GetString (853451)) {
-			ColoursActivity2.DashboardColors = SharedColors;
-			ColoursActivity2.BarInstrumentColors = SharedInstrument.Colors;
-			StartActivityOnce (typeof (ColoursActivity2), CODE_COLORS);
+			BarColoursActivity.DashboardColors = SharedColors;
+			BarColoursActivity.BarInstrumentColors = SharedInstrument.Colors;
+			StartActivityOnce (typeof (BarColoursActivity), CODE_COLORS);
 		}
 	}
 

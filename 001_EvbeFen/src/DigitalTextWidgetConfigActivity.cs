@@ -176,10 +176,10 @@ class DigitalTextWidgetConfigActivity : InputDialogActivity
             case "Widget_style...":
                 {
                     // share the colours with the colour list activity
-                    ColourListActivity2.DashboardColors = SharedColors;
-                    ColourListActivity2.DashboardTextColors = Widget.Colors;
+                    DigitalTextColourListActivity.DashboardColors = SharedColors;
+                    DigitalTextColourListActivity.DashboardTextColors = Widget.Colors;
 
-                    StartActivityOnce(typeof(ColourListActivity2), REQUEST_COLOURS);
+                    StartActivityOnce(typeof(DigitalTextColourListActivity), REQUEST_COLOURS);
                 }
                 break;
         }

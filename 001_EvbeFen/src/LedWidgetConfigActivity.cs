@@ -182,8 +182,8 @@ class LedWidgetConfigActivity : InputDialogActivity
 
 			case "COLOURS":
 			{
-				ColourListActivity3.DashboardColors  = SharedColors;
-				ColourListActivity3.LedColors     = SharedLedInstrument.Colors;
+				LedColourListActivity.DashboardColors  = SharedColors;
+				LedColourListActivity.LedColors     = SharedLedInstrument.Colors;
 
 				if(selectedParam != null)
 				{
@@ -198,14 +198,14 @@ class LedWidgetConfigActivity : InputDialogActivity
 						if(colours.Length != SharedLedInstrument.StateColors.Length)
 							SharedLedInstrument.StateColors = CreateDefaultStateColors(selectedParam.States);
 
-						ColourListActivity3.ColourNames = colours;
+						LedColourListActivity.ColourNames = colours;
 					}
 
-					ColourListActivity3.ColourValues = SharedLedInstrument.StateColors;
+					LedColourListActivity.ColourValues = SharedLedInstrument.StateColors;
 				}
 
 				// Request code 1 matches RequestColours in OnActivityResult.
-				StartActivityOnce(typeof(ColourListActivity3), 1);
+				StartActivityOnce(typeof(LedColourListActivity), 1);
 				break;
 			}
 		}

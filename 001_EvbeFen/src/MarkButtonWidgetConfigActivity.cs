@@ -118,9 +118,9 @@ class MarkButtonWidgetConfigActivity : InputDialogActivity
 
 		if (tag == ResourceText.GetString2(860394))
 		{
-			ColourListActivity4.DashboardColors = m_DashboardColors;
-			ColourListActivity4.AddMarkButtonColors = m_AddMarkWidget.Colors;
-			StartActivityOnce(typeof(ColourListActivity4), ActivityCreateButton);
+			MarkButtonColourListActivity.DashboardColors = m_DashboardColors;
+			MarkButtonColourListActivity.AddMarkButtonColors = m_AddMarkWidget.Colors;
+			StartActivityOnce(typeof(MarkButtonColourListActivity), ActivityCreateButton);
 		}
 	}
 

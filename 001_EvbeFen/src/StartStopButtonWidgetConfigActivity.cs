@@ -164,10 +164,10 @@ internal class StartStopButtonWidgetConfigActivity : InputDialogActivity
         {
             // The colour list edits the same settings objects through its static properties, so
             // returning with Ok only needs a redraw.
-            ColourListActivity5.DashboardColors = DashboardColors;
-            ColourListActivity5.StartStopButtonColors = StartStopButtonWidget.Colors;
+            StartStopButtonColourListActivity.DashboardColors = DashboardColors;
+            StartStopButtonColourListActivity.StartStopButtonColors = StartStopButtonWidget.Colors;
 
-            StartActivityOnce(typeof (ColourListActivity5), REQUEST_COLOURS);
+            StartActivityOnce(typeof (StartStopButtonColourListActivity), REQUEST_COLOURS);
         }
     }
 

@@ -10,7 +10,7 @@ using EvbeFen.Android;
 using Android.Graphics;
 
 [Activity(Label = "Colours")]
-internal class ColourListActivity3 : PresenterActivity
+internal class LedColourListActivity : PresenterActivity
 {
 	private ListView ListView { get { return lvwList; } set { lvwList = value; } }
 

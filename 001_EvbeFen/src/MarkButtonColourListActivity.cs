@@ -9,7 +9,7 @@ using EvbeFen.XmlFiles;
 using QuickListColor = EvbeFen.Android.QuickListColor;
 
 [Activity(Label = "Colours")]
-internal class ColourListActivity4 : PresenterActivity
+internal class MarkButtonColourListActivity : PresenterActivity
 {
     private int selectedIndex;
     private ListView listView;

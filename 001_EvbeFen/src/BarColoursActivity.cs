@@ -15,7 +15,7 @@ using EvbeFen.XmlFiles;
 /// every method reads them without a null check.
 /// </summary>
 [Activity(Label = "Colours")]
-class ColoursActivity2 : PresenterActivity
+class BarColoursActivity : PresenterActivity
 {
     ListView listView;
     QuickListAdapter quickListAdapter;

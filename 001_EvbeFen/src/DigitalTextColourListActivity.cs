@@ -7,7 +7,7 @@ using Android.Widget;
 using EvbeFen.Android;
 
 [Activity(Label = "Colours")]
-internal class ColourListActivity2 : PresenterActivity
+internal class DigitalTextColourListActivity : PresenterActivity
 {
 	private ListView		dashColorList;
 	private QuickListAdapter listAdapter;
@@ -37,7 +37,7 @@ internal class ColourListActivity2 : PresenterActivity
 
 		SetContentView (Resource.Layout.LiveDashboardColors);
 		
-		ColourListActivity2 activity = this;
+		DigitalTextColourListActivity activity = this;
 		Toolbar toolbar = FindViewById<Toolbar>(Resource.Id.myToolbar);
 		activity.SetActionBar (toolbar);
 

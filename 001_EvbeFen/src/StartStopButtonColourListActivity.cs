@@ -10,7 +10,7 @@ using EvbeFen.XmlFiles;
 using System;
 
 [Activity(Label = "Colours")]
-internal class ColourListActivity5 : PresenterActivity
+internal class StartStopButtonColourListActivity : PresenterActivity
 {
 	private ListView m_lvColours;
 	private QuickListAdapter _ColourAdapter;
