@@ -370,7 +370,7 @@ internal partial class DashboardController : LocationLoggerBase<BlockWriter>, ID
 
     private void OpenProfileEditor()
     {
-        var editorMenu = new SettingsScreen3 { Settings = this.Dashboard, CurrentProfile = this.DashboardName };
+        var editorMenu = new DashboardSettingsScreen { Settings = this.Dashboard, CurrentProfile = this.DashboardName };
 
         NavigationController.PushViewController(editorMenu, true);
         this.needsSettingsRestore = true;

@@ -72,7 +72,7 @@ class QuickListController2 : BluetoothDeviceActivity
 	/// </summary>
 	void display (string data)
 	{
-		var settingsScreen = new SettingsScreen2 { SelectedName = data };
+		var settingsScreen = new InterfaceSettingsScreen { SelectedName = data };
 		NavigationController.PushViewController (settingsScreen, true);
 	}
 }

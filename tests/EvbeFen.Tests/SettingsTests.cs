@@ -279,7 +279,7 @@ public class SettingsTests
         FinishAll();
     }
 
-    // Generation A's Bluetooth name (SettingsScreen2.OnInterfaceNameChanged): the interface's stored passcode follows it
+    // Generation A's Bluetooth name (InterfaceSettingsScreen.OnInterfaceNameChanged): the interface's stored passcode follows it
     // to its new name, and an older entry under that name gives way.
     [Fact]
     public void ARenamedInterfaceKeepsItsPasscodeUnderItsNewName()

@@ -6,7 +6,7 @@ using EvbeFen.Android.Viewtiful;
 /// Settings screen for one dashboard file; Settings must be set before the view loads, since the
 /// list reads and writes Settings.Logging directly.
 /// </summary>
-class SettingsScreen3 : HudViewControllerBase
+class DashboardSettingsScreen : HudViewControllerBase
 {
 	protected override int LayoutId
 	{

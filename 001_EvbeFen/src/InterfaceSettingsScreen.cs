@@ -6,7 +6,7 @@ using Android.Widget;
 using EvbeFen.Android;
 using EvbeFen.Android.Viewtiful;
 
-class SettingsScreen2 : ScreenBase
+class InterfaceSettingsScreen : ScreenBase
 {
 	protected override int LayoutId
 	{
