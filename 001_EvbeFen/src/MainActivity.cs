@@ -335,7 +335,7 @@ class MainActivity : PresenterActivity
 				// The extended block needs the second launch control screen; other blocks use the
 				// first.
 				if (LoggingPreferencesManager.Instance.ActiveRecord.Block.IsExtended)
-					OpenFeatureActivity(key, typeof(LaunchControlActivity2));
+					OpenFeatureActivity(key, typeof(ExtendedLaunchControlActivity));
 				else
 					OpenFeatureActivity(key, typeof(LaunchControlActivity));
 			}

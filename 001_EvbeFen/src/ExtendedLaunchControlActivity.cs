@@ -7,7 +7,7 @@ using Android.Widget;
 /// Activity to control launch modes
 /// </summary>
 [Activity(Label = "Launch Control")]
-class LaunchControlActivity2 : PresenterActivity
+class ExtendedLaunchControlActivity : PresenterActivity
 {
     /// <summary>
     /// Triggerpoint input data
