@@ -16,7 +16,7 @@ class FlashFileActivity : PresenterActivity
 {
     protected override Type PresenterType => typeof(FlashFileScreen);
 
-    private class FlashFileScreen : FlashActivity2<FlashFileActivity>
+    private class FlashFileScreen : FileSharingHostBase<FlashFileActivity>
     {
         private QuickListAdapter adapter;
 

@@ -16,7 +16,7 @@ internal class MyFilesActivity : PresenterActivity
 {
     protected override Type PresenterType => typeof(MyFilesFragment);
 
-    class MyFilesFragment : FlashActivity2<MyFilesActivity>
+    class MyFilesFragment : FileSharingHostBase<MyFilesActivity>
     {
         const int delete_id = 0;
         const int share_id = 1;
@@ -234,13 +234,13 @@ internal class MyFilesActivity : PresenterActivity
             switch (item.Source.Source)
             {
                 case ProcessingStep.Step0:
-                    targetActivity = typeof(DataLogActivity2);
+                    targetActivity = typeof(DataLogFileActivity);
                     break;
                 case ProcessingStep.Step1:
                     targetActivity = typeof(PerformanceResultsActivity);
                     break;
                 case ProcessingStep.Step2:
-                    targetActivity = typeof(DtcActivity2);
+                    targetActivity = typeof(DtcFileActivity);
                     break;
                 case ProcessingStep.Step3:
                     targetActivity = typeof(FlashFileActivity);

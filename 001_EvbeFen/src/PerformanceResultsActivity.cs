@@ -24,7 +24,7 @@ internal class PerformanceResultsActivity : PresenterActivity
         get { return typeof(PerformanceResultsView); }
     }
 
-    private class PerformanceResultsView : FlashActivity2<PerformanceResultsActivity>
+    private class PerformanceResultsView : FileSharingHostBase<PerformanceResultsActivity>
     {
         XmlPerfFile _xml;
 

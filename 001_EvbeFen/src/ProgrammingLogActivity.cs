@@ -18,7 +18,7 @@ internal class ProgrammingLogActivity : PresenterActivity
 {
 	protected override System.Type PresenterType => typeof(ProgrammingLogScreen);
 
-	private class ProgrammingLogScreen : FlashActivity2<ProgrammingLogActivity>
+	private class ProgrammingLogScreen : FileSharingHostBase<ProgrammingLogActivity>
 	{
 		QuickListAdapter m_adapter;
 

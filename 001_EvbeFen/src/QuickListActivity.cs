@@ -161,7 +161,7 @@ class QuickListActivity : PresenterActivity
 
     private void HandleFlashFileSelected(EcuDefinition selectedFile)
     {
-        Intent intent = new Intent(this, typeof(FlashFileActivity2));
+        Intent intent = new Intent(this, typeof(FlashFileListActivity));
         intent.PutExtra("param.flashType", (int)selectedFile.EcuType);
         StartActivityOnce(intent);
     }

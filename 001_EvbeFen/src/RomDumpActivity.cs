@@ -20,7 +20,7 @@ class RomDumpActivity : PresenterActivity
         get { return typeof(DumpScreen); }
     }
 
-    class DumpScreen : FlashActivity2<RomDumpActivity>
+    class DumpScreen : FileSharingHostBase<RomDumpActivity>
     {
         QuickListAdapter _listAdapter;
         ListView _logView;

@@ -18,7 +18,7 @@ using Android.Text.Style;
 /// fields are what carry state across activity recreation.
 /// </summary>
 [Activity(Label="Flash files")]
-class FlashFileActivity2 : PresenterActivity
+class FlashFileListActivity : PresenterActivity
 {
     protected override Type PresenterType
     {
@@ -32,7 +32,7 @@ class FlashFileActivity2 : PresenterActivity
     /// Syncs tuning files from the cloud when an access token exists, then lists the files matching
     /// the selected ECU. A row tap starts flashing and the row's detail button opens file details.
     /// </summary>
-    private class FlashFileScreen : ActivityHostBase<FlashFileActivity2>
+    private class FlashFileScreen : ActivityHostBase<FlashFileListActivity>
     {
         //
         // Constants

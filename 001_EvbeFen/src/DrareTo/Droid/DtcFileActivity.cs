@@ -15,9 +15,9 @@ using EvbeFen.Android;
 namespace DrareTo.Droid
 {
     [Activity(Label = "DTCs")]
-    class DtcActivity2 : PresenterActivity
+    class DtcFileActivity : PresenterActivity
     {
-        public DtcActivity2()
+        public DtcFileActivity()
         {
         }
 
@@ -29,7 +29,7 @@ namespace DrareTo.Droid
             }
         }
 
-        private class DtcScreen : FlashActivity2<DtcActivity2>
+        private class DtcScreen : FileSharingHostBase<DtcFileActivity>
         {
             XmlDtcsFile dtcsFile;
             QuickListAdapter adapter;

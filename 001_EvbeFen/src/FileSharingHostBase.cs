@@ -15,7 +15,7 @@ using Android.Widget;
 /// Base for screens that share tune or log files or upload them to the cloud with a comment; an
 /// upload that fails for authorization is retried after the login screen returns.
 /// </summary>
-internal abstract class FlashActivity2<T> : ActivityHostBase<T> where T : PresenterActivity
+internal abstract class FileSharingHostBase<T> : ActivityHostBase<T> where T : PresenterActivity
 {
     private const int RequestUploadFlashFile = 10000;
     /// <summary>

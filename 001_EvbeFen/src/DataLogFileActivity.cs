@@ -10,12 +10,12 @@ using Android.Widget;
 using EvbeFen.Android;
 
 [Activity(Label = "Data Log")]
-class DataLogActivity2 : PresenterActivity
+class DataLogFileActivity : PresenterActivity
 {
     // Required override to implement.
     override protected Type PresenterType { get { return typeof(DataLogFragment); } }
 
-    private class DataLogFragment : FlashActivity2<DataLogActivity2>
+    private class DataLogFragment : FileSharingHostBase<DataLogFileActivity>
     {
         private const string CommentKey = "Comment";
 
