@@ -409,7 +409,7 @@ internal class MainViewController : HudViewControllerBase
 		} else if (key == StringTable.GetString(110373)) {
 			OpenScreen(key, new ActionScreen(), null);
 		} else if (key == StringTable.GetString(110586)) {
-			OpenScreen(key, new PollingScreen2(), null);
+			OpenScreen(key, new DeviceSetupScreen(), null);
 		} else if (key == StringTable.GetString(110098)) {
 			// Vehicles that require selection get a menu dialog. Picking an entry reloads this
 			// screen with the chosen id instead of opening the product list.

@@ -53,7 +53,7 @@ internal class SharedPortSession : BaseService
     {
     }
 
-    // The device setup screen's command and failure check (PollingScreen2); what they send is not in the code.
+    // The device setup screen's command and failure check (DeviceSetupScreen); what they send is not in the code.
     public System.Threading.Tasks.Task SendCommandAsync() => throw new NotSupportedException();
     public System.Threading.Tasks.Task<bool> HasFailedAsync() => throw new NotSupportedException();
 }

@@ -8,7 +8,7 @@ using EvbeFen.Android.Viewtiful;
 /// <summary>
 /// Activity that allows to setup the connected device
 /// </summary>
-internal class PollingScreen2 : HudViewControllerBase
+internal class DeviceSetupScreen : HudViewControllerBase
 {
     /// <summary>
     /// Layout id for this acticity

@@ -6,7 +6,7 @@ using System.Net.Sockets;
 using RestSharp;
 
 // TCP/IP
-internal class SocketClient2 : Transport2
+internal class TcpSocketConnection : Transport2
 {
     /// <summary>
     /// True only once Open has finished; a peer closing its end does not clear the client.
@@ -26,7 +26,7 @@ internal class SocketClient2 : Transport2
 
     public override event EventHandler<DataReceivedEventArgs> DataReceived;
 
-    public SocketClient2(string host, int port)
+    public TcpSocketConnection(string host, int port)
     {
         if (host == null) throw new ArgumentNullException(StringTable.GetString(42676));
         // Accepts any port from 0 to 65535 inclusive.
