@@ -1,5 +1,5 @@
 // Stand-in of Android.Content.Res.Resources: the app's resources, read from the Resources folder beside the
-// program (001_EvbeFen/Resources, copied to the output) and named by the constants of the app's Resource class.
+// program (EvbeFen/Resources, copied to the output) and named by the constants of the app's Resource class.
 using System;
 using System.Collections.Generic;
 using System.IO;
