@@ -412,7 +412,10 @@ internal class DiagnosticRequestHandler : EcuProtocol
                     // the identifier.
                     if (request.Length == 4)
                     {
-                        this.dynamicDefinitions.Remove(identifier);
+                        lock (this.dynamicDefinitions)
+                        {
+                            this.dynamicDefinitions.Remove(identifier);
+                        }
                         SendPayload(request, ArrayExtensions.Slice(request, 1, 3));
                     }
                     else
@@ -443,21 +446,26 @@ internal class DiagnosticRequestHandler : EcuProtocol
                             });
                         }
                         DiagnosticRequestHandler.DataRecordSet value;
-                        if (!this.dynamicDefinitions.TryGetValue(identifier, out value))
+                        // The periodic transmission thread reads the definitions, so every use
+                        // of the dictionary holds its lock.
+                        lock (this.dynamicDefinitions)
                         {
-                            this.dynamicDefinitions.Add(identifier, new DiagnosticRequestHandler.DataRecordSet
+                            if (!this.dynamicDefinitions.TryGetValue(identifier, out value))
                             {
-                                Records = list.ToArray()
-                            });
-                        }
-                        else
-                        {
-                            // A second definition for the same identifier appends its records
-                            // after the existing ones instead of replacing them. DataRecordSet is
-                            // a struct, so the updated copy has to be stored back into the
-                            // dictionary.
-                            value.Records = value.Records.Concat(list).ToArray();
-                            this.dynamicDefinitions[identifier] = value;
+                                this.dynamicDefinitions.Add(identifier, new DiagnosticRequestHandler.DataRecordSet
+                                {
+                                    Records = list.ToArray()
+                                });
+                            }
+                            else
+                            {
+                                // A second definition for the same identifier appends its records
+                                // after the existing ones instead of replacing them. DataRecordSet is
+                                // a struct, so the updated copy has to be stored back into the
+                                // dictionary.
+                                value.Records = value.Records.Concat(list).ToArray();
+                                this.dynamicDefinitions[identifier] = value;
+                            }
                         }
                         SendPayload(request, new byte[0]);
                         break;
@@ -489,9 +497,12 @@ internal class DiagnosticRequestHandler : EcuProtocol
     private byte[] ReadDynamicIdentifier(ushort identifier)
     {
         DiagnosticRequestHandler.DataRecordSet recordSet;
-        if (!this.dynamicDefinitions.TryGetValue(identifier, out recordSet))
+        lock (this.dynamicDefinitions)
         {
-            return null;
+            if (!this.dynamicDefinitions.TryGetValue(identifier, out recordSet))
+            {
+                return null;
+            }
         }
         System.Collections.Generic.List<byte> list = new System.Collections.Generic.List<byte>();
         DiagnosticRequestHandler.DataRecord[] records = recordSet.Records;
