@@ -127,12 +127,12 @@ OptionsActivity : PresenterActivity
 
             if (what == "gauges")
             {
-                OpenColourSettings();
+                OpenBackgroundImage();
             }
 
             else if (what == "colours")
             {
-                OpenBackgroundImage();
+                OpenColourSettings();
             }
         }
     }

@@ -107,6 +107,25 @@ public class LoggingScreensTests
         FinishAll();
     }
 
+    // The dashboard's options (as the live dashboard opens them): Colours opens the colour settings, Gauges the background image.
+    [Fact]
+    public void DashboardOptionsColoursOpensTheColourSettingsAndGaugesTheBackgroundImage()
+    {
+        var app = Start();
+        string dir = DashboardFileStore.CreateDashboard(411, 731, 30, "Options " + Guid.NewGuid().ToString("N"), XmlDashboardOrientation.Portrait, EcuProfile.GetNames()[0], new LogParam[0]);
+        OptionsActivity.Dashboard = DashboardFileStore.LoadDashboardFile(dir);
+        OptionsActivity.DashboardFileName = dir;
+        var options = Open(app, typeof(OptionsActivity));
+        var list = options.FindViewById<ListView>(Resource.Id.optionsListView);
+        Pick(list, Rows(list).IndexOf("Colours"));
+        Assert.IsType<ColourSettingsActivity>(ActivityThread.Current.Top).OnBackPressed();
+        RunLoop();
+        Pick(list, Rows(list).IndexOf("Gauges"));
+        Assert.IsType<BackgroundImageActivity>(ActivityThread.Current.Top);
+        FinishAll();
+        DashboardFileStore.DeleteDirectory(dir);
+    }
+
     // The chart editor hands its chart to the channel list (as ChartWidgetConfigActivity does): a channel added and saved joins it.
     [Fact]
     public void AChannelAddedToAChartAndSavedIsKept()
