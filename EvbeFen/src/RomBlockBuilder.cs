@@ -73,10 +73,10 @@ internal abstract class RomBlockBuilder : LogReaderBase
         base.AttachToConnection();
 
         // The order matters. The sizes must be known before requests are mapped, and
-        // BuildRequestMap sets up the dynamic identifiers before ClearDynamicIdentifiers runs.
+        // ClearDynamicIdentifiers runs before BuildRequestMap sets up the dynamic identifiers.
         ReadParameterSizes();
-        BuildRequestMap();
         ClearDynamicIdentifiers();
+        BuildRequestMap();
     }
 
     /// <summary>

@@ -650,6 +650,55 @@ public class LoggingOverAdapterTests
         }
     }
 
+    // A reader of dynamically defined identifiers (RomBlockBuilder) defines F300 from the engine speed's DID on
+    // attaching, and its request reads the value through it.
+    class DynamicIdReader : RomBlockBuilder
+    {
+        public DynamicIdReader(Message message) : base(message) { }
+        public override string[] AllowedReadMethods => new[] { ErrorMessages.Message514 };
+        protected override ushort FirstAddress => 0xF300;
+        protected override ushort LastAddress => 0xF301;
+        protected override int MaxOffset => 8;
+        protected override int PageSize => 8;
+        protected override int BlockSize => 8;
+        protected override int ChunkLength => 1;
+        protected override int ChunkParamCount => 1;
+        protected override bool HasChecksum => false;
+    }
+
+    [Fact]
+    public void DynamicIdentifierDefinedOnAttachingReadsTheEngineSpeed()
+    {
+        var channel = Connect();
+        try
+        {
+            channel.EndSession();
+            var engine = new EngineA();
+            var stream = new SlotStore(channel, engine.BaseAddress, engine.GetAddressRange(ReadContext.Logging));
+            var reader = new DynamicIdReader(new Message(engine, stream));
+            var rpm = new Measurement();
+            reader.AddLogParam(new AnalogLogParam { ReadMethod = ErrorMessages.Message514, ReadAddress = 0x03F40C, DataType = DataType.UInt16,
+                Scaling = new AnalogScaling { Multiplier = 0.25f } }, rpm);
+            stream.Connect();
+            try
+            {
+                reader.AttachToConnection();
+                var requests = reader.BuildRequests();
+                Assert.Equal(new byte[] { 0xF3, 0x00 }, requests.Single().Data);
+                reader.ParseResponses(new[] { stream.Exchange(requests[0]) }, 0, 1);
+                Assert.InRange(rpm.Value, 800, 3200);
+            }
+            finally
+            {
+                stream.Disconnect();
+            }
+        }
+        finally
+        {
+            channel.StartSession();
+        }
+    }
+
     [Fact]
     public void GenerationALoggerWritesTheChosenParameterToItsCsv()
     {
