@@ -40,7 +40,7 @@ internal class AddressedFrameReader : LogReaderBase
             int dataSize = logParam.DataSize;
             // Values at the same address share the first request built for it. Its size comes from
             // the first such value.
-            int requestIndex = FindRequest(list, readAddress);
+            int requestIndex = FindRequest(i, readAddress);
             if (requestIndex == -1)
             {
                 requestIndex = list.Count;
@@ -83,16 +83,15 @@ internal class AddressedFrameReader : LogReaderBase
         return new Request(35, frame);
     }
 
-    private int FindRequest(List<Request> requests, uint address)
+    private int FindRequest(int count, uint address)
     {
-        for (int i = 0; i < requests.Count; i++)
+        for (int i = 0; i < count; i++)
         {
-            Request request = requests[i];
-            // Reads the first four payload bytes as big-endian and compares them with the full
-            // address.
-            if (EndianBitConverter.ToUInt32(request.Data, Endian.Big, 0) == address)
+            // Compares the full address with those of the values before this one, whose requests
+            // are already built (the payload also holds the size, laid out by BuildFrame).
+            if (LogParams[i].ReadAddress == address)
             {
-                return i;
+                return requestIndices[i];
             }
         }
         return -1;

@@ -650,6 +650,20 @@ public class LoggingOverAdapterTests
         }
     }
 
+    // Values read by a 3-byte address and a size (AddressedFrameReader): two at one address share its request, and one
+    // whose address reads like another's address and size (0x001004 beside 0x000010, 4 bytes) gets its own.
+    [Fact]
+    public void AddressedReadsShareARequestOnlyForTheSameAddress()
+    {
+        AnalogLogParam Value(uint address, DataType type) =>
+            new AnalogLogParam { ReadMethod = ErrorMessages.Message515, ReadAddress = address, DataType = type, Scaling = new AnalogScaling() };
+        var reader = new AddressedFrameReader(new Message(new EngineA(), null));
+        foreach (var value in new[] { Value(0x1000, DataType.UInt16), Value(0x1000, DataType.UInt16), Value(0x10, DataType.UInt32), Value(0x1004, DataType.UInt16) })
+            reader.AddLogParam(value, new Measurement());
+        Assert.Equal(new[] { new byte[] { 0x00, 0x10, 0x00, 2 }, new byte[] { 0x00, 0x00, 0x10, 4 }, new byte[] { 0x00, 0x10, 0x04, 2 } },
+            reader.BuildRequests().Select(r => r.Data));
+    }
+
     // A reader of dynamically defined identifiers (RomBlockBuilder) defines F300 from the engine speed's DID on
     // attaching, and its request reads the value through it.
     class DynamicIdReader : RomBlockBuilder
