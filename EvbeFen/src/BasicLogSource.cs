@@ -30,7 +30,7 @@ internal class BasicLogSource : LogSource
             int size = logParam.DataSize;
             // A parameter reuses an existing request when FindRequest matches its address;
             // otherwise it gets a new one.
-            int index = FindRequest(list, address);
+            int index = FindRequest(i, address);
             if (index == -1)
             {
                 index = list.Count;
@@ -72,14 +72,15 @@ internal class BasicLogSource : LogSource
         return new Request(35, array);
     }
 
-    private int FindRequest(List<Request> requests, uint address)
+    private int FindRequest(int count, uint address)
     {
-        for (int i = 0; i < requests.Count; i++)
+        for (int i = 0; i < count; i++)
         {
-            // Reads the first four data bytes as a big-endian value.
-            if (EndianConverter.ReadUInt32Alt(requests[i].Data, Endian.Big, 0) == address)
+            // Compares the full address with those of the parameters before this one, whose
+            // requests are already built (the data also holds the size, laid out by BuildFrame).
+            if (Params[i].ReadAddress == address)
             {
-                return i;
+                return frameIndices[i];
             }
         }
         return -1;

@@ -650,18 +650,23 @@ public class LoggingOverAdapterTests
         }
     }
 
-    // Values read by a 3-byte address and a size (AddressedFrameReader): two at one address share its request, and one
-    // whose address reads like another's address and size (0x001004 beside 0x000010, 4 bytes) gets its own.
+    // Values read by a 3-byte address and a size, in both generations' readers: two at one address share its request,
+    // and one whose address reads like another's address and size (0x001004 beside 0x000010, 4 bytes) gets its own.
     [Fact]
     public void AddressedReadsShareARequestOnlyForTheSameAddress()
     {
-        AnalogLogParam Value(uint address, DataType type) =>
-            new AnalogLogParam { ReadMethod = ErrorMessages.Message515, ReadAddress = address, DataType = type, Scaling = new AnalogScaling() };
-        var reader = new AddressedFrameReader(new Message(new EngineA(), null));
-        foreach (var value in new[] { Value(0x1000, DataType.UInt16), Value(0x1000, DataType.UInt16), Value(0x10, DataType.UInt32), Value(0x1004, DataType.UInt16) })
-            reader.AddLogParam(value, new Measurement());
-        Assert.Equal(new[] { new byte[] { 0x00, 0x10, 0x00, 2 }, new byte[] { 0x00, 0x00, 0x10, 4 }, new byte[] { 0x00, 0x10, 0x04, 2 } },
-            reader.BuildRequests().Select(r => r.Data));
+        AnalogLogParam Value(string method, uint address, DataType type) =>
+            new AnalogLogParam { ReadMethod = method, ReadAddress = address, DataType = type, Scaling = new AnalogScaling() };
+        var readerA = new AddressedFrameReader(new Message(new EngineA(), null));
+        var readerB = new BasicLogSource(new Session(new Engine(), null));
+        foreach (var (address, type) in new[] { (0x1000u, DataType.UInt16), (0x1000u, DataType.UInt16), (0x10u, DataType.UInt32), (0x1004u, DataType.UInt16) })
+        {
+            readerA.AddLogParam(Value(ErrorMessages.Message515, address, type), new Measurement());
+            readerB.AddValue(Value(ParameterNames.NameFor515, address, type), new Reading());
+        }
+        foreach (var requests in new[] { readerA.BuildRequests(), readerB.BuildRequests() })
+            Assert.Equal(new[] { new byte[] { 0x00, 0x10, 0x00, 2 }, new byte[] { 0x00, 0x00, 0x10, 4 }, new byte[] { 0x00, 0x10, 0x04, 2 } },
+                requests.Select(r => r.Data));
     }
 
     // A reader of dynamically defined identifiers (RomBlockBuilder) defines F300 from the engine speed's DID on
