@@ -73,13 +73,12 @@ internal class SegmentStore
         try {
             if( hasMinCategory ) {
                 this.connection.IsTimerExpired( minCategory );
+                // Set as soon as IsTimerExpired returns, so a failing SetChannel still stops the timer.
+                this.timerStarted = true;
                 // A Limit of zero leaves the channel as it is.
                 if( this.Limit != 0 ) {
                     this.connection.SetChannel( this.Limit );
                 }
-
-                // Set only after IsTimerExpired and SetChannel both return.
-                this.timerStarted = true;
             }
 
             if( hasMaxCategory ) {
