@@ -58,9 +58,10 @@ internal class ChangeBatch
             if (hasTimer)
             {
                 session.IsSupported(timer);
+                // Set before the channel, so a failing SetBaudRate still stops the timer.
+                timerStarted = true;
                 if (Generation != 0)
                     session.SetBaudRate(Generation);
-                timerStarted = true;
             }
 
             if (hasLock)

@@ -359,20 +359,24 @@ public class LoggingOverAdapterTests
         }
     }
 
-    // Generation B's segment store starts the adapter's channel for the engine; when setting the channel then fails
-    // (the adapter takes 0 to 1000), the failed start stops the channel again.
+    // Both generations' logging batches (SegmentStore, ChangeBatch) start the adapter's channel for the engine; when
+    // setting the channel then fails (the adapter takes 0 to 1000), the failed start stops the channel again.
     [Fact]
-    public void SegmentStoreWhoseChannelSettingFailsStopsTheChannelItStarted()
+    public void LoggingBatchWhoseChannelSettingFailsStopsTheChannelItStarted()
     {
         var channel = Connect();
         try
         {
             channel.EndSession();
             var engine = new Engine();
-            var store = new SegmentStore(channel) { Limit = 2000 };
-            store.Segments.Add(new Segment2(engine.MaxBufferSize, engine.MemoryLayout, new[] { new Request(0x22, new byte[] { 0xF4, 0x0C }) }));
-            Assert.Throws<System.ArgumentOutOfRangeException>(store.Begin);
-            Assert.False(channel.IsReady);
+            var segment = new Segment2(engine.MaxBufferSize, engine.MemoryLayout, new[] { new Request(0x22, new byte[] { 0xF4, 0x0C }) });
+            var starts = new System.Action[] { new SegmentStore(channel) { Limit = 2000, Segments = { segment } }.Begin,
+                new ChangeBatch(channel) { Generation = 2000, Entries = { segment } }.CommitChanges };
+            foreach (var start in starts)
+            {
+                Assert.Throws<System.ArgumentOutOfRangeException>(start);
+                Assert.False(channel.IsReady);
+            }
         }
         finally
         {
