@@ -79,6 +79,17 @@ class FuelPumpMainActivity : PresenterActivity
             }
         }
 
+        protected override void OnDestroyed()
+        {
+            // Every create subscribes again, so every destroy unsubscribes.
+            if (Reporter != null)
+            {
+                Reporter.StatusChanged -= OnStatusChanged;
+                Reporter.ErrorRaised -= OnErrorRaised;
+            }
+            base.OnDestroyed();
+        }
+
         void OnUnknownSourceClick(object sender, EventArgs e)
         {
             SelectDataSource(DataSource.Unknown);

@@ -96,6 +96,44 @@ public class VehicleToolTests
             channel.StartSession();
         }
     }
+
+    // The fuel pump tool's main screen on the device the hub leaves, turned (re-created) and closed: an error the
+    // device reports afterwards reaches no closed screen.
+    [Fact]
+    public void FuelPumpMainScreenClosedTakesNoMoreDeviceErrors()
+    {
+        Android.OS.Looper.PrepareMainLooper();
+        if (Android.App.ActivityThread.Current.Application is not MainApplication)
+            Android.App.ActivityThread.Current.Bind(new MainApplication(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer));
+        var app = Android.App.ActivityThread.Current.Application;
+        LoggingPreferencesManager.Instance.Settings.IsFirstRun = false;
+        EcuConnectStartTests.Launch(app);
+        var channel = new SecureChannel(new BluetoothSerialConnection(AdapterTests.AdapterName()));
+        channel.Initialize();
+        var device = typeof(LoggingPreferencesManager).BaseType.GetProperty("Device");
+        try
+        {
+            channel.EndSession();
+            var pump = new StatusReporter(channel, new ExtendedProfile());
+            device.SetValue(LoggingPreferencesManager.Instance, pump);
+            app.StartActivity(new Android.Content.Intent(app, typeof(FuelPumpMainActivity)));
+            EcuConnectStartTests.RunLoop();
+            Android.App.ActivityThread.Current.Top.Recreate();
+            EcuConnectStartTests.RunLoop();
+            var screen = Assert.IsType<FuelPumpMainActivity>(Android.App.ActivityThread.Current.Top);
+            screen.Finish();
+            EcuConnectStartTests.RunLoop();
+            typeof(QueuedWorker).GetMethod("RaiseError", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(pump, new object[] { "no reply" });
+            EcuConnectStartTests.RunLoop();
+            Assert.IsType<EcuConnectActivity>(Android.App.ActivityThread.Current.Top);
+        }
+        finally
+        {
+            device.SetValue(LoggingPreferencesManager.Instance, null);
+            EcuConnectStartTests.FinishAll();
+            channel.StartSession();
+        }
+    }
 }
 
 public class TractionControlTests
