@@ -61,6 +61,17 @@ class FuelPumpSettingsActivity : PresenterActivity
             }
         }
 
+        protected override void OnDestroyed()
+        {
+            // Every create subscribes again, so every destroy unsubscribes.
+            if (Monitor != null)
+            {
+                Monitor.ValueChanged -= OnValueChanged;
+                Monitor.ErrorRaised -= OnErrorRaised;
+            }
+            base.OnDestroyed();
+        }
+
         void OnSinglePollClick(object sender, EventArgs e)
         {
             SelectPollMode(PollMode.Single);

@@ -97,10 +97,12 @@ public class VehicleToolTests
         }
     }
 
-    // The fuel pump tool's main screen on the device the hub leaves, turned (re-created) and closed: an error the
+    // The fuel pump tool's screens on the device the hub leaves, turned (re-created) and closed: an error the
     // device reports afterwards reaches no closed screen.
-    [Fact]
-    public void FuelPumpMainScreenClosedTakesNoMoreDeviceErrors()
+    [Theory]
+    [InlineData(typeof(FuelPumpMainActivity))]
+    [InlineData(typeof(FuelPumpSettingsActivity))]
+    public void FuelPumpScreenClosedTakesNoMoreDeviceErrors(Type screenType)
     {
         Android.OS.Looper.PrepareMainLooper();
         if (Android.App.ActivityThread.Current.Application is not MainApplication)
@@ -114,13 +116,14 @@ public class VehicleToolTests
         try
         {
             channel.EndSession();
-            var pump = new StatusReporter(channel, new ExtendedProfile());
+            var pump = new ValueMonitor(channel, new ExtendedProfile());
             device.SetValue(LoggingPreferencesManager.Instance, pump);
-            app.StartActivity(new Android.Content.Intent(app, typeof(FuelPumpMainActivity)));
+            app.StartActivity(new Android.Content.Intent(app, screenType));
             EcuConnectStartTests.RunLoop();
             Android.App.ActivityThread.Current.Top.Recreate();
             EcuConnectStartTests.RunLoop();
-            var screen = Assert.IsType<FuelPumpMainActivity>(Android.App.ActivityThread.Current.Top);
+            var screen = Android.App.ActivityThread.Current.Top;
+            Assert.IsType(screenType, screen);
             screen.Finish();
             EcuConnectStartTests.RunLoop();
             typeof(QueuedWorker).GetMethod("RaiseError", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(pump, new object[] { "no reply" });
