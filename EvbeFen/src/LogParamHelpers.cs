@@ -278,7 +278,7 @@ internal static class LogParamHelpers
         // that reaches this point needs a non-null unit string.
         if (displayUnitString.EndsWith("RPM", StringComparison.OrdinalIgnoreCase))
         {
-            return new Estimate(0f, 100f, 20f);
+            return new Estimate(0f, 8000f, 1200f);
         }
         if (displayUnitString.Equals("mph", StringComparison.OrdinalIgnoreCase))
         {
@@ -286,7 +286,7 @@ internal static class LogParamHelpers
         }
         if (displayUnitString.Equals("kPa", StringComparison.OrdinalIgnoreCase))
         {
-            return new Estimate(0f, 8000f, 1200f);
+            return new Estimate(0f, 100f, 20f);
         }
         if (displayUnitString.Equals("PSI", StringComparison.OrdinalIgnoreCase))
         {

@@ -904,6 +904,19 @@ public class LoggingOverAdapterTests
         ReleaseLiveScreen(editor);
     }
 
+    // Generation A's bar editor (as the dashboard opens it on a bar of its page, the vehicle loaded): a bar of the engine
+    // speed with no limits of its own is previewed on the engine speed's range.
+    [Fact]
+    public void GenerationABarEditorPreviewsTheEngineSpeedOnAnEngineSpeedRange()
+    {
+        var bar = new DashboardBarInstrument { ParamRef = new XmlLogParamRef { Name = "Rpm", DisplayUnitString = "rpm", ReadMethod = ErrorMessages.Message514 } };
+        var editor = new BarWidgetSettingsController { Scheme = new DashboardFile().Colors, Model = bar };
+        PushLiveScreen(editor, (link, vehicle) => null, null);
+        var preview = ViewsOf(editor.View).OfType<DrareTo.DashboardBarWidgetView>().Single();
+        Assert.Equal((0f, 8000f), (preview.Min, preview.Max));
+        ReleaseLiveScreen(editor);
+    }
+
     // Generation A's channel list: a channel added there and saved with Done in its editor stays in the chart and its list.
     [Fact]
     public void GenerationAChannelAddedToAChartAndSavedIsKept()
