@@ -67,15 +67,15 @@ internal class LoggingEcuSession : IEcuSession
     /// <summary>
     /// Callers must check IsLogging first, because writer is null before StartLogging and after
     /// StopLogging. The text from the 44960 format, holding the elapsed milliseconds, is written
-    /// without a line break, so it prefixes the next message line.
+    /// without a line break, so it prefixes the message's line.
     /// </summary>
     void Log(string message)
     {
         // Elapsed time comes from the local wall clock read at StartLogging, so a clock change
         // during a session can make the value jump or go negative.
         TimeSpan elapsed = DateTime.Now - startTime;
-        writer.WriteLine(message);
         writer.Write(String.Format(StringTable.GetString(44960), elapsed.TotalMilliseconds));
+        writer.WriteLine(message);
     }
 
     #region Properties

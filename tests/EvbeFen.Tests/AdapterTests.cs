@@ -128,6 +128,36 @@ public class AdapterTests
         }
     }
 
+    // Generation A's traffic log on the interface (wrapped as its start wraps it): each call of a request to the engine
+    // is a line that begins with the time it was made.
+    [Fact]
+    public void GenerationATrafficLogWritesEachCallAfterItsTime()
+    {
+        var connector = new DeviceConnector(new Android.App.Activity(), System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".json"));
+        IEcuSession channel = new SecureChannel(connector.FetchAsync("BT:" + AdapterName()).Result);
+        channel.Reset2();
+        var session = new LoggingEcuSession(channel);
+        var log = new System.IO.MemoryStream();
+        try
+        {
+            session.StartLogging(log, true);
+            var engine = new SlotStore(session, 500000, (ushort)0x7E0, (ushort)0x7E8);
+            engine.Connect();
+            Assert.Equal(FaultCode.Fault0, engine.TryExchange(new Request(0x3E, new byte[1]), out _));
+            engine.Disconnect();
+            session.StopLogging();
+            string[] lines = System.Text.Encoding.UTF8.GetString(log.ToArray()).TrimStart('\uFEFF').Split(Environment.NewLine);
+            Assert.True(lines.Length > 2);
+            Assert.Equal("", lines[^1]);
+            Assert.All(lines[..^1], line => Assert.StartsWith(StringTable.GetString(44960), line));
+        }
+        finally
+        {
+            channel.Start();
+            connector.Flush();
+        }
+    }
+
     // The interface's PIN: connecting, generation A's hub finds none and has one set up (the new one
     // entered twice), sets it on the interface and goes on with it stored; then the passcode settings ask
     // for the old one first, and a wrong one is refused. Three wrong ones in a row lock the interface out,
