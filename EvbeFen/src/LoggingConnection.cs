@@ -72,14 +72,14 @@ internal class LoggingConnection : IEcuConnection
     }
 
     /// <summary>
-    /// Writes the message and then the elapsed milliseconds since BeginLogging. Callers must check
+    /// Writes the elapsed milliseconds since BeginLogging and then the message. Callers must check
     /// IsLogging first, because the writer is null when logging is off.
     /// </summary>
     private void Log(string message)
     {
         TimeSpan timeSpan = DateTime.Now - startTime;
-        writer.WriteLine(message);
         writer.Write(string.Format(ResourceText.GetString(31587), timeSpan.TotalMilliseconds));
+        writer.WriteLine(message);
     }
 
     public string DeviceName

@@ -158,6 +158,33 @@ public class AdapterTests
         }
     }
 
+    // Generation B's traffic log likewise (the connection wrapped as its session wraps it).
+    [Fact]
+    public void GenerationBTrafficLogWritesEachCallAfterItsTime()
+    {
+        var channel = Connect();
+        var connection = new LoggingConnection(channel);
+        var log = new System.IO.MemoryStream();
+        try
+        {
+            channel.EndSession();
+            connection.BeginLogging(log, true);
+            var engine = new ChannelTransport(connection, 4095, 0x7E0, 0x7E8);
+            engine.Connect();
+            Assert.Equal(new[] { "JF1ZD8H61PG000417" }, engine.GetShortStrings());
+            engine.Disconnect();
+            connection.EndLogging();
+            string[] lines = System.Text.Encoding.UTF8.GetString(log.ToArray()).TrimStart('\uFEFF').Split(Environment.NewLine);
+            Assert.True(lines.Length > 2);
+            Assert.Equal("", lines[^1]);
+            Assert.All(lines[..^1], line => Assert.StartsWith(ResourceText.GetString(31587), line));
+        }
+        finally
+        {
+            channel.StartSession();
+        }
+    }
+
     // The interface's PIN: connecting, generation A's hub finds none and has one set up (the new one
     // entered twice), sets it on the interface and goes on with it stored; then the passcode settings ask
     // for the old one first, and a wrong one is refused. Three wrong ones in a row lock the interface out,
