@@ -23,10 +23,6 @@ class MainApplication : Application
 
         LogFile.InitializeLogging();
 
-        // Logging starts before App Center so the attachment callbacks can read log files.
-        AppCenter.Start("{APP_CENTER_APP_SECRET}",
-               typeof(Analytics), typeof(Crashes));
-
         // Attaches the log from the previous run to crash reports, since a crash ends the run
         // before its report is sent; with no log, no attachment is sent.
         Crashes.GetErrorAttachments = (ErrorReport report) =>
@@ -40,6 +36,11 @@ class MainApplication : Application
             ErrorAttachmentLog.AttachmentWithText(text, "EvbeFenLogFile.txt")
             };
         };
+
+        // Logging starts before App Center so the attachment callbacks can read log files, and
+        // the callback is set before it, as App Center sends a pending crash report once started.
+        AppCenter.Start("{APP_CENTER_APP_SECRET}",
+               typeof(Analytics), typeof(Crashes));
 
         AssetLoader.RunAssetTask(this, ResourceText.GetString(849672));
 
