@@ -251,13 +251,11 @@ internal class DeviceListScreen : HudViewControllerBase
 	public override bool OptionsItemSelected(IMenuItem item)
 	{
 		int itemId = item.ItemId;
-		// RequestScan runs before the item id is checked, so it starts for every selected menu
-		// item.
-		this.RequestScan();
 		if (itemId != Resource.Id.menu_scan)
 		{
 			return base.OptionsItemSelected(item);
 		}
+		this.RequestScan();
 		return true;
 	}
 

@@ -185,6 +185,22 @@ public class AdapterTests
         }
     }
 
+    // Generation A's device list opens the scanner (Bluetooth on, as here) from its scan item only: home leaves the list.
+    [Fact]
+    public void GenerationADeviceListOpensNoScannerFromHome()
+    {
+        Looper.PrepareMainLooper();
+        host = new ApplicationHost(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+        ActivityThread.Current.Bind(host);
+        SettingsManager.Instance.Transport = new DeviceConnector(new Android.App.Activity(), System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".json"));
+        var list = new DeviceListScreen();
+        var navigation = Show(list);
+        var menu = new Android.Views.MenuBuilder(host);
+        list.CreateOptionsMenu(menu);
+        list.OptionsItemSelected(menu.Add(0, global::Android.Resource.Id.Home, 0, "home"));
+        Assert.Same(list, navigation.TopViewController);
+    }
+
     // The interface's PIN: connecting, generation A's hub finds none and has one set up (the new one
     // entered twice), sets it on the interface and goes on with it stored; then the passcode settings ask
     // for the old one first, and a wrong one is refused. Three wrong ones in a row lock the interface out,
