@@ -373,21 +373,17 @@ internal abstract class LocationLoggerBase<TController> : HudViewControllerBase 
 
     private bool isListening = false;
 
+    private float accuracy;
+
     /// <summary>
-    /// The status text is refreshed only when the previous position was NaN, meaning the first fix
-    /// after start or after the provider was disabled. Later fixes replace the point without
-    /// redrawing the subtitle.
+    /// The status text shows the fix's position and accuracy, so it is redrawn at every fix.
     /// </summary>
     public void UpdateLocation(Android.Locations.Location location)
     {
-        var isSet = double.IsNaN(CurrentLocation.Latitude);
-
         CurrentLocation = new GeoPoint(location.Latitude, location.Longitude, location.Altitude);
+        accuracy = location.Accuracy;
 
-        if (isSet)
-        {
-            UpdateStatusText();
-        }
+        UpdateStatusText();
     }
 
     public void HandleProviderEnabled()
@@ -458,9 +454,7 @@ internal abstract class LocationLoggerBase<TController> : HudViewControllerBase 
         {
             if (!double.IsNaN(CurrentLocation.Latitude))
             {
-                // The format placeholders are passed to SetSubtitle as they stand; no values are
-                // filled in here.
-                m = "({0})\nACCURACY: {1:0.0}m";
+                m = string.Format("({0}, {1})\nACCURACY: {2:0.0}m", CurrentLocation.Latitude, CurrentLocation.Longitude, accuracy);
                 c = TertiaryColor;
             }
             else

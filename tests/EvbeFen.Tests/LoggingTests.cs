@@ -833,6 +833,33 @@ public class LoggingOverAdapterTests
         }
     }
 
+    // Generation A's live log, GPS coordinates logged, shows the GPS fix's position and accuracy in its GPS status
+    // (the stand-in's GPS, which gives no accuracy, has its fix from EVBEFEN_LOCATION for this case only).
+    [Fact]
+    public void GenerationALiveLogShowsTheGpsFix()
+    {
+        var channel = Connect();
+        var screen = new LogListScreen();
+        System.Environment.SetEnvironmentVariable("EVBEFEN_LOCATION", "51.5,-0.12,30");
+        try
+        {
+            channel.EndSession();
+            Android.App.ActivityThread.Current.Bind(new ApplicationHost(System.IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer));
+            SettingsManager.Instance.Settings.GpsCoordinatesInLogFiles = true;
+            PushLiveScreen(screen, (link, vehicle) => new ZReadings(link, vehicle), channel);
+            var status = screen.View.FindViewById<Android.Widget.TextView>(DrareTo.Resource.Id.status_text);
+            WaitFor(() => status.Text.Contains("51.5"));
+            Assert.Equal("(51.5, -0.12)\nACCURACY: 0.0m", status.Text);
+        }
+        finally
+        {
+            ReleaseLiveScreen(screen);
+            SettingsManager.Instance.Settings.GpsCoordinatesInLogFiles = false;
+            System.Environment.SetEnvironmentVariable("EVBEFEN_LOCATION", null);
+            channel.StartSession();
+        }
+    }
+
     // Generation A's dashboard (a vehicle's dashboard file, as the app keeps it) gauges the engine speed live.
     [Fact]
     public void GenerationADashboardGaugeShowsTheEngineSpeedOfTheVehicle()

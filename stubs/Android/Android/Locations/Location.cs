@@ -8,5 +8,6 @@ namespace Android.Locations
         public double Latitude { get; set; }
         public double Longitude { get; set; }
         public double Altitude { get; set; }
+        public float Accuracy { get; set; }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in of Android.Locations.LocationManager: the stand-in device has no location provider, so no fix comes,
-// unless the setting EVBEFEN_LOCATION="latitude,longitude[,altitude]" gives the GPS provider a fix: it is then
+// unless the setting EVBEFEN_LOCATION="latitude,longitude[,altitude]" (read at each use) gives the GPS provider a fix: it is then
 // enabled and hands that fix to each listener on the main loop, at once and at each requested interval. Its one
 // provider answers to any name, since the app names providers by hidden strings.
 using System;
@@ -12,7 +12,7 @@ namespace Android.Locations
         public const string GpsProvider = "gps";
         public static explicit operator LocationManager(Android.Content.SystemService service) => service.Get(() => new LocationManager());
 
-        static readonly double[] fix = Array.ConvertAll((Environment.GetEnvironmentVariable("EVBEFEN_LOCATION") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries), s => double.Parse(s, CultureInfo.InvariantCulture));
+        static double[] fix => Array.ConvertAll((Environment.GetEnvironmentVariable("EVBEFEN_LOCATION") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries), s => double.Parse(s, CultureInfo.InvariantCulture));
         readonly System.Collections.Generic.List<ILocationListener> listeners = new System.Collections.Generic.List<ILocationListener>();
 
         public bool IsProviderEnabled(string provider) => fix.Length >= 2;
