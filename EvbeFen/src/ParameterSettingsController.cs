@@ -117,7 +117,7 @@ internal class ParameterSettingsController : SettingsPageBase
 			return;
 		}
 
-		if (tag == DrareTo.Locale.GetText (Androidinator.Resource.String.Colours)) {
+		if (tag == DrareTo.Locale.GetText (Androidinator.Resource.String.ViewWidgetColoursAdvice)) {
 			// Scheme supplies the default colours, and the widget's own Colors are passed in as
 			// the custom set to edit.
 			TextInstrumentColorSettingsController viewChoose = new TextInstrumentColorSettingsController();

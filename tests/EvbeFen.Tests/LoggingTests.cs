@@ -944,6 +944,22 @@ public class LoggingOverAdapterTests
         ReleaseLiveScreen(editor);
     }
 
+    // Generation A's text widget editor (the vehicle loaded, its engine speed the widget's parameter): its Colours row opens
+    // the widget's colours.
+    [Fact]
+    public void GenerationATextWidgetEditorOpensItsColours()
+    {
+        var text = new TextInstrument { ParamRef = new EvbeFen.XmlFiles.XmlLogParamRef { Name = "Rpm", DisplayUnitString = "rpm", ReadMethod = ErrorMessages.Message514 } };
+        var editor = new ParameterSettingsController { Scheme = new DashboardFile().Colors, Parameter = text };
+        PushLiveScreen(editor, (link, vehicle) => null, null);
+        var rows = editor.View.FindViewById<Android.Widget.ListView>(DrareTo.Resource.Id.item_list);
+        rows.PerformItemClick(rows.GetChildAt(5), 5, 5);
+        var colours = Assert.IsType<TextInstrumentColorSettingsController>(editor.NavigationController.TopViewController);
+        Assert.Same(text.Colors, colours.CustomColors);
+        editor.NavigationController.PopViewController(false);
+        ReleaseLiveScreen(editor);
+    }
+
     // Generation A's channel list: a channel added there and saved with Done in its editor stays in the chart and its list.
     [Fact]
     public void GenerationAChannelAddedToAChartAndSavedIsKept()
