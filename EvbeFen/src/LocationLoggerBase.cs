@@ -163,6 +163,11 @@ internal abstract class LocationLoggerBase<TController> : HudViewControllerBase 
             permissionRequestCode);
     }
 
+    protected override void PermissionsResultReceived(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+    {
+        HandlePermissionResult(requestCode, permissions, grantResults);
+    }
+
     public void HandlePermissionResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
     {
         if (requestCode == permissionRequestCode)

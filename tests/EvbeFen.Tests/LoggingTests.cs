@@ -781,7 +781,8 @@ public class LoggingOverAdapterTests
 
     // Generation A's hub pushes a screen on the vehicle's session. The hub can't load the vehicle with the placeholders
     // (see README), so the vehicle (its engine logs "Rpm" by default) and the session are set as its load leaves them.
-    static void PushLiveScreen(EvbeFen.Android.Viewtiful.ViewController screen, System.Func<SecureChannel, EcuProvider, BaseService> handler, SecureChannel channel)
+    static void PushLiveScreen(EvbeFen.Android.Viewtiful.ViewController screen, System.Func<SecureChannel, EcuProvider, BaseService> handler, SecureChannel channel,
+        AndroidX.AppCompat.App.AppCompatActivity activity = null)
     {
         Android.OS.Looper.PrepareMainLooper();
         var app = new ApplicationHost(System.IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
@@ -794,7 +795,7 @@ public class LoggingOverAdapterTests
         typeof(SettingsManager).BaseType.GetField("currentVehicle", fields).SetValue(manager, vehicle);
         ((Dictionary<EcuInfo2, LogParam[]>)typeof(SettingsManager).GetField("cachedParams", fields).GetValue(manager))[vehicle.Entries[0]] = new LogParam[] { rpm };
         typeof(SettingsManager).BaseType.GetField("currentSession", fields).SetValue(manager, handler(channel, vehicle));
-        var activity = new AndroidX.AppCompat.App.AppCompatActivity();
+        activity ??= new AndroidX.AppCompat.App.AppCompatActivity();
         activity.SetTheme(app.CurrentTheme.StyleResourceId);
         var navigation = new EvbeFen.Android.Viewtiful.NavigationController(new AboutPage()) { Activity = activity, ApplicationContext = app };
         navigation.InvokeInit();
@@ -833,10 +834,25 @@ public class LoggingOverAdapterTests
         }
     }
 
-    // Generation A's live log, GPS coordinates logged, shows the GPS fix's position and accuracy in its GPS status
-    // (the stand-in's GPS, which gives no accuracy, has its fix from EVBEFEN_LOCATION for this case only).
+    // An activity as generation A's (ViewControllerActivity) hands its screens their permission results, on a device that
+    // has the location permission once it was asked for.
+    class LocationAskedActivity : AndroidX.AppCompat.App.AppCompatActivity
+    {
+        bool asked;
+        public override Android.Content.PM.Permission CheckSelfPermission(string permission)
+            => asked || permission != Android.Manifest.Permission.AccessFineLocation ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied;
+        public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
+        {
+            asked = true;
+            EvbeFen.Android.Viewtiful.ViewController.DeliverPermissionResult(requestCode, permissions, grantResults);
+        }
+    }
+
+    // Generation A's live log, GPS coordinates logged, asks for the location permission and, granted, shows the GPS fix's
+    // position and accuracy in its GPS status (the stand-in's GPS, which gives no accuracy, has its fix from
+    // EVBEFEN_LOCATION for this case only).
     [Fact]
-    public void GenerationALiveLogShowsTheGpsFix()
+    public void GenerationALiveLogShowsTheGpsFixOnceThePermissionIsGranted()
     {
         var channel = Connect();
         var screen = new LogListScreen();
@@ -846,7 +862,7 @@ public class LoggingOverAdapterTests
             channel.EndSession();
             Android.App.ActivityThread.Current.Bind(new ApplicationHost(System.IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer));
             SettingsManager.Instance.Settings.GpsCoordinatesInLogFiles = true;
-            PushLiveScreen(screen, (link, vehicle) => new ZReadings(link, vehicle), channel);
+            PushLiveScreen(screen, (link, vehicle) => new ZReadings(link, vehicle), channel, new LocationAskedActivity());
             var status = screen.View.FindViewById<Android.Widget.TextView>(DrareTo.Resource.Id.status_text);
             WaitFor(() => status.Text.Contains("51.5"));
             Assert.Equal("(51.5, -0.12)\nACCURACY: 0.0m", status.Text);
