@@ -25,12 +25,12 @@ internal partial class ConnectFileService
 	}
 
 	/// <summary>
-	/// Throws when the handle is not connected and the lookup for the current path fails. An
-	/// unloaded connection mode skips every check.
+	/// Throws when the handle is not connected and the lookup for the current path fails. The Idle
+	/// connection mode, which loads no path, skips every check.
 	/// </summary>
 	private void ValidateSession()
 	{
-		if (connectionMode == ConnectionMode.Unloaded)
+		if (connectionMode == ConnectionMode.Idle)
 		{
 			return;
 		}

@@ -60,7 +60,7 @@ internal partial class ConnectFileService
     {
         try
         {
-            if (connectionMode == ConnectionMode.Unloaded)
+            if (connectionMode == ConnectionMode.Idle)
                 await wtqcdsrkufij(path, data, progressChanged);
             else
                 await wtqcdsrkufik(path, data, progressChanged);
