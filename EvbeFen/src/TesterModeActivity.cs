@@ -119,9 +119,9 @@ class TesterModeActivity : PresenterActivity
             var bytes = LoggingPreferencesManager.Instance.CompressData();
             var file = Path.Combine(Dispatcher.CacheDirectory, ResourceText.GetString(868040));
 
-            FileShareHelper.ShareFileAtPath(this, ResourceText.GetString(868037), ResourceText.GetString(868012), file);
-
             File.WriteAllBytes(file, bytes);
+
+            FileShareHelper.ShareFileAtPath(this, ResourceText.GetString(868037), ResourceText.GetString(868012), file);
         }
     }
 
