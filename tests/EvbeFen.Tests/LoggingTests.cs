@@ -564,6 +564,24 @@ public class LoggingOverAdapterTests
         }
     }
 
+    // Generation B's digital text widget editor: its row titled Select parameter (the last) opens the parameter choice.
+    [Fact]
+    public void DigitalTextEditorsSelectParameterRowOpensTheParameterChoice()
+    {
+        DigitalTextWidgetConfigActivity.SharedColors = new XmlDashboardColors();
+        DigitalTextWidgetConfigActivity.Widget = new XmlDashboardTextDigInstrument();
+        try
+        {
+            var editor = OpenLiveScreen(typeof(DigitalTextWidgetConfigActivity), (link, vehicle) => null, null);
+            Pick(editor, Resource.Id.cfgdigtxt_param_listview, 4);
+            Assert.IsType<ParameterSelectActivity>(Android.App.ActivityThread.Current.Top);
+        }
+        finally
+        {
+            CloseLiveScreens();
+        }
+    }
+
     // Generation B's live dashboard: a landscape dashboard made on the portrait screen asks to turn the device to landscape.
     [Fact]
     public void ALandscapeDashboardOnThePortraitScreenAsksToTurnToLandscape()
