@@ -340,7 +340,7 @@ class HandlerCalibrationIdReader
 	}
 
 	/// <summary>
-	/// This path sets 0xC0 but has no finally block to restore it, unlike ReadDrabetixPartNumber.
+	/// Like ReadDrabetixPartNumber, this path sets 0xC0 and its finally block restores 0x81.
 	/// </summary>
 	private string ReadDrabetixPartNumberTcm()
     {
@@ -349,26 +349,33 @@ class HandlerCalibrationIdReader
 		if (result != FaultCode.None) 
 			return ThrowOrNull(ProtocolHandler2.ToException(result));
 
-		result = nef.TryReadBlock(0x83, out var response);
-
-		if (result != FaultCode.None)
-			return ThrowOrNull(ProtocolHandler2.ToException(result));
-
-		if (response.Length < 7)
+		try
 		{
-			return ThrowOrNull("Response data not enough bytes");
-		}
+			result = nef.TryReadBlock(0x83, out var response);
 
-		// Only the first 7 bytes are used; any extra bytes are ignored.
-		var cal = ArrayExtensions.Slice(response, 0, 7);
-		if (ArrayExtensions.ContainsByte(cal, 0))
+			if (result != FaultCode.None)
+				return ThrowOrNull(ProtocolHandler2.ToException(result));
+
+			if (response.Length < 7)
+			{
+				return ThrowOrNull("Response data not enough bytes");
+			}
+
+			// Only the first 7 bytes are used; any extra bytes are ignored.
+			var cal = ArrayExtensions.Slice(response, 0, 7);
+			if (ArrayExtensions.ContainsByte(cal, 0))
+			{
+				return null;
+			}
+
+			var calStr = Encoding.ASCII.GetString(cal);
+
+			return calStr;
+		}
+		finally
 		{
-			return null;
+			nef.TrySetValue16(0x81);
 		}
-
-		var calStr = Encoding.ASCII.GetString(cal);
-
-        return calStr;
     }
     
     private string ReadMitsubishHwPartNumber()

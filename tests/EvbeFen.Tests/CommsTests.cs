@@ -102,6 +102,19 @@ public class CommsTests
         Assert.Throws<CodeReadException>(() => handler.SendAndReceive(new Request(0x3E)));
     }
 
+    // A TCM part number read enters session 0xC0 and leaves it again (0x81), here after a refused read.
+    [Fact]
+    public void TcmPartNumberReadRestoresTheSession()
+    {
+        var handler = new QueuedHandler();
+        handler.Frames.Enqueue(new byte[] { 0x50, 0xC0 });
+        handler.Frames.Enqueue(new byte[] { 0x7F, 0x21, 0x31 });
+        handler.Frames.Enqueue(new byte[] { 0x50, 0x81 });
+        var reader = new HandlerCalibrationIdReader(handler, EvbeFen.EcuType.Tcm) { SuppressErrors = true };
+        Assert.Null(reader.GetCalibrationId(EvbeFen.CalibrationIdType.DrabetixPartNumber));
+        Assert.Equal(new[] { new byte[] { 0x10, 0xC0 }, new byte[] { 0x21, 0x83 }, new byte[] { 0x10, 0x81 } }, handler.Sent);
+    }
+
     [Fact]
     public void SimulatedModulesAnswerDiagnosticRequests()
     {
