@@ -250,20 +250,28 @@ class CalibrationIdReader
 			if (status != 0)
 				return ThrowOrNull(ProtocolSession.CreateError(status));
 
-			byte[] data;
-			status = parser.ReadValue33(0x83, out data);
-			if (status != 0)
-				return ThrowOrNull(ProtocolSession.CreateError(status));
+			try
+			{
+				byte[] data;
+				status = parser.ReadValue33(0x83, out data);
+				if (status != 0)
+					return ThrowOrNull(ProtocolSession.CreateError(status));
 
-			// The TCM id is the first 7 bytes. Unlike the ECM read, no closing 0x81 write is sent.
-			if (data.Length < 7)
-				return ThrowOrNull("Invalid response received from ECU");
+				// The TCM id is the first 7 bytes. As in the ECM read, the finally block sends the
+				// closing 0x81 write.
+				if (data.Length < 7)
+					return ThrowOrNull("Invalid response received from ECU");
 
-			var calibrationIds = ArrayExtensions.Slice(data, 0, 7);
-			if (ArrayExtensions.ContainsByte(calibrationIds, 0))
-				return null;
+				var calibrationIds = ArrayExtensions.Slice(data, 0, 7);
+				if (ArrayExtensions.ContainsByte(calibrationIds, 0))
+					return null;
 
-			return Encoding.ASCII.GetString(calibrationIds);
+				return Encoding.ASCII.GetString(calibrationIds);
+			}
+			finally
+			{
+				parser.WriteValue16(0x81);
+			}
     }
 
     string GetMitsubishiHardwarePartNumber()

@@ -78,6 +78,18 @@ public class EcuModelTests
         Assert.ThrowsAny<ProtocolException>(() => new AbsDefinition2().SegmentMap.EnterInterpreter.Interpret(session));
     }
 
+    // Generation B's TCM part number read leaves session 0xC0 again (0x81), here after a refused read.
+    [Fact]
+    public void TcmPartNumberReadRestoresTheSession()
+    {
+        var session = new RecordingSession();
+        session.Replies.Enqueue(new byte[] { 0x50, 0xC0 });
+        session.Replies.Enqueue(new byte[] { 0x7F, 0x21, 0x31 });
+        session.Replies.Enqueue(new byte[] { 0x50, 0x81 });
+        Assert.Null(new CalibrationIdReader(session, EcuType.Tcm) { SuppressErrors = true }.GetAsString(CalibrationIdType.DrabetixPartNumber));
+        Assert.Equal(new[] { new byte[] { 0x10, 0xC0 }, new byte[] { 0x21, 0x83 }, new byte[] { 0x10, 0x81 } }, session.Sent);
+    }
+
     class RecordingSession : ProtocolSession
     {
         public readonly List<byte[]> Sent = new List<byte[]>();
