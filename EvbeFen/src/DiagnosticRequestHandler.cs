@@ -295,6 +295,10 @@ internal class DiagnosticRequestHandler : EcuProtocol
                         {
                             SendCommand(request, 19);
                         }
+                        else if (!array.All(b => this.ReadDynamicIdentifier((ushort)(61952 + b)) is byte[] value && value.Length <= 7))
+                        {
+                            SendCommand(request, 49);
+                        }
                         else if (this.periodicThread != null)
                         {
                             SendCommand(request, 34);
@@ -303,7 +307,8 @@ internal class DiagnosticRequestHandler : EcuProtocol
                         {
                             // A start request is accepted only when no thread is running. A second
                             // start returns 34, and the running set of ids stays unchanged. An
-                            // empty list of ids returns 19.
+                            // empty list of ids returns 19, and an id without a definition or with
+                            // one longer than 7 bytes (a frame's room) returns 49.
                             this.periodicIds = array;
                             this.stopPeriodic = false;
                             this.periodicThread = new System.Threading.Thread(new System.Threading.ThreadStart(this.RunPeriodicTransmission));
@@ -362,8 +367,8 @@ internal class DiagnosticRequestHandler : EcuProtocol
                 }
                 // Each frame is 8 bytes: the one-byte periodic id followed by at most 7 data
                 // bytes. A longer composite value cannot fit into a frame, and an undefined one
-                // throws. Either case ends this thread, because nothing here catches the
-                // exception.
+                // throws. The start request refuses both, so they are met here only when a
+                // definition changes while streaming, and nothing here catches the exception.
                 if (array2.Length > 7)
                 {
                     throw new System.Exception(string.Format(StringTable.GetString(22467), array2.Length, identifier));
